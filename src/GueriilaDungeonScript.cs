@@ -1,0 +1,11 @@
+using UnityEngine;
+using CSProtocol;
+using CSCommonlib;
+using CSDataLibrary;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class GueriilaDungeonScript : MonoBehaviour {
+
+}

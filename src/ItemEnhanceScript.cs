@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members of its own.
+/// </summary>
+public class ItemEnhanceScript : MonoBehaviour 
+{
+
+}

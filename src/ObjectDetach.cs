@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ObjectDetach : MonoBehaviour {
+
+	void Start ()
+	{
+		transform.parent = null;
+	}
+	
+	void Update ()
+	{
+	
+	}
+}
