@@ -1,0 +1,11 @@
+using System;
+
+// The program's start: plays the host's part (Unity) for the game's scripts.
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        Console.WriteLine("Game host: version " + GameVersion.MakeString());
+        return 0;
+    }
+}

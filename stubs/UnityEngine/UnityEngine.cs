@@ -1,0 +1,4 @@
+// Stand-in for the Unity engine (UnityEngine namespace): the host is not rebuilt here.
+namespace UnityEngine
+{
+}
