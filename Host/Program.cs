@@ -5,7 +5,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        Console.WriteLine("Game host: version " + GameVersion.MakeString());
+        System.Console.WriteLine("Game host: version " + GameVersion.MakeString());
         return 0;
     }
 }

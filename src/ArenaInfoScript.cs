@@ -1,4 +1,5 @@
 using UnityEngine;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public class ArenaInfoScript : MonoBehaviour
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CSDataLibrary;
 using System;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 /// <summary>
 /// Ranking list that switches between tier, league, friend and guild boards through a toggle group.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using CSProtocol;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public class ArenaRewardsInfoScript : MonoBehaviour
 {

@@ -2924,7 +2924,7 @@ public class Battle : MonoBehaviour
             if (pc.IsDead == false)
             {
                 pc.SendMessage("OnHit", killInfo, SendMessageOptions.DontRequireReceiver);
-                pc.RemoveActiveBuff();
+                pc.RemoveActiveBuff(true, 100);
             }
         }
 
@@ -3429,7 +3429,7 @@ public class Battle : MonoBehaviour
                             }
                             else
                             {
-                                UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD>().ResetPlayer(PartyIndex, PCObj);
+                                UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD>().ResetPlayer(PartyIndex, PCObj, null);
                             }
 
                             if(enterBattleInfo.partyBuffInfo != null && enterBattleInfo.partyBuffInfo.ContainsKey(GroupIndex))

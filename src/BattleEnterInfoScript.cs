@@ -516,7 +516,7 @@ public class BattleEnterInfoScript : MonoBehaviour
 				if(bResultMissionViaToEnter)
 					resultScript.OpenlMissionViaPartyPane(world, act, stage, dungeon_difficulty);
 				else
-					resultScript.OpenPartyPanel(world, act, stage, dungeon_difficulty);
+					resultScript.OpenPartyPanel(world, act, stage, dungeon_difficulty, false);
 			}
 		}
 		// Every successful entry sets AutoBattle to 1 and clears AutoRepeatInfo.

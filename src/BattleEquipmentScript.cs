@@ -66,7 +66,7 @@ public class BattleEquipmentScript : MonoBehaviour
 		// The old hero is marked as unselected before the new one is marked as selected.
 		heroPortraitsInventoryScript.SetSelectHeroStatus(SelectedCharacterID);
 		SelectedCharacterID = heroUID;
-		heroPortraitsInventoryScript.SetSelectHeroStatus(heroUID, bSelected: true);
+		heroPortraitsInventoryScript.SetSelectHeroStatus(heroUID, true);
 		heroEquipmentScript.OnHero(heroUID);
 	}
 
@@ -78,7 +78,7 @@ public class BattleEquipmentScript : MonoBehaviour
 	private void OnRefreshHeroes()
 	{
 		heroPortraitsInventoryScript.ClearSelectedInfo();
-		heroPortraitsInventoryScript.SetSelectHeroStatus(SelectedCharacterID, bSelected: true);
+		heroPortraitsInventoryScript.SetSelectHeroStatus(SelectedCharacterID, true);
 	}
 
 	public void OnClose()

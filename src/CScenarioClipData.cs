@@ -41,13 +41,15 @@ public class CScenarioClipData
             ChapterName,        //SceneName(Sub1), ChapterName(Sub2), Subtitle(Sub3)
 			ChapterFinish,
 			GoWorldForReplay,
+			NONE = None,
 	    }
 	
 	    public enum SCENE_TYPE
 	    {
 		    None = 0,  //B_Event
 		    PRE ,     //ScenarioPre
-		    POST      //ScenarioPost		
+		    POST,      //ScenarioPost		
+		    NONE = None, STAGE_PRE = PRE, STAGE_POST = POST,
 	    }
 	
 	    public WORLD_TYPE World;

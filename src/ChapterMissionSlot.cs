@@ -231,7 +231,7 @@ public class ChapterMissionSlot : MonoBehaviour
                 GameObject root = UtilFunctions.GetUIRoot();
 
                 ResultScript resultScript = root.transform.GetComponentInChildren<ResultScript>();
-                StartCoroutine(resultScript.OpenBattleEnterPanel(world, act, HistoryStage, difficult, true));
+                StartCoroutine(resultScript.OpenBattleEnterPanel(world, act, HistoryStage, difficult, true, ResultScript.BUTTONTYPE.NONE));
                 script.OnClose();
             }
             else

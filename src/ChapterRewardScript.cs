@@ -110,7 +110,7 @@ public class ChapterRewardScript : MonoBehaviour
             missionSlotHeroBase.gameObject.SetActive(false);
             missionGrid.Reposition();
 
-            CSDataLibrary.CChapterRewardData proto = currentInfo.proto;
+            CChapterRewardData proto = currentInfo.proto;
             // Reward entries are shown in reverse order: reward 0 goes to slot 2, reward 2 goes to
             // slot 0.
             slot[2].Initialize(proto.reward_0_type, proto.reward_0_value_0.ToString(), proto.reward_0_value_1.ToString());

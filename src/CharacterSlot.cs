@@ -1,4 +1,5 @@
 using UnityEngine;
+using TextureLoader = LoadFaceIcons;
 
 /// <summary>
 /// Fills one hero card from either owned-hero data or bare stat data; every widget except faceTex

@@ -427,7 +427,7 @@ public class CommonHeroPopup : MonoBehaviour {
             if (index < skillSlots.Length)
             {
                 skillSlots[index].gameObject.SetActive(true);
-                skillSlots[index].Initialize(skills.passiveSkill, true);
+                skillSlots[index].Initialize(skills.passiveSkill, true, false, 1, 1, 1);
                 ++index;
             }
         }
@@ -437,7 +437,7 @@ public class CommonHeroPopup : MonoBehaviour {
             if (index < skillSlots.Length)
             {
                 skillSlots[index].gameObject.SetActive(true);
-                skillSlots[index].Initialize(skills.leaderSkill, false, true);
+                skillSlots[index].Initialize(skills.leaderSkill, false, true, 1, 1, 1);
                 ++index;
             }
         }

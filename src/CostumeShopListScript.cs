@@ -355,7 +355,7 @@ public class CostumeShopHeroListScript : MonoBehaviour {
 		script.Initialize(group_idx);
 
 		elementViewScript.BeginPage();
-		elementViewScript.AddChild(new GameObject[] { title });
+		elementViewScript.AddChild(title);
 		elementViewScript.AddHeight(titleHeight);
 		elementViewScript.EndPage();
 	}
@@ -574,7 +574,7 @@ public class CostumeShopListScript : MonoBehaviour {
 			prefab_path = costumeData.FACE;
 		}
 		else {
-			CSDataLibrary.CharacterStatInfo SI = GameDataTable.Instance().GetCharacterInfo(0, vnum, 1, false);
+			CharacterStatInfo SI = GameDataTable.Instance().GetCharacterInfo(0, vnum, 1, false);
 			prefab_path = SI.prefab_path;
 		}
 
@@ -880,7 +880,7 @@ public class CostumeShopListSlotScript : MonoBehaviour {
 			goodName.text = Localization.Get(localkey);
 		}
 
-		Texture tex = AssetBundleManager.Instance().LoadCommonResource<Texture>("Assets/data/CostumeGoods/" + iconName + ".png");
+		Texture tex = AssetBundleManager.Instance().LoadCommonResource<Texture>("Assets/data/CostumeGoods/" + iconName + ".png", false);
 		iconTexture.mainTexture = tex;
 		yield return null;
 	}

@@ -114,7 +114,7 @@ public class CriticalSummonScript : MonoBehaviour
 			}
 			GameObject go = Instantiate(Prefab, HeroSpot.transform.position, Prefab.transform.rotation * HeroSpot.transform.rotation) as GameObject;
 			if(go) {
-				UtilFunctions.ChangeLayer(go, LayerMask.NameToLayer("3DUI"));
+				UtilFunctions.ChangeLayer(go, LayerMask.NameToLayer("3DUI"), true);
 
 				go.transform.parent = HeroSpot.transform;
 

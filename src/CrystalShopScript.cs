@@ -33,6 +33,7 @@ public class CrystalShopScript : MonoBehaviour
 		GOLDCAT,
 		ITEM,
 		PACKAGE,
+		Default = SUMMON,
 	};
 
 	public CSUIElementViewGrid elementViewScript	= null;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 /// <summary>
 /// Lobby-side component that carries a chosen party into a battle scene. Only one entry runs at a
@@ -217,7 +218,7 @@ public class EnterStageScript : MonoBehaviour {
 	/// Plays a scenario before or after a battle. An existing "ScenarioPlayer" object is reused, so
 	/// only one player exists by name.
 	/// </summary>
-	public void DoScenario(WORLD_TYPE world, int act, int stage, DUNGEON_DIFFICULTY difficulty, CScenarioClipData.SCENE_TYPE sceneType, CScenarioPartyInfo partyInfo)
+	public void DoScenario(WORLD_TYPE world, int act, int stage, DUNGEON_DIFFICULTY difficulty, CScenarioClipData.SCENE_TYPE sceneType, CScenarioPartyInfo partyInfo = null)
 	{
 		if(scenarioPrefab != null)
 		{
@@ -579,7 +580,7 @@ public class EnterStageScript : MonoBehaviour {
 						long heroNum = party[party.leader];
 						CharacterInformation leader = UserDataManager.Instance().charInfo[heroNum];
 
-						var data = GameDataTable.Instance().GetSkillLevelData(leader.vnum, 102); //leader skill is 102
+						var data = GameDataTable.Instance().GetSkillLevelData(leader.vnum, 102, System.Math.Max(1, leader.leader_level)); //leader skill is 102
 						if (data != null)
 						{
 							enterInfo.ApplyLeaderBuff(data, i, world);

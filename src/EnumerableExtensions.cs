@@ -38,4 +38,20 @@ public static class EnumerableExtensions
       buffer[j] = buffer[i];
     }
   }
+
+  /// <summary>
+  /// A random element of the list, default(T) when empty (UtilFunctions.GetRandValue).
+  /// </summary>
+  public static T GetRandValue<T>(this List<T> list)
+  {
+    return UtilFunctions.GetRandValue(list);
+  }
+
+  /// <summary>
+  /// Shuffles the list in place and returns it (UtilFunctions.ShuffleList).
+  /// </summary>
+  public static List<T> ShuffleList<T>(this List<T> list)
+  {
+    return UtilFunctions.ShuffleList(list);
+  }
 }

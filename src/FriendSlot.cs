@@ -5,6 +5,11 @@ public class FriendSlot : SlotBase {
     public UILabel levelLabel;
     public UILabel lastPlayTime;
 
+    // A friend is no BaseInformation: the slot is filled through Initialize(FriendInformation).
+    public override void Initialize(BaseInformation info)
+    {
+    }
+
     public void Initialize(FriendInformation info)
     {
         // The accept, refuse, cancel and delete handlers send this UID.

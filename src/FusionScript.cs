@@ -471,7 +471,7 @@ public class FusionScript : MonoBehaviour {
             }
             if ((ItemStatOpt1Label != null) && (ItemStatOpt1ValueLabel != null))
             {
-                if (result_info.opt1_stat != CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
+                if (result_info.opt1_stat != (CSDataLibrary.ITEM_STAT)CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
                 {
                     ItemStatOpt1Label.text = Localization.Get("Text_Item_ITEMSTAT_" + result_info.opt1_stat);
                     ItemStatOpt1ValueLabel.text = result_info.OPT1_VALUE_STR;
@@ -486,7 +486,7 @@ public class FusionScript : MonoBehaviour {
             }
             if ((ItemStatOpt2Label != null) && (ItemStatOpt2ValueLabel != null))
             {
-                if (result_info.opt2_stat != CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
+                if (result_info.opt2_stat != (CSDataLibrary.ITEM_STAT)CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
                 {
                     ItemStatOpt2Label.text = Localization.Get("Text_Item_ITEMSTAT_" + result_info.opt2_stat);
                     ItemStatOpt2ValueLabel.text = result_info.OPT2_VALUE_STR;
@@ -501,7 +501,7 @@ public class FusionScript : MonoBehaviour {
             }
             if ((ItemStatOpt3Label != null) && (ItemStatOpt3ValueLabel != null))
             {
-                if (result_info.opt3_stat != CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
+                if (result_info.opt3_stat != (CSDataLibrary.ITEM_STAT)CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
                 {
                     ItemStatOpt3Label.text = Localization.Get("Text_Item_ITEMSTAT_" + result_info.opt3_stat);
                     ItemStatOpt3ValueLabel.text = result_info.OPT3_VALUE_STR;
@@ -516,7 +516,7 @@ public class FusionScript : MonoBehaviour {
             }
             if ((ItemStatOpt4Label != null) && (ItemStatOpt4ValueLabel != null))
             {
-                if (result_info.opt4_stat != CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
+                if (result_info.opt4_stat != (CSDataLibrary.ITEM_STAT)CSDataLibrary.ITEM_ENHANCEMENT_TYPE.NONE)
                 {
                     ItemStatOpt4Label.text = Localization.Get("Text_Item_ITEMSTAT_" + result_info.opt4_stat);
                     ItemStatOpt4ValueLabel.text = result_info.OPT4_VALUE_STR;
@@ -796,7 +796,7 @@ public class FusionScript : MonoBehaviour {
         {
             CSDataLibrary.CHeroAwakeData d = target.proto.awakeDatas[i];
             // Entries whose gem type is NONE get no slot.
-            if(d.GemType != CSDataLibrary.GEM_TYPE.NONE)
+            if(d.GemType != (CSDataLibrary.REWARD_TYPE)CSDataLibrary.GEM_TYPE.NONE)
             {
                 GameObject inst = Instantiate(awakeGemBase.gameObject) as GameObject;
                 inst.transform.parent = awakeGemBase.transform.parent;

@@ -8,6 +8,999 @@ using CSDataLibrary;
 
 public partial class GameDataTable : MonoBehaviour 
 {
+    #region Hero Data
+
+    protected void Initialize_HeroDataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroDataTable] Load csv file");
+        string heroFileName = AssetBundleManager.Instance().LoadGameData("herodata");
+        string awakeFileName = AssetBundleManager.Instance().LoadGameData("heroawake");
+        string skillFileName = AssetBundleManager.Instance().LoadGameData("heroskilllevel");
+        string skill2FileName = AssetBundleManager.Instance().LoadGameData("heroskilllevel2");
+        string aiFileName = AssetBundleManager.Instance().LoadGameData("heroai");
+        string immuneFileName = AssetBundleManager.Instance().LoadGameData("heroimmune");
+        string levelStateFileName = AssetBundleManager.Instance().LoadGameData("herolevelstate");
+        string stateFileName = AssetBundleManager.Instance().LoadGameData("herostate");
+
+        if (string.IsNullOrEmpty(heroFileName))
+            throw new Exception("herodata.csv is null");
+
+        if (string.IsNullOrEmpty(awakeFileName))
+            throw new Exception("heroawake.csv is null");
+
+        if (string.IsNullOrEmpty(skillFileName))
+            throw new Exception("heroskilllevel.csv is null");
+
+        if (string.IsNullOrEmpty(aiFileName))
+            throw new Exception("heroai.csv is null");
+
+        if (string.IsNullOrEmpty(immuneFileName))
+            throw new Exception("heroimmune.csv is null");
+
+        if (string.IsNullOrEmpty(levelStateFileName))
+            throw new Exception("herolevelstate.csv is null");
+
+        if (string.IsNullOrEmpty(stateFileName))
+            throw new Exception("herostate.csv is null");
+
+        // The second skill table is optional; GetHeroSkillLevelData reads it only when present.
+        heroDataDict = CSUtil.Instance().GetHeroDataFromGameTables(heroFileName, awakeFileName, skillFileName, skill2FileName);
+        heroAIDataDict = CSUtil.Instance().GetHeroAIData(aiFileName);
+        heroImmuneDict = CSUtil.Instance().GetHeroImmuneData(immuneFileName);
+        heroLevelStateDataDict = CSUtil.Instance().GetHeroLevelStateData(levelStateFileName);
+        heroStateDataDict = CSUtil.Instance().GetHeroStateData(stateFileName);
+    }
+
+    public CHeroData GetHeroInfo(int vnum)
+    {
+        if (heroDataDict.ContainsKey(vnum))
+        {
+            return heroDataDict[vnum];
+        }
+
+        return null;
+    }
+
+    public CHeroData[] GetHeroInfos()
+    {
+        return heroDataDict.Values.ToArray();
+    }
+
+    /// <summary>
+    /// The least awakened hero of the kind, or null when no hero has it.
+    /// </summary>
+    public CHeroData GetHeroKindInfo(int kind)
+    {
+        CHeroData ret = null;
+        foreach (CHeroData data in heroDataDict.Values)
+        {
+            if (data.Kind == kind && (ret == null || data.Awaken < ret.Awaken))
+            {
+                ret = data;
+            }
+        }
+
+        return ret;
+    }
+
+    /// <summary>
+    /// The transcended hero whose trans_to points back at vnum, or null.
+    /// </summary>
+    public CHeroData GetFindTransHero(int vnum)
+    {
+        foreach (CHeroData data in heroDataDict.Values)
+        {
+            if (data.trans_to == vnum)
+            {
+                return data;
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Every form of the hero: the vnums that differ only in the last digit, in vnum order.
+    /// </summary>
+    public CHeroData[] GetSelectHeroAwakeInfos(int vnum)
+    {
+        int baseVnum = vnum / 10;
+        List<CHeroData> datas = new List<CHeroData>();
+        foreach (CHeroData data in heroDataDict.Values)
+        {
+            if (data.vnum / 10 == baseVnum)
+            {
+                datas.Add(data);
+            }
+        }
+
+        return datas.OrderBy(data => data.vnum).ToArray();
+    }
+
+    public List<CHeroAwakeData> GetAwakeFormular(int vnum)
+    {
+        CHeroData data = GetHeroInfo(vnum);
+        if (data == null)
+            return null;
+
+        return data.awakeDatas;
+    }
+
+    public CHeroAIData GetAI(int aiIndex)
+    {
+        if (heroAIDataDict.ContainsKey(aiIndex))
+        {
+            return heroAIDataDict[aiIndex];
+        }
+
+        return null;
+    }
+
+    public int GetHeroImmune(int vnum)
+    {
+        if (heroImmuneDict.ContainsKey(vnum))
+        {
+            return heroImmuneDict[vnum];
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Stats of the hero at an absolute level: each base stat grows by the level's state times the
+    /// job's state, then by the job's wake state for the hero's awakening. For example Atk 100,
+    /// AttackLevelState 10 and AttackState 0.1 give 200 before awakening.
+    /// </summary>
+    public CHeroLevelData GetHeroLevelData(int vnum, int level)
+    {
+        CHeroData heroData = GetHeroInfo(vnum);
+        if (heroData == null)
+            return null;
+
+        CHeroStateData state = heroStateDataDict[heroData.Job];
+        CHeroLevelStateData levelState = heroLevelStateDataDict[level];
+        float wake = 1.0f + state.WakeState[Mathf.Clamp(heroData.Awaken, 0, state.WakeState.Length - 1)];
+
+        CHeroLevelData data = new CHeroLevelData();
+        data.ATK = Mathf.RoundToInt(heroData.BaseATK * (1.0f + levelState.AttackLevelState * state.AttackState) * wake);
+        data.DEF = Mathf.RoundToInt(heroData.BaseDEF * (1.0f + levelState.DefenseLevelState * state.DefenseState) * wake);
+        data.HP = Mathf.RoundToInt(heroData.BaseHP * (1.0f + levelState.HealthLevelState * state.HealthState) * wake);
+        data.AtkSpeed = heroData.BaseAtkSpeed;
+        data.MoveSpeed = heroData.BaseMoveSpeed;
+        data.AtkRange = heroData.BaseAtkRange;
+        data.AtkCount = heroData.BaseAtkCount;
+        data.CriRate = heroData.BaseCriRate;
+        data.CriDmgRate = heroData.BaseCriDmgRate;
+        data.AccuracyRate = heroData.BaseAccuracyRate;
+        data.ResistRate = heroData.BaseResistRate;
+        data.RecoveryRate = heroData.BaseRecoveryRate;
+        return data;
+    }
+
+    #endregion Hero Data
+
+    #region Hero Exp
+
+    protected void Initialize_HeroExpTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroExpTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("heroexp");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("heroexp.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        heroMaxExpPerLevel = new Dictionary<int, List<int>>(7);
+
+        // One row per level, one column per star: the list of a star holds level 1 at index 0.
+        for (int star = 0; star <= 6; ++star)
+        {
+            List<int> exps = new List<int>(reader.ROWS);
+            for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+            {
+                int level = reader.GetDataInt(rowIndex, "level");
+                while (exps.Count < level)
+                    exps.Add(0);
+                exps[level - 1] = reader.GetDataInt(rowIndex, "star_" + star);
+            }
+            heroMaxExpPerLevel.Add(star, exps);
+        }
+    }
+
+    /// <summary>
+    /// Exp needed to leave the level within the star; 0 past the table's last level.
+    /// </summary>
+    public int GetMaxExp(int star, int level)
+    {
+        if (!heroMaxExpPerLevel.ContainsKey(star))
+            return 0;
+
+        List<int> exps = heroMaxExpPerLevel[star];
+        if (level < 1 || exps.Count < level)
+            return 0;
+
+        return exps[level - 1];
+    }
+
+    protected void Initialize_HeroFusionExpTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroFusionExpTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("herofusionexp");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("herofusionexp.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        heroFusionExp = new Dictionary<int, Dictionary<int, int>>(8);
+        for (int star = 0; star <= 7; ++star)
+        {
+            heroFusionExp.Add(star, new Dictionary<int, int>(reader.ROWS));
+        }
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            FusionExpInfo info = new FusionExpInfo();
+            info.level = reader.GetDataInt(rowIndex, "level");
+            info.star_0 = reader.GetDataInt(rowIndex, "star_0");
+            info.star_1 = reader.GetDataInt(rowIndex, "star_1");
+            info.star_2 = reader.GetDataInt(rowIndex, "star_2");
+            info.star_3 = reader.GetDataInt(rowIndex, "star_3");
+            info.star_4 = reader.GetDataInt(rowIndex, "star_4");
+            info.star_5 = reader.GetDataInt(rowIndex, "star_5");
+            info.star_6 = reader.GetDataInt(rowIndex, "star_6");
+            info.super_chick = reader.GetDataInt(rowIndex, "super_chick");
+
+            // Star 7 holds the super_chick column (the exp hero 817400).
+            heroFusionExp[0].Add(info.level, info.star_0);
+            heroFusionExp[1].Add(info.level, info.star_1);
+            heroFusionExp[2].Add(info.level, info.star_2);
+            heroFusionExp[3].Add(info.level, info.star_3);
+            heroFusionExp[4].Add(info.level, info.star_4);
+            heroFusionExp[5].Add(info.level, info.star_5);
+            heroFusionExp[6].Add(info.level, info.star_6);
+            heroFusionExp[7].Add(info.level, info.super_chick);
+        }
+    }
+
+    public int GetFusionExp(int star, int level)
+    {
+        if (heroFusionExp.ContainsKey(star) && heroFusionExp[star].ContainsKey(level))
+        {
+            return heroFusionExp[star][level];
+        }
+
+        return 0;
+    }
+
+    #endregion Hero Exp
+
+    #region Hero Skill Slot
+
+    protected void Initialize_HeroSkillSlotTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroSkillSlotTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("heroskillslot");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("heroskillslot.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        heroMaxSkills = new Dictionary<int, SSkillLevelInfo>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            int vnum = reader.GetDataInt(rowIndex, "vnum");
+            SSkillLevelInfo info = new SSkillLevelInfo();
+            info.active_activation_0 = reader.GetDataInt(rowIndex, "active_activation_0");
+            info.active_max_0 = reader.GetDataInt(rowIndex, "active_max_0");
+            info.active_activation_1 = reader.GetDataInt(rowIndex, "active_activation_1");
+            info.active_max_1 = reader.GetDataInt(rowIndex, "active_max_1");
+            info.active_activation_2 = reader.GetDataInt(rowIndex, "active_activation_2");
+            info.active_max_2 = reader.GetDataInt(rowIndex, "active_max_2");
+            info.passive_activation = reader.GetDataInt(rowIndex, "passive_activation");
+            info.passive_max = reader.GetDataInt(rowIndex, "passive_max");
+            info.leader_activation = reader.GetDataInt(rowIndex, "leader_activation");
+            info.leader_max = reader.GetDataInt(rowIndex, "leader_max");
+            heroMaxSkills.Add(vnum, info);
+        }
+    }
+
+    public SSkillLevelInfo GetSkillSlotInfo(int vnum)
+    {
+        if (heroMaxSkills.ContainsKey(vnum))
+        {
+            return heroMaxSkills[vnum];
+        }
+
+        return null;
+    }
+
+    #endregion Hero Skill Slot
+
+    #region Hero Item Exchange
+
+    protected void Initialize_HeroItemExchange()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroItemExchange] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("heroitemexchange");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("heroitemexchange.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        heroItemExchange = new Dictionary<int, HeroItemExchange>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            HeroItemExchange info = new HeroItemExchange();
+            info.Star = reader.GetDataInt(rowIndex, "Star");
+            info.ExchangePay = reader.GetDataInt(rowIndex, "ExchangePay");
+            info.ExchangeLock = reader.GetDataInt(rowIndex, "ExchangeLock");
+            heroItemExchange.Add(info.Star, info);
+        }
+    }
+
+    public int GetItemExchangePay(int star)
+    {
+        if (heroItemExchange.ContainsKey(star))
+        {
+            return heroItemExchange[star].ExchangePay;
+        }
+
+        return 0;
+    }
+
+    public int GetItemExchangeLockPay(int star)
+    {
+        if (heroItemExchange.ContainsKey(star))
+        {
+            return heroItemExchange[star].ExchangeLock;
+        }
+
+        return 0;
+    }
+
+    #endregion Hero Item Exchange
+
+    #region Hero Talk Box
+
+    protected void Initialize_HeroTalkBoxTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroTalkBoxTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("herotalkbox");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("herotalkbox.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        HeroTalkBoxTable = new Dictionary<int, TalkBoxData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            TalkBoxData info = new TalkBoxData();
+            info.id = reader.GetData(rowIndex, "id");
+            info.vNum = reader.GetDataInt(rowIndex, "vNum");
+            info.Key = reader.GetData(rowIndex, "Key");
+
+            // One line per hero: a repeated vNum keeps the first row.
+            if (!HeroTalkBoxTable.ContainsKey(info.vNum))
+            {
+                HeroTalkBoxTable.Add(info.vNum, info);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The hero's localized talk line, or an empty string when the hero has none.
+    /// </summary>
+    public string GetHeroTalkBoxMsg(int vnum)
+    {
+        if (HeroTalkBoxTable.ContainsKey(vnum))
+        {
+            return Localization.Get(HeroTalkBoxTable[vnum].Key);
+        }
+
+        return string.Empty;
+    }
+
+    #endregion Hero Talk Box
+
+    #region Hero Sell Price
+
+    protected void Initialize_HeroSellPrice()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroSellPrice] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("herosellprice");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("herosellprice.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        heroSellPrice = new Dictionary<int, HeroSellPrice>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            HeroSellPrice info = new HeroSellPrice();
+            info.star = reader.GetDataInt(rowIndex, "star");
+            info.base_price = reader.GetDataInt(rowIndex, "base_price");
+            info.awake_1_price = reader.GetDataInt(rowIndex, "awake_1_price");
+            info.awake_2_price = reader.GetDataInt(rowIndex, "awake_2_price");
+            heroSellPrice.Add(info.star, info);
+        }
+    }
+
+    /// <summary>
+    /// Price of a hero of the star (star rate plus transcendence) at its awakening 0, 1 or 2.
+    /// </summary>
+    public int GetSellPrice(int star, int awaken)
+    {
+        if (!heroSellPrice.ContainsKey(star))
+            return 0;
+
+        HeroSellPrice info = heroSellPrice[star];
+        switch (awaken)
+        {
+            case 1:
+                return info.awake_1_price;
+            case 2:
+                return info.awake_2_price;
+        }
+
+        return info.base_price;
+    }
+
+    #endregion Hero Sell Price
+
+    #region Hero Transcendence
+
+    protected void Initialize_HeroTranscendenceDataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroTranscendenceDataTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("herotranscendence");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("herotranscendence.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        HeroTranscendenceDatas = new Dictionary<string, CHeroTranscendenceData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CHeroTranscendenceData info = new CHeroTranscendenceData();
+            info.vnum = reader.GetDataInt(rowIndex, "vnum");
+            info.Transcendence = reader.GetDataInt(rowIndex, "Transcendence");
+            info.ATK = reader.GetDataInt(rowIndex, "ATK");
+            info.DEF = reader.GetDataInt(rowIndex, "DEF");
+            info.HP = reader.GetDataInt(rowIndex, "HP");
+            info.AtkSpeed = reader.GetDataFloat(rowIndex, "AtkSpeed");
+            info.MoveSpeed = reader.GetDataFloat(rowIndex, "MoveSpeed");
+            info.AtkRange = reader.GetDataFloat(rowIndex, "AtkRange");
+            info.AtkCount = reader.GetDataInt(rowIndex, "AtkCount");
+            info.CriRate = reader.GetDataFloat(rowIndex, "CriRate");
+            info.CriDmgRate = reader.GetDataFloat(rowIndex, "CriDmgRate");
+            info.AccuracyRate = reader.GetDataInt(rowIndex, "AccuracyRate");
+            info.ResistRate = reader.GetDataInt(rowIndex, "ResistRate");
+            info.RecoveryRate = reader.GetDataFloat(rowIndex, "RecoveryRate");
+            HeroTranscendenceDatas.Add(info.vnum + "_" + info.Transcendence, info);
+        }
+    }
+
+    /// <summary>
+    /// Every transcendence row of the hero, in transcendence order.
+    /// </summary>
+    public CHeroTranscendenceData[] GetHeroTranscendence(int vnum)
+    {
+        return HeroTranscendenceDatas.Values.Where(data => data.vnum == vnum).OrderBy(data => data.Transcendence).ToArray();
+    }
+
+    /// <summary>
+    /// The rows from transcendence 1 up to transLevel, which add up; null when there is none.
+    /// </summary>
+    public CHeroTranscendenceData[] GetHeroTranscendenceDatas(int vnum, int transLevel)
+    {
+        List<CHeroTranscendenceData> datas = new List<CHeroTranscendenceData>();
+        for (int trans = 1; trans <= transLevel; ++trans)
+        {
+            string key = vnum + "_" + trans;
+            if (HeroTranscendenceDatas.ContainsKey(key))
+            {
+                datas.Add(HeroTranscendenceDatas[key]);
+            }
+        }
+
+        if (datas.Count == 0)
+            return null;
+
+        return datas.ToArray();
+    }
+
+    #endregion Hero Transcendence
+
+    #region Hero Costume
+
+    protected void Initialize_HeroCostumeDataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_HeroCostumeDataTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("herocostumedata");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("herocostumedata.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        HeroCostumeDatas = new Dictionary<int, CHeroCostumeData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CHeroCostumeData info = new CHeroCostumeData();
+            info.id = reader.GetDataInt(rowIndex, "id");
+            info.prop = reader.GetDataEnum<PROPERTY_TYPE>(rowIndex, "prop");
+            info.Name = reader.GetData(rowIndex, "Name");
+            info.ATK = reader.GetDataInt(rowIndex, "ATK");
+            info.DEF = reader.GetDataInt(rowIndex, "DEF");
+            info.HP = reader.GetDataInt(rowIndex, "HP");
+            info.AtkSpeed = reader.GetDataFloat(rowIndex, "AtkSpeed");
+            info.MoveSpeed = reader.GetDataFloat(rowIndex, "MoveSpeed");
+            info.AtkRange = reader.GetDataFloat(rowIndex, "AtkRange");
+            info.AtkCount = reader.GetDataInt(rowIndex, "AtkCount");
+            info.CriRate = reader.GetDataFloat(rowIndex, "CriRate");
+            info.CriDmgRate = reader.GetDataFloat(rowIndex, "CriDmgRate");
+            info.AccuracyRate = reader.GetDataInt(rowIndex, "AccuracyRate");
+            info.ResistRate = reader.GetDataInt(rowIndex, "ResistRate");
+            info.RecoveryRate = reader.GetDataFloat(rowIndex, "RecoveryRate");
+            HeroCostumeDatas.Add(info.id, info);
+        }
+    }
+
+    public CHeroCostumeData GetHeroCostumeData(int id)
+    {
+        if (HeroCostumeDatas.ContainsKey(id))
+        {
+            return HeroCostumeDatas[id];
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// The costumes made for the hero of this property and name, in id order.
+    /// </summary>
+    public List<CHeroCostumeData> GetHeroCostumeDatas(PROPERTY_TYPE prop, string name)
+    {
+        return HeroCostumeDatas.Values.Where(data => data.prop == prop && data.Name == name).OrderBy(data => data.id).ToList();
+    }
+
+    #endregion Hero Costume
+
+    #region Hero Mix
+
+    protected void Initialize_MixHeroDataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_MixHeroDataTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("heromixdata");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("heromixdata.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        MixHeroDatas = new Dictionary<int, CHeroMixData>(reader.ROWS);
+        lookupMixDataByMaterial.Clear();
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CHeroMixData info = new CHeroMixData();
+            info.id = reader.GetDataInt(rowIndex, "id");
+            info.mixGold = reader.GetDataInt(rowIndex, "mixGold");
+            info.mixHeroVnum = reader.GetData(rowIndex, "mixHeroVnum");
+            info.mixHeroStar = reader.GetData(rowIndex, "mixHeroStar");
+            info.mixHeroLevel = reader.GetDataInt(rowIndex, "mixHeroLevel");
+            info.canOverlapMaterial = reader.GetDataBool(rowIndex, "canOverlapMaterial");
+
+            // Up to seven materials; a blank type ends the recipe's list.
+            for (int i = 1; i <= 7; ++i)
+            {
+                string prefix = "Material" + i + "_";
+                if (string.IsNullOrEmpty(reader.GetData(rowIndex, prefix + "Type")))
+                    break;
+
+                CHeroMixMaterial material = new CHeroMixMaterial();
+                material.type = reader.GetDataEnum<CHeroMixMaterial.HeroType>(rowIndex, prefix + "Type");
+                material.index = reader.GetData(rowIndex, prefix + "Index");
+                material.starType = reader.GetDataEnum<CHeroMixMaterial.StarType>(rowIndex, prefix + "StarType");
+                material.star = reader.GetDataInt(rowIndex, prefix + "Star");
+                material.levelStr = reader.GetData(rowIndex, prefix + "Level");
+                material.firstSkill = reader.GetDataInt(rowIndex, prefix + "FirstSkill");
+                material.secondSkill = reader.GetDataInt(rowIndex, prefix + "SecondSkill");
+                info.materialList.Add(material);
+
+                // A hero named by vnum leads to the recipes it is a material of.
+                if (material.type == CHeroMixMaterial.HeroType.ID)
+                {
+                    int vnum = material.Vnum;
+                    if (!lookupMixDataByMaterial.ContainsKey(vnum))
+                        lookupMixDataByMaterial.Add(vnum, new List<int>());
+                    if (!lookupMixDataByMaterial[vnum].Contains(info.id))
+                        lookupMixDataByMaterial[vnum].Add(info.id);
+                }
+            }
+
+            MixHeroDatas.Add(info.id, info);
+        }
+    }
+
+    public CHeroMixData GetHeroMixData(int id)
+    {
+        if (MixHeroDatas.ContainsKey(id))
+        {
+            return MixHeroDatas[id];
+        }
+
+        return null;
+    }
+
+    public CHeroMixData[] GetHeroMixDatas()
+    {
+        return MixHeroDatas.Values.ToArray();
+    }
+
+    /// <summary>
+    /// The recipes that take the hero as a material; false when there is none.
+    /// </summary>
+    public bool FindHeroMixDataByMaterial(int vnum, out CHeroMixData[] mixDatas)
+    {
+        mixDatas = null;
+        if (!lookupMixDataByMaterial.ContainsKey(vnum))
+            return false;
+
+        mixDatas = lookupMixDataByMaterial[vnum].Select(id => MixHeroDatas[id]).ToArray();
+        return mixDatas.Length > 0;
+    }
+
+    #endregion Hero Mix
+
+    #region Item Data
+
+    protected void Initialize_ItemDatas()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_ItemDatas] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("heroitembuild");
+        string levelFileName = AssetBundleManager.Instance().LoadGameData("heroitemlevel");
+        string statFileName = AssetBundleManager.Instance().LoadGameData("heroitemstat");
+        string setFileName = AssetBundleManager.Instance().LoadGameData("heroitemset");
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("heroitembuild.csv is null");
+
+        if (string.IsNullOrEmpty(levelFileName))
+            throw new Exception("heroitemlevel.csv is null");
+
+        if (string.IsNullOrEmpty(statFileName))
+            throw new Exception("heroitemstat.csv is null");
+
+        if (string.IsNullOrEmpty(setFileName))
+            throw new Exception("heroitemset.csv is null");
+
+        itemBuildDatas = CSUtil.Instance().GetItemBuildDatas(fileName);
+        itemLevelInfos = CSUtil.Instance().GetItemInfoDatas(levelFileName);
+        Dictionary<string, Dictionary<ITEM_STAT, CItemStatInfo>> allStatInfos = CSUtil.Instance().GetItemStatInfo(statFileName);
+        mainStatInfos = allStatInfos["main"];
+        optionStatInfos = allStatInfos["option"];
+        itemSetInfos = CSUtil.Instance().GetItemSetInfo(setFileName);
+    }
+
+    public CItemStatInfo GetItemStatInfo(ITEM_STAT itemStat, bool bOption = false)
+    {
+        Dictionary<ITEM_STAT, CItemStatInfo> statInfos = null;
+        if (!bOption)
+        {
+            statInfos = mainStatInfos;
+        } else {
+            statInfos = optionStatInfos;
+        }
+
+        if (statInfos.ContainsKey(itemStat))
+        {
+            return statInfos[itemStat];
+        }
+
+        throw new Exception("[GetItemStatInfo]Error:" + itemStat + " is not found.");
+    }
+
+    public string GetItemValueString2(ITEM_STAT itemStat, int value, bool bOption = false)
+    {
+        string result = string.Empty;
+        CItemStatInfo info = GetItemStatInfo(itemStat, bOption);
+        switch (info.Expression)
+        {
+            case ITEM_EXPRESSION.INTEGER:
+                result = value.ToString();
+                break;
+            case ITEM_EXPRESSION.PERCENT:
+                result = value.ToString() + "%";
+                break;
+        }
+
+        return result;
+    }
+
+    public CItemInfos GetItemLevelInfo(int level, int starRate, ITEM_GRADE grade)
+    {
+        string keyString = CItemInfos.GetKeyString(level, starRate, grade);
+        if (itemLevelInfos.ContainsKey(keyString))
+        {
+            return itemLevelInfos[keyString];
+        }
+
+        throw new Exception("[GetItemLevelInfo]item level info not found(Level:" + level + " StarRate:" + starRate + " Grade:" + grade);
+    }
+
+    public CItemBuildData GetItemBuildData(ITEM_GRADE grade, int level)
+    {
+        string keyString = CItemBuildData.GetKeyString(grade, level);
+        if (itemBuildDatas.ContainsKey(keyString))
+        {
+            return itemBuildDatas[keyString];
+        }
+
+        throw new Exception("[GetItemBuildData]item build data not found(Level:" + level + " Grade:" + grade);
+    }
+
+    public ITEM_STAT[] GetAvailableItemStatInfo(ITEM_TYPE itemType, bool bOption)
+    {
+        Dictionary<ITEM_STAT, CItemStatInfo> statInfo = null;
+        if (!bOption)
+        {
+            statInfo = mainStatInfos;
+        } else {
+            statInfo = optionStatInfos;
+        }
+
+        List<ITEM_STAT> availList = new List<ITEM_STAT>();
+        foreach (KeyValuePair<ITEM_STAT, CItemStatInfo> pair in statInfo)
+        {
+            if (pair.Value.availType.Contains(itemType))
+            {
+                availList.Add(pair.Value.StatType);
+            }
+        }
+
+        return availList.ToArray();
+    }
+
+    public int GetItemMaxExp(int level, int starRate, ITEM_GRADE grade)
+    {
+        return GetItemLevelInfo(level, starRate, grade).NextEXP;
+    }
+
+    public CItemSetInfo GetItemSetInfo(ITEM_SET setType)
+    {
+        if (itemSetInfos.ContainsKey(setType))
+        {
+            return itemSetInfos[setType];
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// One entry per full set among the worn items: SetForm items of a set make one. For example
+    /// five items of a SetForm 2 set give two entries.
+    /// </summary>
+    public CItemSetInfo[] GetItemSetCompletes(ITEM_SET[] itemSets)
+    {
+        List<CItemSetInfo> completes = new List<CItemSetInfo>();
+        foreach (ITEM_SET setType in itemSets.Distinct())
+        {
+            CItemSetInfo info = GetItemSetInfo(setType);
+            if (info == null || info.SetForm <= 0)
+                continue;
+
+            int count = itemSets.Count(set => set == setType) / info.SetForm;
+            for (int i = 0; i < count; ++i)
+            {
+                completes.Add(info);
+            }
+        }
+
+        return completes.ToArray();
+    }
+
+    #endregion Item Data
+
+    #region item percent data
+
+    protected void Initialize_ItemPerData()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_ItemPerData] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("itemperdata");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new System.Exception("itemperdata.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        itemPerDatas = new Dictionary<int, CItemPerData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CItemPerData info = new CItemPerData();
+            info.id = reader.GetDataInt(rowIndex, "id");
+            info.StarPerVelue1 = reader.GetDataInt(rowIndex, "StarPerValue1");
+            info.StarPerVelue2 = reader.GetDataInt(rowIndex, "StarPerValue2");
+            info.StarPerVelue3 = reader.GetDataInt(rowIndex, "StarPerValue3");
+            info.StarPerVelue4 = reader.GetDataInt(rowIndex, "StarPerValue4");
+            info.StarPerVelue5 = reader.GetDataInt(rowIndex, "StarPerValue5");
+            info.StarPerVelue6 = reader.GetDataInt(rowIndex, "StarPerValue6");
+            info.NORMALPerValue = reader.GetDataInt(rowIndex, "NORMALPerValue");
+            info.MAGICPerValue = reader.GetDataInt(rowIndex, "MAGICPerValue");
+            info.RAREPerValue = reader.GetDataInt(rowIndex, "RAREPerValue");
+            info.HEROICPerValue = reader.GetDataInt(rowIndex, "HEROICPerValue");
+            info.LEGENDPerValue = reader.GetDataInt(rowIndex, "LEGENDPerValue");
+            info.ATKPerValue = reader.GetDataInt(rowIndex, "ATKPerValue");
+            info.DEFPerValue = reader.GetDataInt(rowIndex, "DEFPerValue");
+            info.HPPerValue = reader.GetDataInt(rowIndex, "HPPerValue");
+            info.CriRatePerValue = reader.GetDataInt(rowIndex, "CriRatePerValue");
+            info.CriDmgPerValue = reader.GetDataInt(rowIndex, "CriDmgPerValue");
+            info.RecoveryPerValue = reader.GetDataInt(rowIndex, "RecoveryPerValue");
+            info.IgnoreDefPerValue = reader.GetDataInt(rowIndex, "IgnoreDefPerValue");
+            info.STUNPerValue = reader.GetDataInt(rowIndex, "STUNPerValue");
+            info.AtkSpeedPerValue = reader.GetDataInt(rowIndex, "AtkSpeedPerValue");
+            info.PropertyPerValue = reader.GetDataInt(rowIndex, "PropertyPerValue");
+            itemPerDatas.Add(info.id, info);
+        }
+    }
+
+    public CItemPerData GetItemPerData(int id)
+    {
+        if (itemPerDatas.ContainsKey(id))
+        {
+            return itemPerDatas[id];
+        }
+
+        throw new Exception("[GetItemPerData] Not found id = " + id);
+    }
+
+    public CItemPerData[] GetItemPerDatas()
+    {
+        return itemPerDatas.Values.ToArray();
+    }
+
+    #endregion item percent data
+
+    #region KaKao Invitable Reward
+
+    protected void Initialize_KaKaoInvitableRewardTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_KaKaoInvitableRewardTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("kakaoinvitablereward");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("kakaoinvitablereward.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        invitableReward = new Dictionary<int, CKaKaoInvitableReward>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CKaKaoInvitableReward info = new CKaKaoInvitableReward();
+            info.count = reader.GetDataInt(rowIndex, "count");
+            info.rewardType = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "rewardType");
+            info.value0 = reader.GetDataInt(rowIndex, "value0");
+            info.value1 = reader.GetDataInt(rowIndex, "value1");
+            invitableReward.Add(info.count, info);
+        }
+    }
+
+    #endregion KaKao Invitable Reward
+
+    #region Max Level Reward
+
+    protected void Initialize_MaxLevelRewardDataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_MaxLevelRewardDataTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("maxlevelreward");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("maxlevelreward.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        maxLevelRewardDatas = new Dictionary<int, CMaxLevelRewardData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            CMaxLevelRewardData info = new CMaxLevelRewardData();
+            info.starRate = reader.GetDataInt(rowIndex, "starRate");
+            info.rewardCash = reader.GetDataInt(rowIndex, "rewardCash");
+            maxLevelRewardDatas.Add(info.starRate, info);
+        }
+    }
+
+    /// <summary>
+    /// Cash given to a hero of the star rate reaching its max level; 0 when the star has none.
+    /// </summary>
+    public int GetMaxLevelReward(int starRate)
+    {
+        if (maxLevelRewardDatas.ContainsKey(starRate))
+        {
+            return maxLevelRewardDatas[starRate].rewardCash;
+        }
+
+        return 0;
+    }
+
+    public int GetMaxLevelTotalReward(List<CharacterInformation> charInfos)
+    {
+        int total = 0;
+        foreach (CharacterInformation charInfo in charInfos)
+        {
+            total += GetMaxLevelReward(charInfo.star_rate);
+        }
+
+        return total;
+    }
+
+    #endregion Max Level Reward
+
+    #region Mileage
+
+    protected void Initialize_MileageDatataTable()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_MileageDatataTable] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("mileagedata");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("mileagedata.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        MileageDatas = new List<MileageData>(reader.ROWS);
+
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            MileageData info = new MileageData();
+            info.id = reader.GetDataInt(rowIndex, "id");
+            info.Grade = reader.GetDataEnum<MileageData.REWARD_GRADE>(rowIndex, "Grade");
+            info.reward_0_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_0_Type");
+            info.reward_0_value_0 = reader.GetData(rowIndex, "Reward_0_Value_0");
+            info.reward_0_value_1 = reader.GetData(rowIndex, "Reward_0_Value_1");
+            info.reward_1_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_1_Type");
+            info.reward_1_value_0 = reader.GetData(rowIndex, "Reward_1_Value_0");
+            info.reward_1_value_1 = reader.GetData(rowIndex, "Reward_1_Value_1");
+            info.reward_2_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_2_Type");
+            info.reward_2_value_0 = reader.GetData(rowIndex, "Reward_2_Value_0");
+            info.reward_2_value_1 = reader.GetData(rowIndex, "Reward_2_Value_1");
+            info.reward_3_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_3_Type");
+            info.reward_3_value_0 = reader.GetData(rowIndex, "Reward_3_Value_0");
+            info.reward_3_value_1 = reader.GetData(rowIndex, "Reward_3_Value_1");
+            info.reward_4_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_4_Type");
+            info.reward_4_value_0 = reader.GetData(rowIndex, "Reward_4_Value_0");
+            info.reward_4_value_1 = reader.GetData(rowIndex, "Reward_4_Value_1");
+            info.reward_5_type = reader.GetDataEnum<REWARD_TYPE>(rowIndex, "Reward_5_Type");
+            info.reward_5_value_0 = reader.GetData(rowIndex, "Reward_5_Value_0");
+            info.reward_5_value_1 = reader.GetData(rowIndex, "Reward_5_Value_1");
+            info.PerValue = reader.GetDataInt(rowIndex, "PerValue");
+            MileageDatas.Add(info);
+        }
+    }
+
+    public MileageData[] GetMileageDataReward(MileageData.REWARD_GRADE grade)
+    {
+        return MileageDatas.Where(data => data.Grade == grade).ToArray();
+    }
+
+    #endregion Mileage
+
 	private SMonsterInfo GetStringToMonsterInfo(int vnum, int level, SMonsterInfo.MonsterType mob_type,
 		string skills, string stats, float Direction, bool keyMob, float add_scale, int AI, int place) {
 		// A vnum of 0 marks an empty slot and yields null instead of a monster.

@@ -181,6 +181,102 @@ public partial class GameDataTable : MonoBehaviour
         public int super_chick;
     }
 
+    protected void Initialize_StarLevel()
+    {
+        GC.Collect();
+        Debug.LogWarning("[Initialize_StarLevel] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData("starlevel");
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception("starlevel.csv is null");
+
+        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        starLevel = new Dictionary<int, SStarLevel>(reader.ROWS);
+
+        // Stars past 6 are the bands a transcended hero reaches (star rate plus transcendence).
+        for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
+        {
+            SStarLevel info = new SStarLevel();
+            info.star = reader.GetDataInt(rowIndex, "star");
+            info.minLevel = reader.GetDataInt(rowIndex, "minLevel");
+            info.maxLevel = reader.GetDataInt(rowIndex, "maxLevel");
+            info.fusion_price = reader.GetDataInt(rowIndex, "fusion_price");
+            info.promote_price = reader.GetDataInt(rowIndex, "promote_price");
+            info.limitbreak_price = reader.GetDataInt(rowIndex, "limitbreak_price");
+            starLevel.Add(info.star, info);
+        }
+    }
+
+    protected SStarLevel GetStarLevel(int star)
+    {
+        if (starLevel.ContainsKey(star))
+        {
+            return starLevel[star];
+        }
+
+        throw new Exception("[GetStarLevel] star level not found(Star:" + star + ")");
+    }
+
+    /// <summary>
+    /// The lowest star whose band holds the absolute level; the highest star past every band.
+    /// </summary>
+    public int GetStar(int level)
+    {
+        int lastStar = 0;
+        foreach (SStarLevel info in starLevel.Values.OrderBy(data => data.star))
+        {
+            if (info.minLevel <= level && level <= info.maxLevel)
+            {
+                return info.star;
+            }
+            lastStar = info.star;
+        }
+
+        return lastStar;
+    }
+
+    public int GetMinLevel(int star)
+    {
+        return GetStarLevel(star).minLevel;
+    }
+
+    public int GetMaxLevel(int star)
+    {
+        return GetStarLevel(star).maxLevel;
+    }
+
+    /// <summary>
+    /// Absolute level of a level counted from 1 within the star's band.
+    /// </summary>
+    public int ConvertLevelToRealLevel(int star, int level)
+    {
+        return GetMinLevel(star) + level - 1;
+    }
+
+    /// <summary>
+    /// Highest level counted within the star's band; transcendence moves the top to the band of
+    /// star + transLevel + transFusionLevel.
+    /// </summary>
+    public int GetStarMaxLevel(int star, int transLevel, int transFusionLevel = 0)
+    {
+        return GetMaxLevel(star + transLevel + transFusionLevel) - GetMinLevel(star) + 1;
+    }
+
+    public int GetFusionCost(int star)
+    {
+        return GetStarLevel(star).fusion_price;
+    }
+
+    public int GetPromoteCost(int star)
+    {
+        return GetStarLevel(star).promote_price;
+    }
+
+    public int GetLimitBreakCost(int star)
+    {
+        return GetStarLevel(star).limitbreak_price;
+    }
+
     public class CSkillDesc
     {
         public enum ESkillType

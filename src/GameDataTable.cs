@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using CSDataLibrary;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public partial class GameDataTable : MonoBehaviour	{
 
@@ -58,17 +59,6 @@ public partial class GameDataTable : MonoBehaviour	{
 	protected	Dictionary< string, List< CEventBingoMissionData > >				EventBingoMissionDatas;
 	protected List<CEventBingoRewardData>											EventBingoRewardDatas;	
 	
-	protected	Dictionary< int, CGrinder >										GrinderDatas;
-	protected	Dictionary< CSDataLibrary.ITEM_STAT, CGrinder_Stat >			GrinderStatInfos;
-	protected	Dictionary< int, CGrinderPerData >								GrinderPerDatas;
-	protected	Dictionary< string, CGuildAttendReward >						GuildCheckRewardDatas;
-	protected	Dictionary< int, CGuildContributionBuff >						GuildContributionBuffDictDatas;
-	protected	List< CGuildContributionRankReward >							GuildContributionRankRewardDatas;
-	protected	List< CGuildContributionReward >								GuildContributionRewardDatas;
-	protected	Dictionary< int, CGuildEXPData >								GuildEXPDatas;
-	protected	Dictionary< int, CGuildMarkData >								GuildMarkDatas;
-	protected	Dictionary< int, CGuildRaidReward >								GuildRaidRewardDatas;
-	protected	List< CGuildRaidTotalRewardData >								GuildRaidTotalRewardDatas;
 	protected	Dictionary< int, List<CGuildRaidTotalRewardGroupData> >			guildRaidTotalRewardGroupDatas;
 	protected	List< CGuildWarReward >											GuildWarRewardDatas;
 	
@@ -127,8 +117,6 @@ public partial class GameDataTable : MonoBehaviour	{
 	private		Dictionary< int, CUserExpRepeatData >								userExpRepeatData;
 	
 	protected	Dictionary< int, CWorldBossReward >									WorldBossRewardDatas;
-	protected	Dictionary< int, List< CWorldDropData > >							worldDropDatas;
-	protected Dictionary<WorldDungeonKey, WorldDungeonRewardData>			worldDungeonInfo;
 	protected Dictionary<int, CWorldGachaData>								worldGachaDatas;
 	
 	public static bool isFirstLoadDownDataTable	= true;

@@ -688,4 +688,127 @@ public partial class GameDataTable : MonoBehaviour {
 		}
 	}
 	#endregion
+
+	#region GuildRaidTotalRewardGroupData
+	/// <summary>
+	/// 길드 레이드 누적 보상 랜덤 그룹 테이블 Initialize
+	/// </summary>
+	public void Initialize_GuildRaidTotalRewardGroupDatas()
+	{
+		GC.Collect();
+		Debug.LogWarning("[Initialize_GuildRaidTotalRewardGroupDatas] Load csv file");
+		
+		string csv = AssetBundleManager.Instance().LoadGameData("GuildRaidTotalRewardGroupData");
+		
+		if(string.IsNullOrEmpty(csv))
+		{
+			throw new Exception("GuildRaidTotalRewardGroupData.csv is null");
+		}
+		
+		CSVReader reader = CSVReader.LoadCSV(csv, true);
+		
+		// Rows sharing an id form one random group, in file order.
+		guildRaidTotalRewardGroupDatas = new Dictionary<int, List<CGuildRaidTotalRewardGroupData>>(reader.ROWS);
+		
+		for(int nRow = 0; nRow < reader.ROWS; nRow++)
+		{
+			CGuildRaidTotalRewardGroupData data	= new CGuildRaidTotalRewardGroupData();
+			
+			data.id				= reader.GetDataInt(nRow, "id");
+			data.RewardType01	= reader.GetDataEnum<REWARD_TYPE>(nRow, "RewardType01");
+			data.RewardType02	= reader.GetData(nRow, "RewardType02");
+			data.RewardType03	= reader.GetData(nRow, "RewardType03");
+			data.RewardMinValue	= reader.GetDataInt(nRow, "RewardMinValue");
+			data.RewardMaxValue	= reader.GetDataInt(nRow, "RewardMaxValue");
+			data.PerValue		= reader.GetDataInt(nRow, "PerValue");
+			
+			if( guildRaidTotalRewardGroupDatas.ContainsKey(data.id) == false )
+			{
+				guildRaidTotalRewardGroupDatas.Add(data.id, new List<CGuildRaidTotalRewardGroupData>());
+			}
+			
+			guildRaidTotalRewardGroupDatas[data.id].Add(data);
+		}
+	}
+
+	public List<CGuildRaidTotalRewardGroupData> GetGuildRaidTotalRewardGroupData(int id)
+	{
+		if( guildRaidTotalRewardGroupDatas.ContainsKey(id) )
+		{
+			return guildRaidTotalRewardGroupDatas[id];
+		}
+		
+		return new List<CGuildRaidTotalRewardGroupData>();
+	}
+
+	/// <summary>
+	/// EASY reads the EASY rows; every harder difficulty reads the HARD rows. Null when none.
+	/// </summary>
+	public CGuildRaidTotalRewardData[] GetGuildRaidTotalRewardDatas(DUNGEON_DIFFICULTY difficulty)
+	{
+		CGuildRaidTotalRewardData.GuilRaidTotalRewardType rewardType = (difficulty == DUNGEON_DIFFICULTY.EASY)
+			? CGuildRaidTotalRewardData.GuilRaidTotalRewardType.EASY
+			: CGuildRaidTotalRewardData.GuilRaidTotalRewardType.HARD;
+		
+		CGuildRaidTotalRewardData[] datas = GuildRaidTotalRewardDatas.Where(data => data.rewardType == rewardType).ToArray();
+		if( datas.Length == 0 )
+		{
+			return null;
+		}
+		
+		return datas;
+	}
+	#endregion
+
+	#region GuildWarReward
+	/// <summary>
+	/// 길드전 보상 테이블 Initialize
+	/// </summary>
+	public void Initialize_GuildWarRewardTable()
+	{
+		GC.Collect();
+		Debug.LogWarning("[Initialize_GuildWarRewardTable] Load csv file");
+		
+		string csv = AssetBundleManager.Instance().LoadGameData("GuildWarRewardData");
+		
+		if(string.IsNullOrEmpty(csv))
+		{
+			throw new Exception("GuildWarRewardData.csv is null");
+		}
+		
+		CSVReader reader = CSVReader.LoadCSV(csv, true);
+		
+		GuildWarRewardDatas = new List<CGuildWarReward>(reader.ROWS);
+		
+		for(int nRow = 0; nRow < reader.ROWS; nRow++)
+		{
+			CGuildWarReward data		= new CGuildWarReward();
+			
+			data.rewardType				= reader.GetDataEnum<CGuildWarReward.GuildWarRewardType>(nRow, "GuildWarRewardType");
+			data.GuildWarRankMin		= reader.GetDataInt(nRow, "GuildWarRankMin");
+			data.GuildWarRankMax		= reader.GetDataInt(nRow, "GuildWarRankMax");
+			data.GuildWarPercentMin		= reader.GetDataInt(nRow, "GuildWarPercentMin");
+			data.GuildWarPercentMax		= reader.GetDataInt(nRow, "GuildWarPercentMax");
+
+			data.reward_0_type			= reader.GetDataEnum<REWARD_TYPE>(nRow, "Reward_0_Type");
+			data.reward_0_value_0		= reader.GetData(nRow, "Reward_0_Value_0");
+			data.reward_0_value_1		= reader.GetData(nRow, "Reward_0_Value_1");
+			
+			data.reward_1_type			= reader.GetDataEnum<REWARD_TYPE>(nRow, "Reward_1_Type");
+			data.reward_1_value_0		= reader.GetData(nRow, "Reward_1_Value_0");
+			data.reward_1_value_1		= reader.GetData(nRow, "Reward_1_Value_1");
+			
+			data.reward_2_type			= reader.GetDataEnum<REWARD_TYPE>(nRow, "Reward_2_Type");
+			data.reward_2_value_0		= reader.GetData(nRow, "Reward_2_Value_0");
+			data.reward_2_value_1		= reader.GetData(nRow, "Reward_2_Value_1");
+			
+			GuildWarRewardDatas.Add(data);
+		}
+	}
+
+	public CGuildWarReward[] GetGuildWarRewards(CGuildWarReward.GuildWarRewardType type)
+	{
+		return GuildWarRewardDatas.Where(data => data.rewardType == type).ToArray();
+	}
+	#endregion
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
+using GEM_TYPE = CSDataLibrary.GEM_TYPE;
 
 /// <summary>
 /// Refine and split screen: refining takes 10 gems of a grade for one of the next, splitting takes

@@ -1,4 +1,5 @@
 using UnityEngine;
+using GEM_TYPE = CSDataLibrary.GEM_TYPE;
 
 public class GemRefinerySlot : MonoBehaviour {
 	

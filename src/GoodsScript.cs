@@ -244,7 +244,7 @@ public class GoodsScript : MonoBehaviour
                         etcTexture.gameObject.SetActive(true);
                         // The icon may not be loaded yet, so its path is kept in etc_iconpath and
                         // Update keeps polling until the texture arrives.
-                        string iconpath = CSDataLibrary.GameDataTable.Instance().GetRewardIconPath(info.package.type, "1", "0", false);
+                        string iconpath = GameDataTable.Instance().GetRewardIconPath(info.package.type, "1", "0", false);
                         LoadFaceIcons texLoader = UtilFunctions.GetTextureLoader();
                         if (string.IsNullOrEmpty(iconpath) == false)
                         {

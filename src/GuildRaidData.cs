@@ -42,6 +42,7 @@ public class CGuildRaidTotalRewardData
     {
 		EASY,
 		HARD,
+		NORMAL = EASY,
 	}
 
 	public GuilRaidTotalRewardType rewardType;		//< 쉬움, 어려움

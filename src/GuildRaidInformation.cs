@@ -114,6 +114,9 @@ public class GuildHistory
 		DiscardItem,            // 재고 폐기
 		RandomItem,             // 재고 뽑기
 		ChangeSubOwner,			// 부길드장 교체
+		EarnReward,
+		Contribute_Time,
+		RewardGold,
 	}
 
 	public Type type;

@@ -406,7 +406,7 @@ public class GuildRaidScript : MonoBehaviour {
 		CharacterStatInfo bossInfo = bossList[bossList.Length - 1].statInfo;
 
 		stageLabel.text = string.Format(Localization.Get("Text_GuildRaid_Stage"),Localization.Get(bossInfo.NAME));
-		Texture texture = AssetBundleManager.Instance().LoadCommonResource<Texture>(string.Format("Assets/data/GuildTextures/GuildRaid_{0}.png", bossInfo.Description));
+		Texture texture = AssetBundleManager.Instance().LoadCommonResource<Texture>(string.Format("Assets/data/GuildTextures/GuildRaid_{0}.png", bossInfo.Description), false);
 		bossTexture.mainTexture = texture;
 
 		if (null != raidNumber)

@@ -19,7 +19,7 @@ public class GuildWarLobbyScript : MonoBehaviour
 	/// </summary>
 	public void Open()
 	{
-		if (UserDataManager.Instance().GuildWarOpenState == WarMenuState.CLOSED)
+		if (UserDataManager.Instance().GuildWarOpenState == (GuildWarOpenState)WarMenuState.CLOSED)
 		{
 			MessageBox.ShowOk("Text_GuildWar_CannotEnterGuildWarLobbyInClosingTime", delegate (bool b) {});
 			OnClose();

@@ -196,8 +196,8 @@ public class GuildWareHouseGivePopup : MonoBehaviour
         string message = bRandom ? "Text_GuildWareHouse_Reward_RandomPopup" : string.Format(Localization.Get("Text_GuildWareHouse_Reward_Popup"), selectMember.GetName);
         // The result is inverted as in the forum delete box: bOK becomes true when the box reports
         // false.
-        yield return MessageBox.ShowYesNo(message: message,
-                                        fnOK: click => bOK = !click);
+        yield return MessageBox.ShowYesNo(message,
+                                        click => bOK = !click);
 
 
         if (bOK)

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public class HallOfArenaScript : MonoBehaviour
 {
@@ -406,7 +407,7 @@ public class HallOfArenaScript : MonoBehaviour
 					heroInfo.Add(clone.id, clone);
 				}
 				
-				inst.InitializeFriendBattle(inParty, UserDataManager.Instance().charInfo, OpponentParty, heroInfo, info.name, info.level);
+				inst.InitializeFriendBattle(inParty, UserDataManager.Instance().charInfo, OpponentParty, heroInfo, info.name, info.level, true);
 				BattleMode = true;
 			}, null);
 		}

@@ -355,7 +355,7 @@ public class HeroCatalogueScriptWithN2 : MonoBehaviour
 		script.Initialize(group_idx);
 
 		this.elementViewScript.BeginPage();
-		this.elementViewScript.AddChild(new_title, 0.0f);
+		this.elementViewScript.AddChild(new_title);
 		this.elementViewScript.AddHeight(this.titleHeight);
 		this.elementViewScript.EndPage();
 	}

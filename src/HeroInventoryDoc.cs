@@ -476,7 +476,7 @@ public class HeroInventoryDoc : MonoBehaviour
 	/// bFusionSelected checks for a sub selection, otherwise a main one. bScenario negates the uid
 	/// to match the dictionary key, and bFriend is not used.
 	/// </summary>
-	public bool IsSelectedHero(long heroUID, bool bFusionSelected, bool bFriend = false, bool bScenario = false)
+	public bool IsSelectedHero(long heroUID, bool bFusionSelected = false, bool bFriend = false, bool bScenario = false)
 	{
 		heroUID = bScenario == true ? -1 * heroUID : heroUID;
 		if (heroInfosDict.ContainsKey(heroUID))
@@ -494,7 +494,7 @@ public class HeroInventoryDoc : MonoBehaviour
 	/// <summary>
 	/// Deselecting writes NONE whether the slot was main or sub.
 	/// </summary>
-	public void SetSelectHeroStatus(long heroUID, bool bSelect, bool bFusion, bool bFriend = false, bool bScenario = false)
+	public void SetSelectHeroStatus(long heroUID, bool bSelect = false, bool bFusion = false, bool bFriend = false, bool bScenario = false)
 	{
 		heroUID = bScenario == true ? -1 * heroUID : heroUID;
 		if (heroInfosDict.ContainsKey(heroUID))
@@ -1127,7 +1127,7 @@ public class HeroInventoryDoc : MonoBehaviour
 	/// <summary>
 	/// The uid is negated for scenario heroes so it matches the dictionary key.
 	/// </summary>
-	public bool HasHero(long heroUID, bool bScenario)
+	public bool HasHero(long heroUID, bool bScenario = false)
 	{
 		heroUID = bScenario ? -1 * heroUID : heroUID;
 		return heroInfosDict.ContainsKey(heroUID);

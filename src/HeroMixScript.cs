@@ -324,7 +324,7 @@ public class HeroMixScript : MonoBehaviour
     {
         CharacterInformation charInfo = heroSlot.GetCharacterInformation();
         heroPopup.gameObject.SetActive(true);
-        heroPopup.Initialize(charInfo, isCharInfoView: true);
+        heroPopup.Initialize(charInfo);
     }
 
     public void OnHero(HeroSlot heroSlot)
@@ -586,7 +586,7 @@ public class HeroMixScript : MonoBehaviour
         }
 
         heroConditionPopup.gameObject.SetActive(true);
-        heroConditionPopup.Initialize(charInfo, isCharInfoView: true, isMtlPopup: true, IsBuy: true);
+        heroConditionPopup.Initialize(charInfo);
 
         return;
     }

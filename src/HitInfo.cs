@@ -8,6 +8,7 @@ public struct HitInfo
 		Hit,
 		Crush,
 		FlyDamage,
+		None,
 	}
 
     public enum eExInfo
@@ -17,6 +18,12 @@ public struct HitInfo
         AddictedPostDamage = 0x00000004,
         IgnoreCritical = 0x00000008,
     };
+
+    public enum EX_INFO { SKILL = (int)eExInfo.CurseDamage }
+    public enum EX_TYPE { STATUS_DMG = (int)eExInfo.AddictedPostDamage }
+    public enum TYPE { PUSH = (int)DamageType.Crush }
+    public const int HIT_EXINFO_ADDICTENABLE = (int)eExInfo.AddictedPostDamage;
+    public static class ExInfo { public const int Addicted = (int)eExInfo.AddictedPostDamage; }
 
 	public PlayerController Attacker;
 	public PlayerController Victim;
@@ -53,7 +60,7 @@ public struct HitInfo
 
     public Vector3 TargetPoint;
 
-	public HitInfo(PlayerController inAttacker, PlayerController inVictim, int inDamage)
+	public HitInfo(PlayerController inAttacker, PlayerController inVictim, int inDamage = 0)
 	{
 		Power = 1.0f;
 		

@@ -607,7 +607,7 @@ public class InventoryHeroSplitContanier_Fix : MonoBehaviour {
         return false;
     }
 
-    public void SetSelectHeroStatus(long heroUID, bool bSelect, bool bFusion, bool bFriend = false, bool bScenario = false)
+    public void SetSelectHeroStatus(long heroUID, bool bSelect = false, bool bFusion = false, bool bFriend = false, bool bScenario = false)
     {
         string key = heroUID.ToString();
         if (bScenario) key = "S" + key;

@@ -2,6 +2,8 @@ using UnityEngine;
 
 public class LeaderScript : MonoBehaviour 
 {
+	public enum FIXED_SKILLNO { LEADER = 102 }
+
 	public Texture2D Icon;
 	public int Level = 1;
 

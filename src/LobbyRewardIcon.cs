@@ -20,7 +20,7 @@ public class LobbyRewardIcon : MonoBehaviour
 		}
 	}
 
-	public void Initialize(int nPos, CSDataLibrary.REWARD_TYPE type, string value0, string value1, string value2, long _id, bool bBG)
+	public void Initialize(int nPos, CSDataLibrary.REWARD_TYPE type, string value0, string value1, string value2, long _id, bool bBG = false)
 	{
 		// Index 0 and out-of-range positions keep the current local position.
 		if(nPos > 0 && trans.Length > nPos)

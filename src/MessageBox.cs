@@ -38,7 +38,7 @@ public class MessageBox : MonoBehaviour
     /// </summary>
     public static int waitCount = 0;
 
-    static public Coroutine ShowYesNo(string localizeKey, System.Action<bool> onSelected, string noText = null, string yesText = null, bool bNoLocalization = false, string iconPath = "", string iconName = "", bool bHero = false, int depth = 10000)
+    static public Coroutine ShowYesNo(string localizeKey, System.Action<bool> delegatefunc, string noText = null, string yesText = null, bool bNoLocalization = false, string iconPath = "", string iconName = "", bool bHero = false, int depth = 10000, int sfxID = -1)
     {
         if (messageBoxPrefab == null)
         {
@@ -89,13 +89,13 @@ public class MessageBox : MonoBehaviour
 
         retryscript.SetMessage(localizeKey, noText, yesText, bNoLocalization, iconPath, iconName, bHero);
 
-		UISoundManager.Instance().PlaySound(UISoundManager.UISOUNDKEY.UI_PopUpOn, Vector3.zero);
+		UISoundManager.Instance().PlaySound(sfxID >= 0 ? (UISoundManager.UISOUNDKEY)sfxID : UISoundManager.UISOUNDKEY.UI_PopUpOn, Vector3.zero);
         // The coroutine runs on the dialog itself. OnRetry/OnQuit destroy the dialog, but the wait
         // loop ends in the same frame, and onSelected is still called.
-        return retryscript.StartCoroutine(WaitForSelect(retryscript, onSelected));
+        return retryscript.StartCoroutine(WaitForSelect(retryscript, delegatefunc));
     }
 
-    static public Coroutine ShowOk(string localizeKey, System.Action<bool> onSelected, string okText = null, int depth = 10000, bool bNoLocalization = false, string iconPath = "", string iconName = "", bool bHero = false)
+    static public Coroutine ShowOk(string localizeKey, System.Action<bool> delegatefunc, string okText = null, int resourcePriority = 10000, bool noLocalization = false, string iconPath = "", string iconName = "", bool bHero = false)
     {
         if (messageBoxPrefab == null)
         {
@@ -134,17 +134,17 @@ public class MessageBox : MonoBehaviour
             go.layer = root.layer;
         }
 
-        go.GetComponent<UIPanel>().depth = depth;
+        go.GetComponent<UIPanel>().depth = resourcePriority;
 
         var retryscript = go.GetComponent<MessageBox>();
 
-        retryscript.SetMessage(localizeKey, okText, null, bNoLocalization, iconPath, iconName, bHero);
+        retryscript.SetMessage(localizeKey, okText, null, noLocalization, iconPath, iconName, bHero);
 
         // OK mode hides the retry button and leaves only quitButton, so ShowOk always reports
         // false.
         retryscript.SetQuitMode();
 		UISoundManager.Instance().PlaySound(UISoundManager.UISOUNDKEY.UI_PopUpOn, Vector3.zero);
-        return retryscript.StartCoroutine(WaitForSelect(retryscript, onSelected));
+        return retryscript.StartCoroutine(WaitForSelect(retryscript, delegatefunc));
     }
 
     static public Coroutine ShowYesNoWithTimer(string localizeKey, System.Action<bool> onSelected, float waitSeconds, string noText = null, string yesText = null, bool bNoLocalization = false, string iconPath = "", string iconName = "", bool bHero = false, int depth = 10000)

@@ -858,7 +858,7 @@ public class MiddleMenuScript : MonoBehaviour
         if (!worldMapScript)
             return;
 
-        worldMapScript.OpenFestival();
+        worldMapScript.OpenFestival(false);
     }
 
     public void OnEvent4(UILabel label)

@@ -25,6 +25,8 @@ public class MileageData
 		RARE,
 		HERO,
 		LEGEND,
+		NULL = NONE,
+		MAX = NONE,
 	}
 
 	public int id;

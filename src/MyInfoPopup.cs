@@ -123,7 +123,7 @@ public class MyInfoPopup : MonoBehaviour
     //레벨업 보상 팝업 연결
     public void OnLevelUpRewardPanel()
     {
-        UtilFunctions.CreateLevelUpRewardPanel();
+        UtilFunctions.CreateLevelUpRewardPanel(false);
     }
 
 	public void ToLobby()

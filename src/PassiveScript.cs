@@ -11,6 +11,8 @@ using CSDataLibrary;
 /// </summary>
 public class PassiveScript : MonoBehaviour
 {
+	public enum FIXED_SKILLNO { PASSIVE = 101 }
+
 	/// <summary>
 	/// Which shared trait the Kinship_* passives count among allies; None counts every ally
 	/// regardless of trait.

@@ -247,7 +247,7 @@ public partial class PlayerController : MonoBehaviour
 				}
 			}
 
-			if( battleScript && battleScript.eFloorCondition != FLOOR_CONDITION.WORLDBOSS_NONE )
+			if( battleScript && battleScript.eFloorCondition != (BATTLE_FLOOR_CONDITION)FLOOR_CONDITION.WORLDBOSS_NONE )
 			{
 				SetFloorCondition( battleScript.eFloorCondition );
 			}

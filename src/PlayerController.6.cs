@@ -482,6 +482,14 @@ public partial class PlayerController : MonoBehaviour
 				
 		return bResult;
 	}
+
+	/// <summary>
+	/// Crush check for skill hits, which may strike several targets: resisted as in CheckAccuracy_Crush.
+	/// </summary>
+	protected bool CheckAccuracy_CrushMulti(float accuracy, bool dontDisplay = false)
+	{
+		return CheckAccuracy_Crush(accuracy, dontDisplay);
+	}
 	
 	public bool	ActiveStatus(	PlayerController attacker, 
 								Skill.EffectType type, 
@@ -963,13 +971,6 @@ public partial class PlayerController : MonoBehaviour
 				}
 			}
 		}
-	}
-
-	[System.Serializable]
-	public class AgroDebugInfo
-	{
-		public GameObject	Obj;
-		public float		Aggro;
 	}
 
 

@@ -78,6 +78,7 @@ public partial class PlayerController : MonoBehaviour
 	protected int ID_Stun = Animator.StringToHash("Stun");
 	protected int ID_HealthWarn = Animator.StringToHash("HealthWarn");
 	protected int ID_Groggy = Animator.StringToHash("Groggy");
+	protected int ID_Groggy_EscapeJam = Animator.StringToHash("Groggy_EscapeJam");
 	protected int ID_AirHold = Animator.StringToHash("AirHold");
 	#endregion
 
@@ -116,6 +117,14 @@ public partial class PlayerController : MonoBehaviour
 	
 	public CapsuleCollider skinCollider;
 	protected Battle battleScript;
+	protected Battle BattleScript { get { return battleScript; } }
+
+	// Bits of HitInfo.exInfo checked on a hit.
+	public enum HIT_CHECK
+	{
+		Reflect		= 1,
+		Critical	= 8,
+	}
 
 	public bool bSaveDontDestroyOnLoad;
 	public bool bDontDestroyOnLoad;
@@ -620,7 +629,6 @@ public partial class PlayerController : MonoBehaviour
 		Skill.EffectType.Hold,
 		Skill.EffectType.Sleep,
 	};
-	public StatusEffectManager Status;
 	protected Dictionary<Skill.EffectType, GameObject> EffectStatus = new Dictionary<Skill.EffectType, GameObject>();
 	protected List<GameObject> EffectMarkQueue = new List<GameObject>();
 	protected int EffectMarkIndex;

@@ -6,17 +6,17 @@ public partial class PlayerController : MonoBehaviour
 {
     void SetPushPowerInfo(HitInfo info)
     {
-        if (info.forceDirection == HitInfo.eForceDirection.Point_InSide)
+        if (info.forceDirection == eForceDirection.Point_InSide)
         {
             Vector3 vForcePush = (info.TargetPoint - transform.position).normalized * info.Power;
             SetPushPower(vForcePush, false, info.forceDirection);
         }
-        else if (info.forceDirection == HitInfo.eForceDirection.Point_OutSide)
+        else if (info.forceDirection == eForceDirection.Point_OutSide)
         {
             Vector3 vForcePush = (transform.position - info.TargetPoint).normalized * info.Power;
             SetPushPower(vForcePush, false, info.forceDirection);
         }
-        else if (info.forceDirection == HitInfo.eForceDirection.Point_InSide_Axis)
+        else if (info.forceDirection == eForceDirection.Point_InSide_Axis)
         {
             Vector3 vForcePush = (info.TargetPoint - transform.position).normalized * info.Power;
             SetPushPower(vForcePush, true, info.forceDirection);
@@ -410,7 +410,7 @@ public partial class PlayerController : MonoBehaviour
             {
                 // Outside the hit-motion branch, a basic attack's stun is applied here.
                 if (info.bStun)//기절은 hit판정때만...
-                    ActiveStatus(info.Attacker, Skill.EffectType.Stun, 1f);
+                    ActiveStatus(info.Attacker, Skill.EffectType.Stun, 1f, info.StunLength);
 
             }
             if (0f < info.ForcePushPower.magnitude)
@@ -420,7 +420,7 @@ public partial class PlayerController : MonoBehaviour
             //냉각 또는 동결 처리...
             if (IsFrozen)
             {
-                if (info.forceDirection == HitInfo.eForceDirection.None)
+                if (info.forceDirection == eForceDirection.None)
                 {
                     //냉각에 의한 밀려남
                     GameObject weaponObject = info.Projectile ? info.Projectile : info.Attacker.gameObject;

@@ -151,7 +151,7 @@ public class PlayerController_GoldenCat : PlayerController {
 		}
 		else if (!info.bNoFreeze)
 		{
-			if( info.bSkill && info.Type == HitInfo.TYPE.PUSH && info.Attacker)
+			if( info.bSkill && info.Type == (HitInfo.DamageType)HitInfo.TYPE.PUSH && info.Attacker)
 			{
 				Vector3 add_power = 	(transform.position - info.Attacker.transform.position).normalized * info.Power;
 				SetPushPower(add_power, false, info.forceDirection);

@@ -296,7 +296,7 @@ public class ProjectileController : MonoBehaviour {
 				if(Victim)
 				{
 					HITReportInfo report = new HITReportInfo();
-					report.Damage = hitInfo.Damage;
+					report.value = hitInfo.Damage;
 
 					Victim.OnHeal(report, !hitInfo.bNoDamageInfo);
 

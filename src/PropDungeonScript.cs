@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
+using GEM_TYPE = CSDataLibrary.GEM_TYPE;
 
 public class PropDungeonScript : MonoBehaviour
 {

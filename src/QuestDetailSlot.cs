@@ -77,7 +77,7 @@ public class QuestDetailSlot : MonoBehaviour
 		{
 			questNameLabel.text = Localization.Get(quest.proto.SummaryDesc);
 		}
-		if (quest.status == eQUEST_STATUS.IN_PROGRESS)
+		if (quest.status == QUEST_STATUS.IN_PROGRESS)
 		{
 			if (questCnt)
 			{

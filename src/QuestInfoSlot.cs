@@ -74,7 +74,7 @@ public class QuestInfoSlot : MonoBehaviour {
 		// In-progress quests whose shortcut_type is not NORMAL show the shortcut button in place
 		// of the in-progress label.
 		if( questInfo.status == global::QUEST_STATUS.IN_PROGRESS ) {
-			if( questInfo.proto.shortcut_type != global::QUEST_CATEGORY.NORMAL ) {
+			if( questInfo.proto.shortcut_type != (global::QUEST_SHORTCUT)global::QUEST_CATEGORY.NORMAL ) {
 				// 바로가기 동작
 				in_ProgressLabel.gameObject.SetActive(false);
 				completedLabel.gameObject.SetActive(false);

@@ -8,7 +8,7 @@ public class SMonsterInfo
 		Normal,         // 일반 몬스터.
 		Elite,          // 엘리트 몬스터.
 		Boss,           // 보스 몬스터.
-		
+		Custom,
 	}
 	public MonsterType monsterType;
 	public int No;

@@ -103,7 +103,7 @@ public class ScenarioEnterStage : ScenarioClipBase
 			{
 				if (obj is GameObject)
 				{
-					Destroy(obj);
+					Object.Destroy(obj);
 				}
 			}
 		}

@@ -20,7 +20,7 @@ public class ScenarioGoWorld : ScenarioClipBase
 			}
 			if (!staticResource)
 			{
-				Destroy (obj.Value);
+				Object.Destroy (obj.Value);
 			}
 		}
 		player.resources.Clear();

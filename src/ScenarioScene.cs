@@ -11,7 +11,7 @@ public class ScenarioScene : ScenarioClipBase
 		
 		// The player object must outlive the scene load, because this coroutine keeps running on
 		// it after the new level replaces the current one.
-		DontDestroyOnLoad(player.gameObject);
+		Object.DontDestroyOnLoad(player.gameObject);
 
 		string levelName = clip.SubValue01;
 		{
@@ -21,7 +21,7 @@ public class ScenarioScene : ScenarioClipBase
 			if (null != oldBattleInfo)
 			{
 				oldBattleInfo.gameObject.SetActive(false);
-				Destroy(oldBattleInfo);
+				Object.Destroy(oldBattleInfo);
 			}
 		}
 		{
@@ -34,14 +34,14 @@ public class ScenarioScene : ScenarioClipBase
 
 			Battle.Zone = 1;
 
-			DontDestroyOnLoad(enterBattleInfoObj);
+			Object.DontDestroyOnLoad(enterBattleInfoObj);
 			// Loaded GameObjects (cloned heroes) are carried into the new scene so later clips can
 			// keep using them.
 			foreach(var r in player.scenarioResources)
 			{
 				if (r is GameObject)
 				{
-					DontDestroyOnLoad(r);
+					Object.DontDestroyOnLoad(r);
 				}
 			}
 		}

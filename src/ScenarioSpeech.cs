@@ -226,7 +226,7 @@ public class ScenarioSpeech : ScenarioClipBase
 			
 			if (speechSkipped && emoticonInst)
 			{
-				Destroy(emoticonInst);
+				Object.Destroy(emoticonInst);
 			}
 
 			bool bSameIdentity = false;

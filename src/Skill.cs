@@ -75,13 +75,20 @@ public class Skill : MonoBehaviour
     {
         Enemy,
         Team,
-        All
+        All,
+        Self
     }
 
     public enum InteractionType
     {
         None,
-        Character
+        Character,
+        Self
+    }
+
+    public enum TargetConditionType
+    {
+        Tutorial = 1
     }
 
     public enum AmountBaseType

@@ -68,7 +68,7 @@ public class Skill_Projectile : Skill
 
 				string no = Owner.characterInfo.No.ToString();
 				// Only for these character numbers are status conditions updated per target.
-				if ( no.Equals("64104") || ( no.Equals("64504") && AddStatusWhen != eSkillAddStatusWhen.ePre ) ) {
+				if ( no.Equals("64104") || ( no.Equals("64504") && AddStatusWhen != AddStatusWhenType.FixMinHP ) ) {
 					jeunAddStatus = true;
 				}
             }
@@ -80,7 +80,7 @@ public class Skill_Projectile : Skill
                 if (targets[i] != null && Projectile != null)
                 {
 					if ( jeunAddStatus == true )
-						UpdateAddStatusCondition( targets[i] );
+						UpdateAddStatusCondition( targets[i], eSkillType.NONE );
 
                     HitInfo info = MakeHitInfo(targets[i]);
                     info.Power = DamagePower;

@@ -14,7 +14,8 @@ public class SlotExtendPopupScript : MonoBehaviour
 	{
 		Wait,
 		Ok,
-		Cancel
+		Cancel,
+		INIT = Wait,
 	};
 
 

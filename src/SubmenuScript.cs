@@ -199,7 +199,7 @@ public class SubmenuScript : MonoBehaviour
         WorldMapScript script = UtilFunctions.GetWorldMapScript();
         if (script != null)
         {
-            script.OpenTowerOfExam(GameDataEnum.DUNGEON_DIFFICULTY.EASY);
+            script.OpenTowerOfExam(DUNGEON_DIFFICULTY.EASY);
         }
     }
 
@@ -208,7 +208,7 @@ public class SubmenuScript : MonoBehaviour
         WorldMapScript script = UtilFunctions.GetWorldMapScript();
         if (script != null)
         {
-            script.OpenTowerOfExam(GameDataEnum.DUNGEON_DIFFICULTY.HARD);
+            script.OpenTowerOfExam(DUNGEON_DIFFICULTY.HARD);
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CWorldDropData = CSVWorldMapManager.CWorldDropData;
+// CWorldDropData is the global table row type (CWorldDropData.cs).
 
 public class TowerScript : MonoBehaviour
 {

@@ -3568,7 +3568,7 @@ public class UIBattleHUD : MonoBehaviour
 				// 초기화
 				var status = statusList[slot];
 				GameObject statObject = null;
-				StatusEffectManager.Status cshStatus = null;
+				StatusEffectManager.Status cshStatus = default(StatusEffectManager.Status);
 				Skill.EffectType cshStatusType = Skill.EffectType.None;
 				int cshStatusTypeEx = 0;
 

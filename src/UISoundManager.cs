@@ -180,7 +180,7 @@ public class UISoundManager : MonoBehaviour
     /// A zero position means "at the main camera" when that camera is active, so the 1 to 20 linear
     /// rolloff does not lower UI sounds.
     /// </summary>
-    public void PlaySound(UISOUNDKEY key, Vector3 pos, float volume = 1)
+    public void PlaySound(UISOUNDKEY key, Vector3 pos = default(Vector3), float volume = 1)
     {
         // Nothing plays before the clip table is built or while muted or at zero volume.
         if (!bAudioSorting || realUIVolume == 0) return;

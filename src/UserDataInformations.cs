@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using CSProtocol;
 using CSDataLibrary;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public class GuildRaidTotalRankInfo
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.IO;
 using System;
 using LitJson;
+using GEM_TYPE = CSDataLibrary.GEM_TYPE;
 
 public partial class UserDataManagerNetwork : UserDataManager 
 {

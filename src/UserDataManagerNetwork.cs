@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public partial class UserDataManagerNetwork : UserDataManager
 {

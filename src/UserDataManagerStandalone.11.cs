@@ -24,7 +24,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         {
             MessageBox.ShowOk("Text_GuildWar_BusyTarget", delegate
             {
-            }, null, 10000, isCloseByOutside: false, string.Empty, string.Empty, isTypewriterAnimation: false);
+            }, null, 10000, false, string.Empty, string.Empty, false);
             yield break;
         }
 
@@ -71,7 +71,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         {
             MessageBox.ShowOk("Text_GuildWar_NotAvailableHeroInOffenceParty", delegate
             {
-            }, null, 10000, isCloseByOutside: false, string.Empty, string.Empty, isTypewriterAnimation: false);
+            }, null, 10000, false, string.Empty, string.Empty, false);
         }
         else
         {
@@ -179,7 +179,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         yield return MessageBox.ShowYesNo("reset used char?", delegate (bool b)
         {
             result2 = b;
-        }, null, null, isCloseByOutside: false, string.Empty, string.Empty, isTypewriterAnimation: false, 10000);
+        }, null, null, false, string.Empty, string.Empty, false, 10000);
         // The used-hero records are cleared only when the dialog returns false. Any other answer
         // keeps them for later battles.
         if (!result2)

@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System;
 using CSDataLibrary;                
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
 
 public partial class UserDataManagerStandalone : UserDataManager
 {

@@ -4,6 +4,8 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using ARENA_TIER = CSDataLibrary.CArenaDefine.ARENA_TIER;
+using GEM_TYPE = CSDataLibrary.GEM_TYPE;
 
 public partial class UserDataManagerStandalone : UserDataManager
 {

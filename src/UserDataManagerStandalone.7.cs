@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using CSDataLibrary;
+using RPG_STAT_ENUM = CSDataLibrary.ITEM_STAT;
 
 public partial class UserDataManagerStandalone : UserDataManager
 {
@@ -783,13 +784,13 @@ public partial class UserDataManagerStandalone : UserDataManager
         // types are recorded but cost nothing.
         switch(type)
         {
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_SKILLMON_1:
+            case CProductData.PRODUCT_TYPE.GUILD_SKILLMON_1:
                 {
                     userinfo.guildPoint -= 100;
                     buyInfo.buy_count += 1;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL:
+            case CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL:
                 {
                     userinfo.guildPoint -= 2000;
                     buyInfo.buy_count += 1;
@@ -797,36 +798,36 @@ public partial class UserDataManagerStandalone : UserDataManager
                     buyInfo.buy_enable = false;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_HERO_DORNA:
+            case CProductData.PRODUCT_TYPE.GUILD_HERO_DORNA:
                 {
                     userinfo.guildPoint -= 2000;
                     buyInfo.buy_count += 1;
                     buyInfo.buy_enable = false;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_FIRE_GHOSTNASSER:
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_WATER_GHOSTNASSER:
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_FOREST_GHOSTNASSER:
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_DARK_GHOSTNASSER:
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_LIGHT_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_FIRE_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_WATER_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_FOREST_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_DARK_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_LIGHT_GHOSTNASSER:
                 {
                     userinfo.guildPoint -= 50;
                     buyInfo.buy_count += 1;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX:
+            case CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX:
                 {
                     userinfo.guildPoint -= 50;
                     buyInfo.buy_count += 1;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_SILVER_BOX:
+            case CProductData.PRODUCT_TYPE.GUILD_SILVER_BOX:
                 {
                     userinfo.guildPoint -= 100;
                     buyInfo.buy_count += 1;
                     break;
                 }
-            case CSDataLibrary.CProductData.PRODUCT_TYPE.GUILD_ITEM00:
+            case CProductData.PRODUCT_TYPE.GUILD_ITEM00:
                 {
                     userinfo.guildPoint -= 20;
                     buyInfo.buy_count += 1;

@@ -153,6 +153,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 
         bInDungeon = false;
         bTutorialEnd = false;
+        bLogged = true;
     }
 
     public override IEnumerator RequestNotice(Action<List<NoticeInformation>> response)

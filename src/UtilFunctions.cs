@@ -6,7 +6,7 @@ using System;
 
 using System.Reflection;
 
-using GameDataTable;
+using static GameDataTable;
 using CSDataLibrary;
 
 using LitJson;

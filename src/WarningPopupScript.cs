@@ -10,7 +10,8 @@ public class WarningPopupScript : MonoBehaviour
 	{
 		Wait,
 		Ok,
-		Cancel
+		Cancel,
+		None = Wait, NONE = Wait,
 	}
 
 	public POPUP_STATE state;

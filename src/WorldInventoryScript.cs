@@ -649,7 +649,7 @@ public class WorldInventoryScript : MonoBehaviour
 		WorldMapScript worldMapScript = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
 		if ((bool)worldMapScript)
 		{
-			worldMapScript.StartFading(false);
+			worldMapScript.StartFading(false, null);
 			FavoriteEditLock.SetActive(false);
 		}
 		else

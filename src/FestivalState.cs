@@ -1,0 +1,9 @@
+/// <summary>
+/// State of the running festival.
+/// </summary>
+public enum FestivalState
+{
+	Playing,
+	WaitForNext,
+	End,
+}

@@ -1,0 +1,30 @@
+/// <summary>
+/// Kind of map or battle content. Read and written by name (tables, server JSON, saved keys).
+/// </summary>
+public enum WORLD_TYPE
+{
+	WORLD = 0,
+	STAGE,
+	STORY,
+	TUTORIAL,
+	ADVENTURE,
+	DUNGEON,
+	PROP,
+	SOUL,
+	EXAM,
+	GUERILLA,
+	ADVENT,
+	GOLDENCAT,
+	CULVERT,
+	WORLDBOSS,
+	PVP,
+	ARENA_OFFENSE,
+	ARENA_DEFENCE_DECK,
+	ARENATWO,
+	FRIEND_BATTLE,
+	GUILDRAID,
+	GUILDPRACTICE,
+	GUILDPRACTICE_CONTINUE,
+	GUILDARENA,
+	GUILDARENA_DEFENCE_DECK,
+}
