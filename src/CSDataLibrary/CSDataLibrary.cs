@@ -233,8 +233,7 @@ namespace CSDataLibrary
 					}
 
 					// Inside a quoted field, "" becomes one literal quote and any other quote ends
-					// the quoting. A quote in the last character is not checked here, so it falls
-					// through to the end-of-line step.
+					// the quoting. A quote in the last character is handled by the end-of-line step.
 					if (bStringToken && c == '"' && i < (cv.Length - 1))
 					{
 						char n = cv[i + 1];
@@ -243,6 +242,7 @@ namespace CSDataLibrary
 						{
 							i++;
 							char_buffer.Add(n);
+							continue;
 						}
 						else
 						{
@@ -252,12 +252,14 @@ namespace CSDataLibrary
 					}
 
 					// The last character closes the line as if a comma followed it, so the final
-					// field is flushed; a trailing comma adds no extra empty field.
+					// field is flushed (a closing quote ends its quoted field); a trailing comma adds
+					// no extra empty field.
 					if (i == (cv.Length - 1))
 					{
-						if (c != ',')
+						if (c != ',' && !(bStringToken && c == '"'))
 							char_buffer.Add(c);
 						c = ',';
+						bStringToken = false;
 					}
 
 					if (!bStringToken && c == ',')

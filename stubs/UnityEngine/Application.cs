@@ -44,8 +44,10 @@ namespace UnityEngine
 		static LogCallback s_LogCallback;
 		public static event LogCallback logMessageReceived;
 		public static void RegisterLogCallback(LogCallback handler) { s_LogCallback = handler; }
+		/// <summary>As in Unity, log callbacks run only for messages logged on the main thread (the one running frames).</summary>
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
+			if (PlayerLoop.s_MainThread != -1 && System.Threading.Thread.CurrentThread.ManagedThreadId != PlayerLoop.s_MainThread) return;
 			LogCallback cb = s_LogCallback;
 			LogCallback ev = logMessageReceived;
 			try { if (cb != null) cb(condition, stackTrace, type); if (ev != null) ev(condition, stackTrace, type); }

@@ -190,20 +190,33 @@ namespace UnityEngine
 
 		const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		static void CopyComponent(Component src, Component dst, Dictionary<Object, Object> map)
+		static readonly Dictionary<Type, FieldInfo[]> s_CopiedFields = new Dictionary<Type, FieldInfo[]>();
+
+		/// <summary>The fields Instantiate copies for a component type (cached).</summary>
+		static FieldInfo[] CopiedFields(Type type)
 		{
-			if (src is Transform) return;
-			bool script = src is MonoBehaviour;
-			for (Type t = src.GetType(); t != null && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
-			{
+			FieldInfo[] r;
+			if (s_CopiedFields.TryGetValue(type, out r)) return r;
+			bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
+			List<FieldInfo> l = new List<FieldInfo>();
+			for (Type t = type; t != null && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(AllInstance))
 				{
 					if (f.IsLiteral || f.IsInitOnly) continue;
 					if (t == typeof(Behaviour) || t == typeof(MonoBehaviour)) { if (f.Name != "m_Enabled") continue; }
 					else if (script && !IsSerialized(f)) continue;
-					f.SetValue(dst, CloneValue(f.GetValue(src), map, script, 0));
+					l.Add(f);
 				}
-			}
+			s_CopiedFields[type] = r = l.ToArray();
+			return r;
+		}
+
+		static void CopyComponent(Component src, Component dst, Dictionary<Object, Object> map)
+		{
+			if (src is Transform) return;
+			bool script = src is MonoBehaviour;
+			foreach (FieldInfo f in CopiedFields(src.GetType()))
+				f.SetValue(dst, CloneValue(f.GetValue(src), map, script, 0));
 		}
 
 		internal static bool IsSerialized(FieldInfo f)

@@ -53,8 +53,11 @@ namespace UnityEngine
 		}
 
 		public static void RunFrame() { RunFrame(DefaultDeltaTime); }
+		internal static int s_MainThread = -1;
+
 		public static void RunFrame(float deltaSeconds)
 		{
+			s_MainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.Advance(deltaSeconds);
 
 			// fixed steps

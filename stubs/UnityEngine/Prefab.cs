@@ -19,7 +19,8 @@
 //   }
 // After building, as for a scene the editor wired (Prefab.Complete, also public for the host's scenes):
 //  - every public or [SerializeField] field of a GameObject or Component type that is still null gets a blank child
-//    object named after the field carrying that component (abstract Renderer/Collider get MeshRenderer/BoxCollider),
+//    object named after the field carrying that component (abstract Renderer/Collider get MeshRenderer/BoxCollider,
+//    another abstract type its first concrete subclass by name),
 //    whose own fields are filled the same way (depth <= 3; a type already being filled up the chain is left null);
 //  - null serialized strings become "", null serialized arrays/List<T> become empty, null [Serializable] class
 //    fields get a new instance, as Unity's deserializer does.
@@ -258,6 +259,7 @@ namespace UnityEngine
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				Type ct = ft == typeof(Renderer) ? typeof(MeshRenderer) : ft == typeof(Collider) ? typeof(BoxCollider) : ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) ? null : ft;
+				if (ct != null && ct.IsAbstract) ct = ConcreteOf(ct);
 				if (ct == null || ct.IsAbstract || depth >= MaxDepth || chain.Contains(ct)) return null;
 				if (ct == typeof(Transform)) return BlankChild(owner, f.Name);
 				Transform child = BlankChild(owner, f.Name);
@@ -276,6 +278,20 @@ namespace UnityEngine
 				try { return CreatePlain(ft); } catch { return null; }
 			}
 			return null;
+		}
+
+		static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
+		/// <summary>For an abstract component type, the first concrete subclass (by name) in its assembly.</summary>
+		static Type ConcreteOf(Type t)
+		{
+			Type r;
+			if (s_Concrete.TryGetValue(t, out r)) return r;
+			Type[] types;
+			try { types = t.Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
+			foreach (Type c in types)
+				if (c != null && !c.IsAbstract && !c.IsGenericTypeDefinition && t.IsAssignableFrom(c) && (r == null || string.CompareOrdinal(c.Name, r.Name) < 0)) r = c;
+			s_Concrete[t] = r;
+			return r;
 		}
 
 		static Transform BlankChild(Component owner, string name)
