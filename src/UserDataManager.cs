@@ -125,7 +125,7 @@ public abstract partial class UserDataManager : MonoBehaviour
 	public ComboAttendanceInformation comboAttendanceInformation;
 	public NewbieAttendanceInformation newbieAttendanceInformation;
 	public Dictionary<CProductData.PRODUCT_TYPE, AttendancePackageInformation> attendancePackageInformation;
-	public Dictionary<CProductData.PRODUCT_TYPE, AttendanceProductStatusInfo> attendanceProductsInformation;
+	public Dictionary<CProductData.PRODUCT_TYPE, AttendanceProductStatusInfo> attendanceProductsInformation = new Dictionary<CProductData.PRODUCT_TYPE, AttendanceProductStatusInfo>();
 	public Dictionary<CProductData.PRODUCT_TYPE, DailyBonusInfo> dailyBonusInformation = new Dictionary<CProductData.PRODUCT_TYPE, DailyBonusInfo>();
 	public Dictionary<CProductData.PRODUCT_TYPE, BuyGoodsInfo> limitedGoodsInformation;
 	public List<CostumeInformation> costumeInfos = new List<CostumeInformation>();

@@ -78,7 +78,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         yield return WaitForRandom();
 
         userinfo = new UserInfo();
-        userinfo.username = System.Environment.UserName;
+        userinfo.username = guestMode ? string.Empty : System.Environment.UserName;
         userinfo.nfguid = 1;
         userinfo.level = 11;
         userinfo.exp = 0;

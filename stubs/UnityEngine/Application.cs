@@ -44,10 +44,9 @@ namespace UnityEngine
 		static LogCallback s_LogCallback;
 		public static event LogCallback logMessageReceived;
 		public static void RegisterLogCallback(LogCallback handler) { s_LogCallback = handler; }
-		/// <summary>As in Unity, log callbacks run only for messages logged on the main thread (the one running frames).</summary>
+		/// <summary>Every message goes to the callbacks, whatever thread logged it.</summary>
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
-			if (PlayerLoop.s_MainThread != -1 && System.Threading.Thread.CurrentThread.ManagedThreadId != PlayerLoop.s_MainThread) return;
 			LogCallback cb = s_LogCallback;
 			LogCallback ev = logMessageReceived;
 			try { if (cb != null) cb(condition, stackTrace, type); if (ev != null) ev(condition, stackTrace, type); }
@@ -159,8 +158,10 @@ namespace UnityEngine
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context)
 		{
-			Write(LogType.Exception, exception == null ? "null" : exception.GetType().Name + ": " + exception.Message, context, exception == null ? null : exception.StackTrace);
-			if (Echo && exception != null && exception.StackTrace != null) Console.WriteLine(exception.StackTrace);
+			// stack without file/line lookups: those cost milliseconds per exception
+			string stack = exception == null ? null : new System.Diagnostics.StackTrace(exception, false).ToString();
+			Write(LogType.Exception, exception == null ? "null" : exception.GetType().Name + ": " + exception.Message, context, stack);
+			if (Echo && !string.IsNullOrEmpty(stack)) Console.WriteLine(stack);
 		}
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null, null); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null, null); }
@@ -169,18 +170,23 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 	}
 
-	/// <summary>Kept in persistentDataPath/PlayerPrefs.txt; read on first use, written by Save() (and on Quit).</summary>
+	/// <summary>Kept in persistentDataPath/PlayerPrefs.txt (one line per key: type tab key tab value); read on first use,
+	/// written by Save() (and on Quit).</summary>
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, object> s_Values;
 		static readonly object s_Lock = new object();
 		static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
 
+		static string s_LoadedFrom;
+		/// <summary>The values of the file under the current persistentDataPath (read again when the host moves that folder).</summary>
 		static Dictionary<string, object> Values
 		{
 			get
 			{
-				if (s_Values != null) return s_Values;
+				string path = FilePath;
+				if (s_Values != null && s_LoadedFrom == path) return s_Values;
+				s_LoadedFrom = path;
 				s_Values = new Dictionary<string, object>();
 				try
 				{
@@ -240,8 +246,8 @@ namespace UnityEngine
 					string v = kv.Value is float ? ((float)kv.Value).ToString("R", System.Globalization.CultureInfo.InvariantCulture) : kv.Value.ToString();
 					b.Append(t).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(v)).Append('\n');
 				}
-				try { File.WriteAllText(FilePath, b.ToString(), Encoding.UTF8); }
-				catch (Exception e) { Debug.LogWarning("PlayerPrefs: cannot write " + FilePath + ": " + e.Message); }
+				try { Directory.CreateDirectory(Path.GetDirectoryName(s_LoadedFrom)); File.WriteAllText(s_LoadedFrom, b.ToString(), Encoding.UTF8); }
+				catch (Exception e) { Debug.LogWarning("PlayerPrefs: cannot write " + s_LoadedFrom + ": " + e.Message); }
 			}
 		}
 		/// <summary>Forgets the values in memory so that the next read loads the file again (for hosts/tests).</summary>

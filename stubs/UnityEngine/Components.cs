@@ -1,5 +1,5 @@
-// Stand-in for Unity's engine components and assets (renderers, materials, textures, camera, animation, audio,
-// particles, colliders, physics, meshes, text mesh): plain holders of the values set; nothing draws, plays or moves.
+// Stand-in for Unity's engine components and assets (renderers, materials, textures, camera, animation, audio, physics): value holders.
+// Nothing draws, plays sound or moves; Physics ray casts hit nothing; an Animator state played counts as finished on the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -267,7 +267,6 @@ namespace UnityEngine
 	// ---- camera ----
 	public sealed class Camera : Behaviour
 	{
-		internal static readonly List<Camera> s_All = new List<Camera>();
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
@@ -284,14 +283,18 @@ namespace UnityEngine
 		Matrix4x4? m_Projection;
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
+		static Camera s_Main;
 		public static Camera main
 		{
 			get
 			{
+				Camera m = s_Main;
+				if (m != null && m.enabled && m.gameObject.CompareTag("MainCamera") && m.gameObject.activeInHierarchy) return m;
+				s_Main = null;
 				foreach (GameObject go in GameObject.FindGameObjectsWithTag("MainCamera"))
 				{
 					Camera c = go.GetComponent<Camera>();
-					if (c != null && c.enabled) return c;
+					if (c != null && c.enabled) return s_Main = c;
 				}
 				return null;
 			}
@@ -451,18 +454,20 @@ namespace UnityEngine
 		public float speed => 1f;
 	}
 
-	/// <summary>No animation runs: a state played is entered at once and is "finished" (normalizedTime 1) on the next frame.</summary>
+	/// <summary>No animation runs. A state played (Play/CrossFade, or SetTrigger of a trigger named like a state) is current at once,
+	/// has normalizedTime 1 one frame later (it grows by 1 a frame) and, two frames after it began, the animator is back in
+	/// "Idle" as a controller's exit transition would do.</summary>
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
 		readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
 		readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-		int m_State; int m_StateFrame;
+		static readonly int s_Idle = StringToHash("Idle");
+		int m_State = s_Idle; int m_StateFrame;
 		public float speed { get; set; } = 1f;
 		public bool logWarnings { get; set; } = true;
 		public Vector3 deltaPosition => Vector3.zero;
 
-		static readonly Dictionary<string, int> s_Hashes = new Dictionary<string, int>();
 		public static int StringToHash(string name)
 		{
 			if (name == null) return 0;
@@ -482,8 +487,8 @@ namespace UnityEngine
 		public void SetBool(int id, bool value) { m_Bools[id] = value; }
 		public bool GetBool(string name) => GetBool(StringToHash(name));
 		public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
-		public void SetTrigger(string name) { m_Bools[StringToHash(name)] = true; }
-		public void SetTrigger(int id) { m_Bools[id] = true; }
+		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+		public void SetTrigger(int id) { m_Bools[id] = true; Play(id); }
 		public void ResetTrigger(string name) { m_Bools[StringToHash(name)] = false; }
 		public void ResetTrigger(int id) { m_Bools[id] = false; }
 		public void Play(string stateName) { Play(StringToHash(stateName), -1, 0f); }
@@ -499,7 +504,10 @@ namespace UnityEngine
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer) { Play(stateNameHash); }
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) { Play(stateNameHash); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-			=> new AnimatorStateInfo { m_Hash = m_State, m_Length = 1f, m_NormalizedTime = Time.frameCount > m_StateFrame ? 1f : 0f };
+		{
+			if (m_State != s_Idle && Time.frameCount - m_StateFrame >= 2) { m_State = s_Idle; m_StateFrame += 2; }
+			return new AnimatorStateInfo { m_Hash = m_State, m_Length = 1f, m_NormalizedTime = Time.frameCount - m_StateFrame };
+		}
 		public void Update(float deltaTime) { }
 	}
 

@@ -9,6 +9,14 @@ namespace UnityEngine
 	{
 		// every live GameObject of the scene (assets such as loaded prefabs are not in it)
 		internal static readonly List<GameObject> s_Scene = new List<GameObject>();
+		internal static bool s_SceneDirty;
+		/// <summary>Drops destroyed objects from the scene list (the player loop calls it once a frame).</summary>
+		internal static void CompactScene()
+		{
+			if (!s_SceneDirty) return;
+			s_SceneDirty = false;
+			s_Scene.RemoveAll(g => g.m_Destroyed);
+		}
 
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal bool m_ActiveSelf = true;
@@ -62,8 +70,8 @@ namespace UnityEngine
 			m_ActiveSelf = value;
 			List<GameObject> after = new List<GameObject>();
 			CollectActive(m_Transform, after);
-			if (value) { foreach (GameObject go in after) if (!before.Contains(go)) go.OnBecameActive(); }
-			else { foreach (GameObject go in before) if (!after.Contains(go)) go.OnBecameInactive(); }
+			if (value) { HashSet<GameObject> b = new HashSet<GameObject>(before, RefEq<GameObject>.Instance); foreach (GameObject go in after) if (!b.Contains(go)) go.OnBecameActive(); }
+			else { HashSet<GameObject> a = new HashSet<GameObject>(after, RefEq<GameObject>.Instance); foreach (GameObject go in before) if (!a.Contains(go)) go.OnBecameInactive(); }
 		}
 
 		static void CollectActive(Transform t, List<GameObject> into)
@@ -272,7 +280,9 @@ namespace UnityEngine
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool any = Deliver(methodName, value, true);
+			// as in Unity, messages are not sent to inactive objects (disabled behaviours do get them)
+			if (m_InScene && !activeInHierarchy) return;
+			bool any = Deliver(methodName, value);
 			if (!any && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -283,7 +293,7 @@ namespace UnityEngine
 		{
 			bool any = false;
 			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-				if (t.gameObject.activeInHierarchy) any |= t.gameObject.Deliver(methodName, value, false);
+				if (t.gameObject.activeInHierarchy) any |= t.gameObject.Deliver(methodName, value);
 			if (!any && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -295,12 +305,12 @@ namespace UnityEngine
 			List<GameObject> all = new List<GameObject>();
 			CollectActive(m_Transform, all);
 			bool any = false;
-			foreach (GameObject go in all) if (!go.m_Destroyed) any |= go.Deliver(methodName, parameter, false);
+			foreach (GameObject go in all) if (!go.m_Destroyed) any |= go.Deliver(methodName, parameter);
 			if (!any && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
-		bool Deliver(string methodName, object value, bool evenInactive)
+		bool Deliver(string methodName, object value)
 		{
 			bool any = false;
 			foreach (Component c in m_Components.ToArray())
@@ -324,7 +334,7 @@ namespace UnityEngine
 				string path = name.TrimStart('/');
 				int slash = path.IndexOf('/');
 				string rootName = slash < 0 ? path : path.Substring(0, slash);
-				foreach (GameObject go in s_Scene.ToArray())
+				foreach (GameObject go in s_Scene)
 				{
 					if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.name != rootName || !go.activeInHierarchy) continue;
 					if (slash < 0) return go;
@@ -333,21 +343,21 @@ namespace UnityEngine
 				}
 				return null;
 			}
-			foreach (GameObject go in s_Scene.ToArray())
+			foreach (GameObject go in s_Scene)
 				if (!go.m_Destroyed && go.name == name && go.activeInHierarchy) return go;
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
-			foreach (GameObject go in s_Scene.ToArray())
+			foreach (GameObject go in s_Scene)
 				if (!go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy) return go;
 			return null;
 		}
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			List<GameObject> r = new List<GameObject>();
-			foreach (GameObject go in s_Scene.ToArray())
+			foreach (GameObject go in s_Scene)
 				if (!go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy) r.Add(go);
 			return r.ToArray();
 		}
@@ -358,7 +368,7 @@ namespace UnityEngine
 			if (m_InScene && activeInHierarchy) OnBecameInactiveTree(m_Transform);
 			DestroyTree(m_Transform);
 			Transform p = m_Transform.m_Parent;
-			if (p != null) { p.m_Children.Remove(m_Transform); m_Transform.m_Parent = null; }
+			if (p != null) { RefEq<Transform>.Remove(p.m_Children, m_Transform); m_Transform.m_Parent = null; }
 		}
 		static void OnBecameInactiveTree(Transform t)
 		{
@@ -378,7 +388,7 @@ namespace UnityEngine
 				c.m_Destroyed = true;
 			}
 			go.m_Destroyed = true;
-			s_Scene.Remove(go);
+			s_SceneDirty = true;
 		}
 	}
 
@@ -447,7 +457,7 @@ namespace UnityEngine
 			MonoBehaviour mb = this as MonoBehaviour;
 			if (mb != null) mb.DestroyBehaviour(true);
 			m_Destroyed = true;
-			if (m_GameObject != null) m_GameObject.m_Components.Remove(this);
+			if (m_GameObject != null) RefEq<Component>.Remove(m_GameObject.m_Components, this);
 		}
 	}
 

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool m_Awoken, m_Started, m_IsEnabledCalled;
+		internal bool m_Awoken, m_Started, m_IsEnabledCalled, m_Registered;
 		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
 

@@ -16,7 +16,7 @@ namespace UnityEngine
 	public class Object
 	{
 		static int s_NextId = 1;
-		internal readonly int m_InstanceID = s_NextId++;
+		internal int m_InstanceID = s_NextId++;
 		internal bool m_Destroyed;
 		string m_Name = "";
 
@@ -85,16 +85,17 @@ namespace UnityEngine
 		internal static List<Object> Collect(Type type, bool includeInactive)
 		{
 			List<Object> result = new List<Object>();
-			foreach (GameObject go in GameObject.s_Scene.ToArray())
+			HashSet<Object> seen = new HashSet<Object>(RefEq<Object>.Instance);
+			foreach (GameObject go in GameObject.s_Scene)
 			{
 				if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
-				if (type.IsAssignableFrom(typeof(GameObject))) { result.Add(go); continue; }
+				if (type.IsAssignableFrom(typeof(GameObject))) { if (seen.Add(go)) result.Add(go); continue; }
 				foreach (Component c in go.m_Components)
-					if (!c.m_Destroyed && type.IsInstanceOfType(c)) result.Add(c);
+					if (!c.m_Destroyed && type.IsInstanceOfType(c) && seen.Add(c)) result.Add(c);
 			}
 			if (includeInactive)
 				foreach (Object o in Resources.s_Loaded)
-					if (!IsNull(o) && type.IsInstanceOfType(o) && !result.Contains(o)) result.Add(o);
+					if (!IsNull(o) && type.IsInstanceOfType(o) && seen.Add(o)) result.Add(o);
 			return result;
 		}
 
@@ -134,8 +135,9 @@ namespace UnityEngine
 			if (srcRoot == null && original is Component) srcRoot = ((Component)original).gameObject;
 			if (srcRoot == null)
 			{
-				Object copy = (Object)original.MemberwiseClone();
-				copy.ResetIdentity();
+				Object copy;
+				if (original is Material) copy = new Material((Material)original);
+				else { copy = (Object)original.MemberwiseClone(); copy.m_InstanceID = s_NextId++; }
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
@@ -153,11 +155,6 @@ namespace UnityEngine
 			Object result;
 			map.TryGetValue(original, out result);
 			return result;
-		}
-
-		void ResetIdentity()
-		{
-			typeof(Object).GetField("m_InstanceID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, s_NextId++);
 		}
 
 		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
@@ -278,6 +275,19 @@ namespace UnityEngine
 				return n;
 			}
 			return v;
+		}
+	}
+
+	/// <summary>Identity comparison for engine objects (Object.Equals follows the destroyed-is-null rule and is slow).</summary>
+	internal sealed class RefEq<T> : IEqualityComparer<T> where T : class
+	{
+		public static readonly RefEq<T> Instance = new RefEq<T>();
+		public bool Equals(T a, T b) => ReferenceEquals(a, b);
+		public int GetHashCode(T o) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o);
+		internal static bool Remove(List<T> list, T item)
+		{
+			for (int i = 0; i < list.Count; i++) if (ReferenceEquals(list[i], item)) { list.RemoveAt(i); return true; }
+			return false;
 		}
 	}
 

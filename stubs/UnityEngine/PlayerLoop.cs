@@ -27,8 +27,9 @@ namespace UnityEngine
 
 		/// <summary>Number of live behaviours (for diagnostics).</summary>
 
-		internal static void Register(MonoBehaviour mb) { if (!s_Behaviours.Contains(mb)) s_Behaviours.Add(mb); }
-		internal static void Unregister(MonoBehaviour mb) { s_Behaviours.Remove(mb); }
+		static bool s_BehavioursDirty;
+		internal static void Register(MonoBehaviour mb) { if (!mb.m_Registered) { mb.m_Registered = true; s_Behaviours.Add(mb); } }
+		internal static void Unregister(MonoBehaviour mb) { if (mb.m_Registered) { mb.m_Registered = false; s_BehavioursDirty = true; } }
 
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
@@ -53,11 +54,8 @@ namespace UnityEngine
 		}
 
 		public static void RunFrame() { RunFrame(DefaultDeltaTime); }
-		internal static int s_MainThread = -1;
-
 		public static void RunFrame(float deltaSeconds)
 		{
-			s_MainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.Advance(deltaSeconds);
 
 			// fixed steps
@@ -91,9 +89,12 @@ namespace UnityEngine
 			RunCoroutines(2);
 			RunDestroys();
 			Application.ProcessPendingLoad();
+			if (s_BehavioursDirty) { s_BehavioursDirty = false; s_Behaviours.RemoveAll(mb => !mb.m_Registered); }
+			GameObject.CompactScene();
 		}
 
-		static bool Alive(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_GameObject != null && !mb.m_GameObject.m_Destroyed;
+		static bool Alive(MonoBehaviour mb) => mb.m_Registered && OwnerAlive(mb);
+		static bool OwnerAlive(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_GameObject != null && !mb.m_GameObject.m_Destroyed;
 
 		static void ForEachLive(Action<MonoBehaviour> act)
 		{
@@ -106,7 +107,7 @@ namespace UnityEngine
 			foreach (InvokeEntry e in s_Invokes.ToArray())
 			{
 				if (e.cancelled || e.time > Time.time) continue;
-				if (!Alive(e.owner)) { e.cancelled = true; continue; }
+				if (!OwnerAlive(e.owner)) { e.cancelled = true; continue; }
 				if (e.rate > 0f) e.time += Math.Max(e.rate, 1e-4f); else e.cancelled = true;
 				e.owner.CallMessage(e.method);
 			}
@@ -118,7 +119,7 @@ namespace UnityEngine
 			foreach (Coroutine c in s_Coroutines.ToArray())
 			{
 				if (c.m_Done) continue;
-				if (!Alive(c.m_Owner)) { c.Stop(); continue; }
+				if (!OwnerAlive(c.m_Owner)) { c.Stop(); continue; }
 				if (c.Ready(phase)) c.Step();
 			}
 			s_Coroutines.RemoveAll(c => c.m_Done);
@@ -149,7 +150,9 @@ namespace UnityEngine
 			s_Coroutines.Clear();
 			s_Invokes.Clear();
 			s_PendingDestroy.Clear();
+			foreach (MonoBehaviour mb in s_Behaviours) mb.m_Registered = false;
 			s_Behaviours.Clear();
+			GameObject.CompactScene();
 		}
 
 		/// <summary>Sends a message (e.g. OnApplicationPause, OnApplicationQuit, OnLevelWasLoaded) to every live behaviour.</summary>

@@ -6,7 +6,7 @@
 //     "active": true,                     optional (activeSelf)
 //     "tag": "Untagged", "layer": 5,      optional
 //     "position": [0,0,0], "rotation": [0,0,0] (local euler degrees), "scale": [1,1,1],   optional, local
-//     "components": [                     by type name (short or full name), in order
+//     "components": [                     by type name (short or full name), in order; "UISprite" alone = no fields
 //       { "type": "UILabel", "enabled": true,
 //         "fields": { "text": "OK",                       public field or property (or [SerializeField] field) by name
 //                     "color": [1,1,1,1],                 Vector2/3/4, Quaternion(euler [x,y,z] or [x,y,z,w]), Color, Rect: arrays
@@ -14,9 +14,10 @@
 //                     "label": "@Panel/Button:UILabel",   a component on it (type optional: the field's type is used)
 //                     "icon": "res:Textures/icon",        an asset from Resources, of the field's type
 //                     "mode": "Fast",                     enums by name or number
-//                     "items": [ ... ], "info": { ... } } } ],   arrays / List<T> / [Serializable] classes
+//                     "items": [ ... ], "info": { ... } } } ],   arrays / List<T> / [Serializable] classes / Dictionary
 //     "children": [ { ...same shape... } ]
 //   }
+// Prefab.Build(json, name) gives the asset (outside the scene); Prefab.Spawn(json, name) puts a copy in the scene.
 // After building, as for a scene the editor wired (Prefab.Complete, also public for the host's scenes):
 //  - every public or [SerializeField] field of a GameObject or Component type that is still null gets a blank child
 //    object named after the field carrying that component (abstract Renderer/Collider get MeshRenderer/BoxCollider,

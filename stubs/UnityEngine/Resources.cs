@@ -54,7 +54,7 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		internal static readonly List<Object> s_Loaded = new List<Object>();
+		internal static readonly HashSet<Object> s_Loaded = new HashSet<Object>(RefEq<Object>.Instance);
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 		static string s_DataRoot;
 
@@ -124,7 +124,7 @@ namespace UnityEngine
 			}
 			if (asset == null && IsArt(type)) asset = Placeholder(type, Short(path));
 			if (asset == null) return null;
-			lock (s_Cache) { s_Cache[key] = asset; if (raw != null && !s_Cache.ContainsKey(plainKey)) s_Cache[plainKey] = raw; if (!s_Loaded.Contains(raw ?? asset)) s_Loaded.Add(raw ?? asset); }
+			lock (s_Cache) { s_Cache[key] = asset; if (raw != null && !s_Cache.ContainsKey(plainKey)) s_Cache[plainKey] = raw; s_Loaded.Add(raw ?? asset); }
 			return asset;
 		}
 		public static Object[] LoadAll(string path, Type type)

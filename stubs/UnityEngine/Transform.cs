@@ -39,7 +39,7 @@ namespace UnityEngine
 			List<GameObject> before = new List<GameObject>();
 			if (go.m_InScene) CollectActive(this, before);
 			Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
-			if (m_Parent != null) m_Parent.m_Children.Remove(this);
+			if (m_Parent != null) RefEq<Transform>.Remove(m_Parent.m_Children, this);
 			m_Parent = newParent;
 			if (newParent != null) newParent.m_Children.Add(this);
 			if (worldPositionStays)
@@ -52,8 +52,9 @@ namespace UnityEngine
 			{
 				List<GameObject> after = new List<GameObject>();
 				CollectActive(this, after);
-				foreach (GameObject g in before) if (!after.Contains(g)) g.OnBecameInactive();
-				foreach (GameObject g in after) if (!before.Contains(g)) g.OnBecameActive();
+				HashSet<GameObject> b = new HashSet<GameObject>(before, RefEq<GameObject>.Instance), a = new HashSet<GameObject>(after, RefEq<GameObject>.Instance);
+				foreach (GameObject g in before) if (!a.Contains(g)) g.OnBecameInactive();
+				foreach (GameObject g in after) if (!b.Contains(g)) g.OnBecameActive();
 			}
 			else if (newParent != null && newParent.gameObject.m_InScene)
 			{

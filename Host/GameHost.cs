@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+// The host's command loop: runs frames until the game waits for the player, then takes one input line.
+//   HANDLER      calls the handler as an NGUI button's onClick would (EventDelegate), on the behaviour with that public
+//                method on the topmost active object on screen
+//   text VALUE   sets the value of the input field on screen
+//   show         prints the screen
+//   quit         ends
+public static class GameHost
+{
+	// The game waits for the player once this many seconds of game time pass with nothing logged and no scene loading.
+	const float QuietSeconds = 10f;
+	const int MaxFramesPerStep = 3000;
+	// The engine's random generator starts from a fixed seed, so that a run repeats exactly.
+	const int Seed = 0;
+
+	static TextWriter s_Out;
+	static int s_Logged;
+
+	public static int Run(TextReader input, TextWriter output)
+	{
+		s_Out = output;
+		Debug.Echo = false;
+		Application.logMessageReceived += OnLog;
+		try
+		{
+			UnityEngine.Random.seed = Seed;
+			Device.Install();
+			Scenes.Install();
+			Application.LoadLevel(1);
+			while (true)
+			{
+				RunUntilIdle();
+				if (Application.QuitRequested) return 0;
+				string line = input.ReadLine();
+				if (line == null) return 0;
+				line = line.Trim();
+				if (line.Length == 0) continue;
+				output.WriteLine("> " + line);
+				if (line == "quit") return 0;
+				if (line == "show") output.Write(ScreenText.Render());
+				else if (line.StartsWith("text ")) SetText(line.Substring(5));
+				else Deliver(line);
+			}
+		}
+		finally
+		{
+			Application.logMessageReceived -= OnLog;
+			Debug.Echo = true;
+			output.Flush();
+		}
+	}
+
+	static void OnLog(string condition, string stackTrace, LogType type)
+	{
+		s_Logged++;
+		s_Out.WriteLine((type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ") + condition);
+		if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) s_Out.WriteLine(stackTrace);
+	}
+
+	/// <summary>Runs frames until the game has been quiet for a while (it waits for input) or quits. Quiet frames
+	/// also give real time (1 ms each) to requests running off the main thread.</summary>
+	public static void RunUntilIdle()
+	{
+		float quietSince = Time.time;
+		for (int i = 0; i < MaxFramesPerStep && !Application.QuitRequested; i++)
+		{
+			int logged = s_Logged;
+			PlayerLoop.RunFrame();
+			if (logged != s_Logged || Application.isLoadingLevel) quietSince = Time.time;
+			else if (Time.time - quietSince >= QuietSeconds) return;
+			else System.Threading.Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>The active objects on screen, depth first in creation order (later ones are drawn on top).</summary>
+	static List<GameObject> OnScreen()
+	{
+		List<GameObject> all = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, all);
+		return all;
+	}
+
+	static void Collect(Transform t, List<GameObject> into)
+	{
+		if (!t.gameObject.activeSelf) return;
+		into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+	}
+
+	static void Deliver(string handler)
+	{
+		List<GameObject> screen = OnScreen();
+		for (int i = screen.Count - 1; i >= 0; i--)
+			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+			{
+				if (!mb.enabled) continue;
+				MethodInfo m = mb.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public);
+				if (m == null || m.GetParameters().Length > 1) continue;
+				s_Out.WriteLine("(" + handler + " on " + screen[i].name + ")");
+				new EventDelegate(mb, handler).Execute();
+				return;
+			}
+		s_Out.WriteLine("Nothing on screen handles " + handler);
+	}
+
+	static void SetText(string value)
+	{
+		List<GameObject> screen = OnScreen();
+		for (int i = screen.Count - 1; i >= 0; i--)
+		{
+			UIInput input = screen[i].GetComponent<UIInput>();
+			if (input == null || !input.enabled) continue;
+			input.value = value;
+			return;
+		}
+		s_Out.WriteLine("No input field on screen");
+	}
+}
