@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+// A player's session through the host: a fresh launch on a fresh device, the guest start to the lobby, then the
+// test's own lines. The check runs while the session is still up; the session ends with it.
+public static class Lobby
+{
+	public const string Start =
+		"OnQuit\n" +            // the download notice's OK
+		"OnPushGuestStart\n" +
+		"OnQuit\n" +            // the guest question's OK
+		"text Alice\n" +
+		"OnNickname\n" +
+		"OnRetry\n";            // the dev-mode tutorial question's cancel (no tutorial)
+
+	static string DataFolder([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+	}
+
+	/// <summary>Plays the start, then the lines (one command a line), then calls check with everything printed.</summary>
+	public static void Play(string lines, Action<string> check)
+	{
+		string device = Path.Combine(Path.GetTempPath(), "LobbyTests-" + Guid.NewGuid().ToString("N"));
+		PlayerLoop.Clear();
+		Resources.DataRoot = DataFolder();
+		Application.persistentDataPath = device;
+		PlayerPrefs.Reload();
+		StringWriter output = new StringWriter();
+		try
+		{
+			GameHost.Run(new StringReader(Start + lines + "\nquit\n"), output);
+			check(output.ToString());
+		}
+		finally
+		{
+			PlayerLoop.Clear();
+			if (Directory.Exists(device)) Directory.Delete(device, true);
+		}
+	}
+
+	/// <summary>What the last `show` printed.</summary>
+	public static string LastScreen(string output)
+	{
+		int at = output.LastIndexOf("> show", StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
+	}
+}
