@@ -78,7 +78,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         yield return WaitForRandom();
 
         userinfo = new UserInfo();
-        userinfo.username = guestMode ? string.Empty : System.Environment.UserName;
+        userinfo.username = System.Environment.UserName;
         userinfo.nfguid = 1;
         userinfo.level = 11;
         userinfo.exp = 0;
@@ -159,7 +159,8 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator RequestNotice(Action<List<NoticeInformation>> response)
     {
         yield return WaitForRandom();
-        response(null);
+        // No notices are shipped with the game data: the list is empty and the notice page is the web view's.
+        response(new List<NoticeInformation>());
     }
 
     public override IEnumerator SetNickname(string nickname, Action<bool> responseSuccesss)

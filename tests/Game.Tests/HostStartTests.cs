@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-// The start as a player types it into the host: the title's guest start, the guest question, a nickname, the lobby.
+// The start as a player types it into the host: the title's guest start, the guest question, the lobby.
 [Collection("Game")]
 public class HostStartTests
 {
@@ -12,8 +12,6 @@ public class HostStartTests
 		"OnQuit\n" +            // the download notice's OK
 		"OnPushGuestStart\n" +
 		"OnQuit\n" +            // the guest question's OK
-		"text Alice\n" +
-		"OnNickname\n" +
 		"OnRetry\n" +           // the dev-mode tutorial question's cancel (no tutorial)
 		"show\n" +
 		"quit\n";
@@ -52,7 +50,8 @@ public class HostStartTests
 		Assert.Equal("WorldMap", Application.loadedLevelName);
 		UserDataManager manager = UserDataManager.Instance();
 		UserInfo user = manager.userinfo;
-		Assert.Equal("Alice", user.username);
+		// The local manager names the user after the machine's user, so no nickname is asked.
+		Assert.Equal(Environment.UserName, user.username);
 		Assert.True(user.GuestMode);
 		Assert.Equal(11, user.level);
 		Assert.Equal(10000000, user.gold);
@@ -63,7 +62,7 @@ public class HostStartTests
 		Assert.Contains("DUNGEON_1_EASY", manager.worldInfos.Keys);
 
 		string screen = log.Substring(log.LastIndexOf("> show", StringComparison.Ordinal));
-		Assert.Contains("nameLabel  [UILabel: \"Alice\"]", screen);
+		Assert.Contains("nameLabel  [UILabel: \"" + Environment.UserName + "\"]", screen);
 		Assert.Contains("levelLabel  [UILabel: \"Lv.11\"]", screen);
 		Assert.Contains("goldLabel  [UILabel: \"10,000,000\"]", screen);
 		Assert.Contains("crystalLabel  [UILabel: \"10,000,000\"]", screen);

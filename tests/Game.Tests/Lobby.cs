@@ -11,8 +11,6 @@ public static class Lobby
 		"OnQuit\n" +            // the download notice's OK
 		"OnPushGuestStart\n" +
 		"OnQuit\n" +            // the guest question's OK
-		"text Alice\n" +
-		"OnNickname\n" +
 		"OnRetry\n";            // the dev-mode tutorial question's cancel (no tutorial)
 
 	static string DataFolder([CallerFilePath] string thisFile = "")

@@ -20,9 +20,9 @@ public class UserDataManagerStartTests
         Assert.True(logged);
         UserDataManager manager = UserDataManager.Instance();
 
-        // UserDataManagerStandalone.Login's account; a guest has no name yet (TitleScript then asks for a nickname).
+        // UserDataManagerStandalone.Login's account, named after the machine's user.
         UserInfo user = manager.userinfo;
-        Assert.Equal(string.Empty, user.username);
+        Assert.Equal(System.Environment.UserName, user.username);
         Assert.Equal(11, user.level);
         Assert.Equal(10000000, user.gold);
         Assert.Equal(10000000, user.cash);
