@@ -101,6 +101,8 @@ public static class GameStart
             MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
             if (box != null)
                 UICamera.Notify(box.gameObject, box.quitButton.activeSelf ? "OnQuit" : "OnRetry", null);
+            // Requests off the main thread (file reads through WWW) get real time, as in the host.
+            System.Threading.Thread.Sleep(1);
         }
         UnityEngine.Object.Destroy(go);
         UnityEngine.Object.Destroy(uiRoot);
