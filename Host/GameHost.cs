@@ -8,6 +8,7 @@ using UnityEngine;
 //   HANDLER      calls the handler as an NGUI button's onClick would (EventDelegate), on the behaviour with that public
 //                method on the topmost active object on screen
 //   text VALUE   sets the value of the input field on screen
+//   click NAME   taps the object of that name on screen
 //   show         prints the screen
 //   quit         ends
 public static class GameHost
@@ -20,6 +21,7 @@ public static class GameHost
 
 	static TextWriter s_Out;
 	static int s_Logged;
+	static string s_LastLog;
 
 	public static int Run(TextReader input, TextWriter output)
 	{
@@ -44,6 +46,7 @@ public static class GameHost
 				if (line == "quit") return 0;
 				if (line == "show") output.Write(ScreenText.Render());
 				else if (line.StartsWith("text ")) SetText(line.Substring(5));
+				else if (line.StartsWith("click ")) Click(line.Substring(6));
 				else Deliver(line);
 			}
 		}
@@ -57,7 +60,9 @@ public static class GameHost
 
 	static void OnLog(string condition, string stackTrace, LogType type)
 	{
-		s_Logged++;
+		// A message repeated frame after frame is the game waiting, not working.
+		if (condition != s_LastLog) s_Logged++;
+		s_LastLog = condition;
 		s_Out.WriteLine((type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ") + condition);
 		if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) s_Out.WriteLine(stackTrace);
 	}
@@ -106,6 +111,20 @@ public static class GameHost
 				return;
 			}
 		s_Out.WriteLine("Nothing on screen handles " + handler);
+	}
+
+	/// <summary>Clicks the top active object on screen of that name, as a tap on it would (its button's wired
+	/// handlers with their parameters, toggles, listeners).</summary>
+	static void Click(string name)
+	{
+		List<GameObject> screen = OnScreen();
+		for (int i = screen.Count - 1; i >= 0; i--)
+		{
+			if (screen[i].name != name) continue;
+			UICamera.Click(screen[i]);
+			return;
+		}
+		s_Out.WriteLine("Nothing on screen is named " + name);
 	}
 
 	static void SetText(string value)

@@ -15,6 +15,7 @@ public static class Scenes
 		Application.SceneNames.Clear();
 		Application.SceneNames.AddRange(new[] { Splash, Title, WorldMap });
 		Application.SceneLoader = Load;
+		BattleScenes.Install();
 	}
 
 	static void Load(string name, int index)
@@ -83,6 +84,7 @@ public static class Scenes
 		Wire(map, "summonCard10Prefab", Hidden(Add(root, "SummonCard10", typeof(ElevenSummonScript))).GetComponent<ElevenSummonScript>());
 		Wire(map, "fadePanel", Add(root, "FadePanel", typeof(UITexture), typeof(StartFadeScript)).GetComponent<StartFadeScript>());
 		Wire(map, "BGM", Resources.Placeholder(typeof(AudioClip), "BGM"));
+		Wire(map, "previewCamForInv", Hidden(Add(root, "PreviewCamForInv", typeof(Camera))));
 		GameObject town = Add(root, "TownMap");
 		Wire(map, "TownMap", town);
 		GameObject heroes = Add(town, "HeroPositions");

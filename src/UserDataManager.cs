@@ -380,6 +380,9 @@ public abstract partial class UserDataManager : MonoBehaviour
 
 	static int ChargeCost(int cost, int max, ref DateTime updateTS, int chargeMinutes, DateTime now)
 	{
+		// A cost never counted down yet (full since login) starts its refill clock at the first check.
+		if (updateTS == DateTime.MinValue)
+			updateTS = now;
 		while (cost < max && updateTS.AddMinutes(chargeMinutes) <= now)
 		{
 			cost++;

@@ -432,6 +432,11 @@ public partial class UserDataManagerStandalone : UserDataManager
                 UserDataManager.instance.userSummonResourceInformation.rare_scroll += int.Parse(reward.value0);
                 UserDataManager.instance.userSummonResourceInformation.bScrollGet = true;
             }
+            else {
+                RewardInformation got = new RewardInformation();
+                SetRewardInformation(reward.reward, reward.value0, reward.value1, got);
+                GiveMailRewardToUser(got);
+            }
                 
            
         }
@@ -443,7 +448,7 @@ public partial class UserDataManagerStandalone : UserDataManager
     }
 
     /// <summary>
-    /// Removes the listed mails and returns an empty RewardInformation. If any ID is unknown, the
+    /// Removes the listed mails, gives their currency rewards to the user and returns them. If any ID is unknown, the
     /// call stops without responding, and mails removed before it stay removed.
     /// </summary>
     public override IEnumerator GetMailRewards(List<long> mailIDs, Action<RewardInformation> response) {
@@ -455,11 +460,25 @@ public partial class UserDataManagerStandalone : UserDataManager
                 yield break;
             }
             var mail = mailInfos[mailID];
+            foreach (var reward in mail.rewards) {
+                SetRewardInformation(reward.reward, reward.value0, reward.value1, retRewardInfo);
+            }
 
             mailInfos.Remove(mailID);
         }
 
+        GiveMailRewardToUser(retRewardInfo);
+        userinfo.friendshipScore += retRewardInfo.FRIENDSHIP;
         response(retRewardInfo);
+    }
+
+    void GiveMailRewardToUser(RewardInformation got) {
+        userinfo.gold += got.GOLD;
+        userinfo.cash += got.CASH;
+        userinfo.dungeonCost += got.DUNGEON_COST;
+        userinfo.arenaCost += got.ARENA_COST;
+        userinfo.goldenticket += got.GOLDEN_TICKET;
+        userinfo.adventCost += got.ADVENT_COST;
     }
     
     /// <summary>
@@ -577,6 +596,12 @@ public partial class UserDataManagerStandalone : UserDataManager
         switch (type) {
             case SUMMON_TYPE.NORMAL_SCROLL: {
                     resultHeroes.Add(CreateHero(0, UnityEngine.Random.Range(1, 3)));
+                }
+                break;
+            case SUMMON_TYPE.NORMAL_SCROLL_10: {
+                    for (int i = 0; i < 10; i++) {
+                        resultHeroes.Add(CreateHero(0, UnityEngine.Random.Range(1, 3)));
+                    }
                 }
                 break;
             case SUMMON_TYPE.RARE_SCROLL: {
@@ -764,6 +789,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         NewItemInformation item = CreateItemNew(CSDataLibrary.ITEM_SET.SetATK, CSDataLibrary.ITEM_TYPE.SWORD, CSDataLibrary.ITEM_GRADE.HEROIC, 2);
         // The item is stored in ITEMS before the response, so the caller sees it already owned.
         ITEMS.Add(item.id, item);
+        userinfo.friendshipScore -= 100;
 
         response(item);
     }

@@ -243,6 +243,33 @@ public partial class UserDataManagerStandalone : UserDataManager
         yield return null;
     }
 
+    public override IEnumerator GetArenaOpponentPartyInfo(long target_nfguid, Action<Party, Dictionary<long, CharacterInformation>> response)
+    {
+        yield return WaitForRandom();
+        // An opponent's defence party is made from the hero table, led by the opponent's listed
+        // leader hero, and kept until the list changes, so the deck view and the battle see the same party.
+        ArenaOpponentInformation opponent = arenaInfomation != null && arenaInfomation.opponents != null ? arenaInfomation.opponents.Find(v => v.nfguid == target_nfguid) : null;
+        if (!arenaOpponentParty.ContainsKey(target_nfguid) || (opponent != null && arenaOpponentHeroes[arenaOpponentParty[target_nfguid].slot0].vnum != opponent.leader_vnum))
+        {
+            CSDataLibrary.CHeroData[] shuffled_hero = GameDataTable.Instance().GetHeroInfos().Where(v => v.Appearance == true).Shuffle().ToArray();
+            Party party = new Party();
+            party.leader = 0;
+            for (int i = 0; i < 5 && i < shuffled_hero.Length; i++)
+            {
+                int vnum = (i == 0 && opponent != null) ? opponent.leader_vnum : shuffled_hero[i].vnum;
+                CharacterInformation hero = CreateCharacter(vnum, GameDataTable.Instance().GetHeroInfo(vnum).StartStarRate, opponent != null ? opponent.level : 20);
+                hero.owner = target_nfguid;
+                hero.ITEMS = arenaOpponentItems;
+                hero.RUNES = arenaOpponentRunes;
+                arenaOpponentHeroes.Add(hero.id, hero);
+                party[i] = hero.id;
+            }
+            arenaOpponentParty[target_nfguid] = party;
+        }
+        Party opponentParty = arenaOpponentParty[target_nfguid];
+        response(opponentParty, arenaOpponentHeroes.Where(v => opponentParty.GetPartySlot(v.Key) > 0).ToDictionary(v => v.Key, v => v.Value));
+    }
+
     public override IEnumerator RefreshArenaOpponents()
     {
         yield return StartCoroutine(GetArenaInfo(delegate(bool perfect_refresh) { }));
@@ -252,6 +279,8 @@ public partial class UserDataManagerStandalone : UserDataManager
     {
         yield return WaitForRandom();
 
+        // The rankers' leaders are heroes of the table, as the opponents' are; a vnum outside it has no face.
+        CSDataLibrary.CHeroData[] rank_heroes = GameDataTable.Instance().GetHeroInfos().Where(v => v.Appearance == true).ToArray();
         if (arenaMyLeagueRankers == null)
         {
             arenaMyLeagueRankers = new List<ArenaOpponentInformation>();
@@ -259,7 +288,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             {
                 // Each ranking list is built once and cached, so paging through it stays
                 // consistent between calls.
-                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "tester " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = i + 1, tier = arenaInfomation.grade };
+                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "tester " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = rank_heroes[i % rank_heroes.Length].vnum, tier = arenaInfomation.grade };
                 arenaMyLeagueRankers.Add(newRanker);
             }
             arenaMyLeagueRankers.Sort((a, b) => { return b.score.CompareTo(a.score); });
@@ -270,7 +299,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             arenaMyFriendRankers = new List<ArenaOpponentInformation>();
             for (int i = 0; i < 15; i++)
             {
-                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "friend " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = i + 1, tier = (ARENA_TIER)UnityEngine.Random.Range(1, Enum.GetValues(typeof(ARENA_TIER)).Length) };
+                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "friend " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = rank_heroes[i % rank_heroes.Length].vnum, tier = (ARENA_TIER)UnityEngine.Random.Range(1, Enum.GetValues(typeof(ARENA_TIER)).Length) };
                 arenaMyFriendRankers.Add(newRanker);
             }
             arenaMyFriendRankers.Sort((a, b) => { return b.score.CompareTo(a.score); });
@@ -281,7 +310,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             arenaAllRankers = new List<ArenaOpponentInformation>();
             for (int i = 0; i < 1000; i++)
             {
-                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "alltester " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = i + 1, tier = (ARENA_TIER)UnityEngine.Random.Range(1, Enum.GetValues(typeof(ARENA_TIER)).Length) };
+                ArenaOpponentInformation newRanker = new ArenaOpponentInformation { nfguid = i + 1, name = "alltester " + (i + 1), level = i + 1, score = UnityEngine.Random.Range(900, 100000), leader_vnum = rank_heroes[i % rank_heroes.Length].vnum, tier = (ARENA_TIER)UnityEngine.Random.Range(1, Enum.GetValues(typeof(ARENA_TIER)).Length) };
                 arenaAllRankers.Add(newRanker);
                 // The sort runs inside the loop, once per insert. The final order is the same as a
                 // single sort after the loop.
@@ -300,6 +329,11 @@ public partial class UserDataManagerStandalone : UserDataManager
                 break;
             case ARENA_RANK_TYPE.ARENA_RANK_ALL:
                 selected = arenaAllRankers;
+                break;
+            default:
+                // The tier boards (LINEN = tier 1 and up) list the overall ranking's players of that tier.
+                if (listType >= ARENA_RANK_TYPE.ARENA_RANK_LINEN)
+                    selected = arenaAllRankers.Where(v => (int)v.tier == listType - ARENA_RANK_TYPE.ARENA_RANK_LINEN + 1).ToList();
                 break;
         }
         if (selected == null)
@@ -775,6 +809,17 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator GetTargetPartyInfo(PARTY_TYPE type, long target, int max_idx, Action<Party[], Dictionary<long, CharacterInformation>> onResponse)
     {
         yield return WaitForRandom();
+        // The player's own saved parties of that type answer for the player; any other player shows
+        // the defence party the arena opponents have here.
+        if (target == userinfo.nfguid)
+        {
+            List<Party> parties = new List<Party>();
+            for (int i = 0; i < max_idx; i++)
+                parties.Add(partyInfo.ContainsKey(type) && partyInfo[type].ContainsKey(i) ? partyInfo[type][i] : new Party());
+            onResponse(parties.ToArray(), charInfo);
+        }
+        else
+            yield return StartCoroutine(GetArenaOpponentPartyInfo(target, (Party party, Dictionary<long, CharacterInformation> heroes) => { onResponse(new Party[] { party }, heroes); }));
     }
 
     public override IEnumerator SetParty(PARTY_TYPE type, int idx, Party party)

@@ -161,6 +161,10 @@ public partial class UserDataManagerStandalone : UserDataManager
 		for(int i = 0 ; i < 3 ; i++)
 		{
 			SetRewardInformation(types[i],  value0[i], value1[i], rewardInfo);
+			int rewardValue0, rewardValue1;
+			int.TryParse(value0[i], out rewardValue0);
+			int.TryParse(value1[i], out rewardValue1);
+			CreateReward(types[i], rewardValue0, rewardValue1);
 			selectedQuest.status = QUEST_STATUS.FINISH;
 		}
 
@@ -286,6 +290,9 @@ public partial class UserDataManagerStandalone : UserDataManager
 	public override IEnumerator UseScenarioHero(WORLD_TYPE world, int act, int stage, DUNGEON_DIFFICULTY difficult, List<int> slots, Action<bool> response)
 	{
 		yield return WaitForRandom();
+		// The scenario heroes here are never used up (GetScenarioHeroInfo gives them unused), so
+		// the use is granted.
+		response(true);
 		yield return null;
 	}
 
@@ -397,8 +404,8 @@ public partial class UserDataManagerStandalone : UserDataManager
             LastContentId = ContentId;
         }
 
-        // GetRange throws ArgumentException if StartNum plus Count goes past the end of the list.
-        List<UserForumData> result = TestContentData.GetRange(StartNum, Count);
+        // The last page holds only the posts left after StartNum.
+        List<UserForumData> result = TestContentData.GetRange(StartNum, Math.Min(Count, TestContentData.Count - StartNum));
 
         yield return WaitForRandom();
 

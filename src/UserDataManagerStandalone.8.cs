@@ -95,11 +95,12 @@ public partial class UserDataManagerStandalone : UserDataManager
     }
 
     /// <summary>
-    /// Never invokes onResponse.
+    /// Answers the target's three world-boss parties, as GetTargetPartyInfo does.
     /// </summary>
     public override IEnumerator GetWorldBossPartyInfo(int boss_id, long target, bool bPrev, Action<Party[], Dictionary<long, CharacterInformation>> onResponse)
     {
         yield return WaitForRandom();
+        yield return StartCoroutine(GetTargetPartyInfo(PARTY_TYPE.WORLDBOSS, target, 3, onResponse));
     }
 
     #endregion

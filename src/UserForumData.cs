@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// One post of a stage, hero or guild comment board.
 /// </summary>
-public class UserForumData
+public struct UserForumData
 {
 	public long Id;
 	public long nfguid;
@@ -19,7 +19,7 @@ public class UserForumData
 /// <summary>
 /// Rating of one board's subject: voters and the summed points.
 /// </summary>
-public class UserForumInformation
+public struct UserForumInformation
 {
 	public long Id;
 	public int Point_UserCount;

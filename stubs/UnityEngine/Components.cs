@@ -454,19 +454,44 @@ namespace UnityEngine
 		public float speed => 1f;
 	}
 
-	/// <summary>No animation runs. A state played (Play/CrossFade, or SetTrigger of a trigger named like a state) is current at once,
-	/// has normalizedTime 1 one frame later (it grows by 1 a frame) and, two frames after it began, the animator is back in
-	/// "Idle" as a controller's exit transition would do.</summary>
+	/// <summary>A plain state holder. A state played (Play/CrossFade, a trigger named like a state or a state's trigger, a bool
+	/// holding a state) is current at once; its time advances with the player loop (after Update) at speed; its normalizedTime is
+	/// time / length; as its time passes an event's point the event's function is sent to the object; a one-shot state, at its
+	/// end, returns to the state a set bool holds, else to "Idle". The states come from the prefab ("states": name, length, loop,
+	/// trigger, holdBool, rootSpeed = metres a second the root moves forward while in it, events: functionName, time in seconds,
+	/// intParameter/floatParameter/stringParameter); an undefined state lasts 1 s ("Idle" loops). OnAnimatorMove is sent each
+	/// update with deltaPosition.</summary>
 	public class Animator : Behaviour
 	{
+		[Serializable]
+		public class State
+		{
+			public string name;
+			public float length = 1f;
+			public bool loop;
+			public string trigger;
+			public string holdBool;
+			public float rootSpeed;
+			public List<AnimationEvent> events = new List<AnimationEvent>();
+		}
+
+		public List<State> states = new List<State>();
+
 		readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
 		readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
 		readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+		readonly List<int> m_Triggers = new List<int>();
+		static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
+		static readonly List<Animator> s_Live = new List<Animator>();
 		static readonly int s_Idle = StringToHash("Idle");
-		int m_State = s_Idle; int m_StateFrame;
+		int m_State = s_Idle; float m_Time;
+		Vector3 m_DeltaPosition;
 		public float speed { get; set; } = 1f;
 		public bool logWarnings { get; set; } = true;
-		public Vector3 deltaPosition => Vector3.zero;
+		public bool applyRootMotion { get; set; }
+		public Vector3 deltaPosition => m_DeltaPosition;
+
+		internal override void OnAttached() { s_Live.Add(this); }
 
 		public static int StringToHash(string name)
 		{
@@ -475,40 +500,149 @@ namespace UnityEngine
 			{
 				uint h = 2166136261;
 				foreach (char c in name) { h ^= c; h *= 16777619; }
-				return (int)h;
+				int id = (int)h;
+				lock (s_Names) s_Names[id] = name;
+				return id;
 			}
 		}
+		static string NameOf(int id) { string n; lock (s_Names) return s_Names.TryGetValue(id, out n) ? n : null; }
+
+		State Find(int id)
+		{
+			if (states == null) return null;
+			foreach (State st in states) if (st != null && StringToHash(st.name) == id) return st;
+			return null;
+		}
+		State FindBy(int param, bool trigger)
+		{
+			if (states == null) return null;
+			foreach (State st in states)
+				if (st != null && StringToHash(trigger ? (st.trigger ?? st.name) : st.holdBool) == param) return st;
+			return null;
+		}
+		float LengthOf(State st) => st != null && st.length > 0f ? st.length : 1f;
+		bool Loops(int id, State st) => st != null ? st.loop : id == s_Idle;
+
 		public void SetFloat(string name, float value) { m_Floats[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { m_Floats[id] = value; }
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
 		public float GetFloat(string name) => GetFloat(StringToHash(name));
 		public float GetFloat(int id) { float v; return m_Floats.TryGetValue(id, out v) ? v : 0f; }
-		public void SetBool(string name, bool value) { m_Bools[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { m_Bools[id] = value; }
+		public void SetInteger(string name, int value) { m_Ints[StringToHash(name)] = value; }
+		public void SetInteger(int id, int value) { m_Ints[id] = value; }
+		public int GetInteger(string name) => GetInteger(StringToHash(name));
+		public int GetInteger(int id) { int v; return m_Ints.TryGetValue(id, out v) ? v : 0; }
+		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+		public void SetBool(int id, bool value)
+		{
+			m_Bools[id] = value;
+			State held = FindBy(id, false);
+			if (held == null) return;
+			int heldId = StringToHash(held.name);
+			if (value && m_State != heldId && (m_State == s_Idle || Loops(m_State, Find(m_State)))) Play(heldId);
+			else if (!value && m_State == heldId) Play(s_Idle);
+		}
 		public bool GetBool(string name) => GetBool(StringToHash(name));
 		public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { m_Bools[id] = true; Play(id); }
-		public void ResetTrigger(string name) { m_Bools[StringToHash(name)] = false; }
-		public void ResetTrigger(int id) { m_Bools[id] = false; }
+		public void SetTrigger(int id)
+		{
+			m_Bools[id] = true;
+			if (!m_Triggers.Contains(id)) m_Triggers.Add(id);
+			State st = FindBy(id, true);
+			Play(st != null ? StringToHash(st.name) : id);
+		}
+		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
+		public void ResetTrigger(int id) { m_Bools[id] = false; m_Triggers.Remove(id); }
 		public void Play(string stateName) { Play(StringToHash(stateName), -1, 0f); }
 		public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, 0f); }
 		public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
 		public void Play(int stateNameHash) { Play(stateNameHash, -1, 0f); }
 		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
-		public void Play(int stateNameHash, int layer, float normalizedTime) { m_State = stateNameHash; m_StateFrame = Time.frameCount; }
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			m_State = stateNameHash;
+			m_Time = Math.Max(0f, normalizedTime) * LengthOf(Find(stateNameHash));
+		}
 		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
 		public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }
-		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName); }
+		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
 		public void CrossFade(int stateNameHash, float transitionDuration) { Play(stateNameHash); }
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer) { Play(stateNameHash); }
-		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) { Play(stateNameHash); }
+		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) { Play(stateNameHash, layer, normalizedTime); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			if (m_State != s_Idle && Time.frameCount - m_StateFrame >= 2) { m_State = s_Idle; m_StateFrame += 2; }
-			return new AnimatorStateInfo { m_Hash = m_State, m_Length = 1f, m_NormalizedTime = Time.frameCount - m_StateFrame };
+			State st = Find(m_State);
+			return new AnimatorStateInfo { m_Hash = m_State, m_Length = LengthOf(st), m_NormalizedTime = m_Time / LengthOf(st), m_Loop = Loops(m_State, st) };
 		}
-		public void Update(float deltaTime) { }
+		/// <summary>The name of the current state (for diagnostics).</summary>
+		public string currentStateName => NameOf(m_State);
+
+		/// <summary>Advances the state by deltaTime (scaled by speed), sends the events passed and OnAnimatorMove.</summary>
+		public void Update(float deltaTime)
+		{
+			foreach (int t in m_Triggers) m_Bools[t] = false;
+			m_Triggers.Clear();
+			float dt = deltaTime * speed;
+			int id = m_State;
+			State st = Find(id);
+			float from = m_Time, to = m_Time + dt, length = LengthOf(st);
+			m_Time = to;
+			m_DeltaPosition = st != null && st.rootSpeed != 0f ? transform.forward * (st.rootSpeed * dt) : Vector3.zero;
+			if (st != null && st.events != null)
+				foreach (AnimationEvent e in st.events.ToArray())
+				{
+					if (m_State != id || gameObject == null || !isActiveAndEnabled) break;
+					float at = Math.Min(e.time, length);
+					if ((from < at || (from == 0f && at == 0f)) && at <= to) Send(e);
+				}
+			if (m_State == id && m_Time >= length)
+			{
+				if (Loops(id, st)) m_Time = length > 0f ? m_Time % length : 0f;
+				else
+				{
+					int next = s_Idle;
+					if (states != null)
+						foreach (State h in states)
+							if (h != null && !string.IsNullOrEmpty(h.holdBool) && GetBool(h.holdBool) && StringToHash(h.name) != id) { next = StringToHash(h.name); break; }
+					Play(next);
+				}
+			}
+			if (gameObject != null && isActiveAndEnabled) gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
+		}
+
+		void Send(AnimationEvent e)
+		{
+			if (string.IsNullOrEmpty(e.functionName)) return;
+			object arg = null;
+			foreach (Component c in gameObject.GetComponents<MonoBehaviour>())
+			{
+				System.Reflection.MethodInfo m = c.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy);
+				if (m == null || m.GetParameters().Length == 0) continue;
+				Type pt = m.GetParameters()[0].ParameterType;
+				arg = pt == typeof(int) ? (object)e.intParameter : pt == typeof(float) ? (object)e.floatParameter : pt == typeof(string) ? (object)e.stringParameter : pt == typeof(AnimationEvent) ? (object)e : null;
+				break;
+			}
+			gameObject.SendMessage(e.functionName, arg, SendMessageOptions.DontRequireReceiver);
+		}
+
+		/// <summary>The player loop's animation step: every live, active animator advances by deltaTime.</summary>
+		internal static void UpdateAll(float deltaTime)
+		{
+			s_Live.RemoveAll(a => a.m_Destroyed || a.m_GameObject == null || a.m_GameObject.m_Destroyed);
+			foreach (Animator a in s_Live.ToArray())
+				if (!a.m_Destroyed && a.isActiveAndEnabled) a.Update(deltaTime);
+		}
+	}
+
+	[Serializable]
+	public class AnimationEvent
+	{
+		public string functionName;
+		public float time;
+		public int intParameter;
+		public float floatParameter;
+		public string stringParameter;
 	}
 
 	// ---- audio ----

@@ -2,7 +2,7 @@
 //
 // Host hooks:
 //  - PlayerLoop.RunFrame() / RunFrame(float deltaSeconds): one frame. Order: time advances; FixedUpdate steps
-//    (+ WaitForFixedUpdate coroutines); Start for new behaviours; Update; Invoke timers; coroutines (yield null,
+//    (+ WaitForFixedUpdate coroutines); Start for new behaviours; Update; animators (Animator.UpdateAll); Invoke timers; coroutines (yield null,
 //    WaitForSeconds, WWW, AsyncOperation, Coroutine, CustomYieldInstruction); LateUpdate; WaitForEndOfFrame
 //    coroutines; pending Destroy; a pending scene load (Application.LoadLevel*). Exceptions are logged, never thrown.
 //  - PlayerLoop.DefaultDeltaTime: seconds one RunFrame() advances (default 1/30).
@@ -83,6 +83,7 @@ namespace UnityEngine
 				if (!any) break;
 			}
 			ForEachLive(mb => { if (mb.m_Started) mb.CallMessage("Update"); });
+			Animator.UpdateAll(Time.deltaTime);
 			RunInvokes();
 			RunCoroutines(0);
 			ForEachLive(mb => { if (mb.m_Started) mb.CallMessage("LateUpdate"); });

@@ -23,6 +23,7 @@
 //    object named after the field carrying that component (abstract Renderer/Collider get MeshRenderer/BoxCollider,
 //    another abstract type its first concrete subclass by name),
 //    whose own fields are filled the same way (depth <= 3; a type already being filled up the chain is left null);
+//    (a field the JSON sets to null, "field": null, stays null: the editor's None);
 //  - null serialized strings become "", null serialized arrays/List<T> become empty, null [Serializable] class
 //    fields get a new instance, as Unity's deserializer does.
 using System;
@@ -106,6 +107,7 @@ namespace UnityEngine
 			{
 				MemberInfo m = FindMember(target.GetType(), p.Name);
 				if (m == null) { Debug.LogWarning("Prefab: " + target.GetType().Name + " has no field " + p.Name); continue; }
+				if (p.Value.ValueKind == JsonValueKind.Null) s_KeptNull.GetOrCreateValue(target).Add(p.Name);
 				try
 				{
 					FieldInfo f = m as FieldInfo;
@@ -231,6 +233,8 @@ namespace UnityEngine
 		}
 
 		const int MaxDepth = 3;
+		// Fields a prefab sets to null explicitly ("field": null): left unwired, as the editor's None.
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>> s_KeptNull = new System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>>();
 
 		static void Fill(Component c, int depth, List<Type> chain)
 		{
@@ -239,6 +243,8 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(Inst | BindingFlags.DeclaredOnly))
 				{
 					if (!Object.IsSerialized(f)) continue;
+					HashSet<string> keptNull;
+					if (s_KeptNull.TryGetValue(c, out keptNull) && keptNull.Contains(f.Name)) continue;
 					if (f.GetValue(c) != null && (!typeof(Object).IsAssignableFrom(f.FieldType) || (Object)f.GetValue(c))) continue;
 					object v = DefaultFor(f, c, depth, chain);
 					if (v != null) f.SetValue(c, v);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -23,9 +24,11 @@ public static class Lobby
 	{
 		string device = Path.Combine(Path.GetTempPath(), "LobbyTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
+		FreshStatics();
 		Resources.DataRoot = DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();
 		StringWriter output = new StringWriter();
 		try
 		{
@@ -37,6 +40,14 @@ public static class Lobby
 			PlayerLoop.Clear();
 			if (Directory.Exists(device)) Directory.Delete(device, true);
 		}
+	}
+
+	// A new process starts the game's statics anew: the local manager's id counters and the lobby's menu.
+	static void FreshStatics()
+	{
+		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
+			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
+		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
 	}
 
 	/// <summary>What the last `show` printed.</summary>

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The hero jobs: the hero inventory (list, lock, sell) opened from the lobby, and the local manager's hero rules.
+[Collection("Game")]
+public class HeroJobTests
+{
+	// As the host delivers a handler: on the topmost active object on screen whose behaviour has it; then frames run.
+	static void Click(string handler)
+	{
+		List<GameObject> screen = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
+		for (int i = screen.Count - 1; i >= 0; i--)
+			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+			{
+				MethodInfo m = mb.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public);
+				if (!mb.enabled || m == null || m.GetParameters().Length > 1) continue;
+				new EventDelegate(mb, handler).Execute();
+				GameHost.RunUntilIdle();
+				return;
+			}
+		throw new InvalidOperationException("Nothing on screen handles " + handler);
+	}
+
+	static void Collect(Transform t, List<GameObject> into)
+	{
+		if (!t.gameObject.activeSelf) return;
+		into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+	}
+
+	static WorldInventoryScript Inventory()
+	{
+		return UnityEngine.Object.FindObjectOfType<WorldInventoryScript>();
+	}
+
+	[Fact]
+	public void HeroInventory_ListsHeroes_LocksAndSells()
+	{
+		Lobby.Play("OnOpenHeroInventory\nshow\nOnHeroLock\nshow\nOnSell\nshow\nOnQuit\nOnHeroLock\nOnQuit\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
+			// the list: every owned hero by name, the count over the slots, the selected hero's details
+			Assert.Contains("Wicula", shows[1]);
+			Assert.Contains("Great Exp Chick", shows[1]);
+			Assert.Contains("HeroAmount  [UILabel: \"" + data.charInfo.Count + "/" + data.userinfo.HERO_SLOTS + "\"]", shows[1]);
+			Assert.Contains("nameLabel  [UILabel: \"Wicula\"]", shows[1]);
+			// lock: the selected hero is locked and the button reads "unlock"
+			CharacterInformation locked = data.charInfo[inv.SelectedCharacterID];
+			Assert.Contains("Label  [UILabel: \"Text_Inv_HeroLock_Clear\"]", shows[2]);
+			// selling a locked hero is refused and changes nothing
+			Assert.Contains("Text_Inventory_HeroisLocked", shows[3]);
+			Assert.True(data.charInfo.ContainsKey(locked.id));
+			// unlock (after its question): the hero is free again
+			Assert.False(locked.is_lock);
+			Assert.Contains("Label  [UILabel: \"Text_Inv_HeroLock\"]", shows[4]);
+
+			// sell another hero (not the leader, not in a party): it leaves, its price is paid, the count drops
+			CharacterInformation chick = data.charInfo.Values.First(c => c.vnum == 801400);
+			int count = data.charInfo.Count;
+			long gold = data.userinfo.gold;
+			inv.SetHeroByUID(chick.id);
+			GameHost.RunUntilIdle();
+			Click("OnSell");
+			Click("OnQuit");    // the price question's OK
+			Assert.False(data.charInfo.ContainsKey(chick.id));
+			Assert.Equal(count - 1, data.charInfo.Count);
+			Assert.Equal(gold + 200, data.userinfo.gold);
+			Assert.Equal((count - 1) + "/" + data.userinfo.HERO_SLOTS, inv.heroAmountLabel.text);
+		});
+	}
+
+	[Fact]
+	public void HeroFusion_FeedsMaterials_ExpLevelAndCost()
+	{
+		Lobby.Play("OpenHeroFusionInventory\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			// the enhance tab opens on the first hero as the target, the inventory lists the heroes it can eat
+			CharacterInformation target = data.charInfo[inv.SelectedCharacterID];
+			Assert.Contains("prevLevel  [UILabel: \"Lv." + target.level + "\"]", Lobby.LastScreen(output));
+			CharacterInformation chick = data.charInfo.Values.First(c => c.vnum == 801400);
+			int level = target.level, exp = target.exp, gain = (int)(chick.FUSION_EXP * 1.5f);
+			int gold = data.userinfo.gold, cost = target.FUSION_COST;
+			inv.SetHeroByUID(chick.id);
+			GameHost.RunUntilIdle();
+			Assert.Equal(chick.id, inv.heroFusionScript.mtlSlots[0].UID);
+			Assert.Equal(cost.ToString("N0"), inv.heroFusionScript.price.text);
+
+			// short of gold: refused, nothing changes
+			data.userinfo.gold = cost - 1;
+			Click("OnFusion");
+			Assert.Contains("Text_FusionNotEnoughMoney", ScreenText.Render());
+			Click("OnQuit");
+			Assert.True(data.charInfo.ContainsKey(chick.id));
+			Assert.Equal(exp, target.exp);
+			Assert.Equal(cost - 1, data.userinfo.gold);
+
+			// with the gold: the material is eaten, its exp (x1.5) goes to the target, the cost per material is paid
+			data.userinfo.gold = gold;
+			Click("OnFusion");
+			Click("OnQuit");    // the "materials are used up" question's OK
+			Assert.False(data.charInfo.ContainsKey(chick.id));
+			Assert.Equal(gold - cost, data.userinfo.gold);
+			Assert.Equal(level, target.level);
+			Assert.Equal(exp + gain, target.exp);
+			Assert.False(inv.heroFusionScript.mtlSlots[0].gameObject.activeSelf);
+			Assert.Contains("guageLabel  [UILabel: \"(", ScreenText.Render());
+		});
+	}
+
+	[Fact]
+	public void HeroCostume_EquipsAndHidesCostume()
+	{
+		Lobby.Play("OnOpenHeroInventory\nOnCostume\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			CharacterInformation hero = data.charInfo[inv.SelectedCharacterID];
+			// the hero's costumes from the tables: the basic look and its own costume
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("Text_Costume_Basic_00", screen);
+			Assert.Contains("Text_Costume_Wicula02", screen);
+			HeroCostumeSlot costume = inv.heroCostumeScript.GetComponentsInChildren<HeroCostumeSlot>(true).First(c => c.costumeID == 2 && c.gameObject.activeSelf);
+			inv.heroCostumeScript.OnEquipCostume(costume);
+			GameHost.RunUntilIdle();
+			Assert.Equal(2, hero.cnum);
+
+			inv.heroCostumeScript.hideCostumeToggle.value = true;
+			Click("OnHideCostume");
+			Assert.Equal(CostumeState.NONE, hero.show_style);
+		});
+	}
+
+	[Fact]
+	public void HeroAwake_SpendsGems_RefusedWithoutGems()
+	{
+		Lobby.Play("OpenHeroAwakeInventory", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102);
+			long id = joker.id;
+			inv.SetHeroByUID(id);
+			GameHost.RunUntilIdle();
+
+			// without the gems the formula asks for: refused, nothing changes
+			data.userGemInfo.RedGems.count[2] = 4;
+			Click("OnAwake");
+			Assert.Contains("Text_AwakeNotEnoughMaterial", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(90102, data.charInfo[id].vnum);
+			Assert.Equal(4, data.userGemInfo.RedGems.count[2]);
+
+			// with them: the hero becomes its awakened form (same id), the gems are spent
+			data.userGemInfo.RedGems.count[2] = 5;
+			if (data.userGemInfo.BlueGems.count[2] < 5) data.userGemInfo.BlueGems.count[2] = 5;
+			int blue = data.userGemInfo.BlueGems.count[2];
+			Click("OnAwake");
+			Click("OnQuit");    // the "materials are used up" question's OK
+			Assert.Equal(joker.proto.AwakeDest, data.charInfo[id].vnum);
+			Assert.Equal(0, data.userGemInfo.RedGems.count[2]);
+			Assert.Equal(blue - 5, data.userGemInfo.BlueGems.count[2]);
+		});
+	}
+
+	[Fact]
+	public void HeroPromote_RaisesStar_RefusedAtTopStar()
+	{
+		Lobby.Play("OpenHeroFusionInventory", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			// the first hero is at the top star already: refused
+			CharacterInformation first = data.charInfo[inv.SelectedCharacterID];
+			int firstStar = first.star_rate;
+			Click("OnPromote");
+			Assert.Contains("Text_Inv_AlreadyMaxStarRate", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(firstStar, first.star_rate);
+
+			// a max-level target and a max-level material of the same star: one star up, level 1, the material gone
+			CharacterInformation[] pair = data.charInfo.Values.Where(c => c.id != first.id && c.star_rate < 6 && !c.is_lock && !data.IsPartyMember(c.id))
+				.GroupBy(c => c.star_rate).First(g => g.Count() >= 2).Take(2).ToArray();
+			CharacterInformation target = pair[0], material = pair[1];
+			target.level = target.MAX_LEVEL;
+			material.level = material.MAX_LEVEL;
+			int star = target.star_rate;
+			inv.SetHeroByUID(first.id);     // deselects the first hero as the target
+			GameHost.RunUntilIdle();
+			inv.SetHeroByUID(target.id);
+			GameHost.RunUntilIdle();
+			Click("OnPromote");
+			inv.SetHeroByUID(material.id);
+			GameHost.RunUntilIdle();
+			Assert.Equal(material.id, inv.heroPromoteScript.mtlSlot.UID);
+			Click("OnPromote");
+			Click("OnQuit");    // the "materials are used up" question's OK
+			Assert.Equal(star + 1, target.star_rate);
+			Assert.Equal(1, target.level);
+			Assert.False(data.charInfo.ContainsKey(material.id));
+		});
+	}
+
+	[Fact]
+	public void HeroLimitBreak_EatsSameFamilyHero_RefusedBelowTranscendence5()
+	{
+		Lobby.Play("OpenHeroFusionInventory", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			CharacterInformation first = data.charInfo[inv.SelectedCharacterID];
+			Assert.NotEqual(5, first.trans_level);
+			Click("OnLimitBreak");
+			Assert.Contains("Text_Inv_CannotLimitBreak01", ScreenText.Render());
+			Click("OnQuit");
+
+			// a transcended (5) hero at max level and skills takes a hero of its family
+			CharacterInformation target = data.charInfo.Values.First(c => c.trans_level == 5 && c.id != data.userinfo.leaderHeroID
+				&& data.charInfo.Values.Any(m => m.id != c.id && m.vnum / 10 == c.vnum / 10 && m.id != data.userinfo.leaderHeroID));
+			CharacterInformation material = data.charInfo.Values.First(m => m.id != target.id && m.vnum / 10 == target.vnum / 10);
+			target.level = target.MAX_LEVEL;
+			target.skill_level_0 = target.skill_max_level_0; target.skill_level_1 = target.skill_max_level_1; target.skill_level_2 = target.skill_max_level_2;
+			target.passive_level = target.passive_max_level; target.leader_level = target.leader_max_level;
+			int fusionLevel = target.trans_fusion_level;
+			inv.SetHeroByUID(first.id);     // deselects the first hero as the target
+			GameHost.RunUntilIdle();
+			inv.SetHeroByUID(target.id);
+			GameHost.RunUntilIdle();
+			Click("OnLimitBreak");
+			inv.SetHeroByUID(material.id);
+			GameHost.RunUntilIdle();
+			Assert.Equal(material.id, inv.heroLimitBreakScript.mtlSlot.UID);
+			Click("OnLimitBreak");
+			Click("OnQuit");    // the "materials are used up" question's OK
+			Assert.Equal(fusionLevel + 1, target.trans_fusion_level);
+			Assert.False(data.charInfo.ContainsKey(material.id));
+		});
+	}
+
+	[Fact]
+	public void HeroFavorites_UnlockSlotForCash_RefusedWhenShort()
+	{
+		Lobby.Play("OnOpenHeroInventory", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			int slots = data.FIRST_LOCKED_FAVORITE_SLOT_INDEX;
+			// short of cash: refused after the question, nothing changes
+			data.userinfo.cash = 299;
+			Click("OnUnlockFavoriteSlot");
+			Click("OnQuit");    // the question's OK
+			Assert.Contains("Text_NotEnoughCash", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(slots, data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
+			Assert.Equal(299, data.userinfo.cash);
+
+			// with the cash: the next favourite group opens for 300
+			data.userinfo.cash = 1000;
+			Click("OnUnlockFavoriteSlot");
+			Click("OnQuit");
+			Assert.Equal(slots + 1, data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
+			Assert.Equal(700, data.userinfo.cash);
+		});
+	}
+}

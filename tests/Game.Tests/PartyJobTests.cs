@@ -1,0 +1,212 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Party jobs: the party screen (heroes in and out, the five parties, leader, save), its decks, and the local manager's
+// party requests the screens and the battle entry rest on.
+[Collection("Game")]
+public class PartyJobTests
+{
+	// The local manager's id counters are static: a fresh launch (a new process) starts them at zero, and Login's
+	// leader hero (id 1) is the first hero made. The menu the lobby reopens is static too; it goes back to the town.
+	static void Play(string lines, Action<string> check)
+	{
+		foreach (string counter in new[] { "heroIDGenerator", "itemIDGenerator", "runeIDGenerator", "mailIDGenerator" })
+			typeof(UserDataManagerStandalone).GetField(counter, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0L);
+		try { Lobby.Play(lines, check); }
+		finally { WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town; }
+	}
+
+	// A handler as the host delivers it: on the topmost active object on screen whose behaviour has it.
+	static void Handle(string handler)
+	{
+		List<GameObject> screen = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
+		for (int i = screen.Count - 1; i >= 0; i--)
+			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+				if (mb.enabled && mb.GetType().GetMethod(handler) != null && mb.GetType().GetMethod(handler).GetParameters().Length == 0)
+				{
+					new EventDelegate(mb, handler).Execute();
+					GameHost.RunUntilIdle();
+					return;
+				}
+		Assert.Fail("Nothing on screen handles " + handler);
+	}
+
+	static void Collect(Transform t, List<GameObject> into)
+	{
+		if (!t.gameObject.activeSelf) return;
+		into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+	}
+
+	// A click on a hero of the screen's hero list (the slot's click reaches the party screen with the slot).
+	static void ClickInventoryHero(PartyScript party, long heroId)
+	{
+		HeroSlot slot = party.heroInv.GetComponentsInChildren<HeroSlot>().First(s => s.UID == heroId);
+		party.OnHeroInventorySlotClick(slot);
+		GameHost.RunUntilIdle();
+	}
+
+	static long[] Heroes(HeroSlot[] slots)
+	{
+		return slots.Select(s => s.GetCharacterInformation() == null ? 0 : s.GetCharacterInformation().id).ToArray();
+	}
+
+	// The arena's opening popup (GetArenaInfo's perfect refresh) is closed by the lines' first OnQuit.
+	static string MessageShown()
+	{
+		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
+		return box == null ? null : ScreenText.Render(box.gameObject);
+	}
+
+	[Fact]
+	public void ArenaDefenceDeckIsEditedAndSavedOnThePartyScreen()
+	{
+		Play("OpenArena\nOnQuit\nOnDefenceDeck\nshow", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			// The deck GetArenaDefenceParty gives before any save: the first hero, in a five-slot deck.
+			CharacterInformation first = manager.charInfo.Values.First();
+			CharacterInformation joker = manager.charInfo.Values.First(c => c.vnum == 90103);
+			CharacterInformation cade = manager.charInfo.Values.First(c => c.vnum == 701402);
+			Assert.Equal(new long[] { first.id, 0, 0, 0, 0 }, Heroes(party.partyMembersForGuildArena));
+			Assert.Contains("displayName  [UILabel: \"" + Localization.Get(first.proto.NAME) + "\"]", Lobby.LastScreen(output));
+
+			// Heroes go in from the list and come out with a second click.
+			ClickInventoryHero(party, joker.id);
+			ClickInventoryHero(party, cade.id);
+			Assert.Equal(new long[] { first.id, joker.id, cade.id, 0, 0 }, Heroes(party.partyMembersForGuildArena));
+			ClickInventoryHero(party, cade.id);
+			Assert.Equal(new long[] { first.id, joker.id, 0, 0, 0 }, Heroes(party.partyMembersForGuildArena));
+			// The leader button, then a hero of the party: he leads.
+			party.leaderButton.value = true;
+			party.OnPartySlotClick(party.partyMembersForGuildArena[1]);
+			GameHost.RunUntilIdle();
+			Assert.True(party.leaderMarkerForGuildArena[1].enabled);
+
+			// Saving a deck of two asks first (not a full deck); the player's OK saves it as the arena defence party.
+			Handle("SaveArenaDefenceDeck");
+			Assert.Contains("Text_League_ArenaDeck_NotEnough", MessageShown());
+			Handle("OnQuit");
+			Party saved = manager.GetParty(PARTY_TYPE.ARENA_DEFENCE, 0);
+			Assert.Equal(new long[] { first.id, joker.id, 0, 0, 0 }, new[] { saved.slot0, saved.slot1, saved.slot2, saved.slot3, saved.slot4 });
+			Assert.Equal(1, saved.leader);
+			Assert.False(party.gameObject.activeSelf);
+			Party answered = null;
+			manager.StartCoroutine(manager.GetArenaDefenceParty(p => answered = p));
+			GameHost.RunUntilIdle();
+			Assert.Same(saved, answered);
+		});
+	}
+
+	[Fact]
+	public void AnEmptyDeckIsRefusedAndACancelledSaveKeepsTheOldDeck()
+	{
+		Play("OpenArena\nOnQuit\nOnDefenceDeck", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			CharacterInformation first = manager.charInfo.Values.First();
+			// With its only hero taken out the deck is empty: the save is refused and nothing is stored.
+			ClickInventoryHero(party, first.id);
+			Assert.All(Heroes(party.partyMembersForGuildArena), id => Assert.Equal(0, id));
+			Handle("SaveArenaDefenceDeck");
+			Assert.Contains("Text_League_ArenaDeck_NoOrganization", MessageShown());
+			Handle("OnQuit");
+			Assert.False(manager.partyInfo[PARTY_TYPE.ARENA_DEFENCE].ContainsKey(0));
+			Assert.True(party.gameObject.activeSelf);
+
+			// A deck of one asked about and cancelled is not stored either.
+			ClickInventoryHero(party, first.id);
+			Handle("SaveArenaDefenceDeck");
+			Handle("OnRetry");
+			Assert.False(manager.partyInfo[PARTY_TYPE.ARENA_DEFENCE].ContainsKey(0));
+		});
+	}
+
+	// A click on the named button: its onClick as wired, then the frames until the game waits again.
+	static void Click(string name)
+	{
+		List<GameObject> screen = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
+		GameObject go = screen.LastOrDefault(g => g.name == name);
+		Assert.True(go != null, name + " is not on screen");
+		EventDelegate.Execute(go.GetComponent<UIButton>().onClick);
+		GameHost.RunUntilIdle();
+	}
+
+	[Fact]
+	public void StagePartiesAreFiveAndTheOneChosenIsSavedOnEntering()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			Click("1_2");
+			Handle("OnEnter");
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			CharacterInformation[] heroes = manager.charInfo.Values.ToArray();
+			CharacterInformation cade = heroes.First(c => c.vnum == 701402);
+			// The first party is the dungeon party GetPartyInfo made: the first two heroes.
+			Assert.Equal(5, party.partyIndex.Length);
+			Assert.Equal(new long[] { heroes[0].id, heroes[1].id, 0, 0 }, Heroes(party.partyMembers).Take(4).ToArray());
+
+			// The second party is empty: choosing it keeps the first party that has heroes (LastActivePartyIndex's rule).
+			party.partyIndex[1].value = true;
+			GameHost.RunUntilIdle();
+			Assert.Equal(heroes[0].id, Heroes(party.partyMembers)[0]);
+			// A hero goes in; entering saves the party (SetParty) under its index before the battle.
+			ClickInventoryHero(party, cade.id);
+			Assert.Equal(new long[] { heroes[0].id, heroes[1].id, cade.id }, Heroes(party.partyMembers).Take(3).ToArray());
+			party.OnEnterDungeon();
+			for (int i = 0; i < 300 && manager.GetParty(PARTY_TYPE.DUNGEON, 0).slot2 == 0; i++) PlayerLoop.RunFrame();
+			Party saved = manager.GetParty(PARTY_TYPE.DUNGEON, 0);
+			Assert.Equal(new long[] { heroes[0].id, heroes[1].id, cade.id }, new[] { saved.slot0, saved.slot1, saved.slot2 });
+			Assert.Equal(0, manager.GetParty(PARTY_TYPE.DUNGEON, 1).Count);
+		});
+	}
+
+	// Runs a local-manager request to its end, as the screens' coroutines do.
+	static void Run(IEnumerator request)
+	{
+		Assert.True(GameStart.Run(request));
+	}
+
+	[Fact]
+	public void LocalManagerAnswersScenarioHeroesWorldBossAndOtherPlayersDecks()
+	{
+		GameStart.Login();
+		UserDataManager manager = UserDataManager.Instance();
+		Run(manager.GetPartyInfo());
+		CharacterInformation[] heroes = manager.charInfo.Values.ToArray();
+
+		// Scenario heroes: their use is granted (the caller, EnterStageScript, waits for the answer).
+		bool? used = null;
+		Run(manager.UseScenarioHero(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.EASY, new List<int> { 0 }, r => used = r));
+		Assert.True(used);
+
+		// World boss decks: the player's three saved world-boss parties, empty ones as new parties.
+		Run(manager.SetParty(PARTY_TYPE.WORLDBOSS, 1, new Party(0, heroes[2].id, heroes[3].id, 0, 0, 0, 0, 0, 0)));
+		Party[] bossParties = null;
+		Dictionary<long, CharacterInformation> bossHeroes = null;
+		Run(manager.GetWorldBossPartyInfo(1, manager.userinfo.nfguid, false, (p, c) => { bossParties = p; bossHeroes = c; }));
+		Assert.Equal(3, bossParties.Length);
+		Assert.Equal(0, bossParties[0].slot0);
+		Assert.Equal(heroes[3].id, bossParties[1].slot1);
+		Assert.Same(manager.charInfo, bossHeroes);
+
+		// Another player's deck: his five heroes of the table, each of them in the heroes answered with it.
+		Party[] other = null;
+		Dictionary<long, CharacterInformation> otherHeroes = null;
+		Run(manager.GetTargetPartyInfo(PARTY_TYPE.ARENA_DEFENCE, 777, 1, (p, c) => { other = p; otherHeroes = c; }));
+		Assert.Single(other);
+		long[] slots = { other[0].slot0, other[0].slot1, other[0].slot2, other[0].slot3, other[0].slot4 };
+		Assert.All(slots, id => Assert.Equal(777, otherHeroes[id].owner));
+		Assert.All(otherHeroes.Values, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(h.vnum)));
+		Assert.DoesNotContain(slots, id => manager.charInfo.ContainsKey(id));
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// Quest jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the
+// idle game, standing for a button the host cannot name or a change of the user's data before the tap).
+[Collection("Game")]
+public class QuestJobTests
+{
+	sealed class Steps : TextReader
+	{
+		readonly Queue<object> steps;
+		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
+		public override string ReadLine()
+		{
+			if (steps.Count == 0) return "quit";
+			object step = steps.Dequeue();
+			Action tap = step as Action;
+			if (tap == null) return (string)step;
+			tap();
+			return "show";
+		}
+	}
+
+	static string DataFolder([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+	}
+
+	static void Play(Action<string> check, params object[] steps)
+	{
+		string device = Path.Combine(Path.GetTempPath(), "QuestJobTests-" + Guid.NewGuid().ToString("N"));
+		PlayerLoop.Clear();
+		Resources.DataRoot = DataFolder();
+		Application.persistentDataPath = device;
+		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();   // its caches are static: a fresh device starts with none
+		StringWriter output = new StringWriter();
+		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+		all.AddRange(steps);
+		try
+		{
+			GameHost.Run(new Steps(all), output);
+			check(output.ToString());
+		}
+		finally
+		{
+			PlayerLoop.Clear();
+			if (Directory.Exists(device)) Directory.Delete(device, true);
+		}
+	}
+
+	static UserDataManager Data { get { return UserDataManager.Instance(); } }
+
+	static QuestInformation Quest(int protoId) { return Data.questInfos.Values.First(q => q.proto_id == protoId); }
+
+	static QuestInfoSlot Row(int protoId)
+	{
+		return UnityEngine.Object.FindObjectsOfType<QuestInfoSlot>().First(s => s.gameObject.activeSelf && s.questInfo != null && s.questInfo.proto_id == protoId);
+	}
+
+	// A quest row's receive button (QuestInfoScript.OnReceive with the row).
+	static Action Receive(int protoId)
+	{
+		return () => UnityEngine.Object.FindObjectOfType<QuestInfoScript>().OnReceive(Row(protoId));
+	}
+
+	static int Popups() { return UnityEngine.Object.FindObjectsOfType<QuestRewardPopup>().Count(p => p.gameObject.activeSelf); }
+
+	[Fact]
+	public void Quests_OpenShowsDailyListWithProgressAndNewMarksOnce()
+	{
+		bool firstNew = false, secondNew = true, achievementNew = false;
+		Play(output =>
+		{
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("questCategoryLabel  [UILabel: \"Daily login\"]", screen);
+			Assert.Contains("questRequireCount  [UILabel: \"(3/3)\"]", screen);
+			Assert.Contains("questExplanation  [UILabel: \"Log in today.\"]", screen);
+			Assert.True(firstNew);
+			Assert.False(secondNew);
+			Assert.True(achievementNew);
+			Assert.Contains(Quest(1).id, Data.GetQuestNewFlag());
+		},
+		"OpenQuest",
+		(Action)(() => { firstNew = Row(1).newObj.activeSelf; achievementNew = Data.IS_NEWQUEST(QUEST_CATEGORY.ACHIEVEMENT); }),
+		"CloseQuest",
+		"OpenQuest",
+		(Action)(() => { secondNew = Row(1).newObj.activeSelf; }),
+		"show");
+	}
+
+	[Fact]
+	public void Quests_ClaimCompleted_GivesTheRewardAndFinishesTheQuest()
+	{
+		int keys = 0;
+		Play(output =>
+		{
+			Assert.Equal(keys + 10, Data.userinfo.dungeonCost);
+			Assert.Equal(QUEST_STATUS.FINISH, Quest(2).status);
+			Assert.Equal(QUEST_STATUS.COMPLETED, Quest(1).status);
+			Assert.Equal(1, Popups());
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("questName  [UILabel: \"[Daily]Clear stages\"]", screen);
+			Assert.Contains("rewardTex  [UITexture: 'key_icon']", screen);
+			Assert.True(Row(2).finishLabel.gameObject.activeSelf);
+		},
+		"OpenQuest",
+		(Action)(() => { keys = Data.userinfo.dungeonCost; }),
+		Receive(2),
+		"show");
+	}
+
+	[Fact]
+	public void Quests_Rules_UnfinishedAndFinishedQuestsAreRefused()
+	{
+		int popupsAfterRefusals = -1, keys = 0;
+		Play(output =>
+		{
+			Assert.Equal(0, popupsAfterRefusals);
+			Assert.Equal(keys, Data.userinfo.dungeonCost);
+			Assert.Equal(QUEST_STATUS.IN_PROGRESS, Quest(2).status);
+			Assert.Equal(QUEST_STATUS.FINISH, Quest(1).status);
+		},
+		"OpenQuest",
+		(Action)(() => { Quest(2).status = QUEST_STATUS.IN_PROGRESS; Quest(1).status = QUEST_STATUS.FINISH; keys = Data.userinfo.dungeonCost; }),
+		Receive(2),
+		Receive(1),
+		(Action)(() => { popupsAfterRefusals = Popups(); }));
+	}
+}

@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// Shop jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the
+// idle game, standing for a button the host cannot name or a change of the user's data before the tap).
+[Collection("Game")]
+public class ShopJobTests
+{
+	sealed class Steps : TextReader
+	{
+		readonly Queue<object> steps;
+		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
+		public override string ReadLine()
+		{
+			if (steps.Count == 0) return "quit";
+			object step = steps.Dequeue();
+			Action tap = step as Action;
+			if (tap == null) return (string)step;
+			tap();
+			return "show";
+		}
+	}
+
+	static string DataFolder([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+	}
+
+	static void Play(Action<string> check, params object[] steps)
+	{
+		string device = Path.Combine(Path.GetTempPath(), "ShopJobTests-" + Guid.NewGuid().ToString("N"));
+		PlayerLoop.Clear();
+		Resources.DataRoot = DataFolder();
+		Application.persistentDataPath = device;
+		PlayerPrefs.Reload();
+		StringWriter output = new StringWriter();
+		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+		all.AddRange(steps);
+		try
+		{
+			GameHost.Run(new Steps(all), output);
+			check(output.ToString());
+		}
+		finally
+		{
+			PlayerLoop.Clear();
+			if (Directory.Exists(device)) Directory.Delete(device, true);
+		}
+	}
+
+	static UserDataManager Data { get { return UserDataManager.Instance(); } }
+
+	static string Screen(string output) { return Lobby.LastScreen(output); }
+
+	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }
+
+	static CrystalShopScript Shop() { return UnityEngine.Object.FindObjectOfType<CrystalShopScript>(); }
+
+	// The lobby shop menu's crystal shop button (SubmenuScript.OnCashStore).
+	static readonly Action OpenCashStore = () => WorldMap().OpenCrystalShop(CrystalShopScript.OpendCondition.Worldmap_ShopFrom, CrystalShopScript.OpenPageType.SUMMON);
+
+	// A shop tab: the toggle turned on runs its onChange (OnItem, OnSoul, OnCrystal...).
+	static Action Tab(Func<CrystalShopScript, UIToggle> toggle) { return () => toggle(Shop()).value = true; }
+
+	// A product slot's buy button (CrystalShopSlot.OnBuy with the slot itself).
+	static Action BuySlot(CProductData.PRODUCT_TYPE type)
+	{
+		return () =>
+		{
+			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>().First(s => s.gameObject.activeSelf && s.productData != null && s.productData.productType == type);
+			slot.OnBuy(slot);
+		};
+	}
+
+	static string Message()
+	{
+		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
+		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
+	}
+
+	[Fact]
+	public void CrystalShop_BuyKeys_PaysSixtyCrystalsAndAddsOneHundredKeys()
+	{
+		int cash = 0, keys = 0;
+		Play(output =>
+		{
+			Assert.Equal(cash - 60, Data.userinfo.cash);
+			Assert.Equal(keys + 100, Data.userinfo.dungeonCost);
+			Assert.Equal(1, Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.KEY_100].buy_count);
+			string screen = Screen(output);
+			Assert.Contains("crystalLabel  [UILabel: \"" + (cash - 60).ToString("N0") + "\"]", screen);
+		},
+		OpenCashStore,
+		Tab(s => s.itemToggle),
+		(Action)(() => { cash = Data.userinfo.cash; keys = Data.userinfo.dungeonCost; }),
+		BuySlot(CProductData.PRODUCT_TYPE.KEY_100),
+		"OnBuy",           // the buy popup's button
+		"show");
+	}
+
+	[Fact]
+	public void CrystalShop_RefusedWhenShortOfCrystals_ChangesNothing()
+	{
+		int keys = 0;
+		string refusal = null;
+		Play(output =>
+		{
+			Assert.Contains("Text_CrystalShop_NotEnoughCrystal", refusal);
+			Assert.Equal(59, Data.userinfo.cash);
+			Assert.Equal(keys, Data.userinfo.dungeonCost);
+			Assert.False(Data.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.KEY_100));
+		},
+		OpenCashStore,
+		Tab(s => s.itemToggle),
+		(Action)(() => { Data.userinfo.cash = 59; keys = Data.userinfo.dungeonCost; }),
+		BuySlot(CProductData.PRODUCT_TYPE.KEY_100),
+		"OnBuy",
+		(Action)(() => { refusal = Message(); }),
+		"OnQuit");
+	}
+
+	[Fact]
+	public void CrystalShop_NicknameChange_TakesTheNameTypedInTheBox()
+	{
+		Play(output =>
+		{
+			Assert.Equal("Bob", Data.userinfo.username);
+		},
+		OpenCashStore,
+		Tab(s => s.itemToggle),
+		BuySlot(CProductData.PRODUCT_TYPE.NICKNAMEEDIT),
+		"OnBuy",
+		"text Bob",
+		"OnOk",            // the name box's OK
+		"OnQuit",          // the "change to Bob?" question's OK
+		"show");
+	}
+
+	static StoreScript Store() { return UnityEngine.Object.FindObjectOfType<StoreScript>(); }
+
+	static GoodsScript Goods(Func<ShopItemInformation, bool> which)
+	{
+		return Store().GetComponentsInChildren<GoodsScript>().First(g => g.gameObject.activeSelf && g.currentInfo != null && which(g.currentInfo));
+	}
+
+	// A goods slot's buy button (StoreScript.OnBuy with the slot).
+	static Action BuyGoods(Func<ShopItemInformation, bool> which) { return () => Store().OnBuy(Goods(which)); }
+
+	[Fact]
+	public void RandomGoodsShop_BuyGoods_PaysItsGoldAndMarksItSoldOut()
+	{
+		long gold = 0;
+		ShopItemInformation bought = null;
+		Play(output =>
+		{
+			Assert.Equal(gold - bought.package.price, Data.userinfo.gold);
+			Assert.Equal(PACKAGE_STATUS_TYPE.SOLDOUT, bought.status);
+			Assert.True(Goods(g => g == bought).SoldOut.activeSelf);
+			Assert.Contains("SoldOut", Screen(output));
+		},
+		"OpenStore",
+		(Action)(() =>
+		{
+			gold = Data.userinfo.gold;
+			bought = Goods(g => g.status == PACKAGE_STATUS_TYPE.DISPLAY).currentInfo;
+			Store().OnBuy(Goods(g => g == bought));
+		}),
+		"Buy",             // the goods popup's buy button
+		"show");
+	}
+
+	[Fact]
+	public void RandomGoodsShop_UnlockASlotAndRefresh_FollowTheLocalRules()
+	{
+		long gold = 0;
+		int unlocked = 0;
+		List<ShopItemInformation> beforeRefresh = null;
+		string unlockDone = null;
+		Play(output =>
+		{
+			Assert.Equal(gold - 1000, Data.userinfo.gold);
+			Assert.Contains("Text_Store_BuyComplete", unlockDone);
+			Assert.Equal(unlocked + 1, beforeRefresh.Count(g => g.status != PACKAGE_STATUS_TYPE.LOCKED));
+			// the refresh deals the unlocked slots anew: rare scrolls for gold
+			ShopItemInformation[] after = Store().GetComponentsInChildren<GoodsScript>().Where(g => g.gameObject.activeSelf).Select(g => g.currentInfo).Take(unlocked + 1).ToArray();
+			Assert.All(after, g => Assert.Equal(CSDataLibrary.REWARD_TYPE.RARE_SCROLL, g.package.type));
+			Assert.DoesNotContain(after, g => beforeRefresh.Contains(g));
+		},
+		"OpenStore",
+		(Action)(() =>
+		{
+			gold = Data.userinfo.gold;
+			unlocked = Store().GetComponentsInChildren<GoodsScript>().Count(g => g.gameObject.activeSelf && g.currentInfo.status != PACKAGE_STATUS_TYPE.LOCKED);
+		}),
+		BuyGoods(g => g.status == PACKAGE_STATUS_TYPE.LOCKED),
+		"OnQuit",          // "unlock the slot?" OK
+		(Action)(() =>
+		{
+			unlockDone = Message();
+			beforeRefresh = Store().GetComponentsInChildren<GoodsScript>().Where(g => g.gameObject.activeSelf).Select(g => g.currentInfo).ToList();
+		}),
+		"OnQuit",
+		"OnRefresh",
+		"OnQuit",          // "refresh for 5 crystals?" Refresh
+		"show");
+	}
+
+	[Fact]
+	public void Mileage_ClaimTheReachedGrade_SpendsItsPointsAndRefreshesTheGauge()
+	{
+		int points = 0, spent = 0;
+		Play(output =>
+		{
+			Assert.Equal(points - spent, Data.userinfo.MileagePoint);
+			Assert.Contains("Points  [UILabel: \"" + (points - spent) + " / 7000\"]", Screen(output));
+		},
+		OpenCashStore,
+		(Action)(() =>
+		{
+			points = Data.userinfo.MileagePoint;
+			MileageData.REWARD_GRADE grade = Data.userinfo.MILEAGE_GRADE;
+			spent = grade == MileageData.REWARD_GRADE.RARE ? 1000 : grade == MileageData.REWARD_GRADE.HERO ? 4000 : 7000;
+			Shop().mileageScript.OnReward(Shop().mileageScript.RewardBtn);   // the claim button
+		}),
+		"OnQuit",          // "claim the reward?" yes
+		"OnQuit",          // the reward message's OK
+		"show");
+	}
+}

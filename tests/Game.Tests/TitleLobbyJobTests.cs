@@ -1,0 +1,398 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The title, account and lobby jobs as a player types them into the host. A step is a host line, or an action run
+// between two lines where the player would tap something the host cannot name (a toggle, a slot, a typed test ID).
+[Collection("Game")]
+public class TitleLobbyJobTests
+{
+	static readonly string[] StartSteps = Lobby.Start.TrimEnd('\n').Split('\n');
+
+	sealed class Steps : TextReader
+	{
+		readonly Queue<object> m_Steps;
+		public Steps(IEnumerable<object> steps) { m_Steps = new Queue<object>(steps); }
+		public override string ReadLine()
+		{
+			if (m_Steps.Count == 0) return null;
+			object step = m_Steps.Dequeue();
+			if (!(step is Action)) return (string)step;
+			// A blank line: the game runs until it waits again.
+			((Action)step)();
+			return "";
+		}
+	}
+
+	static string DataFolder([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+	}
+
+	/// <summary>A fresh launch on a fresh device, the steps, then the check while the session is up.</summary>
+	static void Play(IEnumerable<object> steps, Action<string> check)
+	{
+		string device = Path.Combine(Path.GetTempPath(), "TitleLobbyJobTests-" + Guid.NewGuid().ToString("N"));
+		PlayerLoop.Clear();
+		Resources.DataRoot = DataFolder();
+		Application.persistentDataPath = device;
+		PlayerPrefs.Reload();
+		Application.OpenedUrls.Clear();
+		// A fresh process: the local manager numbers its heroes from 1 again (the start's leader is hero 1).
+		typeof(UserDataManagerStandalone).GetField("heroIDGenerator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
+		StringWriter output = new StringWriter();
+		try
+		{
+			GameHost.Run(new Steps(steps.Concat(new object[] { "quit" })), output);
+			check(output.ToString());
+		}
+		finally
+		{
+			PlayerLoop.Clear();
+			// The engine keeps a quit request for the process; the next launch starts without one.
+			typeof(Application).GetProperty("QuitRequested").GetSetMethod(true).Invoke(null, new object[] { false });
+			if (Directory.Exists(device)) Directory.Delete(device, true);
+		}
+	}
+
+	static IEnumerable<object> InLobby(params object[] steps)
+	{
+		return StartSteps.Cast<object>().Concat(steps);
+	}
+
+	static T Find<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	static string Between(string output, string from, string to)
+	{
+		int a = output.IndexOf(from, StringComparison.Ordinal);
+		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
+		return output.Substring(a, (b < 0 ? output.Length : b) - a);
+	}
+
+	// The title: the terms and privacy links, then the two terms toggles (the terms close once both are on); the
+	// nickname box refuses its own placeholder text (the box shows for a nameless first login; the local manager names
+	// the user after the machine's account, so it is opened here as the title opens it).
+	[Fact]
+	public void TitleTermsLinksTogglesAndNicknamePlaceholder()
+	{
+		bool termsShownBeforeAgreeing = false;
+		bool termsShownAfterOne = false;
+		Play(new object[]
+		{
+			"OnQuit",               // the download notice's OK
+			"OnTermLink",
+			"OnPrivacyLink",
+			(Action)delegate
+			{
+				TitleScript title = Find<TitleScript>();
+				termsShownBeforeAgreeing = title.TermObj.activeSelf;
+				UIToggle one = new GameObject("Term1").AddComponent<UIToggle>();
+				UIToggle two = new GameObject("Term2").AddComponent<UIToggle>();
+				one.value = true;
+				title.OnToggleTermButton1(one);
+				title.OnToggleTermButton2(two);
+				termsShownAfterOne = title.TermObj.activeSelf;
+				two.value = true;
+				title.OnToggleTermButton2(two);
+			},
+			"show",
+			(Action)delegate { Find<TitleScript>().nicknameBox.SetActive(true); },
+			"text Enter a nickname.",
+			"OnNickname",
+			"show",
+		}, output =>
+		{
+			Assert.Equal(new[]
+			{
+				"https://cs.studio.example/policy/terms?companyCd=PUBLISHER&langCd=ko",
+				"https://cs.studio.example/policy/privacy?companyCd=PUBLISHER&langCd=ko",
+			}, Application.OpenedUrls);
+			Assert.True(termsShownBeforeAgreeing);
+			Assert.True(termsShownAfterOne);
+			Assert.False(Find<TitleScript>().TermObj.activeSelf);
+			Assert.Equal(1, PlayerPrefsScript.GetInt("TERM_AGREE", 0));
+			Assert.DoesNotContain("Terms", Between(output, "> show", "> text"));
+
+			string nickname = Lobby.LastScreen(output);
+			Assert.Contains("Message  [UILabel: \"Nickname\"]", nickname);
+			Assert.True(Find<TitleScript>().nicknameBox.activeSelf);
+			Assert.Null(UserDataManager.Instance().userinfo);
+		});
+	}
+
+	// The test-ID start: an ID of four characters is refused, one of five logs in as a guest.
+	[Fact]
+	public void TestIdStartNeedsFiveCharacters()
+	{
+		UIInput input = null;
+		bool loggedAfterShortId = true;
+		Play(new object[]
+		{
+			"OnQuit",
+			"OnTestIDButton",
+			(Action)delegate
+			{
+				input = new GameObject("TestID").AddComponent<UIInput>();
+				input.value = "abcd";
+				Find<TitleScript>().InputTestIDOK(input);
+			},
+			"show",
+			"OnQuit",               // the refusal's OK
+			(Action)delegate
+			{
+				loggedAfterShortId = UserDataManager.Instance().userinfo != null;
+				input.value = "abcde";
+				Find<TitleScript>().InputTestIDOK(input);
+			},
+			"OnQuit",               // the guest question's OK
+			"show",
+		}, output =>
+		{
+			Assert.Contains("[UILabel: \"Test id length is greater 4.(minumum 5.)\"]", Between(output, "> show", "> OnQuit"));
+			Assert.False(loggedAfterShortId);
+			Assert.Contains("bLogged True", output);
+			Assert.True(UserDataManager.Instance().userinfo.GuestMode);
+			Assert.Equal("WorldMap", Application.loadedLevelName);
+		});
+	}
+
+	// Unregister at the title: the cancel keeps everything, the confirm deletes the account and the saved data and quits.
+	[Fact]
+	public void UnregisterAsksThenDeletesTheAccountAndQuits()
+	{
+		bool quitAfterCancel = true;
+		Play(new object[]
+		{
+			"OnQuit",
+			(Action)delegate { PlayerPrefsScript.SetInt("TERM_AGREE", 1); },
+			"OnUnRegister",
+			"OnQuit",               // Cancel
+			(Action)delegate { quitAfterCancel = Application.QuitRequested || PlayerPrefsScript.GetInt("TERM_AGREE", 0) != 1; },
+			"OnUnRegister",
+			"OnRetry",              // Unregister
+		}, output =>
+		{
+			Assert.False(quitAfterCancel);
+			Assert.True(Application.QuitRequested);
+			Assert.Equal(0, PlayerPrefsScript.GetInt("TERM_AGREE", 0));
+			Assert.Empty(UserDataManager.Instance().charInfo);
+			Assert.Equal(new UserInfo().username, UserDataManager.Instance().userinfo.username);
+		});
+	}
+
+	// The local manager's answers the title and the lobby wait for: the version check answers both ways, the notice
+	// request answers a list (no notices are shipped).
+	[Fact]
+	public void VersionCheckAndNoticeAnswers()
+	{
+		GameStart.EnsureTables();
+		Assert.True(GameStart.Login());
+		HashSet<bool> answers = new HashSet<bool>();
+		for (int seed = 0; seed < 20 && answers.Count < 2; seed++)
+		{
+			UnityEngine.Random.seed = seed;
+			Assert.True(GameStart.Run(UserDataManager.Instance().CheckVersion(b => answers.Add(b))));
+		}
+		Assert.Equal(2, answers.Count);
+
+		List<NoticeInformation> notices = null;
+		Assert.True(GameStart.Run(UserDataManager.Instance().RequestNotice(r => notices = r)));
+		Assert.NotNull(notices);
+		Assert.Empty(notices);
+	}
+
+	// The lobby's my-info popup shows the user's name, hero count and leader; picking another hero and confirming makes
+	// it the leader. The popup's buttons are pressed on the panel itself (the lobby header's own blank popup is on top).
+	[Fact]
+	public void MyInfoPopupChangesTheLeaderHero()
+	{
+		long before = 0, picked = 0;
+		Func<MyInfoPopup> panel = () => UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel");
+		Play(InLobby(
+			"OpenMyInfoPopup",
+			"show",
+			(Action)delegate { panel().OnMyHeroInfo(); },
+			(Action)delegate
+			{
+				before = UserDataManager.Instance().userinfo.leaderHeroID;
+				MyInfoPopup popup = panel();
+				HeroSlot slot = popup.heroInvContainer.GetComponentsInChildren<HeroSlot>()
+					.First(s => s.gameObject.activeInHierarchy && s.UID != 0 && s.UID != before
+						&& UserDataManager.Instance().charInfo[s.UID].vnum == 90102);
+				picked = slot.UID;
+				popup.HeroSelected(slot);
+				popup.OnChangeLeaderHero();
+			},
+			"OnQuit",               // the success message's OK
+			"show"), output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			string first = Between(output, "> show", "> OnQuit");
+			Assert.Contains("nickName  [UILabel: \"" + manager.userinfo.username + "\"]", first);
+			Assert.Contains("heroAmount  [UILabel: \"" + manager.charInfo.Count + "/" + manager.userinfo.HERO_SLOTS + "\"]", first);
+			Assert.Contains("displayName  [UILabel: \"Wicula\"]", first);
+
+			Assert.NotEqual(before, picked);
+			Assert.Equal(picked, manager.userinfo.leaderHeroID);
+			string last = Lobby.LastScreen(output);
+			Assert.Contains("displayName  [UILabel: \"Joker\"]", last);
+			Assert.False(panel().heroInvContainer.activeSelf);
+		});
+	}
+
+	// The header's stamina refill opens the shop's item page; buying the key pack pays 60 crystals for 100 stamina.
+	// With too few crystals the purchase is refused and nothing changes.
+	[Fact]
+	public void StaminaRefillFromTheHeaderPaysCrystals()
+	{
+		int stamina = 0, cash = 0, cashAfterBuy = 0, staminaAfterRefusal = 0;
+		Action buyKeys = delegate
+		{
+			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
+				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.KEY_100);
+			slot.OnBuy(slot);
+		};
+		Play(InLobby(
+			"OnRechargeKey",
+			(Action)delegate { stamina = UserDataManager.Instance().userinfo.dungeonCost; cash = UserDataManager.Instance().userinfo.cash; },
+			buyKeys,
+			"OnBuy",
+			"show",
+			"OnQuit",               // the success message's OK
+			(Action)delegate { cashAfterBuy = UserDataManager.Instance().userinfo.cash; UserDataManager.Instance().userinfo.cash = 59; },
+			buyKeys,
+			"OnBuy",
+			"show",
+			(Action)delegate { staminaAfterRefusal = UserDataManager.Instance().userinfo.dungeonCost; }), output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			Assert.Equal(cash - 60, cashAfterBuy);
+			Assert.Equal(stamina + 100, staminaAfterRefusal);
+			Assert.Equal(stamina + 100, user.dungeonCost);
+			Assert.Equal(59, user.cash);
+			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", Between(output, "> show", "> OnQuit"));
+			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_NotEnoughCrystal") + "\"]", Lobby.LastScreen(output));
+		});
+	}
+
+	// The my-info popup's nickname change leads to the shop's nickname product: the new name typed and confirmed
+	// becomes the user's name.
+	[Fact]
+	public void MyInfoPopupBuysANicknameChange()
+	{
+		Play(InLobby(
+			"OpenMyInfoPopup",
+			(Action)delegate { UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel").OnChangeNickName(null); },
+			(Action)delegate
+			{
+				CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
+					.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.NICKNAMEEDIT);
+				slot.OnBuy(slot);
+			},
+			"OnBuy",
+			"text Bob",
+			"OnOk",
+			"OnQuit",               // the name question's OK
+			"show"), output =>
+		{
+			Assert.Equal("Bob", UserDataManager.Instance().userinfo.username);
+			Assert.Contains("nameLabel  [UILabel: \"Bob\"]", Lobby.LastScreen(output));
+		});
+	}
+
+	// Visiting another player's town shows that player in the header and party; leaving brings the user's own back.
+	[Fact]
+	public void VisitAnotherPlayersTownAndBack()
+	{
+		long[] visitedParty = null;
+		int visitedHeroes = 0;
+		Play(InLobby(
+			"OpenOtherUser",
+			"show",
+			(Action)delegate
+			{
+				visitedParty = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON).GetPartySlotArr();
+				visitedHeroes = UserDataManager.Instance().charInfo.Count;
+			},
+			"CloseOtherUser",
+			"show"), output =>
+		{
+			string visit = Between(output, "> show", "> CloseOtherUser");
+			Assert.Contains("nameLabel  [UILabel: \"Friend\"]", visit);
+			Assert.Contains("levelLabel  [UILabel: \"Lv.30\"]", visit);
+			Assert.Equal(7, visitedHeroes);
+			Assert.Equal(4, visitedParty.Count(id => id != 0));
+
+			Assert.False(WorldMapScript.bVisitOtherUserMode);
+			string back = Lobby.LastScreen(output);
+			Assert.Contains("nameLabel  [UILabel: \"" + UserDataManager.Instance().userinfo.username + "\"]", back);
+			Assert.Contains("levelLabel  [UILabel: \"Lv.11\"]", back);
+			Assert.Equal(16, UserDataManager.Instance().charInfo.Count);
+		});
+	}
+
+	// The lobby header recovers stamina over time: two charge periods past give two points back.
+	[Fact]
+	public void LobbyRecoversStaminaOverTime()
+	{
+		int max = 0;
+		Play(InLobby(
+			(Action)delegate
+			{
+				UserDataManager manager = UserDataManager.Instance();
+				UserInfo user = manager.userinfo;
+				max = user.maxKey;
+				user.dungeonCost = max - 3;
+				// A point comes back every six minutes (UserDataManager.DUNGEON_COST_CHARGE_MINUTES).
+				user.dungeonUpdateTS = manager.Now.AddMinutes(-13);
+			},
+			"show"), output =>
+		{
+			Assert.Equal(max - 1, UserDataManager.Instance().userinfo.dungeonCost);
+		});
+	}
+
+	// A level gained shows the level-up popup with the table's keys and reward; from level 41 on, closing it shows the
+	// level rewards list (levels 41 to 50 on its first page).
+	[Fact]
+	public void LevelUpShowsThePopupAndTheLevelRewards()
+	{
+		Play(InLobby(
+			(Action)delegate
+			{
+				UserDataManager.Instance().userinfo.level = 41;
+				UserDataManager.Instance().ShowUserLevelUpResult();
+			},
+			"show",
+			"OnClose",
+			"show",
+			"OnClose",
+			"show"), output =>
+		{
+			CUserExpData prev = GameDataTable.Instance().GetUserExpData(11);
+			CUserExpData next = GameDataTable.Instance().GetUserExpData(41);
+			string popup = Between(output, "> show", "> OnClose");
+			Assert.Contains("prevLevel  [UILabel: \"Lv.40\"]", popup);
+			Assert.Contains("newLevel  [UILabel: \"Lv.41\"]", popup);
+			Assert.Contains("prevKey  [UILabel: \"" + prev.MaxKeyValue + "\"]", popup);
+			Assert.Contains("newKey  [UILabel: \"" + next.MaxKeyValue + "\"]", popup);
+			Assert.Contains("rewardAmount  [UILabel: \"+" + next.reward_0_value_0 + "\"]", popup);
+			Assert.True(UserDataManager.Instance().bLevelUpState);
+
+			string rewards = Between(output.Substring(output.IndexOf("> OnClose", StringComparison.Ordinal)), "> show", "> OnClose");
+			Assert.DoesNotContain("LevelUpPanel", rewards);
+			for (int level = 41; level <= 50; level++)
+				Assert.Contains("Level  [UILabel: \"Lv. " + level + "\"]", rewards);
+			Assert.Contains("Title  [UILabel: \"410 Crystals\"]", rewards);
+			Assert.DoesNotContain("LevelUpRewardPanel", Lobby.LastScreen(output));
+		});
+	}
+}

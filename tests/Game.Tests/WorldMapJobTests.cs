@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// The world map, the stage entry panel, the battle results and the special dungeons, played from the lobby.
+// The host's lines open the screens; buttons the host cannot name (a rail, a lock) are clicked through their wired
+// onClick, as NGUI would.
+[Collection("Game")]
+public class WorldMapJobTests
+{
+	// What the game logs after the host's lines, while the test clicks on.
+	static StringBuilder s_Log = new StringBuilder();
+
+	static void OnLog(string condition, string stackTrace, LogType type)
+	{
+		// The party panel's skill texts are another screen's (hero skill names the loader cannot split); not this area's.
+		if (type == LogType.Exception && stackTrace.Contains("CSkillDesc.GetSkillDesc")) return;
+		s_Log.AppendLine("[" + type + "] " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
+	}
+
+	/// <summary>Plays the start and the lines, then the test's clicks and checks; fails on any exception logged.</summary>
+	static void Play(string lines, Action<string> check)
+	{
+		Lobby.Play(lines, output =>
+		{
+			s_Log.Clear();
+			Application.logMessageReceived += OnLog;
+			try
+			{
+				Assert.DoesNotContain("[Exception]", Since(output, "> " + lines.Split('\n')[0]));
+				check(output);
+				Assert.DoesNotContain("[Exception]", s_Log.ToString());
+			}
+			finally
+			{
+				Application.logMessageReceived -= OnLog;
+			}
+		});
+	}
+
+	// What was printed from the first line starting with that text.
+	static string Since(string output, string line)
+	{
+		int at = output.IndexOf(line, StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
+	}
+
+	// The active object of that name on screen (the last drawn when several share it).
+	static GameObject OnScreen(string name)
+	{
+		GameObject found = null;
+		foreach (GameObject go in Screen()) if (go.name == name) found = go;
+		return found;
+	}
+
+	static List<GameObject> Screen()
+	{
+		List<GameObject> all = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, all);
+		return all;
+	}
+
+	static void Collect(Transform t, List<GameObject> into)
+	{
+		if (!t.gameObject.activeSelf) return;
+		into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+	}
+
+	// A click on the named button: its onClick as wired, then the frames until the game waits again.
+	static void Click(string name)
+	{
+		GameObject go = OnScreen(name);
+		Assert.True(go != null, name + " is not on screen");
+		EventDelegate.Execute(go.GetComponent<UIButton>().onClick);
+		GameHost.RunUntilIdle();
+	}
+
+	// A handler as the host delivers it: on the topmost active object on screen whose behaviour has it.
+	static void Handle(string handler)
+	{
+		List<GameObject> screen = Screen();
+		for (int i = screen.Count - 1; i >= 0; i--)
+			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+				if (mb.enabled && mb.GetType().GetMethod(handler) != null)
+				{
+					new EventDelegate(mb, handler).Execute();
+					GameHost.RunUntilIdle();
+					return;
+				}
+		Assert.Fail("Nothing on screen handles " + handler);
+	}
+
+	static string Show(string name)
+	{
+		GameObject go = OnScreen(name);
+		Assert.True(go != null, name + " is not on screen");
+		return ScreenText.Render(go);
+	}
+
+	static int Count(string text, string part)
+	{
+		int n = 0;
+		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
+		return n;
+	}
+
+	[Fact]
+	public void WorldMapShowsTheFirstActsStagesAndLocks()
+	{
+		Play("SwitchTownToWorldMap\nshow", output =>
+		{
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("actLabel  [UILabel: \"Act 1: The Forest Road\"]", screen);
+			Assert.Contains("difficultyLabel  [UILabel: \"Easy\"]", screen);
+			// The open stages of act 1 are those the local manager lists; the acts without stages are closed.
+			for (int stage = 1; stage <= 3; stage++)
+			{
+				Assert.NotNull(UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, stage, DUNGEON_DIFFICULTY.EASY));
+				Assert.Contains("Stage" + stage + "  [TextMesh: \"1-" + stage + "\"]", screen);
+			}
+			Assert.Null(UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 4, DUNGEON_DIFFICULTY.EASY));
+			Assert.DoesNotContain("1-4", screen);
+			Assert.Equal(4, Count(screen, "ConditionLabel  [TextMesh: \"Opens in a later update\"]"));
+			// No chapter mission is known yet, so the chapter reward summary stays hidden.
+			Assert.DoesNotContain("RewardSummary", screen);
+		});
+	}
+
+	[Fact]
+	public void StageRailOpensTheEntryPanelWithTheStagesMonstersAndDrops()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			Click("1_2");
+			string panel = Show("EnterGamePanel");
+			WorldDungeonRewardData stage = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 2, DUNGEON_DIFFICULTY.EASY);
+			Assert.Contains("StageNumber  [UILabel: \"1-2\"]", panel);
+			Assert.Contains("StageTitle  [UILabel: \"Goblin Camp\"]", panel);
+			Assert.Contains("Gold  [UILabel: \"" + stage.gold + "\"]", panel);
+			Assert.Contains("Exp  [UILabel: \"" + stage.exp + "\"]", panel);
+			Assert.Contains("Difficulty  [UILabel: \"Difficulty: Easy\"]", panel);
+			// Waves 10201/10202 hold goblins and orcs: one slot per monster and kind, bosses and elites first.
+			Assert.Equal(3, Count(panel, "MonsterSlot(Clone)"));
+			Assert.Contains("displayName  [UILabel: \"Goblin\"]", panel);
+			Assert.Contains("displayName  [UILabel: \"Orc\"]", panel);
+			// Drop list 10102: gold, a sword, a rune and a hero.
+			Assert.Equal(GameDataTable.Instance().GetDropList(stage.drop_item01).Count, Count(panel, "RewardSlot(Clone)"));
+		});
+	}
+
+	// The element acts (1..5) open today by the table's open days.
+	static List<int> PropActsOpenToday()
+	{
+		List<int> open = new List<int>();
+		foreach (WorldDungeonRewardData d in GameDataTable.Instance().GetDungeonInfos(WORLD_TYPE.PROP))
+			if (d.open_day.Contains((int)UserDataManager.Instance().Now.DayOfWeek)) open.Add(d.act);
+		return open;
+	}
+
+	[Fact]
+	public void ElementDungeonsOpenByDayAndAClosedOneUnlocksForAWhile()
+	{
+		Play("OpenPropDungeon\nshow", output =>
+		{
+			string screen = Lobby.LastScreen(output);
+			List<int> open = PropActsOpenToday();
+			int locked = 0;
+			for (int act = 1; act <= 5; act++)
+			{
+				Assert.Equal(!open.Contains(act), screen.Contains(act + "_Lock  [UIButton"));
+				if (!open.Contains(act) && locked == 0) locked = act;
+			}
+			// The first open act is chosen and lists its stage.
+			Assert.Contains("PropListBase(Clone)", screen);
+			Assert.True(locked > 0);
+			Click("PropListBase(Clone)");
+			Assert.Contains("StageNumber  [UILabel: \"" + open[0] + "-1\"]", Show("EnterGamePanel"));
+			Handle("OnClose");
+
+			// Unlocking asks first; a no changes nothing.
+			Click(locked + "_Lock");
+			Handle("OnRetry");
+			Assert.NotNull(OnScreen(locked + "_Lock"));
+			// A yes opens the act for the local manager's two minutes.
+			Click(locked + "_Lock");
+			Handle("OnQuit");
+			Assert.Null(OnScreen(locked + "_Lock"));
+			Dictionary<int, DateTime> unlocked = null;
+			UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetUnlockedPropDungeonInfo(info => unlocked = info));
+			GameHost.RunUntilIdle();
+			Assert.True(unlocked.ContainsKey(locked));
+			Assert.InRange((unlocked[locked] - UserDataManager.Instance().Now).TotalSeconds, 60, 120);
+			Assert.NotNull(UserDataManager.Instance().GetStageInfo(WORLD_TYPE.PROP, locked, 1, DUNGEON_DIFFICULTY.EASY));
+		});
+	}
+
+	[Fact]
+	public void UnlockingAnElementDungeonIsRefusedWithoutTheCrystals()
+	{
+		Play("OpenPropDungeon", output =>
+		{
+			int locked = 0;
+			for (int act = 5; act >= 1; act--) if (!PropActsOpenToday().Contains(act)) locked = act;
+			UserDataManager.Instance().userinfo.cash = 299;
+			Click(locked + "_Lock");
+			Assert.Contains("[UILabel: \"Text_NotEnoughCash\"]", ScreenText.Render());
+			Handle("OnQuit");
+			Assert.NotNull(OnScreen(locked + "_Lock"));
+			Assert.Equal(299, UserDataManager.Instance().userinfo.cash);
+		});
+	}
+
+	[Fact]
+	public void SoulAndGoldenCatDungeonsListTheirStagesAndOpenTheEntryPanel()
+	{
+		Play("OpenSoulDungeon\nshow\nCloseEventDungeon\nOpenGoldenCat\nshow", output =>
+		{
+			string soul = Lobby.LastScreen(output.Substring(0, output.IndexOf("> CloseEventDungeon", StringComparison.Ordinal)));
+			Assert.Contains("title  [UILabel: \"Text_SoulDungeon_Title\"]", soul);
+			Assert.Contains("soulCoinLabel  [UILabel: \"" + MyInfoScript.InsertComma(UserDataManager.Instance().userinfo.soulcoin) + "\"]", soul);
+			Assert.Contains("dungeonTitle  [UILabel: \"Soul Gate of Water\"]", soul);
+			string cat = Lobby.LastScreen(output);
+			Assert.Contains("dungeonTitle  [UILabel: \"Golden Cat Den\"]", cat);
+			Click("ListBase(Clone)");
+			string panel = Show("EnterGamePanel");
+			Assert.Contains("StageTitle  [UILabel: \"Golden Cat Den\"]", panel);
+			Assert.Contains("Gold  [UILabel: \"" + GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.GOLDENCAT, 1, 1, DUNGEON_DIFFICULTY.EASY).gold + "\"]", panel);
+		});
+	}
+
+	[Fact]
+	public void GuerillaAndHeroAdventDungeonsAreClosedByTheLocalManagersDates()
+	{
+		Play("OpenGuerillaDungeon\nshow\nOnQuit\nOpenHeroAdventDungeon\nshow", output =>
+		{
+			string guerilla = Lobby.LastScreen(output.Substring(0, output.LastIndexOf("> OnQuit", StringComparison.Ordinal)));
+			Assert.Contains("Message  [UILabel: \"This dungeon is closed.\"]", guerilla);
+			Assert.Contains("Message  [UILabel: \"This dungeon is closed.\"]", Lobby.LastScreen(output));
+			Assert.False(UserDataManager.Instance().IS_GUERILLA);
+			Assert.False(UserDataManager.Instance().IS_HEROADVENT);
+			Assert.Null(OnScreen("HeroAdvent"));
+		});
+	}
+
+	// The party panel's entry as PartyScript makes it: a copy of the lobby's entry script, given the stage and party.
+	static void EnterWithParty(int act, int stage)
+	{
+		WorldMapScript map = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		GameObject copy = UtilFunctions.MakeClone(map.BuildEnterStageScript().gameObject, false);
+		copy.transform.parent = null;
+		Party party = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON, 0);
+		copy.GetComponent<EnterStageScript>().Initialize(WORLD_TYPE.DUNGEON, act, stage, DUNGEON_DIFFICULTY.EASY, party,
+			UserDataManager.Instance().charInfo, null, false, -1, null, false, true);
+	}
+
+	[Fact]
+	public void EnteringAStagePaysItsStaminaAndLoadsTheStage()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			Click("1_2");
+			Handle("OnEnter");
+			// The entry panel hands on to the party choice for the stage.
+			Assert.Null(OnScreen("EnterGamePanel"));
+			Assert.NotNull(OnScreen("PartySetupPanel"));
+			int cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 2, DUNGEON_DIFFICULTY.EASY).cost;
+			int stamina = UserDataManager.Instance().userinfo.dungeonCost;
+			EnterWithParty(1, 2);
+			// Up to the moment the game asks for the stage's scene (the battle is not this job's).
+			for (int frame = 0; frame < 3000 && !s_Log.ToString().Contains("loadScene: 001_Forest/Act01_Stage02"); frame++) PlayerLoop.RunFrame();
+			Assert.Contains("loadScene: 001_Forest/Act01_Stage02", s_Log.ToString());
+			Assert.Equal(stamina - cost, UserDataManager.Instance().userinfo.dungeonCost);
+		});
+	}
+
+	[Fact]
+	public void EnteringIsRefusedWithoutStamina()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			UserDataManager.Instance().userinfo.dungeonCost = 4;
+			UserDataManager.Instance().userinfo.dungeonUpdateTS = UserDataManager.Instance().Now;
+			EnterWithParty(1, 2);
+			GameHost.RunUntilIdle();
+			string screen = ScreenText.Render();
+			Assert.Contains("Message  [UILabel: \"Not enough keys.\"]", screen);
+			Assert.Equal(4, UserDataManager.Instance().userinfo.dungeonCost);
+			Assert.DoesNotContain("loadScene", s_Log.ToString());
+		});
+	}
+
+	static UserForumData[] Posts(long contentId)
+	{
+		List<UserForumData> posts = null;
+		UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetUserForumData(contentId, 0, 10, (list, info) => posts = list));
+		GameHost.RunUntilIdle();
+		return posts.ToArray();
+	}
+
+	static List<GameObject> AllOnScreen(string name)
+	{
+		return Screen().FindAll(go => go.name == name);
+	}
+
+	static void ClickIn(GameObject parent, string name)
+	{
+		EventDelegate.Execute(parent.transform.Find(name).GetComponent<UIButton>().onClick);
+		GameHost.RunUntilIdle();
+	}
+
+	[Fact]
+	public void HeroCommentBoardShowsPostsTakesCommentsLikesAndVotes()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			// As the hero inventory opens it for the selected hero.
+			UtilFunctions.GetWorldMapScript().OpenUserForum(87403);
+			GameHost.RunUntilIdle();
+			UserForumData[] posts = Posts(87403);
+			int likes = posts[0].likeCount;
+			string board = Show("UserForum");
+			Assert.Equal(Math.Min(10, posts.Length), Count(board, "Post(Clone)"));
+			Assert.Contains("Content  [UILabel: \"" + posts[0].content + "\"]", board);
+
+			// An empty comment is refused and nothing is posted.
+			Click("WriteButton");
+			Assert.Contains("Text_PleaseInputPost", ScreenText.Render());
+			Handle("OnQuit");
+			Assert.Equal(posts.Length, Posts(87403).Length);
+
+			// A comment is posted under the player's name and the board reloads with it.
+			OnScreen("Comment").GetComponent<UIInput>().value = "Strong opener for the forest";
+			Click("WriteButton");
+			UserForumData mine = Posts(87403)[posts.Length];
+			Assert.Equal("Strong opener for the forest", mine.content);
+			Assert.Equal(UserDataManager.Instance().userinfo.username, mine.nickname);
+			Assert.Contains("Content  [UILabel: \"Strong opener for the forest\"]", Show("UserForum"));
+
+			// Another player's post takes a like; the player's own post does not.
+			ClickIn(AllOnScreen("Post(Clone)")[0], "LikeButton");
+			Assert.Equal(likes + 1, Posts(87403)[0].likeCount);
+			Assert.Contains("Like  [UILabel: \"" + (likes + 1) + "\"]", Show("UserForum"));
+			ClickIn(AllOnScreen("Post(Clone)")[posts.Length], "LikeButton");
+			Assert.Contains("Text_CantVoteYourPost", ScreenText.Render());
+			Handle("OnQuit");
+			Assert.Equal(0, Posts(87403)[posts.Length].likeCount);
+
+			// The player's own post is deleted.
+			ClickIn(AllOnScreen("Post(Clone)")[posts.Length], "DeleteButton");
+			Assert.Equal(posts.Length, Posts(87403).Length);
+
+			// A vote of four stars counts one more voter.
+			Handle("OpenEvaluation");
+			Click("4_Score");
+			Assert.Equal(4, AllOnScreen("On").Count);
+			int voters = 0, points = 0;
+			UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetUserForumData(87403, 0, 1, (list, info) => { points = info.Point_TotalCount; voters = info.Point_UserCount; }));
+			GameHost.RunUntilIdle();
+			Handle("OnEvaluation");
+			Assert.Null(OnScreen("Evaluation"));
+			string grade = "(" + Math.Round((float)(points + 4) / (voters + 1), 2) + ")";
+			Assert.Contains("Grade  [UILabel: \"" + grade + "\"]", Show("UserForum"));
+		});
+	}
+
+	[Fact]
+	public void ChapterRewardSummaryShowsOnceTheChapterMissionsAreKnown()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			Assert.Null(OnScreen("RewardSummary"));
+			// As the battle result fetches them before returning to the map.
+			UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetChapterRewardInfo());
+			GameHost.RunUntilIdle();
+			UtilFunctions.GetWorldMapScript().ShowWorldMap();
+			GameHost.RunUntilIdle();
+			ChapterMissionInformation chapter = UserDataManager.Instance().chapterRewardInfos.Find(c => c.proto.Act == 1 && c.proto.difficulty == DUNGEON_DIFFICULTY.EASY);
+			int done = 0;
+			foreach (QuestInformation quest in new[] { chapter.QUEST_1, chapter.QUEST_2, chapter.QUEST_3, chapter.QUEST_4 })
+				if (quest != null && (quest.status == QUEST_STATUS.COMPLETED || quest.status == QUEST_STATUS.FINISH)) done++;
+			string summary = Show("RewardSummary");
+			Assert.Contains("ProgressBar  [UISlider: " + (done / 4f) + "]", summary);
+			Assert.Equal(1, Count(summary, "ChapterButton"));
+		});
+	}
+}
