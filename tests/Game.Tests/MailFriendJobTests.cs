@@ -253,6 +253,25 @@ public class FriendJobTests
 	}
 
 	[Fact]
+	public void SendRequest_TakesTheRecommendedPlayerOffTheList()
+	{
+		long id = 0;
+		string name = null;
+		MailFriendJobTests.PlaySteps(output =>
+		{
+			Assert.DoesNotContain("\"" + name + "\"", Lobby.LastScreen(output));
+			// The local manager makes about half the requests friends at once and queues the rest.
+			Assert.Equal(User.friendInfos.Count == 51, User.friendInfos.ContainsKey(id));
+		}, "OpenFriends", (Action)(() => Friends().recommendFriendBtn.value = true), (Action)(() =>
+		{
+			FriendInfoSlot slot = Friends().GetComponentsInChildren<FriendInfoSlot>().First(s => s.friendInfo != null);
+			id = slot.friendInfo.nfguid;
+			name = slot.friendInfo.name;
+			Friends().OnRequestFriend(slot);
+		}), "show");
+	}
+
+	[Fact]
 	public void EmptySearchAndSendingOverTheCap_AreRefused()
 	{
 		MailFriendJobTests.PlaySteps(output =>
