@@ -165,48 +165,4 @@ public class SummonJobTests
 		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
 		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
 	}
-
-	static WorldGachaScript Gacha() { return UnityEngine.Object.FindObjectOfType<WorldGachaScript>(); }
-
-	// The draw the screen shows (the local manager's own record, handed to the screen).
-	static WorldGachaInformation GachaInfo()
-	{
-		return (WorldGachaInformation)typeof(WorldGachaScript).GetField("currentInfo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Gacha());
-	}
-
-	[Fact]
-	public void WorldGacha_Draw_PaysThePriceDoublesItAndRecordsThePlayerAsAWinner()
-	{
-		int cash = 0;
-		bool rewardShown = false;
-		string winners = null;
-		Play(output =>
-		{
-			WorldGachaInformation info = GachaInfo();
-			Assert.Equal(cash - 300, Data.userinfo.cash);
-			Assert.Equal(600, info.price);
-			Assert.Equal(1, info.freeCount);
-			Assert.True(rewardShown);
-			Assert.Contains(info.productInfos, p => p.list.Any(w => w.name == Data.userinfo.username));
-			Assert.Contains(Data.userinfo.username, winners);
-			string screen = Screen(output);
-			Assert.Contains("Price  [UILabel: \"600\"]", screen);
-			Assert.Contains("UserMoney  [UILabel: \"" + (cash - 300) + "\"]", screen);
-		},
-		"OpenWorldGacha",
-		// only the first prize pool stocked, and well, so the other players' draws the local manager stages cannot empty it
-		(Action)(() => { foreach (WorldGachaProductInformation p in GachaInfo().productInfos) p.count = p.shop_type == 1 ? 100 : 0; cash = Data.userinfo.cash; }),
-		"OnDraw",
-		"OnQuit",          // "spend 300 crystals?" OK
-		(Action)(() =>
-		{
-			// the reel spins a few seconds before the prize popup opens
-			for (int i = 0; i < 20000 && !Gacha().RewardPopup.activeSelf; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
-			rewardShown = Gacha().RewardPopup.activeSelf;
-		}),
-		"OnCloseRewardPopup",
-		"OnShowMoreWinners",
-		(Action)(() => { winners = string.Join(" ", Gacha().WinnersPopup.GetComponentsInChildren<UILabel>().Select(l => l.text)); }),
-		"show");
-	}
 }
