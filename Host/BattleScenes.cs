@@ -2,12 +2,13 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// The battle scenes of the first act (wave_table SceneName), as the host holds them: the battle object with Battle and
+// The battle scenes of the first act, the tower and the world boss (wave_table SceneName) and the arena's, as the host holds them: the battle object with Battle and
 // MoveManager, the places the waves and the party stand on, the ground, the main camera, and the UI root with
 // UIBattleHUD (data/Scenes/BattleUI.prefab.json); every other field is blank-filled as the editor's wiring would leave it.
 public static class BattleScenes
 {
-	static readonly string[] s_Names = { "001_Forest/Act01_Stage01", "001_Forest/Act01_Stage02", "001_Forest/Act01_Stage03" };
+	static readonly string[] s_Names = { "001_Forest/Act01_Stage01", "001_Forest/Act01_Stage02", "001_Forest/Act01_Stage03",
+		"001_Forest/Tower01", "001_Forest/Boss01", "Arena/ArenaStage" };
 
 	/// <summary>Adds the battle scenes to the build and puts their builder before the host's other scenes.</summary>
 	public static void Install()
@@ -42,6 +43,16 @@ public static class BattleScenes
 		GameObject ui = Prefab.Spawn(Read("BattleUI"), "UI Root");
 		// The result screen the HUD clones at the end is a prefab asset (data/Scenes/BattleResult).
 		ui.GetComponent<UIBattleHUD>().battleResultPrefab = Prefab.Build(Read("BattleResult"), "BattleResult");
+		// The party and stage-entry screens the result's replay and stage buttons, the continue and the HUD open are the
+		// lobby's prefab assets (data/bundles/UIparty, UIdungeon).
+		GameObject party = Prefab.Build(File.ReadAllText(Path.Combine(Resources.DataRoot, "bundles", "UIparty", "PartySetupPanel.prefab.json")), "PartySetupPanel");
+		ResultScript result = ui.GetComponent<UIBattleHUD>().battleResultPrefab.GetComponent<ResultScript>();
+		result.partyPrefab = script.partyPrefab = ui.GetComponent<UIBattleHUD>().PartyPrefab = party;
+		result.battleEnterPrefab = Prefab.Build(File.ReadAllText(Path.Combine(Resources.DataRoot, "bundles", "UIdungeon", "EnterGamePanel.prefab.json")), "EnterGamePanel");
+		// The arena's result panel on the result screen, its two teams wired (data/Scenes/ArenaResult).
+		GameObject arenaResult = Prefab.Build(Read("ArenaResult"), "ArenaResult");
+		arenaResult.transform.parent = result.transform;
+		result.arenaResultScript = arenaResult.GetComponent<ArenaResultScript>();
 		foreach (GameObject root in new[] { battle, cam }) Prefab.Complete(root);
 		// As a loaded scene: every object is wired before the first Awake.
 		foreach (GameObject root in new[] { cam, ui, battle }) root.SetActive(true);

@@ -7,7 +7,7 @@ using UnityEngine;
 // The host's command loop: runs frames until the game waits for the player, then takes one input line.
 //   HANDLER      calls the handler as an NGUI button's onClick would (EventDelegate), on the behaviour with that public
 //                method on the topmost active object on screen
-//   text VALUE   sets the value of the input field on screen
+//   text VALUE   sets the value of the input field on screen (the one last tapped with click, if still on screen)
 //   click NAME   taps the object of that name on screen
 //   show         prints the screen
 //   quit         ends
@@ -22,16 +22,19 @@ public static class GameHost
 	static TextWriter s_Out;
 	static int s_Logged;
 	static string s_LastLog;
+	static UIInput s_Tapped;
 
 	public static int Run(TextReader input, TextWriter output)
 	{
 		s_Out = output;
+		s_Tapped = null;
 		Debug.Echo = false;
 		Application.logMessageReceived += OnLog;
 		try
 		{
 			UnityEngine.Random.seed = Seed;
 			Device.Install();
+			ChatServer.Start();
 			Scenes.Install();
 			Application.LoadLevel(1);
 			while (true)
@@ -122,6 +125,7 @@ public static class GameHost
 		{
 			if (screen[i].name != name) continue;
 			UICamera.Click(screen[i]);
+			s_Tapped = screen[i].GetComponent<UIInput>();
 			return;
 		}
 		s_Out.WriteLine("Nothing on screen is named " + name);
@@ -129,6 +133,11 @@ public static class GameHost
 
 	static void SetText(string value)
 	{
+		if (s_Tapped != null && s_Tapped.enabled && s_Tapped.gameObject.activeInHierarchy)
+		{
+			s_Tapped.value = value;
+			return;
+		}
 		List<GameObject> screen = OnScreen();
 		for (int i = screen.Count - 1; i >= 0; i--)
 		{

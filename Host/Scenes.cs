@@ -9,6 +9,7 @@ public static class Scenes
 	public const string Splash = "Splash";
 	public const string Title = "Title";
 	public const string WorldMap = "000_WorldMap/WorldMap";
+	public const string Catalogue = "Catalogue/CatalogueStageWithN2";
 
 	public static void Install()
 	{
@@ -16,15 +17,18 @@ public static class Scenes
 		Application.SceneNames.AddRange(new[] { Splash, Title, WorldMap });
 		Application.SceneLoader = Load;
 		BattleScenes.Install();
+		Application.SceneNames.Add(Catalogue);
 	}
 
 	static void Load(string name, int index)
 	{
 		GameObject root;
-		if (name == Title) root = BuildTitle();
+		if (name == Title) { BuildBugReport(); root = BuildTitle(); }
 		else if (name == WorldMap || WorldMap.EndsWith("/" + name)) { BuildChatManager(); root = BuildWorldMap(); }
+		else if (name == Catalogue || Catalogue.EndsWith("/" + name)) root = BuildCatalogue();
 		else { Debug.LogWarning("Scene '" + name + "' (" + index + ") is not held by this host"); return; }
 		Prefab.Complete(root);
+		if (root.GetComponent<WorldMapScript>() != null) WireLobbyHeader(root.GetComponent<WorldMapScript>());
 		// As a loaded scene: every object is wired before the first Awake.
 		root.SetActive(true);
 	}
@@ -68,15 +72,34 @@ public static class Scenes
 		input.GetComponent<UIInput>().label = Add(input, "Label", typeof(UILabel)).GetComponent<UILabel>();
 		Button(title.nicknameBox, "OkButton", title, "OnNickname");
 		title.TermObj = Hidden(Add(go, "Terms"));
+		// The terms' two agreement toggles, each handing itself to its handler, and the two links.
+		Toggle(title.TermObj, "Term1", title, "OnToggleTermButton1");
+		Toggle(title.TermObj, "Term2", title, "OnToggleTermButton2");
+		Button(title.TermObj, "TermLink", title, "OnTermLink");
+		Button(title.TermObj, "PrivacyLink", title, "OnPrivacyLink");
+		// The test-ID box (OnTestIDButton opens it): its input, and the OK handing the input to InputTestIDOK.
+		title.TestIDInputObject = Hidden(Add(go, "TestIDBox"));
+		GameObject testId = Add(title.TestIDInputObject, "TestIDInput", typeof(UIInput));
+		testId.GetComponent<UIInput>().label = Add(testId, "Label", typeof(UILabel)).GetComponent<UILabel>();
+		Button(title.TestIDInputObject, "TestIDOkButton", title, "InputTestIDOK").GetComponent<UIButton>().onClick[0].parameters[0] = new EventDelegate.Parameter(testId.GetComponent<UIInput>());
 		return root;
 	}
 
-	// "000_WorldMap/WorldMap": the lobby, WorldMapScript on the UI root, with the UI camera under it. The fade panel is
+	static GameObject Toggle(GameObject parent, string name, MonoBehaviour target, string handler)
+	{
+		GameObject go = Add(parent, name, typeof(UIToggle));
+		EventDelegate call = new EventDelegate(target, handler);
+		call.parameters[0] = new EventDelegate.Parameter(go.GetComponent<UIToggle>());
+		go.GetComponent<UIToggle>().onChange.Add(call);
+		return go;
+	}
+
+	// "000_WorldMap/WorldMap": the lobby, WorldMapScript on the UI root (a panel, as NGUI's root is), with the UI camera under it. The fade panel is
 	// a texture; the town holds the four places of the party's heroes; the BGM is a blank clip; the summon panel starts
 	// closed; the summon card fields hold prefabs (assets), kept out of play.
 	static GameObject BuildWorldMap()
 	{
-		GameObject root = Add(null, "UI Root", typeof(UIRoot));
+		GameObject root = Add(null, "UI Root", typeof(UIRoot), typeof(UIPanel));
 		Add(root, "Camera", typeof(Camera), typeof(UICamera));
 		WorldMapScript map = root.AddComponent<WorldMapScript>();
 		Wire(map, "summonScript", Hidden(Add(root, "SummonPanel", typeof(SummonScript))).GetComponent<SummonScript>());
@@ -92,12 +115,46 @@ public static class Scenes
 		return root;
 	}
 
+	// The title scene's bug reporter (dev mode; it keeps itself across scenes): its button, and the report panel with the
+	// screenshot, the message input and the send and cancel buttons.
+	static void BuildBugReport()
+	{
+		GameObject go = Add(null, "BugReport");
+		BugReportScript report = go.AddComponent<BugReportScript>();
+		report.ButtonWidget = Button(go, "BugButton", report, "OnBugReport").AddComponent<UIWidget>();
+		report.ReportPanel = Hidden(Add(go, "ReportPanel"));
+		report.CapturedScreen = Add(report.ReportPanel, "CapturedScreen", typeof(UITexture)).GetComponent<UITexture>();
+		report.MessageInput = Add(report.ReportPanel, "MessageInput", typeof(UIInput)).GetComponent<UIInput>();
+		report.MessageInput.label = Add(report.MessageInput.gameObject, "Label", typeof(UILabel)).GetComponent<UILabel>();
+		Button(report.ReportPanel, "ReportSendButton", report, "OnSend");
+		Button(report.ReportPanel, "ReportCancelButton", report, "OnCancel");
+		Prefab.Complete(go);
+		go.SetActive(true);
+	}
+
+	// "Catalogue/CatalogueStageWithN2": the hero catalogue (WorldMapScript.OnGoCatalogue), the UI root with its camera and the
+	// catalogue screen, and the main camera that frames the model (data/Scenes/CatalogueStageWithN2).
+	static GameObject BuildCatalogue()
+	{
+		return Prefab.Spawn(System.IO.File.ReadAllText(System.IO.Path.Combine(Resources.DataRoot, "Scenes", "CatalogueStageWithN2.prefab.json")), "UI Root");
+	}
+
 	// The lobby's chat connection: a root object ChatManager.Instance() finds by name.
 	static void BuildChatManager()
 	{
 		GameObject chat = Add(null, "chatManagerObject", typeof(ChatManager));
 		Prefab.Complete(chat);
 		chat.SetActive(true);
+	}
+
+	// The lobby's header (MyInfoScript, blank-filled): its worldScript is the lobby and its chat, mail and option prefab
+	// fields are None, as the lobby scene wires them, so its buttons open the lobby's own panels.
+	static void WireLobbyHeader(WorldMapScript map)
+	{
+		MyInfoScript header = (MyInfoScript)typeof(WorldMapScript).GetField("myInfoScript", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+		header.worldScript = map;
+		foreach (GameObject blank in new[] { header.ChatPrefab, header.MailPrefab, header.OptionPrefab }) UnityEngine.Object.DestroyImmediate(blank);
+		header.ChatPrefab = header.MailPrefab = header.OptionPrefab = null;
 	}
 
 	static void Wire(Component c, string field, object value)

@@ -644,7 +644,8 @@ public partial class GameDataTable : MonoBehaviour
             return MixHeroDatas[id];
         }
 
-        return null;
+        // No recipe chosen (id 0): a recipe without materials, as the mix screen's reset reads it.
+        return new CHeroMixData { id = id };
     }
 
     public CHeroMixData[] GetHeroMixDatas()

@@ -695,6 +695,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 		yield return WaitForRandom();
 
 		var targetItem = ITEMS[target];
+		// Gold is charged per material at the target's build price before the level-up, as the fusion screen shows it.
+		userinfo.gold -= targetItem.BUILD_PRICE * materials.Length;
 
 		foreach(var material in materials)
 		{
@@ -751,7 +753,39 @@ public partial class UserDataManagerStandalone : UserDataManager
 	public override IEnumerator ChangeItemOption(long target, bool lockSlot1, bool lockSlot2, bool lockSlot3, bool lockSlot4)
 	{
 		yield return WaitForRandom();
-      
+		// The exchange table's cash is paid (base price plus one lock price per locked option); every unlocked option
+		// takes a stat of the item type's options, neither the main stat nor a locked or already drawn one, its value
+		// rolled once per option level within the star's range as a new option is; levels and grinding stay.
+		var item = ITEMS[target];
+		var locks = new bool[]{lockSlot1, lockSlot2, lockSlot3, lockSlot4};
+		userinfo.cash -= GameDataTable.Instance().GetItemExchangePay(item.star_rate) + GameDataTable.Instance().GetItemExchangeLockPay(item.star_rate) * locks.Count(v => v);
+
+		var stats = new ITEM_STAT[]{item.opt1_stat, item.opt2_stat, item.opt3_stat, item.opt4_stat};
+		var levels = new int[]{item.opt1_level, item.opt2_level, item.opt3_level, item.opt4_level};
+		var grinds = new int[]{item.opt1_value_01, item.opt2_value_01, item.opt3_value_01, item.opt4_value_01};
+		var pool = GameDataTable.Instance().GetAvailableItemStatInfo(item.itemType, true).Where(s => s != item.main_stat).ToList();
+		for(int i = 0; i < 4; ++i)
+			if(locks[i]) pool.Remove(stats[i]);
+
+		for(int i = 0; i < 4; ++i)
+		{
+			if(locks[i] || stats[i] == ITEM_STAT.NONE || pool.Count == 0) continue;
+
+			var newStat = pool[UnityEngine.Random.Range(0, pool.Count)];
+			pool.Remove(newStat);
+			CItemStatInfo stat = GameDataTable.Instance().GetItemStatInfo(newStat, true);
+			int value = grinds[i];
+			for(int l = 0; l < levels[i]; ++l)
+				value += UnityEngine.Random.Range((int)stat.minValuesForStar[(item.star_rate - 1)], (int)stat.maxValuesForStar[(item.star_rate - 1)]);
+
+			switch (i)
+			{
+			case 0: item.opt1_stat = newStat; item.opt1_value = value; break;
+			case 1: item.opt2_stat = newStat; item.opt2_value = value; break;
+			case 2: item.opt3_stat = newStat; item.opt3_value = value; break;
+			case 3: item.opt4_stat = newStat; item.opt4_value = value; break;
+			}
+		}
     }
 
 #endregion

@@ -215,7 +215,12 @@ public partial class UserDataManagerStandalone : UserDataManager
             };      
         }
 
-        response(newRewardInfo, new ArenaResultInfomation{ my_score_next = 1000, my_score_prev = 1010, opponent_score_prev = 1000, opponent_score_next = 900 });
+        ArenaResultInfomation arenaResult = new ArenaResultInfomation{ my_score_next = 1000, my_score_prev = 1010, opponent_score_prev = 1000, opponent_score_next = 900 };
+        response(newRewardInfo, arenaResult);
+        // As the network manager's leave does: the gold and honour won are the user's, and the score is the new one.
+        userinfo.gold += newRewardInfo.GOLD;
+        userinfo.honor += newRewardInfo.HONOR;
+        arenaInfomation.score = arenaResult.my_score_next;
         // The replay is saved after the response, so a caller reading the replay inside the
         // response callback still gets the previous battle.
         PlayerPrefsScript.SetString("tempArenaReplay", battleStatistics);

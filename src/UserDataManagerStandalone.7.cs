@@ -225,6 +225,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 
 		// Only reward slot 0 of the chapter proto is granted.
 		SetRewardInformation(info.proto.reward_0_type, info.proto.reward_0_value_0.ToString(), info.proto.reward_0_value_1.ToString(), reward);
+		CreateReward(info.proto.reward_0_type, info.proto.reward_0_value_0, info.proto.reward_0_value_1);
+		info.status = QUEST_STATUS.FINISH;
 		response(reward);
 	}
 
@@ -282,7 +284,15 @@ public partial class UserDataManagerStandalone : UserDataManager
 		case CSDataLibrary.REWARD_TYPE.KEY:
 			userinfo.dungeonCost += value0 ;
 			break;
-
+		case CSDataLibrary.REWARD_TYPE.GOLD:
+			userinfo.gold += value0 ;
+			break;
+		case CSDataLibrary.REWARD_TYPE.CASH:
+			userinfo.cash += value0 ;
+			break;
+		case CSDataLibrary.REWARD_TYPE.SOUL_COIN:
+			userinfo.soulcoin += value0 ;
+			break;
 
 		}
 	}
@@ -540,7 +550,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             LastContentId = userinfo.guildId;
         }
 
-        List<UserForumData> result = TestContentData.GetRange(StartNum, Count);
+        List<UserForumData> result = TestContentData.GetRange(StartNum, Math.Min(Count, TestContentData.Count - StartNum));
 
         yield return WaitForRandom();
 
@@ -648,6 +658,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 	{		
 		yield return WaitForRandom();
 
+		// A refresh on a later day than the last attendance is that day's attendance: its reward is given here, once.
+		bool newDay = attendanceInfomation != null && attendanceInfomation.NEED_REFRESH;
 		// Attendance always starts as book 1, progression 1, with a new event flagged.
 		attendanceInfomation = new AttendanceInformation()
 		{
@@ -656,6 +668,17 @@ public partial class UserDataManagerStandalone : UserDataManager
 			new_event = true,
 			last_login = UserDataManager.Instance().Now
 		};
+		// The streak and the beginner board start on their first day too.
+		comboAttendanceInformation = new ComboAttendanceInformation() { progress = 1, combo = 1, new_event = true };
+		newbieAttendanceInformation = new NewbieAttendanceInformation() { progress = 0, end_progress = 7, new_event = true };
+		if (newDay)
+		{
+			CAttendanceInfoProto proto = attendanceInfomation.proto;
+			int rewardValue0, rewardValue1;
+			int.TryParse(proto.reward_value0, out rewardValue0);
+			int.TryParse(proto.reward_value1, out rewardValue1);
+			CreateReward(proto.reward_type, rewardValue0, rewardValue1);
+		}
 				
 	}
 	
@@ -734,6 +757,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 		
 		CHeroMixData targetHero = GameDataTable.Instance().GetHeroMixData(target_MixID);
 		CharacterInformation targetCharInfo = null;
+		// The recipe's gold is paid, as the server's answer leaves the gold after the cost.
+		userinfo.gold -= targetHero.mixGold;
 		
 		targetCharInfo = CreateCharacter(targetHero.HeroVnum, targetHero.StarRate, targetHero.mixHeroLevel);
 		charInfo.Add(targetCharInfo.id,targetCharInfo);

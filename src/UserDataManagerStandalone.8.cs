@@ -399,7 +399,7 @@ public partial class UserDataManagerStandalone : UserDataManager
     {
         GuildInfo info = null;
         // The player's own cached guild comes back at once, with no delay and no rebuilt members.
-        if (userinfo.guildId == id && myGuildInfo != null)
+        if (userinfo.guildId == id && myGuildInfo != null && myGuildInfo.id == id)
         {
             info = myGuildInfo;
             onResponse(info);
@@ -534,6 +534,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             {
                 userinfo.guildName = info.name;
                 myGuildInfo = info;
+                userinfo.lastUpdatedGuildInfo = info;
             }
         }
         #endregion
@@ -602,6 +603,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         guildList.Add(newInfo);
         // Creating a guild moves the player into it straight away.
         userinfo.guildId = newInfo.id;
+        userinfo.gold -= 100000;
 
         onResponse(true);
     }
@@ -923,8 +925,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         {
             foreach (GuildInfo guild in guildList)
             {
-                // Only the owner of a guild the player created may exile members, and no callback
-                // is ever invoked.
+                // Only the owner of a guild the player created may exile members.
                 if (guild.id == userinfo.guildId &&
                     guild.owner == userinfo.nfguid)
                 {
@@ -935,6 +936,7 @@ public partial class UserDataManagerStandalone : UserDataManager
                             // The enumerator is left right after Remove, because the list was
                             // changed during the foreach.
                             guild.guild_members.Remove(member);
+                            onResponse(true);
                             yield break;
                         }
                     }
@@ -942,6 +944,7 @@ public partial class UserDataManagerStandalone : UserDataManager
                 }
             }
         }
+        onResponse(false);
     }
 
     public override IEnumerator ChangeGuildOwner(long nfguid)

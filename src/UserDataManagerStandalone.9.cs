@@ -90,6 +90,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             no = UnityEngine.Random.Range(8, 10),
             resetDate = Instance().Now + new TimeSpan(1, 0, 0 ,0),
             friendStageInfos = stageInfos.ToArray(),
+            act = 1,
         });
     }
 
@@ -200,6 +201,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             no = UnityEngine.Random.Range(8, 10),
             resetDate = Instance().Now + new TimeSpan(1, 0, 0 ,0),
             friendStageInfos = stageInfos.ToArray(),
+            act = 1,
         });
     }
 
@@ -284,6 +286,8 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator GetHardTowerReset(Action<bool> onResponse)
     {
         yield return WaitForRandom();
+        // The reset costs the 100 cash TowerScript checks for before asking.
+        userinfo.cash -= 100;
         {
             // The reset rebuilds the shared towerOfExamInfos container in place, so callers
             // holding a reference see the new contents.
@@ -594,13 +598,13 @@ public partial class UserDataManagerStandalone : UserDataManager
             item.iteminfo.reward_value0 = "NONE";
             item.iteminfo.reward_value1 = "10102";
             item.iteminfo.reward_value2 = "1";
-            // Only the first item gets a member list. The others leave memberInfo unset, so code
-            // that reads it must allow for that.
+            // Every item starts with an empty list of requesting members.
             item.memberInfo = new List<GuildMemberInformation>();
             wareHouseItemInfo.Add(item);
 
             item = new GuildWareHouseRequestedItemInfo();
             item.iteminfo = new GuildWareHouseItem();
+            item.memberInfo = new List<GuildMemberInformation>();
             item.iteminfo.id = UnityEngine.Random.Range(0, 10000);
             item.iteminfo.reward_type = CSDataLibrary.REWARD_TYPE.KEY;
             item.iteminfo.reward_value0 = "0";
@@ -610,6 +614,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 
             item = new GuildWareHouseRequestedItemInfo();
             item.iteminfo = new GuildWareHouseItem();
+            item.memberInfo = new List<GuildMemberInformation>();
             item.iteminfo.id = UnityEngine.Random.Range(0, 10000);
             item.iteminfo.reward_type = CSDataLibrary.REWARD_TYPE.HERO;
             item.iteminfo.reward_value0 = "802400";
@@ -619,6 +624,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 
             item = new GuildWareHouseRequestedItemInfo();
             item.iteminfo = new GuildWareHouseItem();
+            item.memberInfo = new List<GuildMemberInformation>();
             item.iteminfo.id = UnityEngine.Random.Range(0, 10000);
             item.iteminfo.reward_type = CSDataLibrary.REWARD_TYPE.RARE_SCROLL;
             item.iteminfo.reward_value0 = "0";
@@ -628,6 +634,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 
             item = new GuildWareHouseRequestedItemInfo();
             item.iteminfo = new GuildWareHouseItem();
+            item.memberInfo = new List<GuildMemberInformation>();
             item.iteminfo.id = UnityEngine.Random.Range(0, 10000);
             item.iteminfo.reward_type = CSDataLibrary.REWARD_TYPE.CASH;
             item.iteminfo.reward_value0 = "0";

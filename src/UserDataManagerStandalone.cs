@@ -433,6 +433,14 @@ public partial class UserDataManagerStandalone : UserDataManager
             case CProductData.PRODUCT_TYPE.RARE_SCROLL_10:
                 break;
 
+            // The soul stone shop's skill monster is paid in soul stones of all five elements (its
+            // table price) and joins the heroes.
+            case CProductData.PRODUCT_TYPE.SOULSTONE_SKILLMON:
+                for (int i = 0; i < 5; i++)
+                    userSummonResourceInformation.soul_stones[i] -= 100;
+                CreateHero(818400, 5);
+                break;
+
             case CProductData.PRODUCT_TYPE.EXPX2_1440:
                 // The new expiry is Now plus whatever bonus time remains plus 1440 minutes (24
                 // hours), so a repeat purchase stacks on the remaining time.
@@ -585,6 +593,20 @@ public partial class UserDataManagerStandalone : UserDataManager
             case CProductData.PRODUCT_TYPE.GUERRILLACOST_1:
                 limitedGoodsInformation[type] = new BuyGoodsInfo() { buy_enable = true };
                 break;
+            // The guild shop's goods are paid in guild points by the guild shop request.
+            case CProductData.PRODUCT_TYPE.GUILD_SKILLMON_1:
+            case CProductData.PRODUCT_TYPE.GUILD_FIRE_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_WATER_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_FOREST_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_DARK_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_LIGHT_GHOSTNASSER:
+            case CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX:
+            case CProductData.PRODUCT_TYPE.GUILD_SILVER_BOX:
+            case CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL:
+            case CProductData.PRODUCT_TYPE.GUILD_ITEM00:
+            case CProductData.PRODUCT_TYPE.GUILD_HERO_DORNA:
+                yield return StartCoroutine(BuyGuildShopGoods(type, responseSuccess));
+                yield break;
         }
 
         // This runs for every product type after the switch and replaces any entry set above, so

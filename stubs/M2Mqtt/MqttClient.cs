@@ -66,7 +66,9 @@ namespace uPLibrary.Networking.M2Mqtt
 				.WithProtocolVersion(MQTTnet.Formatter.MqttProtocolVersion.V311)
 				.WithClientId(clientId)
 				.WithCleanSession(cleanSession)
-				.WithKeepAlivePeriod(TimeSpan.FromSeconds(keepAlivePeriod));
+				.WithKeepAlivePeriod(TimeSpan.FromSeconds(keepAlivePeriod))
+				// M2Mqtt gives up on a broker's answer after 30 s.
+				.WithTimeout(TimeSpan.FromSeconds(30));
 			if (username != null)
 				builder = builder.WithCredentials(username, password);
 			disconnecting = false;
@@ -86,7 +88,8 @@ namespace uPLibrary.Networking.M2Mqtt
 			MqttClientSubscribeOptionsBuilder builder = new MqttClientSubscribeOptionsBuilder();
 			for (int i = 0; i < topics.Length; i++)
 				builder = builder.WithTopicFilter(topics[i], (MqttQualityOfServiceLevel)qosLevels[i]);
-			client.SubscribeAsync(builder.Build(), CancellationToken.None);
+			// Waits for the broker's answer, so a message published after Subscribe returns reaches this client.
+			client.SubscribeAsync(builder.Build(), CancellationToken.None).GetAwaiter().GetResult();
 			return (ushort)Interlocked.Increment(ref messageId);
 		}
 
@@ -95,7 +98,7 @@ namespace uPLibrary.Networking.M2Mqtt
 			MqttClientUnsubscribeOptionsBuilder builder = new MqttClientUnsubscribeOptionsBuilder();
 			foreach (string topic in topics)
 				builder = builder.WithTopicFilter(topic);
-			client.UnsubscribeAsync(builder.Build(), CancellationToken.None);
+			client.UnsubscribeAsync(builder.Build(), CancellationToken.None).GetAwaiter().GetResult();
 			return (ushort)Interlocked.Increment(ref messageId);
 		}
 	}

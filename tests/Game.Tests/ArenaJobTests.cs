@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Arena jobs: the league screen from the lobby, its tabs, an opponent's deck, refresh and the weekly reward.
+// Arena jobs: the league screen from the lobby, its tabs, an opponent's deck, refresh and the weekly reward, a battle and its result.
 [Collection("Game")]
 public class ArenaJobTests
 {
@@ -137,6 +137,8 @@ public class ArenaJobTests
 		UserDataManager manager = UserDataManager.Instance();
 		UserInfo user = manager.userinfo;
 		int max = Constants.MAX_ARENA_COST(user.level);
+		// The arena screen asks for the league first.
+		Assert.True(GameStart.Run(manager.GetArenaInfo(i => { })));
 		Assert.Equal(max, user.arenaCost);
 
 		// Entering pays the arena stage's cost (the ARENA_OFFENSE row of world_dungeon_proto: 1).
@@ -178,5 +180,51 @@ public class ArenaJobTests
 		Assert.Equal(5, filled.heroInfo.Count);
 		Assert.Contains(filled.heroInfo, h => h.id == filled.party_slot0);
 		Assert.All(filled.heroInfo, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(h.vnum)));
+	}
+
+	[Fact]
+	public void AnOpponentIsFoughtAndTheResultGivesScoreAndHonour()
+	{
+		Play("OpenArena\nOnQuit", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			UserInfo user = manager.userinfo;
+			int stamina = user.arenaCost, honor = user.honor, gold = user.gold;
+			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
+			ArenaOpponentUserSlot slot = arena.GetComponentsInChildren<ArenaOpponentUserSlot>().First(s => s.TARGET != 0);
+			// The slot's battle button: the party screen for the arena, then two heroes in (a tap on each) and in.
+			arena.OnBattle(slot);
+			GameHost.RunUntilIdle();
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			foreach (HeroSlot listed in party.heroInv.GetComponentsInChildren<HeroSlot>().Where(h => h.GetCharacterInformation() != null).Take(2).ToList())
+			{
+				party.OnHeroInventorySlotClick(listed);
+				GameHost.RunUntilIdle();
+			}
+			System.Text.StringBuilder log = new System.Text.StringBuilder();
+			Application.LogCallback onLog = (condition, trace, type) => log.AppendLine(condition);
+			Application.logMessageReceived += onLog;
+			try
+			{
+				party.OnEnterDungeon();
+				for (int i = 0; i < 10 && !ScreenText.Render().Contains("ArenaResult"); i++) GameHost.RunUntilIdle();
+			}
+			finally { Application.logMessageReceived -= onLog; }
+
+			// EnterArena paid the arena stamina; the opponent's defence party was fought on the arena stage.
+			Assert.Contains("loadScene: Arena/ArenaStage", log.ToString());
+			Assert.Equal(stamina - GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.ARENA_OFFENSE, 1, 1, DUNGEON_DIFFICULTY.EASY).cost, user.arenaCost);
+			// LeaveArena's answer on the result (scores 1010 -> 1000 for me, 1000 -> 900 for him) and in the user's data.
+			ArenaResultScript result = UnityEngine.Object.FindObjectOfType<ResultScript>().arenaResultScript;
+			string screen = ScreenText.Render(result.gameObject);
+			Assert.Equal(user.username, result.myTeamInfo.userNickName.text);
+			Assert.Equal("1010", result.myTeamInfo.prevScore.text);
+			Assert.Equal("1000(+0)", result.myTeamInfo.curScore.text);
+			Assert.Equal("900", result.enemyTeamInfo.curScore.text);
+			Assert.Equal(1000, manager.arenaInfomation.score);
+			Assert.True(user.honor > honor);
+			Assert.True(user.gold > gold);
+			Assert.Contains("displayName", screen);
+		});
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -50,6 +51,8 @@ public class BattleJobTests
 		Resources.DataRoot = DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();
+		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
 		StringWriter output = new StringWriter();
 		try
 		{
@@ -79,55 +82,157 @@ public class BattleJobTests
 		return GameObject.FindObjectsOfType<PlayerController>().Where(pc => pc.CompareTag(tag)).ToList();
 	}
 
-	[Fact]
-	public void StageIsFoughtToAWinAndTheResultGivesTheRewards()
-	{
-		int items = 0, runes = 0, heroes = 0, itemsAfter = 0, runesAfter = 0;
-		List<PlayerController> monsters = null;
-		string output = Play("!\n!\n!\n!\nshow",
-			() => { items = UserDataManager.Instance().newItemInfo.Count; runes = UserDataManager.Instance().runeInfo.Count; },
-			() => EnterStage(1, 1, DUNGEON_DIFFICULTY.EASY),
-			() =>
-			{
-				heroes = Fighters("Player").Count(pc => !pc.IsDead);
-				monsters = Fighters("Monster");
-			},
-			() => { itemsAfter = UserDataManager.Instance().newItemInfo.Count; runesAfter = UserDataManager.Instance().runeInfo.Count; });
-		string screen = Lobby.LastScreen(output);
+	// The lobby's way into a stage: the map, the stage's rail, the entry panel's enter, the party screen's enter.
+	const string EnterFirstStage = "SwitchTownToWorldMap\nclick 1_1\nOnEnter\nOnEnterDungeon";
 
-		Assert.Contains("loadScene: 001_Forest/Act01_Stage01", output);
-		Assert.True(heroes > 0, output);
-		// both waves of the stage (wave_table 10101, 10102) were beaten: no monster is left on the field
-		Assert.Empty(monsters);
-		// the local manager's DungeonLeave rewards: the item is added to the user's data, the rune is only reported
-		Assert.Equal(items + 1, itemsAfter);
-		Assert.Equal(runes, runesAfter);
-		Assert.Contains("BattleResult(Clone)", screen);
-		Assert.Contains("displayName  [UILabel: \"Wicula\"]", screen);
-		Assert.Contains("Attack set Sword(Normal)", screen);
-		Assert.Contains("Rune 1(Magic)", screen);
+	static CharacterInformation Copy(CharacterInformation hero)
+	{
+		return (CharacterInformation)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hero, null);
+	}
+
+	static List<CharacterInformation> PartyHeroes()
+	{
+		Party party = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON, 0);
+		return EnterStageScript.BuildCharacterPartyArray(party, UserDataManager.Instance().charInfo).Where(c => c != null).ToList();
+	}
+
+	static string Between(string output, string from, string to)
+	{
+		int a = output.IndexOf(from, StringComparison.Ordinal);
+		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
+		return output.Substring(a, (b < 0 ? output.Length : b) - a);
 	}
 
 	[Fact]
-	public void WeakPartyLosesAStrongStage()
+	public void StageIsFoughtToAWinAndTheResultGivesTheRewards()
 	{
-		int items = 0, itemsAfter = 0, heroesAlive = -1, monstersAlive = 0;
-		string output = Play("!\n!\n!\n!\nshow",
-			() => items = UserDataManager.Instance().newItemInfo.Count,
-			// wave_table 10111: three level-150 orc chiefs
-			() => EnterStage(1, 1, DUNGEON_DIFFICULTY.HARD),
+		int items = 0, runes = 0, itemsAfter = 0, runesAfter = 0, gold = 0, goldAfter = 0, keys = 0, keysAfter = 0, cost = 0, monsters = -1;
+		List<CharacterInformation> expected = null, after = null;
+		string output = Play(EnterFirstStage.Replace("OnEnterDungeon", "!\nOnEnterDungeon") + "\nshow\nclick CloseButton\nshow\n!",
 			() =>
 			{
-				heroesAlive = Fighters("Player").Count(pc => !pc.IsDead);
-				monstersAlive = Fighters("Monster").Count(pc => !pc.IsDead);
+				UserInfo user = UserDataManager.Instance().userinfo;
+				items = UserDataManager.Instance().newItemInfo.Count; runes = UserDataManager.Instance().runeInfo.Count;
+				gold = user.gold; keys = user.dungeonCost;
+				cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.EASY).cost;
+				// the result pushes the reported hero exp onto each of the player's own heroes (CharacterInformation.PushExp)
+				expected = PartyHeroes().Select(Copy).ToList();
+				foreach (CharacterInformation hero in expected) hero.PushExp(5000);
 			},
-			() => itemsAfter = UserDataManager.Instance().newItemInfo.Count);
-		Assert.Equal(0, heroesAlive);
-		Assert.True(monstersAlive > 0);
+			() =>
+			{
+				UserInfo user = UserDataManager.Instance().userinfo;
+				itemsAfter = UserDataManager.Instance().newItemInfo.Count; runesAfter = UserDataManager.Instance().runeInfo.Count;
+				goldAfter = user.gold; keysAfter = user.dungeonCost;
+				after = expected.Select(h => UserDataManager.Instance().charInfo[h.id]).ToList();
+				monsters = Fighters("Monster").Count;
+			});
+		string popup = Between(output, "> OnEnterDungeon", "> click CloseButton");
+		string screen = Lobby.LastScreen(output);
+
+		Assert.Contains("loadScene: 001_Forest/Act01_Stage01", output);
+		// both waves of the stage (wave_table 10101, 10102) were beaten: no monster is left on the field
+		Assert.Equal(0, monsters);
+		// the stage's stamina was paid on entry (stage_table cost)
+		Assert.Equal(keys - cost, keysAfter);
+		// the local manager's DungeonLeave: the item is added to the user's data, the rune is only reported, and the
+		// reported gold (12345) is shown but never added by it nor by the result screen
+		Assert.Equal(items + 1, itemsAfter);
+		Assert.Equal(runes, runesAfter);
+		Assert.Equal(gold, goldAfter);
+		// the reported exp reaches every hero of the party
+		Assert.Equal(expected.Select(h => h.level + "/" + h.exp), after.Select(h => h.level + "/" + h.exp));
+		// the loot comes up one popup at a time: the sword first
+		Assert.Contains("ItemPopup(Clone)", popup);
+		Assert.Contains("displayName  [UILabel: \"Attack set Sword(Normal)\"]", popup);
+		// once it is closed: the win banner, the counters, the party, the loot and the buttons
+		Assert.DoesNotContain("ItemPopup(Clone)", screen);
+		Assert.Contains("Victory  [UISprite", screen);
+		Assert.Contains("StageName  [UILabel: \"Forest Entrance\"]", screen);
+		Assert.Contains("Coin  [UILabel: \"12345\"]", screen);
+		Assert.Contains("ExpLabel  [UILabel: \"" + 5000 * expected.Count + "\"]", screen);
+		Assert.Contains("displayName  [UILabel: \"Wicula\"]", screen);
+		Assert.Contains("Rune 1(Magic)", screen);
+		foreach (string button in new[] { "Replay", "Map", "Town", "Equipment", "BattleReport" })
+			Assert.Contains(button + "  [UIButton: enabled]", screen);
+	}
+
+	/// <summary>The player waiting while the fight goes on: frames until the named object is on screen.</summary>
+	static void WaitFor(string name)
+	{
+		for (int i = 0; i < 20000 && GameObject.Find(name) == null; i++) PlayerLoop.RunFrame();
+	}
+
+	// wave_table 10111 (1-1 hard): three level-150 orc chiefs; the map opens on the difficulty last entered
+	static void OpenOnHard()
+	{
+		PlayerPrefsScript.SetInt("LastDifficult", (int)DUNGEON_DIFFICULTY.HARD);
+	}
+
+	[Fact]
+	public void WeakPartyLosesAStrongStageAndSeesTheDefeatScreen()
+	{
+		int items = 0, itemsAfter = 0, monstersAlive = 0;
+		string prompt = null;
+		string output = Play("!\n" + EnterFirstStage + "\n!\nOnRetry\nshow\nclick CloseButton\nshow\n!",
+			() => { OpenOnHard(); items = UserDataManager.Instance().newItemInfo.Count; },
+			() => { WaitFor("MessagePopup(Clone)"); prompt = ScreenText.Render(); },
+			() =>
+			{
+				itemsAfter = UserDataManager.Instance().newItemInfo.Count;
+				monstersAlive = Fighters("Monster").Count(pc => !pc.IsDead);
+			});
+		string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
+
+		Assert.Contains("loadScene: 001_Forest/Act01_Stage01", output);
+		// the party is wiped: the battle offers a continue for the stage's retake price; no
+		Assert.Contains("Text_Battle_Continue", prompt);
 		Assert.Contains("PlayBGM: LoseBGM", output);
-		Assert.Contains("BattleResult(Clone)", Lobby.LastScreen(output));
-		// a defeat gives no item (DungeonLeave DEFEATED)
+		Assert.True(monstersAlive > 0);
+		// a defeat gives no item (DungeonLeave DEFEATED); the defeat screen of a first defeat comes over the result
 		Assert.Equal(items, itemsAfter);
+		Assert.Contains("Defeat  [UISprite", shows[1]);
+		Assert.Contains("DefeatPanel(Clone)", shows[1]);
+		Assert.Contains("FirstDefeat  [UISprite", shows[1]);
+		Assert.DoesNotContain("DefeatPanel(Clone)", shows[2]);
+		Assert.Contains("Map  [UIButton: enabled]", shows[2]);
+	}
+
+	[Fact]
+	public void AutoRepeatPlaysTheStageAgainUntilTheKeysRunOut()
+	{
+		int gold = 0, goldAfter = 0, keysAfter = 0, cost = 0, repeats = 0, wins = 0, totalGold = 0, auto = -1;
+		string output = Play("!\n" + EnterFirstStage.Replace("OnEnterDungeon", "OnAutoBattlePanel\nOnAutoBattleEnter\nshow\nOnQuit") + "\nshow\nOnQuit\n!",
+			() =>
+			{
+				// keys for three entries of 1-1 (DungeonEnter wants more keys than the cost); none come back meanwhile
+				UserInfo user = UserDataManager.Instance().userinfo;
+				cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.EASY).cost;
+				user.dungeonCost = 3 * cost + 1;
+				user.dungeonUpdateTS = UserDataManager.Instance().Now;
+				gold = user.gold;
+			},
+			() =>
+			{
+				goldAfter = UserDataManager.Instance().userinfo.gold; keysAfter = UserDataManager.Instance().userinfo.dungeonCost;
+				repeats = AutoRepeatInfo.PlayRepeatCount; wins = AutoRepeatInfo.PlayRepeatWin;
+				totalGold = AutoRepeatInfo.TotalRewardInfo[CSDataLibrary.REWARD_TYPE.GOLD].Value;
+				auto = PlayerPrefsScript.GetInt("AutoBattle", 0);
+			});
+
+		// auto play asks first (the gold it needs: Constants.GetAutoBattleNeedGold)
+		Assert.Contains("Text_AutoBattle_Notice", output);
+		// three entries, each paying the keys and, as an auto entry, 300 gold (DungeonEnter on easy), each won and counted
+		Assert.Equal(1, keysAfter);
+		Assert.Equal(gold - 3 * 300, goldAfter);
+		Assert.Equal(3, output.Split(new[] { "loadScene: 001_Forest/Act01_Stage01" }, StringSplitOptions.None).Length - 1);
+		Assert.Equal(3, repeats);
+		Assert.Equal(3, wins);
+		// each result adds its rewards to the auto-repeat totals
+		Assert.Equal(12345 * 3, totalGold);
+		// without the keys for a fourth, the chain stops and says why
+		Assert.Equal(1, auto);
+		Assert.Contains("Message  [UILabel: \"Not enough keys.\"]", Lobby.LastScreen(output));
 	}
 
 	/// <summary>Enters stage 1-1 and runs frames until the fight has begun (heroes and the first wave on the field).</summary>
@@ -222,4 +327,5 @@ public class BattleJobTests
 	{
 		return string.Join(", ", mobs.Select(pc => pc.characterInfo.No + " Lv" + pc.characterInfo.LEVEL).OrderBy(d => d));
 	}
+
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using CSDataLibrary;
 using UnityEngine;
@@ -12,19 +13,16 @@ using Xunit;
 [Collection("Game")]
 public class EquipmentJobTests
 {
-	// A step is a typed line (string) or a tap (Action) run on the idle game, after which the host runs again.
+	// A step is a typed line (string) or a tap (Action) run on the idle game; taps run straight before the next line
+	// (a tap whose work runs over frames is followed by a "show").
 	sealed class Steps : TextReader
 	{
 		readonly Queue<object> steps;
 		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
 		public override string ReadLine()
 		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
+			while (steps.Count > 0 && steps.Peek() is Action) ((Action)steps.Dequeue())();
+			return steps.Count == 0 ? "quit" : (string)steps.Dequeue();
 		}
 	}
 
@@ -37,9 +35,14 @@ public class EquipmentJobTests
 	{
 		string device = Path.Combine(Path.GetTempPath(), "EquipmentJobTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
+		// A new process starts the game's statics anew (the local manager's id counters, the lobby's menu).
+		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
+			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
+		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
 		Resources.DataRoot = DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();
 		StringWriter output = new StringWriter();
 		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
 		all.AddRange(steps);
@@ -89,6 +92,7 @@ public class EquipmentJobTests
 			Assert.Contains("goldLabel  [UILabel: \"" + UserDataManager.Instance().userinfo.gold.ToString("N0") + "\"]", screen);
 		},
 		OpenCraft,
+		"show",
 		(Action)(() => { before = Gems(GEM_TYPE.RED_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 1)); }),
 		"OnRefineGem",
 		"show");
@@ -113,8 +117,10 @@ public class EquipmentJobTests
 			Assert.Equal(gold - 100000, UserDataManager.Instance().userinfo.gold);
 		},
 		OpenCraft,
+		"show",
 		(Action)(() => { red = Gems(GEM_TYPE.RED_GEM); rainbow = Gems(GEM_TYPE.RAINBOW_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 3)); }),
 		"OnRefineGem",
+		"show",
 		(Action)(() => { Assert.Equal(red, Gems(GEM_TYPE.RED_GEM)); Assert.Equal(gold, UserDataManager.Instance().userinfo.gold); }),
 		"OnQuit",
 		(Action)(() => Click(GemButton("Rainbow", 1))),
@@ -125,8 +131,8 @@ public class EquipmentJobTests
 	}
 
 	// The inventory's hero preview turns the world map's preview camera to the model's skinned meshes every frame; the
-	// host's world scene gives that object no Camera and the shipped hero models have no skinned mesh yet, so the
-	// session adds both (the preview is not part of these jobs).
+	// shipped hero models have no skinned mesh yet (and the camera is added where a scene lacks it), so the session adds
+	// them (the preview is not part of these jobs).
 	static readonly Action PreviewCamera = () =>
 	{
 		GameObject cam = WorldMap().GetPreviewCamForInv();
@@ -195,6 +201,7 @@ public class EquipmentJobTests
 		(Action)(() => { PreviewModels(); sword = FirstSword(); TapItem(() => sword)(); }),
 		"OnEquip",
 		(Action)(() => { gold = UserDataManager.Instance().userinfo.gold; Equipment().OnEquipSlot(Equipment().equipSlots[0]); }),
+		"show",
 		TapItem(() => sword),
 		"OnLock",
 		"show");
@@ -267,6 +274,303 @@ public class EquipmentJobTests
 		}),
 		"OnSell",
 		"PressOK",
+		"show");
+	}
+	// Fusion: the level-1 sword takes two items as materials (their fusion exp) and pays the build price for each; the
+	// same session rerolls its options with the first one locked, for the exchange table's cash.
+	[Fact]
+	public void FusionAndOptionChange()
+	{
+		NewItemInformation target = null;
+		NewItemInformation[] materials = null;
+		long gold = 0, cash = 0;
+		int oldLevel = 0, price = 0;
+		ITEM_STAT lockedStat = ITEM_STAT.NONE;
+		Play(output =>
+		{
+			Assert.All(materials, m => Assert.False(Items().ContainsKey(m.id)));
+			Assert.True(target.level > oldLevel);
+			Assert.Equal(gold - price, UserDataManager.Instance().userinfo.gold);
+			Assert.Contains("(OnFusion on ItemFusion)", output);
+			Assert.Equal(cash - GameDataTable.Instance().GetItemExchangePay(target.star_rate), UserDataManager.Instance().userinfo.cash);
+			Assert.Equal(lockedStat, target.opt1_stat);
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("OptionResult", screen);
+			Assert.Contains("level  [UILabel: \"" + target.level, screen);
+		},
+		PreviewCamera,
+		"OpenItemInventory",
+		(Action)(() =>
+		{
+			PreviewModels();
+			target = Items().Values.First(i => i.level == 1 && i.equip_char_id == 0);
+			oldLevel = target.level;
+			TapItem(() => target)();
+		}),
+		"click Fusion",
+		(Action)(() =>
+		{
+			gold = UserDataManager.Instance().userinfo.gold;
+			price = target.BUILD_PRICE * 2;
+			materials = Items().Values.Where(i => i != target && i.equip_char_id == 0 && !i.is_lock).Take(2).ToArray();
+			foreach (NewItemInformation m in materials) TapItem(() => m)();
+		}),
+		"OnFusion",
+		"OnQuit",
+		(Action)(() => { cash = UserDataManager.Instance().userinfo.cash; lockedStat = target.opt1_stat; }),
+		"OnOptionChange",
+		"click Lock1",
+		"OnChangeOption",
+		"OnQuit",
+		"show");
+	}
+	static HeroRuneScript Runes() { return UnityEngine.Object.FindObjectOfType<HeroRuneScript>(); }
+
+	static Dictionary<long, RuneInformation> RuneData() { return UserDataManager.Instance().RUNES; }
+
+	// A tap on a rune of the rune screen's list.
+	static Action TapRune(Func<RuneInformation> pick)
+	{
+		return () => { InventoryRuneSplitContainer list = Runes().Inventory; list.OnRuneSlotClicked(list.RuneGrid.FindSlot(pick().id)); };
+	}
+
+	static RuneInformation FreeRune(RUNE_TYPE type) { return RuneData().Values.First(r => r.itemType == type && r.equip_char_id == 0 && !r.is_lock); }
+
+	// The rune goes into the hero's first slot, is locked there, and comes off again for the soul coins of its level;
+	// the transcended hero's closed second slot opens for 100 crystals.
+	[Fact]
+	public void RuneEquipLockUnequipAndOpenSlot()
+	{
+		RuneInformation rune = null;
+		CharacterInformation hero = null;
+		long soul = 0, cash = 0;
+		Play(output =>
+		{
+			Assert.Equal(0, hero.runeSlot0);
+			Assert.Equal(0, rune.equip_char_id);
+			Assert.True(rune.is_lock);
+			Assert.Equal(soul - rune.UNEQUIP_PRICE, UserDataManager.Instance().userinfo.soulcoin);
+			Assert.Equal(0, hero.runeSlot1);
+			Assert.Equal(cash - 100, UserDataManager.Instance().userinfo.cash);
+			Assert.Contains("RuneInventorySize  [UILabel: \"" + RuneData().Count + "/", Lobby.LastScreen(output));
+		},
+		PreviewCamera,
+		"OpenRuneInventory",
+		"click Rune1",
+		(Action)(() => { PreviewModels(); hero = Hero(); rune = FreeRune(RUNE_TYPE.Rune1); TapRune(() => rune)(); }),
+		"OnEquip",
+		"OnQuit",
+		(Action)(() => { Assert.Equal(rune.id, hero.runeSlot0); Assert.Equal(hero.id, rune.equip_char_id); Assert.Equal(PROTO_ID.EMPTY, hero.runeSlot1); }),
+		"click RuneSlot0",
+		"click EquippedLock",
+		(Action)(() => { soul = UserDataManager.Instance().userinfo.soulcoin; cash = UserDataManager.Instance().userinfo.cash; }),
+		"OnUnequip",
+		"OnQuit",
+		"click RuneSlot1",
+		"OnQuit",
+		"show");
+	}
+	static HeroRunePromoteScript Promote() { return UnityEngine.Object.FindObjectOfType<HeroRunePromoteScript>(); }
+
+	// A tap on a rune of the promotion screen's candidate list.
+	static Action TapCandidate(Func<RuneInformation> pick)
+	{
+		return () => { InventoryRuneSplitContainer list = Promote().MaterialCandidatesContainer; list.OnRuneSlotClicked(list.RuneGrid.FindSlot(pick().id)); };
+	}
+
+	// Random promotion turns two maxed legend runes of a type into a new level-1 legend rune for gold; fixed promotion
+	// keeps the target's main stat for soul coins; the new level-1 rune is then enhanced with two runes as material.
+	[Fact]
+	public void RunePromoteAndEnhance()
+	{
+		RuneInformation target = null, material = null, fixedTarget = null, fixedMaterial = null, promoted = null;
+		RuneInformation[] enhance = null;
+		long gold = 0, soul = 0;
+		int oldExp = 0, buildPrice = 0;
+		Play(output =>
+		{
+			Assert.All(new[] { target, material, fixedTarget, fixedMaterial }, r => Assert.False(RuneData().ContainsKey(r.id)));
+			Assert.Equal(soul - fixedTarget.FIXED_PROMOTE_PRICE, UserDataManager.Instance().userinfo.soulcoin);
+			Assert.Contains(RuneData().Values, r => r.itemType == RUNE_TYPE.Rune3 && r.level == 1 && r.main_stat == fixedTarget.main_stat);
+			Assert.All(enhance, r => Assert.False(RuneData().ContainsKey(r.id)));
+			Assert.True(promoted.level > 1 || promoted.exp > oldExp);
+			Assert.Equal(gold - enhance.Length * buildPrice, UserDataManager.Instance().userinfo.gold);
+			Assert.Contains("(OnFusion on RuneFusion)", output);
+		},
+		PreviewCamera,
+		"OpenRuneInventory",
+		"click Rune2",
+		(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
+		"OnPromoteForSelected",
+		(Action)(() =>
+		{
+			material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
+			TapCandidate(() => material)();
+			gold = UserDataManager.Instance().userinfo.gold;
+		}),
+		"OnRandomPromote",
+		"OnQuit",
+		(Action)(() =>
+		{
+			Assert.Equal(gold - target.RANDOM_PROMOTE_PRICE, UserDataManager.Instance().userinfo.gold);
+			promoted = RuneData().Values.Single(r => r.itemType == RUNE_TYPE.Rune2 && r.level == 1);
+			Assert.Equal(RUNE_GRADE.LEGEND, promoted.grade);
+			fixedTarget = FreeRune(RUNE_TYPE.Rune3);
+			fixedMaterial = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune3 && r != fixedTarget && r.equip_char_id == 0);
+			soul = UserDataManager.Instance().userinfo.soulcoin;
+			TapCandidate(() => fixedTarget)();
+			TapCandidate(() => fixedMaterial)();
+		}),
+		"OnFixedPromote",
+		"OnQuit",
+		"click PromoteClose",
+		TapRune(() => promoted),
+		"OnEnhanceForSelected",
+		(Action)(() =>
+		{
+			gold = UserDataManager.Instance().userinfo.gold;
+			oldExp = promoted.exp;
+			buildPrice = promoted.BUILD_PRICE;
+			enhance = RuneData().Values.Where(r => r.itemType == RUNE_TYPE.Rune4 && r.equip_char_id == 0).Take(2).ToArray();
+			foreach (RuneInformation r in enhance) TapRune(() => r)();
+		}),
+		"OnFusion",
+		"OnQuit",
+		"show");
+	}
+
+	static Dictionary<long, GrinderInformation> Grinders() { return UserDataManager.Instance().GRINDERS; }
+
+	// A tap on a grinding stone of the equipment screen's list.
+	static Action TapGrinder(Func<GrinderInformation> pick)
+	{
+		return () => { HeroEquipmentScript equipment = Equipment(); equipment.OnGrinderSlot(equipment.itemInventory.GetSelectedGrinderSlot(pick().id)); };
+	}
+
+	// Grinding uses up a stone of the item's set for its gold and adds one grinding to a maxed item; the reset takes the
+	// grindings off again; a stone sold in the grinder's sale pays its price.
+	[Fact]
+	public void GrindResetAndSellGrinder()
+	{
+		NewItemInformation item = null;
+		GrinderInformation stone = null, sold = null;
+		long gold = 0, cash = 0;
+		int count = 0;
+		Play(output =>
+		{
+			Assert.False(Grinders().ContainsKey(stone.id));
+			Assert.False(Grinders().ContainsKey(sold.id));
+			Assert.Equal(0, item.GrinderCount);
+			Assert.Equal(0, item.opt1_value_01 + item.opt2_value_01 + item.opt3_value_01 + item.opt4_value_01);
+			Assert.Equal(cash - 500, UserDataManager.Instance().userinfo.cash);
+			Assert.Equal(gold + sold.SellGold, UserDataManager.Instance().userinfo.gold);
+		},
+		PreviewCamera,
+		"OpenItemGrinderInventory",
+		(Action)(() =>
+		{
+			PreviewModels();
+			item = Items().Values.First(i => i.equip_char_id == 0 && i.IsPossibleGrinding && i.GrinderCount == 0);
+			TapItem(() => item)();
+			stone = Grinders().Values.First(g => g.id != 0 && g.set_type == item.set_type);
+			TapGrinder(() => stone)();
+			gold = UserDataManager.Instance().userinfo.gold;
+		}),
+		"OnGrinder",
+		"OnQuit",
+		(Action)(() =>
+		{
+			Assert.Equal(1, item.GrinderCount);
+			Assert.Equal(gold - stone.GrinderGold, UserDataManager.Instance().userinfo.gold);
+			cash = UserDataManager.Instance().userinfo.cash;
+		}),
+		"OnReset",
+		"OnReset",
+		"OnQuit",
+		"OnGrinderSellMode",
+		(Action)(() =>
+		{
+			gold = UserDataManager.Instance().userinfo.gold;
+			sold = Grinders().Values.First(g => g.id != 0);
+			TapGrinder(() => sold)();
+		}),
+		"SellGrinderConfirm",
+		"show");
+	}
+	// Two runes sold from the sale list pay their price after both warnings; the batch sale of the legend grade then
+	// sells every free, unlocked legend rune, and the locked one stays.
+	[Fact]
+	public void RuneSellAndBatchSell()
+	{
+		RuneInformation[] sold = null;
+		RuneInformation locked = null;
+		List<RuneInformation> batch = null;
+		long gold = 0, goldAfterSale = 0;
+		Play(output =>
+		{
+			Assert.All(sold, r => Assert.False(RuneData().ContainsKey(r.id)));
+			Assert.Equal(gold + sold.Sum(r => r.SELL_PRICE), goldAfterSale);
+			Assert.All(batch, r => Assert.False(RuneData().ContainsKey(r.id)));
+			Assert.True(RuneData().ContainsKey(locked.id));
+			Assert.Equal(goldAfterSale + batch.Sum(r => r.SELL_PRICE), UserDataManager.Instance().userinfo.gold);
+			Assert.Contains("RuneInventorySize  [UILabel: \"1/", Lobby.LastScreen(output));
+		},
+		PreviewCamera,
+		"OpenRuneInventory",
+		"click Rune5",
+		(Action)(() => { PreviewModels(); locked = FreeRune(RUNE_TYPE.Rune5); TapRune(() => locked)(); }),
+		"click SelectedLock",
+		"OnMultipleSell",
+		(Action)(() =>
+		{
+			gold = UserDataManager.Instance().userinfo.gold;
+			sold = RuneData().Values.Where(r => r.itemType == RUNE_TYPE.Rune5 && !r.is_lock).Take(2).ToArray();
+			foreach (RuneInformation r in sold) TapRune(() => r)();
+		}),
+		"OnConfirmToMultipleSell",
+		"PressOK",
+		"PressOK",
+		(Action)(() =>
+		{
+			goldAfterSale = UserDataManager.Instance().userinfo.gold;
+			batch = RuneData().Values.Where(r => r.grade == RUNE_GRADE.LEGEND && !r.is_lock && r.equip_char_id == 0).ToList();
+		}),
+		"OnBatchSell",
+		"click Grade5",
+		"OnSell",
+		"PressOK",
+		"show");
+	}
+	// Fusion short of the build price refuses with its message and changes nothing.
+	[Fact]
+	public void Fusion_RefusedWhenShortOfGold()
+	{
+		NewItemInformation target = null;
+		NewItemInformation[] materials = null;
+		Play(output =>
+		{
+			Assert.All(materials, m => Assert.True(Items().ContainsKey(m.id)));
+			Assert.Equal(1, target.level);
+			Assert.Equal(0, target.exp);
+			Assert.Equal(10, UserDataManager.Instance().userinfo.gold);
+			Assert.Contains("Text_FusionNotEnoughMoney", Lobby.LastScreen(output));
+		},
+		PreviewCamera,
+		"OpenItemInventory",
+		(Action)(() =>
+		{
+			PreviewModels();
+			target = Items().Values.First(i => i.level == 1 && i.equip_char_id == 0);
+			TapItem(() => target)();
+		}),
+		"click Fusion",
+		(Action)(() =>
+		{
+			materials = Items().Values.Where(i => i != target && i.equip_char_id == 0).Take(2).ToArray();
+			foreach (NewItemInformation m in materials) TapItem(() => m)();
+			UserDataManager.Instance().userinfo.gold = 10;
+		}),
+		"OnFusion",
 		"show");
 	}
 }

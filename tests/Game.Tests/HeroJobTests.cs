@@ -269,4 +269,215 @@ public class HeroJobTests
 			Assert.Equal(700, data.userinfo.cash);
 		});
 	}
+
+	[Fact]
+	public void HeroTranscendence_NextFormForGold_RefusedWhenShort()
+	{
+		Lobby.Play("OpenHeroTransInventory\nshow\nOnTargetCancel", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			WorldInventoryScript inv = Inventory();
+			// the tab opens on the first hero as the target, with the price of its next level
+			Assert.Contains("Price  [UILabel: \"200,000\"]", Lobby.LastScreen(output));
+
+			// a max-level Quykeml at transcendence 4 takes a 6-star awakened Quykeml of its kind and element
+			CharacterInformation target = data.charInfo.Values.First(c => c.vnum == 92503 && c.trans_level == 4);
+			CharacterInformation material = data.charInfo.Values.First(c => c.vnum == 92504);
+			long id = target.id;
+			target.level = target.MAX_LEVEL;
+			material.trans_level = 0;
+			material.level = material.MAX_LEVEL;
+			inv.SetHeroByUID(id);
+			GameHost.RunUntilIdle();
+			inv.SetHeroByUID(material.id);
+			GameHost.RunUntilIdle();
+			Assert.Equal(material.id, inv.heroTranscendenceScript.mtlSlot.UID);
+			int price = Constants.GetNextTranscendencePrice(4, target.proto.StartStarRate);
+
+			// short of gold: refused, nothing changes
+			data.userinfo.gold = price - 1;
+			Click("OnTranscedence");
+			Assert.Contains("Text_Inv_Transcendence_NotEnoughGold", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(92503, data.charInfo[id].vnum);
+			Assert.True(data.charInfo.ContainsKey(material.id));
+
+			// with the gold (after the question): the next form at transcendence 5, the material and the price gone
+			data.userinfo.gold = price + 5;
+			Click("OnTranscedence");
+			Click("OnQuit");
+			Assert.Equal(92504, data.charInfo[id].vnum);
+			Assert.Equal(5, data.charInfo[id].trans_level);
+			Assert.False(data.charInfo.ContainsKey(material.id));
+			Assert.Equal(5, data.userinfo.gold);
+		});
+	}
+
+	[Fact]
+	public void HeroMix_RecipeEatsMaterials_RefusedWithoutGoldOrMaterials()
+	{
+		Lobby.Play("OpenHeroMix\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			HeroMixScript mix = UnityEngine.Object.FindObjectOfType<HeroMixScript>();
+			// the recipes from the table: Cade from a 5-star Joker and a 5-star Quykeml
+			Assert.Contains("displayName  [UILabel: \"Cade\"]", Lobby.LastScreen(output));
+			HeroSlot recipe = mix.elementViewScript.GetComponentsInChildren<HeroSlot>().First(s => s.gameObject.name == "MixHero(Clone)");
+			mix.OnMixHeroInfo(recipe);
+			GameHost.RunUntilIdle();
+			Assert.Equal("50,000", mix.mixGoldLabels[0].text);
+
+			// short of gold, then without materials: refused, nothing changes
+			int heroes = data.charInfo.Count;
+			data.userinfo.gold = 49999;
+			Click("OnMixHero");
+			Assert.Contains("Text_NotEnoughGold", ScreenText.Render());
+			Click("OnQuit");
+			data.userinfo.gold = 60000;
+			Click("OnMixHero");
+			Assert.Contains("Text_HeroMix_NotEnoughMaterials", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(heroes, data.charInfo.Count);
+
+			// the two materials from the list, then the mix's OK: both go, Cade (5 stars, level 1) comes, the recipe's gold is paid
+			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102 && c.star_rate == 6);
+			CharacterInformation quykeml = data.charInfo.Values.First(c => c.vnum == 92502 && c.star_rate == 6);
+			foreach (CharacterInformation m in new[] { joker, quykeml })
+			{
+				mix.OnHero(mix.heroInventory_Doc.GetViewSlot(m.id));
+				GameHost.RunUntilIdle();
+				// its questions' OK: over the condition (6 stars), out of the party
+				while (UnityEngine.Object.FindObjectOfType<MessageBox>() != null) Click("OnQuit");
+			}
+			Assert.Same(joker, mix.mtlSlots[0].CHARINFO);
+			Assert.Same(quykeml, mix.mtlSlots[1].CHARINFO);
+			Click("OnMixHero");
+			Click("OnQuit");
+			Assert.False(data.charInfo.ContainsKey(joker.id));
+			Assert.False(data.charInfo.ContainsKey(quykeml.id));
+			Assert.Single(data.charInfo.Values, c => c.vnum == 701402 && c.star_rate == 5 && c.level == 1);
+			Assert.Equal(heroes - 1, data.charInfo.Count);
+			Assert.Equal(10000, data.userinfo.gold);
+		});
+	}
+
+	[Fact]
+	public void SoulStoneExtraction_HeroToStonesForGold_RefusedWhenShort()
+	{
+		Lobby.Play("OpenSoulExtract\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			SoulStoneScript page = UnityEngine.Object.FindObjectOfType<SoulStoneScript>();
+			List<int> stones = data.userSummonResourceInformation.soul_stones;
+			int blue = stones[1];
+			// the five balances and the heroes that can be extracted
+			Assert.Contains("Blue  [UILabel: \"" + blue + "\"]", Lobby.LastScreen(output));
+			Assert.Contains("displayName  [UILabel: \"Joker\"]", Lobby.LastScreen(output));
+			// a 3-star-born water hero: 30 blue stones for 3,000 gold
+			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102 && c.star_rate == 6);
+			page.OnHero(page.heroInventory.GetViewSlot(joker.id));
+			GameHost.RunUntilIdle();
+			Assert.Equal("3,000", page.CostLabel.text);
+
+			// short of gold: refused, nothing changes
+			data.userinfo.gold = 2999;
+			Click("OnExtract");
+			Assert.Contains("ERR_Gacha_SoulExtraction_GoldShortage", ScreenText.Render());
+			Click("OnQuit");
+			Assert.True(data.charInfo.ContainsKey(joker.id));
+			Assert.Equal(blue, stones[1]);
+
+			// with the gold: after the question the hero becomes stones of its element, the gold is paid
+			data.userinfo.gold = 5000;
+			Click("OnExtract");
+			Click("OnQuit");
+			Click("OnQuit");    // the result's OK
+			Assert.False(data.charInfo.ContainsKey(joker.id));
+			Assert.Equal(blue + 30, stones[1]);
+			Assert.Equal(2000, data.userinfo.gold);
+			Assert.Equal((blue + 30).ToString(), page.BlueAmount.text);
+		});
+	}
+
+	[Fact]
+	public void HeroSlots_BuyMoreForCash_RefusedWhenShortOfGold()
+	{
+		Lobby.Play("OnOpenHeroInventory\nOnBuy\nshow", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			int slots = data.userinfo.HERO_SLOTS, cash = data.userinfo.cash;
+			// the lock tile's question: the price and the slots of the next purchase from the table
+			Assert.Contains("SlotPriceLabel  [UILabel: \"100\"]", Lobby.LastScreen(output));
+			Assert.Contains("OpenSlotLabel  [UILabel: \"4\"]", Lobby.LastScreen(output));
+			Click("PressOK");
+			Assert.Equal(slots + 4, data.userinfo.HERO_SLOTS);
+			Assert.Equal(cash - 100, data.userinfo.cash);
+			Assert.Equal(data.charInfo.Count + "/" + (slots + 4), Inventory().heroAmountLabel.text);
+			Click("PressOK");   // the completion's OK
+
+			// the next purchase costs gold: short of it, refused and nothing changes
+			data.userinfo.gold = 199999;
+			Click("OnBuy");
+			Click("PressOK");
+			Assert.Contains("Text_Store_NotEnoughGOLD", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(slots + 4, data.userinfo.HERO_SLOTS);
+			Assert.Equal(199999, data.userinfo.gold);
+		});
+	}
+
+	[Fact]
+	public void HeroCatalogue_ListsTableHeroesByElement_BackToLobby()
+	{
+		Lobby.Play("OnGoCatalogue\nshow\nclick Filter_Water\nshow\nOnClose\nshow", output =>
+		{
+			string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
+			// the catalogue scene opens on the forest heroes of the tables, the first one shown with its stats
+			Assert.Contains("Filter_Forest  [UIToggle: on]", shows[1]);
+			Assert.Contains("displayName  [UILabel: \"Quykeml\"]", shows[1]);
+			Assert.Contains("Level  [UILabel: \"Lv. ", shows[1]);
+			// the water filter: every appearing, not named water hero with stats, counted
+			int water = GameDataTable.Instance().GetHeroInfos().Count(h => h.Appearance && !h.IS_NAMED && h.Prop == CSDataLibrary.PROPERTY_TYPE.Water
+				&& GameDataTable.Instance().GetCharacterInfo(h.StartStarRate, h.vnum, 1) != null);
+			Assert.Contains("Count  [UILabel: \"" + water + "\"]", shows[2]);
+			Assert.Contains("displayName  [UILabel: \"Joker\"]", shows[2]);
+			Assert.DoesNotContain("Quykeml", shows[2]);
+			// closing goes back to the lobby
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapScript>());
+			Assert.DoesNotContain("Catalogue", shows[3]);
+		});
+	}
+
+	[Fact]
+	public void SoulStoneShop_BuysForStonesOfEveryElement_RefusedWhenShort()
+	{
+		Lobby.Play("OpenSoulExtract\nclick SoulStoneShop\nshow\nOnBuy", output =>
+		{
+			UserDataManager data = UserDataManager.Instance();
+			List<int> stones = data.userSummonResourceInformation.soul_stones;
+			// the shop tab lists the soul stone products of the table with the five balances
+			Assert.Contains("Red  [UILabel: \"" + stones[0] + "\"]", Lobby.LastScreen(output));
+			Assert.Contains("Text_ShopProduct_P301_Name", Lobby.LastScreen(output));
+			int heroes = data.charInfo.Count, skillMons = data.charInfo.Values.Count(c => c.vnum == 818400);
+
+			// 100 of every element: one short, refused with that element named, nothing changes
+			for (int i = 0; i < 5; i++) stones[i] = 150;
+			stones[4] = 99;
+			Click("OnBuy");
+			Assert.Contains("Text_SoulStoneShop_NotEnoughDarkSoulStone", ScreenText.Render());
+			Assert.DoesNotContain("Text_SoulStoneShop_NotEnoughFireSoulStone", ScreenText.Render());
+			Click("OnQuit");
+			Assert.Equal(new[] { 150, 150, 150, 150, 99 }, stones);
+			Assert.Equal(heroes, data.charInfo.Count);
+
+			// with them: the stones are paid and the skill monster joins the heroes
+			stones[4] = 150;
+			Click("OnBuy");
+			Click("OnQuit");    // the purchase's OK
+			Assert.Equal(new[] { 50, 50, 50, 50, 50 }, stones);
+			Assert.Equal(heroes + 1, data.charInfo.Count);
+			Assert.Equal(skillMons + 1, data.charInfo.Values.Count(c => c.vnum == 818400));
+			Assert.Contains("Red  [UILabel: \"50\"]", ScreenText.Render());
+		});
+	}
 }

@@ -122,6 +122,55 @@ public class MailFriendJobTests
 	}
 
 	[Fact]
+	public void JobScroll_PicksARoleAndSummonsTheHeroFromTheMail()
+	{
+		int heroes = 0;
+		long id = 0;
+		string notChosen = null;
+		Play(output =>
+		{
+			Assert.Contains("Text_Choice_Job_NotSelect", notChosen);
+			Assert.Contains("Selected  [UISprite: 'job_selected']", JobScreen(output));
+			Assert.Equal(heroes + 1, User.charInfo.Count);
+			Assert.True(User.mailInfos[id].gotReward);
+			CharacterInformation hero = User.charInfo.Values.Last();
+			Assert.Contains("Name  [UILabel: \"" + Localization.Get(hero.proto.NAME) + "\"]", SummonScreen(output));
+			Assert.DoesNotContain("SummonJobScroll", Lobby.LastScreen(output));
+		}, "OpenMailMenu", (Action)(() =>
+		{
+			heroes = User.charInfo.Count;
+			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.JOB_SCROLL));
+			id = slot.mailInfo.id;
+			Mail().OnMailReceiveForMailSlot(slot);
+		}),
+		"click SummonButton",      // no role chosen yet: refused
+		(Action)(() => { notChosen = string.Join(" ", UnityEngine.Object.FindObjectOfType<MessageBox>().GetComponentsInChildren<UILabel>().Select(l => l.text)); }),
+		"OnQuit",
+		(Action)(() => { if (User.charInfo.Count != heroes || User.mailInfos[id].gotReward) notChosen = "claimed"; }),
+		"click 1Melee",
+		"show",
+		"click SummonButton",
+		"show",
+		"click CloseButton",       // the summoned hero's view closes the scroll
+		"show");
+	}
+
+	// The show after the role was chosen, and the one after the summon.
+	static string JobScreen(string output) { return Shows(output)[Shows(output).Count - 3]; }
+	static string SummonScreen(string output) { return Shows(output)[Shows(output).Count - 2]; }
+	static List<string> Shows(string output)
+	{
+		List<string> shows = new List<string>();
+		for (int at = output.IndexOf("> show", StringComparison.Ordinal); at >= 0; )
+		{
+			int next = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
+			shows.Add(next < 0 ? output.Substring(at) : output.Substring(at, next - at));
+			at = next;
+		}
+		return shows;
+	}
+
+	[Fact]
 	public void FriendshipMailsToAll_AddsTheirPoints()
 	{
 		int score = 0;
@@ -269,6 +318,83 @@ public class FriendJobTests
 			name = slot.friendInfo.name;
 			Friends().OnRequestFriend(slot);
 		}), "show");
+	}
+
+	static FriendInfoSlot Listed(Func<FriendInformation, bool> which)
+	{
+		return Friends().GetComponentsInChildren<FriendInfoSlot>().First(s => s.gameObject.activeSelf && s.friendInfo != null && which(s.friendInfo));
+	}
+
+	static List<FriendInformation> Awaiting()
+	{
+		List<FriendInformation> list = null;
+		User.StartCoroutine(User.GetAddAwaitingList(l => list = l));
+		GameHost.RunUntilIdle();
+		return list;
+	}
+
+	[Fact]
+	public void ReceivedRequests_AcceptOneAndRefuseAnother()
+	{
+		bool accepted = false;
+		string screen = null;
+		MailFriendJobTests.PlaySteps(output =>
+		{
+			Assert.Contains("\"AddAwaiting1\"", screen);
+			// The local manager accepts about half the answers; a failed one keeps the request and the friends as they were.
+			Assert.Equal(accepted, User.friendInfos.ContainsKey(1111));
+			Assert.Equal(accepted ? 51 : 50, User.friendInfos.Count);
+			Assert.Equal(!accepted, Awaiting().Any(f => f.nfguid == 1111));
+			if (!accepted) Assert.Contains("TARGET_FRIEND_OVERFLOW", output);
+			// The refused one leaves the list and never becomes a friend.
+			Assert.DoesNotContain(Awaiting(), f => f.nfguid == 2222);
+			Assert.False(User.friendInfos.ContainsKey(2222));
+			Assert.DoesNotContain("\"AddAwaiting2\"", Lobby.LastScreen(output));
+		}, "OpenFriends", (Action)(() => Friends().requestsReceivedBtn.value = true),
+		(Action)(() => { screen = ScreenText.Render(); Friends().OnConfirmRequests(Listed(f => f.nfguid == 1111)); }),
+		(Action)(() => { accepted = User.friendInfos.ContainsKey(1111); Friends().OnDelete(Listed(f => f.nfguid == 2222)); }),
+		"show");
+	}
+
+	// What the show before the last printed.
+	static string ShowBefore(string output)
+	{
+		int last = output.LastIndexOf("> show", StringComparison.Ordinal);
+		int at = output.LastIndexOf("> show", last - 1, StringComparison.Ordinal);
+		return output.Substring(at, last - at);
+	}
+
+	static List<FriendInformation> Sent()
+	{
+		List<FriendInformation> list = null;
+		User.StartCoroutine(User.GetRequestAddFriendList(l => list = l));
+		GameHost.RunUntilIdle();
+		return list;
+	}
+
+	[Fact]
+	public void SentRequest_IsListedAndCancelled()
+	{
+		long id = 0;
+		string name = null;
+		MailFriendJobTests.PlaySteps(output =>
+		{
+			Assert.Contains("\"" + name + "\"", ShowBefore(output));
+			Assert.Empty(Sent());
+			Assert.False(User.friendInfos.ContainsKey(id));
+			Assert.DoesNotContain("\"" + name + "\"", Lobby.LastScreen(output));
+		}, "OpenFriends", (Action)(() => Friends().recommendFriendBtn.value = true), (Action)(() =>
+		{
+			// Recommended players are asked until one request waits for an answer (the local manager makes the others friends at once).
+			for (int i = 0; i < 10 && Sent().Count == 0; i++)
+			{
+				Friends().OnRequestFriend(Listed(f => true));
+				GameHost.RunUntilIdle();
+			}
+			id = Sent()[0].nfguid;
+			name = Sent()[0].name;
+			Friends().requestSentBtn.value = true;
+		}), "show", (Action)(() => Friends().OnDelete(Listed(f => f.nfguid == id))), "show");
 	}
 
 	[Fact]

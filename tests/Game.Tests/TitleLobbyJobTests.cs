@@ -83,26 +83,15 @@ public class TitleLobbyJobTests
 	[Fact]
 	public void TitleTermsLinksTogglesAndNicknamePlaceholder()
 	{
-		bool termsShownBeforeAgreeing = false;
-		bool termsShownAfterOne = false;
 		Play(new object[]
 		{
 			"OnQuit",               // the download notice's OK
-			"OnTermLink",
-			"OnPrivacyLink",
-			(Action)delegate
-			{
-				TitleScript title = Find<TitleScript>();
-				termsShownBeforeAgreeing = title.TermObj.activeSelf;
-				UIToggle one = new GameObject("Term1").AddComponent<UIToggle>();
-				UIToggle two = new GameObject("Term2").AddComponent<UIToggle>();
-				one.value = true;
-				title.OnToggleTermButton1(one);
-				title.OnToggleTermButton2(two);
-				termsShownAfterOne = title.TermObj.activeSelf;
-				two.value = true;
-				title.OnToggleTermButton2(two);
-			},
+			"show",
+			"click TermLink",
+			"click PrivacyLink",
+			"click Term1",
+			"show",
+			"click Term2",
 			"show",
 			(Action)delegate { Find<TitleScript>().nicknameBox.SetActive(true); },
 			"text Enter a nickname.",
@@ -115,11 +104,13 @@ public class TitleLobbyJobTests
 				"https://cs.studio.example/policy/terms?companyCd=PUBLISHER&langCd=ko",
 				"https://cs.studio.example/policy/privacy?companyCd=PUBLISHER&langCd=ko",
 			}, Application.OpenedUrls);
-			Assert.True(termsShownBeforeAgreeing);
-			Assert.True(termsShownAfterOne);
+			Assert.Contains("Term1  [UIToggle: off]", Between(output, "> show", "> click TermLink"));
+			string afterOne = Between(output, "> click Term1", "> click Term2");
+			Assert.Contains("Term1  [UIToggle: on]", afterOne);
+			Assert.Contains("Term2  [UIToggle: off]", afterOne);
 			Assert.False(Find<TitleScript>().TermObj.activeSelf);
 			Assert.Equal(1, PlayerPrefsScript.GetInt("TERM_AGREE", 0));
-			Assert.DoesNotContain("Terms", Between(output, "> show", "> text"));
+			Assert.DoesNotContain("Terms", Between(output, "> click Term2", "> text"));
 
 			string nickname = Lobby.LastScreen(output);
 			Assert.Contains("Message  [UILabel: \"Nickname\"]", nickname);
@@ -132,26 +123,18 @@ public class TitleLobbyJobTests
 	[Fact]
 	public void TestIdStartNeedsFiveCharacters()
 	{
-		UIInput input = null;
 		bool loggedAfterShortId = true;
 		Play(new object[]
 		{
 			"OnQuit",
 			"OnTestIDButton",
-			(Action)delegate
-			{
-				input = new GameObject("TestID").AddComponent<UIInput>();
-				input.value = "abcd";
-				Find<TitleScript>().InputTestIDOK(input);
-			},
+			"text abcd",
+			"click TestIDOkButton",
 			"show",
 			"OnQuit",               // the refusal's OK
-			(Action)delegate
-			{
-				loggedAfterShortId = UserDataManager.Instance().userinfo != null;
-				input.value = "abcde";
-				Find<TitleScript>().InputTestIDOK(input);
-			},
+			(Action)delegate { loggedAfterShortId = UserDataManager.Instance().userinfo != null; },
+			"text abcde",
+			"click TestIDOkButton",
 			"OnQuit",               // the guest question's OK
 			"show",
 		}, output =>

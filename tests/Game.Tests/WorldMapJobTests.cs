@@ -295,7 +295,7 @@ public class WorldMapJobTests
 	static UserForumData[] Posts(long contentId)
 	{
 		List<UserForumData> posts = null;
-		UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetUserForumData(contentId, 0, 10, (list, info) => posts = list));
+		UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetUserForumData(contentId, 0, 100, (list, info) => posts = list));
 		GameHost.RunUntilIdle();
 		return posts.ToArray();
 	}
@@ -316,10 +316,16 @@ public class WorldMapJobTests
 	{
 		Play("SwitchTownToWorldMap", output =>
 		{
+			// The local manager makes up 1..99 posts for a board at random: a start of the generator's sequence with a
+			// first page that is not full.
+			int seed = 0;
+			while (true) { UnityEngine.Random.seed = seed; if (UnityEngine.Random.Range(1, 100) < 10) break; seed++; }
+			UnityEngine.Random.seed = seed;
 			// As the hero inventory opens it for the selected hero.
 			UtilFunctions.GetWorldMapScript().OpenUserForum(87403);
 			GameHost.RunUntilIdle();
 			UserForumData[] posts = Posts(87403);
+			Assert.InRange(posts.Length, 1, 9);
 			int likes = posts[0].likeCount;
 			string board = Show("UserForum");
 			Assert.Equal(Math.Min(10, posts.Length), Count(board, "Post(Clone)"));

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// Attendance, chapter-mission and login package jobs: the lobby session through the host; a step is a typed line or a tap (an
+// Action run on the idle game, standing for a button the host cannot name or a change of the user's data before it).
+[Collection("Game")]
+public class AttendanceJobTests
+{
+	sealed class Steps : TextReader
+	{
+		readonly Queue<object> steps;
+		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
+		public override string ReadLine()
+		{
+			if (steps.Count == 0) return "quit";
+			object step = steps.Dequeue();
+			Action tap = step as Action;
+			if (tap == null) return (string)step;
+			tap();
+			return "show";
+		}
+	}
+
+	static string DataFolder([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+	}
+
+	static void Play(Action<string> check, params object[] steps)
+	{
+		string device = Path.Combine(Path.GetTempPath(), "AttendanceJobTests-" + Guid.NewGuid().ToString("N"));
+		PlayerLoop.Clear();
+		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
+		// The web notice opens once per process (a static flag): whichever session comes first has seen it.
+		typeof(WorldMapScript).GetField("bOpendNotice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
+		Resources.DataRoot = DataFolder();
+		Application.persistentDataPath = device;
+		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();
+		StringWriter output = new StringWriter();
+		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+		all.AddRange(steps);
+		try
+		{
+			GameHost.Run(new Steps(all), output);
+			check(output.ToString());
+		}
+		finally
+		{
+			PlayerLoop.Clear();
+			if (Directory.Exists(device)) Directory.Delete(device, true);
+		}
+	}
+
+	static UserDataManager Data { get { return UserDataManager.Instance(); } }
+
+	// What a `show` printed, the n-th from the end (1 = the last).
+	static string Screen(string output, int fromEnd = 1)
+	{
+		int at = output.Length;
+		for (int i = 0; i < fromEnd; i++) at = output.LastIndexOf("> show", at - 1, StringComparison.Ordinal);
+		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+	}
+
+	// The day's gold from the attendance table (book 1, day 1).
+	static int DayOneGold() { return int.Parse(GameDataTable.Instance().GetAttendanceProto(1, 1).reward_value0); }
+
+	static string Message()
+	{
+		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
+		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
+	}
+
+	[Fact]
+	public void Attendance_LobbyShowsTheBeginnerThenTheDailyBoard_AndTheMenuReopensIt()
+	{
+		int gold = 0;
+		Play(output =>
+		{
+			string newbie = Screen(output, 4);
+			Assert.Contains("NewbieAttendancePanel", newbie);
+			Assert.Contains("remainDays  [UILabel: \"6\"]", newbie);
+			Assert.Contains("Day1  [UISprite: 'stamp']", newbie);
+			string board = Screen(output, 3);
+			Assert.Contains("TitleLabel  [UILabel: \"Daily attendance\"]", board);
+			Assert.Contains("AccumDay  [UILabel: \"1\"]", board);
+			Assert.Contains("Icon  [UISprite: 'GOLD00']", board);
+			Assert.Equal(1, Count(board, "Stemp  [UISprite: 'stamp']"));
+			Assert.Contains("roundCountLabel  [UILabel: \"1\"]", board);
+			Assert.Contains("Day1  [UISprite: 'combo_check']", board);
+			Assert.DoesNotContain("Day2  [UISprite: 'combo_check']", board);
+			Assert.DoesNotContain("AttendancePanel", Screen(output, 2));
+			Assert.False(Data.attendanceInfomation.new_event);
+			// the same day's board reopens from the menu and gives nothing more
+			Assert.Contains("AccumDay  [UILabel: \"1\"]", Screen(output));
+			Assert.Equal(gold, Data.userinfo.gold);
+		},
+		(Action)(() => { gold = Data.userinfo.gold; }),
+		"OnClose",         // the beginner board's close
+		"show",
+		"OnClose",         // the daily board's close
+		"show",
+		"OpenAttendance",  // the lobby menu's attendance button
+		"OnClose",         // the beginner board again
+		"show");
+	}
+
+	[Fact]
+	public void Attendance_ANewDaysRefreshGivesThatDaysRewardOnce()
+	{
+		int gold = 0, goldAfterNewDay = 0;
+		Play(output =>
+		{
+			Assert.Equal(gold + DayOneGold(), goldAfterNewDay);
+			Assert.Equal(goldAfterNewDay, Data.userinfo.gold);
+			Assert.Contains("goldLabel  [UILabel: \"" + goldAfterNewDay.ToString("N0") + "\"]", Screen(output));
+			Assert.Equal(Data.Now.Date, Data.attendanceInfomation.last_login.Date);
+		},
+		"OnClose", "OnClose",
+		// the board was seen yesterday: the menu's board refreshes the attendance first
+		(Action)(() => { gold = Data.userinfo.gold; Data.attendanceInfomation.last_login = Data.Now.AddDays(-1); }),
+		"OpenAttendance",
+		"OnClose", "OnClose",
+		(Action)(() => { goldAfterNewDay = Data.userinfo.gold; }),
+		"OpenAttendance",
+		"OnClose", "OnClose",
+		"show");
+	}
+
+	static int Count(string text, string part)
+	{
+		int n = 0;
+		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
+		return n;
+	}
+
+	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }
+
+	static ChapterMissionInformation Chapter() { return Data.GetCpaterRewardQuestCurrent(WORLD_TYPE.DUNGEON, 1, DUNGEON_DIFFICULTY.EASY); }
+
+	// As the battle result does before the map: the quests and the chapter missions are fetched.
+	static readonly Action FetchMissions = () =>
+	{
+		Data.StartCoroutine(Data.GetQuestInfo());
+		Data.StartCoroutine(Data.GetChapterRewardInfo());
+	};
+
+	// The world map's chapter reward box for act 1, easy.
+	static readonly Action OpenChapter = () => WorldMap().OpenChapterReward(WORLD_TYPE.DUNGEON, 1, DUNGEON_DIFFICULTY.EASY);
+
+	[Fact]
+	public void ChapterMissions_ShowTheActsMissions_AndTheClaimGivesTheRewardOnce()
+	{
+		int cash = 0;
+		Play(output =>
+		{
+			string panel = Screen(output, 4);
+			Assert.Contains("stageNameLabel  [UILabel: \"Act 1: The Forest Road - Easy\"]", panel);
+			Assert.Equal(4, Count(panel, "Clear  [UISprite: 'mission_clear']"));
+			Assert.Contains("Contents  [UILabel: \"Forest road\"]", panel);
+			Assert.Contains("Face  [UITexture: 'h900301_orcchief']", panel);
+			Assert.Contains("Amount  [UILabel: \"X 10000\"]", panel);
+			Assert.Contains("RewardButton  [UIButton: enabled]", panel);
+			// the local rule gives the first reward of the chapter (50 crystals) and finishes it
+			string claimed = Screen(output, 3);
+			Assert.Contains("questName  [UILabel: \"[Chapter missions]\"]", claimed);
+			Assert.Contains("crystalLabel  [UILabel: \"" + (cash + 50).ToString("N0") + "\"]", claimed);
+			Assert.Equal(cash + 50, Data.userinfo.cash);
+			Assert.Equal(QUEST_STATUS.FINISH, Chapter().status);
+			// reopened, the claimed chapter's button stays off and a tap gives nothing
+			Assert.Contains("stageNameLabel", Screen(output));
+			Assert.DoesNotContain("RewardButton  [UIButton: enabled]", Screen(output));
+		},
+		"OnClose", "OnClose",
+		FetchMissions,
+		(Action)(() => { cash = Data.userinfo.cash; OpenChapter(); }),
+		"show",
+		"click RewardButton",
+		"show",
+		"OnCheckBtn",      // the reward window's OK; the panel closes
+		OpenChapter,
+		"click RewardButton",
+		"show");
+	}
+
+	[Fact]
+	public void ChapterMissions_ARewardOverTheKeyCapIsRefused()
+	{
+		string refusal = null;
+		Play(output =>
+		{
+			Assert.Contains("You cannot hold more keys.", refusal);
+			Assert.Equal(1995, Data.userinfo.dungeonCost);
+			Assert.Equal(QUEST_STATUS.COMPLETED, Chapter().status);
+		},
+		"OnClose", "OnClose",
+		FetchMissions,
+		(Action)(() => { Data.userinfo.dungeonCost = 1995; OpenChapter(); }),
+		"click RewardButton",
+		(Action)(() => { refusal = Message(); }),
+		"OnQuit");
+	}
+
+	[Fact]
+	public void PackagePopup_AfterTheBoards_TheCharacterPackageIsBoughtAsTheLocalManagerSellsIt()
+	{
+		string offered = null, bought = null;
+		Play(output =>
+		{
+			Assert.Contains("CharacterPackagePurchasePopup", offered);
+			Assert.Contains("BuyButton  [UIButton: enabled]", offered);
+			Assert.Contains("Text_CrystalShop_BuySuccess", bought);
+			// the local manager records nothing it keeps for this product: the refresh after the purchase offers it again
+			Assert.True(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.CH_PACKAGE_HERO5_1].buy_enable);
+			Assert.DoesNotContain("CharacterPackagePurchasePopup", Screen(output));
+		},
+		"OnClose", "OnClose",
+		(Action)(() => { offered = ScreenText.Render(); }),
+		"click BuyButton",
+		(Action)(() => { bought = Message(); }),
+		"OnQuit",          // the purchase message's OK closes the popup
+		"show");
+	}
+}
+
