@@ -900,13 +900,13 @@ public partial class UserDataManagerStandalone : UserDataManager
 		for(int i = 0; i < datas.Length; i++)
 		{
 			GrinderInformation info = new GrinderInformation();
-			info.id = i;
+			// Ids start at 1: the grinder screen takes 0 for "no stone selected".
+			info.id = i + 1;
 			info.grinder_id = datas[i].id;
 			info.set_type = datas[i].setType;
 			info.grade = datas[i].grade;
 			
-			// Each grinder key equals its index in the table array.
-			GrinderInfos.Add((long) i, info);
+			GrinderInfos.Add(info.id, info);
 		}
 		
 		yield return null;

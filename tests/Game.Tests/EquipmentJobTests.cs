@@ -455,7 +455,6 @@ public class EquipmentJobTests
 		NewItemInformation item = null;
 		GrinderInformation stone = null, sold = null;
 		long gold = 0, cash = 0;
-		int count = 0;
 		Play(output =>
 		{
 			Assert.False(Grinders().ContainsKey(stone.id));
@@ -472,7 +471,7 @@ public class EquipmentJobTests
 			PreviewModels();
 			item = Items().Values.First(i => i.equip_char_id == 0 && i.IsPossibleGrinding && i.GrinderCount == 0);
 			TapItem(() => item)();
-			stone = Grinders().Values.First(g => g.id != 0 && g.set_type == item.set_type);
+			stone = Grinders().Values.First(g => g.set_type == item.set_type);
 			TapGrinder(() => stone)();
 			gold = UserDataManager.Instance().userinfo.gold;
 		}),
@@ -491,7 +490,7 @@ public class EquipmentJobTests
 		(Action)(() =>
 		{
 			gold = UserDataManager.Instance().userinfo.gold;
-			sold = Grinders().Values.First(g => g.id != 0);
+			sold = Grinders().Values.First();
 			TapGrinder(() => sold)();
 		}),
 		"SellGrinderConfirm",
