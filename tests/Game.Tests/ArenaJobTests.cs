@@ -222,8 +222,9 @@ public class ArenaJobTests
 			Assert.Equal("1000(+0)", result.myTeamInfo.curScore.text);
 			Assert.Equal("900", result.enemyTeamInfo.curScore.text);
 			Assert.Equal(1000, manager.arenaInfomation.score);
-			Assert.True(user.honor > honor);
-			Assert.True(user.gold > gold);
+			// LeaveArena's reward reaches the user: a win 1234 gold, a loss 12345 gold and 10 honour.
+			Assert.Contains(user.gold - gold, new[] { 1234, 12345 });
+			Assert.Equal(user.gold - gold == 1234 ? honor : honor + 10, user.honor);
 			Assert.Contains("displayName", screen);
 		});
 	}
