@@ -53,6 +53,10 @@ public static class BattleScenes
 		GameObject arenaResult = Prefab.Build(Read("ArenaResult"), "ArenaResult");
 		arenaResult.transform.parent = result.transform;
 		result.arenaResultScript = arenaResult.GetComponent<ArenaResultScript>();
+		// The world boss's result panel: the score, the play time and each hero's damage (data/Scenes/BattleUIWorldBossResult).
+		GameObject worldBossResult = Prefab.Build(Read("BattleUIWorldBossResult"), "WorldBossResult");
+		worldBossResult.transform.parent = result.transform;
+		result.worldBossResultScript = worldBossResult.GetComponent<WorldBossResultScript>();
 		foreach (GameObject root in new[] { battle, cam }) Prefab.Complete(root);
 		// As a loaded scene: every object is wired before the first Awake.
 		foreach (GameObject root in new[] { cam, ui, battle }) root.SetActive(true);

@@ -10,6 +10,7 @@ using UnityEngine;
 //   text VALUE   sets the value of the input field on screen (the one last tapped with click, if still on screen)
 //   click NAME   taps the object of that name on screen
 //   show         prints the screen
+//   tap          a tap on the screen (mouse button 0 down for one frame): moves a scenario line on
 //   quit         ends
 public static class GameHost
 {
@@ -50,6 +51,7 @@ public static class GameHost
 				if (line == "show") output.Write(ScreenText.Render());
 				else if (line.StartsWith("text ")) SetText(line.Substring(5));
 				else if (line.StartsWith("click ")) Click(line.Substring(6));
+				else if (line == "tap") Input.Tap();
 				else Deliver(line);
 			}
 		}
@@ -74,13 +76,13 @@ public static class GameHost
 	/// also give real time (1 ms each) to requests running off the main thread.</summary>
 	public static void RunUntilIdle()
 	{
-		float quietSince = Time.time;
+		float quietSince = Time.unscaledTime;
 		for (int i = 0; i < MaxFramesPerStep && !Application.QuitRequested; i++)
 		{
 			int logged = s_Logged;
 			PlayerLoop.RunFrame();
-			if (logged != s_Logged || Application.isLoadingLevel) quietSince = Time.time;
-			else if (Time.time - quietSince >= QuietSeconds) return;
+			if (logged != s_Logged || Application.isLoadingLevel) quietSince = Time.unscaledTime;
+			else if (Time.unscaledTime - quietSince >= QuietSeconds) return;
 			else System.Threading.Thread.Sleep(1);
 		}
 	}

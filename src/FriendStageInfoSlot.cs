@@ -31,8 +31,8 @@ public class FriendStageInfoSlot : MonoBehaviour
 			portrait.mainTexture = AssetBundleManager.Instance().GetIcon(fi.leaderInfo.FACE);
 	}
 
-	// Button: shows the other clears of this stage.
-	public void OnShowFriendInfo()
+	// Button: shows the other clears of this stage (named apart from the message, which this object would receive too).
+	public void OnShowFriends()
 	{
 		SendMessageUpwards("OnShowFriendInfo", this);
 	}

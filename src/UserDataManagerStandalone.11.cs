@@ -423,28 +423,147 @@ public partial class UserDataManagerStandalone : UserDataManager
         yield return null;
     }
 
+    // Triggers whose rewards the user has taken, by event id.
+    Dictionary<string, List<string>> eventRewardedTriggers = new Dictionary<string, List<string>>();
+
+    /// <summary>
+    /// The events open at the user's time are the active ones (the lobby's event button opens the first).
+    /// </summary>
     public override IEnumerator GetEventInfo(Action<bool, string[]> callback)
     {
         yield return null;
+
+        List<EventInfoData> validEvents = new List<EventInfoData>();
+        GameDataTable.Instance().GetEventInfoDataOfValidDate(ref validEvents);
+        activateEventInfos = validEvents;
+        foreach (EventInfoData info in validEvents)
+        {
+            CachedEventNew.Ins.SetEventNewFromAddEvent(info.EventID);
+        }
+
+        if (callback != null)
+            callback(true, validEvents.Select(info => info.EventID).ToArray());
     }
 
     public override IEnumerator GetEventProgress(string eventID, Action<bool, EventProgressData> callback)
     {
-        yield return null;
+        yield return WaitForRandom();
+        callback(true, MakeEventProgress(eventID));
     }
 
+    /// <summary>
+    /// A finished trigger's rewards go to the mailbox once; an unfinished or taken one is refused.
+    /// </summary>
     public override IEnumerator GetEventReward(string eventID, string triggerID, Action<bool, EventProgressData> callback)
     {
-        yield return null;
+        yield return WaitForRandom();
+
+        EventProgressData progress = MakeEventProgress(eventID);
+        EventTriggerProgressData triggerProgress = null;
+        if (!progress.trigger.TryGetValue(triggerID, out triggerProgress) || !triggerProgress.finish || triggerProgress.reward)
+        {
+            callback(false, progress);
+            yield break;
+        }
+
+        if (!eventRewardedTriggers.ContainsKey(eventID))
+            eventRewardedTriggers.Add(eventID, new List<string>());
+        eventRewardedTriggers[eventID].Add(triggerID);
+
+        List<EventRewardData> rewardDatas = new List<EventRewardData>();
+        GameDataTable.Instance().GetEventRewardData(eventID, triggerID, ref rewardDatas);
+        foreach (EventRewardData rewardData in rewardDatas)
+        {
+            // The table keeps a count-only reward's amount in its value column; a mail keeps it in value0.
+            RewardInfo reward = new RewardInfo() { reward = rewardData.RewardType, value0 = string.IsNullOrEmpty(rewardData.RewardValue0) ? rewardData.RewardValue2 : rewardData.RewardValue0, value1 = rewardData.RewardValue1, value2 = rewardData.RewardValue2 };
+            MailInformation mail = CreateMail(rewardData.MailText, string.Empty, new List<RewardInfo>() { reward });
+            mailInfos.Add(mail.id, mail);
+        }
+
+        progress = MakeEventProgress(eventID);
+        EventUtility.CheckProgressNewIcon(eventID, progress);
+        callback(true, progress);
     }
 
+    /// <summary>
+    /// Progress from the user's data: a stage-clear trigger counts the cleared stages its condition names, an
+    /// event-clear trigger counts the finished triggers listed in its opt1 (earlier rows of the table).
+    /// </summary>
+    EventProgressData MakeEventProgress(string eventID)
+    {
+        EventProgressData progress = new EventProgressData();
+        progress.today_date = Now.Date;
+        progress.trigger = new Dictionary<string, EventTriggerProgressData>();
+        progress.key = new Dictionary<string, EventKeyData>();
+
+        List<string> rewarded = null;
+        eventRewardedTriggers.TryGetValue(eventID, out rewarded);
+
+        List<EventTriggerData> triggers = new List<EventTriggerData>();
+        GameDataTable.Instance().GetEventTriggerData(eventID, ref triggers);
+        foreach (EventTriggerData trigger in triggers)
+        {
+            int count = 0;
+            if (trigger.EventType == EVENT_TYPE.STAGE_CLEAR)
+            {
+                List<StageParseData> stages = new List<StageParseData>();
+                EventUtility.ParseStageClear(trigger.Opt1, ref stages);
+                foreach (StageParseData stage in stages)
+                {
+                    DUNGEON_DIFFICULTY difficulty = string.IsNullOrEmpty(stage.Difficulty) ? DUNGEON_DIFFICULTY.EASY : (DUNGEON_DIFFICULTY)Enum.Parse(typeof(DUNGEON_DIFFICULTY), stage.Difficulty);
+                    StageInfo info = GetStageInfo((WORLD_TYPE)Enum.Parse(typeof(WORLD_TYPE), stage.WorldType), int.Parse(stage.Act), int.Parse(stage.Stage), difficulty);
+                    if (info != null && info.clear)
+                        count++;
+                }
+            }
+            else if (trigger.EventType == EVENT_TYPE.EVENT_CLEAR)
+            {
+                foreach (string part in trigger.Opt1.Split(EventUtility.SLASH_TOKEN))
+                {
+                    EventTriggerProgressData partProgress = null;
+                    if (progress.trigger.TryGetValue(part, out partProgress) && partProgress.finish)
+                        count++;
+                }
+            }
+
+            progress.trigger.Add(trigger.TriggerID, new EventTriggerProgressData()
+            {
+                count = Math.Min(count, trigger.Goal),
+                goal = trigger.Goal,
+                finish = count >= trigger.Goal,
+                reward = rewarded != null && rewarded.Contains(trigger.TriggerID)
+            });
+        }
+
+        progress.reward = rewarded != null ? rewarded.ToArray() : new string[0];
+        return progress;
+    }
+
+    /// <summary>
+    /// No event resource server: the tables ship with the data and are loaded by the file check, so there is
+    /// nothing newer to send.
+    /// </summary>
     public override IEnumerator GetEventText(string fileKey, Action<bool, string> onResponse)
     {
-        yield return null;
+        yield return WaitForRandom();
+        onResponse(false, string.Empty);
     }
 
+    /// <summary>
+    /// The event tables and texts ship in the table bundle: they are loaded here, and the answer lists no file to
+    /// download.
+    /// </summary>
     public override IEnumerator GetEventLocalizationURL(Action<bool, string> callback)
     {
-        yield return null;
+        yield return StartCoroutine(AssetBundleManager.Instance().LoadGameDataTableBundle());
+        GameDataTable.Instance().Initialize_EventInfoDataTable();
+        GameDataTable.Instance().Initialize_EventTriggerDataTable();
+        GameDataTable.Instance().Initialize_EventRewardDataTable();
+        Localization.LoadCSV(System.Text.Encoding.UTF8.GetBytes(AssetBundleManager.Instance().LoadGameData("Localization_EVENT")), true);
+        yield return StartCoroutine(AssetBundleManager.Instance().UnloadGameDataTableBundle());
+
+        CachedEventNew.Ins.UpdateEventNewAll();
+        GameDataTable.Instance().bRequestEventInfo = true;
+        callback(false, string.Empty);
     }
 }

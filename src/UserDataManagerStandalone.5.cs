@@ -164,6 +164,8 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator UseFriendLeader(long friendNFGUID, Action<bool> response) {
         yield return WaitForRandom();
 
+        // As the server does: a used friend's leader rests a full day.
+        friendInfos[friendNFGUID].nextFriendUsableDate = Now + new TimeSpan(24, 0, 0);
         response(true);
     }
 
@@ -185,6 +187,13 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator GetFriendLeaderInfo(long friend_nfguid, Action<CharacterInformation, Dictionary<long, NewItemInformation>, Dictionary<long, RuneInformation>> response) {
         yield return WaitForRandom();
 
+        // A friend of the list answers with his own leader, as the guild members' leaders do.
+        FriendInformation friend;
+        if (friendInfos != null && friendInfos.TryGetValue(friend_nfguid, out friend))
+        {
+            response(friend.leaderInfo, new Dictionary<long, NewItemInformation>(), new Dictionary<long, RuneInformation>());
+            yield break;
+        }
         response(new CharacterInformationFriend() { owner = friend_nfguid, vnum = 28200, level = 2, star_rate = 6 }, null, null);
 
     }

@@ -14,12 +14,35 @@ public partial class UserDataManagerStandalone : UserDataManager
     #region World Boss
 
     /// <summary>
-    /// Always reports success with fixed values, whatever boss_id is.
+    /// Always reports success with fixed values, whatever boss_id is. The reward of the reported rank (a
+    /// rank row of the reward table, or below them the percentile band) is sent to the mailbox, as the
+    /// screen's popup tells the player.
     /// </summary>
     public override IEnumerator GetWorldBossReward(int boss_id, Action<bool, long, double, long> response)
     {
         yield return WaitForRandom();
-        response(true, 9999999, 1.2f, 101);
+        long rank = 9999999;
+        double percent = 1.2f;
+        CWorldBossReward[] rows = GameDataTable.Instance().GetWorldBossRewardArr();
+        CWorldBossReward row = rows == null ? null : Array.Find(rows, r => r.RankMin != 0 ? r.RankMin <= rank && rank <= r.RankMax : r.PercentMin <= percent && percent <= r.PercentMax);
+        if (row != null)
+        {
+            List<RewardInfo> rewards = new List<RewardInfo>();
+            AddWorldBossReward(rewards, row.Reward_0_Type1, row.Reward_0_Type2, row.Reward_0_Type3, row.Reward_0_Value);
+            AddWorldBossReward(rewards, row.Reward_1_Type1, row.Reward_1_Type2, row.Reward_1_Type3, row.Reward_1_Value);
+            AddWorldBossReward(rewards, row.Reward_2_Type1, row.Reward_2_Type2, row.Reward_2_Type3, row.Reward_2_Value);
+            MailInformation mail = CreateMail("World Boss", string.Empty, rewards);
+            mailInfos.Add(mail.id, mail);
+        }
+        response(true, rank, percent, 101);
+    }
+
+    // The table keeps a count-only reward's amount in its value column; a mail keeps it in value0.
+    static void AddWorldBossReward(List<RewardInfo> rewards, REWARD_TYPE type, string type2, string type3, string value)
+    {
+        if (type == REWARD_TYPE.NONE)
+            return;
+        rewards.Add(new RewardInfo() { reward = type, value0 = string.IsNullOrEmpty(type2) ? value : type2, value1 = type3, value2 = value });
     }
 
     /// <summary>

@@ -736,11 +736,11 @@ public partial class UserDataManagerStandalone : UserDataManager
     }
 
     /// <summary>
-    /// The callback is never invoked, so callers waiting on it receive no result.
+    /// The challenge's reward follows the event reward rule: a finished step's rewards go to the mailbox once.
     /// </summary>
     public override IEnumerator GetChallengeEventReward(string eventID, string triggerID,Action<bool> callback)
     {
-        yield break;
+        yield return StartCoroutine(GetEventReward(eventID, triggerID, (bool success, EventProgressData progress) => { callback(success); }));
     }
 
 

@@ -12,6 +12,7 @@
 //    so calls give the type's default and Java-object results are blank objects).
 //  - Screen.width/height/dpi, SystemInfo.*, Application.platform/systemLanguage: settable.
 //  - Debug.Echo: false silences the console output of Debug.Log*; Application.logMessageReceived still fires.
+//  - Input.Tap(): a tap on the screen; the next frame reports mouse button 0 down, the frame after it up.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -290,9 +291,13 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	/// <summary>No input device here: nothing is pressed, no touches.</summary>
+	/// <summary>No input device here: no touches, no keys; the mouse button is pressed only by the host's Tap().</summary>
 	public static class Input
 	{
+		// The frame in which the host's tap presses the button; it is released in the frame after it.
+		static int s_PressFrame = -2;
+		/// <summary>Host hook: a tap on the screen. The next frame reports button 0 down (and held), the frame after it up.</summary>
+		public static void Tap() { s_PressFrame = Time.frameCount + 1; }
 		public static Vector3 mousePosition { get; set; }
 		public static int touchCount => 0;
 		public static Touch[] touches => new Touch[0];
@@ -302,9 +307,9 @@ namespace UnityEngine
 		public static bool GetKey(string name) => false;
 		public static bool GetKeyDown(KeyCode key) => false;
 		public static bool GetKeyDown(string name) => false;
-		public static bool GetMouseButton(int button) => false;
-		public static bool GetMouseButtonDown(int button) => false;
-		public static bool GetMouseButtonUp(int button) => false;
+		public static bool GetMouseButton(int button) => button == 0 && Time.frameCount == s_PressFrame;
+		public static bool GetMouseButtonDown(int button) => button == 0 && Time.frameCount == s_PressFrame;
+		public static bool GetMouseButtonUp(int button) => button == 0 && Time.frameCount == s_PressFrame + 1;
 	}
 
 	public enum KeyCode

@@ -228,4 +228,70 @@ public class ArenaJobTests
 			Assert.Contains("displayName", screen);
 		});
 	}
+
+	// A handler as the host delivers it (on the topmost active object on screen whose behaviour has it), then the frames
+	// until the game waits again.
+	static void Handle(string handler)
+	{
+		List<GameObject> screen = new List<GameObject>();
+		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
+		for (int i = screen.Count - 1; i >= 0; i--)
+			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+				if (mb.enabled && mb.GetType().GetMethod(handler) != null)
+				{
+					new EventDelegate(mb, handler).Execute();
+					GameHost.RunUntilIdle();
+					return;
+				}
+		Assert.Fail("Nothing on screen handles " + handler);
+	}
+
+	static void Collect(Transform t, List<GameObject> into)
+	{
+		if (!t.gameObject.activeSelf) return;
+		into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+	}
+
+	// The arena tickets' slot of the shop and its buy button (CrystalShopSlot.OnBuy with the slot), then the buy popup's.
+	static void BuyArenaTickets()
+	{
+		CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>().First(s => s.gameObject.activeSelf && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.ARENA_MAX);
+		slot.OnBuy(slot);
+		GameHost.RunUntilIdle();
+		Handle("OnBuy");
+	}
+
+	[Fact]
+	public void TheArenaHeadersRefillBuysTheTicketsBackAndIsRefusedWithoutCrystals()
+	{
+		Play("OpenArena\nOnQuit", output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			int max = Constants.MAX_ARENA_COST(user.level);
+			user.arenaCost = 2;
+			user.arenaUpdateTS = UserDataManager.Instance().Now;
+			long cash = user.cash;
+			// The arena's header button opens the crystal shop on the page with the arena tickets.
+			Handle("RechargeArenaCost");
+			string shop = ScreenText.Render();
+			Assert.Contains("Name  [UILabel: \"Arena Tickets\"]", shop);
+			BuyArenaTickets();
+			Assert.Equal(max, user.arenaCost);
+			Assert.Equal(cash - 30, user.cash);
+			string bought = ScreenText.Render();
+			Assert.Contains("Message  [UILabel: \"Text_CrystalShop_BuySuccess\"]", bought);
+			Assert.Contains("crystalLabel  [UILabel: \"" + MyInfoScript.InsertComma((int)(cash - 30)) + "\"]", bought);
+			Handle("OnQuit");
+
+			// Short of the 30 crystals: refused, and neither the tickets nor the crystals change.
+			user.arenaCost = 2;
+			user.cash = 29;
+			BuyArenaTickets();
+			Assert.Contains("Text_CrystalShop_NotEnoughCrystal", ScreenText.Render());
+			Handle("OnQuit");
+			Assert.Equal(2, user.arenaCost);
+			Assert.Equal(29, user.cash);
+		});
+	}
 }

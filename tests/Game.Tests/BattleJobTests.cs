@@ -8,8 +8,8 @@ using UnityEngine;
 using Xunit;
 
 // The stage battle: the party enters a stage as the party screen does (the lobby's EnterStageScript), the battle
-// scene's Battle builds the waves from the tables, the heroes and monsters fight on their own, and the result screen
-// reports back to the local user-data manager.
+// scene's Battle builds the waves from the tables, the heroes and monsters fight on their own (the heroes' skills by the
+// HUD's buttons, or on their own with its auto toggle), and the result screen reports back to the local user-data manager.
 [Collection("Game")]
 public class BattleJobTests
 {
@@ -326,6 +326,107 @@ public class BattleJobTests
 	static string Describe(List<PlayerController> mobs)
 	{
 		return string.Join(", ", mobs.Select(pc => pc.characterInfo.No + " Lv" + pc.characterInfo.LEVEL).OrderBy(d => d));
+	}
+
+	/// <summary>The hero's skills in the order of its HUD button's sub-buttons (SkillButton.Init: enabled, by Slot).</summary>
+	static Skill[] SkillsOf(PlayerController hero)
+	{
+		return hero.GetComponents<Skill>().Where(s => s.enabled).OrderBy(s => s.Slot).ToArray();
+	}
+
+	/// <summary>Runs frames until the hero can cast its skill on a live monster (SkillButton.OnSkill's and Skill.DoSkill's conditions).</summary>
+	static bool WaitUntilCastable(PlayerController hero, Skill skill)
+	{
+		for (int i = 0; i < 3000; i++)
+		{
+			if (!Battle.Current.IsPlaying) return false;
+			if (hero.IsReady && hero.CanUseSkill && skill.EnoughCost && Fighters("Monster").Any(m => !m.IsDead && m.bInit && skill.IsInRadius(m))) return true;
+			PlayerLoop.RunFrame();
+		}
+		return false;
+	}
+
+	static int MonstersHP()
+	{
+		return Fighters("Monster").Sum(m => m.IsDead ? 0 : m.characterInfo.HP);
+	}
+
+	[Fact]
+	public void HeroesUseTheirSkillsByTheButtonsAndOnTheirOwnWithAuto()
+	{
+		string buttons = null, skillData = null, expectedData = null, refused = null, queued = null;
+		bool castable = false, fired = false, hit = false, autoOn = false, autoFired = false, manualIdle = true;
+		float cost = 0f;
+		Play("!",
+			() =>
+			{
+				EnterAndFight();
+				// the first wave's monsters are made to last, so the fight goes on while the buttons are tried
+				foreach (PlayerController mob in Fighters("Monster")) mob.characterInfo.HP = mob.characterInfo.HPMaximum = 10000000;
+				List<PlayerController> heroes = Fighters("Player").OrderBy(h => h.characterInfo.PLACE_INDEX).ToList();
+				GameObject grid = GameObject.Find("SkillGrid");
+				// one button per hero (Skill00, Skill01...), each with a sub-button per skill
+				buttons = string.Join(", ", grid.GetComponentsInChildren<SkillButton>().Where(b => b.gameObject.activeSelf).Select(b => b.name + ":" + b.subButtons.Count(s => s.activeSelf)));
+				// each skill carries its level's Cost, Range and Amount from heroskilllevel
+				skillData = string.Join(", ", heroes.SelectMany(SkillsOf).Select(s => s.Slot + "/" + s.Cost + "/" + s.Range + "/" + s.Amount));
+				expectedData = string.Join(", ", heroes.SelectMany(h => SkillsOf(h).Select(s =>
+				{
+					CSDataLibrary.CHeroSkillLevelData data = GameDataTable.Instance().GetSkillLevelData(h.characterInfo.No, s.Slot, s.Level);
+					Func<string, string> p = key => float.Parse(data.Params.First(kv => kv.Key == key).Value, System.Globalization.CultureInfo.InvariantCulture).ToString();
+					return s.Slot + "/" + p("Cost") + "/" + p("Range") + "/" + p("Amount");
+				})));
+
+				PlayerController hero = heroes[0];
+				Skill skill = SkillsOf(hero)[0];
+				GameObject sub = grid.transform.Find("Skill00/Sub0").gameObject;
+				cost = skill.Cost;
+
+				// auto off: the heroes only attack; their skills wait for the buttons however long they are ready
+				for (int i = 0; i < 300 && manualIdle; i++)
+				{
+					PlayerLoop.RunFrame();
+					manualIdle = heroes.SelectMany(SkillsOf).All(s => !s.IsPlaying);
+				}
+
+				// a tap on the hero's first sub-button casts the skill: its cooldown starts over and the monsters near him are hurt
+				castable = WaitUntilCastable(hero, skill);
+				int hp = MonstersHP();
+				UICamera.Click(sub);
+				fired = skill.IsPlaying || skill.RemainTime > cost - 0.5f;
+				for (int i = 0; i < 60 && skill.IsPlaying; i++) PlayerLoop.RunFrame();
+				hit = MonstersHP() < hp;
+				// right after, the cost is not met: a second tap does nothing
+				float remain = skill.RemainTime;
+				UICamera.Click(sub);
+				refused = skill.IsPlaying + "/" + (skill.RemainTime <= remain);
+
+				// the auto toggle: on, the heroes cast their skills on their own as their cost is met
+				UICamera.Click(GameObject.Find("AutoSkill"));
+				autoOn = Battle.Current.IsAutoMode;
+				// with auto on, a tap on a skill whose cost is not met queues it (the button shows it reserved); a second tap takes it back
+				queued = skill.EnoughCost + "/";
+				UICamera.Click(sub);
+				PlayerLoop.RunFrame();
+				queued += skill.Waiting + "/" + sub.transform.Find("Reserved").gameObject.activeSelf + "/";
+				UICamera.Click(sub);
+				queued += skill.Waiting;
+				for (int i = 0; i < 600 && !autoFired && Battle.Current.IsPlaying; i++)
+				{
+					PlayerLoop.RunFrame();
+					autoFired = heroes.SelectMany(SkillsOf).Any(s => s.IsPlaying);
+				}
+			});
+
+		Assert.Equal("Skill00:2, Skill01:2", buttons);
+		Assert.Equal(expectedData, skillData);
+		Assert.True(manualIdle);
+		Assert.True(castable);
+		Assert.True(fired);
+		Assert.True(hit);
+		Assert.Equal("False/True", refused);
+		Assert.True(autoOn);
+		Assert.Equal("False/True/True/False", queued);
+		Assert.True(autoFired);
 	}
 
 }

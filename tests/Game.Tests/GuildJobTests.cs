@@ -325,6 +325,46 @@ public class GuildJobTests
 			"OnStartRaid", "show", "OnQuit", "OnDungeonSelectButton", "OnDungeonSelectOk", "show" }).ToArray());
 	}
 
+	// The local manager's warehouse stock as it answered the last fetch.
+	static List<GuildWareHouseRequestedItemInfo> Stock()
+	{
+		return (List<GuildWareHouseRequestedItemInfo>)typeof(UserDataManagerStandalone).GetField("wareHouseItemInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(User);
+	}
+
+	// The owner's warehouse: the stock (with the hero reward 802400 the local manager stocks) and the members; the
+	// owner picks the last item and gives it to the other member and confirms; the local manager answers the give and
+	// the screen reloads the stock (the local fetch stocks five new items, as written) with the pick cleared and the
+	// give buttons off.
+	[Fact]
+	public void GuildWareHouse_OwnerGivesAnItemToAMember()
+	{
+		List<GuildWareHouseRequestedItemInfo> stock = null;
+		Play(output =>
+		{
+			string picked = output.Substring(output.IndexOf("> click Item(Clone)", StringComparison.Ordinal));
+			Assert.Contains("Check  [UISprite: 'check']", picked.Substring(0, picked.IndexOf("> click Give", StringComparison.Ordinal)));
+			Assert.Contains("Give  [UIButton: enabled]", picked.Substring(0, picked.IndexOf("> click Give", StringComparison.Ordinal)));
+			Assert.Contains("Message  [UILabel: \"Text_GuildWareHouse_Reward_Confirm\"]", picked);
+			Assert.DoesNotContain("ERR_LEAVE_TARGET", output);
+			Assert.NotSame(stock, Stock());
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("Count  [UILabel: \"5\"]", screen);
+			Assert.DoesNotContain("Give  [UIButton: enabled]", screen);
+			Assert.DoesNotContain("Check  [UISprite: 'check']", screen);
+		}, Create.Concat(new object[] {
+			"OnQuit", "OnConfirm", "OnQuit", "OpenGuildWareHouse",
+			(Action)(() =>
+			{
+				GuildWareHouseScript wareHouse = UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>();
+				GuildWareHouseRewardItemSlot[] items = wareHouse.GetComponentsInChildren<GuildWareHouseRewardItemSlot>();
+				Assert.Equal(5, items.Length);
+				Assert.Contains(items, i => i.Data.reward_type == CSDataLibrary.REWARD_TYPE.HERO && i.Data.reward_value0 == "802400");
+				Assert.Equal(MyGuild().guild_members.Count, wareHouse.GetComponentsInChildren<GuildMemberSlot>().Length);
+				stock = Stock();
+			}),
+			"click Item(Clone)", "show", "click Give", "show", "OnQuit", "show" }).ToArray());
+	}
+
 	// The local manager's forum posts (the guild forum shares the user forum's list).
 	static List<UserForumData> Posts()
 	{

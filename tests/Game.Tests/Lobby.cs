@@ -12,7 +12,8 @@ public static class Lobby
 		"OnQuit\n" +            // the download notice's OK
 		"OnPushGuestStart\n" +
 		"OnQuit\n" +            // the guest question's OK
-		"OnRetry\n";            // the dev-mode tutorial question's cancel (no tutorial)
+		"OnRetry\n" +           // the dev-mode tutorial question's cancel (no tutorial)
+		"click CloseButton\n";  // the web notice page's close (it opens at a launch's first lobby entry; else nothing is tapped)
 
 	static string DataFolder([CallerFilePath] string thisFile = "")
 	{
@@ -42,12 +43,14 @@ public static class Lobby
 		}
 	}
 
-	// A new process starts the game's statics anew: the local manager's id counters and the lobby's menu.
+	// A new process starts the game's statics anew: the local manager's id counters, the lobby's menu and the web notice
+	// not yet seen.
 	static void FreshStatics()
 	{
 		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
 			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
 		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
+		typeof(WorldMapScript).GetField("bOpendNotice", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 	}
 
 	/// <summary>What the last `show` printed.</summary>

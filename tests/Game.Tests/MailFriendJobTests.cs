@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using CSDataLibrary;
 using UnityEngine;
@@ -155,6 +156,34 @@ public class MailFriendJobTests
 		"show");
 	}
 
+	// The local mail's select scroll carries its scroll group (value0) but no summon type (value1): the select screen
+	// opens from the mail, answers with its own check (the message only it shows) and closes; the mail stays unclaimed.
+	[Fact]
+	public void SelectScroll_OpensTheSelectScreenWhichRefusesTheScrollWithoutASummonType()
+	{
+		int heroes = 0;
+		long id = 0;
+		string refused = null;
+		Play(output =>
+		{
+			Assert.Contains("ERR_UNKNOWN_SELECT_SCROLL_TYPE", refused);
+			Assert.Equal(heroes, User.charInfo.Count);
+			Assert.True(User.mailInfos[id].isRead);
+			Assert.False(User.mailInfos[id].gotReward);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<SummonSelectScript>());
+			Assert.DoesNotContain("ERR_UNKNOWN_SELECT_SCROLL_TYPE", Lobby.LastScreen(output));
+		}, "OpenMailMenu", (Action)(() =>
+		{
+			heroes = User.charInfo.Count;
+			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.SELECT_SCROLL));
+			id = slot.mailInfo.id;
+			Mail().OnMailReceiveForMailSlot(slot);
+		}),
+		(Action)(() => { refused = string.Join(" ", UnityEngine.Object.FindObjectOfType<MessageBox>().GetComponentsInChildren<UILabel>().Select(l => l.text)); }),
+		"OnQuit",
+		"show");
+	}
+
 	// The show after the role was chosen, and the one after the summon.
 	static string JobScreen(string output) { return Shows(output)[Shows(output).Count - 3]; }
 	static string SummonScreen(string output) { return Shows(output)[Shows(output).Count - 2]; }
@@ -260,6 +289,11 @@ public class FriendJobTests
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("DefaultFriend9949", screen);
 			Assert.Contains("4950/5000", screen);
+			// The local login is a guest's: the Kakao friend and invite tabs are hidden.
+			Assert.True(User.userinfo.GuestMode);
+			Assert.False(Friends().kakaoFriendBtn.gameObject.activeSelf);
+			Assert.False(Friends().kakaoInviteBtn.gameObject.activeSelf);
+			Assert.DoesNotContain("Kakao", screen);
 		}, "OpenFriends", "show");
 	}
 
@@ -395,6 +429,53 @@ public class FriendJobTests
 			name = Sent()[0].name;
 			Friends().requestSentBtn.value = true;
 		}), "show", (Action)(() => Friends().OnDelete(Listed(f => f.nfguid == id))), "show");
+	}
+
+	// Friends' stage progress is shown where the code fills FriendStageInfoSlot: on the tower's floors (GetTowerInfo gives
+	// each friend's clear of a tower floor); their rankings (FriendRankInfoSlot) are TowerJobTests' part.
+	[Fact]
+	public void TowerFloors_ShowTheNewestFriendClearAndListTheFloorsFriends()
+	{
+		Lobby.Play("OpenTowerOfExam\nshow", output =>
+		{
+			TowerScript tower = UnityEngine.Object.FindObjectOfType<TowerScript>();
+			TowerInfo info = (TowerInfo)typeof(TowerScript).GetField("towerInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tower);
+			Assert.Equal(User.friendInfos.Count, info.friendStageInfos.Length);
+			FriendStageInfoSlot tapped = null;
+			List<FriendStageInfo> tappedClears = null;
+			foreach (GameObject floor in tower.EASY_stageObjects)
+			{
+				int id = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.EXAM, 1, int.Parse(floor.name.Split('_')[0]), DUNGEON_DIFFICULTY.EASY).id;
+				List<FriendStageInfo> clears = info.friendStageInfos.Where(f => f.dungeon_id == id).ToList();
+				Transform marker = floor.transform.Find("PlayerBase");
+				if (clears.Count == 0)
+				{
+					Assert.True(marker == null || !marker.gameObject.activeSelf);
+					continue;
+				}
+				// The marker shows the friend of the newest clear, and the label how many more cleared the floor.
+				FriendStageInfoSlot slot = marker.GetComponent<FriendStageInfoSlot>();
+				Assert.True(marker.gameObject.activeSelf);
+				Assert.Equal(clears.Max(f => f.clearTS), slot.Info.clearTS);
+				string text = ScreenText.Render(marker.gameObject);
+				Assert.Contains("Name  [UILabel: \"" + slot.friendInfo.name + "\"]", text);
+				Assert.Contains("Level  [UILabel: \"Lv." + slot.friendInfo.level + "\"]", text);
+				if (clears.Count > 1) Assert.Contains("MemberCount  [UILabel: \"+" + (clears.Count - 1) + "\"]", text);
+				else Assert.DoesNotContain("MemberCount", text);
+				tapped = slot;
+				tappedClears = clears;
+			}
+			if (tapped == null) return;
+			// The marker's button: the floor's friends listed, the floor's number shown.
+			tapped.OnShowFriends();
+			GameHost.RunUntilIdle();
+			TowerStageFriendInfo list = tower.FriendInfo;
+			Assert.True(list.gameObject.activeSelf);
+			Assert.Equal(tapped.Info.dungeon_id, GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.EXAM, 1, int.Parse(list.Floor.text), DUNGEON_DIFFICULTY.EASY).id);
+			string[] listed = list.Grid.GetComponentsInChildren<FriendStageInfoSlot>().Where(s => s != list.FriendSlotBase).Select(s => s.nameLabel.text).ToArray();
+			Assert.Equal(tappedClears.Select(f => f.friendInfo.name).OrderBy(n => n), listed.OrderBy(n => n));
+			Assert.Contains("Name  [UILabel: \"" + tapped.friendInfo.name + "\"]", ScreenText.Render(list.gameObject));
+		});
 	}
 
 	[Fact]

@@ -170,6 +170,109 @@ public class PartyJobTests
 		});
 	}
 
+	[Fact]
+	public void AFriendsLeaderIsPickedOnTheStagePartyScreenAndLeadsTheBattle()
+	{
+		Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nclick Friends\nshow", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			// The friends' list is the local manager's friends, each shown with his leader.
+			FriendInformation friend = manager.friendInfos[9998];
+			FriendInformation other = manager.friendInfos[9997];
+			Assert.Contains("friendName  [UILabel: \"DefaultFriend9998\"]", Lobby.LastScreen(output));
+			Assert.Contains("displayName  [UILabel: \"" + Localization.Get(friend.leaderInfo.proto.NAME) + "\"]", Lobby.LastScreen(output));
+
+			// The friend joins the party in its first free slot; a second friend is refused (one friend a party).
+			ClickInventoryFriend(party, friend.nfguid);
+			HeroSlot[] members = party.partyMembers;
+			Assert.Same(friend, members[2].FRIEND_INFO);
+			ClickInventoryFriend(party, other.nfguid);
+			Assert.Contains("Text_UseFriendOnlyOneChoice", MessageShown());
+			Answer("OnQuit");
+			Assert.Equal(9998, members[2].FRIEND_GUID);
+			Assert.Null(members[3].GetCharacterInformation());
+
+			// With the leader button a tap on the friend's slot makes him lead; entering uses his leader (a day's rest).
+			party.leaderButton.value = true;
+			Click("Slot2");
+			Assert.True(party.leaderMarker[2].enabled);
+			Assert.True(friend.CAN_USE);
+			party.OnEnterDungeon();
+			PlayerController leader = null;
+			for (int i = 0; i < 600 && leader == null; i++)
+			{
+				PlayerLoop.RunFrame();
+				leader = UnityEngine.Object.FindObjectsOfType<PlayerController>().FirstOrDefault(pc => pc.Friend);
+			}
+			Assert.NotNull(leader);
+			Assert.True(leader.Leader);
+			Assert.Equal(friend.leaderInfo.STAT.NAME, leader.characterInfo.NAME);
+			Assert.False(friend.CAN_USE);
+			Assert.True(other.CAN_USE);
+		});
+	}
+
+	[Fact]
+	public void AStagesScenarioHeroesAreListedFirstAndOneJoinsTheBattle()
+	{
+		Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nshow", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			CScenarioHeroData lent = GameDataTable.Instance().GetScenarioHeroData(WORLD_TYPE.DUNGEON, 1, 2, DUNGEON_DIFFICULTY.EASY);
+			// The stage's scenario heroes (GetScenarioHeroInfo, from the table) head the player's own heroes.
+			HeroSlot[] list = party.heroInv.GetComponentsInChildren<HeroSlot>();
+			Assert.Equal(new[] { lent.ScenarioHero01Id, lent.ScenarioHero02Id, lent.ScenarioHero03Id },
+				list.Take(3).Select(s => s.IS_SCENARIO ? s.GetCharacterInformation().vnum : 0).ToArray());
+			Assert.Equal(manager.charInfo.Values.Count(c => c.proto.Job != CSDataLibrary.JOB_TYPE.Skill) + 3, list.Length);
+			Assert.Contains("portrait  [UITexture: 'h092502_quykeml']", Lobby.LastScreen(output));
+
+			// The lent Wicula is of the family of the party's own Wicula: refused, the party unchanged.
+			HeroSlot[] members = party.partyMembers;
+			long[] before = Heroes(members);
+			party.OnHeroInventorySlotClick(list[0]);
+			PlayerLoop.RunFrame();
+			Assert.Contains("Text_CannotAddToParty_Duplicated_Vnum", MessageShown());
+			Answer("OnQuit");
+			Assert.Equal(before, Heroes(members));
+
+			// The lent Quykeml joins; entering fields him (as a scenario hero) but saves only the own heroes.
+			party.OnHeroInventorySlotClick(list[2]);
+			PlayerLoop.RunFrame();
+			Assert.IsType<CharacterInformationScenario>(members[2].GetCharacterInformation());
+			party.OnEnterDungeon();
+			PlayerController lentHero = null;
+			for (int i = 0; i < 600 && lentHero == null; i++)
+			{
+				PlayerLoop.RunFrame();
+				lentHero = UnityEngine.Object.FindObjectsOfType<PlayerController>().FirstOrDefault(pc => pc.characterInfo != null && pc.characterInfo.scenarioHero);
+			}
+			Assert.NotNull(lentHero);
+			Assert.Equal(lent.ScenarioHero03Level, lentHero.characterInfo.LEVEL);
+			Assert.Equal(GameDataTable.Instance().GetHeroInfo(lent.ScenarioHero03Id).NAME, lentHero.characterInfo.NAME);
+			Party saved = manager.GetParty(PARTY_TYPE.DUNGEON, 0);
+			Assert.Equal(new long[] { before[0], before[1], 0 }, new[] { saved.slot0, saved.slot1, saved.slot2 });
+		});
+	}
+
+	// A click on a friend of the screen's friends' list.
+	static void ClickInventoryFriend(PartyScript party, long nfguid)
+	{
+		HeroSlot slot = party.heroInv.GetComponentsInChildren<HeroSlot>().First(s => s.FRIEND_GUID == nfguid);
+		party.OnHeroInventorySlotClick(slot);
+		PlayerLoop.RunFrame();
+	}
+
+	// The player's answer to the message shown: its button, then the frames until the message is gone.
+	static void Answer(string handler)
+	{
+		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
+		new EventDelegate(box, handler).Execute();
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectOfType<MessageBox>() != null; i++) PlayerLoop.RunFrame();
+		Assert.Null(UnityEngine.Object.FindObjectOfType<MessageBox>());
+	}
+
 	// Runs a local-manager request to its end, as the screens' coroutines do.
 	static void Run(IEnumerator request)
 	{

@@ -90,8 +90,9 @@ public class ScenarioJobTests
 	}
 
 	// A stage's pre scene: a player who has not cleared stage 1-3 starts it from the party screen; the scenario plays
-	// its narration and the first line by their times, stops on a line that waits for the player, and the skip goes
-	// to the scene's last clip, the entry into the battle with the party chosen (the stage's stamina is paid).
+	// its narration and the first line by their times, stops on a line that waits for the player, a tap on the screen
+	// moves on to the next line, which waits again, and the skip goes to the scene's last clip, the entry into the
+	// battle with the party chosen (the stage's stamina is paid).
 	[Fact]
 	public void StagePreSceneIsSkippedIntoTheBattle()
 	{
@@ -108,17 +109,22 @@ public class ScenarioJobTests
 			"OnEnter",
 			"OnEnterDungeon",
 			"show",
+			"tap",
+			"show",
 			"OnSkip",
 			"show",
 		}, output =>
 		{
-			string scene = Between(output, "> show", "> OnSkip");
+			string scene = Between(output, "> show", "> show");
 			Assert.Contains("PlayClip: Narraition, Narrator", output);
 			Assert.Contains("PlayClip: Speech, Wicula", output);
 			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", scene);
-			Assert.Contains("SpeechLabel  [UILabel: \"Let it come. I am ready.\"]", scene);
-			Assert.DoesNotContain("PlayClip: Speech, Wicula, 1:H087403_wicula, 2:, 3:1_3_4", output);
-			Assert.DoesNotContain("loadScene: 001_Forest/Act01_Stage03", scene);
+			int waiting = output.IndexOf("SpeechLabel  [UILabel: \"Let it come. I am ready.\"]", StringComparison.Ordinal);
+			Assert.InRange(waiting, 0, output.IndexOf("PlayClip: Speech, Wicula, 1:H087403_wicula, 2:, 3:1_3_4", StringComparison.Ordinal));
+			string tapped = Between(output.Substring(output.IndexOf("> show", StringComparison.Ordinal) + 1), "> show", "> OnSkip");
+			Assert.Contains("SpeechHeroName  [UILabel: \"Wicula\"]", tapped);
+			Assert.Contains("SpeechLabel  [UILabel: \"Then we go in together.\"]", tapped);
+			Assert.DoesNotContain("loadScene: 001_Forest/Act01_Stage03", Between(output, "> show", "> OnSkip"));
 
 			Assert.Contains("loadScene: 001_Forest/Act01_Stage03", Between(output, "> OnSkip", "> show"));
 			int cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).cost;

@@ -35,9 +35,13 @@ public class ShopJobTests
 	{
 		string device = Path.Combine(Path.GetTempPath(), "ShopJobTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
+		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
+		// The web notice opens once per process (a static flag): whichever session comes first has seen it.
+		typeof(WorldMapScript).GetField("bOpendNotice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
 		Resources.DataRoot = DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
+		PlayerPrefsScript.DeleteAll();
 		StringWriter output = new StringWriter();
 		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
 		all.AddRange(steps);
@@ -229,6 +233,104 @@ public class ShopJobTests
 		}),
 		"OnQuit",          // "claim the reward?" yes
 		"OnQuit",          // the reward message's OK
+		"show");
+	}
+
+	static bool OwnsCostume(int id) { return Data.costumeInfos.Any(c => c.cnum == id); }
+
+	[Fact]
+	public void CostumeShop_OffersTheCostumePackage_ThenBuysACostumeForCrystals_RefusedWhenShort()
+	{
+		int cash = 0;
+		string package = null, packageBought = null, list = null, refusal = null;
+		bool ownedAtRefusal = true;
+		int cashAtRefusal = 0;
+		Play(output =>
+		{
+			// the costume package the local manager offers (two wedding costumes) opens over the shop; a purchase is answered
+			// and the popup stays for the other one
+			Assert.Contains("CostumePackagePurchasePopUpPanel", package);
+			Assert.Contains("BuyButton1  [UIButton: enabled]", package);
+			Assert.Contains("BuyButton2  [UIButton: enabled]", package);
+			Assert.Contains("Text_CrystalShop_BuySuccess", packageBought);
+			// the costume tab's goods -> the heroes who wear it -> the hero's costumes: the login gave the first, the second is for sale
+			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: enabled]", list);
+			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", list);
+			// 299 crystals: the popup's check asks to go to the crystal shop; declined, nothing changed
+			Assert.Contains("Text_Costume_NotEnoughCrystal", refusal);
+			Assert.Equal(299, cashAtRefusal);
+			Assert.False(ownedAtRefusal);
+			// bought: 300 crystals (its table price), the costume owned and its slot's buy button off
+			Assert.Equal(cash - 300, Data.userinfo.cash);
+			Assert.True(OwnsCostume(2));
+			string screen = Screen(output);
+			Assert.Contains("crystalLabel  [UILabel: \"" + (cash - 300).ToString("N0") + "\"]", screen);
+			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", screen);
+			Assert.DoesNotContain("CostumePackagePurchasePopUpPanel", screen);
+		},
+		"OnClose", "OnClose", "OnClose",   // the lobby's beginner board, daily board and character package
+		"OpenCostumeShop",
+		(Action)(() => { package = ScreenText.Render(); }),
+		"click BuyButton1",
+		(Action)(() => { packageBought = Message(); }),
+		"OnQuit",          // the purchase message's OK
+		"OnClose",         // the package popup's close
+		"click GoodsButton",
+		"click HeroBase(Clone)",
+		(Action)(() => { list = ScreenText.Render(); cash = Data.userinfo.cash; Data.userinfo.cash = 299; }),
+		"click BuyButton", // the second costume's buy
+		"OnBuyCostume",
+		(Action)(() => { refusal = Message(); cashAtRefusal = Data.userinfo.cash; ownedAtRefusal = OwnsCostume(2); }),
+		"OnRetry",         // "go to the crystal shop?" no
+		(Action)(() => { Data.userinfo.cash = cash; }),   // the crystals back
+		"OnBuyCostume",
+		"OnRetry",         // "change the hero's costume now?" no
+		"show");
+	}
+
+	static CProductData.PRODUCT_TYPE OfferedPackage()
+	{
+		PackagePurchasePopupScript popup = UnityEngine.Object.FindObjectOfType<PackagePurchasePopupScript>();
+		return popup == null ? CProductData.PRODUCT_TYPE.NONE : popup.ProductSlotList[0].ProductType;
+	}
+
+	[Fact]
+	public void SequentialPackage_OnANewMonthsRefresh_BuyingTheFirstOpensTheNext()
+	{
+		string first = null, bought = null, second = null;
+		CProductData.PRODUCT_TYPE firstType = CProductData.PRODUCT_TYPE.NONE, secondType = CProductData.PRODUCT_TYPE.NONE;
+		Play(output =>
+		{
+			Assert.Contains("SequentialPackagePurchasePopUpPanel", first);
+			Assert.Equal(CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL1, firstType);
+			Assert.Contains("Text_CrystalShop_BuySuccess", bought);
+			Assert.Contains("SequentialPackagePurchasePopUpPanel", second);
+			Assert.Equal(CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL2, secondType);
+			// the local rule: the bought box is no longer for sale, the next one is, the one after not yet
+			Assert.False(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL1].buy_enable);
+			Assert.True(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL2].buy_enable);
+			Assert.False(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL3].buy_enable);
+			// closed: the third is not offered and the day's check is stored
+			Assert.DoesNotContain("SequentialPackagePurchasePopUpPanel", Screen(output));
+			Assert.False(UtilFunctions.CheckAnotherDay("LastCheckedSequentialPackagePurchase"));
+		},
+		"OnClose", "OnClose", "OnClose",   // the lobby's beginner board, daily board and character package
+		// the game stayed on into another month: the last limited-goods refresh and the boxes' daily check were before it,
+		// so the next refresh puts the monthly boxes on sale and the town offers them
+		(Action)(() =>
+		{
+			UtilFunctions.RemoveStoredDateTimeKey("LastUpdatedLimitedGoodsDate");
+			UtilFunctions.RemoveStoredDateTimeKey("LastCheckedSequentialPackagePurchase");
+		}),
+		"OpenCostumeShop",
+		"OnClose",         // the costume package popup
+		"click BackButton", // back to the town: the town's refresh and its package popups
+		(Action)(() => { first = ScreenText.Render(); firstType = OfferedPackage(); }),
+		"click BuyButton",
+		(Action)(() => { bought = Message(); }),
+		"OnQuit",          // the purchase message's OK: the bought box's popup closes, the next box's opens
+		(Action)(() => { second = ScreenText.Render(); secondType = OfferedPackage(); }),
+		"OnClose",
 		"show");
 	}
 }

@@ -45,6 +45,8 @@ public class TitleLobbyJobTests
 		Application.OpenedUrls.Clear();
 		// A fresh process: the local manager numbers its heroes from 1 again (the start's leader is hero 1).
 		typeof(UserDataManagerStandalone).GetField("heroIDGenerator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
+		// Nor has it seen the web notice page yet.
+		typeof(WorldMapScript).GetField("bOpendNotice", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		StringWriter output = new StringWriter();
 		try
 		{
@@ -340,6 +342,134 @@ public class TitleLobbyJobTests
 			"show"), output =>
 		{
 			Assert.Equal(max - 1, UserDataManager.Instance().userinfo.dungeonCost);
+		});
+	}
+
+	// The header's honour refill opens the shop's honour page with its products; the skill monster costs 2000 honour:
+	// with 999 it is refused and nothing changes, with enough it is bought and the honour paid.
+	[Fact]
+	public void HonourRefillFromTheHeaderPaysHonour()
+	{
+		int honourAfterRefusal = 0;
+		bool boughtAfterRefusal = true;
+		Action buySkillMonster = delegate
+		{
+			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
+				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1);
+			slot.OnBuy(slot);
+		};
+		Play(InLobby(
+			"OnRechargeHornor",
+			"show",
+			buySkillMonster,
+			"OnBuy",
+			"show",
+			"OnQuit",               // the refusal's OK
+			(Action)delegate
+			{
+				honourAfterRefusal = UserDataManager.Instance().userinfo.honor;
+				boughtAfterRefusal = UserDataManager.Instance().limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1);
+				UserDataManager.Instance().userinfo.honor = 2500;
+			},
+			buySkillMonster,
+			"OnBuy",
+			"show"), output =>
+		{
+			string page = Between(output, "> show", "> OnBuy");
+			Assert.Contains("Honor  [UIToggle: on]", page);
+			Assert.Contains("HonorPrice  [UILabel: \"2000\"]", page);
+			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_NotEnoughHonor") + "\"]", Between(output, "> OnBuy", "> OnQuit"));
+			Assert.Equal(999, honourAfterRefusal);
+			Assert.False(boughtAfterRefusal);
+
+			Assert.Equal(500, UserDataManager.Instance().userinfo.honor);
+			Assert.Equal(1, UserDataManager.Instance().limitedGoodsInformation[CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1].buy_count);
+			string bought = Lobby.LastScreen(output);
+			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", bought);
+			Assert.Contains("honorLabel  [UILabel: \"500\"]", bought);
+		});
+	}
+
+	// The web notice page opens on the first lobby entry of a launch (the notice list is empty), before the attendance;
+	// once closed it stays closed on its own, and the lobby's notice button opens it again.
+	[Fact]
+	public void LobbyOpensTheWebNoticeOnceAndOnRequest()
+	{
+		Play(new object[]
+		{
+			"OnQuit",               // the download notice's OK
+			"OnPushGuestStart",
+			"OnQuit",               // the guest question's OK
+			"OnRetry",              // no tutorial (the question is asked once a launch)
+			"show",
+			"click CloseButton",
+			"show",
+			"OpenNotice",
+			"show",
+			"click CloseButton",
+			"show",
+		}, output =>
+		{
+			string url = "[OpenWebView] " + UserDataManager.Instance().NOTICE_URL + ",";
+			Assert.Equal("[OpenWebView] http://127.0.0.1:18330/notice/,", url);
+			string login = Between(output, "> show", "> click CloseButton");
+			Assert.Contains(url, output.Substring(0, output.IndexOf("> show", StringComparison.Ordinal)));
+			Assert.Contains("TitleLabel  [UILabel: \"" + Localization.Get("Text_Option_Notice") + "\"]", login);
+			Assert.DoesNotContain("AttendancePanel", login);
+
+			string closed = Between(output, "> click CloseButton", "> OpenNotice");
+			Assert.DoesNotContain("WebViewCamera", closed);
+			Assert.Contains("NewbieAttendancePanel", closed);
+
+			string again = Between(output, "> OpenNotice", "> click CloseButton");
+			Assert.Contains(url, again);
+			Assert.Contains("WebViewCamera", again);
+			Assert.DoesNotContain("WebViewCamera", Lobby.LastScreen(output));
+		});
+	}
+
+	// The options' web pages: the notice board, coupon, customer-support and cafe pages open the web view with the
+	// addresses the settings give (this machine) and their titles; closing one brings the options back.
+	[Fact]
+	public void OptionsOpenTheirWebPages()
+	{
+		Play(InLobby(
+			"OpenOptionMenu",
+			"OnNoticeUrl",
+			"show",
+			"click CloseButton",
+			"OnCoupon",
+			"show",
+			"click CloseButton",
+			"OnCSUrl",
+			"show",
+			"click CloseButton",
+			"OnCafe",
+			"show",
+			"click CloseButton",
+			"show"), output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			string[] pages = { "> OnNoticeUrl", "> OnCoupon", "> OnCSUrl", "> OnCafe" };
+			string[] urls =
+			{
+				"http://127.0.0.1:18330/notice/",
+				"http://127.0.0.1:18330/coupon?platform=ANDROID&nfguid=" + user.nfguid,
+				"http://127.0.0.1:18330/cs/inquiry?platform=ANDROID&version=" + GameVersion.MakeString() + "&kId=" + user.kId,
+				"http://127.0.0.1:18330/cafe/",
+			};
+			string[] titles = { "Text_WebView_NoticeBoard", "Text_WebView_Coupon", "Text_WebView_CS", "Text_WebView_Cafe" };
+			for (int i = 0; i < pages.Length; i++)
+			{
+				string page = Between(output, pages[i], "> click CloseButton");
+				Assert.Contains("[OpenWebView] " + urls[i] + ",", page);
+				Assert.Contains("[WebViewObject stand-in] LoadURL " + urls[i], page);
+				Assert.Contains("TitleLabel  [UILabel: \"" + Localization.Get(titles[i]) + "\"]", page);
+				Assert.Contains("OptionPanel", page);
+			}
+			string last = Lobby.LastScreen(output);
+			Assert.Contains("OptionPanel", last);
+			Assert.DoesNotContain("WebViewCamera", last);
 		});
 	}
 

@@ -283,11 +283,18 @@ public class TowerJobTests
 			list.Onclose();
 
 			// The reward of the last round (GetWorldBossReward), once: the button turns off.
+			Dictionary<long, MailInformation> mails = UserDataManager.Instance().mailInfos;
+			int mailCount = mails.Count;
 			Handle("OnReward");
 			Assert.Contains(Label("Message", Localization.Format("Text_WorldBoss_RewardPopup", UtilFunctions.GetMoneyUnit(101), 9999999, "1.2%")), Message());
 			Handle("OnQuit");
 			Assert.False(boss.RewardbtnOn.activeSelf);
 			Assert.True(boss.RewardbtnOff.activeSelf);
+			// As the popup says, the reward goes to the mailbox: rank 9999999 is past the ranked rows (1, 2-10) of
+			// WorldBossRewardData, so the band row of 0-100% gives its 20000 gold.
+			Assert.Equal(mailCount + 1, mails.Count);
+			MailInformation rewardMail = mails[mails.Keys.Max()];
+			Assert.Equal(new[] { "GOLD 20000" }, rewardMail.rewards.Select(r => r.reward + " " + r.value0).ToArray());
 
 			// Entering: the boss's stage (world_dungeon_proto WORLDBOSS act = boss 1) on the entry panel, then its party screen.
 			Handle("OnEnter");
@@ -334,6 +341,41 @@ public class TowerJobTests
 			}
 			finally { Application.logMessageReceived -= onLog; }
 			Assert.Contains("loadScene: 001_Forest/Boss01", log.ToString());
+
+			// The fight: the first party on the field, each hero with its skill button and its line on the HUD's damage meter.
+			for (int frame = 0; frame < 3000 && !(Battle.Current != null && Battle.Current.IsPlaying); frame++) PlayerLoop.RunFrame();
+			Assert.True(Battle.Current.IsPlaying);
+			Assert.Equal(WORLD_TYPE.WORLDBOSS, Battle.Current.BATTLE_INFO.world);
+			Party firstParty = Battle.Current.BATTLE_INFO.WorldBossParties[0];
+			CharacterInformation[] fighters = Enumerable.Range(0, 6).Select(j => firstParty[j]).Where(id => id != 0).Select(id => UserDataManager.Instance().charInfo[id]).ToArray();
+			UIBattleHUD hud = UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD>();
+			Assert.True(hud.WorldBossPanel.activeSelf);
+			UIDamageMeterHeroInfo[] meter = hud.worldBossDamageMeter.grid.GetComponentsInChildren<UIDamageMeterHeroInfo>().Where(m => m.gameObject != hud.worldBossDamageMeter.baseHeroMeter).ToArray();
+			Assert.Equal(fighters.Select(h => h.FACE.ToLowerInvariant() + " " + h.level).OrderBy(s => s), meter.Select(m => m.faceTexture.mainTexture.name + " " + m.levelLabel.text).OrderBy(s => s));
+			Assert.Equal(fighters.Length, hud.skillButton.transform.parent.GetComponentsInChildren<SkillButton>().Count(b => b.gameObject.activeSelf));
+			// The heroes fight a while, then (made frail) fall to the boss; with no other party to come in, the fight ends.
+			for (int frame = 0; frame < 300; frame++) PlayerLoop.RunFrame();
+			foreach (PlayerController hero in UnityEngine.Object.FindObjectsOfType<PlayerController>().Where(pc => pc.CompareTag("Player"))) hero.characterInfo.HP = 1;
+			for (int frame = 0; frame < 6000 && UnityEngine.Object.FindObjectOfType<ResultScript>() == null; frame++) PlayerLoop.RunFrame();
+			GameHost.RunUntilIdle();
+			// WorldBossResultScript: the boss's stage, the score reported to LeaveWorldBoss (the damage the boss counted) and each hero's damage from the battle report.
+			WorldBossResultScript worldBossResult = UnityEngine.Object.FindObjectOfType<ResultScript>().worldBossResultScript;
+			Assert.True(worldBossResult.gameObject.activeSelf);
+			string panel = ScreenText.Render(worldBossResult.gameObject);
+			Assert.Contains(Label("StageName", Localization.Get(GameDataTable.Instance().GetStageName(WORLD_TYPE.WORLDBOSS, 1, 1, DUNGEON_DIFFICULTY.EASY))), panel);
+			Assert.Equal(Battle.Current.accumulationDamage.ToString(), worldBossResult.WorldBossScore.text);
+			HeroDamageSlot[] slots = worldBossResult.HeroGrid.GetComponentsInChildren<HeroDamageSlot>().Where(s => s.gameObject != worldBossResult.heroBaseSlot.gameObject).ToArray();
+			// (the heroes the battle recorded as they fell), each one of the party, with the damage the battle report holds for him
+			Assert.NotEmpty(slots);
+			foreach (HeroDamageSlot slot in slots)
+			{
+				long uid = slot.GetComponent<HeroSlot>().UID;
+				Assert.Contains(uid, fighters.Select(h => h.id));
+				BattleReportScript.BattleInfo report = BattleReportTableScript.Instance().GetBattleInfo(uid, false);
+				Assert.Equal(report.Damage + report.DamageDot, slot.damage);
+				Assert.Equal(slot.damage.ToString(), slot.damageLabel.text);
+			}
+			Assert.True(slots.Sum(s => s.damage) > 0);
 		});
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -81,16 +82,30 @@ public class WorldMapJobTests
 	// A handler as the host delivers it: on the topmost active object on screen whose behaviour has it.
 	static void Handle(string handler)
 	{
+		Handle(handler, null);
+	}
+
+	// Then the frames until the game waits again or, given a condition, until it holds (while the battle is paused
+	// its clock stands still, and the host's wait for a quiet spell of game time would run its whole frame budget).
+	static void Handle(string handler, Func<bool> until)
+	{
 		List<GameObject> screen = Screen();
 		for (int i = screen.Count - 1; i >= 0; i--)
 			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
 				if (mb.enabled && mb.GetType().GetMethod(handler) != null)
 				{
 					new EventDelegate(mb, handler).Execute();
-					GameHost.RunUntilIdle();
+					if (until == null) GameHost.RunUntilIdle();
+					else FramesUntil(until);
 					return;
 				}
 		Assert.Fail("Nothing on screen handles " + handler);
+	}
+
+	static void FramesUntil(Func<bool> until)
+	{
+		for (int frame = 0; frame < 20000 && !until(); frame++) PlayerLoop.RunFrame();
+		Assert.True(until());
 	}
 
 	static string Show(string name)
@@ -390,6 +405,114 @@ public class WorldMapJobTests
 			string summary = Show("RewardSummary");
 			Assert.Contains("ProgressBar  [UISlider: " + (done / 4f) + "]", summary);
 			Assert.Equal(1, Count(summary, "ChapterButton"));
+		});
+	}
+
+	// The fight has stopped to offer a continue.
+	static bool Asked()
+	{
+		return OnScreen("MessagePopup(Clone)") != null && ScreenText.Render(OnScreen("MessagePopup(Clone)")).Contains("Text_Battle_Continue");
+	}
+
+	[Fact]
+	public void ALostStageIsContinuedWithANewPickForTheReviveAndThenEndsInDefeat()
+	{
+		Play("SwitchTownToWorldMap", output =>
+		{
+			UserDataManager manager = UserDataManager.Instance();
+			UserInfo user = manager.userinfo;
+			// The dungeon party made certain to lose: its heroes at level 1 against 1-1 hard (wave 10111: three level-150 orc chiefs).
+			Party saved = manager.GetParty(PARTY_TYPE.DUNGEON, 0);
+			List<CharacterInformation> weak = EnterStageScript.BuildCharacterPartyArray(saved, manager.charInfo).Where(c => c != null).ToList();
+			foreach (CharacterInformation hero in weak) { hero.level = 1; hero.exp = 0; }
+			UtilFunctions.GetWorldMapScript().ShowWorldMap(1, 1, (int)DUNGEON_DIFFICULTY.HARD);
+			GameHost.RunUntilIdle();
+			Assert.Contains("Difficulty  [UILabel: \"Difficulty: Hard\"]", Show("EnterGamePanel"));
+			Handle("OnEnter");
+			Handle("OnEnterDungeon", Asked);
+			int keys = user.dungeonCost, items = manager.newItemInfo.Count;
+			long cash = user.cash;
+
+			// The wipe offers a continue at the stage's retake price; a yes opens the party screen over the battle for a
+			// free entry (the continue button instead of enter), without the heroes that fell.
+			Assert.Contains("Message  [UILabel: \"" + string.Format(Localization.Get("Text_Battle_Continue"), GameDataTable.Instance().GetDungeonRetake(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.HARD)) + "\"]", ScreenText.Render());
+			Handle("OnQuit", () => UnityEngine.Object.FindObjectOfType<PartyScript>() != null && UnityEngine.Object.FindObjectOfType<PartyScript>().heroInv.GetComponentsInChildren<HeroSlot>().Any(h => h.UID == weak[0].id));
+			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
+			Assert.Same(UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD>().gamePanel.transform, party.transform.parent);
+			string picker = Show("PartySetupPanel(Clone)");
+			Assert.Contains("ContinueButton  [UIButton: enabled]", picker);
+			Assert.DoesNotContain("\n  EnterButton  [", picker);
+			Assert.DoesNotContain("portrait", ScreenText.Render(party.transform.Find("Members").gameObject));
+
+			// The pick (the same heroes again, a tap on each) goes in: DungeonRevive takes its crystals, no keys are paid,
+			// and the picked heroes stand on the field again, revived.
+			foreach (CharacterInformation hero in weak)
+			{
+				party.OnHeroInventorySlotClick(party.heroInv.GetComponentsInChildren<HeroSlot>().First(h => h.UID == hero.id));
+				PlayerLoop.RunFrame();
+			}
+			Assert.Equal(weak.Count, Count(ScreenText.Render(party.transform.Find("Members").gameObject), "portrait"));
+			Handle("OnEnterDungeon", () => OnScreen("PartySetupPanel(Clone)") == null);
+			Assert.Equal(cash - 100, user.cash);
+			Assert.Equal(keys, user.dungeonCost);
+			List<PlayerController> revived = Battle.Current.Players.Select(p => p.GetComponent<PlayerController>()).ToList();
+			Assert.Equal(weak.Select(h => h.id).OrderBy(id => id), revived.Select(pc => pc.characterInfo.Id).OrderBy(id => id));
+			Assert.All(revived, pc => Assert.True(pc.characterInfo.bRevive));
+
+			// Still too weak: the second wipe asks again; a no ends the stage in defeat, with nothing dropped.
+			FramesUntil(Asked);
+			Handle("OnRetry");
+			Assert.Contains("Defeat  [UISprite", ScreenText.Render());
+			Assert.Equal(items, manager.newItemInfo.Count);
+			Assert.Equal(cash - 100, user.cash);
+		});
+	}
+
+	[Fact]
+	public void ScenarioReplayListsTheActsScenesAndPlaysOneBackToTheLobby()
+	{
+		Play("OpenMyInfoPopup\nOnScenarioReplay\nshow\nOnNext\nshow", output =>
+		{
+			// The prologue act has no scene in the table: only its title, and the way on to act 1.
+			string prologue = Lobby.LastScreen(output.Substring(0, output.IndexOf("> OnNext", StringComparison.Ordinal)));
+			Assert.Contains("ActNumber  [UILabel: \"Text_ScenarioReplay_ActNumber0\"]", prologue);
+			Assert.DoesNotContain("ScenarioSlot(Clone)", prologue);
+			Assert.DoesNotContain("PrevButton", Since(prologue, "ScenarioReplayPanel(Clone)"));
+			// Act 1: the play-all slot and stage 1-3's pre scene, playable as 1-3 is cleared.
+			string act = Since(Lobby.LastScreen(output), "ScenarioReplayPanel(Clone)");
+			Assert.Contains("ActTitle  [UILabel: \"Act 1: The Forest Road\"]", act);
+			Assert.Contains("StageTitle  [UILabel: \"Text_ScenarioReplay_PlayAll\"]", act);
+			Assert.Contains("StageTitle  [UILabel: \"" + Localization.Get(GameDataTable.Instance().GetStageName(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY)) + "\"]", act);
+			Assert.Equal(2, Count(act, "PlayButton  [UIButton"));
+
+			// A stage not cleared locks its scene and hides the play-all.
+			StageInfo stage = UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY);
+			stage.clear = false;
+			Handle("OnPrev");
+			Handle("OnNext");
+			string locked = Show("ScenarioReplayPanel(Clone)");
+			Assert.DoesNotContain("PlayAll", locked);
+			Assert.DoesNotContain("PlayButton", locked);
+			Assert.Contains("LockButton  [UIButton", locked);
+			stage.clear = true;
+			Handle("OnPrev");
+			Handle("OnNext");
+
+			// The stage's slot plays its scene (the entry into the battle left out) and the panel closes; the skip
+			// goes back to the lobby, and the replay remembers the act.
+			AllOnScreen("ScenarioSlot(Clone)").Last().GetComponent<ScenarioReplaySlot>().OnPlay();
+			GameHost.RunUntilIdle();
+			Assert.Null(OnScreen("ScenarioReplayPanel(Clone)"));
+			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", ScreenText.Render());
+			Assert.Contains("PlayClip: Speech, Joker", s_Log.ToString());
+			Handle("OnSkip");
+			Assert.Contains("loadScene: 000_WorldMap/WorldMap", s_Log.ToString());
+			Assert.DoesNotContain("loadScene: 001_Forest", s_Log.ToString());
+			Assert.Null(OnScreen("SpeechWindow"));
+			Assert.Equal(1, PlayerPrefsScript.GetInt("ScenarioReplayLastAct", 0));
+			Handle("OpenMyInfoPopup");
+			Handle("OnScenarioReplay");
+			Assert.Contains("ActTitle  [UILabel: \"Act 1: The Forest Road\"]", Show("ScenarioReplayPanel(Clone)"));
 		});
 	}
 }
