@@ -43,6 +43,11 @@ public static class BattleScenes
 		GameObject ui = Prefab.Spawn(Read("BattleUI"), "UI Root");
 		// The result screen the HUD clones at the end is a prefab asset (data/Scenes/BattleResult).
 		ui.GetComponent<UIBattleHUD>().battleResultPrefab = Prefab.Build(Read("BattleResult"), "BattleResult");
+		// A won stage's post scene: the HUD's stage entry plays it with the scenario player (data/Resources/Scenario), whose
+		// last clip opens the same result screen.
+		GameObject scenario = Prefab.Build(File.ReadAllText(Path.Combine(Resources.DataRoot, "Resources", "Scenario", "ScenarioPlayer.prefab.json")), "ScenarioPlayer");
+		scenario.GetComponent<ScenarioPlayer>().resultPrefab = ui.GetComponent<UIBattleHUD>().battleResultPrefab;
+		ui.GetComponent<UIBattleHUD>().enterStageScript.scenarioPrefab = scenario;
 		// The party and stage-entry screens the result's replay and stage buttons, the continue and the HUD open are the
 		// lobby's prefab assets (data/bundles/UIparty, UIdungeon).
 		GameObject party = Prefab.Build(File.ReadAllText(Path.Combine(Resources.DataRoot, "bundles", "UIparty", "PartySetupPanel.prefab.json")), "PartySetupPanel");

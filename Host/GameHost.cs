@@ -88,7 +88,7 @@ public static class GameHost
 	}
 
 	/// <summary>The active objects on screen, depth first in creation order (later ones are drawn on top).</summary>
-	static List<GameObject> OnScreen()
+	public static List<GameObject> OnScreen()
 	{
 		List<GameObject> all = new List<GameObject>();
 		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, all);
@@ -102,7 +102,8 @@ public static class GameHost
 		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
 	}
 
-	static void Deliver(string handler)
+	// False when nothing on screen handles it.
+	public static bool Deliver(string handler)
 	{
 		List<GameObject> screen = OnScreen();
 		for (int i = screen.Count - 1; i >= 0; i--)
@@ -113,9 +114,10 @@ public static class GameHost
 				if (m == null || m.GetParameters().Length > 1) continue;
 				s_Out.WriteLine("(" + handler + " on " + screen[i].name + ")");
 				new EventDelegate(mb, handler).Execute();
-				return;
+				return true;
 			}
 		s_Out.WriteLine("Nothing on screen handles " + handler);
+		return false;
 	}
 
 	/// <summary>Clicks the top active object on screen of that name, as a tap on it would (its button's wired

@@ -112,6 +112,12 @@ public static class Scenes
 		Wire(map, "TownMap", town);
 		GameObject heroes = Add(town, "HeroPositions");
 		map.hero_positions = new[] { Add(heroes, "Hero0"), Add(heroes, "Hero1"), Add(heroes, "Hero2"), Add(heroes, "Hero3") };
+		// The middle menu (event, festival, monthly card and attendance-package buttons) under the camera, beneath the screens
+		// opened later: the package button template it clones, and the festival button's collider it switches.
+		MiddleMenuScript middle = Add(root.transform.Find("Camera").gameObject, "MiddleMenu", typeof(MiddleMenuScript)).GetComponent<MiddleMenuScript>();
+		Wire(map, "middleMenu", middle.gameObject);
+		middle.AttendancePackageBase = Hidden(Add(middle.gameObject, "AttendancePackageBase", typeof(AttendancePackageMiddleMenuButton)));
+		middle.FestivalButtonObject = Add(middle.gameObject, "FestivalButtonObject", typeof(BoxCollider));
 		return root;
 	}
 

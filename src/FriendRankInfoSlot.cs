@@ -24,18 +24,7 @@ public class FriendRankInfoSlot : MonoBehaviour
 		if (timeLabel != null)
 			timeLabel.text = MakeTimeSpanString(info.timespan);
 
-		FriendInformation fi = info.friendInfo;
-		if (fi == null)
-			return;
-
-		if (nameLabel != null)
-			nameLabel.text = fi.name;
-
-		if (levelLabel != null)
-			levelLabel.text = string.Format("Lv.{0}", fi.level);
-
-		if (portrait != null && fi.leaderInfo != null)
-			portrait.mainTexture = AssetBundleManager.Instance().GetIcon(fi.leaderInfo.FACE);
+		FriendStageInfoSlot.Fill(info.friendInfo, nameLabel, levelLabel, portrait);
 	}
 
 	/// <summary>

@@ -16,8 +16,12 @@ public class FriendStageInfoSlot : MonoBehaviour
 	public void Initialize(FriendStageInfo info)
 	{
 		Info = info;
+		Fill(info.friendInfo, nameLabel, levelLabel, portrait);
+	}
 
-		FriendInformation fi = info.friendInfo;
+	// The friend's name, level and leader's face, on the labels and portrait a row has.
+	public static void Fill(FriendInformation fi, UILabel nameLabel, UILabel levelLabel, UITexture portrait)
+	{
 		if (fi == null)
 			return;
 

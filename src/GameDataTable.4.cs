@@ -8,6 +8,19 @@ using CSDataLibrary;
 
 public partial class GameDataTable : MonoBehaviour 
 {
+    // The table a loader reads, with its header row; a missing table stops the load.
+    protected CSVReader LoadTable(string table, [System.Runtime.CompilerServices.CallerMemberName] string loader = "")
+    {
+        GC.Collect();
+        Debug.LogWarning("[" + loader + "] Load csv file");
+        string fileName = AssetBundleManager.Instance().LoadGameData(table);
+
+        if (string.IsNullOrEmpty(fileName))
+            throw new Exception(table + ".csv is null");
+
+        return CSVReader.LoadCSV(fileName, true);
+    }
+
     #region Hero Data
 
     protected void Initialize_HeroDataTable()
@@ -184,14 +197,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroExpTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroExpTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("heroexp");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("heroexp.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("heroexp");
         heroMaxExpPerLevel = new Dictionary<int, List<int>>(7);
 
         // One row per level, one column per star: the list of a star holds level 1 at index 0.
@@ -226,14 +232,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroFusionExpTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroFusionExpTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("herofusionexp");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("herofusionexp.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("herofusionexp");
         heroFusionExp = new Dictionary<int, Dictionary<int, int>>(8);
         for (int star = 0; star <= 7; ++star)
         {
@@ -281,14 +280,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroSkillSlotTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroSkillSlotTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("heroskillslot");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("heroskillslot.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("heroskillslot");
         heroMaxSkills = new Dictionary<int, SSkillLevelInfo>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -325,14 +317,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroItemExchange()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroItemExchange] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("heroitemexchange");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("heroitemexchange.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("heroitemexchange");
         heroItemExchange = new Dictionary<int, HeroItemExchange>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -371,14 +356,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroTalkBoxTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroTalkBoxTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("herotalkbox");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("herotalkbox.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("herotalkbox");
         HeroTalkBoxTable = new Dictionary<int, TalkBoxData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -415,14 +393,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroSellPrice()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroSellPrice] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("herosellprice");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("herosellprice.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("herosellprice");
         heroSellPrice = new Dictionary<int, HeroSellPrice>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -462,14 +433,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroTranscendenceDataTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroTranscendenceDataTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("herotranscendence");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("herotranscendence.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("herotranscendence");
         HeroTranscendenceDatas = new Dictionary<string, CHeroTranscendenceData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -528,14 +492,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_HeroCostumeDataTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_HeroCostumeDataTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("herocostumedata");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("herocostumedata.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("herocostumedata");
         HeroCostumeDatas = new Dictionary<int, CHeroCostumeData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -584,14 +541,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_MixHeroDataTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_MixHeroDataTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("heromixdata");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("heromixdata.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("heromixdata");
         MixHeroDatas = new Dictionary<int, CHeroMixData>(reader.ROWS);
         lookupMixDataByMaterial.Clear();
 
@@ -821,14 +771,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_ItemPerData()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_ItemPerData] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("itemperdata");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new System.Exception("itemperdata.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("itemperdata");
         itemPerDatas = new Dictionary<int, CItemPerData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -881,14 +824,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_KaKaoInvitableRewardTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_KaKaoInvitableRewardTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("kakaoinvitablereward");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("kakaoinvitablereward.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("kakaoinvitablereward");
         invitableReward = new Dictionary<int, CKaKaoInvitableReward>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -908,14 +844,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_MaxLevelRewardDataTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_MaxLevelRewardDataTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("maxlevelreward");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("maxlevelreward.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("maxlevelreward");
         maxLevelRewardDatas = new Dictionary<int, CMaxLevelRewardData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)
@@ -957,14 +886,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_MileageDatataTable()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_MileageDatataTable] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("mileagedata");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("mileagedata.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("mileagedata");
         MileageDatas = new List<MileageData>(reader.ROWS);
 
         for (int rowIndex = 0; rowIndex < reader.ROWS; ++rowIndex)

@@ -183,14 +183,7 @@ public partial class GameDataTable : MonoBehaviour
 
     protected void Initialize_StarLevel()
     {
-        GC.Collect();
-        Debug.LogWarning("[Initialize_StarLevel] Load csv file");
-        string fileName = AssetBundleManager.Instance().LoadGameData("starlevel");
-
-        if (string.IsNullOrEmpty(fileName))
-            throw new Exception("starlevel.csv is null");
-
-        CSVReader reader = CSVReader.LoadCSV(fileName, true);
+        CSVReader reader = LoadTable("starlevel");
         starLevel = new Dictionary<int, SStarLevel>(reader.ROWS);
 
         // Stars past 6 are the bands a transcended hero reaches (star rate plus transcendence).

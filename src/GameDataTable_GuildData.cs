@@ -695,17 +695,7 @@ public partial class GameDataTable : MonoBehaviour {
 	/// </summary>
 	public void Initialize_GuildRaidTotalRewardGroupDatas()
 	{
-		GC.Collect();
-		Debug.LogWarning("[Initialize_GuildRaidTotalRewardGroupDatas] Load csv file");
-		
-		string csv = AssetBundleManager.Instance().LoadGameData("GuildRaidTotalRewardGroupData");
-		
-		if(string.IsNullOrEmpty(csv))
-		{
-			throw new Exception("GuildRaidTotalRewardGroupData.csv is null");
-		}
-		
-		CSVReader reader = CSVReader.LoadCSV(csv, true);
+		CSVReader reader = LoadTable("GuildRaidTotalRewardGroupData");
 		
 		// Rows sharing an id form one random group, in file order.
 		guildRaidTotalRewardGroupDatas = new Dictionary<int, List<CGuildRaidTotalRewardGroupData>>(reader.ROWS);
@@ -766,17 +756,7 @@ public partial class GameDataTable : MonoBehaviour {
 	/// </summary>
 	public void Initialize_GuildWarRewardTable()
 	{
-		GC.Collect();
-		Debug.LogWarning("[Initialize_GuildWarRewardTable] Load csv file");
-		
-		string csv = AssetBundleManager.Instance().LoadGameData("GuildWarRewardData");
-		
-		if(string.IsNullOrEmpty(csv))
-		{
-			throw new Exception("GuildWarRewardData.csv is null");
-		}
-		
-		CSVReader reader = CSVReader.LoadCSV(csv, true);
+		CSVReader reader = LoadTable("GuildWarRewardData");
 		
 		GuildWarRewardDatas = new List<CGuildWarReward>(reader.ROWS);
 		

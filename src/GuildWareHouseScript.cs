@@ -425,6 +425,7 @@ public class GuildWareHouseScript : MonoBehaviour
         {
             lstRequestedItem = r;
         }));
+        yield return StartCoroutine(ProcessGuilMembersRewardItemRequestedList());
         
         // When the warehouse is empty this block is skipped, so member request slots keep whatever
         // state the slot rebuild left them in.

@@ -225,17 +225,7 @@ public class HeroEquipmentScript : MonoBehaviour
 			break;
 		case MenuMode.SELL:
 			{
-				bool bSelect = !sellIds.Contains(info.id);
-				if (bSelect)
-				{
-					sellIds.Add(info.id);
-					sellPrice += info.SELL_PRICE;
-				}
-				else
-				{
-					sellIds.Remove(info.id);
-					sellPrice -= info.SELL_PRICE;
-				}
+				bool bSelect = ToggleSell(info.id, info.SELL_PRICE);
 				itemInventory.SelectItem(info.id, bSelect);
 				itemSellScript.Initialize(bSelect ? info : null, sellPrice, sellIds.Count);
 			}
@@ -256,17 +246,7 @@ public class HeroEquipmentScript : MonoBehaviour
 
 		if (CurrentMode == MenuMode.GRINDER_SELL)
 		{
-			bool bSelect = !sellIds.Contains(info.id);
-			if (bSelect)
-			{
-				sellIds.Add(info.id);
-				sellPrice += info.SellGold;
-			}
-			else
-			{
-				sellIds.Remove(info.id);
-				sellPrice -= info.SellGold;
-			}
+			bool bSelect = ToggleSell(info.id, info.SellGold);
 			itemInventory.SelectGrinder(info.id, bSelect);
 			itemSellScript.Initialize_Grinder(bSelect ? info : null, sellPrice, sellIds.Count);
 		}
@@ -276,6 +256,16 @@ public class HeroEquipmentScript : MonoBehaviour
 			grinderScript.SetGrinder(slot);
 			itemInventory.SelectGrinder(info.id, true);
 		}
+	}
+
+	// Puts the id into the sale, or takes it out if it is in; true when it went in.
+	protected bool ToggleSell(long id, int price)
+	{
+		bool bSelect = !sellIds.Remove(id);
+		if (bSelect)
+			sellIds.Add(id);
+		sellPrice += bSelect ? price : -price;
+		return bSelect;
 	}
 
 	// An equipped item was tapped: it goes back to the inventory.
@@ -297,24 +287,26 @@ public class HeroEquipmentScript : MonoBehaviour
 		StartCoroutine(EquipProcess(selectedItem));
 	}
 
-	protected IEnumerator EquipProcess(NewItemInformation item)
+	// Runs the request under the loading mark; no other request starts meanwhile.
+	protected IEnumerator Request(IEnumerator request)
 	{
 		bProcessing = true;
 		GameObject loading = UtilFunctions.GetLoadingProgress();
-		yield return StartCoroutine(UserDataManager.Instance().EquipItemTo(heroId, item.id, GetSlotIndex(item.itemType)));
+		yield return StartCoroutine(request);
 		loading.SendMessage("SetDestroy");
 		bProcessing = false;
+	}
+
+	protected IEnumerator EquipProcess(NewItemInformation item)
+	{
+		yield return StartCoroutine(Request(UserDataManager.Instance().EquipItemTo(heroId, item.id, GetSlotIndex(item.itemType))));
 
 		OnBackToMainMenu();
 	}
 
 	protected IEnumerator UnequipProcess(long itemId)
 	{
-		bProcessing = true;
-		GameObject loading = UtilFunctions.GetLoadingProgress();
-		yield return StartCoroutine(UserDataManager.Instance().UnequipItem(itemId));
-		loading.SendMessage("SetDestroy");
-		bProcessing = false;
+		yield return StartCoroutine(Request(UserDataManager.Instance().UnequipItem(itemId)));
 
 		RefreshItem(filterType, filterSet, true);
 		RefreshEquipSlots();
@@ -330,11 +322,7 @@ public class HeroEquipmentScript : MonoBehaviour
 
 	protected IEnumerator LockProcess(NewItemInformation item)
 	{
-		bProcessing = true;
-		GameObject loading = UtilFunctions.GetLoadingProgress();
-		yield return StartCoroutine(UserDataManager.Instance().LockItem(item.id, !item.is_lock));
-		loading.SendMessage("SetDestroy");
-		bProcessing = false;
+		yield return StartCoroutine(Request(UserDataManager.Instance().LockItem(item.id, !item.is_lock)));
 
 		selectedItemInfo.Initialize(item);
 		RefreshItem(filterType, filterSet, true);
@@ -371,10 +359,7 @@ public class HeroEquipmentScript : MonoBehaviour
 			}
 		}
 
-		GameObject loading = UtilFunctions.GetLoadingProgress();
-		yield return StartCoroutine(UserDataManager.Instance().SellItem(new List<long>(sellIds)));
-		loading.SendMessage("SetDestroy");
-		bProcessing = false;
+		yield return StartCoroutine(Request(UserDataManager.Instance().SellItem(new List<long>(sellIds))));
 
 		OnBackToMainMenu();
 	}
@@ -394,11 +379,7 @@ public class HeroEquipmentScript : MonoBehaviour
 
 	protected IEnumerator SellGrinderProcess()
 	{
-		bProcessing = true;
-		GameObject loading = UtilFunctions.GetLoadingProgress();
-		yield return StartCoroutine(UserDataManager.Instance().SellGrinder(new List<long>(sellIds)));
-		loading.SendMessage("SetDestroy");
-		bProcessing = false;
+		yield return StartCoroutine(Request(UserDataManager.Instance().SellGrinder(new List<long>(sellIds))));
 
 		ClearSell();
 		RefreshGrinder(ITEM_SET.NONE, false);

@@ -45,6 +45,28 @@ public partial class UserDataManagerStandalone : UserDataManager
                     runeInfo.Add(newRuneInformation.id, newRuneInformation);
                 }
                 break;
+            case "rune2":
+                // The rune cheat panel (RuneCheatScript) names the type by its stat ("def", "atk", ...) and the grade
+                // by its first letter; value2 is the count, as for "rune".
+                RUNE_TYPE cheatRuneType = (RUNE_TYPE)Array.IndexOf(new string[] { null, "def", "atk", "effect", null, null, "cool", "skill", "key", null, "itemdrop", "trans" }, value0);
+                RUNE_GRADE cheatRuneGrade = ((RUNE_GRADE[])Enum.GetValues(typeof(RUNE_GRADE))).First(g => g != RUNE_GRADE.NONE && g.ToString().Substring(0, 1).ToLower() == value1);
+                for (var i = 0; i < int.Parse(value2); i++)
+                {
+                    RuneInformation cheatRune = CreateNewRune(cheatRuneType, cheatRuneGrade);
+                    runeInfo.Add(cheatRune.id, cheatRune);
+                }
+                break;
+            default:
+                // The item cheat panel (ItemCheatScript) sends "itembuild" and the level, then the set, item and grade
+                // codes of its ItemCheatSortScript toggles and the star.
+                if (cheat.StartsWith("itembuild"))
+                {
+                    NewItemInformation cheatItem = CreateItemNew((ITEM_SET)Array.IndexOf(new[] { "", "A", "D", "H", "CR", "CD", "REC", "IG", "ST" }, value0),
+                        (ITEM_TYPE)Array.IndexOf(new[] { "", "SWORD", "PLATE", "ROBE", "EAR", "NECK", "RING" }, value1),
+                        (ITEM_GRADE)Array.IndexOf(new[] { "", "N", "M", "R", "H", "l" }, value2), int.Parse(value3), int.Parse(cheat.Substring("itembuild".Length)));
+                    newItemInfo.Add(cheatItem.id, cheatItem);
+                }
+                break;
         }
 
         responseSuccess(true);

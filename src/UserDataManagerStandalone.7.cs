@@ -741,6 +741,14 @@ public partial class UserDataManagerStandalone : UserDataManager
 	{
 		yield return WaitForRandom();
 		
+		// The card's bonus of the day: its record takes today as received, and the 50 go to the user (keys for the key card).
+		DailyBonusInfo info;
+		if (dailyBonusInformation.TryGetValue(type, out info))
+			info.last_receive_date = Now;
+		if (type == CProductData.PRODUCT_TYPE.MONTHLYKEY)
+			userinfo.dungeonCost += 50;
+		else
+			userinfo.cash += 50;
 		response(true, 50);
 	}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -16,17 +15,6 @@ public class ArenaJobTests
 		return ScreenText.Render();
 	}
 
-	// A session through the host; the menu the lobby reopens is static (it survives scene reloads), so it goes back to the town after.
-	// The local manager's id counters are static: a fresh launch (a new process) starts them at zero, and Login's
-	// leader hero (id 1) is the first hero made.
-	static void Play(string lines, Action<string> check)
-	{
-		foreach (string counter in new[] { "heroIDGenerator", "itemIDGenerator", "runeIDGenerator", "mailIDGenerator" })
-			typeof(UserDataManagerStandalone).GetField(counter, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0L);
-		try { Lobby.Play(lines, check); }
-		finally { WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town; }
-	}
-
 	static string Label(string name, object text)
 	{
 		return name + "  [UILabel: \"" + text + "\"]";
@@ -35,7 +23,7 @@ public class ArenaJobTests
 	[Fact]
 	public void ArenaScreenShowsMyLeagueOpponentsAndItsTabs()
 	{
-		Play("OpenArena\nshow", output =>
+		Lobby.Play("OpenArena\nshow", output =>
 		{
 			// My info and the battle list: GetArenaInfo's league, score and opponents.
 			ArenaInfomation info = UserDataManager.Instance().arenaInfomation;
@@ -71,7 +59,7 @@ public class ArenaJobTests
 	[Fact]
 	public void AnOpponentsDeckShowsTheDefencePartyHeLeads()
 	{
-		Play("OpenArena", output =>
+		Lobby.Play("OpenArena", output =>
 		{
 			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
 			ClickTab(arena.battleListToggle);
@@ -102,7 +90,7 @@ public class ArenaJobTests
 	public void RefreshAsksThenListsNewOpponentsAndTheRewardIsClaimedOnce()
 	{
 		// OnRefresh's question: OnRetry cancels and nothing changes; OnQuit confirms and the list is drawn again.
-		Play("OpenArena\nOnRefresh\nshow\nOnRetry", output =>
+		Lobby.Play("OpenArena\nOnRefresh\nshow\nOnRetry", output =>
 		{
 			Assert.Contains("Text_League_Refresh", Lobby.LastScreen(output));
 			// Cancelled: the list stays the one GetArenaInfo gave, and no crystal is spent.
@@ -111,7 +99,7 @@ public class ArenaJobTests
 				Assert.Contains(Label("NameLabel", opponent.name), screen);
 			Assert.Equal(10000000, UserDataManager.Instance().userinfo.cash);
 		});
-		Play("OpenArena\nOnRefresh\nOnQuit\nshow", output =>
+		Lobby.Play("OpenArena\nOnRefresh\nOnQuit\nshow", output =>
 		{
 			ArenaInfomation after = UserDataManager.Instance().arenaInfomation;
 			string screen = Lobby.LastScreen(output);
@@ -119,7 +107,7 @@ public class ArenaJobTests
 				Assert.Contains(Label("NameLabel", opponent.name), screen);
 		});
 		// The weekly reward: OnReward shows what GetArenaReward gives and hides the claim button.
-		Play("OpenArena\nOnReward\nshow", output =>
+		Lobby.Play("OpenArena\nOnReward\nshow", output =>
 		{
 			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
 			Assert.False(arena.receiveRewardBtn.activeSelf);
@@ -185,7 +173,7 @@ public class ArenaJobTests
 	[Fact]
 	public void AnOpponentIsFoughtAndTheResultGivesScoreAndHonour()
 	{
-		Play("OpenArena\nOnQuit", output =>
+		Lobby.Play("OpenArena\nOnQuit", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			UserInfo user = manager.userinfo;
@@ -229,28 +217,11 @@ public class ArenaJobTests
 		});
 	}
 
-	// A handler as the host delivers it (on the topmost active object on screen whose behaviour has it), then the frames
-	// until the game waits again.
+	// A handler as the host delivers it, then the frames until the game waits again.
 	static void Handle(string handler)
 	{
-		List<GameObject> screen = new List<GameObject>();
-		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
-		for (int i = screen.Count - 1; i >= 0; i--)
-			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
-				if (mb.enabled && mb.GetType().GetMethod(handler) != null)
-				{
-					new EventDelegate(mb, handler).Execute();
-					GameHost.RunUntilIdle();
-					return;
-				}
-		Assert.Fail("Nothing on screen handles " + handler);
-	}
-
-	static void Collect(Transform t, List<GameObject> into)
-	{
-		if (!t.gameObject.activeSelf) return;
-		into.Add(t.gameObject);
-		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+		Assert.True(GameHost.Deliver(handler), "Nothing on screen handles " + handler);
+		GameHost.RunUntilIdle();
 	}
 
 	// The arena tickets' slot of the shop and its buy button (CrystalShopSlot.OnBuy with the slot), then the buy popup's.
@@ -265,7 +236,7 @@ public class ArenaJobTests
 	[Fact]
 	public void TheArenaHeadersRefillBuysTheTicketsBackAndIsRefusedWithoutCrystals()
 	{
-		Play("OpenArena\nOnQuit", output =>
+		Lobby.Play("OpenArena\nOnQuit", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			int max = Constants.MAX_ARENA_COST(user.level);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -11,52 +9,6 @@ using Xunit;
 [Collection("Game")]
 public class AttendanceJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "AttendanceJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		// The web notice opens once per process (a static flag): whichever session comes first has seen it.
-		typeof(WorldMapScript).GetField("bOpendNotice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	// What a `show` printed, the n-th from the end (1 = the last).
@@ -81,7 +33,7 @@ public class AttendanceJobTests
 	public void Attendance_LobbyShowsTheBeginnerThenTheDailyBoard_AndTheMenuReopensIt()
 	{
 		int gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			string newbie = Screen(output, 4);
 			Assert.Contains("NewbieAttendancePanel", newbie);
@@ -96,6 +48,8 @@ public class AttendanceJobTests
 			Assert.Contains("Day1  [UISprite: 'combo_check']", board);
 			Assert.DoesNotContain("Day2  [UISprite: 'combo_check']", board);
 			Assert.DoesNotContain("AttendancePanel", Screen(output, 2));
+			// the lobby's middle menu counts the book's days left (28 in book 1)
+			Assert.Contains("AttandenceRemainLabel  [UILabel: \"27 more days of attendance\"]", Screen(output, 2));
 			Assert.False(Data.attendanceInfomation.new_event);
 			// the same day's board reopens from the menu and gives nothing more
 			Assert.Contains("AccumDay  [UILabel: \"1\"]", Screen(output));
@@ -115,7 +69,7 @@ public class AttendanceJobTests
 	public void Attendance_ANewDaysRefreshGivesThatDaysRewardOnce()
 	{
 		int gold = 0, goldAfterNewDay = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold + DayOneGold(), goldAfterNewDay);
 			Assert.Equal(goldAfterNewDay, Data.userinfo.gold);
@@ -158,7 +112,7 @@ public class AttendanceJobTests
 	public void ChapterMissions_ShowTheActsMissions_AndTheClaimGivesTheRewardOnce()
 	{
 		int cash = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			string panel = Screen(output, 4);
 			Assert.Contains("stageNameLabel  [UILabel: \"Act 1: The Forest Road - Easy\"]", panel);
@@ -193,7 +147,7 @@ public class AttendanceJobTests
 	public void ChapterMissions_ARewardOverTheKeyCapIsRefused()
 	{
 		string refusal = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("You cannot hold more keys.", refusal);
 			Assert.Equal(1995, Data.userinfo.dungeonCost);
@@ -211,7 +165,7 @@ public class AttendanceJobTests
 	public void PackagePopup_AfterTheBoards_TheCharacterPackageIsBoughtAsTheLocalManagerSellsIt()
 	{
 		string offered = null, bought = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("CharacterPackagePurchasePopup", offered);
 			Assert.Contains("BuyButton  [UIButton: enabled]", offered);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using CSDataLibrary;
 using UnityEngine;
 using Xunit;
@@ -13,51 +10,6 @@ using Xunit;
 [Collection("Game")]
 public class EquipmentJobTests
 {
-	// A step is a typed line (string) or a tap (Action) run on the idle game; taps run straight before the next line
-	// (a tap whose work runs over frames is followed by a "show").
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			while (steps.Count > 0 && steps.Peek() is Action) ((Action)steps.Dequeue())();
-			return steps.Count == 0 ? "quit" : (string)steps.Dequeue();
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "EquipmentJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		// A new process starts the game's statics anew (the local manager's id counters, the lobby's menu).
-		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
-			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static void Click(GameObject button)
 	{
 		EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
@@ -80,7 +32,7 @@ public class EquipmentJobTests
 	{
 		int[] before = null;
 		long gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			int[] after = Gems(GEM_TYPE.RED_GEM);
 			Assert.Equal(before[0] - 10, after[0]);
@@ -105,7 +57,7 @@ public class EquipmentJobTests
 	{
 		int[] red = null, rainbow = null;
 		long gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(red[2] - 10, Gems(GEM_TYPE.RED_GEM)[2]);
 			Assert.Equal(rainbow[0] + 1, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
@@ -164,7 +116,7 @@ public class EquipmentJobTests
 	public void EquipItem_PutsTheSwordOnTheHeroAndShowsItInItsSlot()
 	{
 		NewItemInformation sword = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			CharacterInformation hero = Hero();
 			Assert.Equal(sword.id, hero.itemSlot0);
@@ -188,7 +140,7 @@ public class EquipmentJobTests
 	{
 		NewItemInformation sword = null;
 		long gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(0, Hero().itemSlot0);
 			Assert.Equal(0, sword.equip_char_id);
@@ -212,7 +164,7 @@ public class EquipmentJobTests
 	{
 		NewItemInformation[] sold = null;
 		long gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold + sold.Sum(i => i.SELL_PRICE), UserDataManager.Instance().userinfo.gold);
 			Assert.All(sold, i => Assert.False(Items().ContainsKey(i.id)));
@@ -242,7 +194,7 @@ public class EquipmentJobTests
 		NewItemInformation locked = null, equipped = null;
 		List<NewItemInformation> kind = null;
 		long gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.True(Items().ContainsKey(locked.id));
 			Assert.True(Items().ContainsKey(equipped.id));
@@ -286,7 +238,7 @@ public class EquipmentJobTests
 		long gold = 0, cash = 0;
 		int oldLevel = 0, price = 0;
 		ITEM_STAT lockedStat = ITEM_STAT.NONE;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.All(materials, m => Assert.False(Items().ContainsKey(m.id)));
 			Assert.True(target.level > oldLevel);
@@ -344,7 +296,7 @@ public class EquipmentJobTests
 		RuneInformation rune = null;
 		CharacterInformation hero = null;
 		long soul = 0, cash = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(0, hero.runeSlot0);
 			Assert.Equal(0, rune.equip_char_id);
@@ -387,7 +339,7 @@ public class EquipmentJobTests
 		RuneInformation[] enhance = null;
 		long gold = 0, soul = 0;
 		int oldExp = 0, buildPrice = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.All(new[] { target, material, fixedTarget, fixedMaterial }, r => Assert.False(RuneData().ContainsKey(r.id)));
 			Assert.Equal(soul - fixedTarget.FIXED_PROMOTE_PRICE, UserDataManager.Instance().userinfo.soulcoin);
@@ -455,7 +407,7 @@ public class EquipmentJobTests
 		NewItemInformation item = null;
 		GrinderInformation stone = null, sold = null;
 		long gold = 0, cash = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.False(Grinders().ContainsKey(stone.id));
 			Assert.False(Grinders().ContainsKey(sold.id));
@@ -505,7 +457,7 @@ public class EquipmentJobTests
 		RuneInformation locked = null;
 		List<RuneInformation> batch = null;
 		long gold = 0, goldAfterSale = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.All(sold, r => Assert.False(RuneData().ContainsKey(r.id)));
 			Assert.Equal(gold + sold.Sum(r => r.SELL_PRICE), goldAfterSale);
@@ -546,7 +498,7 @@ public class EquipmentJobTests
 	{
 		NewItemInformation target = null;
 		NewItemInformation[] materials = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.All(materials, m => Assert.True(Items().ContainsKey(m.id)));
 			Assert.Equal(1, target.level);

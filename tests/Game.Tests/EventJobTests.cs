@@ -1,62 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-// Event jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the idle game,
-// standing for a button the host's lobby does not carry: the middle menu's event button).
+// Event jobs: the lobby session through the host; a step is a typed line or an Action run on the idle game (a check of the
+// screen, or the user's data set up as the job needs). The lobby's middle menu carries the event button (OnEvent).
 [Collection("Game")]
 public class EventJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "EventJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		// The web notice opens once per process (a static flag): whichever session comes first has seen it.
-		typeof(WorldMapScript).GetField("bOpendNotice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	// What a `show` printed, the n-th from the end (1 = the last).
@@ -68,8 +20,8 @@ public class EventJobTests
 		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
 	}
 
-	// The lobby middle menu's event button (MiddleMenuScript.OnEvent): after the event file check, the front event opens.
-	static readonly Action EventButton = () => EventUtility.ActivateFrontEventOpen(0);
+	// The lobby's middle menu: its event button shows while an event is open.
+	static bool EventButtonShown() { return UnityEngine.Object.FindObjectOfType<MiddleMenuScript>().eventUrlBtn.activeSelf; }
 
 	static string Message()
 	{
@@ -99,10 +51,12 @@ public class EventJobTests
 	public void Bingo_OpensFromTheLobbysEventButton_AndAFinishedCellsRewardGoesToTheMailboxOnce()
 	{
 		string claimed = null;
+		bool buttonShown = false;
 		List<bool> refused = new List<bool>();
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			// the event table's bingo is the lobby's front event; its cells count the user's cleared stages
+			Assert.True(buttonShown);
 			Assert.Equal("BINGO_1", Data.activateEventInfos[0].EventID);
 			string board = Screen(output, 6);
 			Assert.Contains("EventBingoPanel", board);
@@ -139,7 +93,8 @@ public class EventJobTests
 			Assert.Equal(2, BingoMails().Count);
 		},
 		"OnClose", "OnClose", "OnClose",   // the beginner and daily attendance boards, the package offer
-		EventButton,
+		(Action)(() => { buttonShown = EventButtonShown(); }),
+		"OnEvent",                         // the middle menu's event button
 		"show",
 		"click N5",                        // an unfinished cell opens its details
 		"show",
@@ -164,23 +119,71 @@ public class EventJobTests
 	public void Bingo_AnEventPastItsEnd_ClosesWithTheEndMessage_AndLeavesTheLobbysEventList()
 	{
 		string ended = null;
-		bool reopened = true;
-		Play(output =>
+		bool buttonShown = true;
+		Lobby.Play(output =>
 		{
 			Assert.Contains("This event has ended.", ended);
 			Assert.DoesNotContain("EventBingoPanel", Screen(output));
 			Assert.Empty(Data.activateEventInfos);
-			Assert.False(reopened);
+			Assert.False(buttonShown);
 		},
 		"OnClose", "OnClose", "OnClose",
-		EventButton,
+		"OnEvent",
 		// the open event's end passes
 		(Action)(() => { GameDataTable.Instance().GetEventInfoData("BINGO_1").EventEndDate = Data.Now.AddDays(-1).ToString(); }),
 		(Action)(() => { ended = Message(); }),
 		"OnQuit",
-		// the lobby's next event check finds nothing open, and the event button opens nothing
+		// the lobby's next event check finds nothing open, and the middle menu hides the event button
 		(Action)(() => { Data.StartCoroutine(Data.GetEventInfo()); }),
-		(Action)(() => { reopened = EventUtility.ActivateFrontEventOpen(0); }),
+		(Action)(() => { buttonShown = EventButtonShown(); }),
+		"show");
+	}
+
+	// The lobby's middle menu: a card the user holds shows its days and its receive button; the day's bonus is given once.
+	[Fact]
+	public void MonthlyCards_TheMiddleMenusReceiveButtonsGiveTheDaysCrystalsAndKeys()
+	{
+		MiddleMenuScript menu = null;
+		bool shortcutWithoutCard = false, receiveShown = false;
+		string crystals = null, keys = null;
+		int cash = 0, dungeonCost = 0;
+		Lobby.Play(output =>
+		{
+			Assert.True(shortcutWithoutCard);
+			Assert.True(receiveShown);
+			Assert.Contains("FMRemainTime  [UILabel: \"29 days left\"]", Screen(output, 4));
+			Assert.Contains("KBRemainTime  [UILabel: \"14 days left\"]", Screen(output, 4));
+			Assert.Contains("You received 50 crystals.", crystals);
+			Assert.Contains("You received 50 keys.", keys);
+			Assert.Equal(cash + 50, Data.userinfo.cash);
+			Assert.Equal(dungeonCost + 50, Data.userinfo.dungeonCost);
+			Assert.Contains("crystalLabel  [UILabel: \"" + (cash + 50).ToString("N0") + "\"]", Screen(output));
+			// both are taken for today: the menu swaps the receive buttons for the received marks
+			Assert.True(Data.dailyBonusInformation[CProductData.PRODUCT_TYPE.MONTHLY].BONUS_RECIEVED);
+			Assert.True(Data.dailyBonusInformation[CProductData.PRODUCT_TYPE.MONTHLYKEY].BONUS_RECIEVED);
+			Assert.False(menu.FMRemainObject.activeSelf);
+			Assert.True(menu.FMRecievedObject.activeSelf);
+			Assert.False(menu.KBRemainObject.activeSelf);
+			Assert.True(menu.KBRecievedObject.activeSelf);
+		},
+		"OnClose", "OnClose", "OnClose",
+		// without a card the menu shows the shop shortcuts; then the user holds both cards, bought today
+		(Action)(() =>
+		{
+			menu = UnityEngine.Object.FindObjectOfType<MiddleMenuScript>();
+			shortcutWithoutCard = menu.FMPackageObject.activeSelf && menu.KBPackageObject.activeSelf;
+			cash = Data.userinfo.cash;
+			dungeonCost = Data.userinfo.dungeonCost;
+			Data.dailyBonusInformation[CProductData.PRODUCT_TYPE.MONTHLY] = new DailyBonusInfo { product_type = CProductData.PRODUCT_TYPE.MONTHLY, bonus_expire = Data.Now.Date.AddDays(29), last_receive_date = DateTime.MinValue };
+			Data.dailyBonusInformation[CProductData.PRODUCT_TYPE.MONTHLYKEY] = new DailyBonusInfo { product_type = CProductData.PRODUCT_TYPE.MONTHLYKEY, bonus_expire = Data.Now.Date.AddDays(14), last_receive_date = DateTime.MinValue };
+		}),
+		(Action)(() => { receiveShown = menu.FMRemainObject.activeSelf && menu.KBRemainObject.activeSelf && !menu.FMPackageObject.activeSelf; }),
+		"OnFixedMonthlyReceive",
+		(Action)(() => { crystals = Message(); }),
+		"OnQuit",
+		"OnFixedMonthlyKeyReceive",
+		(Action)(() => { keys = Message(); }),
+		"OnQuit",
 		"show");
 	}
 }

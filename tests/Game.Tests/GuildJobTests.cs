@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -12,52 +10,6 @@ using Xunit;
 [Collection("Game")]
 public class GuildJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "GuildJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
-			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
 	static GuildScript Guild() { return UnityEngine.Object.FindObjectOfType<GuildScript>(); }
@@ -87,7 +39,7 @@ public class GuildJobTests
 	public void CreateGuild_PaysItsCostAndOpensTheMemberView_RefusingBadNames_ThenChangesItsMark()
 	{
 		int gold = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			// The empty name and the too long one were refused before anything was paid.
 			Assert.Equal(2, output.Split(new[] { "Text_NotAllowGuildName" }, StringSplitOptions.None).Length - 1);
@@ -123,7 +75,7 @@ public class GuildJobTests
 	[Fact]
 	public void CreateGuild_IsRefusedWithoutItsCost()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(99999, User.userinfo.gold);
 			Assert.Equal(0L, User.userinfo.guildId);
@@ -137,7 +89,7 @@ public class GuildJobTests
 	{
 		long guildId = 0;
 		string visitor = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(0L, User.userinfo.guildId);
 			Assert.Contains("Text_Auto_Guild_Attendence", output);
@@ -177,7 +129,7 @@ public class GuildJobTests
 	{
 		long asked = 0, joined = 0;
 		string name = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(0L, User.userinfo.guildId);
 			// The free guild took the player at once; the other only queued the request, which was then cancelled.
@@ -223,7 +175,7 @@ public class GuildJobTests
 	[Fact]
 	public void Contribution_RanksTheMembers_LevelUpSpendsTheGuildExp_AndTheGuildRanks()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(2, MyGuild().level);
 			Assert.Equal(2000, MyGuild().exp);
@@ -277,7 +229,7 @@ public class GuildJobTests
 	[Fact]
 	public void GuildShop_BuysWithGuildPoints_RefusingWhenShortOrOverTheWeeklyLimit()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			// The scroll's 2000 points were paid once; the second buy and the box bought short of points changed nothing.
 			Assert.Equal(40, User.userinfo.guildPoint);
@@ -304,7 +256,7 @@ public class GuildJobTests
 	[Fact]
 	public void GuildRaid_RanksTheMembersByDamage_ClaimsItsReward_AndReservesTheNextDungeon()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_GuildRaid_Reward", output);
 			// Every zone of the raid is cleared, so it is not entered again.
@@ -339,7 +291,7 @@ public class GuildJobTests
 	public void GuildWareHouse_OwnerGivesAnItemToAMember()
 	{
 		List<GuildWareHouseRequestedItemInfo> stock = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			string picked = output.Substring(output.IndexOf("> click Item(Clone)", StringComparison.Ordinal));
 			Assert.Contains("Check  [UISprite: 'check']", picked.Substring(0, picked.IndexOf("> click Give", StringComparison.Ordinal)));
@@ -365,6 +317,42 @@ public class GuildJobTests
 			"click Item(Clone)", "show", "click Give", "show", "OnQuit", "show" }).ToArray());
 	}
 
+	// The local manager's list of the members' requests (built when the warehouse screen loads its stock).
+	static List<GuildWareHouseRequestedItemInfo> Requests()
+	{
+		return (List<GuildWareHouseRequestedItemInfo>)typeof(UserDataManagerStandalone).GetField("requestedItemList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(User);
+	}
+
+	// A member of a free guild taps a warehouse item: the request popup opens, the member requests it and confirms;
+	// the local manager adds the member to the item's requesters. Requesting it again is refused as a duplicate.
+	[Fact]
+	public void GuildWareHouse_MemberRequestsAnItem_OnceOnly()
+	{
+		long joined = 0, requested = 0;
+		Lobby.Play(output =>
+		{
+			Assert.Contains("Message  [UILabel: \"Text_GuildWareHouse_RewardItemRequest_Confirm\"]", output);
+			Assert.Contains("Text_GuildWareHouse_DuplicateRequest", output);
+			GuildWareHouseRequestedItemInfo item = Requests().Single(r => r.iteminfo.id == requested);
+			Assert.Single(item.memberInfo, m => m.nfguid == User.userinfo.nfguid);
+			Assert.DoesNotContain(Requests(), r => r != item && r.memberInfo.Any(m => m.nfguid == User.userinfo.nfguid));
+		}, "OpenGuild", "click Search",
+			(Action)(() => { joined = Guild().GetComponentsInChildren<GuildInfoSlot>().First(s => s.Data != null && s.Data.join_free).Data.id; TapGuildSlot("Request", g => g.id == joined)(); }),
+			"OnQuit", "OnQuit", "OpenGuildWareHouse",
+			(Action)(() =>
+			{
+				Assert.Equal(joined, User.userinfo.guildId);
+				GuildWareHouseRewardItemSlot[] items = UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>().GetComponentsInChildren<GuildWareHouseRewardItemSlot>();
+				Assert.Equal(Requests().Select(r => r.iteminfo.id), items.Select(i => i.ID));
+				Assert.DoesNotContain(Requests(), r => r.memberInfo.Any(m => m.nfguid == User.userinfo.nfguid));
+				requested = items[1].ID;
+				UICamera.Click(items[1].gameObject);
+			}),
+			"OnRequest", "show", "OnQuit",
+			(Action)(() => UICamera.Click(UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>().GetComponentsInChildren<GuildWareHouseRewardItemSlot>().Single(i => i.ID == requested).gameObject)),
+			"OnRequest", "show", "OnQuit");
+	}
+
 	// The local manager's forum posts (the guild forum shares the user forum's list).
 	static List<UserForumData> Posts()
 	{
@@ -376,7 +364,7 @@ public class GuildJobTests
 	{
 		int posts = 0, likes = 0;
 		long liked = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_UserForum_InputLimit", output);
 			Assert.Equal(posts + 1, Posts().Count);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -23,6 +24,11 @@ public static class Lobby
 	/// <summary>Plays the start, then the lines (one command a line), then calls check with everything printed.</summary>
 	public static void Play(string lines, Action<string> check)
 	{
+		Play(new StringReader(Start + lines + "\nquit\n"), check);
+	}
+
+	static void Play(TextReader input, Action<string> check)
+	{
 		string device = Path.Combine(Path.GetTempPath(), "LobbyTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
 		FreshStatics();
@@ -33,7 +39,7 @@ public static class Lobby
 		StringWriter output = new StringWriter();
 		try
 		{
-			GameHost.Run(new StringReader(Start + lines + "\nquit\n"), output);
+			GameHost.Run(input, output);
 			check(output.ToString());
 		}
 		finally
@@ -51,6 +57,31 @@ public static class Lobby
 			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
 		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
 		typeof(WorldMapScript).GetField("bOpendNotice", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	/// <summary>Plays the start, then the steps: a step is a host line, or an action run between two lines where the
+	/// player taps what the host cannot name (a toggle, a slot) or the account is set up as the job needs; a `show`
+	/// follows each action. Then calls check with everything printed.</summary>
+	public static void Play(Action<string> check, params object[] steps)
+	{
+		List<object> all = new List<object>(Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+		all.AddRange(steps);
+		Play(new Steps(all), check);
+	}
+
+	sealed class Steps : TextReader
+	{
+		readonly Queue<object> steps;
+		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
+		public override string ReadLine()
+		{
+			if (steps.Count == 0) return "quit";
+			object step = steps.Dequeue();
+			Action tap = step as Action;
+			if (tap == null) return (string)step;
+			tap();
+			return "show";
+		}
 	}
 
 	/// <summary>What the last `show` printed.</summary>

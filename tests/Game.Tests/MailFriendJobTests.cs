@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using CSDataLibrary;
 using UnityEngine;
 using Xunit;
@@ -13,51 +11,6 @@ using Xunit;
 [Collection("Game")]
 public class MailFriendJobTests
 {
-	// A step is a typed line (string) or a tap (Action) run on the idle game, after which the host runs again.
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	internal static void PlaySteps(Action<string> check, params object[] steps) { Play(check, steps); }
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "MailFriendJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
 	static MailScript Mail() { return UnityEngine.Object.FindObjectOfType<MailScript>(); }
@@ -76,7 +29,7 @@ public class MailFriendJobTests
 	[Fact]
 	public void OpenMail_ListsTheMailboxOfTheLocalManager()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(122, User.mailInfos.Count);
 			string screen = Lobby.LastScreen(output);
@@ -91,7 +44,7 @@ public class MailFriendJobTests
 	public void ClaimAll_GivesTheSingleRewardMailsToTheUser()
 	{
 		int gold = 0, cash = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold + 10000, User.userinfo.gold);
 			Assert.Equal(cash + 100, User.userinfo.cash);
@@ -107,7 +60,7 @@ public class MailFriendJobTests
 	{
 		int gold = 0;
 		long id = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold + 10000, User.userinfo.gold);
 			Assert.True(User.mailInfos[id].isRead);
@@ -128,7 +81,7 @@ public class MailFriendJobTests
 		int heroes = 0;
 		long id = 0;
 		string notChosen = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_Choice_Job_NotSelect", notChosen);
 			Assert.Contains("Selected  [UISprite: 'job_selected']", JobScreen(output));
@@ -164,7 +117,7 @@ public class MailFriendJobTests
 		int heroes = 0;
 		long id = 0;
 		string refused = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("ERR_UNKNOWN_SELECT_SCROLL_TYPE", refused);
 			Assert.Equal(heroes, User.charInfo.Count);
@@ -203,7 +156,7 @@ public class MailFriendJobTests
 	public void FriendshipMailsToAll_AddsTheirPoints()
 	{
 		int score = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(score + 100, User.userinfo.friendshipScore);
 			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.FRIENDSHIP));
@@ -221,7 +174,7 @@ public class MailFriendJobTests
 	public void ReadAndDelete_RemovesTheMail()
 	{
 		long id = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.False(User.mailInfos.ContainsKey(id));
 			Assert.Equal(111, Mail().GetComponentsInChildren<MailSlot>().Count(s => s.gameObject.activeSelf && s.name != "Deleted"));
@@ -238,7 +191,7 @@ public class MailFriendJobTests
 	{
 		int gold = 0;
 		long goldId = 0, heroId = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold, User.userinfo.gold);
 			Assert.False(User.mailInfos[goldId].gotReward);
@@ -283,7 +236,7 @@ public class FriendJobTests
 	[Fact]
 	public void OpenFriends_ListsTheFriendsOfTheLocalManager()
 	{
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(50, User.friendInfos.Count);
 			string screen = Lobby.LastScreen(output);
@@ -300,7 +253,7 @@ public class FriendJobTests
 	[Fact]
 	public void SearchByName_ShowsTheFoundPlayer()
 	{
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("\"Zed\"", Lobby.LastScreen(output));
 		}, "OpenFriends", Search("Zed"), "show");
@@ -309,7 +262,7 @@ public class FriendJobTests
 	[Fact]
 	public void SendFriendshipToAll_PaysFivePerFriendUpToTheCap()
 	{
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(5000, User.userinfo.friendshipScore);
 			Assert.Contains("Text_Friend_AllSend", output);
@@ -321,7 +274,7 @@ public class FriendJobTests
 	public void DeleteFriend_RemovesItAfterTheQuestion()
 	{
 		long id = 0;
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(49, User.friendInfos.Count);
 			Assert.False(User.friendInfos.ContainsKey(id));
@@ -340,7 +293,7 @@ public class FriendJobTests
 	{
 		long id = 0;
 		string name = null;
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.DoesNotContain("\"" + name + "\"", Lobby.LastScreen(output));
 			// The local manager makes about half the requests friends at once and queues the rest.
@@ -372,7 +325,7 @@ public class FriendJobTests
 	{
 		bool accepted = false;
 		string screen = null;
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("\"AddAwaiting1\"", screen);
 			// The local manager accepts about half the answers; a failed one keeps the request and the friends as they were.
@@ -411,7 +364,7 @@ public class FriendJobTests
 	{
 		long id = 0;
 		string name = null;
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("\"" + name + "\"", ShowBefore(output));
 			Assert.Empty(Sent());
@@ -481,7 +434,7 @@ public class FriendJobTests
 	[Fact]
 	public void EmptySearchAndSendingOverTheCap_AreRefused()
 	{
-		MailFriendJobTests.PlaySteps(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_Friend_IsNullOrEmpty", output);
 			Assert.Contains("Text_SendFail_Friendship", output);

@@ -10,37 +10,11 @@ using Xunit;
 [Collection("Game")]
 public class PartyJobTests
 {
-	// The local manager's id counters are static: a fresh launch (a new process) starts them at zero, and Login's
-	// leader hero (id 1) is the first hero made. The menu the lobby reopens is static too; it goes back to the town.
-	static void Play(string lines, Action<string> check)
-	{
-		foreach (string counter in new[] { "heroIDGenerator", "itemIDGenerator", "runeIDGenerator", "mailIDGenerator" })
-			typeof(UserDataManagerStandalone).GetField(counter, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0L);
-		try { Lobby.Play(lines, check); }
-		finally { WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town; }
-	}
-
-	// A handler as the host delivers it: on the topmost active object on screen whose behaviour has it.
+	// A handler as the host delivers it, then the frames until the game waits again.
 	static void Handle(string handler)
 	{
-		List<GameObject> screen = new List<GameObject>();
-		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
-		for (int i = screen.Count - 1; i >= 0; i--)
-			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
-				if (mb.enabled && mb.GetType().GetMethod(handler) != null && mb.GetType().GetMethod(handler).GetParameters().Length == 0)
-				{
-					new EventDelegate(mb, handler).Execute();
-					GameHost.RunUntilIdle();
-					return;
-				}
-		Assert.Fail("Nothing on screen handles " + handler);
-	}
-
-	static void Collect(Transform t, List<GameObject> into)
-	{
-		if (!t.gameObject.activeSelf) return;
-		into.Add(t.gameObject);
-		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
+		Assert.True(GameHost.Deliver(handler), "Nothing on screen handles " + handler);
+		GameHost.RunUntilIdle();
 	}
 
 	// A click on a hero of the screen's hero list (the slot's click reaches the party screen with the slot).
@@ -66,7 +40,7 @@ public class PartyJobTests
 	[Fact]
 	public void ArenaDefenceDeckIsEditedAndSavedOnThePartyScreen()
 	{
-		Play("OpenArena\nOnQuit\nOnDefenceDeck\nshow", output =>
+		Lobby.Play("OpenArena\nOnQuit\nOnDefenceDeck\nshow", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
@@ -107,7 +81,7 @@ public class PartyJobTests
 	[Fact]
 	public void AnEmptyDeckIsRefusedAndACancelledSaveKeepsTheOldDeck()
 	{
-		Play("OpenArena\nOnQuit\nOnDefenceDeck", output =>
+		Lobby.Play("OpenArena\nOnQuit\nOnDefenceDeck", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
@@ -132,9 +106,7 @@ public class PartyJobTests
 	// A click on the named button: its onClick as wired, then the frames until the game waits again.
 	static void Click(string name)
 	{
-		List<GameObject> screen = new List<GameObject>();
-		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
-		GameObject go = screen.LastOrDefault(g => g.name == name);
+		GameObject go = GameHost.OnScreen().LastOrDefault(g => g.name == name);
 		Assert.True(go != null, name + " is not on screen");
 		EventDelegate.Execute(go.GetComponent<UIButton>().onClick);
 		GameHost.RunUntilIdle();
@@ -143,7 +115,7 @@ public class PartyJobTests
 	[Fact]
 	public void StagePartiesAreFiveAndTheOneChosenIsSavedOnEntering()
 	{
-		Play("SwitchTownToWorldMap", output =>
+		Lobby.Play("SwitchTownToWorldMap", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			Click("1_2");
@@ -173,7 +145,7 @@ public class PartyJobTests
 	[Fact]
 	public void AFriendsLeaderIsPickedOnTheStagePartyScreenAndLeadsTheBattle()
 	{
-		Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nclick Friends\nshow", output =>
+		Lobby.Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nclick Friends\nshow", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
@@ -216,7 +188,7 @@ public class PartyJobTests
 	[Fact]
 	public void AStagesScenarioHeroesAreListedFirstAndOneJoinsTheBattle()
 	{
-		Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nshow", output =>
+		Lobby.Play("SwitchTownToWorldMap\nclick 1_2\nOnEnter\nshow", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();

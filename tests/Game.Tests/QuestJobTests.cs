@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -11,49 +8,6 @@ using Xunit;
 [Collection("Game")]
 public class QuestJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "QuestJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();   // its caches are static: a fresh device starts with none
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	static QuestInformation Quest(int protoId) { return Data.questInfos.Values.First(q => q.proto_id == protoId); }
@@ -75,7 +29,7 @@ public class QuestJobTests
 	public void Quests_OpenShowsDailyListWithProgressAndNewMarksOnce()
 	{
 		bool firstNew = false, secondNew = true, achievementNew = false;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("questCategoryLabel  [UILabel: \"Daily login\"]", screen);
@@ -98,7 +52,7 @@ public class QuestJobTests
 	public void Quests_ClaimCompleted_GivesTheRewardAndFinishesTheQuest()
 	{
 		int keys = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(keys + 10, Data.userinfo.dungeonCost);
 			Assert.Equal(QUEST_STATUS.FINISH, Quest(2).status);
@@ -119,7 +73,7 @@ public class QuestJobTests
 	public void Quests_Rules_UnfinishedAndFinishedQuestsAreRefused()
 	{
 		int popupsAfterRefusals = -1, keys = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(0, popupsAfterRefusals);
 			Assert.Equal(keys, Data.userinfo.dungeonCost);

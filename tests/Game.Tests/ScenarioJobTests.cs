@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
+using CSDataLibrary;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +13,8 @@ using Xunit;
 [Collection("Game")]
 public class ScenarioJobTests
 {
+	// The steps from the title on (the first-login tutorial question comes before the lobby); a blank line after an
+	// action lets the game run until it waits again.
 	sealed class Steps : TextReader
 	{
 		readonly Queue<object> m_Steps;
@@ -22,46 +24,31 @@ public class ScenarioJobTests
 			if (m_Steps.Count == 0) return null;
 			object step = m_Steps.Dequeue();
 			if (!(step is Action)) return (string)step;
-			// A blank line: the game runs until it waits again.
 			((Action)step)();
 			return "";
 		}
 	}
 
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static readonly object[] StartSteps = Lobby.Start.TrimEnd('\n').Split('\n');
-
-	/// <summary>The start to the lobby (the tutorial question answered "no tutorial"), then the steps.</summary>
-	static void Play(IEnumerable<object> steps, Action<string> check)
-	{
-		PlayFromTitle(StartSteps.Concat(steps), check);
-	}
-
-	/// <summary>A fresh launch on a fresh device, the steps from the title on, then the check while the session is up.</summary>
+	/// <summary>A fresh launch on a fresh device, the steps from the title on, then the check while the session is up.
+	/// For the tutorial question, which a launch asks once before the lobby: the next test finds the tutorial state as it was.</summary>
 	static void PlayFromTitle(IEnumerable<object> steps, Action<string> check)
 	{
-		// A new process asks the dev-mode tutorial question again; the next test finds the tutorial state as it was.
 		FieldInfo asked = typeof(WorldMapScript).GetField("bShowTutorial", BindingFlags.Static | BindingFlags.NonPublic);
 		object askedBefore = asked.GetValue(null);
 		bool noTutorialBefore = TutorialScript.bNoTutorial;
-		string languageBefore = Localization.language;
 		asked.SetValue(null, false);
 		TutorialScript.ResetTutorial();
 		string device = Path.Combine(Path.GetTempPath(), "ScenarioJobTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
+		Resources.DataRoot = GameStart.DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
 		PlayerPrefsScript.DeleteAll();
-		Application.OpenedUrls.Clear();
-		// A fresh process: the local manager's id counters and the lobby's menu start anew.
 		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
 			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
 		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
+		// The web notice page of a launch's first lobby entry is not part of these jobs: seen.
+		typeof(WorldMapScript).GetField("bOpendNotice", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
 		StringWriter output = new StringWriter();
 		try
 		{
@@ -71,15 +58,17 @@ public class ScenarioJobTests
 		finally
 		{
 			PlayerLoop.Clear();
-			Time.timeScale = 1f;
 			asked.SetValue(null, askedBefore);
 			TutorialScript.bNoTutorial = noTutorialBefore;
-			// The options' cancel puts back the saved language, the device's (Korean) when none was saved.
-			Localization.language = languageBefore;
 			TutorialScript.ResetTutorial();
-			typeof(Application).GetProperty("QuitRequested").GetSetMethod(true).Invoke(null, new object[] { false });
 			if (Directory.Exists(device)) Directory.Delete(device, true);
 		}
+	}
+
+	/// <summary>The start to the lobby, then the steps (Lobby.Play: a show follows each action).</summary>
+	static void Play(object[] steps, Action<string> check)
+	{
+		Lobby.Play(check, steps);
 	}
 
 	static string Between(string output, string from, string to)
@@ -89,14 +78,17 @@ public class ScenarioJobTests
 		return output.Substring(a, (b < 0 ? output.Length : b) - a);
 	}
 
-	// A stage's pre scene: a player who has not cleared stage 1-3 starts it from the party screen; the scenario plays
-	// its narration and the first line by their times, stops on a line that waits for the player, a tap on the screen
-	// moves on to the next line, which waits again, and the skip goes to the scene's last clip, the entry into the
-	// battle with the party chosen (the stage's stamina is paid).
+	// A stage's pre and post scenes: a player who has not cleared stage 1-3 starts it from the party screen; the scenario
+	// plays its narration and the first line by their times, stops on a line that waits for the player, a tap on the
+	// screen moves on to the next line, which waits again, and the skip goes to the scene's last clip, the entry into the
+	// battle with the party chosen (the stage's stamina is paid). The stage won for the first time, its post scene plays
+	// before the result (the battle scene's stage entry and the scenario player, Host/BattleScenes.cs); its last line waits
+	// for a tap, and the scene's end opens the result screen.
 	[Fact]
-	public void StagePreSceneIsSkippedIntoTheBattle()
+	public void StagePreAndPostScenesPlayAroundTheBattle()
 	{
 		int stamina = 0;
+		string waitingLine = "That was the last of them. On to the next road.";
 		Play(new object[]
 		{
 			"SwitchTownToWorldMap",
@@ -113,24 +105,58 @@ public class ScenarioJobTests
 			"show",
 			"OnSkip",
 			"show",
+			(Action)delegate
+			{
+				// The battle HUD's auto toggle, on its start, marks the stage cleared (UIBattleHUD.OnClickedAutoSkill): the
+				// first clear is set again.
+				UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).clear = false;
+				// The player watching the fight, frames until the post scene waits on its line; the monsters kept at 1 HP,
+				// so the fight is won (a fair fight of 1-3 may be lost).
+				for (int i = 0; i < 20000; i++)
+				{
+					GameObject label = GameObject.Find("SpeechLabel");
+					if (label != null && label.GetComponent<UILabel>().text == waitingLine) break;
+					foreach (PlayerController monster in UnityEngine.Object.FindObjectsOfType<PlayerController>())
+						if (monster.CompareTag("Monster") && monster.characterInfo.HP > 1) monster.characterInfo.HP = 1;
+					PlayerLoop.RunFrame();
+				}
+			},
+			"tap",
+			"show",
+			"click CloseButton",
+			"show",
 		}, output =>
 		{
-			string scene = Between(output, "> show", "> show");
-			Assert.Contains("PlayClip: Narraition, Narrator", output);
-			Assert.Contains("PlayClip: Speech, Wicula", output);
+			string entered = output.Substring(output.IndexOf("> OnEnterDungeon", StringComparison.Ordinal));
+			string scene = Between(entered, "> show", "> show");
+			Assert.Contains("PlayClip: Narraition, Narrator", entered);
+			Assert.Contains("PlayClip: Speech, Wicula", entered);
 			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", scene);
-			int waiting = output.IndexOf("SpeechLabel  [UILabel: \"Let it come. I am ready.\"]", StringComparison.Ordinal);
-			Assert.InRange(waiting, 0, output.IndexOf("PlayClip: Speech, Wicula, 1:H087403_wicula, 2:, 3:1_3_4", StringComparison.Ordinal));
-			string tapped = Between(output.Substring(output.IndexOf("> show", StringComparison.Ordinal) + 1), "> show", "> OnSkip");
+			int waiting = entered.IndexOf("SpeechLabel  [UILabel: \"Let it come. I am ready.\"]", StringComparison.Ordinal);
+			Assert.InRange(waiting, 0, entered.IndexOf("PlayClip: Speech, Wicula, 1:H087403_wicula, 2:, 3:1_3_4", StringComparison.Ordinal));
+			string tapped = Between(entered.Substring(entered.IndexOf("> show", StringComparison.Ordinal) + 1), "> show", "> OnSkip");
 			Assert.Contains("SpeechHeroName  [UILabel: \"Wicula\"]", tapped);
 			Assert.Contains("SpeechLabel  [UILabel: \"Then we go in together.\"]", tapped);
-			Assert.DoesNotContain("loadScene: 001_Forest/Act01_Stage03", Between(output, "> show", "> OnSkip"));
+			Assert.DoesNotContain("loadScene: 001_Forest/Act01_Stage03", Between(entered, "> show", "> OnSkip"));
 
 			Assert.Contains("loadScene: 001_Forest/Act01_Stage03", Between(output, "> OnSkip", "> show"));
 			int cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).cost;
 			Assert.Equal(stamina - cost, UserDataManager.Instance().userinfo.dungeonCost);
 			Assert.Equal("Act01_Stage03", Application.loadedLevelName);
-			Assert.DoesNotContain("SpeechLabel", Lobby.LastScreen(output));
+
+			int lastTap = output.LastIndexOf("> tap", StringComparison.Ordinal);
+			string post = output.Substring(output.IndexOf("> OnSkip", StringComparison.Ordinal), lastTap - output.IndexOf("> OnSkip", StringComparison.Ordinal));
+			Assert.Contains("PlayClip: Narraition, Narrator, 1:, 2:, 3:1_3_5", post);
+			string postLine = Lobby.LastScreen(post);
+			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", postLine);
+			Assert.Contains("SpeechLabel  [UILabel: \"" + waitingLine + "\"]", postLine);
+			Assert.DoesNotContain("Victory", postLine);
+			Assert.DoesNotContain("PlayClip: GoWorld", post);
+			Assert.Contains("PlayClip: GoWorld", output.Substring(lastTap));
+			Assert.True(UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).clear);
+			string result = Lobby.LastScreen(output);
+			Assert.Contains("Victory  [UISprite", result);
+			Assert.DoesNotContain("SpeechLabel", result);
 		});
 	}
 
@@ -244,46 +270,56 @@ public class ScenarioJobTests
 	{
 		bool sfxMutedBeforeCancel = false;
 		int qualityAfterOk = -1;
-		Play(new object[]
+		// The options' cancel puts back the saved language, the device's (Korean) when none was saved: the next test
+		// finds the language as it was.
+		string languageBefore = Localization.language;
+		try
 		{
-			"OpenOptionMenu",
-			"show",
-			"click Tab2",
-			"click 0_Quality_Low",
-			"click Chat",
-			"click Tab1",
-			"click BGMMute",
-			"show",
-			"Ok",
-			(Action)delegate { qualityAfterOk = QualitySettings.GetQualityLevel(); },
-			"OpenOptionMenu",
-			"click Tab1",
-			"click SFXMute",
-			(Action)delegate { sfxMutedBeforeCancel = SoundManager.Instance().SFXMute; },
-			"Cancel",
-			"OpenOptionMenu",
-			"OnLogout",
-			"OnQuit",               // Yes
-		}, output =>
+			Play(new object[]
+			{
+				"OpenOptionMenu",
+				"show",
+				"click Tab2",
+				"click 0_Quality_Low",
+				"click Chat",
+				"click Tab1",
+				"click BGMMute",
+				"show",
+				"Ok",
+				(Action)delegate { qualityAfterOk = QualitySettings.GetQualityLevel(); },
+				"OpenOptionMenu",
+				"click Tab1",
+				"click SFXMute",
+				(Action)delegate { sfxMutedBeforeCancel = SoundManager.Instance().SFXMute; },
+				"Cancel",
+				"OpenOptionMenu",
+				"OnLogout",
+				"OnQuit",               // Yes
+			}, output =>
+			{
+				string info = Between(output, "> show", "> click Tab2");
+				Assert.Contains("GameVersion  [UILabel: \"" + GameVersion.MakeString() + "\"]", info);
+				Assert.DoesNotContain("SoundPanel", info);
+				string sound = Between(output, "> click BGMMute", "> Ok");
+				Assert.Contains("BGMMute  [UIToggle: on]", sound);
+				Assert.DoesNotContain("GeneralPanel", sound);
+
+				Assert.Equal(0, qualityAfterOk);
+				Assert.Equal(0, PlayerPrefsScript.GetInt("QualityLevel", -1));
+				Assert.Equal(1, PlayerPrefsScript.GetInt("ChatToggleActive", 0));
+				Assert.True(SoundManager.Instance().BGMMute);
+				Assert.True(sfxMutedBeforeCancel);
+				Assert.False(SoundManager.Instance().SFXMute);
+
+				Assert.Contains("Loading scene 'Title'", output);
+				Assert.Equal("Title", Application.loadedLevelName);
+				Assert.Empty(UserDataManager.Instance().worldInfos);
+			});
+		}
+		finally
 		{
-			string info = Between(output, "> show", "> click Tab2");
-			Assert.Contains("GameVersion  [UILabel: \"" + GameVersion.MakeString() + "\"]", info);
-			Assert.DoesNotContain("SoundPanel", info);
-			string sound = Between(output, "> click BGMMute", "> Ok");
-			Assert.Contains("BGMMute  [UIToggle: on]", sound);
-			Assert.DoesNotContain("GeneralPanel", sound);
-
-			Assert.Equal(0, qualityAfterOk);
-			Assert.Equal(0, PlayerPrefsScript.GetInt("QualityLevel", -1));
-			Assert.Equal(1, PlayerPrefsScript.GetInt("ChatToggleActive", 0));
-			Assert.True(SoundManager.Instance().BGMMute);
-			Assert.True(sfxMutedBeforeCancel);
-			Assert.False(SoundManager.Instance().SFXMute);
-
-			Assert.Contains("Loading scene 'Title'", output);
-			Assert.Equal("Title", Application.loadedLevelName);
-			Assert.Empty(UserDataManager.Instance().worldInfos);
-		});
+			Localization.language = languageBefore;
+		}
 	}
 
 	// The bug report (dev mode): the button shoots the screen and opens the report, stopping the game; an empty message
@@ -354,6 +390,55 @@ public class ScenarioJobTests
 			Assert.Equal(30, added.level);
 			Assert.Contains("Message  [UILabel: \"Cheatting! Go to lobby or retry login!!!\"]", Lobby.LastScreen(output));
 			Assert.DoesNotContain("/cheat", Between(output, "> click SendButton", "> show"));
+		});
+	}
+
+	// The rune cheat panel on the rune screen (dev mode): the attack type and the rare grade picked, the build asks the
+	// local manager's TestSetup ("rune2", the type "atk", the grade "r", 10 of them), the runes are read again and the game
+	// says so; leaving the panel counts them on the rune page. The item cheat panel has no caller (nothing opens
+	// ItemCheatScript): its request ("itembuild" and the level, the set, item, grade and star codes) is made as the panel
+	// makes it and gives the item it names.
+	[Fact]
+	public void RuneCheatPanelAddsRunesAndTheItemBuildCheatAnItem()
+	{
+		List<long> runes = null;
+		int items = 0;
+		Play(new object[]
+		{
+			"OpenRuneInventory",
+			(Action)delegate { runes = UserDataManager.Instance().runeInfo.Keys.ToList(); },
+			"click RuneCheatOpen",
+			"click Rune2",
+			"click RARE",
+			"click RuneCheatBuild",
+			"show",
+			"OnQuit",               // the message's OK
+			"click RuneCheatExit",
+			"show",
+			(Action)delegate
+			{
+				items = UserDataManager.Instance().newItemInfo.Count;
+				UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().TestSetup("itembuild3", "CR", "RING", "H", "5", r => { }));
+			},
+		}, output =>
+		{
+			List<RuneInformation> added = UserDataManager.Instance().runeInfo.Values.Where(r => !runes.Contains(r.id)).ToList();
+			Assert.Equal(10, added.Count);
+			Assert.All(added, r => Assert.Equal(RUNE_TYPE.Rune2, r.itemType));
+			Assert.All(added, r => Assert.Equal(RUNE_GRADE.RARE, r.grade));
+			Assert.Contains("[UILabel: \"Cheatting! Go to lobby or retry login!!!\"]", Between(output, "> click RuneCheatBuild", "> OnQuit"));
+			int free = UserDataManager.Instance().runeInfo.Values.Count(r => r.itemType == RUNE_TYPE.Rune2 && r.equip_char_id == 0);
+			string page = Between(output, "> click RuneCheatExit", "> quit");
+			Assert.Contains("Amount  [UILabel: \"" + free + "\"]", page);
+			Assert.DoesNotContain("RuneCheatBuild", page);
+
+			Assert.Equal(items + 1, UserDataManager.Instance().newItemInfo.Count);
+			NewItemInformation item = UserDataManager.Instance().newItemInfo.Values.OrderBy(i => i.id).Last();
+			Assert.Equal(ITEM_SET.SetCriRate, item.set_type);
+			Assert.Equal(ITEM_TYPE.RING, item.itemType);
+			Assert.Equal(ITEM_GRADE.HEROIC, item.grade);
+			Assert.Equal(5, item.star_rate);
+			Assert.Equal(3, item.level);
 		});
 	}
 

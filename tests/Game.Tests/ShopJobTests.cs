@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -11,52 +9,6 @@ using Xunit;
 [Collection("Game")]
 public class ShopJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "ShopJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		// The web notice opens once per process (a static flag): whichever session comes first has seen it.
-		typeof(WorldMapScript).GetField("bOpendNotice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	static string Screen(string output) { return Lobby.LastScreen(output); }
@@ -91,7 +43,7 @@ public class ShopJobTests
 	public void CrystalShop_BuyKeys_PaysSixtyCrystalsAndAddsOneHundredKeys()
 	{
 		int cash = 0, keys = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(cash - 60, Data.userinfo.cash);
 			Assert.Equal(keys + 100, Data.userinfo.dungeonCost);
@@ -112,7 +64,7 @@ public class ShopJobTests
 	{
 		int keys = 0;
 		string refusal = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_CrystalShop_NotEnoughCrystal", refusal);
 			Assert.Equal(59, Data.userinfo.cash);
@@ -131,7 +83,7 @@ public class ShopJobTests
 	[Fact]
 	public void CrystalShop_NicknameChange_TakesTheNameTypedInTheBox()
 	{
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal("Bob", Data.userinfo.username);
 		},
@@ -160,7 +112,7 @@ public class ShopJobTests
 	{
 		long gold = 0;
 		ShopItemInformation bought = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold - bought.package.price, Data.userinfo.gold);
 			Assert.Equal(PACKAGE_STATUS_TYPE.SOLDOUT, bought.status);
@@ -185,7 +137,7 @@ public class ShopJobTests
 		int unlocked = 0;
 		List<ShopItemInformation> beforeRefresh = null;
 		string unlockDone = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(gold - 1000, Data.userinfo.gold);
 			Assert.Contains("Text_Store_BuyComplete", unlockDone);
@@ -218,7 +170,7 @@ public class ShopJobTests
 	public void Mileage_ClaimTheReachedGrade_SpendsItsPointsAndRefreshesTheGauge()
 	{
 		int points = 0, spent = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(points - spent, Data.userinfo.MileagePoint);
 			Assert.Contains("Points  [UILabel: \"" + (points - spent) + " / 7000\"]", Screen(output));
@@ -245,7 +197,7 @@ public class ShopJobTests
 		string package = null, packageBought = null, list = null, refusal = null;
 		bool ownedAtRefusal = true;
 		int cashAtRefusal = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			// the costume package the local manager offers (two wedding costumes) opens over the shop; a purchase is answered
 			// and the popup stays for the other one
@@ -299,7 +251,7 @@ public class ShopJobTests
 	{
 		string first = null, bought = null, second = null;
 		CProductData.PRODUCT_TYPE firstType = CProductData.PRODUCT_TYPE.NONE, secondType = CProductData.PRODUCT_TYPE.NONE;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("SequentialPackagePurchasePopUpPanel", first);
 			Assert.Equal(CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL1, firstType);

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,48 +9,6 @@ using Xunit;
 [Collection("Game")]
 public class SummonJobTests
 {
-	sealed class Steps : TextReader
-	{
-		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
-		public override string ReadLine()
-		{
-			if (steps.Count == 0) return "quit";
-			object step = steps.Dequeue();
-			Action tap = step as Action;
-			if (tap == null) return (string)step;
-			tap();
-			return "show";
-		}
-	}
-
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	static void Play(Action<string> check, params object[] steps)
-	{
-		string device = Path.Combine(Path.GetTempPath(), "SummonJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		StringWriter output = new StringWriter();
-		List<object> all = new List<object>(Lobby.Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-		all.AddRange(steps);
-		try
-		{
-			GameHost.Run(new Steps(all), output);
-			check(output.ToString());
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
-	}
-
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	static string Screen(string output) { return Lobby.LastScreen(output); }
@@ -61,7 +17,7 @@ public class SummonJobTests
 	public void HeroSummon_RareScroll_PaysOneScrollAddsTheHeroAndShowsItsCard()
 	{
 		int scrolls = 0, heroes = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(scrolls - 1, Data.userSummonResourceInformation.rare_scroll);
 			Assert.Equal(heroes + 1, Data.charInfo.Count);
@@ -82,7 +38,7 @@ public class SummonJobTests
 	public void ElevenSummon_Crystals_PaysSevenHundredAddsElevenHeroesAndShowsElevenCards()
 	{
 		int cash = 0, heroes = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(cash - 700, Data.userinfo.cash);
 			Assert.Equal(heroes + 11, Data.charInfo.Count);
@@ -103,7 +59,7 @@ public class SummonJobTests
 	public void FriendshipItemSummon_PaysOneHundredAndAddsTheItemShownInItsPopup()
 	{
 		int friendship = 0, items = 0;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Equal(friendship - 100, Data.userinfo.friendshipScore);
 			Assert.Equal(items + 1, Data.ITEMS.Count);
@@ -121,7 +77,7 @@ public class SummonJobTests
 	{
 		int heroes = 0, items = 0, rareScrolls = 0;
 		string shortOfFriendship = null, heroesFull = null, itemsFull = null;
-		Play(output =>
+		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_SummonHero_Error_Friendship", shortOfFriendship);
 			Assert.Contains("Text_SlotInsufficiency_Hero", heroesFull);
@@ -144,6 +100,56 @@ public class SummonJobTests
 		"SummonNormalItemFriend",
 		(Action)(() => { itemsFull = Message(); }),
 		"OnRetry");
+	}
+
+	// The world gacha's restock refusal and winners list run whatever the date: the state is the one the local manager
+	// leaves after the user drew the first prize (its pool empty, the user its winner, the restock cooldown from the table
+	// running), which also keeps the staged draws of other players off (they run only once the cooldown is over).
+	[Fact]
+	public void WorldGacha_WhileRestocking_RefusesTheDrawAndListsTheFirstPrizeWinners()
+	{
+		int cash = 0;
+		WorldGachaInformation info = null;
+		string refused = null;
+		Lobby.Play(output =>
+		{
+			int opened = output.IndexOf("> OpenWorldGacha", StringComparison.Ordinal);
+			string recharging = output.Substring(opened, output.IndexOf("> OnDraw", StringComparison.Ordinal) - opened);
+			Assert.DoesNotContain("DrawButton", recharging.Replace("DisabledDrawButton", ""));
+			Assert.Contains("DisabledDrawButton", recharging);
+			Assert.DoesNotContain("RefreshTime  [UILabel: \"\"]", recharging);
+			Assert.Contains("Remain  [UILabel: \"0\"]", recharging);
+			Assert.Contains("Name  [UILabel: \"" + Data.userinfo.username + "\"]", recharging);
+			Assert.Contains("상품 재입고 중입니다.", refused);
+			Assert.Equal(cash, Data.userinfo.cash);
+			Assert.Equal(300, info.price);
+			Assert.Equal(0, info.freeCount);
+			Assert.Equal(new[] { 0, 2, 3 }, info.productInfos.Select(p => p.count));
+			Assert.Single(info.productInfos[0].list);
+			Assert.All(info.productInfos.Skip(1), p => Assert.Empty(p.list));
+			string popup = Screen(output);
+			Assert.Contains("WinnersPopup", popup);
+			Assert.Contains("[UILabel: \"" + Data.userinfo.username + "\"]", popup.Substring(popup.IndexOf("WinnersPopup")));
+		},
+		(Action)(() =>
+		{
+			UserDataManagerStandalone local = (UserDataManagerStandalone)Data;
+			typeof(UserDataManagerStandalone).GetMethod("CreateWorldGachaProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(local, null);
+			info = (WorldGachaInformation)typeof(UserDataManagerStandalone).GetField("worldGachaInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
+			WorldGachaProductInformation first = info.productInfos.Find(p => p.shop_type == 1);
+			first.count = 0;
+			first.list.Add(new WorldGachaProductInformation.WinnerData { nId = Data.userinfo.nfguid, name = Data.userinfo.username, level = Data.userinfo.level, leader_vnum = Data.charInfo[Data.userinfo.leaderHeroID].vnum });
+			info.refreshTime = Data.Now.AddMinutes(GameDataTable.Instance().GetRenewalCoolMin(info.id));
+			cash = Data.userinfo.cash;
+		}),
+		"OpenWorldGacha",
+		"show",
+		"OnDraw",
+		"OnQuit",          // the price question's OK
+		(Action)(() => { refused = Message(); }),
+		"OnQuit",
+		"OnShowMoreWinners",
+		"show");
 	}
 
 	// The user's hero slots (40 with none bought) filled with heroes the local manager makes.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -12,8 +11,7 @@ using Xunit;
 [Collection("Game")]
 public class TitleLobbyJobTests
 {
-	static readonly string[] StartSteps = Lobby.Start.TrimEnd('\n').Split('\n');
-
+	// The steps from the title on; a blank line after an action lets the game run until it waits again.
 	sealed class Steps : TextReader
 	{
 		readonly Queue<object> m_Steps;
@@ -23,23 +21,17 @@ public class TitleLobbyJobTests
 			if (m_Steps.Count == 0) return null;
 			object step = m_Steps.Dequeue();
 			if (!(step is Action)) return (string)step;
-			// A blank line: the game runs until it waits again.
 			((Action)step)();
 			return "";
 		}
 	}
 
-	static string DataFolder([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
-	}
-
-	/// <summary>A fresh launch on a fresh device, the steps, then the check while the session is up.</summary>
+	/// <summary>A fresh launch on a fresh device, the steps from the title on, then the check while the session is up.</summary>
 	static void Play(IEnumerable<object> steps, Action<string> check)
 	{
 		string device = Path.Combine(Path.GetTempPath(), "TitleLobbyJobTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
+		Resources.DataRoot = GameStart.DataFolder();
 		Application.persistentDataPath = device;
 		PlayerPrefs.Reload();
 		Application.OpenedUrls.Clear();
@@ -62,9 +54,10 @@ public class TitleLobbyJobTests
 		}
 	}
 
-	static IEnumerable<object> InLobby(params object[] steps)
+	/// <summary>The start to the lobby, then the steps (Lobby.Play: a show follows each action).</summary>
+	static void PlayInLobby(object[] steps, Action<string> check)
 	{
-		return StartSteps.Cast<object>().Concat(steps);
+		Lobby.Play(check, steps);
 	}
 
 	static T Find<T>() where T : Component
@@ -201,7 +194,8 @@ public class TitleLobbyJobTests
 	{
 		long before = 0, picked = 0;
 		Func<MyInfoPopup> panel = () => UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel");
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OpenMyInfoPopup",
 			"show",
 			(Action)delegate { panel().OnMyHeroInfo(); },
@@ -217,7 +211,8 @@ public class TitleLobbyJobTests
 				popup.OnChangeLeaderHero();
 			},
 			"OnQuit",               // the success message's OK
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
 			string first = Between(output, "> show", "> OnQuit");
@@ -245,7 +240,8 @@ public class TitleLobbyJobTests
 				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.KEY_100);
 			slot.OnBuy(slot);
 		};
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OnRechargeKey",
 			(Action)delegate { stamina = UserDataManager.Instance().userinfo.dungeonCost; cash = UserDataManager.Instance().userinfo.cash; },
 			buyKeys,
@@ -256,7 +252,8 @@ public class TitleLobbyJobTests
 			buyKeys,
 			"OnBuy",
 			"show",
-			(Action)delegate { staminaAfterRefusal = UserDataManager.Instance().userinfo.dungeonCost; }), output =>
+			(Action)delegate { staminaAfterRefusal = UserDataManager.Instance().userinfo.dungeonCost; },
+		}, output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			Assert.Equal(cash - 60, cashAfterBuy);
@@ -273,7 +270,8 @@ public class TitleLobbyJobTests
 	[Fact]
 	public void MyInfoPopupBuysANicknameChange()
 	{
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OpenMyInfoPopup",
 			(Action)delegate { UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel").OnChangeNickName(null); },
 			(Action)delegate
@@ -286,7 +284,8 @@ public class TitleLobbyJobTests
 			"text Bob",
 			"OnOk",
 			"OnQuit",               // the name question's OK
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			Assert.Equal("Bob", UserDataManager.Instance().userinfo.username);
 			Assert.Contains("nameLabel  [UILabel: \"Bob\"]", Lobby.LastScreen(output));
@@ -299,7 +298,8 @@ public class TitleLobbyJobTests
 	{
 		long[] visitedParty = null;
 		int visitedHeroes = 0;
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OpenOtherUser",
 			"show",
 			(Action)delegate
@@ -308,7 +308,8 @@ public class TitleLobbyJobTests
 				visitedHeroes = UserDataManager.Instance().charInfo.Count;
 			},
 			"CloseOtherUser",
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			string visit = Between(output, "> show", "> CloseOtherUser");
 			Assert.Contains("nameLabel  [UILabel: \"Friend\"]", visit);
@@ -329,7 +330,8 @@ public class TitleLobbyJobTests
 	public void LobbyRecoversStaminaOverTime()
 	{
 		int max = 0;
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			(Action)delegate
 			{
 				UserDataManager manager = UserDataManager.Instance();
@@ -339,7 +341,8 @@ public class TitleLobbyJobTests
 				// A point comes back every six minutes (UserDataManager.DUNGEON_COST_CHARGE_MINUTES).
 				user.dungeonUpdateTS = manager.Now.AddMinutes(-13);
 			},
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			Assert.Equal(max - 1, UserDataManager.Instance().userinfo.dungeonCost);
 		});
@@ -358,7 +361,8 @@ public class TitleLobbyJobTests
 				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1);
 			slot.OnBuy(slot);
 		};
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OnRechargeHornor",
 			"show",
 			buySkillMonster,
@@ -373,7 +377,8 @@ public class TitleLobbyJobTests
 			},
 			buySkillMonster,
 			"OnBuy",
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			string page = Between(output, "> show", "> OnBuy");
 			Assert.Contains("Honor  [UIToggle: on]", page);
@@ -433,7 +438,8 @@ public class TitleLobbyJobTests
 	[Fact]
 	public void OptionsOpenTheirWebPages()
 	{
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			"OpenOptionMenu",
 			"OnNoticeUrl",
 			"show",
@@ -447,7 +453,8 @@ public class TitleLobbyJobTests
 			"OnCafe",
 			"show",
 			"click CloseButton",
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			string[] pages = { "> OnNoticeUrl", "> OnCoupon", "> OnCSUrl", "> OnCafe" };
@@ -478,7 +485,8 @@ public class TitleLobbyJobTests
 	[Fact]
 	public void LevelUpShowsThePopupAndTheLevelRewards()
 	{
-		Play(InLobby(
+		PlayInLobby(new object[]
+		{
 			(Action)delegate
 			{
 				UserDataManager.Instance().userinfo.level = 41;
@@ -488,7 +496,8 @@ public class TitleLobbyJobTests
 			"OnClose",
 			"show",
 			"OnClose",
-			"show"), output =>
+			"show",
+		}, output =>
 		{
 			CUserExpData prev = GameDataTable.Instance().GetUserExpData(11);
 			CUserExpData next = GameDataTable.Instance().GetUserExpData(41);
