@@ -112,6 +112,11 @@ public static class Scenes
 		Wire(map, "TownMap", town);
 		GameObject heroes = Add(town, "HeroPositions");
 		map.hero_positions = new[] { Add(heroes, "Hero0"), Add(heroes, "Hero1"), Add(heroes, "Hero2"), Add(heroes, "Hero3") };
+		// The shop and dungeon submenus under one object carrying their SubmenuScript (the submenus' buttons' target, which
+		// OpenShopSubMenu and OpenDungeonSubMenu find as the dungeon submenu's parent), under the camera, beneath the screens.
+		GameObject submenus = Add(root.transform.Find("Camera").gameObject, "SubMenus", typeof(SubmenuScript));
+		Wire(map, "ShopSubMenu", Add(submenus, "ShopSubMenu"));
+		Wire(map, "DungeonSubMenus", Add(submenus, "DungeonSubMenus"));
 		// The middle menu (event, festival, monthly card and attendance-package buttons) under the camera, beneath the screens
 		// opened later: the package button template it clones, and the festival button's collider it switches.
 		MiddleMenuScript middle = Add(root.transform.Find("Camera").gameObject, "MiddleMenu", typeof(MiddleMenuScript)).GetComponent<MiddleMenuScript>();

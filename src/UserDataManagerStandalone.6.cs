@@ -698,10 +698,6 @@ public partial class UserDataManagerStandalone : UserDataManager
         // 0 and no slice contains it.
         if (selected == -1) throw new System.Exception("No drawn world gacha..?");
 
-        // The shop_type picked by the weighted draw is overwritten here with a value in 2..3,
-        // because Random.Range(int, int) excludes its upper bound. The returned id and the product
-        // data looked up with it therefore never match the pool that was decremented above.
-        selected = UnityEngine.Random.Range(2, 4);
         GameDataTable.CWorldGachaProductData worldGachaProductData = GameDataTable.Instance().GetWorldGachaProductData(1, selected);
 
         if (byRandom == false)
@@ -746,6 +742,9 @@ public partial class UserDataManagerStandalone : UserDataManager
 
         int selectedId = DrawWorldGacha(this.worldGachaInfo.id, false);
         GameDataTable.CWorldGachaProductData gachaProductData = GameDataTable.Instance().GetWorldGachaProductData(this.worldGachaInfo.id, selectedId);
+        // The prize is given as the screen's reward popup reads it: the count for currencies, else the first option.
+        bool useRewardCount = gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.GOLD || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.CASH || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.SOUL_COIN || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.KEY;
+        CreateReward(gachaProductData.rewardType, useRewardCount ? gachaProductData.rewardCount : gachaProductData.rewardOption1, gachaProductData.rewardOption2);
 
         response(selectedId);
     }

@@ -113,7 +113,7 @@ public class SummonJobTests
 		string refused = null;
 		Lobby.Play(output =>
 		{
-			int opened = output.IndexOf("> OpenWorldGacha", StringComparison.Ordinal);
+			int opened = output.IndexOf("> OnWorldGacha", StringComparison.Ordinal);
 			string recharging = output.Substring(opened, output.IndexOf("> OnDraw", StringComparison.Ordinal) - opened);
 			Assert.DoesNotContain("DrawButton", recharging.Replace("DisabledDrawButton", ""));
 			Assert.Contains("DisabledDrawButton", recharging);
@@ -142,13 +142,68 @@ public class SummonJobTests
 			info.refreshTime = Data.Now.AddMinutes(GameDataTable.Instance().GetRenewalCoolMin(info.id));
 			cash = Data.userinfo.cash;
 		}),
-		"OpenWorldGacha",
+		"OpenShopSubMenu",
+		"OnWorldGacha",
 		"show",
 		"OnDraw",
 		"OnQuit",          // the price question's OK
 		(Action)(() => { refused = Message(); }),
 		"OnQuit",
 		"OnShowMoreWinners",
+		"show");
+	}
+
+	// A draw from the shop menu whose outcome is certain: only the first prize (10000 gold) is left in stock, four of it,
+	// one already won by a staged other player (the local manager's own staged draw). Further staged draws may come with
+	// each request (the stock holds enough for the user's draw), so the stock is checked against its winners.
+	[Fact]
+	public void WorldGacha_Draw_PaysTheCrystalsTakesThePrizeFromTheStockAndGivesIt()
+	{
+		int cash = 0, gold = 0;
+		WorldGachaInformation info = null;
+		Lobby.Play(output =>
+		{
+			string opened = output.Substring(output.IndexOf("> OnWorldGacha", StringComparison.Ordinal));
+			Assert.Contains("Name  [UILabel: \"noname\"]", opened);
+			Assert.Contains("Level  [UILabel: \"Lv.22\"]", opened);
+			string drawn = output.Substring(output.IndexOf("> OnDraw", StringComparison.Ordinal));
+			drawn = drawn.Substring(0, drawn.IndexOf("> OnCloseRewardPopup", StringComparison.Ordinal));
+			Assert.Contains("RewardPopup", drawn);
+			Assert.Contains("\"X 10000\"", drawn.Substring(drawn.IndexOf("RewardPopup", StringComparison.Ordinal)));
+			Assert.Equal(cash - 300, Data.userinfo.cash);
+			Assert.Equal(gold + 10000, Data.userinfo.gold);
+			Assert.Equal(600, info.price);
+			Assert.Equal(1, info.freeCount);
+			WorldGachaProductInformation first = info.productInfos.Find(p => p.shop_type == 1);
+			Assert.Single(first.list, w => w.name == Data.userinfo.username);
+			Assert.Equal(4 - first.list.Count, first.count);
+			Assert.All(info.productInfos.Where(p => p.shop_type != 1), p => Assert.Equal(0, p.count));
+			string after = Screen(output);
+			Assert.DoesNotContain("RewardPopup", after);
+			Assert.Contains("Price  [UILabel: \"600\"]", after);
+			Assert.Contains("Remain  [UILabel: \"" + first.count + "\"]", after);
+		},
+		(Action)(() =>
+		{
+			UserDataManagerStandalone local = (UserDataManagerStandalone)Data;
+			typeof(UserDataManagerStandalone).GetMethod("CreateWorldGachaProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(local, null);
+			info = (WorldGachaInformation)typeof(UserDataManagerStandalone).GetField("worldGachaInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
+			foreach (WorldGachaProductInformation product in info.productInfos) product.count = product.shop_type == 1 ? 4 : 0;
+			typeof(UserDataManagerStandalone).GetMethod("DrawWorldGacha", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(bool) }, null).Invoke(local, new object[] { info.id, true });
+			cash = Data.userinfo.cash;
+			gold = Data.userinfo.gold;
+		}),
+		"OpenShopSubMenu",
+		"OnWorldGacha",
+		"show",
+		"OnDraw",
+		"OnQuit",          // the price question's OK
+		(Action)(() =>     // the reel turns for longer than the host's quiet wait: frames run on until it stops
+		{
+			WorldGachaScript gacha = UnityEngine.Object.FindObjectOfType<WorldGachaScript>();
+			for (int i = 0; i < 5 && !gacha.RewardPopup.activeSelf; i++) GameHost.RunUntilIdle();
+		}),
+		"OnCloseRewardPopup",
 		"show");
 	}
 
