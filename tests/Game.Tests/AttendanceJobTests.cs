@@ -11,23 +11,12 @@ public class AttendanceJobTests
 {
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
-	// What a `show` printed, the n-th from the end (1 = the last).
-	static string Screen(string output, int fromEnd = 1)
-	{
-		int at = output.Length;
-		for (int i = 0; i < fromEnd; i++) at = output.LastIndexOf("> show", at - 1, StringComparison.Ordinal);
-		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-	}
+	static string Screen(string output, int fromEnd = 1) { return Lobby.Screen(output, fromEnd); }
 
 	// The day's gold from the attendance table (book 1, day 1).
 	static int DayOneGold() { return int.Parse(GameDataTable.Instance().GetAttendanceProto(1, 1).reward_value0); }
 
-	static string Message()
-	{
-		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
-		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
-	}
+	static string Message() { return Lobby.Message(); }
 
 	[Fact]
 	public void Attendance_LobbyShowsTheBeginnerThenTheDailyBoard_AndTheMenuReopensIt()

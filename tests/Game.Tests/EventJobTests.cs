@@ -11,23 +11,12 @@ public class EventJobTests
 {
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
-	// What a `show` printed, the n-th from the end (1 = the last).
-	static string Screen(string output, int fromEnd = 1)
-	{
-		int at = output.Length;
-		for (int i = 0; i < fromEnd; i++) at = output.LastIndexOf("> show", at - 1, StringComparison.Ordinal);
-		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-	}
+	static string Screen(string output, int fromEnd = 1) { return Lobby.Screen(output, fromEnd); }
 
 	// The lobby's middle menu: its event button shows while an event is open.
 	static bool EventButtonShown() { return UnityEngine.Object.FindObjectOfType<MiddleMenuScript>().eventUrlBtn.activeSelf; }
 
-	static string Message()
-	{
-		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
-		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
-	}
+	static string Message() { return Lobby.Message(); }
 
 	// The mails the bingo's rewards sent, newest last.
 	static List<MailInformation> BingoMails()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -82,6 +83,22 @@ public static class Lobby
 			tap();
 			return "show";
 		}
+	}
+
+	/// <summary>What a `show` printed, the n-th from the end (1 = the last), up to the next command.</summary>
+	public static string Screen(string output, int fromEnd = 1)
+	{
+		int at = output.Length;
+		for (int i = 0; i < fromEnd; i++) at = output.LastIndexOf("> show", at - 1, StringComparison.Ordinal);
+		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+	}
+
+	/// <summary>The open message box's labels, or "" when none is open.</summary>
+	public static string Message()
+	{
+		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
+		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
 	}
 
 	/// <summary>What the last `show` printed.</summary>

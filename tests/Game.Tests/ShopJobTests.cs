@@ -33,11 +33,7 @@ public class ShopJobTests
 		};
 	}
 
-	static string Message()
-	{
-		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
-		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
-	}
+	static string Message() { return Lobby.Message(); }
 
 	[Fact]
 	public void CrystalShop_BuyKeys_PaysSixtyCrystalsAndAddsOneHundredKeys()

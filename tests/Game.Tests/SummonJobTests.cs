@@ -134,8 +134,7 @@ public class SummonJobTests
 		(Action)(() =>
 		{
 			UserDataManagerStandalone local = (UserDataManagerStandalone)Data;
-			typeof(UserDataManagerStandalone).GetMethod("CreateWorldGachaProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(local, null);
-			info = (WorldGachaInformation)typeof(UserDataManagerStandalone).GetField("worldGachaInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
+			info = FreshWorldGacha(local);
 			WorldGachaProductInformation first = info.productInfos.Find(p => p.shop_type == 1);
 			first.count = 0;
 			first.list.Add(new WorldGachaProductInformation.WinnerData { nId = Data.userinfo.nfguid, name = Data.userinfo.username, level = Data.userinfo.level, leader_vnum = Data.charInfo[Data.userinfo.leaderHeroID].vnum });
@@ -186,8 +185,7 @@ public class SummonJobTests
 		(Action)(() =>
 		{
 			UserDataManagerStandalone local = (UserDataManagerStandalone)Data;
-			typeof(UserDataManagerStandalone).GetMethod("CreateWorldGachaProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(local, null);
-			info = (WorldGachaInformation)typeof(UserDataManagerStandalone).GetField("worldGachaInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
+			info = FreshWorldGacha(local);
 			foreach (WorldGachaProductInformation product in info.productInfos) product.count = product.shop_type == 1 ? 4 : 0;
 			typeof(UserDataManagerStandalone).GetMethod("DrawWorldGacha", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(bool) }, null).Invoke(local, new object[] { info.id, true });
 			cash = Data.userinfo.cash;
@@ -221,9 +219,12 @@ public class SummonJobTests
 		for (long id = 900000000; !Data.HasItemFull; id++) Data.ITEMS[id] = owned;
 	}
 
-	static string Message()
+	static string Message() { return Lobby.Message(); }
+
+	// The local manager's world gacha stocked anew, as its products are made when the gacha opens.
+	static WorldGachaInformation FreshWorldGacha(UserDataManagerStandalone local)
 	{
-		MessageBox box = UnityEngine.Object.FindObjectOfType<MessageBox>();
-		return box == null ? "" : string.Join(" ", box.GetComponentsInChildren<UILabel>().Select(l => l.text));
+		typeof(UserDataManagerStandalone).GetMethod("CreateWorldGachaProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(local, null);
+		return (WorldGachaInformation)typeof(UserDataManagerStandalone).GetField("worldGachaInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
 	}
 }
