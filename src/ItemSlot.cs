@@ -125,6 +125,12 @@ public class ItemSlot : SlotBase
 				setLabel.enabled = false;
             }
 
+			if( SetAtkObj)
+				SetAtkObj.SetActive( false);
+
+			if( itemSetDescription)
+				itemSetDescription.text = string.Empty;
+
             if (GrinderMaxLevel)
             {
                 // On the null path this hides the whole slot, not just the label, whenever a
@@ -201,6 +207,7 @@ public class ItemSlot : SlotBase
 		// 세트 정보를 갱신
 		if( setLabel != null)
 		{
+			setLabel.enabled = true;
             setLabel.text = Localization.Get ("Text_Item_ITEMSET_" + info.set_type.ToString());
 		}
 

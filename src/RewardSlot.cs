@@ -352,13 +352,13 @@ public class RewardSlot : MonoBehaviour {
 			
 			SSkillLevelInfo levelData = GameDataTable.Instance().GetSkillSlotInfo(heroInfo.vnum);
 			
-			result.skill_max_level_0 = levelData.active_activation_0;
+			result.skill_max_level_0 = levelData.active_max_0;
 			result.skill_level_0 = result.skill_max_level_0;
 			
-			result.skill_max_level_1 = levelData.active_activation_1;
+			result.skill_max_level_1 = levelData.active_max_1;
 			result.skill_level_1 = result.skill_max_level_1;
 			
-			result.skill_max_level_2 = levelData.active_activation_2;
+			result.skill_max_level_2 = levelData.active_max_2;
 			result.skill_level_2 = result.skill_max_level_2;
 			
 			result.passive_max_level = levelData.passive_max;

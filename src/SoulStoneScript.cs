@@ -25,6 +25,14 @@ public class SoulStoneScript : MonoBehaviour
 		selectedHeroes.Clear();
 		UpdateSoulStoneAmounts();
 		UpdateCost();
+		StartCoroutine(FillHeroes());
+	}
+
+	// The slots show each hero's soul stone summon price, so the per-hero summon counts are loaded
+	// before the list is built.
+	protected IEnumerator FillHeroes()
+	{
+		yield return StartCoroutine(UserDataManager.Instance().GetHeroSoulStoneInfos());
 
 		// Locked heroes and the leader cannot be extracted, so only the others are listed.
 		long leaderId = UserDataManager.Instance().userinfo.leaderHeroID;

@@ -761,11 +761,14 @@ public partial class UserDataManagerStandalone : UserDataManager
     {
         yield return WaitForRandom();
 
-        // Ids not in the roster are skipped; each removed hero gives a flat 200 gold.
+        // Ids not in the roster are skipped; each removed hero gives a flat 200 gold and leaves its
+        // favourite groups.
         foreach (var id in ids.Where((id) => charInfo.ContainsKey(id)))
         {
             userinfo.gold += 200;
             charInfo.Remove(id);
+            if (heroFavorites != null)
+                heroFavorites.ForEach(group => group.Remove(id));
         }
     }
 

@@ -2300,7 +2300,10 @@ public class WorldInventoryScript : MonoBehaviour
 						if (memberId == SELECTED_CHARINFO.id)
 						{
 							bNoPartyMember = false;
-							party.Value[i] = 0L;
+							if (partyContainer.Key != PARTY_TYPE.ARENA_DEFENCE)
+							{
+								party.Value[i] = 0L;
+							}
 							break;
 						}
 					}
@@ -2309,8 +2312,8 @@ public class WorldInventoryScript : MonoBehaviour
 						// After a member is zeroed, the party leader is recomputed, in case the
 						// removed hero was the leader.
 						party.Value.RefreshLeader();
-						// The arena defence party is never saved back. The sale is aborted
-						// instead, although the slot was already zeroed in the local party copy.
+						// The arena defence party is never saved back: its slot is left as it is
+						// and the sale is aborted instead.
 						if (partyContainer.Key == PARTY_TYPE.ARENA_DEFENCE)
 						{
 							// The loading overlay is removed before the message box, so the prompt

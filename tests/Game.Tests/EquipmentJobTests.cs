@@ -133,6 +133,61 @@ public class EquipmentJobTests
 		"show");
 	}
 
+	// A set's bonus lights on the worn slots once the hero wears the set table's count (two) of it; one piece alone
+	// shows the set's name and table bonus unlit.
+	[Fact]
+	public void SetBonus_LightsWhenTheHeroWearsTwoPiecesOfOneSet()
+	{
+		NewItemInformation sword = null, plate = null;
+		Func<int, bool> lit = i => Equipment().equipSlots[i].SetAtkObj.transform.Find("On").gameObject.activeSelf;
+		Lobby.Play(output =>
+		{
+			Assert.Equal(sword.id, Hero().itemSlot0);
+			Assert.Equal(plate.id, Hero().itemSlot1);
+			Assert.True(lit(0) && lit(1));
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("setLabel  [UILabel: \"" + Localization.Get("Text_Item_ITEMSET_" + sword.set_type) + "\"]", screen);
+			Assert.Contains("itemSetDescription  [UILabel: \"Element set: Element damage +10% with 2 pieces.\"]", screen);
+			Assert.Contains("On  [UISprite: 'hero_set_img(9)']", screen);
+		},
+		PreviewCamera,
+		"OpenItemInventory",
+		(Action)(() =>
+		{
+			PreviewModels();
+			plate = Items().Values.First(i => i.itemType == ITEM_TYPE.PLATE && i.set_type == ITEM_SET.SetProperty && i.equip_char_id == 0);
+			sword = Items().Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetProperty && i.equip_char_id == 0);
+			TapItem(() => sword)();
+		}),
+		"OnEquip",
+		(Action)(() => { Assert.False(lit(0)); TapItem(() => plate)(); }),
+		"OnEquip",
+		"show");
+	}
+
+	// A tap on the stage entry panel's sword drop opens its drop info: the item, its grade range from the drop's rate
+	// row, and one slot per set it can drop in, each with its icon, name and table bonus.
+	[Fact]
+	public void ItemDropInfo_ShowsTheDropsGradesAndSets()
+	{
+		Lobby.Play(output =>
+		{
+			string screen = Lobby.Screen(output, 2);
+			Assert.Contains("ItemDropInfo(Clone)", screen);
+			Assert.Contains("Name  [UILabel: \"Sword\"]", screen);
+			Assert.Contains("Grade  [UILabel: \"" + Localization.Get("Text_Item_ITEMGRADE_NORMAL") + " ~ " + Localization.Get("Text_Item_ITEMGRADE_LEGEND") + "\"]", screen);
+			Assert.Equal(10, screen.Split("SetSlot(Clone)").Length - 1);
+			Assert.Contains("Icon_SetATK", screen);
+			Assert.Contains("Info  [UILabel: \"Attack set: Attack +15% with 2 pieces.\"]", screen);
+			Assert.Contains("Info  [UILabel: \"Speed set: Attack speed +10% with 2 pieces.\"]", screen);
+		},
+		"SwitchTownToWorldMap",
+		"click 1_2",
+		(Action)(() => UnityEngine.Object.FindObjectsOfType<RewardSlot>().First(s => s.gameObject.activeInHierarchy && s.IS_ITEM).RewardInfoPopup()),
+		"click CloseButton",
+		(Action)(() => Assert.Null(UnityEngine.Object.FindObjectOfType<ItemDropInfoScript>())));
+	}
+
 	// Unequipping pays the level table's lift gold and returns the item to the list; a lock is kept by the item and
 	// the lock mark shows on its slot.
 	[Fact]
@@ -246,6 +301,11 @@ public class EquipmentJobTests
 			Assert.Contains("(OnFusion on ItemFusion)", output);
 			Assert.Equal(cash - GameDataTable.Instance().GetItemExchangePay(target.star_rate), UserDataManager.Instance().userinfo.cash);
 			Assert.Equal(lockedStat, target.opt1_stat);
+			// The unlocked options are drawn again: distinct, and neither the main nor the locked stat.
+			ITEM_STAT[] rerolled = { target.opt2_stat, target.opt3_stat, target.opt4_stat };
+			Assert.DoesNotContain(lockedStat, rerolled);
+			Assert.DoesNotContain(target.main_stat, rerolled);
+			Assert.Equal(3, rerolled.Distinct().Count());
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("OptionResult", screen);
 			Assert.Contains("level  [UILabel: \"" + target.level, screen);
@@ -522,6 +582,65 @@ public class EquipmentJobTests
 			UserDataManager.Instance().userinfo.gold = 10;
 		}),
 		"OnFusion",
+		"show");
+	}
+	// Splitting a second-grade gem gives ten of the grade below for the split cost; the bottom grade cannot be split.
+	[Fact]
+	public void GemDecomposition_AndTheBottomGradeRefused()
+	{
+		int[] before = null;
+		long gold = 0;
+		Lobby.Play(output =>
+		{
+			int[] after = Gems(GEM_TYPE.RED_GEM);
+			Assert.Contains("Text_RefineDecompositionMinGrade", output);
+			Assert.Equal(before[1] - 1, after[1]);
+			Assert.Equal(before[0] + 10, after[0]);
+			Assert.Equal(gold - Constants.DECOMPOSITION_GRADE_COSTS[1], UserDataManager.Instance().userinfo.gold);
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("Amount  [UILabel: \"" + after[0] + "(+10)\"]", screen);
+			Assert.Contains("Amount  [UILabel: \"" + after[1] + "\"]", screen);
+		},
+		OpenCraft,
+		(Action)(() => { before = Gems(GEM_TYPE.RED_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 1)); }),
+		"OnDecompositionGem",
+		"show",
+		"OnQuit",
+		(Action)(() => { Assert.Equal(before, Gems(GEM_TYPE.RED_GEM)); Assert.Equal(gold, UserDataManager.Instance().userinfo.gold); Click(GemButton("Red", 2)); }),
+		"OnDecompositionGem",
+		"show");
+	}
+	// Promotion short of its price refuses with the screen's message, gold for the random one and soul coins for the
+	// fixed one, and both runes stay.
+	[Fact]
+	public void RunePromote_RefusedWhenShortOfGoldOrSoulCoin()
+	{
+		RuneInformation target = null, material = null;
+		Lobby.Play(output =>
+		{
+			Assert.True(RuneData().ContainsKey(target.id));
+			Assert.True(RuneData().ContainsKey(material.id));
+			Assert.Equal(10, UserDataManager.Instance().userinfo.gold);
+			Assert.Equal(10, UserDataManager.Instance().userinfo.soulcoin);
+			Assert.Contains("\"Text_NotEnoughGold\"", output);
+			Assert.Contains("Text_CrystalShop_NotEnoughSoulCoin", Lobby.LastScreen(output));
+		},
+		PreviewCamera,
+		"OpenRuneInventory",
+		"click Rune2",
+		(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
+		"OnPromoteForSelected",
+		(Action)(() =>
+		{
+			material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
+			TapCandidate(() => material)();
+			UserDataManager.Instance().userinfo.gold = 10;
+			UserDataManager.Instance().userinfo.soulcoin = 10;
+		}),
+		"OnRandomPromote",
+		"show",
+		"OnQuit",
+		"OnFixedPromote",
 		"show");
 	}
 }

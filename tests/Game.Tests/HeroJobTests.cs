@@ -41,7 +41,7 @@ public class HeroJobTests
 	[Fact]
 	public void HeroInventory_ListsHeroes_LocksAndSells()
 	{
-		Lobby.Play("OnOpenHeroInventory\nshow\nOnHeroLock\nshow\nOnSell\nshow\nOnQuit\nOnHeroLock\nOnQuit\nshow", output =>
+		Lobby.Play("OnOpenHeroInventory\nshow\nOnHeroLock\nshow\nOnSell\nshow\nOnQuit\nOnHeroLock\nOnQuit\nshow\nclick SortLabel\nclick Sort_LATEST\nshow\nclick DetailStatButton\nshow", output =>
 		{
 			UserDataManager data = UserDataManager.Instance();
 			WorldInventoryScript inv = Inventory();
@@ -60,6 +60,12 @@ public class HeroJobTests
 			// unlock (after its question): the hero is free again
 			Assert.False(locked.is_lock);
 			Assert.Contains("Label  [UILabel: \"Text_Inv_HeroLock\"]", shows[4]);
+			// sort by latest: the newest hero comes first; the details popup shows the selected hero's stats
+			CharacterInformation newest = data.charInfo[data.charInfo.Keys.Max()];
+			Assert.Contains("SortLabel  [UILabel: \"Text_HeroSort_LATEST\"]", shows[5]);
+			Assert.Equal(newest.id, inv.heroInventory.GetHeroInfo(0).id);
+			Assert.StartsWith("displayName  [UILabel: \"" + Localization.Get(newest.proto.NAME) + "\"]", shows[5].Substring(shows[5].IndexOf("displayName")));
+			Assert.Contains("Stat  [UILabel: \"Text_HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + locked.STAT.HPMaximum + "\"]", shows[6]);
 
 			// sell another hero (not the leader, not in a party): it leaves, its price is paid, the count drops
 			CharacterInformation chick = data.charInfo.Values.First(c => c.vnum == 801400);
@@ -67,13 +73,61 @@ public class HeroJobTests
 			long gold = data.userinfo.gold;
 			inv.SetHeroByUID(chick.id);
 			GameHost.RunUntilIdle();
+			// in the arena defence party: refused after the price question, the hero stays in it
+			data.partyInfo[PARTY_TYPE.ARENA_DEFENCE][0] = new Party(0, new[] { chick.id });
+			Click("OnSell");
+			Click("OnQuit");
+			Assert.Contains("Text_CantSellArenaMember", Lobby.Message());
+			Click("OnQuit");
+			Assert.True(data.charInfo.ContainsKey(chick.id));
+			Assert.Equal(chick.id, data.GetParty(PARTY_TYPE.ARENA_DEFENCE).slot0);
+			Assert.Equal(gold, data.userinfo.gold);
+			data.partyInfo[PARTY_TYPE.ARENA_DEFENCE].Clear();
+			data.heroFavorites[0].Add(chick.id);
 			Click("OnSell");
 			Click("OnQuit");    // the price question's OK
 			Assert.False(data.charInfo.ContainsKey(chick.id));
+			Assert.Empty(data.heroFavorites[0]);    // a sold favourite leaves its group
 			Assert.Equal(count - 1, data.charInfo.Count);
 			Assert.Equal(gold + 200, data.userinfo.gold);
 			Assert.Equal((count - 1) + "/" + data.userinfo.HERO_SLOTS, inv.heroAmountLabel.text);
 		});
+	}
+
+	[Fact]
+	public void HeroFavorites_EditSaveAndFilter_ReleasedOnSale()
+	{
+		UserDataManager data = null;
+		CharacterInformation[] picked = null;
+		long gold = 0;
+		Lobby.Play(output =>
+		{
+			// the edit screen lists the picked heroes; saved, they are the first group, and the group filters the inventory
+			Assert.Contains("Count  [UILabel: \"2/28\"]", Lobby.Screen(output, 3));
+			Assert.Contains("FavoriteMenu  [UILabel: \"1\"]", Lobby.Screen(output, 2));
+			Assert.Contains("displayName  [UILabel: \"" + Localization.Get(picked[1].proto.NAME) + "\"]", Lobby.Screen(output, 2));
+			// sold from the group (after its question): the hero leaves the group and the roster, its price is paid
+			Assert.False(data.charInfo.ContainsKey(picked[0].id));
+			Assert.Equal(new[] { picked[1].id }, data.heroFavorites[0]);
+			Assert.Equal(gold + 200, data.userinfo.gold);
+			Assert.Equal(1, Inventory().heroInventory.COUNT);
+		}, "OnOpenHeroInventory", "OnFavoriteMenu", "click EditFavorite", (Action)delegate
+		{
+			data = UserDataManager.Instance();
+			picked = data.charInfo.Values.Where(c => !WorldInventoryScript.IsHeroWarn(c.id) && !data.IsPartyMember(c.id) && c.id != data.userinfo.leaderHeroID).Take(2).ToArray();
+			foreach (CharacterInformation hero in picked)
+			{
+				Inventory().SetHeroByUID(hero.id);
+				GameHost.RunUntilIdle();
+			}
+		}, "click Save", "OnFavoriteMenu", "click Favorite_Select_1", "show", "OnSelectSell", (Action)delegate
+		{
+			Assert.Equal(picked.Select(c => c.id), data.heroFavorites[0]);
+			Assert.Equal(2, Inventory().heroInventory.COUNT);
+			gold = data.userinfo.gold;
+			Inventory().SetHeroByUID(picked[0].id);
+			GameHost.RunUntilIdle();
+		}, "OnSell", "OnQuit", "OnQuit");
 	}
 
 	[Fact]
@@ -113,6 +167,28 @@ public class HeroJobTests
 			Assert.Equal(exp + gain, target.exp);
 			Assert.False(inv.heroFusionScript.mtlSlots[0].gameObject.activeSelf);
 			Assert.Contains("guageLabel  [UILabel: \"(", ScreenText.Render());
+
+			// a chick raises one skill level of a target at transcendence 0 below its top level (here only its first skill has
+			// room); the skill popup shows it
+			CharacterInformation cade = data.charInfo.Values.First(c => c.vnum == 701402 && c.skill_level_0 < c.skill_max_level_0);
+			cade.level = 1;
+			cade.skill_level_1 = cade.skill_max_level_1; cade.skill_level_2 = cade.skill_max_level_2;
+			cade.passive_level = cade.passive_max_level; cade.leader_level = cade.leader_max_level;
+			int skill = cade.skill_level_0;
+			foreach (long id in new[] { target.id, cade.id, data.charInfo.Values.First(c => c.vnum == 801500).id })
+			{
+				inv.SetHeroByUID(id);   // the old target off, the new target, its material
+				GameHost.RunUntilIdle();
+			}
+			Click("OnFusion");
+			while (UnityEngine.Object.FindObjectOfType<MessageBox>() != null) Click("OnQuit");
+			Assert.Equal(skill + 1, cade.skill_level_0);
+			string popup = ScreenText.Render();
+			Assert.Contains("skill_name  [UILabel: \"" + cade.SKILL_INFO.activeSkills[0].GetSkillName() + "\"]", popup);
+			Assert.Contains("levelup_before  [UILabel: \"Lv. " + skill + "\"]", popup);
+			Assert.Contains("levelup  [UILabel: \"Lv. " + (skill + 1) + "\"]", popup);
+			Click("ProcessSkillLevelUp");   // the popup's tap: no other skill rose, it closes
+			Assert.False(inv.skilllevelupScript.gameObject.activeSelf);
 		});
 	}
 
@@ -238,6 +314,15 @@ public class HeroJobTests
 			inv.SetHeroByUID(material.id);
 			GameHost.RunUntilIdle();
 			Assert.Equal(material.id, inv.heroLimitBreakScript.mtlSlot.UID);
+			// short of the step's gold: refused, nothing changes
+			int gold = data.userinfo.gold;
+			data.userinfo.gold = target.LIMITBREAK_COST - 1;
+			Click("OnLimitBreak");
+			Assert.Contains("Text_LimitBreakNotEnoughMoney", Lobby.Message());
+			Click("OnQuit");
+			Assert.Equal(fusionLevel, target.trans_fusion_level);
+			Assert.True(data.charInfo.ContainsKey(material.id));
+			data.userinfo.gold = gold;
 			Click("OnLimitBreak");
 			Click("OnQuit");    // the "materials are used up" question's OK
 			Assert.Equal(fusionLevel + 1, target.trans_fusion_level);
@@ -375,6 +460,9 @@ public class HeroJobTests
 			Assert.Contains("displayName  [UILabel: \"Joker\"]", Lobby.LastScreen(output));
 			// a 3-star-born water hero: 30 blue stones for 3,000 gold
 			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102 && c.star_rate == 6);
+			// the page loads the per-hero summon counts: each slot shows the stones its hero's next soul stone summon costs
+			Assert.NotNull(data.heroSoulStoneInfos);
+			Assert.Equal(data.GetNeedSoulStoneCount(joker.vnum).ToString(), page.heroInventory.GetViewSlot(joker.id).needStoneAmount.text);
 			page.OnHero(page.heroInventory.GetViewSlot(joker.id));
 			GameHost.RunUntilIdle();
 			Assert.Equal("3,000", page.CostLabel.text);

@@ -163,6 +163,24 @@ public class WorldMapJobTests
 			Assert.Contains("displayName  [UILabel: \"Orc\"]", panel);
 			// Drop list 10102: gold, a sword, a rune and a hero.
 			Assert.Equal(GameDataTable.Instance().GetDropList(stage.drop_item01).Count, Count(panel, "RewardSlot(Clone)"));
+			// Tapping the hero drop shows the exp chick as the drop row gives it (one star, level 1); the rune drop
+			// shows rune table 1's grades and its eleven types. Each popup closes.
+			RewardSlot[] slots = UnityEngine.Object.FindObjectsOfType<RewardSlot>().Where(s => s.gameObject.activeInHierarchy).ToArray();
+			slots.First(s => s.IS_HERO).RewardInfoPopup();
+			GameHost.RunUntilIdle();
+			string hero = Show("HeroPopup(Clone)");
+			Assert.Contains("Name  [UILabel: \"Exp Chick\"]", hero);
+			Assert.Contains("Level  [UILabel: \"LV. 1\"]", hero);
+			Assert.Equal(32, OnScreen("HeroPopup(Clone)").GetComponent<CommonHeroPopup>().heroSlot.star.width);
+			Click("CloseButton");
+			Assert.Null(OnScreen("HeroPopup(Clone)"));
+			slots.First(s => s.IS_RUNE).RewardInfoPopup();
+			GameHost.RunUntilIdle();
+			string rune = Show("RuneDropInfo(Clone)");
+			Assert.Contains("Grade  [UILabel: \"Normal ~ Legend\"]", rune);
+			Assert.Equal(11, Count(rune, "TypeSlot(Clone)"));
+			Click("CloseButton");
+			Assert.Null(OnScreen("RuneDropInfo(Clone)"));
 		});
 	}
 
