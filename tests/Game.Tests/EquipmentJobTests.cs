@@ -283,6 +283,7 @@ public class EquipmentJobTests
 		"PressOK",
 		"show");
 	}
+
 	// Fusion: the level-1 sword takes two items as materials (their fusion exp) and pays the build price for each; the
 	// same session rerolls its options with the first one locked, for the exchange table's cash.
 	[Fact]
@@ -508,6 +509,7 @@ public class EquipmentJobTests
 		"SellGrinderConfirm",
 		"show");
 	}
+
 	// Two runes sold from the sale list pay their price after both warnings; the batch sale of the legend grade then
 	// sells every free, unlocked legend rune, and the locked one stays.
 	[Fact]
@@ -552,6 +554,7 @@ public class EquipmentJobTests
 		"PressOK",
 		"show");
 	}
+
 	// Fusion short of the build price refuses with its message and changes nothing.
 	[Fact]
 	public void Fusion_RefusedWhenShortOfGold()
@@ -584,6 +587,7 @@ public class EquipmentJobTests
 		"OnFusion",
 		"show");
 	}
+
 	// Splitting a second-grade gem gives ten of the grade below for the split cost; the bottom grade cannot be split.
 	[Fact]
 	public void GemDecomposition_AndTheBottomGradeRefused()
@@ -610,6 +614,7 @@ public class EquipmentJobTests
 		"OnDecompositionGem",
 		"show");
 	}
+
 	// Promotion short of its price refuses with the screen's message, gold for the random one and soul coins for the
 	// fixed one, and both runes stay.
 	[Fact]
