@@ -682,6 +682,24 @@ public partial class GameDataTable : MonoBehaviour
         public int rewardOption1;
         public int rewardOption2;
         public int rewardCount;
+
+        /// <summary>The prize's first reward value: the count for currencies, else the first option.</summary>
+        public int RewardValue0
+        {
+            get
+            {
+                switch (rewardType)
+                {
+                case REWARD_TYPE.GOLD:
+                case REWARD_TYPE.CASH:
+                case REWARD_TYPE.SOUL_COIN:
+                case REWARD_TYPE.KEY:
+                    return rewardCount;
+                default:
+                    return rewardOption1;
+                }
+            }
+        }
     }
 
     public class CWorldGachaData

@@ -742,9 +742,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 
         int selectedId = DrawWorldGacha(this.worldGachaInfo.id, false);
         GameDataTable.CWorldGachaProductData gachaProductData = GameDataTable.Instance().GetWorldGachaProductData(this.worldGachaInfo.id, selectedId);
-        // The prize is given as the screen's reward popup reads it: the count for currencies, else the first option.
-        bool useRewardCount = gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.GOLD || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.CASH || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.SOUL_COIN || gachaProductData.rewardType == CSDataLibrary.REWARD_TYPE.KEY;
-        CreateReward(gachaProductData.rewardType, useRewardCount ? gachaProductData.rewardCount : gachaProductData.rewardOption1, gachaProductData.rewardOption2);
+        // The prize is given as the screen's reward popup reads it.
+        CreateReward(gachaProductData.rewardType, gachaProductData.RewardValue0, gachaProductData.rewardOption2);
 
         response(selectedId);
     }

@@ -448,23 +448,10 @@ public class WorldGachaScript : MonoBehaviour
 		#region 보상 획득
 		var rewardData = GameDataTable.Instance().GetWorldGachaProductData(currentInfo.id, selectedRewardShopType);
 
-		bool useRewardCount = false;
-		switch (rewardData.rewardType)
-		{
-		case CSDataLibrary.REWARD_TYPE.GOLD:
-		case CSDataLibrary.REWARD_TYPE.CASH:
-		case CSDataLibrary.REWARD_TYPE.SOUL_COIN:
-		case CSDataLibrary.REWARD_TYPE.KEY:
-			useRewardCount = true;
-			break;
-		default:
-			break;
-		}
-
 		RewardInfo reward = new RewardInfo() 
 		{
 			reward = rewardData.rewardType,
-			value0 = useRewardCount ? rewardData.rewardCount.ToString() : rewardData.rewardOption1.ToString(),
+			value0 = rewardData.RewardValue0.ToString(),
 			value1 = rewardData.rewardOption2.ToString(),
 		};
 
