@@ -391,6 +391,27 @@ public class EquipmentJobTests
 		return () => { InventoryRuneSplitContainer list = Promote().MaterialCandidatesContainer; list.OnRuneSlotClicked(list.RuneGrid.FindSlot(pick().id)); };
 	}
 
+	// The steps to the promotion screen of a free Rune2 with another free Rune2 tapped as its material; picked gets
+	// the two before the next line.
+	static object[] PromoteRune2(Action<RuneInformation, RuneInformation> picked)
+	{
+		RuneInformation target = null;
+		return new object[]
+		{
+			PreviewCamera,
+			"OpenRuneInventory",
+			"click Rune2",
+			(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
+			"OnPromoteForSelected",
+			(Action)(() =>
+			{
+				RuneInformation material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
+				TapCandidate(() => material)();
+				picked(target, material);
+			}),
+		};
+	}
+
 	// Random promotion turns two maxed legend runes of a type into a new level-1 legend rune for gold; fixed promotion
 	// keeps the target's main stat for soul coins; the new level-1 rune is then enhanced with two runes as material.
 	[Fact]
@@ -410,17 +431,7 @@ public class EquipmentJobTests
 			Assert.Equal(gold - enhance.Length * buildPrice, UserDataManager.Instance().userinfo.gold);
 			Assert.Contains("(OnFusion on RuneFusion)", output);
 		},
-		PreviewCamera,
-		"OpenRuneInventory",
-		"click Rune2",
-		(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
-		"OnPromoteForSelected",
-		(Action)(() =>
-		{
-			material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
-			TapCandidate(() => material)();
-			gold = UserDataManager.Instance().userinfo.gold;
-		}),
+		PromoteRune2((t, m) => { target = t; material = m; gold = UserDataManager.Instance().userinfo.gold; }).Concat(new object[] {
 		"OnRandomPromote",
 		"OnQuit",
 		(Action)(() =>
@@ -449,7 +460,7 @@ public class EquipmentJobTests
 		}),
 		"OnFusion",
 		"OnQuit",
-		"show");
+		"show" }).ToArray());
 	}
 
 	static Dictionary<long, GrinderInformation> Grinders() { return UserDataManager.Instance().GRINDERS; }
@@ -630,22 +641,12 @@ public class EquipmentJobTests
 			Assert.Contains("\"Text_NotEnoughGold\"", output);
 			Assert.Contains("Text_CrystalShop_NotEnoughSoulCoin", Lobby.LastScreen(output));
 		},
-		PreviewCamera,
-		"OpenRuneInventory",
-		"click Rune2",
-		(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
-		"OnPromoteForSelected",
-		(Action)(() =>
+		PromoteRune2((t, m) =>
 		{
-			material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
-			TapCandidate(() => material)();
+			target = t;
+			material = m;
 			UserDataManager.Instance().userinfo.gold = 10;
 			UserDataManager.Instance().userinfo.soulcoin = 10;
-		}),
-		"OnRandomPromote",
-		"show",
-		"OnQuit",
-		"OnFixedPromote",
-		"show");
+		}).Concat(new object[] { "OnRandomPromote", "show", "OnQuit", "OnFixedPromote", "show" }).ToArray());
 	}
 }
