@@ -1,6 +1,7 @@
 // Stand-in for the game's chat server: its three HTTP steps (auth.php, join.php, send_pub.php under the settings'
 // ChatServerURL) on an HttpListener, and its MQTT broker (MQTTnet's server) on the settings' ChatBrokerPort, both on
-// this machine (data/Resources/server.json).
+// this machine (data/Resources/server.json); and the dev bug reporter's address (the settings' BugReporter), which logs
+// the report's summary and description and answers "true", as the game expects of a report taken.
 //   auth.php      (gameId, nid, nidToken, nickname)  -> { isSuccess, data: { serverIp: "localhost", serverPort, publicChannel: "PUB_1" } }
 //   join.php      (channelId, nid, nidToken, gameId)  -> { isSuccess, data: { publicChannel: channelId } }
 //   send_pub.php  (ch, msg, nidToken[, nick])        -> publishes "nick: msg" (or msg alone) to the topic ch; answers
@@ -10,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
@@ -38,7 +40,10 @@ public static class ChatServer
 	{
 		public string ChatServerURL;
 		public int ChatBrokerPort;
+		public string BugReporter;
 	}
+
+	static string s_BugReportPath;
 
 	/// <summary>Starts the broker and the HTTP steps at the addresses the settings give, once per process (a start
 	/// that fails, e.g. on a port in use, is tried again on the next call).</summary>
@@ -74,6 +79,11 @@ public static class ChatServer
 
 			s_Listener = new HttpListener();
 			s_Listener.Prefixes.Add(settings.ChatServerURL);
+			if (!string.IsNullOrEmpty(settings.BugReporter))
+			{
+				s_Listener.Prefixes.Add(settings.BugReporter);
+				s_BugReportPath = new Uri(settings.BugReporter).AbsolutePath;
+			}
 			s_Listener.Start();
 			Task.Run(Serve);
 			s_Started = true;
@@ -134,6 +144,13 @@ public static class ChatServer
 		string answer;
 		try
 		{
+			if (s_BugReportPath != null && context.Request.Url.AbsolutePath.StartsWith(s_BugReportPath, StringComparison.Ordinal))
+			{
+				byte[] report = Encoding.UTF8.GetBytes(BugReport(context.Request));
+				context.Response.OutputStream.Write(report, 0, report.Length);
+				context.Response.Close();
+				return;
+			}
 			Dictionary<string, string> form = ReadForm(context.Request);
 			string step = Path.GetFileName(context.Request.Url.AbsolutePath);
 			if (step == "auth.php") answer = Auth();
@@ -200,6 +217,22 @@ public static class ChatServer
 			s_SendOne.Release();
 		}
 		return "{\"isSuccess\":true}";
+	}
+
+	// The report is posted as a multipart form (with the screenshot) or url-encoded.
+	static string BugReport(HttpListenerRequest request)
+	{
+		string body;
+		using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+		Func<string, string> field = name =>
+		{
+			Match m = Regex.Match(body, "name=\"?" + name + "\"?\r\n(?:[^\r\n]+\r\n)*\r\n(.*?)\r\n--", RegexOptions.Singleline);
+			if (m.Success) return m.Groups[1].Value;
+			m = Regex.Match(body, "(?:^|&)" + name + "=([^&]*)");
+			return m.Success ? WebUtility.UrlDecode(m.Groups[1].Value) : "";
+		};
+		Debug.Log("[BugReport] received " + body.Length + " bytes: " + field("summary") + " / " + field("description"));
+		return "true";
 	}
 
 	static string Field(Dictionary<string, string> form, string key)

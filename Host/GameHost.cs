@@ -8,24 +8,27 @@ using UnityEngine;
 //   HANDLER      calls the handler as an NGUI button's onClick would (EventDelegate), on the behaviour with that public
 //                method on the topmost active object on screen
 //   text VALUE   sets the value of the input field on screen (the one last tapped with click, if still on screen)
-//   click NAME   taps the object of that name on screen
+//   click NAME   taps the object of that name on screen (the top one); click NAME #N taps the N-th of that name as
+//                show lists them (1 = the first listed)
 //   show         prints the screen
 //   tap          a tap on the screen (mouse button 0 down for one frame): moves a scenario line on
 //   quit         ends
+// An exception thrown by a delivered handler or a tap is logged (message and stack), as Unity logs an event handler's
+// exception, and the game goes on.
 public static class GameHost
 {
 	// The game waits for the player once this many seconds of game time pass with nothing logged and no scene loading.
 	const float QuietSeconds = 10f;
 	const int MaxFramesPerStep = 3000;
-	// The engine's random generator starts from a fixed seed, so that a run repeats exactly.
-	const int Seed = 0;
+	// The engine's random generator starts from a fixed seed (0 unless the start gives another), so that a run repeats exactly.
+	public const int DefaultSeed = 0;
 
 	static TextWriter s_Out;
 	static int s_Logged;
 	static string s_LastLog;
 	static UIInput s_Tapped;
 
-	public static int Run(TextReader input, TextWriter output)
+	public static int Run(TextReader input, TextWriter output, int seed = DefaultSeed)
 	{
 		s_Out = output;
 		s_Tapped = null;
@@ -33,7 +36,7 @@ public static class GameHost
 		Application.logMessageReceived += OnLog;
 		try
 		{
-			UnityEngine.Random.seed = Seed;
+			UnityEngine.Random.seed = seed;
 			Device.Install();
 			ChatServer.Start();
 			Scenes.Install();
@@ -50,9 +53,9 @@ public static class GameHost
 				if (line == "quit") return 0;
 				if (line == "show") output.Write(ScreenText.Render());
 				else if (line.StartsWith("text ")) SetText(line.Substring(5));
-				else if (line.StartsWith("click ")) Click(line.Substring(6));
+				else if (line.StartsWith("click ")) Guarded(() => Click(line.Substring(6)));
 				else if (line == "tap") Input.Tap();
-				else Deliver(line);
+				else Guarded(() => Deliver(line));
 			}
 		}
 		finally
@@ -65,11 +68,15 @@ public static class GameHost
 
 	static void OnLog(string condition, string stackTrace, LogType type)
 	{
-		// A message repeated frame after frame is the game waiting, not working.
-		if (condition != s_LastLog) s_Logged++;
-		s_LastLog = condition;
-		s_Out.WriteLine((type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ") + condition);
-		if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) s_Out.WriteLine(stackTrace);
+		// A message repeated frame after frame is the game waiting, not working. The host's local servers log from their
+		// own threads.
+		lock (s_Out)
+		{
+			if (condition != s_LastLog) s_Logged++;
+			s_LastLog = condition;
+			s_Out.WriteLine((type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ") + condition);
+			if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) s_Out.WriteLine(stackTrace);
+		}
 	}
 
 	/// <summary>Runs frames until the game has been quiet for a while (it waits for input) or quits. Quiet frames
@@ -87,7 +94,15 @@ public static class GameHost
 		}
 	}
 
-	/// <summary>The active objects on screen, depth first in creation order (later ones are drawn on top).</summary>
+	static void Guarded(Action step)
+	{
+		try { step(); }
+		catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+		catch (Exception e) { Debug.LogException(e); }
+	}
+
+	/// <summary>The active objects on screen, depth first in creation order (later ones are drawn on top); a blank
+	/// object (the prefab loader's filler) is not on screen, what the game put under it is.</summary>
 	public static List<GameObject> OnScreen()
 	{
 		List<GameObject> all = new List<GameObject>();
@@ -98,7 +113,7 @@ public static class GameHost
 	static void Collect(Transform t, List<GameObject> into)
 	{
 		if (!t.gameObject.activeSelf) return;
-		into.Add(t.gameObject);
+		if (!t.gameObject.isBlank) into.Add(t.gameObject);
 		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
 	}
 
@@ -120,19 +135,22 @@ public static class GameHost
 		return false;
 	}
 
-	/// <summary>Clicks the top active object on screen of that name, as a tap on it would (its button's wired
-	/// handlers with their parameters, toggles, listeners).</summary>
+	/// <summary>Clicks the top active object on screen of that name ("NAME #N": the N-th of that name in screen order),
+	/// as a tap on it would (its button's wired handlers with their parameters, toggles, listeners).</summary>
 	static void Click(string name)
 	{
-		List<GameObject> screen = OnScreen();
-		for (int i = screen.Count - 1; i >= 0; i--)
+		int nth = 0;
+		int mark = name.LastIndexOf(" #", StringComparison.Ordinal);
+		if (mark > 0 && int.TryParse(name.Substring(mark + 2), out nth) && nth > 0) name = name.Substring(0, mark);
+		List<GameObject> named = OnScreen().FindAll(go => go.name == name);
+		if (named.Count == 0 || nth > named.Count)
 		{
-			if (screen[i].name != name) continue;
-			UICamera.Click(screen[i]);
-			s_Tapped = screen[i].GetComponent<UIInput>();
+			s_Out.WriteLine(named.Count == 0 ? "Nothing on screen is named " + name : "Only " + named.Count + " objects on screen are named " + name);
 			return;
 		}
-		s_Out.WriteLine("Nothing on screen is named " + name);
+		GameObject target = named[nth > 0 ? nth - 1 : named.Count - 1];
+		s_Tapped = target.GetComponent<UIInput>();
+		UICamera.Click(target);
 	}
 
 	static void SetText(string value)

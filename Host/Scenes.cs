@@ -105,6 +105,10 @@ public static class Scenes
 		Wire(map, "summonScript", Hidden(Add(root, "SummonPanel", typeof(SummonScript))).GetComponent<SummonScript>());
 		Wire(map, "summonCardPrefab", Hidden(Add(root, "SummonCard", typeof(SummonCardScript))).GetComponent<SummonCardScript>());
 		Wire(map, "summonCard10Prefab", Hidden(Add(root, "SummonCard10", typeof(ElevenSummonScript))).GetComponent<ElevenSummonScript>());
+		// The lobby's header (MyInfoScript): the player's resources and the chat, mail and option buttons; its worldScript is the lobby.
+		MyInfoScript header = Add(root, "MyInfo", typeof(MyInfoScript)).GetComponent<MyInfoScript>();
+		header.worldScript = map;
+		Wire(map, "myInfoScript", header);
 		Wire(map, "fadePanel", Add(root, "FadePanel", typeof(UITexture), typeof(StartFadeScript)).GetComponent<StartFadeScript>());
 		Wire(map, "BGM", Resources.Placeholder(typeof(AudioClip), "BGM"));
 		Wire(map, "previewCamForInv", Hidden(Add(root, "PreviewCamForInv", typeof(Camera))));
@@ -158,12 +162,11 @@ public static class Scenes
 		chat.SetActive(true);
 	}
 
-	// The lobby's header (MyInfoScript, blank-filled): its worldScript is the lobby and its chat, mail and option prefab
-	// fields are None, as the lobby scene wires them, so its buttons open the lobby's own panels.
+	// The lobby's header: its chat, mail and option prefab fields are None, as the lobby scene wires them, so its buttons
+	// open the lobby's own panels.
 	static void WireLobbyHeader(WorldMapScript map)
 	{
 		MyInfoScript header = (MyInfoScript)typeof(WorldMapScript).GetField("myInfoScript", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
-		header.worldScript = map;
 		foreach (GameObject blank in new[] { header.ChatPrefab, header.MailPrefab, header.OptionPrefab }) UnityEngine.Object.DestroyImmediate(blank);
 		header.ChatPrefab = header.MailPrefab = header.OptionPrefab = null;
 	}

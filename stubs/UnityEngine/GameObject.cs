@@ -24,6 +24,7 @@ namespace UnityEngine
 		internal int m_Layer;
 		internal bool m_InScene;
 		internal bool m_DontDestroyOnLoad;
+		internal bool m_Blank;
 		Transform m_Transform;
 
 		public GameObject() : this("New Game Object") { }
@@ -47,6 +48,9 @@ namespace UnityEngine
 		public Transform transform => m_Transform;
 		public GameObject gameObject => this;
 		public bool activeSelf => m_ActiveSelf;
+		/// <summary>Stand-in only: a blank object the prefab loader made for a field the prefab leaves unset (it takes no
+		/// input from the host; its children may).</summary>
+		public bool isBlank => m_Blank;
 		public bool activeInHierarchy
 		{
 			get

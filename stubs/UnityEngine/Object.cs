@@ -161,6 +161,7 @@ namespace UnityEngine
 		{
 			GameObject dst = GameObject.CreateDetached(src.name);
 			dst.m_ActiveSelf = src.m_ActiveSelf;
+			dst.m_Blank = src.m_Blank;
 			dst.m_Tag = src.m_Tag;
 			dst.m_Layer = src.m_Layer;
 			map[src] = dst;

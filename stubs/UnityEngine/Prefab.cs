@@ -23,7 +23,9 @@
 //    object named after the field carrying that component (abstract Renderer/Collider get MeshRenderer/BoxCollider,
 //    another abstract type its first concrete subclass by name),
 //    whose own fields are filled the same way (depth <= 3; a type already being filled up the chain is left null);
-//    (a field the JSON sets to null, "field": null, stays null: the editor's None);
+//    (a field the JSON sets to null, "field": null, stays null: the editor's None); a blank object takes no input
+//    (GameObject.isBlank: the host's input passes it by, not the objects the game puts under it) and a blank carrying a
+//    game script (a screen, slot or popup the prefab does not hold) is not drawn by the screen text;
 //  - null serialized strings become "", null serialized arrays/List<T> become empty, null [Serializable] class
 //    fields get a new instance, as Unity's deserializer does.
 using System;
@@ -308,6 +310,7 @@ namespace UnityEngine
 			go.transform.m_Parent = p;
 			p.m_Children.Add(go.transform);
 			go.m_Layer = owner.gameObject.m_Layer;
+			go.m_Blank = true;
 			return go.transform;
 		}
 	}

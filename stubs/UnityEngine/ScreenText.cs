@@ -40,9 +40,25 @@ namespace UnityEngine
 			return b.ToString();
 		}
 
-		static bool Node(Transform t, int depth, bool all, StringBuilder b)
+		// A script of the game's (not the engine's or the UI library's stand-in).
+		static bool GameBehaviour(GameObject go)
+		{
+			foreach (Component c in go.m_Components) if (c is MonoBehaviour && c.GetType().Assembly != typeof(ScreenText).Assembly) return true;
+			return false;
+		}
+
+		static bool Node(Transform t, int depth, bool all, StringBuilder b, bool hidden = false)
 		{
 			GameObject go = t.gameObject;
+			// a blank screen, slot or popup (the prefab loader's filler carrying a game script, with the blanks under it) is
+			// not drawn; what the game put under it is, and so is a blank widget the game writes in
+			if (go.m_Blank && (hidden || GameBehaviour(go)))
+			{
+				bool any = false;
+				foreach (Transform ch in t.m_Children.ToArray())
+					if (ch && ch.gameObject.activeSelf) any |= Node(ch, depth, all, b, true);
+				return any;
+			}
 			StringBuilder line = new StringBuilder();
 			line.Append(' ', depth * 2).Append(go.name);
 			bool described = false;
