@@ -283,9 +283,9 @@ public class KaKaoFriendInfoScript : MonoBehaviour {
 			for(int i = 0; i < this.RewardButtons.Length && i < rewardInviteCount.Length; ++i) {
 				GameObject go = this.RewardButtons[i];
 				if (go)  {
-					GameObject receiveButton = UtilFunctions.FindChild(go, "ReceiveButton");
-					GameObject disableButton = UtilFunctions.FindChild(go, "DisableButton");
-					GameObject receivedButton = UtilFunctions.FindChild(go, "ReceivedButton");
+					GameObject receiveButton = UtilFunctions.FindChild(go, "ReceiveButton", true);
+					GameObject disableButton = UtilFunctions.FindChild(go, "DisableButton", true);
+					GameObject receivedButton = UtilFunctions.FindChild(go, "ReceivedButton", true);
 
 					// With rewardCount 2 and totalCount 25, tiers 0 and 1 show as received, tier 2
 					// (20 invites) can be claimed, and tiers 3 and 4 are disabled.

@@ -1041,7 +1041,9 @@ public partial class UserDataManagerStandalone : UserDataManager
             requestAddDict = new Dictionary<long, FriendInformation>();
         }
 
-        // An unknown id returns without calling response.
+        // The player last found by name is asked as a recommended one is; another unknown id returns without calling response.
+        if (searchedFriend != null && searchedFriend.nfguid == targetNFGUID && recommendFriendDict != null)
+            recommendFriendDict[targetNFGUID] = searchedFriend;
         if (recommendFriendDict == null || !recommendFriendDict.ContainsKey(targetNFGUID))
         {
             yield break;

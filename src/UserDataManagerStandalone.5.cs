@@ -181,6 +181,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             level = 22,
             leaderInfo = new CharacterInformationFriend() { vnum = vnums[UnityEngine.Random.Range(0, vnums.Length - 1)], level = 21, star_rate = 3 }
         };
+        searchedFriend = search_result;
         response(search_result);
     }
 
@@ -358,8 +359,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 
 
     /// <summary>
-    /// Marks a single mail as claimed and builds the returned RewardInformation. An unknown ID
-    /// exits without calling the response. Hero, item and rune rewards go into the returned object.
+    /// Claims a single mail (it leaves the mailbox, as GetMailRewards' mails do) and builds the
+    /// returned RewardInformation. An unknown ID exits without calling the response. Hero, item and rune rewards go into the returned object.
     /// Friendship and rare scroll rewards are applied straight to the user data in the second loop.
     /// </summary>
     public override IEnumerator GetMailReward(long mailID, Action<RewardInformation> response, List<string> optional_value = null) {
@@ -370,6 +371,7 @@ public partial class UserDataManagerStandalone : UserDataManager
         }
         var mail = mailInfos[mailID];
         mail.gotReward = true;
+        mailInfos.Remove(mailID);
 
         RewardInformation retRewardInfo = new RewardInformation();
         // Indexes optional_value. It advances once per reward, and once more for each selected

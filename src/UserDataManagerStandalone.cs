@@ -18,6 +18,7 @@ public partial class UserDataManagerStandalone : UserDataManager
     Dictionary<long, FriendInformation> recommendFriendDict;
     Dictionary<long, FriendInformation> requestAddDict;
     Dictionary<long, FriendInformation> awaitingDict;
+    FriendInformation searchedFriend;
     private static long heroIDGenerator = 0;
     private static long mailIDGenerator = 0;
 

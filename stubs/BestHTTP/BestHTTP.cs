@@ -1,4 +1,5 @@
 // Replacement for BestHTTP (HTTPRequest, HTTPResponse, HTTPMethods, HTTPRequestStates) on System.Net.Http.HttpClient; file:// URLs are read from disk, so a local folder can stand for the CDN.
+// Host hook: HTTPRequest.LocalAnswer(method, uri, form body) may answer a request in the network's place (status, body text; null = send it).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -42,6 +43,9 @@ namespace BestHTTP
 		private readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
 		private WWWForm fields;
 		private volatile HTTPRequestStates state = HTTPRequestStates.Initial;
+
+		/// <summary>Host hook: answers a request on this machine (status and body text), or null to send it. Called off the main thread.</summary>
+		public static Func<HTTPMethods, Uri, byte[], Tuple<int, string>> LocalAnswer;
 
 		public HTTPRequest(Uri uri)
 			: this(uri, HTTPMethods.Get)
@@ -112,7 +116,11 @@ namespace BestHTTP
 			HTTPUpdateDelegator.Post(() => { if (state == HTTPRequestStates.Queued) state = HTTPRequestStates.Processing; });
 			try
 			{
-				if (Uri.IsFile)
+				Func<HTTPMethods, Uri, byte[], Tuple<int, string>> local = LocalAnswer;
+				Tuple<int, string> answer = local == null || Uri.IsFile ? null : local(MethodType, Uri, fields != null ? fields.data : null);
+				if (answer != null)
+					response = new HTTPResponse(answer.Item1, answer.Item1 == 200 ? "OK" : "Error", Encoding.UTF8.GetBytes(answer.Item2), null);
+				else if (Uri.IsFile)
 					response = await ReadFile();
 				else
 					response = await Fetch();

@@ -17,6 +17,13 @@ public static class Lobby
 		"OnRetry\n" +           // the dev-mode tutorial question's cancel (no tutorial)
 		"click CloseButton\n";  // the web notice page's close (it opens at a launch's first lobby entry; else nothing is tapped)
 
+	/// <summary>The start with the title's Kakao login (the device's Kakao plugin signs the local account in) instead of the guest start.</summary>
+	public const string KakaoStart =
+		"OnQuit\n" +            // the download notice's OK
+		"click LoginButton\n" + // the Kakao login
+		"OnRetry\n" +           // the dev-mode tutorial question's cancel (no tutorial)
+		"click CloseButton\n";  // the web notice page's close
+
 	static string DataFolder([CallerFilePath] string thisFile = "")
 	{
 		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
@@ -26,6 +33,12 @@ public static class Lobby
 	public static void Play(string lines, Action<string> check)
 	{
 		Play(new StringReader(Start + lines + "\nquit\n"), check);
+	}
+
+	/// <summary>Plays the given start (e.g. KakaoStart), then the lines, then calls check with everything printed.</summary>
+	public static void Play(string start, string lines, Action<string> check)
+	{
+		Play(new StringReader(start + lines + "\nquit\n"), check);
 	}
 
 	static void Play(TextReader input, Action<string> check)

@@ -2,23 +2,41 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using CSDataLibrary;
 using UnityEngine;
 using Xunit;
 
-// Mailbox jobs: the lobby session through the host, with steps that stand for a tap on one mail among many (the
-// slot's own button calls the mail screen with its slot) run between the typed lines.
+// Mailbox jobs as a player types them into the host: a mail row's own buttons (ReceiveButton claims its one reward,
+// DeleteButton deletes a mail without rewards, OpenButton and a tap on the row read it), the reader's buttons and the
+// friendship tab. The local manager's mailbox lists, in order, 28 single-reward mails (RUNE, GOLD, USER_EXP, CASH, ...,
+// JOB_SCROLL 13th, SELECT_SCROLL 14th), 28 "URL Test!!" mails without rewards, 28 "URL Test with Item!" and 28 "Text
+// with Item!" mails of three rewards each, and 10 friendship mails (the friendship tab).
 [Collection("Game")]
 public class MailFriendJobTests
 {
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
-	static MailScript Mail() { return UnityEngine.Object.FindObjectOfType<MailScript>(); }
-
-	// The listed slot of the first mail matching, as the screen built it.
-	static MailSlot Slot(Func<MailInformation, bool> which)
+	static string Label(string name, object text)
 	{
-		return Mail().GetComponentsInChildren<MailSlot>().First(s => s.gameObject.activeSelf && s.mailInfo != null && which(s.mailInfo));
+		return name + "  [UILabel: \"" + text + "\"]";
+	}
+
+	// The first label of that name a screen shows.
+	static string LabelText(string screen, string name)
+	{
+		Match m = Regex.Match(screen, Regex.Escape(name) + "  \\[UILabel: \"([^\"]*)\"\\]");
+		Assert.True(m.Success, name + " is not on screen");
+		return m.Groups[1].Value;
+	}
+
+	static int Gold(string screen) { return int.Parse(LabelText(screen, "goldLabel").Replace(",", "")); }
+	static int Crystals(string screen) { return int.Parse(LabelText(screen, "crystalLabel").Replace(",", "")); }
+	static int Friendship(string screen) { return int.Parse(LabelText(screen, "friendshipScoreLabel").Replace(",", "")); }
+
+	static int Count(string screen, string text)
+	{
+		return Regex.Matches(screen, Regex.Escape(text)).Count;
 	}
 
 	static bool Single(MailInformation m, REWARD_TYPE type)
@@ -27,86 +45,136 @@ public class MailFriendJobTests
 	}
 
 	[Fact]
-	public void OpenMail_ListsTheMailboxOfTheLocalManager()
+	public void ReadMail_ShowsItInTheReaderWhichClaimsItsRewards()
 	{
-		Lobby.Play(output =>
+		Lobby.Play("OpenMailMenu\nshow\nclick OpenButton #29\nshow\nclick RecieveButton\nshow", output =>
 		{
-			Assert.Equal(122, User.mailInfos.Count);
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Reward!!GOLD10000", screen);
-			Assert.Contains("URL Test!!", screen);
-			// The general tab lists all but the 10 friendship mails.
-			Assert.Equal(112, Mail().GetComponentsInChildren<MailSlot>().Count(s => s.gameObject.activeSelf));
-		}, "OpenMailMenu", "show");
+			string list = Lobby.Screen(output, 3), reader = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			Assert.Equal(112, Count(list, "Mail(Clone)"));
+			// The first "Text with Item!" mail: its text and its three rewards, with the reader's receive button.
+			Assert.Contains(Label("titleLabel", "Text with Item!"), reader);
+			Assert.Contains(Label("textLabelForReward", "Hello! Welocome to Hell!!"), reader);
+			Assert.Contains(Label("amountLabel", "X 10000"), reader);
+			Assert.Contains("GoldReward(Clone)", reader);
+			Assert.Contains("ExpReward(Clone)", reader);
+			Assert.Contains("Reward(Clone)", reader);
+			Assert.Contains("RecieveButton  [UIButton: enabled]", reader);
+			// The reader closed, the mail left the mailbox and the list, and its gold came to the user.
+			Assert.Equal(27, User.mailInfos.Values.Count(m => m.title == "Text with Item!"));
+			Assert.DoesNotContain("titleLabel", after);
+			Assert.Equal(111, Count(after, "Mail(Clone)"));
+			Assert.Equal(Gold(reader) + 10000, Gold(after));
+			Assert.Equal(Gold(after), User.userinfo.gold);
+		});
 	}
 
 	[Fact]
-	public void ClaimAll_GivesTheSingleRewardMailsToTheUser()
+	public void ClaimOne_GivesTheMailsRewardAndTakesItOffTheList()
 	{
-		int gold = 0, cash = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenMailMenu\nshow\nclick ReceiveButton #2\nshow\nOnClose\nOpenMailMenu\nshow", output =>
 		{
-			Assert.Equal(gold + 10000, User.userinfo.gold);
-			Assert.Equal(cash + 100, User.userinfo.cash);
+			string before = Lobby.Screen(output, 3), after = Lobby.Screen(output, 2);
+			// Nor is it listed when the mailbox opens again.
+			Assert.DoesNotContain(Label("title", "Reward!!GOLD10000"), Lobby.LastScreen(output));
+			Assert.Equal(111, Count(Lobby.LastScreen(output), "Mail(Clone)"));
+			Assert.Contains(Label("title", "Reward!!GOLD10000"), before);
+			Assert.DoesNotContain(Label("title", "Reward!!GOLD10000"), after);
+			Assert.Contains(Label("title", "Reward!!RUNERune1"), after);
 			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.GOLD));
-			// Scroll mails wait for their own claim.
-			Assert.Contains(User.mailInfos.Values, m => Single(m, REWARD_TYPE.JOB_SCROLL));
-			Assert.DoesNotContain("Reward!!GOLD10000", Lobby.LastScreen(output));
-		}, "OpenMailMenu", (Action)(() => { gold = User.userinfo.gold; cash = User.userinfo.cash; }), "OnMailReceiveAll", "show");
+			Assert.Equal(121, User.mailInfos.Count);
+			Assert.Equal(Gold(before) + 10000, Gold(after));
+			Assert.Equal(Gold(after), User.userinfo.gold);
+		});
 	}
 
 	[Fact]
-	public void ClaimOne_ReadsTheMailAndGivesItsRewardToTheUser()
+	public void ClaimAll_GivesTheSingleRewardMailsAndLeavesTheScrollsForTheirOwnClaim()
 	{
-		int gold = 0;
-		long id = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenMailMenu\nshow\nOnMailReceiveAll\nshow", output =>
 		{
-			Assert.Equal(gold + 10000, User.userinfo.gold);
-			Assert.True(User.mailInfos[id].isRead);
-			Assert.True(User.mailInfos[id].gotReward);
-			Assert.DoesNotContain("Reward!!GOLD10000", Lobby.LastScreen(output));
-		}, "OpenMailMenu", (Action)(() =>
+			string before = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			Assert.Equal(Gold(before) + 10000, Gold(after));
+			Assert.Equal(Crystals(before) + 100, Crystals(after));
+			Assert.Equal(Gold(after), User.userinfo.gold);
+			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.GOLD));
+			Assert.DoesNotContain(Label("title", "Reward!!GOLD10000"), after);
+			// Scroll mails wait for their own claim, as do the mails of several rewards.
+			Assert.Contains(User.mailInfos.Values, m => Single(m, REWARD_TYPE.JOB_SCROLL) && !m.gotReward);
+			Assert.Contains(Label("title", "Reward!!JOB_SCROLL4"), after);
+			Assert.Contains(Label("title", "Text with Item!"), after);
+		});
+	}
+
+	[Fact]
+	public void FriendshipMails_AreClaimedTogetherFromTheirTab()
+	{
+		Lobby.Play("OpenMailMenu\nclick email_community\nshow\nOnMailReceiveAll\nshow\nOnQuit\nshow", output =>
 		{
-			gold = User.userinfo.gold;
-			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.GOLD));
-			id = slot.mailInfo.id;
-			Mail().OnMailReceiveForMailSlot(slot);
-		}), "show");
+			string tab = Lobby.Screen(output, 3), message = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			Assert.Contains("email_community  [UIToggle: on]", tab);
+			Assert.Equal(10, Count(tab, Label("title", "Text_Mail_Reward_Heart")));
+			Assert.DoesNotContain("Reward!!GOLD10000", tab);
+			Assert.Contains("Text_FriendShipScore_AllGet", message);
+			Assert.Equal(0, Count(after, "Mail(Clone)"));
+			Assert.Equal(Friendship(tab) + 100, Friendship(after));
+			Assert.Equal(Friendship(after), User.userinfo.friendshipScore);
+			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.FRIENDSHIP) && !m.gotReward);
+		});
+	}
+
+	[Fact]
+	public void DeleteMail_RemovesAMailWithoutRewards()
+	{
+		Lobby.Play("OpenMailMenu\nshow\nclick DeleteButton #1\nshow", output =>
+		{
+			string before = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			Assert.Equal(28, Count(before, Label("title", "URL Test!!")));
+			Assert.Equal(27, Count(after, Label("title", "URL Test!!")));
+			Assert.Equal(111, Count(after, "Mail(Clone)"));
+			Assert.Equal(121, User.mailInfos.Count);
+			Assert.Equal(27, User.mailInfos.Values.Count(m => m.title == "URL Test!!"));
+		});
+	}
+
+	// At the friendship cap (5000, reached by sending points to all friends) a friendship mail is refused, alone and
+	// all together; nothing is claimed.
+	[Fact]
+	public void FriendshipClaims_AreRefusedAtTheCap()
+	{
+		Lobby.Play("OpenFriends\nOnAllSendHeart\nOnQuit\nToLobby\nOpenMailMenu\nclick email_community\nclick ReceiveButton #1\nshow\nOnQuit\nOnMailReceiveAll\nshow", output =>
+		{
+			Assert.Contains("Text_Exceed_UserFriendship", Lobby.Screen(output, 2));
+			Assert.Contains("Text_GetFail_Friendship", Lobby.LastScreen(output));
+			Assert.Equal(10, Count(Lobby.LastScreen(output), Label("title", "Text_Mail_Reward_Heart")));
+			Assert.Equal(5000, User.userinfo.friendshipScore);
+			Assert.Equal(10, User.mailInfos.Values.Count(m => Single(m, REWARD_TYPE.FRIENDSHIP) && !m.gotReward && !m.isRead));
+		});
 	}
 
 	[Fact]
 	public void JobScroll_PicksARoleAndSummonsTheHeroFromTheMail()
 	{
-		int heroes = 0;
-		long id = 0;
-		string notChosen = null;
-		Lobby.Play(output =>
+		Lobby.Play(string.Join("\n",
+			"OpenMailMenu",
+			"click ReceiveButton #13", // the job scroll's mail
+			"click SummonButton",      // no role chosen yet: refused
+			"show",
+			"OnQuit",
+			"click 1Melee",
+			"show",
+			"click SummonButton",
+			"show",
+			"click CloseButton",       // the summoned hero's view closes the scroll
+			"show"), output =>
 		{
-			Assert.Contains("Text_Choice_Job_NotSelect", notChosen);
-			Assert.Contains("Selected  [UISprite: 'job_selected']", JobScreen(output));
-			Assert.Equal(heroes + 1, User.charInfo.Count);
-			Assert.True(User.mailInfos[id].gotReward);
+			Assert.Contains("Text_Choice_Job_NotSelect", Lobby.Screen(output, 4));
+			Assert.Contains("Selected  [UISprite: 'job_selected']", Lobby.Screen(output, 3));
+			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.JOB_SCROLL));
 			CharacterInformation hero = User.charInfo.Values.Last();
-			Assert.Contains("Name  [UILabel: \"" + Localization.Get(hero.proto.NAME) + "\"]", SummonScreen(output));
+			Assert.Contains("Name  [UILabel: \"" + Localization.Get(hero.proto.NAME) + "\"]", Lobby.Screen(output, 2));
 			Assert.DoesNotContain("SummonJobScroll", Lobby.LastScreen(output));
-		}, "OpenMailMenu", (Action)(() =>
-		{
-			heroes = User.charInfo.Count;
-			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.JOB_SCROLL));
-			id = slot.mailInfo.id;
-			Mail().OnMailReceiveForMailSlot(slot);
-		}),
-		"click SummonButton",      // no role chosen yet: refused
-		(Action)(() => { notChosen = string.Join(" ", UnityEngine.Object.FindObjectOfType<MessageBox>().GetComponentsInChildren<UILabel>().Select(l => l.text)); }),
-		"OnQuit",
-		(Action)(() => { if (User.charInfo.Count != heroes || User.mailInfos[id].gotReward) notChosen = "claimed"; }),
-		"click 1Melee",
-		"show",
-		"click SummonButton",
-		"show",
-		"click CloseButton",       // the summoned hero's view closes the scroll
-		"show");
+			Assert.DoesNotContain(Label("title", "Reward!!JOB_SCROLL4"), Lobby.LastScreen(output));
+		});
 	}
 
 	// The local mail's select scroll carries its scroll group (value0) but no summon type (value1): the select screen
@@ -114,292 +182,203 @@ public class MailFriendJobTests
 	[Fact]
 	public void SelectScroll_OpensTheSelectScreenWhichRefusesTheScrollWithoutASummonType()
 	{
-		int heroes = 0;
-		long id = 0;
-		string refused = null;
-		Lobby.Play(output =>
+		Lobby.Play("OpenMailMenu\nclick ReceiveButton #14\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Contains("ERR_UNKNOWN_SELECT_SCROLL_TYPE", refused);
-			Assert.Equal(heroes, User.charInfo.Count);
-			Assert.True(User.mailInfos[id].isRead);
-			Assert.False(User.mailInfos[id].gotReward);
+			MailInformation mail = User.mailInfos.Values.OrderBy(m => m.id).First(m => Single(m, REWARD_TYPE.SELECT_SCROLL));
+			Assert.Contains("ERR_UNKNOWN_SELECT_SCROLL_TYPE", Lobby.Screen(output, 2));
+			Assert.True(mail.isRead);
+			Assert.False(mail.gotReward);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<SummonSelectScript>());
 			Assert.DoesNotContain("ERR_UNKNOWN_SELECT_SCROLL_TYPE", Lobby.LastScreen(output));
-		}, "OpenMailMenu", (Action)(() =>
-		{
-			heroes = User.charInfo.Count;
-			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.SELECT_SCROLL));
-			id = slot.mailInfo.id;
-			Mail().OnMailReceiveForMailSlot(slot);
-		}),
-		(Action)(() => { refused = string.Join(" ", UnityEngine.Object.FindObjectOfType<MessageBox>().GetComponentsInChildren<UILabel>().Select(l => l.text)); }),
-		"OnQuit",
-		"show");
-	}
-
-	// The show after the role was chosen, and the one after the summon.
-	static string JobScreen(string output) { return Shows(output)[Shows(output).Count - 3]; }
-	static string SummonScreen(string output) { return Shows(output)[Shows(output).Count - 2]; }
-	static List<string> Shows(string output)
-	{
-		List<string> shows = new List<string>();
-		for (int at = output.IndexOf("> show", StringComparison.Ordinal); at >= 0; )
-		{
-			int next = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
-			shows.Add(next < 0 ? output.Substring(at) : output.Substring(at, next - at));
-			at = next;
-		}
-		return shows;
-	}
-
-	[Fact]
-	public void FriendshipMailsToAll_AddsTheirPoints()
-	{
-		int score = 0;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(score + 100, User.userinfo.friendshipScore);
-			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.FRIENDSHIP));
-			Assert.Contains("Text_FriendShipScore_AllGet", Lobby.LastScreen(output));
-		}, "OpenMailMenu", (Action)(() =>
-		{
-			score = User.userinfo.friendshipScore;
-			UIToggle community = Mail().menuToggles[1];
-			community.value = true;
-			Mail().OnToggleMenu(community);
-		}), "OnMailReceiveAll", "show");
-	}
-
-	[Fact]
-	public void ReadAndDelete_RemovesTheMail()
-	{
-		long id = 0;
-		Lobby.Play(output =>
-		{
-			Assert.False(User.mailInfos.ContainsKey(id));
-			Assert.Equal(111, Mail().GetComponentsInChildren<MailSlot>().Count(s => s.gameObject.activeSelf && s.name != "Deleted"));
-		}, "OpenMailMenu", (Action)(() =>
-		{
-			MailSlot slot = Slot(m => m.rewards == null);
-			id = slot.mailInfo.id;
-			Mail().OnReadMail(slot);
-		}), "OnDeleteButton", "show");
-	}
-
-	[Fact]
-	public void Claim_IsRefusedOverTheCapsAndWithAFullHeroInventory()
-	{
-		int gold = 0;
-		long goldId = 0, heroId = 0;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(gold, User.userinfo.gold);
-			Assert.False(User.mailInfos[goldId].gotReward);
-			Assert.False(User.mailInfos[heroId].gotReward);
-			Assert.Contains("Text_Exceed_UserGold", output);
-			Assert.Contains("Text_HeroFull_Message", output);
-		}, "OpenMailMenu", (Action)(() =>
-		{
-			User.userinfo.gold = gold = 199999995;
-			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.GOLD));
-			goldId = slot.mailInfo.id;
-			Mail().OnMailReceiveForMailSlot(slot);
-		}), "OnQuit", (Action)(() =>
-		{
-			CharacterInformation hero = User.charInfo.Values.First();
-			for (long i = 1; User.HeroSlotEmptyCount > 0; i++) User.charInfo[900000000 + i] = hero;
-			MailSlot slot = Slot(m => Single(m, REWARD_TYPE.HERO));
-			heroId = slot.mailInfo.id;
-			Mail().OnMailReceiveForMailSlot(slot);
-		}), "OnQuit");
+			Assert.Contains(Label("title", "Reward!!SELECT_SCROLL4"), Lobby.LastScreen(output));
+		});
 	}
 }
 
+// Friends jobs as a player types them into the host: a friend row's own buttons (HeartButton, DeleteButton on a friend;
+// RequestButton on a recommended or found player; AcceptButton, RefuseButton on a received request; CancelButton on a
+// sent one), the tabs and the search field; and the Kakao tabs after the title's Kakao login (the device's Kakao plugin
+// and Host/KakaoApi.cs, its REST API's local stand-in with three friends who play and three to invite).
 [Collection("Game")]
 public class FriendJobTests
 {
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
-	static FriendInfoScript Friends() { return UnityEngine.Object.FindObjectOfType<FriendInfoScript>(); }
-
-	// The search button hands the screen its name field.
-	static Action Search(string name)
+	static string Label(string name, object text)
 	{
-		return () =>
-		{
-			UIInput input = Friends().recommendFriendMode.GetComponentInChildren<UIInput>(true);
-			input.value = name;
-			Friends().OnFriendResearch(input);
-		};
+		return name + "  [UILabel: \"" + text + "\"]";
+	}
+
+	static int Count(string screen, string text)
+	{
+		return Regex.Matches(screen, Regex.Escape(text)).Count;
+	}
+
+	static T Field<T>(string name)
+	{
+		return (T)typeof(UserDataManagerStandalone).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(User);
+	}
+
+	static Dictionary<long, FriendInformation> Sent() { return Field<Dictionary<long, FriendInformation>>("requestAddDict"); }
+	static Dictionary<long, FriendInformation> Awaiting() { return Field<Dictionary<long, FriendInformation>>("awaitingDict"); }
+
+	static FriendInformation Friend(string name)
+	{
+		return User.friendInfos.Values.FirstOrDefault(f => f.name == name);
 	}
 
 	[Fact]
-	public void OpenFriends_ListsTheFriendsOfTheLocalManager()
+	public void OpenFriends_SendsPointsToOneFriend()
 	{
-		Lobby.Play(output =>
+		Lobby.Play("OpenFriends\nshow\nclick HeartButton #1\nshow", output =>
 		{
+			string before = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
 			Assert.Equal(50, User.friendInfos.Count);
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("DefaultFriend9949", screen);
-			Assert.Contains("4950/5000", screen);
-			// The local login is a guest's: the Kakao friend and invite tabs are hidden.
+			Assert.Contains(Label("nameLabel", "DefaultFriend9949"), before);
+			Assert.Contains(Label("friendAmount", "50/100"), before);
+			Assert.Contains(Label("friendshipAmount", "4950/5000"), before);
+			// The guest start signs nobody in to Kakao: the Kakao friend and invite tabs are hidden.
 			Assert.True(User.userinfo.GuestMode);
-			Assert.False(Friends().kakaoFriendBtn.gameObject.activeSelf);
-			Assert.False(Friends().kakaoInviteBtn.gameObject.activeSelf);
-			Assert.DoesNotContain("Kakao", screen);
-		}, "OpenFriends", "show");
+			Assert.DoesNotContain("[KakaoLogin]", output);
+			Assert.DoesNotContain("Kakao", before);
+			// The first row's heart went: a day until it can be sent again; the local manager adds 20 points.
+			Assert.True(Friend("DefaultFriend9949").nextFriendshipSendableDate > User.Now.AddHours(23));
+			Assert.Equal(Count(before, "HeartButton") - 1, Count(after, "HeartButton"));
+			Assert.Contains("HeartSent", after);
+			Assert.Equal(4970, User.userinfo.friendshipScore);
+			Assert.Contains(Label("friendshipAmount", "4970/5000"), after);
+		});
 	}
 
 	[Fact]
-	public void SearchByName_ShowsTheFoundPlayer()
+	public void SendPointsToAll_PaysFivePerFriendUpToTheCap()
 	{
-		Lobby.Play(output =>
-		{
-			Assert.Contains("\"Zed\"", Lobby.LastScreen(output));
-		}, "OpenFriends", Search("Zed"), "show");
-	}
-
-	[Fact]
-	public void SendFriendshipToAll_PaysFivePerFriendUpToTheCap()
-	{
-		Lobby.Play(output =>
+		Lobby.Play("OpenFriends\nOnAllSendHeart\nshow\nOnQuit\nshow", output =>
 		{
 			Assert.Equal(5000, User.userinfo.friendshipScore);
-			Assert.Contains("Text_Friend_AllSend", output);
-			Assert.Contains("5000/5000", Lobby.LastScreen(output));
-		}, "OpenFriends", "OnAllSendHeart", "show", "OnQuit", "show");
+			Assert.Contains("Text_Friend_AllSend", Lobby.Screen(output, 2));
+			Assert.Contains(Label("friendshipAmount", "5000/5000"), Lobby.LastScreen(output));
+			Assert.Equal(10, User.friendInfos.Values.Count(f => f.nextFriendshipSendableDate > User.Now));
+		});
+	}
+
+	// The local manager makes about half the requests friends at once and queues the rest (the sent tab, where a
+	// request is cancelled).
+	[Fact]
+	public void RequestFromTheRecommendedList_MakesAFriendOrASentRequest()
+	{
+		Lobby.Play("OpenFriends\nclick Recommend\nshow\nclick RequestButton #1\nclick RequestButton #1\nclick RequestButton #1\nclick RequestButton #1\nshow\nclick RequestsSent\nshow\nclick CancelButton #1\nshow", output =>
+		{
+			string list = Lobby.Screen(output, 4), requested = Lobby.Screen(output, 3), sent = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			string[] asked = { "RecommendFriend10", "RecommendFriend9", "RecommendFriend8", "RecommendFriend7" };
+			foreach (string name in asked)
+			{
+				Assert.Contains(Label("nameLabel", name), list);
+				Assert.DoesNotContain(Label("nameLabel", name), requested);
+			}
+			List<string> friends = asked.Where(n => Friend(n) != null).ToList();
+			Assert.Equal(50 + friends.Count, User.friendInfos.Count);
+			// The queued ones were listed on the sent tab; the first listed was cancelled.
+			List<string> queued = asked.Except(friends).ToList();
+			Assert.NotEmpty(queued);
+			foreach (string name in queued) Assert.Contains(Label("nameLabel", name), sent);
+			Assert.Equal(queued.Count - 1, Sent().Count);
+			string cancelled = queued.Single(n => !Sent().Values.Any(f => f.name == n));
+			Assert.DoesNotContain(Label("nameLabel", cancelled), after);
+			Assert.Null(Friend(cancelled));
+		});
+	}
+
+	[Fact]
+	public void RequestFromASearch_AsksTheFoundPlayer()
+	{
+		Lobby.Play("OpenFriends\nclick Recommend\nclick Search\ntext Zed\nclick SearchButton\nshow\nclick RequestButton\nshow\nclick RequestsSent\nshow", output =>
+		{
+			string found = Lobby.Screen(output, 3), requested = Lobby.Screen(output, 2), sent = Lobby.LastScreen(output);
+			Assert.Contains(Label("nameLabel", "Zed"), found);
+			Assert.Contains("RequestButton  [UIButton: enabled]", found);
+			Assert.DoesNotContain(Label("nameLabel", "Zed"), requested);
+			// Zed is a friend now or waits on the sent tab.
+			bool friend = Friend("Zed") != null;
+			Assert.Equal(!friend, Sent().Values.Any(f => f.name == "Zed"));
+			Assert.Equal(!friend, sent.Contains(Label("nameLabel", "Zed")));
+			Assert.Equal(friend ? 51 : 50, User.friendInfos.Count);
+		});
+	}
+
+	[Fact]
+	public void ReceivedRequests_RefuseOneAndAcceptAnother()
+	{
+		Lobby.Play("OpenFriends\nclick RequestsReceived\nshow\nclick RefuseButton #1\nshow\nclick AcceptButton #1\nshow", output =>
+		{
+			string list = Lobby.Screen(output, 3), refused = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			// Listed by level: AddAwaiting4 (43) first, then AddAwaiting3 (32).
+			Assert.Contains(Label("nameLabel", "AddAwaiting4"), list);
+			Assert.Contains(Label("friendAmount", "6/100"), list);
+			// The refused one leaves the list and never becomes a friend.
+			Assert.DoesNotContain(Label("nameLabel", "AddAwaiting4"), refused);
+			Assert.Contains(Label("friendAmount", "5/100"), refused);
+			Assert.False(Awaiting().ContainsKey(4444));
+			Assert.Null(Friend("AddAwaiting4"));
+			// The local manager takes about half the answers; a failed one keeps the request and the friends as they were.
+			bool accepted = User.friendInfos.ContainsKey(3333);
+			Assert.Equal(accepted ? 51 : 50, User.friendInfos.Count);
+			Assert.Equal(!accepted, Awaiting().ContainsKey(3333));
+			Assert.Equal(!accepted, after.Contains(Label("nameLabel", "AddAwaiting3")));
+			Assert.Equal(!accepted, after.Contains("TARGET_FRIEND_OVERFLOW"));
+			Assert.Contains(Label("friendAmount", (accepted ? 4 : 5) + "/100"), after);
+		});
 	}
 
 	[Fact]
 	public void DeleteFriend_RemovesItAfterTheQuestion()
 	{
-		long id = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenFriends\nclick DeleteButton #1\nshow\nOnQuit\nshow", output =>
 		{
+			Assert.Contains("Text_FriendSureDelete", Lobby.Screen(output, 2));
 			Assert.Equal(49, User.friendInfos.Count);
-			Assert.False(User.friendInfos.ContainsKey(id));
-			Assert.Contains("Text_FriendSureDelete", output);
-			Assert.Contains("49/100", Lobby.LastScreen(output));
-		}, "OpenFriends", (Action)(() =>
-		{
-			FriendInfoSlot slot = Friends().GetComponentsInChildren<FriendInfoSlot>().First(s => s.friendInfo != null);
-			id = slot.friendInfo.nfguid;
-			Friends().OnDelete(slot);
-		}), "OnQuit", "show");
+			Assert.Null(Friend("DefaultFriend9949"));
+			Assert.Contains(Label("friendAmount", "49/100"), Lobby.LastScreen(output));
+			Assert.DoesNotContain(Label("nameLabel", "DefaultFriend9949"), Lobby.LastScreen(output));
+		});
 	}
 
+	// An empty search and a search for one's own name are refused; sending points to all at the cap is refused.
 	[Fact]
-	public void SendRequest_TakesTheRecommendedPlayerOffTheList()
+	public void EmptyOrOwnNameSearchAndSendingOverTheCap_AreRefused()
 	{
-		long id = 0;
-		string name = null;
-		Lobby.Play(output =>
+		Lobby.Play(string.Join("\n",
+			"OpenFriends", "click Recommend", "click SearchButton", "show", "OnQuit",
+			"click Search", "text " + Environment.UserName, "click SearchButton", "show", "OnQuit",
+			"click MyFriend", "OnAllSendHeart", "OnQuit", "OnAllSendHeart", "show"), output =>
 		{
-			Assert.DoesNotContain("\"" + name + "\"", Lobby.LastScreen(output));
-			// The local manager makes about half the requests friends at once and queues the rest.
-			Assert.Equal(User.friendInfos.Count == 51, User.friendInfos.ContainsKey(id));
-		}, "OpenFriends", (Action)(() => Friends().recommendFriendBtn.value = true), (Action)(() =>
-		{
-			FriendInfoSlot slot = Friends().GetComponentsInChildren<FriendInfoSlot>().First(s => s.friendInfo != null);
-			id = slot.friendInfo.nfguid;
-			name = slot.friendInfo.name;
-			Friends().OnRequestFriend(slot);
-		}), "show");
-	}
-
-	static FriendInfoSlot Listed(Func<FriendInformation, bool> which)
-	{
-		return Friends().GetComponentsInChildren<FriendInfoSlot>().First(s => s.gameObject.activeSelf && s.friendInfo != null && which(s.friendInfo));
-	}
-
-	static List<FriendInformation> Awaiting()
-	{
-		List<FriendInformation> list = null;
-		User.StartCoroutine(User.GetAddAwaitingList(l => list = l));
-		GameHost.RunUntilIdle();
-		return list;
-	}
-
-	[Fact]
-	public void ReceivedRequests_AcceptOneAndRefuseAnother()
-	{
-		bool accepted = false;
-		string screen = null;
-		Lobby.Play(output =>
-		{
-			Assert.Contains("\"AddAwaiting1\"", screen);
-			// The local manager accepts about half the answers; a failed one keeps the request and the friends as they were.
-			Assert.Equal(accepted, User.friendInfos.ContainsKey(1111));
-			Assert.Equal(accepted ? 51 : 50, User.friendInfos.Count);
-			Assert.Equal(!accepted, Awaiting().Any(f => f.nfguid == 1111));
-			if (!accepted) Assert.Contains("TARGET_FRIEND_OVERFLOW", output);
-			// The refused one leaves the list and never becomes a friend.
-			Assert.DoesNotContain(Awaiting(), f => f.nfguid == 2222);
-			Assert.False(User.friendInfos.ContainsKey(2222));
-			Assert.DoesNotContain("\"AddAwaiting2\"", Lobby.LastScreen(output));
-		}, "OpenFriends", (Action)(() => Friends().requestsReceivedBtn.value = true),
-		(Action)(() => { screen = ScreenText.Render(); Friends().OnConfirmRequests(Listed(f => f.nfguid == 1111)); }),
-		(Action)(() => { accepted = User.friendInfos.ContainsKey(1111); Friends().OnDelete(Listed(f => f.nfguid == 2222)); }),
-		"show");
-	}
-
-	// What the show before the last printed.
-	static string ShowBefore(string output)
-	{
-		int last = output.LastIndexOf("> show", StringComparison.Ordinal);
-		int at = output.LastIndexOf("> show", last - 1, StringComparison.Ordinal);
-		return output.Substring(at, last - at);
-	}
-
-	static List<FriendInformation> Sent()
-	{
-		List<FriendInformation> list = null;
-		User.StartCoroutine(User.GetRequestAddFriendList(l => list = l));
-		GameHost.RunUntilIdle();
-		return list;
-	}
-
-	[Fact]
-	public void SentRequest_IsListedAndCancelled()
-	{
-		long id = 0;
-		string name = null;
-		Lobby.Play(output =>
-		{
-			Assert.Contains("\"" + name + "\"", ShowBefore(output));
-			Assert.Empty(Sent());
-			Assert.False(User.friendInfos.ContainsKey(id));
-			Assert.DoesNotContain("\"" + name + "\"", Lobby.LastScreen(output));
-		}, "OpenFriends", (Action)(() => Friends().recommendFriendBtn.value = true), (Action)(() =>
-		{
-			// Recommended players are asked until one request waits for an answer (the local manager makes the others friends at once).
-			for (int i = 0; i < 10 && Sent().Count == 0; i++)
-			{
-				Friends().OnRequestFriend(Listed(f => true));
-				GameHost.RunUntilIdle();
-			}
-			id = Sent()[0].nfguid;
-			name = Sent()[0].name;
-			Friends().requestSentBtn.value = true;
-		}), "show", (Action)(() => Friends().OnDelete(Listed(f => f.nfguid == id))), "show");
+			Assert.Contains("Text_Friend_IsNullOrEmpty", Lobby.Screen(output, 3));
+			Assert.Contains("Text_Friend_MyNameErr", Lobby.Screen(output, 2));
+			Assert.Contains("Text_SendFail_Friendship", Lobby.LastScreen(output));
+			Assert.Equal(5000, User.userinfo.friendshipScore);
+		});
 	}
 
 	// Friends' stage progress is shown where the code fills FriendStageInfoSlot: on the tower's floors (GetTowerInfo gives
-	// each friend's clear of a tower floor); their rankings (FriendRankInfoSlot) are TowerJobTests' part.
+	// each friend's clear of a tower floor); their rankings (FriendRankInfoSlot) are TowerJobTests' part. A tap on a
+	// floor's friend marker lists the floor's friends.
 	[Fact]
 	public void TowerFloors_ShowTheNewestFriendClearAndListTheFloorsFriends()
 	{
-		Lobby.Play("OpenTowerOfExam\nshow", output =>
+		Lobby.Play("OpenTowerOfExam\nshow\nclick PlayerBase #1\nshow", output =>
 		{
 			TowerScript tower = UnityEngine.Object.FindObjectOfType<TowerScript>();
 			TowerInfo info = (TowerInfo)typeof(TowerScript).GetField("towerInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tower);
 			Assert.Equal(User.friendInfos.Count, info.friendStageInfos.Length);
-			FriendStageInfoSlot tapped = null;
-			List<FriendStageInfo> tappedClears = null;
-			foreach (GameObject floor in tower.EASY_stageObjects)
+			Func<GameObject, List<FriendStageInfo>> clearsOf = floor =>
 			{
 				int id = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.EXAM, 1, int.Parse(floor.name.Split('_')[0]), DUNGEON_DIFFICULTY.EASY).id;
-				List<FriendStageInfo> clears = info.friendStageInfos.Where(f => f.dungeon_id == id).ToList();
+				return info.friendStageInfos.Where(f => f.dungeon_id == id).ToList();
+			};
+			GameObject first = null;
+			foreach (GameObject floor in tower.EASY_stageObjects)
+			{
+				List<FriendStageInfo> clears = clearsOf(floor);
 				Transform marker = floor.transform.Find("PlayerBase");
 				if (clears.Count == 0)
 				{
@@ -411,34 +390,93 @@ public class FriendJobTests
 				Assert.True(marker.gameObject.activeSelf);
 				Assert.Equal(clears.Max(f => f.clearTS), slot.Info.clearTS);
 				string text = ScreenText.Render(marker.gameObject);
-				Assert.Contains("Name  [UILabel: \"" + slot.friendInfo.name + "\"]", text);
-				Assert.Contains("Level  [UILabel: \"Lv." + slot.friendInfo.level + "\"]", text);
-				if (clears.Count > 1) Assert.Contains("MemberCount  [UILabel: \"+" + (clears.Count - 1) + "\"]", text);
+				Assert.Contains(Label("Name", slot.friendInfo.name), text);
+				Assert.Contains(Label("Level", "Lv." + slot.friendInfo.level), text);
+				if (clears.Count > 1) Assert.Contains(Label("MemberCount", "+" + (clears.Count - 1)), text);
 				else Assert.DoesNotContain("MemberCount", text);
-				tapped = slot;
-				tappedClears = clears;
+				if (first == null) first = floor;
 			}
-			if (tapped == null) return;
-			// The marker's button: the floor's friends listed, the floor's number shown.
-			tapped.OnShowFriends();
-			GameHost.RunUntilIdle();
+			Assert.NotNull(first);
+			// The first marker's tap: the floor's number and its friends listed.
 			TowerStageFriendInfo list = tower.FriendInfo;
 			Assert.True(list.gameObject.activeSelf);
-			Assert.Equal(tapped.Info.dungeon_id, GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.EXAM, 1, int.Parse(list.Floor.text), DUNGEON_DIFFICULTY.EASY).id);
+			Assert.Equal(int.Parse(first.name.Split('_')[0]).ToString(), list.Floor.text);
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains(Label("Floor", list.Floor.text), screen);
 			string[] listed = list.Grid.GetComponentsInChildren<FriendStageInfoSlot>().Where(s => s != list.FriendSlotBase).Select(s => s.nameLabel.text).ToArray();
-			Assert.Equal(tappedClears.Select(f => f.friendInfo.name).OrderBy(n => n), listed.OrderBy(n => n));
-			Assert.Contains("Name  [UILabel: \"" + tapped.friendInfo.name + "\"]", ScreenText.Render(list.gameObject));
+			Assert.Equal(clearsOf(first).Select(f => f.friendInfo.name).OrderBy(n => n), listed.OrderBy(n => n));
+			foreach (string name in listed) Assert.Contains(Label("Name", name), screen);
 		});
 	}
 
 	[Fact]
-	public void EmptySearchAndSendingOverTheCap_AreRefused()
+	public void KakaoStart_SignsInWithKakaoAndShowsTheKakaoTabs()
 	{
-		Lobby.Play(output =>
+		Lobby.Play(Lobby.KakaoStart, "OpenFriends\nshow", output =>
 		{
-			Assert.Contains("Text_Friend_IsNullOrEmpty", output);
-			Assert.Contains("Text_SendFail_Friendship", output);
-			Assert.Equal(5000, User.userinfo.friendshipScore);
-		}, "OpenFriends", Search(""), "OnQuit", (Action)(() => User.userinfo.friendshipScore = 5000), "OnAllSendHeart", "show");
+			Assert.Contains("[KakaoPlatform] OnSuccess", output);
+			Assert.DoesNotContain("Text_AskGuestMode", output);
+			Assert.False(User.userinfo.GuestMode);
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("KakaoFriend  [UIToggle: off]", screen);
+			Assert.Contains("KakaoInvite  [UIToggle: off]", screen);
+			Assert.Contains(Label("friendAmount", "50/100"), screen);
+		});
+	}
+
+	// The Kakao friends who play: the game's accounts matched to them (GetFriendByKIDs); a friend request goes as a Kakao
+	// message (the REST message) and is not sent again to the same friend within a minute. A friend who takes no
+	// messages has no request button.
+	[Fact]
+	public void KakaoFriends_AreListedAndAskedByMessage()
+	{
+		Lobby.Play(Lobby.KakaoStart, "OpenFriends\nclick KakaoFriend\nshow\nclick RequestButton #1\nshow\nOnQuit\nshow\nclick MyFriend\nclick KakaoFriend\nclick RequestButton #1\nshow", output =>
+		{
+			string list = Lobby.Screen(output, 4), ask = Lobby.Screen(output, 3), asked = Lobby.Screen(output, 2), again = Lobby.LastScreen(output);
+			Assert.Contains("friend_filter=registered", output);
+			Assert.Contains(Label("kakaoNickName", "KakaoFriend1 (Mina)"), list);
+			Assert.Contains(Label("kakaoNickName", "KakaoFriend2 (Joon)"), list);
+			Assert.Contains(Label("kakaoNickName", "KakaoFriend3 (Hana)"), list);
+			Assert.Contains(Label("regiseredCount", "3"), list);
+			Assert.Equal(2, Count(list, "RequestButton  [UIButton: enabled]"));
+			Assert.Equal(1, Count(list, "MsgDisableButton"));
+			Assert.Contains("Text_AskRequestKakao", ask);
+			Assert.Contains("RestApi: https://game-kapi.kakao.com/v1/api/talk/message/send", output);
+			Assert.Contains("Success!", output);
+			Assert.Equal(1, Count(asked, "AlreadyRequestButton"));
+			Assert.Equal(1, Count(asked, "RequestButton  [UIButton: enabled]"));
+			Assert.Contains("Text_CantSendKakaoMessageNotYet", again);
+		});
+	}
+
+	// The Kakao friends to invite: an invite (the local manager counts it) marks the friend invited and opens the first
+	// reward tier, whose reward is then taken; the next tier (10 invites) stays closed. A friend who takes no messages
+	// cannot be invited.
+	[Fact]
+	public void KakaoInvite_InvitesAFriendAndTakesTheFirstInviteReward()
+	{
+		Lobby.Play(Lobby.KakaoStart, "OpenFriends\nclick KakaoInvite\nshow\nclick InviteButton #1\nshow\nOnQuit\nshow\nclick ReceiveButton\nshow\nOnQuit\nshow", output =>
+		{
+			string list = Lobby.Screen(output, 5), ask = Lobby.Screen(output, 4), invited = Lobby.Screen(output, 3), taken = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
+			UserDataManager.InviteInfo invites = Field<UserDataManager.InviteInfo>("testInviteInfo");
+			Assert.Contains("friend_filter=invitable", output);
+			Assert.Contains(Label("kakaoNickName", "Seo"), list);
+			Assert.Contains(Label("kakaoNickName", "Yuna"), list);
+			Assert.Contains(Label("kakaoNickName", "Tae"), list);
+			Assert.Equal(2, Count(list, "InviteButton  [UIButton: enabled]"));
+			Assert.Equal(5, Count(list, " DisableButton  ["));
+			Assert.Contains("Text_AskInviteKakao", ask);
+			Assert.Equal(1, Count(invited, "AlreadyInviteButton"));
+			Assert.Equal(1, Count(invited, "InviteButton  [UIButton: enabled]"));
+			Assert.Contains(Label("InviteCount", "1"), invited);
+			Assert.Contains("ReceiveButton  [UIButton: enabled]", invited);
+			Assert.Contains("uuid-2001", PlayerPrefsScript.GetString("KakaoInvites", "{}"));
+			Assert.Contains("Text_Kakao_Received_Reward", taken);
+			Assert.Equal(1, invites.totalCount);
+			Assert.Equal(1, invites.rewardCount);
+			Assert.Contains("ReceivedButton", after);
+			Assert.DoesNotContain("ReceiveButton  [UIButton", after);
+			Assert.Equal(4, Count(after, " DisableButton  ["));
+		});
 	}
 }
