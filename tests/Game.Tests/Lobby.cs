@@ -35,13 +35,19 @@ public static class Lobby
 		Play(new StringReader(Start + lines + "\nquit\n"), check);
 	}
 
+	/// <summary>As Play(lines, check), with the engine's random generator started from seed (the host's --seed).</summary>
+	public static void Play(string lines, Action<string> check, int seed)
+	{
+		Play(new StringReader(Start + lines + "\nquit\n"), check, seed);
+	}
+
 	/// <summary>Plays the given start (e.g. KakaoStart), then the lines, then calls check with everything printed.</summary>
 	public static void Play(string start, string lines, Action<string> check)
 	{
 		Play(new StringReader(start + lines + "\nquit\n"), check);
 	}
 
-	static void Play(TextReader input, Action<string> check)
+	static void Play(TextReader input, Action<string> check, int seed = GameHost.DefaultSeed)
 	{
 		string device = Path.Combine(Path.GetTempPath(), "LobbyTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
@@ -53,7 +59,7 @@ public static class Lobby
 		StringWriter output = new StringWriter();
 		try
 		{
-			GameHost.Run(input, output);
+			GameHost.Run(input, output, seed);
 			check(output.ToString());
 		}
 		finally

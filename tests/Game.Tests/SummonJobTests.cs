@@ -4,8 +4,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Summon and gacha jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the
-// idle game, standing for a button the host cannot name or a change of the user's data before the tap).
+// Summon and gacha jobs: the lobby session through the host, by typed lines; the refusal and restock tests set the
+// user's data up in code between lines (a short friendship balance, a full inventory, an emptied first prize).
 [Collection("Game")]
 public class SummonJobTests
 {
@@ -13,63 +13,46 @@ public class SummonJobTests
 
 	static string Screen(string output) { return Lobby.LastScreen(output); }
 
+	// A fresh account: 100 rare scrolls, 16 heroes, 40 items, 10,000,000 crystals, 4,950 friendship points.
 	[Fact]
 	public void HeroSummon_RareScroll_PaysOneScrollAddsTheHeroAndShowsItsCard()
 	{
-		int scrolls = 0, heroes = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenSummonHero\nshow\nSummonRare\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(scrolls - 1, Data.userSummonResourceInformation.rare_scroll);
-			Assert.Equal(heroes + 1, Data.charInfo.Count);
+			Assert.Contains("RareScroll  [UILabel: \"100\"]", Lobby.Screen(output, 2));
+			Assert.Equal(99, Data.userSummonResourceInformation.rare_scroll);
+			Assert.Equal(17, Data.charInfo.Count);
 			CharacterInformation hero = Data.charInfo.Values.OrderBy(h => h.id).Last();
 			string screen = Screen(output);
-			Assert.Contains("RareScroll  [UILabel: \"" + (scrolls - 1) + "\"]", screen);
+			Assert.Contains("RareScroll  [UILabel: \"99\"]", screen);
 			Assert.Contains("SummonCard(Clone)", screen);
 			Assert.Contains("[UILabel: \"" + Localization.Get(hero.proto.NAME) + "\"]", screen);
-		},
-		"OpenSummonHero",
-		(Action)(() => { scrolls = Data.userSummonResourceInformation.rare_scroll; heroes = Data.charInfo.Count; }),
-		"SummonRare",
-		"OnQuit",          // the confirmation's OK
-		"show");
+		});
 	}
 
 	[Fact]
 	public void ElevenSummon_Crystals_PaysSevenHundredAddsElevenHeroesAndShowsElevenCards()
 	{
-		int cash = 0, heroes = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenSummonHero\nSummon10\nOnQuit\nOnQuit\nshow", output =>   // the full-mileage question's answer that goes on, the confirmation's OK
 		{
-			Assert.Equal(cash - 700, Data.userinfo.cash);
-			Assert.Equal(heroes + 11, Data.charInfo.Count);
-			ElevenSummonScript cards = UnityEngine.Object.FindObjectOfType<ElevenSummonScript>();
-			Assert.NotNull(cards);
-			Assert.Equal(11, cards.Cards.Count(c => c.gameObject.activeSelf));
-			Assert.Contains("ElevenSummon(Clone)", Screen(output));
-		},
-		"OpenSummonHero",
-		(Action)(() => { Data.userinfo.heroSlotBuyCount = 10; cash = Data.userinfo.cash; heroes = Data.charInfo.Count; }),
-		"Summon10",
-		"OnQuit",          // the full-mileage question's answer that goes on
-		"OnQuit",          // the confirmation's OK
-		"show");
+			Assert.Equal(10000000 - 700, Data.userinfo.cash);
+			Assert.Equal(16 + 11, Data.charInfo.Count);
+			string screen = Screen(output);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,300\"]", screen);
+			string cards = screen.Substring(screen.IndexOf("ElevenSummon(Clone)", StringComparison.Ordinal));
+			Assert.Equal(11, cards.Split(new[] { "displayName  [UILabel:" }, StringSplitOptions.None).Length - 1);
+		});
 	}
 
 	[Fact]
 	public void FriendshipItemSummon_PaysOneHundredAndAddsTheItemShownInItsPopup()
 	{
-		int friendship = 0, items = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenSummonHero\nSummonNormalItemFriend\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(friendship - 100, Data.userinfo.friendshipScore);
-			Assert.Equal(items + 1, Data.ITEMS.Count);
+			Assert.Equal(4950 - 100, Data.userinfo.friendshipScore);
+			Assert.Equal(40 + 1, Data.ITEMS.Count);
 			Assert.Contains("SummonItem(Clone)", Screen(output));
-		},
-		"OpenSummonHero",
-		(Action)(() => { friendship = Data.userinfo.friendshipScore; items = Data.ITEMS.Count; }),
-		"SummonNormalItemFriend",
-		"OnQuit",          // the confirmation's OK
-		"show");
+		});
 	}
 
 	[Fact]
@@ -152,57 +135,25 @@ public class SummonJobTests
 		"show");
 	}
 
-	// A draw from the shop menu whose outcome is certain: only the first prize (10000 gold) is left in stock, four of it,
-	// one already won by a staged other player (the local manager's own staged draw). Further staged draws may come with
-	// each request (the stock holds enough for the user's draw), so the stock is checked against its winners.
+	// A draw from the shop menu as README plays it with the seed 3: the price question's OK pays 300 crystals, the reel turns
+	// (a second show waits for it to stop) and the prize, one of the three heroes, is given and taken from the stock; the
+	// user is its winner and the next draw costs twice as much.
 	[Fact]
 	public void WorldGacha_Draw_PaysTheCrystalsTakesThePrizeFromTheStockAndGivesIt()
 	{
-		int cash = 0, gold = 0;
-		WorldGachaInformation info = null;
-		Lobby.Play(output =>
+		Lobby.Play("OpenShopSubMenu\nOnWorldGacha\nshow\nOnDraw\nOnQuit\nshow\nshow\nOnCloseRewardPopup\nshow", output =>
 		{
-			string opened = output.Substring(output.IndexOf("> OnWorldGacha", StringComparison.Ordinal));
-			Assert.Contains("Name  [UILabel: \"noname\"]", opened);
-			Assert.Contains("Level  [UILabel: \"Lv.22\"]", opened);
-			string drawn = output.Substring(output.IndexOf("> OnDraw", StringComparison.Ordinal));
-			drawn = drawn.Substring(0, drawn.IndexOf("> OnCloseRewardPopup", StringComparison.Ordinal));
-			Assert.Contains("RewardPopup", drawn);
-			Assert.Contains("\"X 10000\"", drawn.Substring(drawn.IndexOf("RewardPopup", StringComparison.Ordinal)));
-			Assert.Equal(cash - 300, Data.userinfo.cash);
-			Assert.Equal(gold + 10000, Data.userinfo.gold);
-			Assert.Equal(600, info.price);
-			Assert.Equal(1, info.freeCount);
-			WorldGachaProductInformation first = info.productInfos.Find(p => p.shop_type == 1);
-			Assert.Single(first.list, w => w.name == Data.userinfo.username);
-			Assert.Equal(4 - first.list.Count, first.count);
-			Assert.All(info.productInfos.Where(p => p.shop_type != 1), p => Assert.Equal(0, p.count));
+			Assert.Contains("Remain  [UILabel: \"3\"]\n            ProductIcon  [UITexture: 'nene_hero']", Lobby.Screen(output, 4));
+			Assert.Contains("RewardPopup", Lobby.Screen(output, 2));
+			Assert.Equal(10000000 - 300, Data.userinfo.cash);
+			Assert.Equal(17, Data.charInfo.Count);
 			string after = Screen(output);
 			Assert.DoesNotContain("RewardPopup", after);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", after);
 			Assert.Contains("Price  [UILabel: \"600\"]", after);
-			Assert.Contains("Remain  [UILabel: \"" + first.count + "\"]", after);
-		},
-		(Action)(() =>
-		{
-			UserDataManagerStandalone local = (UserDataManagerStandalone)Data;
-			info = FreshWorldGacha(local);
-			foreach (WorldGachaProductInformation product in info.productInfos) product.count = product.shop_type == 1 ? 4 : 0;
-			typeof(UserDataManagerStandalone).GetMethod("DrawWorldGacha", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(bool) }, null).Invoke(local, new object[] { info.id, true });
-			cash = Data.userinfo.cash;
-			gold = Data.userinfo.gold;
-		}),
-		"OpenShopSubMenu",
-		"OnWorldGacha",
-		"show",
-		"OnDraw",
-		"OnQuit",          // the price question's OK
-		(Action)(() =>     // the reel turns for longer than the host's quiet wait: frames run on until it stops
-		{
-			WorldGachaScript gacha = UnityEngine.Object.FindObjectOfType<WorldGachaScript>();
-			for (int i = 0; i < 5 && !gacha.RewardPopup.activeSelf; i++) GameHost.RunUntilIdle();
-		}),
-		"OnCloseRewardPopup",
-		"show");
+			Assert.Contains("Remain  [UILabel: \"2\"]\n            ProductIcon  [UITexture: 'nene_hero']", after);
+			Assert.Contains("Name  [UILabel: \"" + Data.userinfo.username + "\"]", after);
+		}, 3);
 	}
 
 	// The user's hero slots (40 with none bought) filled with heroes the local manager makes.
