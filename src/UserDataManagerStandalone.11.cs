@@ -452,26 +452,43 @@ public partial class UserDataManagerStandalone : UserDataManager
     }
 
     /// <summary>
-    /// A finished trigger's rewards go to the mailbox once; an unfinished or taken one is refused.
+    /// A finished trigger's rewards go to the mailbox once; an unfinished or taken one is refused. On a board, a
+    /// closed card is opened with one of the user's chances and its prize (one not yet drawn) goes to the mailbox.
     /// </summary>
     public override IEnumerator GetEventReward(string eventID, string triggerID, Action<bool, EventProgressData> callback)
     {
         yield return WaitForRandom();
 
         EventProgressData progress = MakeEventProgress(eventID);
+        string rewardID = triggerID;
+        Dictionary<string, string> cards = BoardCards(eventID);
         EventTriggerProgressData triggerProgress = null;
-        if (!progress.trigger.TryGetValue(triggerID, out triggerProgress) || !triggerProgress.finish || triggerProgress.reward)
+        if (cards != null)
+        {
+            string prize;
+            if (!cards.TryGetValue(triggerID, out prize) || !string.IsNullOrEmpty(prize) || progress.key["CHANCE"].count <= 0)
+            {
+                callback(false, progress);
+                yield break;
+            }
+            List<string> prizes = BoardPrizes(eventID).Where(id => !cards.ContainsValue(id)).ToList();
+            rewardID = prizes[UnityEngine.Random.Range(0, prizes.Count)];
+            cards[triggerID] = rewardID;
+        }
+        else if (!progress.trigger.TryGetValue(triggerID, out triggerProgress) || !triggerProgress.finish || triggerProgress.reward)
         {
             callback(false, progress);
             yield break;
         }
-
-        if (!eventRewardedTriggers.ContainsKey(eventID))
-            eventRewardedTriggers.Add(eventID, new List<string>());
-        eventRewardedTriggers[eventID].Add(triggerID);
+        else
+        {
+            if (!eventRewardedTriggers.ContainsKey(eventID))
+                eventRewardedTriggers.Add(eventID, new List<string>());
+            eventRewardedTriggers[eventID].Add(triggerID);
+        }
 
         List<EventRewardData> rewardDatas = new List<EventRewardData>();
-        GameDataTable.Instance().GetEventRewardData(eventID, triggerID, ref rewardDatas);
+        GameDataTable.Instance().GetEventRewardData(eventID, rewardID, ref rewardDatas);
         foreach (EventRewardData rewardData in rewardDatas)
         {
             // The table keeps a count-only reward's amount in its value column; a mail keeps it in value0.
@@ -530,13 +547,47 @@ public partial class UserDataManagerStandalone : UserDataManager
             {
                 count = Math.Min(count, trigger.Goal),
                 goal = trigger.Goal,
+                clear = count >= trigger.Goal ? 1 : 0,
                 finish = count >= trigger.Goal,
                 reward = rewarded != null && rewarded.Contains(trigger.TriggerID)
             });
         }
 
         progress.reward = rewarded != null ? rewarded.ToArray() : new string[0];
+
+        // A board: its cards and the user's chances, a finished trigger giving its key value of chances and an opened
+        // card using one.
+        Dictionary<string, string> cards = BoardCards(eventID);
+        if (cards != null)
+        {
+            int earned = triggers.Where(t => t.Val1 == "CHANCE" && progress.trigger[t.TriggerID].finish).Sum(t => int.Parse(t.Val2));
+            int used = cards.Values.Count(id => !string.IsNullOrEmpty(id));
+            progress.key.Add("CHANCE", new EventKeyData() { count = earned - used, used = used });
+            progress.reward_remap = new Dictionary<string, string>(cards);
+        }
         return progress;
+    }
+
+    // The cards of the user's boards (card id to the prize drawn, empty while closed), by event id.
+    Dictionary<string, Dictionary<string, string>> eventBoardCards = new Dictionary<string, Dictionary<string, string>>();
+
+    // A board event's prizes: the reward ids of its reward rows.
+    static List<string> BoardPrizes(string eventID)
+    {
+        return GameDataTable.Instance().EventRewardDatas.Where(r => r.EventID == eventID).Select(r => r.RewardID).Distinct().ToList();
+    }
+
+    /// <summary>
+    /// A board event's cards, one for each of its prizes ("BOARD_01", ...), closed at first; null for another kind.
+    /// </summary>
+    Dictionary<string, string> BoardCards(string eventID)
+    {
+        EventInfoData info = GameDataTable.Instance().GetEventInfoData(eventID);
+        if (info == null || (info.EventKind != EVENT_KIND.BOARD && info.EventKind != EVENT_KIND.BOARD_REPEAT))
+            return null;
+        if (!eventBoardCards.ContainsKey(eventID))
+            eventBoardCards.Add(eventID, BoardPrizes(eventID).Select((id, i) => string.Format("BOARD_{0:D2}", i + 1)).ToDictionary(card => card, card => string.Empty));
+        return eventBoardCards[eventID];
     }
 
     /// <summary>

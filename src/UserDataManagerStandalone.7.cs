@@ -741,10 +741,15 @@ public partial class UserDataManagerStandalone : UserDataManager
 	{
 		yield return WaitForRandom();
 		
-		// The card's bonus of the day: its record takes today as received, and the 50 go to the user (keys for the key card).
+		// The card's bonus of the day, for a user holding the card (bought) and not yet given today's bonus: its record
+		// takes today as received, and the 50 go to the user (keys for the key card).
 		DailyBonusInfo info;
-		if (dailyBonusInformation.TryGetValue(type, out info))
-			info.last_receive_date = Now;
+		if (!dailyBonusInformation.TryGetValue(type, out info) || info.BONUS_EXPIRED || info.BONUS_RECIEVED)
+		{
+			response(false, 0);
+			yield break;
+		}
+		info.last_receive_date = Now;
 		if (type == CProductData.PRODUCT_TYPE.MONTHLYKEY)
 			userinfo.dungeonCost += 50;
 		else

@@ -3836,11 +3836,24 @@ public class WorldMapScript : MonoBehaviour
     {
         StartFading(false, null);
         UILoadManager.Instance().Open(eventChallengeScript.gameObject);
-        this.eventChallengeScript.Open(EventUtility.LatestOpenEventID);
+        this.eventChallengeScript.Open(OpenEventIDOf(EVENT_KIND.CHALLENGE, EVENT_KIND.CHALLENGE));
 
         SetMiddleMenu(false);
         myInfoScript.SendMessage("TogglePortrait", false);
     }
+    /// <summary>
+    /// The event an event screen shows: the one EventOpen opened last when it is of the screen's kind, else (the
+    /// screen opened from the lobby's menu while another event is in front) the first open event of that kind.
+    /// </summary>
+    static string OpenEventIDOf(EVENT_KIND kind, EVENT_KIND otherKind)
+    {
+        EventInfoData latest = GameDataTable.Instance().GetEventInfoData(EventUtility.LatestOpenEventID);
+        if (latest != null && (latest.EventKind == kind || latest.EventKind == otherKind))
+            return latest.EventID;
+        EventInfoData open = UserDataManager.Instance().activateEventInfos.Find(e => e.EventKind == kind || e.EventKind == otherKind);
+        return open != null ? open.EventID : EventUtility.LatestOpenEventID;
+    }
+
     public void CloseEventChallenge()
     {
         StartFading(true, "SwitchEventChallengeToMap");
@@ -3872,7 +3885,7 @@ public class WorldMapScript : MonoBehaviour
     {
         StartFading(false, null);
         UILoadManager.Instance().Open(eventBoardScript.gameObject);
-        this.eventBoardScript.Initialize(EventUtility.LatestOpenEventID);
+        this.eventBoardScript.Initialize(OpenEventIDOf(EVENT_KIND.BOARD, EVENT_KIND.BOARD_REPEAT));
 
         SetMiddleMenu(false);
         myInfoScript.SendMessage("TogglePortrait", false);

@@ -245,7 +245,8 @@ namespace UnityEngine
 				return map.TryGetValue(uo, out m) ? m : uo;
 			}
 			Type t = v.GetType();
-			if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType) return v;
+			// a struct holding engine objects (a [Serializable] one is copied below, its references mapped) is no plain value
+			if (t.IsPrimitive || t.IsEnum || v is string || (t.IsValueType && Array.TrueForAll(t.GetFields(AllInstance), f => !typeof(Object).IsAssignableFrom(f.FieldType)))) return v;
 			if (depth > 12) return v;
 			Array arr = v as Array;
 			if (arr != null)

@@ -3,8 +3,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Quest jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the
-// idle game, standing for a button the host cannot name or a change of the user's data before the tap).
+// Quest jobs: the lobby session through the host, played by typed lines (OpenQuest, the tabs, a row's Receive button,
+// OnAllReceive); the checks read the printed screens and the user's data. The local manager makes every quest of the
+// table completed at its count, so each row can be claimed once.
 [Collection("Game")]
 public class QuestJobTests
 {
@@ -12,78 +13,120 @@ public class QuestJobTests
 
 	static QuestInformation Quest(int protoId) { return Data.questInfos.Values.First(q => q.proto_id == protoId); }
 
-	static QuestInfoSlot Row(int protoId)
-	{
-		return UnityEngine.Object.FindObjectsOfType<QuestInfoSlot>().First(s => s.gameObject.activeSelf && s.questInfo != null && s.questInfo.proto_id == protoId);
-	}
+	static int Count(string text, string part) { return text.Split(new[] { part }, StringSplitOptions.None).Length - 1; }
 
-	// A quest row's receive button (QuestInfoScript.OnReceive with the row).
-	static Action Receive(int protoId)
+	// One row's block of a printed screen: from the row's name label to the row's end.
+	static string Row(string screen, string name)
 	{
-		return () => UnityEngine.Object.FindObjectOfType<QuestInfoScript>().OnReceive(Row(protoId));
-	}
-
-	static int Popups() { return UnityEngine.Object.FindObjectsOfType<QuestRewardPopup>().Count(p => p.gameObject.activeSelf); }
-
-	[Fact]
-	public void Quests_OpenShowsDailyListWithProgressAndNewMarksOnce()
-	{
-		bool firstNew = false, secondNew = true, achievementNew = false;
-		Lobby.Play(output =>
-		{
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("questCategoryLabel  [UILabel: \"Daily login\"]", screen);
-			Assert.Contains("questRequireCount  [UILabel: \"(3/3)\"]", screen);
-			Assert.Contains("questExplanation  [UILabel: \"Log in today.\"]", screen);
-			Assert.True(firstNew);
-			Assert.False(secondNew);
-			Assert.True(achievementNew);
-			Assert.Contains(Quest(1).id, Data.GetQuestNewFlag());
-		},
-		"OpenQuest",
-		(Action)(() => { firstNew = Row(1).newObj.activeSelf; achievementNew = Data.IS_NEWQUEST(QUEST_CATEGORY.ACHIEVEMENT); }),
-		"CloseQuest",
-		"OpenQuest",
-		(Action)(() => { secondNew = Row(1).newObj.activeSelf; }),
-		"show");
+		string[] lines = screen.Split('\n');
+		int at = Array.FindIndex(lines, l => l.Contains("questCategoryLabel  [UILabel: \"" + name + "\"]"));
+		if (at < 0) return "";
+		int start = at, indent = lines[at].Length - lines[at].TrimStart().Length;
+		while (start > 0 && lines[start - 1].Length - lines[start - 1].TrimStart().Length == indent) start--;
+		int end = at + 1;
+		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length >= indent) end++;
+		return string.Join("\n", lines, start, end - start);
 	}
 
 	[Fact]
-	public void Quests_ClaimCompleted_GivesTheRewardAndFinishesTheQuest()
+	public void Quests_ClaimOne_TheRowsReceiveButtonGivesTheRewardAndFinishesTheQuest()
 	{
-		int keys = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenQuest\nshow\nclick Receive #2\nshow", output =>
 		{
-			Assert.Equal(keys + 10, Data.userinfo.dungeonCost);
+			string list = Lobby.Screen(output, 2);
+			Assert.Contains("Receive  [UIButton: enabled]", Row(list, "Stage runner"));
+			Assert.Contains("questRequireCount  [UILabel: \"(3/3)\"]", Row(list, "Stage runner"));
+			Assert.Contains("questExplanation  [UILabel: \"Log in today.\"]", list);
+			// the second row (Clear stages, 10 keys): the reward popup, the keys, the row finished
+			string after = Lobby.LastScreen(output);
+			Assert.Contains("questName  [UILabel: \"[Daily]Clear stages\"]", after);
+			Assert.Contains("rewardTex  [UITexture: 'key_icon']", after);
+			Assert.Contains("finishLabel", Row(after, "Stage runner"));
+			Assert.DoesNotContain("Receive", Row(after, "Stage runner"));
+			Assert.Contains("Receive  [UIButton: enabled]", Row(after, "Daily login"));
+			Assert.Contains("DailyQuestClearStatus  [UILabel: \"Daily quests 1/2\"]", after);
+			Assert.Equal(Data.userinfo.maxKey + 10, Data.userinfo.dungeonCost);
 			Assert.Equal(QUEST_STATUS.FINISH, Quest(2).status);
 			Assert.Equal(QUEST_STATUS.COMPLETED, Quest(1).status);
-			Assert.Equal(1, Popups());
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("questName  [UILabel: \"[Daily]Clear stages\"]", screen);
-			Assert.Contains("rewardTex  [UITexture: 'key_icon']", screen);
-			Assert.True(Row(2).finishLabel.gameObject.activeSelf);
-		},
-		"OpenQuest",
-		(Action)(() => { keys = Data.userinfo.dungeonCost; }),
-		Receive(2),
-		"show");
+		});
 	}
 
 	[Fact]
-	public void Quests_Rules_UnfinishedAndFinishedQuestsAreRefused()
+	public void Quests_ClaimAll_TakesEveryCompletedQuestOfTheTab()
 	{
-		int popupsAfterRefusals = -1, keys = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenQuest\nOnAllReceive\nshow", output =>
 		{
-			Assert.Equal(0, popupsAfterRefusals);
-			Assert.Equal(keys, Data.userinfo.dungeonCost);
-			Assert.Equal(QUEST_STATUS.IN_PROGRESS, Quest(2).status);
-			Assert.Equal(QUEST_STATUS.FINISH, Quest(1).status);
-		},
-		"OpenQuest",
-		(Action)(() => { Quest(2).status = QUEST_STATUS.IN_PROGRESS; Quest(1).status = QUEST_STATUS.FINISH; keys = Data.userinfo.dungeonCost; }),
-		Receive(2),
-		Receive(1),
-		(Action)(() => { popupsAfterRefusals = Popups(); }));
+			string after = Lobby.LastScreen(output);
+			Assert.Equal(2, Count(after, "RewardWindow(Clone)"));
+			Assert.Contains("questName  [UILabel: \"[Daily]Log in\"]", after);
+			Assert.Contains("questName  [UILabel: \"[Daily]Clear stages\"]", after);
+			Assert.Contains("finishLabel", Row(after, "Daily login"));
+			Assert.Contains("finishLabel", Row(after, "Stage runner"));
+			Assert.DoesNotContain("Receive  [UIButton", after);
+			Assert.Contains("goldLabel  [UILabel: \"10,005,000\"]", after);
+			Assert.Contains("DailyQuestClearStatus  [UILabel: \"Daily quests 2/2\"]", after);
+			Assert.Equal(10005000, Data.userinfo.gold);
+			Assert.Equal(Data.userinfo.maxKey + 10, Data.userinfo.dungeonCost);
+			// the other tabs' quests are left as they were
+			Assert.Equal(QUEST_STATUS.COMPLETED, Quest(5).status);
+		});
+	}
+
+	// Each tab lists its own quests, marked new the first time they are listed; the monthly one is claimed there.
+	[Fact]
+	public void Quests_EachTabListsItsQuests_NewOnTheFirstListing()
+	{
+		Lobby.Play("OpenQuest\nshow\nclick Weekly\nshow\nclick Monthly\nshow\nclick Receive\nshow\nOnCheckBtn\nclick Scenario\nshow\nclick Achievement\nshow\nclick Daily\nshow", output =>
+		{
+			string daily = Lobby.Screen(output, 7);
+			Assert.Contains("Daily  [UIToggle: on]", daily);
+			Assert.Contains("New  [UISprite: 'icon_new']", Row(daily, "Daily login"));
+			Assert.DoesNotContain("Weekly runner", daily);
+			string weekly = Lobby.Screen(output, 6);
+			Assert.Contains("Weekly  [UIToggle: on]", weekly);
+			Assert.Contains("questRequireCount  [UILabel: \"(10/10)\"]", Row(weekly, "Weekly runner"));
+			Assert.Contains("New  [UISprite: 'icon_new']", Row(weekly, "Weekly runner"));
+			Assert.Contains("Reward0  [UILabel: \" x 50\"]  [UITexture: 'crystal']", weekly);
+			Assert.DoesNotContain("Daily login", weekly);
+			string monthly = Lobby.Screen(output, 5);
+			Assert.Contains("questRequireCount  [UILabel: \"(20/20)\"]", Row(monthly, "Monthly visitor"));
+			Assert.Contains("Reward1  [UILabel: \" x 20\"]  [UITexture: 'key_icon']", monthly);
+			// the monthly quest's two rewards: 50,000 gold and 20 keys
+			string claimed = Lobby.Screen(output, 4);
+			Assert.Contains("questName  [UILabel: \"[Monthly]Log in\"]", claimed);
+			Assert.Contains("goldLabel  [UILabel: \"10,050,000\"]", claimed);
+			Assert.Contains("finishLabel", Row(claimed, "Monthly visitor"));
+			Assert.Equal(Data.userinfo.maxKey + 20, Data.userinfo.dungeonCost);
+			string scenario = Lobby.Screen(output, 3);
+			Assert.Contains("Receive  [UIButton: enabled]", Row(scenario, "Into the forest"));
+			Assert.Contains("questExplanation  [UILabel: \"Clear stage 1-3.\"]", scenario);
+			string achievement = Lobby.Screen(output, 2);
+			Assert.Contains("questCategoryLabel  [UILabel: \"Chief hunter\"]", achievement);
+			// listed again, the daily rows are no longer new
+			string again = Lobby.LastScreen(output);
+			Assert.Contains("Daily login", again);
+			Assert.DoesNotContain("New  [UISprite", again);
+			Assert.Contains(Quest(1).id, Data.GetQuestNewFlag());
+		});
+	}
+
+	// A reward that would pass a currency's cap is refused (the scenario quest's 100 friendship points on the start's
+	// 4,950 of at most 5,000), by the row and by claim all; a finished tab has nothing more to give.
+	[Fact]
+	public void Quests_Rules_ARewardPastTheCapIsRefused_AndAFinishedTabGivesNothingMore()
+	{
+		Lobby.Play("OpenQuest\nOnAllReceive\nOnCheckBtn\nOnCheckBtn\nOnAllReceive\nshow\nclick Scenario\nclick Receive\nshow\nOnQuit\nOnAllReceive\nshow\nOnQuit", output =>
+		{
+			string dailyAgain = Lobby.Screen(output, 3);
+			Assert.DoesNotContain("RewardWindow(Clone)", dailyAgain);
+			Assert.Equal(10005000, Data.userinfo.gold);
+			string refused = Lobby.Screen(output, 2);
+			Assert.Contains("Message  [UILabel: \"You cannot hold more friendship points.\"]", refused);
+			Assert.Contains("Receive  [UIButton: enabled]", Row(refused, "Into the forest"));
+			Assert.Contains("Message  [UILabel: \"You cannot hold more friendship points.\"]", Lobby.LastScreen(output));
+			Assert.DoesNotContain("RewardWindow(Clone)", Lobby.LastScreen(output));
+			Assert.Equal(4950, Data.userinfo.friendshipScore);
+			Assert.Equal(QUEST_STATUS.COMPLETED, Quest(7).status);
+		});
 	}
 }
