@@ -2,11 +2,16 @@ using System;
 using UnityEngine;
 
 // The device's side of the game's Java plugins. This machine has no store billing service: the billing plugin's
-// Initialize answers its object with OnInitializeFailed, as the plugin does when the service is missing.
+// Initialize answers its object with OnInitializeFailed, as the plugin does when the service is missing, so no purchase
+// is ever paid. Only a test's own code may set BillingPays: then Initialize answers OnInitialized and every PurchaseItem
+// is answered paid (OnPurchaseItemOk).
 // Every other Java call gets no answer (the engine stand-in's default).
 public static class Device
 {
 	const string BillingPlugin = "com.zalnevan.unityplugin.IABPlatform";
+
+	public static bool BillingPays;
+	static string s_BillingObject;
 
 	public static void Install()
 	{
@@ -16,7 +21,9 @@ public static class Device
 	static object Answer(string className, string member, object[] args, Type returnType)
 	{
 		if (className == BillingPlugin && member == "Initialize")
-			UnitySendMessage((string)args[0], "OnInitializeFailed", "no billing service on this device");
+			UnitySendMessage(s_BillingObject = (string)args[0], BillingPays ? "OnInitialized" : "OnInitializeFailed", "no billing service on this device");
+		if (className == BillingPlugin && member == "PurchaseItem" && BillingPays)
+			UnitySendMessage(s_BillingObject, "OnPurchaseItemOk", "{\"productId\":\"" + args[0] + "\",\"developerPayload\":\"" + args[1] + "\",\"purchaseState\":0}");
 		return null;
 	}
 

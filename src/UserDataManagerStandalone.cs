@@ -391,6 +391,19 @@ public partial class UserDataManagerStandalone : UserDataManager
     public override IEnumerator BuyResource(CProductData.PRODUCT_TYPE type, Action<bool> responseSuccess, string optional = "")
     {
         yield return WaitForRandom();
+        // A product sold for real money (its table row has a store key) is bought through the store's billing first;
+        // unpaid, nothing is granted.
+        CProductData[] products = GameDataTable.Instance().FindProductByProductType(type);
+        if (products.Length > 0 && !string.IsNullOrEmpty(products[0].storeKey_Google))
+        {
+            string purchase = null;
+            yield return StartCoroutine(IabPlatform.Instance().PurchaseItem(products[0].storeKey_Google, string.Empty, json => purchase = json));
+            if (purchase == null)
+            {
+                responseSuccess(false);
+                yield break;
+            }
+        }
         switch (type)
         {
             case CProductData.PRODUCT_TYPE.ARENA_MAX:
