@@ -122,10 +122,11 @@ public static class Scenes
 		Wire(map, "ShopSubMenu", Add(submenus, "ShopSubMenu"));
 		Wire(map, "DungeonSubMenus", Add(submenus, "DungeonSubMenus"));
 		// The middle menu (event, festival, monthly card and attendance-package buttons) under the camera, beneath the screens
-		// opened later: the package button template it clones, and the festival button's collider it switches.
+		// opened later: the package button template it clones (a tap runs its OnButtonClicked), and the festival button's collider it switches.
 		MiddleMenuScript middle = Add(root.transform.Find("Camera").gameObject, "MiddleMenu", typeof(MiddleMenuScript)).GetComponent<MiddleMenuScript>();
 		Wire(map, "middleMenu", middle.gameObject);
-		middle.AttendancePackageBase = Hidden(Add(middle.gameObject, "AttendancePackageBase", typeof(AttendancePackageMiddleMenuButton)));
+		middle.AttendancePackageBase = Hidden(Add(middle.gameObject, "AttendancePackageBase", typeof(AttendancePackageMiddleMenuButton), typeof(UIButton)));
+		middle.AttendancePackageBase.GetComponent<UIButton>().onClick.Add(new EventDelegate(middle.AttendancePackageBase.GetComponent<AttendancePackageMiddleMenuButton>(), "OnButtonClicked"));
 		middle.FestivalButtonObject = Add(middle.gameObject, "FestivalButtonObject", typeof(BoxCollider));
 		return root;
 	}
@@ -162,13 +163,14 @@ public static class Scenes
 		chat.SetActive(true);
 	}
 
-	// The lobby's header: its chat, mail and option prefab fields are None, as the lobby scene wires them, so its buttons
-	// open the lobby's own panels.
+	// The lobby's header: its chat, mail and option prefab fields and its my-info popup are None, as the lobby scene wires
+	// them, so its buttons open the lobby's own panels (the lobby opens the my-info panel from its bundle).
 	static void WireLobbyHeader(WorldMapScript map)
 	{
 		MyInfoScript header = (MyInfoScript)typeof(WorldMapScript).GetField("myInfoScript", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
-		foreach (GameObject blank in new[] { header.ChatPrefab, header.MailPrefab, header.OptionPrefab }) UnityEngine.Object.DestroyImmediate(blank);
+		foreach (GameObject blank in new[] { header.ChatPrefab, header.MailPrefab, header.OptionPrefab, header.myInfoPopup.gameObject }) UnityEngine.Object.DestroyImmediate(blank);
 		header.ChatPrefab = header.MailPrefab = header.OptionPrefab = null;
+		header.myInfoPopup = null;
 	}
 
 	static void Wire(Component c, string field, object value)

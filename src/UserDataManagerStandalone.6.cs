@@ -563,8 +563,8 @@ public partial class UserDataManagerStandalone : UserDataManager
     {
         yield return WaitForRandom();
 
-        // After a refresh, the list holds only the unlocked slots and the locked placeholders are
-        // dropped. A later ShopUnlockSlot then indexes past the end.
+        // The unlocked slots are dealt anew; the locked ones stay, so the list keeps its 12 entries for ShopUnlockSlot.
+        List<ShopItemInformation> locked = shopPackageList.GetRange(shopPackageListMaxSlot, shopPackageList.Count - shopPackageListMaxSlot);
         shopPackageList = new List<ShopItemInformation>();
 
         for (int i = 0; i < shopPackageListMaxSlot; i++)
@@ -573,6 +573,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             item.package_index = shopPackageList.Count;
             shopPackageList.Add(item);
         }
+        shopPackageList.AddRange(locked);
 
         response(this.Now + new System.TimeSpan(6, 0, 0), shopPackageList);
     }
