@@ -150,25 +150,24 @@ public class AttendanceJobTests
 		"OnQuit");
 	}
 
+	// After the boards the town offers the character package, sold for real money: its purchase goes through the game's
+	// billing, which this device does not have, so it fails, nothing is granted and the popup stays until closed.
 	[Fact]
-	public void PackagePopup_AfterTheBoards_TheCharacterPackageIsBoughtAsTheLocalManagerSellsIt()
+	public void PackagePopup_AfterTheBoards_TheCharacterPackageIsRefusedUnpaid()
 	{
-		string offered = null, bought = null;
-		Lobby.Play(output =>
+		Lobby.Play("OnClose\nOnClose\nshow\nclick BuyButton\nshow\nOnQuit\nshow\nOnClose\nshow", output =>
 		{
-			Assert.Contains("CharacterPackagePurchasePopup", offered);
-			Assert.Contains("BuyButton  [UIButton: enabled]", offered);
-			Assert.Contains("Text_CrystalShop_BuySuccess", bought);
-			// the local manager records nothing it keeps for this product: the refresh after the purchase offers it again
-			Assert.True(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.CH_PACKAGE_HERO5_1].buy_enable);
+			Assert.Contains("CharacterPackagePurchasePopup", Screen(output, 4));
+			Assert.Contains("BuyButton  [UIButton: enabled]", Screen(output, 4));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_BuyFail") + "\"]", Screen(output, 3));
+			Assert.Contains("CharacterPackagePurchasePopup", Screen(output, 2));
 			Assert.DoesNotContain("CharacterPackagePurchasePopup", Screen(output));
-		},
-		"OnClose", "OnClose",
-		(Action)(() => { offered = ScreenText.Render(); }),
-		"click BuyButton",
-		(Action)(() => { bought = Message(); }),
-		"OnQuit",          // the purchase message's OK closes the popup
-		"show");
+			BuyGoodsInfo package = Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.CH_PACKAGE_HERO5_1];
+			Assert.Equal(0, package.buy_count);
+			Assert.True(package.buy_enable);
+			Assert.Equal(10000000, Data.userinfo.cash);
+			Assert.Equal(16, Data.charInfo.Count);
+		});
 	}
 }
 

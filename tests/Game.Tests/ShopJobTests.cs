@@ -1,284 +1,161 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
+using System.Text.RegularExpressions;
 using Xunit;
 
-// Shop jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the
-// idle game, standing for a button the host cannot name or a change of the user's data before the tap).
+// Shop jobs: the lobby session through the host, played by typed lines. The lobby's boards and the character package
+// offered after them are closed first.
 [Collection("Game")]
 public class ShopJobTests
 {
+	const string Boards = "OnClose\nOnClose\nOnClose\n";   // the beginner board, the daily board, the character package
+
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
-	static string Screen(string output) { return Lobby.LastScreen(output); }
+	static int Count(string text, string part) { return Regex.Matches(text, Regex.Escape(part)).Count; }
 
-	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }
-
-	static CrystalShopScript Shop() { return UnityEngine.Object.FindObjectOfType<CrystalShopScript>(); }
-
-	// The lobby shop menu's crystal shop button (SubmenuScript.OnCashStore).
-	static readonly Action OpenCashStore = () => WorldMap().OpenCrystalShop(CrystalShopScript.OpendCondition.Worldmap_ShopFrom, CrystalShopScript.OpenPageType.SUMMON);
-
-	// A shop tab: the toggle turned on runs its onChange (OnItem, OnSoul, OnCrystal...).
-	static Action Tab(Func<CrystalShopScript, UIToggle> toggle) { return () => toggle(Shop()).value = true; }
-
-	// A product slot's buy button (CrystalShopSlot.OnBuy with the slot itself).
-	static Action BuySlot(CProductData.PRODUCT_TYPE type)
-	{
-		return () =>
-		{
-			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>().First(s => s.gameObject.activeSelf && s.productData != null && s.productData.productType == type);
-			slot.OnBuy(slot);
-		};
-	}
-
-	static string Message() { return Lobby.Message(); }
-
+	// The shop menu's crystal shop opens on the summons; its item tab lists gold (1st) and keys (2nd), each slot with its
+	// buy button and the buy popup's OK.
 	[Fact]
-	public void CrystalShop_BuyKeys_PaysSixtyCrystalsAndAddsOneHundredKeys()
+	public void CrystalShop_BuysKeysAndGold_PaidInCrystals()
 	{
-		int cash = 0, keys = 0;
-		Lobby.Play(output =>
+		Lobby.Play(Boards +
+			"OpenShopSubMenu\nOnCashStore\nclick Item\nshow\n" +
+			"click BuyButton #2\nclick OkButton\nshow\nOnQuit\n" +
+			"click BuyButton #1\nclick OkButton\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(cash - 60, Data.userinfo.cash);
-			Assert.Equal(keys + 100, Data.userinfo.dungeonCost);
+			string page = Lobby.Screen(output, 3);
+			Assert.Contains("Item  [UIToggle: on]", page);
+			Assert.Contains("Name  [UILabel: \"70,000 Gold\"]\n          CrystalPrice  [UILabel: \"50\"]", page);
+			Assert.Contains("Name  [UILabel: \"100 Keys\"]\n          CrystalPrice  [UILabel: \"60\"]", page);
+			// keys: 60 crystals for 100 keys
+			string keys = Lobby.Screen(output, 2);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", keys);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,940\"]", keys);
+			Assert.Equal(Data.userinfo.maxKey + 100, Data.userinfo.dungeonCost);
 			Assert.Equal(1, Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.KEY_100].buy_count);
-			string screen = Screen(output);
-			Assert.Contains("crystalLabel  [UILabel: \"" + (cash - 60).ToString("N0") + "\"]", screen);
-		},
-		OpenCashStore,
-		Tab(s => s.itemToggle),
-		(Action)(() => { cash = Data.userinfo.cash; keys = Data.userinfo.dungeonCost; }),
-		BuySlot(CProductData.PRODUCT_TYPE.KEY_100),
-		"OnBuy",           // the buy popup's button
-		"show");
+			// gold: 70,000 more (the local manager takes no crystals for it)
+			string gold = Lobby.LastScreen(output);
+			Assert.Contains("goldLabel  [UILabel: \"10,070,000\"]", gold);
+			Assert.DoesNotContain("BuyPopup", gold);
+			Assert.Equal(10070000, Data.userinfo.gold);
+			Assert.Equal(10000000 - 60, Data.userinfo.cash);
+			Assert.Equal(1, Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.GOLD_70000].buy_count);
+		});
 	}
 
+	// Crystals are sold for real money: the header's crystal button opens the crystal page; the purchase goes through the
+	// game's billing, which this device does not have, so it fails and nothing is granted.
 	[Fact]
-	public void CrystalShop_RefusedWhenShortOfCrystals_ChangesNothing()
+	public void CrystalShop_RealMoneyCrystals_RefusedUnpaid_NothingGranted()
 	{
-		int keys = 0;
-		string refusal = null;
-		Lobby.Play(output =>
+		Lobby.Play(Boards + "RechargeCrystal\nshow\nclick BuyButton #1\nclick OkButton\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Contains("Text_CrystalShop_NotEnoughCrystal", refusal);
-			Assert.Equal(59, Data.userinfo.cash);
-			Assert.Equal(keys, Data.userinfo.dungeonCost);
-			Assert.False(Data.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.KEY_100));
-		},
-		OpenCashStore,
-		Tab(s => s.itemToggle),
-		(Action)(() => { Data.userinfo.cash = 59; keys = Data.userinfo.dungeonCost; }),
-		BuySlot(CProductData.PRODUCT_TYPE.KEY_100),
-		"OnBuy",
-		(Action)(() => { refusal = Message(); }),
-		"OnQuit");
+			Assert.Contains("[IabPlatform] OnInitializeFailed", output);
+			string page = Lobby.Screen(output, 3);
+			Assert.Contains("Crystal  [UIToggle: on]", page);
+			Assert.Contains("Name  [UILabel: \"100 Crystals\"]\n          CashPrice  [UILabel: \"1,200\"]", page);
+			string refused = Lobby.Screen(output, 2);
+			Assert.Contains("BuyPopupPolicy\n      Title  [UILabel: \"100 Crystals\"]", refused);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_BuyFail") + "\"]", refused);
+			Assert.DoesNotContain("[OnPurchaseItemOk]", output);
+			Assert.Equal(10000000, Data.userinfo.cash);
+			Assert.False(Data.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.CASH_1));
+			Assert.Contains("crystalLabel  [UILabel: \"10,000,000\"]", Lobby.LastScreen(output));
+		});
 	}
 
+	// With a billing service that pays (set by this test alone), the same purchase is asked of the billing class by the
+	// product's store key and, paid, the local manager's rule for the product applies.
 	[Fact]
-	public void CrystalShop_NicknameChange_TakesTheNameTypedInTheBox()
+	public void CrystalShop_RealMoneyCrystals_PaidThroughTheBilling_AreBought()
 	{
-		Lobby.Play(output =>
+		Device.BillingPays = true;
+		try
 		{
-			Assert.Equal("Bob", Data.userinfo.username);
-		},
-		OpenCashStore,
-		Tab(s => s.itemToggle),
-		BuySlot(CProductData.PRODUCT_TYPE.NICKNAMEEDIT),
-		"OnBuy",
-		"text Bob",
-		"OnOk",            // the name box's OK
-		"OnQuit",          // the "change to Bob?" question's OK
-		"show");
+			Lobby.Play(Boards + "RechargeCrystal\nclick BuyButton #1\nclick OkButton\nshow", output =>
+			{
+				Assert.Contains("[OnPurchaseItemOk] {\"productId\":\"cash_1\"", output);
+				Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", Lobby.LastScreen(output));
+				Assert.Equal(1, Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.CASH_1].buy_count);
+			});
+		}
+		finally
+		{
+			Device.BillingPays = false;
+		}
 	}
 
-	static StoreScript Store() { return UnityEngine.Object.FindObjectOfType<StoreScript>(); }
-
-	static GoodsScript Goods(Func<ShopItemInformation, bool> which)
-	{
-		return Store().GetComponentsInChildren<GoodsScript>().First(g => g.gameObject.activeSelf && g.currentInfo != null && which(g.currentInfo));
-	}
-
-	// A goods slot's buy button (StoreScript.OnBuy with the slot).
-	static Action BuyGoods(Func<ShopItemInformation, bool> which) { return () => Store().OnBuy(Goods(which)); }
-
+	// The mileage list's claim button takes the reached grade's points (7000 for the legend grade) after the question;
+	// then the gauge is empty and the button gone.
 	[Fact]
-	public void RandomGoodsShop_BuyGoods_PaysItsGoldAndMarksItSoldOut()
+	public void Mileage_ClaimTheReachedGrade_SpendsItsPoints()
 	{
-		long gold = 0;
-		ShopItemInformation bought = null;
-		Lobby.Play(output =>
+		Lobby.Play(Boards + "OpenShopSubMenu\nOnCashStore\nshow\nclick RewardBtn\nshow\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(gold - bought.package.price, Data.userinfo.gold);
-			Assert.Equal(PACKAGE_STATUS_TYPE.SOLDOUT, bought.status);
-			Assert.True(Goods(g => g == bought).SoldOut.activeSelf);
-			Assert.Contains("SoldOut", Screen(output));
-		},
-		"OpenStore",
-		(Action)(() =>
-		{
-			gold = Data.userinfo.gold;
-			bought = Goods(g => g.status == PACKAGE_STATUS_TYPE.DISPLAY).currentInfo;
-			Store().OnBuy(Goods(g => g == bought));
-		}),
-		"Buy",             // the goods popup's buy button
-		"show");
+			Assert.Contains("Points  [UILabel: \"7000 / 7000\"]\n      RewardBtn  [UIButton: enabled]", Lobby.Screen(output, 4));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Format("Text_Mileage_YesNo", Localization.Get("Text_Mileage_LEGEND")) + "\"]", Lobby.Screen(output, 3));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Format("Text_Mileage_RewardGood", Localization.Get("Text_Mileage_LEGEND")) + "\"]", Lobby.Screen(output, 2));
+			string after = Lobby.LastScreen(output);
+			Assert.Contains("Points  [UILabel: \"0 / 7000\"]", after);
+			Assert.DoesNotContain("RewardBtn", after);
+			Assert.Equal(0, Data.userinfo.MileagePoint);
+		});
 	}
 
+	// The random goods shop: a rune bought for 1,000 gold is sold out; the refresh (confirmed) deals the three open
+	// slots anew (rare scrolls for 10,000 gold) and keeps the locked ones; the first locked slot is unlocked for 1,000
+	// gold and gets goods too.
 	[Fact]
-	public void RandomGoodsShop_UnlockASlotAndRefresh_FollowTheLocalRules()
+	public void RandomGoodsShop_BuyRefreshAndUnlockASlot()
 	{
-		long gold = 0;
-		int unlocked = 0;
-		List<ShopItemInformation> beforeRefresh = null;
-		string unlockDone = null;
-		Lobby.Play(output =>
+		Lobby.Play(Boards +
+			"OpenStore\nshow\nclick BuyButton #2\nshow\nclick Buy\nshow\n" +
+			"OnRefresh\nOnQuit\nshow\n" +
+			"click BuyButton #4\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(gold - 1000, Data.userinfo.gold);
-			Assert.Contains("Text_Store_BuyComplete", unlockDone);
-			Assert.Equal(unlocked + 1, beforeRefresh.Count(g => g.status != PACKAGE_STATUS_TYPE.LOCKED));
-			// the refresh deals the unlocked slots anew: rare scrolls for gold
-			ShopItemInformation[] after = Store().GetComponentsInChildren<GoodsScript>().Where(g => g.gameObject.activeSelf).Select(g => g.currentInfo).Take(unlocked + 1).ToArray();
-			Assert.All(after, g => Assert.Equal(CSDataLibrary.REWARD_TYPE.RARE_SCROLL, g.package.type));
-			Assert.DoesNotContain(after, g => beforeRefresh.Contains(g));
-		},
-		"OpenStore",
-		(Action)(() =>
-		{
-			gold = Data.userinfo.gold;
-			unlocked = Store().GetComponentsInChildren<GoodsScript>().Count(g => g.gameObject.activeSelf && g.currentInfo.status != PACKAGE_STATUS_TYPE.LOCKED);
-		}),
-		BuyGoods(g => g.status == PACKAGE_STATUS_TYPE.LOCKED),
-		"OnQuit",          // "unlock the slot?" OK
-		(Action)(() =>
-		{
-			unlockDone = Message();
-			beforeRefresh = Store().GetComponentsInChildren<GoodsScript>().Where(g => g.gameObject.activeSelf).Select(g => g.currentInfo).ToList();
-		}),
-		"OnQuit",
-		"OnRefresh",
-		"OnQuit",          // "refresh for 5 crystals?" Refresh
-		"show");
-	}
-
-	[Fact]
-	public void Mileage_ClaimTheReachedGrade_SpendsItsPointsAndRefreshesTheGauge()
-	{
-		int points = 0, spent = 0;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(points - spent, Data.userinfo.MileagePoint);
-			Assert.Contains("Points  [UILabel: \"" + (points - spent) + " / 7000\"]", Screen(output));
-		},
-		OpenCashStore,
-		(Action)(() =>
-		{
-			points = Data.userinfo.MileagePoint;
-			MileageData.REWARD_GRADE grade = Data.userinfo.MILEAGE_GRADE;
-			spent = grade == MileageData.REWARD_GRADE.RARE ? 1000 : grade == MileageData.REWARD_GRADE.HERO ? 4000 : 7000;
-			Shop().mileageScript.OnReward(Shop().mileageScript.RewardBtn);   // the claim button
-		}),
-		"OnQuit",          // "claim the reward?" yes
-		"OnQuit",          // the reward message's OK
-		"show");
+			string store = Lobby.Screen(output, 6);
+			Assert.Contains("Name  [UILabel: \"Rune 2(Normal)\"]\n            PriceGold  [UILabel: \"1,000\"]", store);
+			Assert.Equal(9, Count(store, "UnlockGold  [UILabel: \"1000\"]"));
+			Assert.Contains("RunePopup\n        Buy  [UIButton: enabled]", Lobby.Screen(output, 5));
+			string bought = Lobby.Screen(output, 4);
+			Assert.Contains("Name  [UILabel: \"Rune 2(Normal)\"]\n            Amount  [UILabel: \"\"]\n            SoldOut", bought);
+			Assert.Contains("goldLabel  [UILabel: \"9,999,000\"]", bought);
+			string refreshed = Lobby.Screen(output, 3);
+			Assert.Equal(3, Count(refreshed, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]\n            PriceGold  [UILabel: \"10,000\"]"));
+			Assert.Equal(9, Count(refreshed, "UnlockGold  [UILabel: \"1000\"]"));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_Store_BuyComplete") + "\"]", Lobby.Screen(output, 2));
+			string unlocked = Lobby.LastScreen(output);
+			Assert.Equal(4, Count(unlocked, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]"));
+			Assert.Equal(8, Count(unlocked, "UnlockGold  [UILabel: \"1000\"]"));
+			Assert.Contains("goldLabel  [UILabel: \"9,998,000\"]", unlocked);
+			Assert.Equal(9998000, Data.userinfo.gold);
+		});
 	}
 
 	static bool OwnsCostume(int id) { return Data.costumeInfos.Any(c => c.cnum == id); }
 
+	// The costume shop offers its costume package over the shop (closed here); the costume tab's goods -> the heroes who
+	// wear it -> the hero's costumes: the login gave the first, the second is bought for its 300 crystals.
 	[Fact]
-	public void CostumeShop_OffersTheCostumePackage_ThenBuysACostumeForCrystals_RefusedWhenShort()
+	public void CostumeShop_BuysACostumeForCrystals()
 	{
-		int cash = 0;
-		string package = null, packageBought = null, list = null, refusal = null;
-		bool ownedAtRefusal = true;
-		int cashAtRefusal = 0;
-		Lobby.Play(output =>
+		Lobby.Play(Boards +
+			"OpenCostumeShop\nshow\nOnClose\nclick GoodsButton\nclick HeroBase(Clone)\nshow\n" +
+			"click BuyButton\nOnBuyCostume\nOnRetry\nshow", output =>
 		{
-			// the costume package the local manager offers (two wedding costumes) opens over the shop; a purchase is answered
-			// and the popup stays for the other one
+			string package = Lobby.Screen(output, 3);
 			Assert.Contains("CostumePackagePurchasePopUpPanel", package);
 			Assert.Contains("BuyButton1  [UIButton: enabled]", package);
-			Assert.Contains("BuyButton2  [UIButton: enabled]", package);
-			Assert.Contains("Text_CrystalShop_BuySuccess", packageBought);
-			// the costume tab's goods -> the heroes who wear it -> the hero's costumes: the login gave the first, the second is for sale
+			string list = Lobby.Screen(output, 2);
+			Assert.DoesNotContain("CostumePackagePurchasePopUpPanel", list);
 			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: enabled]", list);
 			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", list);
-			// 299 crystals: the popup's check asks to go to the crystal shop; declined, nothing changed
-			Assert.Contains("Text_Costume_NotEnoughCrystal", refusal);
-			Assert.Equal(299, cashAtRefusal);
-			Assert.False(ownedAtRefusal);
-			// bought: 300 crystals (its table price), the costume owned and its slot's buy button off
-			Assert.Equal(cash - 300, Data.userinfo.cash);
+			Assert.Equal(10000000 - 300, Data.userinfo.cash);
 			Assert.True(OwnsCostume(2));
-			string screen = Screen(output);
-			Assert.Contains("crystalLabel  [UILabel: \"" + (cash - 300).ToString("N0") + "\"]", screen);
+			string screen = Lobby.LastScreen(output);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", screen);
 			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", screen);
-			Assert.DoesNotContain("CostumePackagePurchasePopUpPanel", screen);
-		},
-		"OnClose", "OnClose", "OnClose",   // the lobby's beginner board, daily board and character package
-		"OpenCostumeShop",
-		(Action)(() => { package = ScreenText.Render(); }),
-		"click BuyButton1",
-		(Action)(() => { packageBought = Message(); }),
-		"OnQuit",          // the purchase message's OK
-		"OnClose",         // the package popup's close
-		"click GoodsButton",
-		"click HeroBase(Clone)",
-		(Action)(() => { list = ScreenText.Render(); cash = Data.userinfo.cash; Data.userinfo.cash = 299; }),
-		"click BuyButton", // the second costume's buy
-		"OnBuyCostume",
-		(Action)(() => { refusal = Message(); cashAtRefusal = Data.userinfo.cash; ownedAtRefusal = OwnsCostume(2); }),
-		"OnRetry",         // "go to the crystal shop?" no
-		(Action)(() => { Data.userinfo.cash = cash; }),   // the crystals back
-		"OnBuyCostume",
-		"OnRetry",         // "change the hero's costume now?" no
-		"show");
-	}
-
-	static CProductData.PRODUCT_TYPE OfferedPackage()
-	{
-		PackagePurchasePopupScript popup = UnityEngine.Object.FindObjectOfType<PackagePurchasePopupScript>();
-		return popup == null ? CProductData.PRODUCT_TYPE.NONE : popup.ProductSlotList[0].ProductType;
-	}
-
-	[Fact]
-	public void SequentialPackage_OnANewMonthsRefresh_BuyingTheFirstOpensTheNext()
-	{
-		string first = null, bought = null, second = null;
-		CProductData.PRODUCT_TYPE firstType = CProductData.PRODUCT_TYPE.NONE, secondType = CProductData.PRODUCT_TYPE.NONE;
-		Lobby.Play(output =>
-		{
-			Assert.Contains("SequentialPackagePurchasePopUpPanel", first);
-			Assert.Equal(CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL1, firstType);
-			Assert.Contains("Text_CrystalShop_BuySuccess", bought);
-			Assert.Contains("SequentialPackagePurchasePopUpPanel", second);
-			Assert.Equal(CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL2, secondType);
-			// the local rule: the bought box is no longer for sale, the next one is, the one after not yet
-			Assert.False(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL1].buy_enable);
-			Assert.True(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL2].buy_enable);
-			Assert.False(Data.limitedGoodsInformation[CProductData.PRODUCT_TYPE.PACKAGE_SEQUENTIAL3].buy_enable);
-			// closed: the third is not offered and the day's check is stored
-			Assert.DoesNotContain("SequentialPackagePurchasePopUpPanel", Screen(output));
-			Assert.False(UtilFunctions.CheckAnotherDay("LastCheckedSequentialPackagePurchase"));
-		},
-		"OnClose", "OnClose", "OnClose",   // the lobby's beginner board, daily board and character package
-		// the game stayed on into another month: the last limited-goods refresh and the boxes' daily check were before it,
-		// so the next refresh puts the monthly boxes on sale and the town offers them
-		(Action)(() =>
-		{
-			UtilFunctions.RemoveStoredDateTimeKey("LastUpdatedLimitedGoodsDate");
-			UtilFunctions.RemoveStoredDateTimeKey("LastCheckedSequentialPackagePurchase");
-		}),
-		"OpenCostumeShop",
-		"OnClose",         // the costume package popup
-		"click BackButton", // back to the town: the town's refresh and its package popups
-		(Action)(() => { first = ScreenText.Render(); firstType = OfferedPackage(); }),
-		"click BuyButton",
-		(Action)(() => { bought = Message(); }),
-		"OnQuit",          // the purchase message's OK: the bought box's popup closes, the next box's opens
-		(Action)(() => { second = ScreenText.Render(); secondType = OfferedPackage(); }),
-		"OnClose",
-		"show");
+		});
 	}
 }

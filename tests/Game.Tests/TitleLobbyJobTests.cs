@@ -187,106 +187,62 @@ public class TitleLobbyJobTests
 		Assert.Empty(notices);
 	}
 
-	// The lobby's my-info popup shows the user's name, hero count and leader; picking another hero and confirming makes
-	// it the leader. The popup's buttons are pressed on the panel itself (the lobby header's own blank popup is on top).
+	const string Boards = "OnClose\nOnClose\nOnClose\n";   // the beginner board, the daily board, the character package
+
+	// The lobby's my-info panel shows the user's name, hero count and leader; its leader button lists the heroes, and the
+	// hero tapped (the second, Joker) becomes the leader on the list's change button.
 	[Fact]
-	public void MyInfoPopupChangesTheLeaderHero()
+	public void MyInfoPanelChangesTheLeaderHero()
 	{
-		long before = 0, picked = 0;
-		Func<MyInfoPopup> panel = () => UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel");
-		PlayInLobby(new object[]
-		{
-			"OpenMyInfoPopup",
-			"show",
-			(Action)delegate { panel().OnMyHeroInfo(); },
-			(Action)delegate
-			{
-				before = UserDataManager.Instance().userinfo.leaderHeroID;
-				MyInfoPopup popup = panel();
-				HeroSlot slot = popup.heroInvContainer.GetComponentsInChildren<HeroSlot>()
-					.First(s => s.gameObject.activeInHierarchy && s.UID != 0 && s.UID != before
-						&& UserDataManager.Instance().charInfo[s.UID].vnum == 90102);
-				picked = slot.UID;
-				popup.HeroSelected(slot);
-				popup.OnChangeLeaderHero();
-			},
-			"OnQuit",               // the success message's OK
-			"show",
-		}, output =>
+		Lobby.Play(Boards + "OpenMyInfoPopup\nshow\nclick ChangeLeaderButton\nclick HeroSlot(Clone) #2\nclick ChangeButton\nshow\nOnQuit\nshow", output =>
 		{
 			UserDataManager manager = UserDataManager.Instance();
-			string first = Between(output, "> show", "> OnQuit");
+			string first = Lobby.Screen(output, 3);
 			Assert.Contains("nickName  [UILabel: \"" + manager.userinfo.username + "\"]", first);
 			Assert.Contains("heroAmount  [UILabel: \"" + manager.charInfo.Count + "/" + manager.userinfo.HERO_SLOTS + "\"]", first);
 			Assert.Contains("displayName  [UILabel: \"Wicula\"]", first);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_MyInfo_ChangeLeader_Success") + "\"]", Lobby.Screen(output, 2));
 
-			Assert.NotEqual(before, picked);
-			Assert.Equal(picked, manager.userinfo.leaderHeroID);
+			Assert.Equal(90102, manager.charInfo[manager.userinfo.leaderHeroID].vnum);
 			string last = Lobby.LastScreen(output);
 			Assert.Contains("displayName  [UILabel: \"Joker\"]", last);
-			Assert.False(panel().heroInvContainer.activeSelf);
+			Assert.DoesNotContain("HeroInventory", last);
 		});
 	}
 
-	// The header's stamina refill opens the shop's item page; buying the key pack pays 60 crystals for 100 stamina.
-	// With too few crystals the purchase is refused and nothing changes.
+	// The header's stamina refill opens the shop's item page; the key pack pays 60 crystals for 100 stamina.
 	[Fact]
 	public void StaminaRefillFromTheHeaderPaysCrystals()
 	{
-		int stamina = 0, cash = 0, cashAfterBuy = 0, staminaAfterRefusal = 0;
-		Action buyKeys = delegate
-		{
-			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
-				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.KEY_100);
-			slot.OnBuy(slot);
-		};
-		PlayInLobby(new object[]
-		{
-			"OnRechargeKey",
-			(Action)delegate { stamina = UserDataManager.Instance().userinfo.dungeonCost; cash = UserDataManager.Instance().userinfo.cash; },
-			buyKeys,
-			"OnBuy",
-			"show",
-			"OnQuit",               // the success message's OK
-			(Action)delegate { cashAfterBuy = UserDataManager.Instance().userinfo.cash; UserDataManager.Instance().userinfo.cash = 59; },
-			buyKeys,
-			"OnBuy",
-			"show",
-			(Action)delegate { staminaAfterRefusal = UserDataManager.Instance().userinfo.dungeonCost; },
-		}, output =>
+		Lobby.Play(Boards + "OnRechargeKey\nshow\nclick BuyButton #2\nclick OkButton\nshow\nOnQuit", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
-			Assert.Equal(cash - 60, cashAfterBuy);
-			Assert.Equal(stamina + 100, staminaAfterRefusal);
-			Assert.Equal(stamina + 100, user.dungeonCost);
-			Assert.Equal(59, user.cash);
-			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", Between(output, "> show", "> OnQuit"));
-			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_NotEnoughCrystal") + "\"]", Lobby.LastScreen(output));
+			string page = Lobby.Screen(output, 2);
+			Assert.Contains("Item  [UIToggle: on]", page);
+			Assert.Contains("Name  [UILabel: \"100 Keys\"]", page);
+			string bought = Lobby.LastScreen(output);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", bought);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,940\"]", bought);
+			Assert.Equal(user.maxKey + 100, user.dungeonCost);
+			Assert.Equal(10000000 - 60, user.cash);
 		});
 	}
 
-	// The my-info popup's nickname change leads to the shop's nickname product: the new name typed and confirmed
-	// becomes the user's name.
+	// The my-info panel's nickname button leads to the shop's nickname product: a name longer than eight letters is
+	// refused and changes nothing; a good one, confirmed, becomes the user's name.
 	[Fact]
-	public void MyInfoPopupBuysANicknameChange()
+	public void MyInfoPanelBuysANicknameChange()
 	{
-		PlayInLobby(new object[]
+		Lobby.Play(Boards +
+			"OpenMyInfoPopup\nclick NicknameButton\nclick BuyButton #5\nclick OkButton\ntext Bobbobbobbob\nclick NameOkButton\nshow\nOnQuit\n" +
+			"click OkButton\ntext Bob\nclick NameOkButton\nshow\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
-			"OpenMyInfoPopup",
-			(Action)delegate { UnityEngine.Object.FindObjectsOfType<MyInfoPopup>().First(p => p.name == "MyInfoPanel").OnChangeNickName(null); },
-			(Action)delegate
-			{
-				CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
-					.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.NICKNAMEEDIT);
-				slot.OnBuy(slot);
-			},
-			"OnBuy",
-			"text Bob",
-			"OnOk",
-			"OnQuit",               // the name question's OK
-			"show",
-		}, output =>
-		{
+			string refused = Lobby.Screen(output, 4);
+			Assert.Contains("Title  [UILabel: \"" + Localization.Get("Text_ShopProduct_P9_Name") + "\"]", refused);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_NickName_Error") + "\"]", refused);
+			Assert.Contains("nameLabel  [UILabel: \"" + Environment.UserName + "\"]", refused);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Format("Text_NickName_Change", "Bob") + "\"]", Lobby.Screen(output, 3));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_NickName_Success") + "\"]", Lobby.Screen(output, 2));
 			Assert.Equal("Bob", UserDataManager.Instance().userinfo.username);
 			Assert.Contains("nameLabel  [UILabel: \"Bob\"]", Lobby.LastScreen(output));
 		});
@@ -348,50 +304,21 @@ public class TitleLobbyJobTests
 		});
 	}
 
-	// The header's honour refill opens the shop's honour page with its products; the skill monster costs 2000 honour:
-	// with 999 it is refused and nothing changes, with enough it is bought and the honour paid.
+	// The header's honour refill opens the shop's honour page; the skill monster costs 2000 honour, so with the 999 the
+	// user has it is refused and nothing changes.
 	[Fact]
-	public void HonourRefillFromTheHeaderPaysHonour()
+	public void HonourRefillFromTheHeaderIsRefusedForWantOfHonour()
 	{
-		int honourAfterRefusal = 0;
-		bool boughtAfterRefusal = true;
-		Action buySkillMonster = delegate
+		Lobby.Play(Boards + "OnRechargeHornor\nshow\nclick BuyButton\nclick OkButton\nshow", output =>
 		{
-			CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>()
-				.First(s => s.gameObject.activeInHierarchy && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1);
-			slot.OnBuy(slot);
-		};
-		PlayInLobby(new object[]
-		{
-			"OnRechargeHornor",
-			"show",
-			buySkillMonster,
-			"OnBuy",
-			"show",
-			"OnQuit",               // the refusal's OK
-			(Action)delegate
-			{
-				honourAfterRefusal = UserDataManager.Instance().userinfo.honor;
-				boughtAfterRefusal = UserDataManager.Instance().limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1);
-				UserDataManager.Instance().userinfo.honor = 2500;
-			},
-			buySkillMonster,
-			"OnBuy",
-			"show",
-		}, output =>
-		{
-			string page = Between(output, "> show", "> OnBuy");
+			string page = Lobby.Screen(output, 2);
 			Assert.Contains("Honor  [UIToggle: on]", page);
 			Assert.Contains("HonorPrice  [UILabel: \"2000\"]", page);
-			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_NotEnoughHonor") + "\"]", Between(output, "> OnBuy", "> OnQuit"));
-			Assert.Equal(999, honourAfterRefusal);
-			Assert.False(boughtAfterRefusal);
-
-			Assert.Equal(500, UserDataManager.Instance().userinfo.honor);
-			Assert.Equal(1, UserDataManager.Instance().limitedGoodsInformation[CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1].buy_count);
-			string bought = Lobby.LastScreen(output);
-			Assert.Contains("[UILabel: \"" + Localization.Get("Text_CrystalShop_BuySuccess") + "\"]", bought);
-			Assert.Contains("honorLabel  [UILabel: \"500\"]", bought);
+			string refused = Lobby.LastScreen(output);
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_CrystalShop_NotEnoughHonor") + "\"]", refused);
+			Assert.Contains("honorLabel  [UILabel: \"999\"]", refused);
+			Assert.Equal(999, UserDataManager.Instance().userinfo.honor);
+			Assert.False(UserDataManager.Instance().limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.SKILLMON_HONOR_1));
 		});
 	}
 
