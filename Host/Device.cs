@@ -2,7 +2,9 @@ using System;
 using UnityEngine;
 
 // The device's side of the game's Java plugins. This machine has no store billing service: the billing plugin's
-// Initialize answers its object with OnInitializeFailed, as the plugin does when the service is missing.
+// Initialize answers its object with OnInitializeFailed, as the plugin does when the service is missing, so no purchase
+// is ever paid. Only a test's own code may set BillingPays: then Initialize answers OnInitialized and every PurchaseItem
+// is answered paid (OnPurchaseItemOk).
 // The Kakao plugin answers as for a user who signs in with the local Kakao account (Host/KakaoApi.cs): Initialize answers
 // OnInitialized; the title's Kakao login (CheckSessionAndOpenLogin) opens the session at once, CheckSession tells whether
 // it is open, RequestMe answers OnSuccess with the user, Logout and Unlink close it (OnCompleteLogout, OnUnlinkSuccess);
@@ -17,6 +19,9 @@ public static class Device
 	static string s_KakaoObject;
 	static bool s_KakaoSession;
 
+	public static bool BillingPays;
+	static string s_BillingObject;
+
 	public static void Install()
 	{
 		AndroidJavaObject.Answer = Answer;
@@ -27,7 +32,9 @@ public static class Device
 	static object Answer(string className, string member, object[] args, Type returnType)
 	{
 		if (className == BillingPlugin && member == "Initialize")
-			UnitySendMessage((string)args[0], "OnInitializeFailed", "no billing service on this device");
+			UnitySendMessage(s_BillingObject = (string)args[0], BillingPays ? "OnInitialized" : "OnInitializeFailed", "no billing service on this device");
+		if (className == BillingPlugin && member == "PurchaseItem" && BillingPays)
+			UnitySendMessage(s_BillingObject, "OnPurchaseItemOk", "{\"productId\":\"" + args[0] + "\",\"developerPayload\":\"" + args[1] + "\",\"purchaseState\":0}");
 		if (className == KakaoPlugin)
 			return Kakao(member, args);
 		return null;
