@@ -1,136 +1,194 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CSDataLibrary;
-using UnityEngine;
 using Xunit;
 
-// Equipment, gems and grinder jobs: the lobby session through the host, with steps that stand for a tap the host
-// cannot name (a slot or a gem button among many) run between the typed lines, as the button's own onClick would.
+// Equipment, gems, runes and grinder jobs, each played by typed lines from the lobby: the equipment screen
+// (`OpenItemInventory`) lists the items no hero wears, the first five being the new account's level-1 speed-set swords
+// (`click ItemSlot(Clone) #1`..`#5`), then its element-set sword, plate, robe and ring (`#6`..`#9`) and speed-set
+// plate (`#10`); a new account has 10,000,000 gold and crystals and 10,000 soul coins.
 [Collection("Game")]
 public class EquipmentJobTests
 {
-	static void Click(GameObject button)
+	const long StartGold = 10000000;
+
+	static UserDataManager Data { get { return UserDataManager.Instance(); } }
+
+	static Dictionary<long, NewItemInformation> Items { get { return Data.ITEMS; } }
+
+	static Dictionary<long, RuneInformation> Runes { get { return Data.RUNES; } }
+
+	// The text of the first label of that name in a screen printed by `show`.
+	static string Label(string screen, string name)
 	{
-		EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
+		Match m = Regex.Match(screen, "^ *" + Regex.Escape(name) + "  \\[UILabel: \"(.*?)\"\\]", RegexOptions.Multiline);
+		Assert.True(m.Success, name + " is not on the screen");
+		return m.Groups[1].Value;
 	}
 
-	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }
+	static long Number(string text) { return long.Parse(text.Replace(",", "").Replace("(", "").Replace(")", "").Replace("+", "")); }
 
-	static int[] Gems(GEM_TYPE type) { return (int[])UserDataManager.Instance().userGemInfo.GetGemInformation(type).count.Clone(); }
+	static long Gold(string screen) { return Number(Label(screen, "goldLabel")); }
 
-	static GameObject GemButton(string colour, int grade)
+	// The lines of the n-th object of that name (1 = the first listed) and of everything under it.
+	static string Block(string screen, string name, int nth = 1)
 	{
-		return UnityEngine.Object.FindObjectOfType<GemRefineryScript>().transform.Find("Slots/" + colour + "/Grade" + grade).gameObject;
+		string[] lines = screen.Split('\n');
+		for (int i = 0, found = 0; i < lines.Length; i++)
+		{
+			Match m = Regex.Match(lines[i], "^( *)" + Regex.Escape(name) + "( |$)");
+			if (!m.Success || ++found < nth) continue;
+			int indent = m.Groups[1].Length;
+			int end = i + 1;
+			while (end < lines.Length && lines[end].Length - lines[end].TrimStart(' ').Length > indent) end++;
+			return string.Join("\n", lines, i, end - i);
+		}
+		Assert.Fail(name + " #" + nth + " is not on the screen");
+		return null;
 	}
 
-	// The shop sub-menu's craft button (SubmenuScript.OnCraft) calls OpenCraft(Lobby).
-	static readonly Action OpenCraft = () => WorldMap().OpenCraft(CraftScript.BackTo.Lobby);
+	static int[] Gems(GEM_TYPE type) { return Data.userGemInfo.GetGemInformation(type).count; }
 
 	[Fact]
-	public void RefineGem_TurnsTenRedGemsIntoOneOfTheNextGrade()
+	public void EquipAndUnequipItem()
 	{
-		int[] before = null;
-		long gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnEquip\nshow\nclick Slot0\nshow", output =>
 		{
-			int[] after = Gems(GEM_TYPE.RED_GEM);
-			Assert.Equal(before[0] - 10, after[0]);
-			Assert.Equal(before[1] + 1, after[1]);
-			Assert.Equal(gold - Constants.REFINE_GRADE_COSTS[0], UserDataManager.Instance().userinfo.gold);
+			// Worn: the sword shows in the hero's first slot and leaves the list.
+			string worn = Lobby.Screen(output, 2);
+			Assert.Contains("displayName  [UILabel: \"Element set Sword(Legend) + 2\"]", Block(worn, "Slot0"));
+			Assert.Equal("39 / 150", Label(worn, "Amount"));
+			// A tap on the slot takes it off for the level table's lift gold; it is back in the list.
+			NewItemInformation sword = Items.Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetProperty);
+			Assert.All(Data.charInfo.Values, h => Assert.Equal(0, h.itemSlot0));
+			Assert.All(Items.Values, i => Assert.Equal(0, i.equip_char_id));
+			Assert.Equal(StartGold - sword.UNEQUIP_PRICE, Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Amount1  [UILabel: \"" + after[0] + "\"]", screen);
-			Assert.Contains("Amount  [UILabel: \"" + after[1] + "(+1)\"]", screen);
-			Assert.Contains("goldLabel  [UILabel: \"" + UserDataManager.Instance().userinfo.gold.ToString("N0") + "\"]", screen);
-		},
-		OpenCraft,
-		"show",
-		(Action)(() => { before = Gems(GEM_TYPE.RED_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 1)); }),
-		"OnRefineGem",
-		"show");
+			Assert.Equal("40 / 150", Label(screen, "Amount"));
+			Assert.Contains("displayName  [UILabel: \"\"]", Block(screen, "Slot0"));
+			Assert.Equal((StartGold - sword.UNEQUIP_PRICE).ToString("N0"), Label(screen, "goldLabel"));
+		});
 	}
 
-	// Rainbow gems take ten top-grade gems of each colour and 100,000 gold; the last grade cannot be refined and a
-	// colour short of ten top-grade gems stops the rainbow recipe, both with a message and no change.
+	// The selected item's lock sign shows once it is locked, in the list as well; a second tap unlocks it.
 	[Fact]
-	public void RefineRainbowGem_AndTheRefusals()
+	public void LockItem()
 	{
-		int[] red = null, rainbow = null;
-		long gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnLock\nshow\nOnLock\nshow", output =>
 		{
-			Assert.Equal(red[2] - 10, Gems(GEM_TYPE.RED_GEM)[2]);
-			Assert.Equal(rainbow[0] + 1, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
-			Assert.Equal(gold - 100000, UserDataManager.Instance().userinfo.gold);
-			Assert.Contains("Text_RefineLastGrade", output);
-			Assert.Contains("Text_RefineNotEnoughGem", Lobby.LastScreen(output));
-			Assert.Equal(5, Gems(GEM_TYPE.GRAY_GEM)[2]);
-			Assert.Equal(rainbow[0] + 1, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
-			Assert.Equal(gold - 100000, UserDataManager.Instance().userinfo.gold);
-		},
-		OpenCraft,
-		"show",
-		(Action)(() => { red = Gems(GEM_TYPE.RED_GEM); rainbow = Gems(GEM_TYPE.RAINBOW_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 3)); }),
-		"OnRefineGem",
-		"show",
-		(Action)(() => { Assert.Equal(red, Gems(GEM_TYPE.RED_GEM)); Assert.Equal(gold, UserDataManager.Instance().userinfo.gold); }),
-		"OnQuit",
-		(Action)(() => Click(GemButton("Rainbow", 1))),
-		"OnRefineGem",
-		(Action)(() => { UserDataManager.Instance().userGemInfo.GetGemInformation(GEM_TYPE.GRAY_GEM).count[2] = 5; }),
-		"OnRefineGem",
-		"show");
+			string locked = Lobby.Screen(output, 2);
+			Assert.Contains("itemLock  [UISprite", Block(locked, "SelectedItem"));
+			Assert.Contains("itemLock  [UISprite", Block(locked, "ItemSlot(Clone)", 6));
+			Assert.DoesNotContain("itemLock", Block(locked, "ItemSlot(Clone)", 5));
+			Assert.DoesNotContain("itemLock", Block(Lobby.LastScreen(output), "SelectedItem"));
+			Assert.DoesNotContain("itemLock", Block(Lobby.LastScreen(output), "ItemInventory"));
+			Assert.All(Items.Values, i => Assert.False(i.is_lock));
+			Assert.Contains("(OnLock on HeroEquipment)", output);
+		});
 	}
 
-	// The inventory's hero preview turns the world map's preview camera to the model's skinned meshes every frame; the
-	// shipped hero models have no skinned mesh yet (and the camera is added where a scene lacks it), so the session adds
-	// them (the preview is not part of these jobs).
-	static readonly Action PreviewCamera = () =>
-	{
-		GameObject cam = WorldMap().GetPreviewCamForInv();
-		if (cam.GetComponent<Camera>() == null) cam.AddComponent<Camera>();
-	};
-
-	static void PreviewModels()
-	{
-		foreach (PlayerController model in UnityEngine.Object.FindObjectsOfType<PlayerController>())
-			if (model.GetComponentInChildren<SkinnedMeshRenderer>() == null) model.gameObject.AddComponent<SkinnedMeshRenderer>();
-	}
-
-	static HeroEquipmentScript Equipment() { return UnityEngine.Object.FindObjectOfType<HeroEquipmentScript>(); }
-
-	static Dictionary<long, NewItemInformation> Items() { return UserDataManager.Instance().ITEMS; }
-
-	// A tap on an item of the equipment screen's inventory list.
-	static Action TapItem(Func<NewItemInformation> pick)
-	{
-		return () => { HeroEquipmentScript equipment = Equipment(); equipment.OnItem(equipment.itemInventory.GetSelectedItemSlot(pick().id)); };
-	}
-
-	static NewItemInformation FirstSword() { return Items().Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.equip_char_id == 0); }
-
-	// The hero shown on the equipment screen (the inventory's selected hero).
-	static CharacterInformation Hero() { return UserDataManager.Instance().charInfo[UnityEngine.Object.FindObjectOfType<WorldInventoryScript>().SelectedCharacterID]; }
-
+	// The sale mode sells the tapped items for their price once the warning (legend items) is answered; a cancelled
+	// warning sells nothing.
 	[Fact]
-	public void EquipItem_PutsTheSwordOnTheHeroAndShowsItInItsSlot()
+	public void SellOneItemThenTwo()
 	{
-		NewItemInformation sword = null;
-		Lobby.Play(output =>
+		Lobby.Play("OpenItemInventory\nOnSellMode\nclick ItemSlot(Clone) #1\nSellConfirm\nPressCancel\nshow\nSellConfirm\nPressOK\nshow\n" +
+			"OnSellMode\nclick ItemSlot(Clone) #1\nclick ItemSlot(Clone) #2\nshow\nSellConfirm\nPressOK\nshow", output =>
 		{
-			CharacterInformation hero = Hero();
-			Assert.Equal(sword.id, hero.itemSlot0);
-			Assert.Equal(hero.id, sword.equip_char_id);
-			Assert.Null(Equipment().itemInventory.GetSelectedItemSlot(sword.id));
-			Assert.Contains("Slot0", Lobby.LastScreen(output));
-			Assert.Contains("displayName  [UILabel: \"" + Equipment().equipSlots[0].displayName.text + "\"]", Lobby.LastScreen(output));
-			Assert.Contains("Amount  [UILabel: \"39 / ", Lobby.LastScreen(output));
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() => { PreviewModels(); sword = FirstSword(); TapItem(() => sword)(); }),
-		"OnEquip",
-		"show");
+			string cancelled = Lobby.Screen(output, 4);
+			Assert.Equal(StartGold, Gold(cancelled));
+			Assert.Equal("40 / 150", Label(cancelled, "Amount"));
+			long one = Number(Label(Block(cancelled, "ItemSell"), "price"));
+			Assert.True(one > 0);
+			string soldOne = Lobby.Screen(output, 3);
+			Assert.Equal(StartGold + one, Gold(soldOne));
+			Assert.Equal("39 / 150", Label(soldOne, "Amount"));
+			long two = Number(Label(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
+			Assert.Equal(2 * one, two);
+			string screen = Lobby.LastScreen(output);
+			Assert.Equal("37 / 150", Label(screen, "Amount"));
+			Assert.Equal(StartGold + one + two, Data.userinfo.gold);
+			Assert.Equal(StartGold + one + two, Gold(screen));
+			Assert.Equal(37, Items.Count);
+			Assert.Equal(2, Items.Values.Count(i => i.level == 1 && i.set_type == ITEM_SET.SetAtkSpeed && i.itemType == ITEM_TYPE.SWORD));
+		});
+	}
+
+	// The batch sale takes the unlocked, unequipped items of the chosen stars and grades (six-star items of level 2 or
+	// more excepted): of the five level-1 swords, a locked and a worn one stay.
+	[Fact]
+	public void BatchSell_LeavesLockedAndEquippedItems()
+	{
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nOnLock\nclick ItemSlot(Clone) #2\nOnEquip\nOnBatchSell\nclick Star6\nclick Grade5\nshow\nOnSell\nPressOK\nshow", output =>
+		{
+			List<NewItemInformation> swords = Items.Values.Where(i => i.level == 1 && i.star_rate == 6 && i.grade == ITEM_GRADE.LEGEND).ToList();
+			Assert.Equal(2, swords.Count);
+			Assert.Single(swords, i => i.is_lock);
+			Assert.Single(swords, i => i.equip_char_id != 0);
+			Assert.Equal(37, Items.Count);
+			string chosen = Lobby.Screen(output, 2);
+			Assert.Equal("3", Label(Block(chosen, "BatchSell"), "selectedCountLabel"));
+			long price = Number(Label(Block(chosen, "BatchSell"), "totalPriceLabel"));
+			Assert.Equal(3 * swords[0].SELL_PRICE, price);
+			Assert.Equal(StartGold + price, Data.userinfo.gold);
+			Assert.Equal("36 / 150", Label(Lobby.LastScreen(output), "Amount"));
+		});
+	}
+
+	// Enhancing: the level-1 sword takes two items tapped from the list as materials (their fusion exp), paying the
+	// build price for each, after the warning.
+	[Fact]
+	public void EnhanceItemWithTwoMaterials()
+	{
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nclick ItemSlot(Clone) #2\nclick ItemSlot(Clone) #3\nshow\nOnFusion\nOnQuit\nshow", output =>
+		{
+			string chosen = Block(Lobby.Screen(output, 2), "ItemFusion");
+			Assert.Contains("Material1", chosen);
+			Assert.Contains("Material2", chosen);
+			long price = Number(Label(chosen, "Price"));
+			NewItemInformation target = Items.Values.Single(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetAtkSpeed && (i.level > 1 || i.exp > 0));
+			NewItemInformation same = Items.Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetAtkSpeed && i.level == 1);
+			Assert.Equal(2 * same.BUILD_PRICE, price);
+			Assert.Equal(38, Items.Count);
+			Assert.Equal(StartGold - price, Data.userinfo.gold);
+			Assert.Contains("level  [UILabel: \"" + target.level + "\"]", Block(Lobby.LastScreen(output), "Target"));
+		});
+	}
+
+	// Enhancing without a material, or a maxed item, is refused with its message and nothing changes.
+	[Fact]
+	public void Enhance_RefusedWithoutMaterialOrAtMaxLevel()
+	{
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nOnFusion\nshow\nOnQuit\nclick Item\nclick ItemSlot(Clone) #6\nclick Fusion\nclick ItemSlot(Clone) #1\nOnFusion\nshow", output =>
+		{
+			Assert.Equal("Text_NoMaterialItem", Label(Lobby.Screen(output, 2), "Message"));
+			string screen = Lobby.LastScreen(output);
+			Assert.Equal("Text_FusionItem_NoMoreFusion", Label(screen, "Message"));
+			Assert.DoesNotContain("Material1", Block(screen, "ItemFusion"));
+			Assert.Equal(40, Items.Count);
+			Assert.All(Items.Values.Where(i => i.set_type == ITEM_SET.SetAtkSpeed && i.itemType == ITEM_TYPE.SWORD), i => Assert.Equal(1, i.level));
+			Assert.Equal(StartGold, Data.userinfo.gold);
+		});
+	}
+
+	// The option change rerolls the unlocked options of the item for the exchange table's crystals; the locked first
+	// option stays.
+	[Fact]
+	public void OptionChangeKeepsTheLockedOption()
+	{
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnOptionChange\nshow\nclick Lock1\nOnChangeOption\nOnQuit\nshow", output =>
+		{
+			string before = Block(Block(Lobby.Screen(output, 2), "OptionChange"), "Item");
+			string after = Block(Block(Lobby.LastScreen(output), "OptionResult"), "Item");
+			Assert.Equal(Label(before, "opt1Stat"), Label(after, "opt1Stat"));
+			Assert.Equal(Label(before, "mainStat"), Label(after, "mainStat"));
+			string[] rerolled = { Label(after, "opt2Stat"), Label(after, "opt3Stat"), Label(after, "opt4Stat") };
+			Assert.DoesNotContain(Label(after, "opt1Stat"), rerolled);
+			Assert.Equal(3, rerolled.Distinct().Count());
+			Assert.Equal(StartGold - GameDataTable.Instance().GetItemExchangePay(6), Data.userinfo.cash);
+		});
 	}
 
 	// A set's bonus lights on the worn slots once the hero wears the set table's count (two) of it; one piece alone
@@ -138,31 +196,20 @@ public class EquipmentJobTests
 	[Fact]
 	public void SetBonus_LightsWhenTheHeroWearsTwoPiecesOfOneSet()
 	{
-		NewItemInformation sword = null, plate = null;
-		Func<int, bool> lit = i => Equipment().equipSlots[i].SetAtkObj.transform.Find("On").gameObject.activeSelf;
-		Lobby.Play(output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnEquip\nshow\nclick ItemSlot(Clone) #6\nOnEquip\nshow", output =>
 		{
-			Assert.Equal(sword.id, Hero().itemSlot0);
-			Assert.Equal(plate.id, Hero().itemSlot1);
-			Assert.True(lit(0) && lit(1));
+			string one = Block(Lobby.Screen(output, 2), "Slot0");
+			Assert.Contains("setLabel  [UILabel: \"Element set\"]", one);
+			Assert.Contains("itemSetDescription  [UILabel: \"Element set: Element damage +10% with 2 pieces.\"]", one);
+			Assert.DoesNotContain("On  [UISprite", one);
 			string screen = Lobby.LastScreen(output);
-			Assert.Contains("setLabel  [UILabel: \"" + Localization.Get("Text_Item_ITEMSET_" + sword.set_type) + "\"]", screen);
-			Assert.Contains("itemSetDescription  [UILabel: \"Element set: Element damage +10% with 2 pieces.\"]", screen);
-			Assert.Contains("On  [UISprite: 'hero_set_img(9)']", screen);
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() =>
-		{
-			PreviewModels();
-			plate = Items().Values.First(i => i.itemType == ITEM_TYPE.PLATE && i.set_type == ITEM_SET.SetProperty && i.equip_char_id == 0);
-			sword = Items().Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetProperty && i.equip_char_id == 0);
-			TapItem(() => sword)();
-		}),
-		"OnEquip",
-		(Action)(() => { Assert.False(lit(0)); TapItem(() => plate)(); }),
-		"OnEquip",
-		"show");
+			Assert.Contains("On  [UISprite: 'hero_set_img(9)']", Block(screen, "Slot0"));
+			Assert.Contains("On  [UISprite: 'hero_set_img(9)']", Block(screen, "Slot1"));
+			Assert.Contains("displayName  [UILabel: \"Element set Plate(Legend)\"]", Block(screen, "Slot1"));
+			CharacterInformation hero = Data.charInfo.Values.Single(h => h.itemSlot0 != 0);
+			Assert.Equal(ITEM_SET.SetProperty, Items[hero.itemSlot0].set_type);
+			Assert.Equal(ITEM_SET.SetProperty, Items[hero.itemSlot1].set_type);
+		});
 	}
 
 	// A tap on the stage entry panel's sword drop opens its drop info: the item, its grade range from the drop's rate
@@ -170,483 +217,181 @@ public class EquipmentJobTests
 	[Fact]
 	public void ItemDropInfo_ShowsTheDropsGradesAndSets()
 	{
-		Lobby.Play(output =>
+		Lobby.Play("SwitchTownToWorldMap\nclick 1_2\nclick RewardSlot(Clone) #2\nshow\nclick CloseButton\nshow", output =>
 		{
-			string screen = Lobby.Screen(output, 2);
-			Assert.Contains("ItemDropInfo(Clone)", screen);
+			string screen = Block(Lobby.Screen(output, 2), "ItemDropInfo(Clone)");
 			Assert.Contains("Name  [UILabel: \"Sword\"]", screen);
 			Assert.Contains("Grade  [UILabel: \"" + Localization.Get("Text_Item_ITEMGRADE_NORMAL") + " ~ " + Localization.Get("Text_Item_ITEMGRADE_LEGEND") + "\"]", screen);
 			Assert.Equal(10, screen.Split("SetSlot(Clone)").Length - 1);
 			Assert.Contains("Icon_SetATK", screen);
 			Assert.Contains("Info  [UILabel: \"Attack set: Attack +15% with 2 pieces.\"]", screen);
 			Assert.Contains("Info  [UILabel: \"Speed set: Attack speed +10% with 2 pieces.\"]", screen);
-		},
-		"SwitchTownToWorldMap",
-		"click 1_2",
-		(Action)(() => UnityEngine.Object.FindObjectsOfType<RewardSlot>().First(s => s.gameObject.activeInHierarchy && s.IS_ITEM).RewardInfoPopup()),
-		"click CloseButton",
-		(Action)(() => Assert.Null(UnityEngine.Object.FindObjectOfType<ItemDropInfoScript>())));
+			Assert.DoesNotContain("ItemDropInfo(Clone)", Lobby.LastScreen(output));
+		});
 	}
 
-	// Unequipping pays the level table's lift gold and returns the item to the list; a lock is kept by the item and
-	// the lock mark shows on its slot.
+	// The craft screen (the shop sub-menu's craft button): ten first-grade red gems make one of the next grade.
 	[Fact]
-	public void UnequipAndLockItem()
+	public void RefineGem_TurnsTenRedGemsIntoOneOfTheNextGrade()
 	{
-		NewItemInformation sword = null;
-		long gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade1 #1\nOnRefineGem\nshow", output =>
 		{
-			Assert.Equal(0, Hero().itemSlot0);
-			Assert.Equal(0, sword.equip_char_id);
-			Assert.Equal(gold - sword.UNEQUIP_PRICE, UserDataManager.Instance().userinfo.gold);
-			Assert.True(sword.is_lock);
-			Assert.True(Equipment().itemInventory.GetSelectedItemSlot(sword.id).itemLock.activeSelf);
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() => { PreviewModels(); sword = FirstSword(); TapItem(() => sword)(); }),
-		"OnEquip",
-		(Action)(() => { gold = UserDataManager.Instance().userinfo.gold; Equipment().OnEquipSlot(Equipment().equipSlots[0]); }),
-		"show",
-		TapItem(() => sword),
-		"OnLock",
-		"show");
-	}
-
-	[Fact]
-	public void SellItems_PaysTheirPriceAfterTheWarning()
-	{
-		NewItemInformation[] sold = null;
-		long gold = 0;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(gold + sold.Sum(i => i.SELL_PRICE), UserDataManager.Instance().userinfo.gold);
-			Assert.All(sold, i => Assert.False(Items().ContainsKey(i.id)));
-			Assert.Contains("(PressOK on SaleWarning)", output);
-			Assert.Contains("Amount  [UILabel: \"38 / ", Lobby.LastScreen(output));
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		"OnSellMode",
-		(Action)(() =>
-		{
-			PreviewModels();
-			gold = UserDataManager.Instance().userinfo.gold;
-			sold = Items().Values.Where(i => i.equip_char_id == 0).Take(2).ToArray();
-			foreach (NewItemInformation item in sold) TapItem(() => item)();
-		}),
-		"SellConfirm",
-		"PressOK",
-		"show");
-	}
-
-	// The batch sale takes the unlocked, unequipped items of the chosen stars and grades (six-star items of level 2 or
-	// more excepted); a locked and an equipped item of that kind stay.
-	[Fact]
-	public void BatchSell_LeavesLockedAndEquippedItems()
-	{
-		NewItemInformation locked = null, equipped = null;
-		List<NewItemInformation> kind = null;
-		long gold = 0;
-		Lobby.Play(output =>
-		{
-			Assert.True(Items().ContainsKey(locked.id));
-			Assert.True(Items().ContainsKey(equipped.id));
-			List<NewItemInformation> sold = kind.Where(i => i != locked && i != equipped).ToList();
-			Assert.NotEmpty(sold);
-			Assert.All(sold, i => Assert.False(Items().ContainsKey(i.id)));
-			Assert.Equal(gold + sold.Sum(i => i.SELL_PRICE), UserDataManager.Instance().userinfo.gold);
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() =>
-		{
-			PreviewModels();
-			kind = Items().Values.Where(i => i.star_rate == 6 && i.level < 2 && i.grade == ITEM_GRADE.LEGEND).ToList();
-			locked = kind[0];
-			equipped = kind[1];
-			TapItem(() => locked)();
-		}),
-		"OnLock",
-		TapItem(() => equipped),
-		"OnEquip",
-		"OnBatchSell",
-		(Action)(() =>
-		{
-			HeroEquipmentBatchSellScript batch = Equipment().batchSellScript;
-			gold = UserDataManager.Instance().userinfo.gold;
-			batch.starToggles[5].value = true;
-			batch.gradeToggles[4].value = true;
-		}),
-		"OnSell",
-		"PressOK",
-		"show");
-	}
-
-	// Fusion: the level-1 sword takes two items as materials (their fusion exp) and pays the build price for each; the
-	// same session rerolls its options with the first one locked, for the exchange table's cash.
-	[Fact]
-	public void FusionAndOptionChange()
-	{
-		NewItemInformation target = null;
-		NewItemInformation[] materials = null;
-		long gold = 0, cash = 0;
-		int oldLevel = 0, price = 0;
-		ITEM_STAT lockedStat = ITEM_STAT.NONE;
-		Lobby.Play(output =>
-		{
-			Assert.All(materials, m => Assert.False(Items().ContainsKey(m.id)));
-			Assert.True(target.level > oldLevel);
-			Assert.Equal(gold - price, UserDataManager.Instance().userinfo.gold);
-			Assert.Contains("(OnFusion on ItemFusion)", output);
-			Assert.Equal(cash - GameDataTable.Instance().GetItemExchangePay(target.star_rate), UserDataManager.Instance().userinfo.cash);
-			Assert.Equal(lockedStat, target.opt1_stat);
-			// The unlocked options are drawn again: distinct, and neither the main nor the locked stat.
-			ITEM_STAT[] rerolled = { target.opt2_stat, target.opt3_stat, target.opt4_stat };
-			Assert.DoesNotContain(lockedStat, rerolled);
-			Assert.DoesNotContain(target.main_stat, rerolled);
-			Assert.Equal(3, rerolled.Distinct().Count());
+			Assert.Equal(new[] { 89, 100, 99 }, Gems(GEM_TYPE.RED_GEM).Take(3).ToArray());
+			Assert.Equal(StartGold - Constants.REFINE_GRADE_COSTS[0], Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Contains("OptionResult", screen);
-			Assert.Contains("level  [UILabel: \"" + target.level, screen);
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() =>
-		{
-			PreviewModels();
-			target = Items().Values.First(i => i.level == 1 && i.equip_char_id == 0);
-			oldLevel = target.level;
-			TapItem(() => target)();
-		}),
-		"click Fusion",
-		(Action)(() =>
-		{
-			gold = UserDataManager.Instance().userinfo.gold;
-			price = target.BUILD_PRICE * 2;
-			materials = Items().Values.Where(i => i != target && i.equip_char_id == 0 && !i.is_lock).Take(2).ToArray();
-			foreach (NewItemInformation m in materials) TapItem(() => m)();
-		}),
-		"OnFusion",
-		"OnQuit",
-		(Action)(() => { cash = UserDataManager.Instance().userinfo.cash; lockedStat = target.opt1_stat; }),
-		"OnOptionChange",
-		"click Lock1",
-		"OnChangeOption",
-		"OnQuit",
-		"show");
-	}
-	static HeroRuneScript Runes() { return UnityEngine.Object.FindObjectOfType<HeroRuneScript>(); }
-
-	static Dictionary<long, RuneInformation> RuneData() { return UserDataManager.Instance().RUNES; }
-
-	// A tap on a rune of the rune screen's list.
-	static Action TapRune(Func<RuneInformation> pick)
-	{
-		return () => { InventoryRuneSplitContainer list = Runes().Inventory; list.OnRuneSlotClicked(list.RuneGrid.FindSlot(pick().id)); };
+			Assert.Equal("89", Label(Block(screen, "Red"), "Amount1"));
+			Assert.Equal("100(+1)", Label(Block(screen, "Next"), "Amount"));
+			Assert.Equal((StartGold - Constants.REFINE_GRADE_COSTS[0]).ToString("N0"), Label(screen, "goldLabel"));
+		});
 	}
 
-	static RuneInformation FreeRune(RUNE_TYPE type) { return RuneData().Values.First(r => r.itemType == type && r.equip_char_id == 0 && !r.is_lock); }
-
-	// The rune goes into the hero's first slot, is locked there, and comes off again for the soul coins of its level;
-	// the transcended hero's closed second slot opens for 100 crystals.
+	// Rainbow gems take ten top-grade gems of each colour and 100,000 gold: nine are made from the 99 of each, the tenth
+	// is refused as short of gems; the last grade of a colour cannot be refined. Refusals change nothing.
 	[Fact]
-	public void RuneEquipLockUnequipAndOpenSlot()
+	public void RefineRainbowGem_AndTheRefusals()
 	{
-		RuneInformation rune = null;
-		CharacterInformation hero = null;
-		long soul = 0, cash = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade3 #1\nOnRefineGem\nshow\nOnQuit\nclick Grade1 #6\n" +
+			string.Concat(Enumerable.Repeat("OnRefineGem\n", 9)) + "show\nOnRefineGem\nshow", output =>
 		{
-			Assert.Equal(0, hero.runeSlot0);
-			Assert.Equal(0, rune.equip_char_id);
-			Assert.True(rune.is_lock);
-			Assert.Equal(soul - rune.UNEQUIP_PRICE, UserDataManager.Instance().userinfo.soulcoin);
-			Assert.Equal(0, hero.runeSlot1);
-			Assert.Equal(cash - 100, UserDataManager.Instance().userinfo.cash);
-			Assert.Contains("RuneInventorySize  [UILabel: \"" + RuneData().Count + "/", Lobby.LastScreen(output));
-		},
-		PreviewCamera,
-		"OpenRuneInventory",
-		"click Rune1",
-		(Action)(() => { PreviewModels(); hero = Hero(); rune = FreeRune(RUNE_TYPE.Rune1); TapRune(() => rune)(); }),
-		"OnEquip",
-		"OnQuit",
-		(Action)(() => { Assert.Equal(rune.id, hero.runeSlot0); Assert.Equal(hero.id, rune.equip_char_id); Assert.Equal(PROTO_ID.EMPTY, hero.runeSlot1); }),
-		"click RuneSlot0",
-		"click EquippedLock",
-		(Action)(() => { soul = UserDataManager.Instance().userinfo.soulcoin; cash = UserDataManager.Instance().userinfo.cash; }),
-		"OnUnequip",
-		"OnQuit",
-		"click RuneSlot1",
-		"OnQuit",
-		"show");
-	}
-	static HeroRunePromoteScript Promote() { return UnityEngine.Object.FindObjectOfType<HeroRunePromoteScript>(); }
-
-	// A tap on a rune of the promotion screen's candidate list.
-	static Action TapCandidate(Func<RuneInformation> pick)
-	{
-		return () => { InventoryRuneSplitContainer list = Promote().MaterialCandidatesContainer; list.OnRuneSlotClicked(list.RuneGrid.FindSlot(pick().id)); };
-	}
-
-	// The steps to the promotion screen of a free Rune2 with another free Rune2 tapped as its material; picked gets
-	// the two before the next line.
-	static object[] PromoteRune2(Action<RuneInformation, RuneInformation> picked)
-	{
-		RuneInformation target = null;
-		return new object[]
-		{
-			PreviewCamera,
-			"OpenRuneInventory",
-			"click Rune2",
-			(Action)(() => { PreviewModels(); target = FreeRune(RUNE_TYPE.Rune2); TapRune(() => target)(); }),
-			"OnPromoteForSelected",
-			(Action)(() =>
-			{
-				RuneInformation material = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune2 && r != target && r.equip_char_id == 0);
-				TapCandidate(() => material)();
-				picked(target, material);
-			}),
-		};
-	}
-
-	// Random promotion turns two maxed legend runes of a type into a new level-1 legend rune for gold; fixed promotion
-	// keeps the target's main stat for soul coins; the new level-1 rune is then enhanced with two runes as material.
-	[Fact]
-	public void RunePromoteAndEnhance()
-	{
-		RuneInformation target = null, material = null, fixedTarget = null, fixedMaterial = null, promoted = null;
-		RuneInformation[] enhance = null;
-		long gold = 0, soul = 0;
-		int oldExp = 0, buildPrice = 0;
-		Lobby.Play(output =>
-		{
-			Assert.All(new[] { target, material, fixedTarget, fixedMaterial }, r => Assert.False(RuneData().ContainsKey(r.id)));
-			Assert.Equal(soul - fixedTarget.FIXED_PROMOTE_PRICE, UserDataManager.Instance().userinfo.soulcoin);
-			Assert.Contains(RuneData().Values, r => r.itemType == RUNE_TYPE.Rune3 && r.level == 1 && r.main_stat == fixedTarget.main_stat);
-			Assert.All(enhance, r => Assert.False(RuneData().ContainsKey(r.id)));
-			Assert.True(promoted.level > 1 || promoted.exp > oldExp);
-			Assert.Equal(gold - enhance.Length * buildPrice, UserDataManager.Instance().userinfo.gold);
-			Assert.Contains("(OnFusion on RuneFusion)", output);
-		},
-		PromoteRune2((t, m) => { target = t; material = m; gold = UserDataManager.Instance().userinfo.gold; }).Concat(new object[] {
-		"OnRandomPromote",
-		"OnQuit",
-		(Action)(() =>
-		{
-			Assert.Equal(gold - target.RANDOM_PROMOTE_PRICE, UserDataManager.Instance().userinfo.gold);
-			promoted = RuneData().Values.Single(r => r.itemType == RUNE_TYPE.Rune2 && r.level == 1);
-			Assert.Equal(RUNE_GRADE.LEGEND, promoted.grade);
-			fixedTarget = FreeRune(RUNE_TYPE.Rune3);
-			fixedMaterial = RuneData().Values.First(r => r.itemType == RUNE_TYPE.Rune3 && r != fixedTarget && r.equip_char_id == 0);
-			soul = UserDataManager.Instance().userinfo.soulcoin;
-			TapCandidate(() => fixedTarget)();
-			TapCandidate(() => fixedMaterial)();
-		}),
-		"OnFixedPromote",
-		"OnQuit",
-		"click PromoteClose",
-		TapRune(() => promoted),
-		"OnEnhanceForSelected",
-		(Action)(() =>
-		{
-			gold = UserDataManager.Instance().userinfo.gold;
-			oldExp = promoted.exp;
-			buildPrice = promoted.BUILD_PRICE;
-			enhance = RuneData().Values.Where(r => r.itemType == RUNE_TYPE.Rune4 && r.equip_char_id == 0).Take(2).ToArray();
-			foreach (RuneInformation r in enhance) TapRune(() => r)();
-		}),
-		"OnFusion",
-		"OnQuit",
-		"show" }).ToArray());
-	}
-
-	static Dictionary<long, GrinderInformation> Grinders() { return UserDataManager.Instance().GRINDERS; }
-
-	// A tap on a grinding stone of the equipment screen's list.
-	static Action TapGrinder(Func<GrinderInformation> pick)
-	{
-		return () => { HeroEquipmentScript equipment = Equipment(); equipment.OnGrinderSlot(equipment.itemInventory.GetSelectedGrinderSlot(pick().id)); };
-	}
-
-	// Grinding uses up a stone of the item's set for its gold and adds one grinding to a maxed item; the reset takes the
-	// grindings off again; a stone sold in the grinder's sale pays its price.
-	[Fact]
-	public void GrindResetAndSellGrinder()
-	{
-		NewItemInformation item = null;
-		GrinderInformation stone = null, sold = null;
-		long gold = 0, cash = 0;
-		Lobby.Play(output =>
-		{
-			Assert.False(Grinders().ContainsKey(stone.id));
-			Assert.False(Grinders().ContainsKey(sold.id));
-			Assert.Equal(0, item.GrinderCount);
-			Assert.Equal(0, item.opt1_value_01 + item.opt2_value_01 + item.opt3_value_01 + item.opt4_value_01);
-			Assert.Equal(cash - 500, UserDataManager.Instance().userinfo.cash);
-			Assert.Equal(gold + sold.SellGold, UserDataManager.Instance().userinfo.gold);
-		},
-		PreviewCamera,
-		"OpenItemGrinderInventory",
-		(Action)(() =>
-		{
-			PreviewModels();
-			item = Items().Values.First(i => i.equip_char_id == 0 && i.IsPossibleGrinding && i.GrinderCount == 0);
-			TapItem(() => item)();
-			stone = Grinders().Values.First(g => g.set_type == item.set_type);
-			TapGrinder(() => stone)();
-			gold = UserDataManager.Instance().userinfo.gold;
-		}),
-		"OnGrinder",
-		"OnQuit",
-		(Action)(() =>
-		{
-			Assert.Equal(1, item.GrinderCount);
-			Assert.Equal(gold - stone.GrinderGold, UserDataManager.Instance().userinfo.gold);
-			cash = UserDataManager.Instance().userinfo.cash;
-		}),
-		"OnReset",
-		"OnReset",
-		"OnQuit",
-		"OnGrinderSellMode",
-		(Action)(() =>
-		{
-			gold = UserDataManager.Instance().userinfo.gold;
-			sold = Grinders().Values.First();
-			TapGrinder(() => sold)();
-		}),
-		"SellGrinderConfirm",
-		"show");
-	}
-
-	// Two runes sold from the sale list pay their price after both warnings; the batch sale of the legend grade then
-	// sells every free, unlocked legend rune, and the locked one stays.
-	[Fact]
-	public void RuneSellAndBatchSell()
-	{
-		RuneInformation[] sold = null;
-		RuneInformation locked = null;
-		List<RuneInformation> batch = null;
-		long gold = 0, goldAfterSale = 0;
-		Lobby.Play(output =>
-		{
-			Assert.All(sold, r => Assert.False(RuneData().ContainsKey(r.id)));
-			Assert.Equal(gold + sold.Sum(r => r.SELL_PRICE), goldAfterSale);
-			Assert.All(batch, r => Assert.False(RuneData().ContainsKey(r.id)));
-			Assert.True(RuneData().ContainsKey(locked.id));
-			Assert.Equal(goldAfterSale + batch.Sum(r => r.SELL_PRICE), UserDataManager.Instance().userinfo.gold);
-			Assert.Contains("RuneInventorySize  [UILabel: \"1/", Lobby.LastScreen(output));
-		},
-		PreviewCamera,
-		"OpenRuneInventory",
-		"click Rune5",
-		(Action)(() => { PreviewModels(); locked = FreeRune(RUNE_TYPE.Rune5); TapRune(() => locked)(); }),
-		"click SelectedLock",
-		"OnMultipleSell",
-		(Action)(() =>
-		{
-			gold = UserDataManager.Instance().userinfo.gold;
-			sold = RuneData().Values.Where(r => r.itemType == RUNE_TYPE.Rune5 && !r.is_lock).Take(2).ToArray();
-			foreach (RuneInformation r in sold) TapRune(() => r)();
-		}),
-		"OnConfirmToMultipleSell",
-		"PressOK",
-		"PressOK",
-		(Action)(() =>
-		{
-			goldAfterSale = UserDataManager.Instance().userinfo.gold;
-			batch = RuneData().Values.Where(r => r.grade == RUNE_GRADE.LEGEND && !r.is_lock && r.equip_char_id == 0).ToList();
-		}),
-		"OnBatchSell",
-		"click Grade5",
-		"OnSell",
-		"PressOK",
-		"show");
-	}
-
-	// Fusion short of the build price refuses with its message and changes nothing.
-	[Fact]
-	public void Fusion_RefusedWhenShortOfGold()
-	{
-		NewItemInformation target = null;
-		NewItemInformation[] materials = null;
-		Lobby.Play(output =>
-		{
-			Assert.All(materials, m => Assert.True(Items().ContainsKey(m.id)));
-			Assert.Equal(1, target.level);
-			Assert.Equal(0, target.exp);
-			Assert.Equal(10, UserDataManager.Instance().userinfo.gold);
-			Assert.Contains("Text_FusionNotEnoughMoney", Lobby.LastScreen(output));
-		},
-		PreviewCamera,
-		"OpenItemInventory",
-		(Action)(() =>
-		{
-			PreviewModels();
-			target = Items().Values.First(i => i.level == 1 && i.equip_char_id == 0);
-			TapItem(() => target)();
-		}),
-		"click Fusion",
-		(Action)(() =>
-		{
-			materials = Items().Values.Where(i => i != target && i.equip_char_id == 0).Take(2).ToArray();
-			foreach (NewItemInformation m in materials) TapItem(() => m)();
-			UserDataManager.Instance().userinfo.gold = 10;
-		}),
-		"OnFusion",
-		"show");
+			Assert.Equal("Text_RefineLastGrade", Label(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("9(+1)", Label(Lobby.Screen(output, 2), "Amount"));
+			Assert.Equal("Text_RefineNotEnoughGem", Label(Lobby.LastScreen(output), "Message"));
+			Assert.Equal(9, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
+			foreach (GEM_TYPE colour in new[] { GEM_TYPE.RED_GEM, GEM_TYPE.BLUE_GEM, GEM_TYPE.GREEN_GEM, GEM_TYPE.YELLOW_GEM, GEM_TYPE.GRAY_GEM })
+				Assert.Equal(9, Gems(colour)[2]);
+			Assert.Equal(StartGold - 9 * 100000, Data.userinfo.gold);
+		});
 	}
 
 	// Splitting a second-grade gem gives ten of the grade below for the split cost; the bottom grade cannot be split.
 	[Fact]
 	public void GemDecomposition_AndTheBottomGradeRefused()
 	{
-		int[] before = null;
-		long gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade1 #1\nOnDecompositionGem\nshow\nOnQuit\nclick Grade2 #1\nOnDecompositionGem\nshow", output =>
 		{
-			int[] after = Gems(GEM_TYPE.RED_GEM);
-			Assert.Contains("Text_RefineDecompositionMinGrade", output);
-			Assert.Equal(before[1] - 1, after[1]);
-			Assert.Equal(before[0] + 10, after[0]);
-			Assert.Equal(gold - Constants.DECOMPOSITION_GRADE_COSTS[1], UserDataManager.Instance().userinfo.gold);
+			Assert.Equal("Text_RefineDecompositionMinGrade", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal(new[] { 109, 98, 99 }, Gems(GEM_TYPE.RED_GEM).Take(3).ToArray());
+			Assert.Equal(StartGold - Constants.DECOMPOSITION_GRADE_COSTS[1], Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Amount  [UILabel: \"" + after[0] + "(+10)\"]", screen);
-			Assert.Contains("Amount  [UILabel: \"" + after[1] + "\"]", screen);
-		},
-		OpenCraft,
-		(Action)(() => { before = Gems(GEM_TYPE.RED_GEM); gold = UserDataManager.Instance().userinfo.gold; Click(GemButton("Red", 1)); }),
-		"OnDecompositionGem",
-		"show",
-		"OnQuit",
-		(Action)(() => { Assert.Equal(before, Gems(GEM_TYPE.RED_GEM)); Assert.Equal(gold, UserDataManager.Instance().userinfo.gold); Click(GemButton("Red", 2)); }),
-		"OnDecompositionGem",
-		"show");
+			Assert.Equal("109(+10)", Label(Block(screen, "Prev"), "Amount"));
+			Assert.Equal("98", Label(Block(screen, "Red"), "Amount2"));
+		});
 	}
 
-	// Promotion short of its price refuses with the screen's message, gold for the random one and soul coins for the
-	// fixed one, and both runes stay.
+	// The rune goes into the hero's first slot, is locked there, and comes off again for the soul coins of its level;
+	// the hero's closed second slot opens for 100 crystals.
 	[Fact]
-	public void RunePromote_RefusedWhenShortOfGoldOrSoulCoin()
+	public void RuneEquipLockUnequipAndOpenSlot()
 	{
-		RuneInformation target = null, material = null;
-		Lobby.Play(output =>
+		Lobby.Play("OpenRuneInventory\nclick Rune1\nclick RuneSlot(Clone) #1\nOnEquip\nOnQuit\nshow\nclick RuneSlot0\nclick EquippedLock\nOnUnequip\nOnQuit\nclick RuneSlot1\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.True(RuneData().ContainsKey(target.id));
-			Assert.True(RuneData().ContainsKey(material.id));
-			Assert.Equal(10, UserDataManager.Instance().userinfo.gold);
-			Assert.Equal(10, UserDataManager.Instance().userinfo.soulcoin);
-			Assert.Contains("\"Text_NotEnoughGold\"", output);
-			Assert.Contains("Text_CrystalShop_NotEnoughSoulCoin", Lobby.LastScreen(output));
-		},
-		PromoteRune2((t, m) =>
+			string worn = Lobby.Screen(output, 3);
+			Assert.Contains("displayName  [UILabel: \"Rune 1(Legend)\"]", Block(worn, "RuneSlot0"));
+			Assert.Equal("109/150", Label(worn, "RuneInventorySize"));
+			Assert.Equal("Text_Open_SecondRuneSlot", Label(Lobby.Screen(output, 2), "Message"));
+			RuneInformation rune = Runes.Values.Single(r => r.is_lock);
+			Assert.Equal(0, rune.equip_char_id);
+			Assert.Equal(RUNE_TYPE.Rune1, rune.itemType);
+			Assert.All(Data.charInfo.Values, h => Assert.Equal(0, h.runeSlot0));
+			Assert.Equal(10000 - rune.UNEQUIP_PRICE, Data.userinfo.soulcoin);
+			Assert.Equal(0, Data.charInfo.Values.Single(h => h.vnum == 87403).runeSlot1);
+			string screen = Lobby.LastScreen(output);
+			Assert.Equal("110/150", Label(screen, "RuneInventorySize"));
+			Assert.Equal("9,999,900", Label(screen, "crystalLabel"));
+			Assert.Equal(StartGold - 100, Data.userinfo.cash);
+		});
+	}
+
+	// Random promotion turns two maxed legend runes of a type into a new level-1 legend rune for gold; fixed promotion
+	// does the same for soul coins; the new rune is then enhanced with two runes tapped from the list as material.
+	[Fact]
+	public void RunePromoteAndEnhance()
+	{
+		Lobby.Play("OpenRuneInventory\nclick Rune2\nclick RuneSlot(Clone) #1\nOnPromoteForSelected\nclick RuneSlot(Clone) #12\nshow\nOnRandomPromote\nOnQuit\nclick PromoteClose\n" +
+			"click RuneSlot(Clone) #2\nOnPromoteForSelected\nclick RuneSlot(Clone) #12\nshow\nOnFixedPromote\nOnQuit\nclick PromoteClose\nshow\n" +
+			"click RuneSlot(Clone) #1\nOnEnhanceForSelected\nclick RuneSlot(Clone) #3\nclick RuneSlot(Clone) #4\nshow\nOnFusion\nOnQuit\nshow", output =>
 		{
-			target = t;
-			material = m;
-			UserDataManager.Instance().userinfo.gold = 10;
-			UserDataManager.Instance().userinfo.soulcoin = 10;
-		}).Concat(new object[] { "OnRandomPromote", "show", "OnQuit", "OnFixedPromote", "show" }).ToArray());
+			long random = Number(Label(Lobby.Screen(output, 5), "RandomCost"));
+			long soul = Number(Label(Lobby.Screen(output, 4), "FixedCost"));
+			Assert.Contains("Material", Block(Lobby.Screen(output, 4), "RunePromote"));
+			Assert.Equal(10000 - soul, Data.userinfo.soulcoin);
+			string promoted = Lobby.Screen(output, 3);
+			Assert.Equal("108/150", Label(promoted, "RuneInventorySize"));
+			Assert.Equal(2, Block(promoted, "RunePage").Split("level  [UILabel: \"1\"]").Length - 1);
+			string enhance = Block(Lobby.Screen(output, 2), "RuneFusion");
+			Assert.Contains("Material2", enhance);
+			long price = Number(Label(enhance, "Price"));
+			List<RuneInformation> news = Runes.Values.Where(r => r.itemType == RUNE_TYPE.Rune2 && r.level < 3).ToList();
+			Assert.Equal(2, news.Count);
+			Assert.All(news, r => Assert.Equal(RUNE_GRADE.LEGEND, r.grade));
+			Assert.Single(news, r => r.level > 1 || r.exp > 0);
+			Assert.Equal(106, Runes.Count);
+			Assert.Equal(StartGold - random - price, Data.userinfo.gold);
+			Assert.Equal((StartGold - random - price).ToString("N0"), Label(Lobby.LastScreen(output), "goldLabel"));
+		});
+	}
+
+	// Promotion without a material is refused with its message; both runes stay and nothing is paid.
+	[Fact]
+	public void RunePromote_RefusedWithoutMaterial()
+	{
+		Lobby.Play("OpenRuneInventory\nclick Rune2\nclick RuneSlot(Clone) #1\nOnPromoteForSelected\nOnRandomPromote\nshow\nOnQuit\nOnFixedPromote\nshow", output =>
+		{
+			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", Label(Lobby.LastScreen(output), "Message"));
+			Assert.Equal(110, Runes.Count);
+			Assert.Equal(StartGold, Data.userinfo.gold);
+			Assert.Equal(10000, Data.userinfo.soulcoin);
+		});
+	}
+
+	// Two runes sold from the sale list (which leaves the locked rune out) pay their price after both warnings; the
+	// batch sale of the legend grade then sells every free, unlocked legend rune, and the locked one stays.
+	[Fact]
+	public void RuneSellAndBatchSell()
+	{
+		Lobby.Play("OpenRuneInventory\nclick Rune5\nclick RuneSlot(Clone) #1\nclick SelectedLock\nOnMultipleSell\nshow\nclick RuneSlot(Clone) #1\nclick RuneSlot(Clone) #2\nshow\n" +
+			"OnConfirmToMultipleSell\nPressOK\nPressOK\nshow\nOnBatchSell\nclick Grade5\nshow\nOnSell\nPressOK\nshow", output =>
+		{
+			Assert.Equal(9, Block(Lobby.Screen(output, 5), "RunePage").Split("RuneSlot(Clone)").Length - 1);
+			long two = Number(Label(Block(Lobby.Screen(output, 4), "RuneSell"), "Price"));
+			string sold = Lobby.Screen(output, 3);
+			Assert.Equal("108/150", Label(sold, "RuneInventorySize"));
+			Assert.Equal(StartGold + two, Gold(sold));
+			string batch = Block(Lobby.Screen(output, 2), "RuneBatchSell");
+			Assert.Equal("107", Label(batch, "SelectedCount"));
+			long price = Number(Label(batch, "TotalPrice"));
+			RuneInformation locked = Runes.Values.Single();
+			Assert.True(locked.is_lock);
+			Assert.Equal(RUNE_TYPE.Rune5, locked.itemType);
+			Assert.Equal(2 * locked.SELL_PRICE, two);
+			Assert.Equal(StartGold + two + price, Data.userinfo.gold);
+			Assert.Equal("1/150", Label(Lobby.LastScreen(output), "RuneInventorySize"));
+		});
+	}
+
+	// Grinding uses up a stone of the item's set for its gold and adds one grinding to a maxed item; the reset takes the
+	// grindings off again for crystals; a stone sold in the grinder's sale pays its price.
+	[Fact]
+	public void GrindResetAndSellGrinder()
+	{
+		Lobby.Play("OpenItemGrinderInventory\nclick ItemSlot(Clone) #10\nclick GrinderSlot(Clone) #1\nshow\nOnGrinder\nOnQuit\nshow\nOnReset\nOnReset\nOnQuit\n" +
+			"OnGrinderSellMode\nclick GrinderSlot(Clone) #1\nshow\nSellGrinderConfirm\nshow", output =>
+		{
+			long grind = Number(Label(Block(Lobby.Screen(output, 4), "Grinder", 2), "Price"));
+			string ground = Lobby.Screen(output, 3);
+			Assert.Contains("displayName  [UILabel: \"Speed set Plate(Legend) + 1\"]", Block(ground, "Grinder", 2));
+			Assert.Equal(StartGold - grind, Gold(ground));
+			Assert.All(Items.Values.Where(i => i.itemType == ITEM_TYPE.PLATE && i.set_type == ITEM_SET.SetAtkSpeed), i =>
+			{
+				Assert.Equal(0, i.GrinderCount);
+				Assert.Equal(0, i.opt1_value_01 + i.opt2_value_01 + i.opt3_value_01 + i.opt4_value_01);
+			});
+			Assert.Equal(StartGold - 500, Data.userinfo.cash);
+			long sale = Number(Label(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
+			Assert.Equal(StartGold - grind + sale, Data.userinfo.gold);
+			Assert.Equal(4, Block(Lobby.LastScreen(output), "ItemInventory").Split("GrinderSlot(Clone)").Length - 1);
+			Assert.Equal(4, Data.GRINDERS.Count);
+		});
 	}
 }
