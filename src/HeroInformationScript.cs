@@ -40,7 +40,7 @@ public class HeroInformationScript : MonoBehaviour
 		if (atk_speed != null) atk_speed.text = stat.AtkSpeed.ToString();
 		if (move_speed != null) move_speed.text = stat.MoveSpeed.ToString();
 
-		if (skillSlots != null)
+		if (skillSlots != null && info.SKILL_INFO != null)
 		{
 			List<GameDataTable.CSkillDesc> skills = info.SKILL_INFO.activeSkills;
 			int[] LEVELs = new int[] { info.skill_level_0, info.skill_level_1, info.skill_level_2 };
