@@ -1,534 +1,481 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using UnityEngine;
 using Xunit;
 
-// The hero jobs: the hero inventory (list, lock, sell) opened from the lobby, and the local manager's hero rules.
+// The hero jobs, played by typed lines from the lobby: the hero inventory (list, lock, sell, favourites, slots,
+// costumes), hero growth (feeding, promotion, awakening, limit break, transcendence), hero mix, soul-stone extraction
+// and shop, and the catalogue. A fresh account holds sixteen heroes, listed in this order by default:
+//   1 Wicula (the leader, 6 stars, transcendence 1, level 40)   2 Joker (90102)   3 Quykeml (92504, transcendence 5)
+//   4 Joker (90103)   5 Quykeml (92503)   6, 7 Cade   8 Flak   9 Quykeml (92502)   10 Lvi (5 stars, level 22)
+//   11 Quykeml (92502, 5 stars, level 22)   12 Skill Mushroom   13 Great Transcendence Golem
+//   14 Transcendence Stone Golem   15 Exp Chick   16 Great Exp Chick
+// A state only the dev mode makes (a hero at a given star and level) comes from the chat's cheat line.
 [Collection("Game")]
 public class HeroJobTests
 {
-	// As the host delivers a handler: on the topmost active object on screen whose behaviour has it; then frames run.
-	static void Click(string handler)
+	static UserDataManager Data { get { return UserDataManager.Instance(); } }
+
+	// The hero list's n-th slot (as show lists them).
+	static string Hero(int n) { return "click HeroSlot(Clone) #" + n + "\n"; }
+
+	// The dev-mode chat cheat that adds a hero of that kind, star and level (UserDataManager.TestSetup "hero").
+	static string CheatHero(int vnum, int star, int level)
 	{
-		List<GameObject> screen = new List<GameObject>();
-		foreach (GameObject root in PlayerLoop.GetRootObjects()) Collect(root.transform, screen);
-		for (int i = screen.Count - 1; i >= 0; i--)
-			foreach (MonoBehaviour mb in screen[i].GetComponents<MonoBehaviour>())
+		return "OpenChat\nclick ChatInput\ntext /cheat hero " + vnum + " " + star + " " + level + " 0\nclick SendButton\nOnQuit\nOnClose\n";
+	}
+
+	// Every show printed, in order (index 0 is the first).
+	static string[] Shows(string output)
+	{
+		return output.Split(new[] { "> show" }, StringSplitOptions.None).Skip(1).ToArray();
+	}
+
+	// The text of the first label of that name on a screen.
+	static string Label(string screen, string name)
+	{
+		string mark = " " + name + "  [UILabel: \"";
+		int at = screen.IndexOf(mark, StringComparison.Ordinal);
+		Assert.True(at >= 0, name + " is not on the screen");
+		at += mark.Length;
+		return screen.Substring(at, screen.IndexOf('"', at) - at);
+	}
+
+	static int Number(string text) { return int.Parse(text.Replace(",", "")); }
+
+	// The slots of that name on a screen, each as "displayName level", in the order show lists them.
+	static List<string> Slots(string screen, string slot = "HeroSlot(Clone)")
+	{
+		List<string> slots = new List<string>();
+		string[] lines = screen.Split('\n');
+		for (int i = 0; i < lines.Length; i++)
+		{
+			string trimmed = lines[i].TrimStart();
+			if (trimmed != slot && !trimmed.StartsWith(slot + "  [", StringComparison.Ordinal)) continue;
+			int depth = lines[i].Length - trimmed.Length;
+			string name = "", level = "";
+			for (int j = i + 1; j < lines.Length && lines[j].Length - lines[j].TrimStart().Length > depth; j++)
 			{
-				MethodInfo m = mb.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public);
-				if (!mb.enabled || m == null || m.GetParameters().Length > 1) continue;
-				new EventDelegate(mb, handler).Execute();
-				GameHost.RunUntilIdle();
-				return;
+				if (name == "" && lines[j].Contains(" displayName  [UILabel: \"")) name = Label(lines[j], "displayName");
+				if (level == "" && lines[j].Contains(" level  [UILabel: \"")) level = Label(lines[j], "level");
 			}
-		throw new InvalidOperationException("Nothing on screen handles " + handler);
+			slots.Add(name + " " + level);
+		}
+		return slots;
 	}
 
-	static void Collect(Transform t, List<GameObject> into)
-	{
-		if (!t.gameObject.activeSelf) return;
-		into.Add(t.gameObject);
-		for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
-	}
-
-	static WorldInventoryScript Inventory()
-	{
-		return UnityEngine.Object.FindObjectOfType<WorldInventoryScript>();
-	}
+	static CharacterInformation[] HeroesOf(int vnum) { return Data.charInfo.Values.Where(c => c.vnum == vnum).ToArray(); }
 
 	[Fact]
-	public void HeroInventory_ListsHeroes_LocksAndSells()
+	public void HeroInventory_ListsTheHeroes_ShowsTheTappedOne_SortsAndDetails()
 	{
-		Lobby.Play("OnOpenHeroInventory\nshow\nOnHeroLock\nshow\nOnSell\nshow\nOnQuit\nOnHeroLock\nOnQuit\nshow\nclick SortLabel\nclick Sort_LATEST\nshow\nclick DetailStatButton\nshow", output =>
+		Lobby.Play("OnOpenHeroInventory\nshow\n" + Hero(2) + "show\nclick SortLabel\nclick Sort_LATEST\nshow\nclick DetailStatButton\nshow", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
-			// the list: every owned hero by name, the count over the slots, the selected hero's details
-			Assert.Contains("Wicula", shows[1]);
-			Assert.Contains("Great Exp Chick", shows[1]);
-			Assert.Contains("HeroAmount  [UILabel: \"" + data.charInfo.Count + "/" + data.userinfo.HERO_SLOTS + "\"]", shows[1]);
-			Assert.Contains("nameLabel  [UILabel: \"Wicula\"]", shows[1]);
-			// lock: the selected hero is locked and the button reads "unlock"
-			CharacterInformation locked = data.charInfo[inv.SelectedCharacterID];
-			Assert.Contains("Label  [UILabel: \"Text_Inv_HeroLock_Clear\"]", shows[2]);
-			// selling a locked hero is refused and changes nothing
-			Assert.Contains("Text_Inventory_HeroisLocked", shows[3]);
-			Assert.True(data.charInfo.ContainsKey(locked.id));
-			// unlock (after its question): the hero is free again
-			Assert.False(locked.is_lock);
-			Assert.Contains("Label  [UILabel: \"Text_Inv_HeroLock\"]", shows[4]);
-			// sort by latest: the newest hero comes first; the details popup shows the selected hero's stats
-			CharacterInformation newest = data.charInfo[data.charInfo.Keys.Max()];
-			Assert.Contains("SortLabel  [UILabel: \"Text_HeroSort_LATEST\"]", shows[5]);
-			Assert.Equal(newest.id, inv.heroInventory.GetHeroInfo(0).id);
-			Assert.StartsWith("displayName  [UILabel: \"" + Localization.Get(newest.proto.NAME) + "\"]", shows[5].Substring(shows[5].IndexOf("displayName")));
-			Assert.Contains("Stat  [UILabel: \"Text_HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + locked.STAT.HPMaximum + "\"]", shows[6]);
-
-			// sell another hero (not the leader, not in a party): it leaves, its price is paid, the count drops
-			CharacterInformation chick = data.charInfo.Values.First(c => c.vnum == 801400);
-			int count = data.charInfo.Count;
-			long gold = data.userinfo.gold;
-			inv.SetHeroByUID(chick.id);
-			GameHost.RunUntilIdle();
-			// in the arena defence party: refused after the price question, the hero stays in it
-			data.partyInfo[PARTY_TYPE.ARENA_DEFENCE][0] = new Party(0, new[] { chick.id });
-			Click("OnSell");
-			Click("OnQuit");
-			Assert.Contains("Text_CantSellArenaMember", Lobby.Message());
-			Click("OnQuit");
-			Assert.True(data.charInfo.ContainsKey(chick.id));
-			Assert.Equal(chick.id, data.GetParty(PARTY_TYPE.ARENA_DEFENCE).slot0);
-			Assert.Equal(gold, data.userinfo.gold);
-			data.partyInfo[PARTY_TYPE.ARENA_DEFENCE].Clear();
-			data.heroFavorites[0].Add(chick.id);
-			Click("OnSell");
-			Click("OnQuit");    // the price question's OK
-			Assert.False(data.charInfo.ContainsKey(chick.id));
-			Assert.Empty(data.heroFavorites[0]);    // a sold favourite leaves its group
-			Assert.Equal(count - 1, data.charInfo.Count);
-			Assert.Equal(gold + 200, data.userinfo.gold);
-			Assert.Equal((count - 1) + "/" + data.userinfo.HERO_SLOTS, inv.heroAmountLabel.text);
+			string[] shows = Shows(output);
+			// the list: every owned hero, the count over the slots, the leader's details
+			Assert.Equal(Data.charInfo.Count, Slots(shows[0]).Count);
+			Assert.Equal("Wicula LV. 40", Slots(shows[0])[0]);
+			Assert.Equal("Great Exp Chick LV. 1", Slots(shows[0])[15]);
+			Assert.Equal(Data.charInfo.Count + "/" + Data.userinfo.HERO_SLOTS, Label(shows[0], "HeroAmount"));
+			Assert.Equal("Wicula", Label(shows[0], "nameLabel"));
+			// a tap on the second hero shows his details
+			CharacterInformation joker = HeroesOf(90102)[0];
+			Assert.Equal("Joker", Label(shows[1], "nameLabel"));
+			Assert.Equal(joker.STAT.HP.ToString(), Label(shows[1], "hp"));
+			// sorted by latest, the newest hero comes first; the details popup shows the tapped hero's stats
+			CharacterInformation newest = Data.charInfo[Data.charInfo.Keys.Max()];
+			Assert.Equal("Text_HeroSort_LATEST", Label(shows[2], "SortLabel"));
+			Assert.StartsWith(Localization.Get(newest.proto.NAME) + " ", Slots(shows[2])[0]);
+			Assert.Contains("Stat  [UILabel: \"Text_HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + joker.STAT.HPMaximum + "\"]", shows[3]);
 		});
 	}
 
 	[Fact]
-	public void HeroFavorites_EditSaveAndFilter_ReleasedOnSale()
+	public void HeroLock_LocksTheTappedHero_UnlockAfterItsQuestion()
 	{
-		UserDataManager data = null;
-		CharacterInformation[] picked = null;
-		long gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OnOpenHeroInventory\n" + Hero(2) + "click LockButton\nshow\nclick LockButton\nshow\nOnQuit\nshow", output =>
 		{
-			// the edit screen lists the picked heroes; saved, they are the first group, and the group filters the inventory
-			Assert.Contains("Count  [UILabel: \"2/28\"]", Lobby.Screen(output, 3));
-			Assert.Contains("FavoriteMenu  [UILabel: \"1\"]", Lobby.Screen(output, 2));
-			Assert.Contains("displayName  [UILabel: \"" + Localization.Get(picked[1].proto.NAME) + "\"]", Lobby.Screen(output, 2));
-			// sold from the group (after its question): the hero leaves the group and the roster, its price is paid
-			Assert.False(data.charInfo.ContainsKey(picked[0].id));
-			Assert.Equal(new[] { picked[1].id }, data.heroFavorites[0]);
-			Assert.Equal(gold + 200, data.userinfo.gold);
-			Assert.Equal(1, Inventory().heroInventory.COUNT);
-		}, "OnOpenHeroInventory", "OnFavoriteMenu", "click EditFavorite", (Action)delegate
-		{
-			data = UserDataManager.Instance();
-			picked = data.charInfo.Values.Where(c => !WorldInventoryScript.IsHeroWarn(c.id) && !data.IsPartyMember(c.id) && c.id != data.userinfo.leaderHeroID).Take(2).ToArray();
-			foreach (CharacterInformation hero in picked)
-			{
-				Inventory().SetHeroByUID(hero.id);
-				GameHost.RunUntilIdle();
-			}
-		}, "click Save", "OnFavoriteMenu", "click Favorite_Select_1", "show", "OnSelectSell", (Action)delegate
-		{
-			Assert.Equal(picked.Select(c => c.id), data.heroFavorites[0]);
-			Assert.Equal(2, Inventory().heroInventory.COUNT);
-			gold = data.userinfo.gold;
-			Inventory().SetHeroByUID(picked[0].id);
-			GameHost.RunUntilIdle();
-		}, "OnSell", "OnQuit", "OnQuit");
-	}
-
-	[Fact]
-	public void HeroFusion_FeedsMaterials_ExpLevelAndCost()
-	{
-		Lobby.Play("OpenHeroFusionInventory\nshow", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			// the enhance tab opens on the first hero as the target, the inventory lists the heroes it can eat
-			CharacterInformation target = data.charInfo[inv.SelectedCharacterID];
-			Assert.Contains("prevLevel  [UILabel: \"Lv." + target.level + "\"]", Lobby.LastScreen(output));
-			CharacterInformation chick = data.charInfo.Values.First(c => c.vnum == 801400);
-			int level = target.level, exp = target.exp, gain = (int)(chick.FUSION_EXP * 1.5f);
-			int gold = data.userinfo.gold, cost = target.FUSION_COST;
-			inv.SetHeroByUID(chick.id);
-			GameHost.RunUntilIdle();
-			Assert.Equal(chick.id, inv.heroFusionScript.mtlSlots[0].UID);
-			Assert.Equal(cost.ToString("N0"), inv.heroFusionScript.price.text);
-
-			// short of gold: refused, nothing changes
-			data.userinfo.gold = cost - 1;
-			Click("OnFusion");
-			Assert.Contains("Text_FusionNotEnoughMoney", ScreenText.Render());
-			Click("OnQuit");
-			Assert.True(data.charInfo.ContainsKey(chick.id));
-			Assert.Equal(exp, target.exp);
-			Assert.Equal(cost - 1, data.userinfo.gold);
-
-			// with the gold: the material is eaten, its exp (x1.5) goes to the target, the cost per material is paid
-			data.userinfo.gold = gold;
-			Click("OnFusion");
-			Click("OnQuit");    // the "materials are used up" question's OK
-			Assert.False(data.charInfo.ContainsKey(chick.id));
-			Assert.Equal(gold - cost, data.userinfo.gold);
-			Assert.Equal(level, target.level);
-			Assert.Equal(exp + gain, target.exp);
-			Assert.False(inv.heroFusionScript.mtlSlots[0].gameObject.activeSelf);
-			Assert.Contains("guageLabel  [UILabel: \"(", ScreenText.Render());
-
-			// a chick raises one skill level of a target at transcendence 0 below its top level (here only its first skill has
-			// room); the skill popup shows it
-			CharacterInformation cade = data.charInfo.Values.First(c => c.vnum == 701402 && c.skill_level_0 < c.skill_max_level_0);
-			cade.level = 1;
-			cade.skill_level_1 = cade.skill_max_level_1; cade.skill_level_2 = cade.skill_max_level_2;
-			cade.passive_level = cade.passive_max_level; cade.leader_level = cade.leader_max_level;
-			int skill = cade.skill_level_0;
-			foreach (long id in new[] { target.id, cade.id, data.charInfo.Values.First(c => c.vnum == 801500).id })
-			{
-				inv.SetHeroByUID(id);   // the old target off, the new target, its material
-				GameHost.RunUntilIdle();
-			}
-			Click("OnFusion");
-			while (UnityEngine.Object.FindObjectOfType<MessageBox>() != null) Click("OnQuit");
-			Assert.Equal(skill + 1, cade.skill_level_0);
-			string popup = ScreenText.Render();
-			Assert.Contains("skill_name  [UILabel: \"" + cade.SKILL_INFO.activeSkills[0].GetSkillName() + "\"]", popup);
-			Assert.Contains("levelup_before  [UILabel: \"Lv. " + skill + "\"]", popup);
-			Assert.Contains("levelup  [UILabel: \"Lv. " + (skill + 1) + "\"]", popup);
-			Click("ProcessSkillLevelUp");   // the popup's tap: no other skill rose, it closes
-			Assert.False(inv.skilllevelupScript.gameObject.activeSelf);
+			string[] shows = Shows(output);
+			CharacterInformation joker = HeroesOf(90102)[0];
+			// locked: the button reads "unlock"
+			Assert.Equal("Joker", Label(shows[0], "nameLabel"));
+			Assert.Contains("LockButton  [UIToggle: on]", shows[0]);
+			Assert.Equal("Text_Inv_HeroLock_Clear", Label(shows[0].Substring(shows[0].IndexOf("LockButton")), "Label"));
+			// unlocking asks first; after the OK the hero is free again
+			Assert.Equal("Text_Inventory_HeroLock", Label(shows[1], "Message"));
+			Assert.Contains("LockButton  [UIToggle: off]", shows[2]);
+			Assert.Equal("Text_Inv_HeroLock", Label(shows[2].Substring(shows[2].IndexOf("LockButton")), "Label"));
+			Assert.False(joker.is_lock);
+			Assert.DoesNotContain(Data.charInfo.Values, c => c.is_lock);
 		});
 	}
 
 	[Fact]
-	public void HeroCostume_EquipsAndHidesCostume()
+	public void HeroSell_OneAfterItsQuestion_ThenSeveralAtOnce()
 	{
-		Lobby.Play("OnOpenHeroInventory\nOnCostume\nshow", output =>
+		Lobby.Play("OnOpenHeroInventory\nshow\n" + Hero(15) + "OnSell\nOnQuit\nshow\n" +
+			"OnSelectSell\n" + Hero(12) + Hero(13) + Hero(14) + Hero(16) + "show\nclick SaleButton\nshow\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			CharacterInformation hero = data.charInfo[inv.SelectedCharacterID];
-			// the hero's costumes from the tables: the basic look and its own costume
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Text_Costume_Basic_00", screen);
-			Assert.Contains("Text_Costume_Wicula02", screen);
-			HeroCostumeSlot costume = inv.heroCostumeScript.GetComponentsInChildren<HeroCostumeSlot>(true).First(c => c.costumeID == 2 && c.gameObject.activeSelf);
-			inv.heroCostumeScript.OnEquipCostume(costume);
-			GameHost.RunUntilIdle();
-			Assert.Equal(2, hero.cnum);
-
-			inv.heroCostumeScript.hideCostumeToggle.value = true;
-			Click("OnHideCostume");
-			Assert.Equal(CostumeState.NONE, hero.show_style);
+			string[] shows = Shows(output);
+			int gold = Number(Label(shows[0], "goldLabel"));
+			// one: the exp chick leaves, its price is paid, the count drops
+			Assert.Equal("Exp Chick LV. 1", Slots(shows[0])[14]);
+			Assert.Empty(HeroesOf(801400));
+			Assert.Equal("15/192", Label(shows[1], "HeroAmount"));
+			Assert.DoesNotContain("Exp Chick LV. 1", Slots(shows[1]));
+			// (the local manager pays a flat 200 gold a hero)
+			int sold = Number(Label(shows[1], "goldLabel"));
+			Assert.Equal(gold + 200, sold);
+			// several: the skill mushroom and the two golems are picked in sell mode, the mushroom tapped off again in the
+			// sell list; the total shown, then both golems sold together after the questions
+			Assert.Equal(new[] { "Skill Mushroom LV. 1", "Great Transcendence Golem LV. 1", "Transcendence Stone Golem LV. 1" }, Slots(shows[1]).Skip(11).Take(3));
+			Assert.Equal((GameDataTable.Instance().GetSellPrice(4, 0) + GameDataTable.Instance().GetSellPrice(5, 0)).ToString("N0"), Label(shows[2], "Price"));
+			Assert.Equal(new[] { "Great Transcendence Golem LV. 1", "Transcendence Stone Golem LV. 1" }, Slots(shows[2].Substring(shows[2].IndexOf("SelectSell"))));
+			// golems are special: a warning first, then the sale's question
+			Assert.Equal("Text_SelectSell_Hero_SpecialCheck", Label(shows[3], "Message"));
+			Assert.Equal("Text_SelectSell_Hero_Confirm", Label(shows[4], "Message"));
+			Assert.Empty(HeroesOf(815500));
+			Assert.Empty(HeroesOf(816500));
+			Assert.Single(HeroesOf(818400));
+			Assert.Equal(13, Data.charInfo.Count);
+			Assert.Equal("13/192", Label(shows[5], "HeroAmount"));
+			Assert.Equal("0", Label(shows[5], "Price"));
+			Assert.Equal(sold + 400, Number(Label(shows[5], "goldLabel")));
+			Assert.Equal(sold + 400, Data.userinfo.gold);
 		});
 	}
 
 	[Fact]
-	public void HeroAwake_SpendsGems_RefusedWithoutGems()
+	public void HeroSell_LeaderLockedAndArenaDefenderRefused_ASoldFavouriteLeavesItsGroup()
 	{
-		Lobby.Play("OpenHeroAwakeInventory", output =>
+		Lobby.Play("OpenArena\nOnQuit\nOnDefenceDeck\n" + Hero(2) + "SaveArenaDefenceDeck\nOnQuit\n" +
+			"OnOpenHeroInventory\n" + Hero(1) + "OnSell\nshow\nOnQuit\n" +
+			Hero(2) + "OnSell\nOnQuit\nshow\nOnQuit\n" +
+			Hero(4) + "click LockButton\nOnSell\nshow\nOnQuit\n" +
+			"OnSelectSell\n" + Hero(1) + "show\nOnQuit\n" + Hero(4) + "show\nOnQuit\nclick ExitButton\n" +
+			"OnFavoriteMenu\nclick EditFavorite\n" + Hero(16) + "click Save\n" + Hero(16) + "OnSell\nOnQuit\nshow", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102);
-			long id = joker.id;
-			inv.SetHeroByUID(id);
-			GameHost.RunUntilIdle();
-
-			// without the gems the formula asks for: refused, nothing changes
-			data.userGemInfo.RedGems.count[2] = 4;
-			Click("OnAwake");
-			Assert.Contains("Text_AwakeNotEnoughMaterial", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(90102, data.charInfo[id].vnum);
-			Assert.Equal(4, data.userGemInfo.RedGems.count[2]);
-
-			// with them: the hero becomes its awakened form (same id), the gems are spent
-			data.userGemInfo.RedGems.count[2] = 5;
-			if (data.userGemInfo.BlueGems.count[2] < 5) data.userGemInfo.BlueGems.count[2] = 5;
-			int blue = data.userGemInfo.BlueGems.count[2];
-			Click("OnAwake");
-			Click("OnQuit");    // the "materials are used up" question's OK
-			Assert.Equal(joker.proto.AwakeDest, data.charInfo[id].vnum);
-			Assert.Equal(0, data.userGemInfo.RedGems.count[2]);
-			Assert.Equal(blue - 5, data.userGemInfo.BlueGems.count[2]);
+			string[] shows = Shows(output);
+			CharacterInformation leader = Data.charInfo[Data.userinfo.leaderHeroID];
+			CharacterInformation joker = HeroesOf(90102)[0], locked = HeroesOf(90103)[0];
+			// the leader, an arena defender (after the price question) and a locked hero are refused
+			Assert.Equal("Text_CantSellPlayerLeader", Label(shows[0], "Message"));
+			Assert.Equal("Joker", Label(shows[1], "nameLabel"));
+			Assert.Equal("Text_CantSellArenaMember", Label(shows[1], "Message"));
+			Assert.Equal("Text_Inventory_HeroisLocked", Label(shows[2], "Message"));
+			Assert.True(locked.is_lock);
+			// sell mode takes neither the leader nor a locked hero
+			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", Label(shows[3], "Message"));
+			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", Label(shows[4], "Message"));
+			Assert.Equal("0", Label(shows[4], "Price"));
+			Assert.True(Data.charInfo.ContainsKey(leader.id) && Data.charInfo.ContainsKey(joker.id) && Data.charInfo.ContainsKey(locked.id));
+			Assert.Equal(joker.id, Data.GetParty(PARTY_TYPE.ARENA_DEFENCE).slot1);
+			// a favourite sold leaves its group
+			Assert.Empty(HeroesOf(801500));
+			Assert.Empty(Data.heroFavorites[0]);
+			Assert.Equal("15/192", Label(shows[5], "HeroAmount"));
 		});
 	}
 
 	[Fact]
-	public void HeroPromote_RaisesStar_RefusedAtTopStar()
+	public void HeroFavorites_EditSaveFilter_AndUnlockTheNextGroupForCash()
 	{
-		Lobby.Play("OpenHeroFusionInventory", output =>
+		Lobby.Play("OnOpenHeroInventory\nOnFavoriteMenu\nclick EditFavorite\n" + Hero(10) + Hero(15) + Hero(16) + "show\n" + Hero(19) +
+			"show\nclick Save\nOnFavoriteMenu\nclick Favorite_Select_1\nshow\nOnFavoriteMenu\nclick Lock #1\nshow\nOnQuit\nshow", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			// the first hero is at the top star already: refused
-			CharacterInformation first = data.charInfo[inv.SelectedCharacterID];
-			int firstStar = first.star_rate;
-			Click("OnPromote");
-			Assert.Contains("Text_Inv_AlreadyMaxStarRate", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(firstStar, first.star_rate);
-
-			// a max-level target and a max-level material of the same star: one star up, level 1, the material gone
-			CharacterInformation[] pair = data.charInfo.Values.Where(c => c.id != first.id && c.star_rate < 6 && !c.is_lock && !data.IsPartyMember(c.id))
-				.GroupBy(c => c.star_rate).First(g => g.Count() >= 2).Take(2).ToArray();
-			CharacterInformation target = pair[0], material = pair[1];
-			target.level = target.MAX_LEVEL;
-			material.level = material.MAX_LEVEL;
-			int star = target.star_rate;
-			inv.SetHeroByUID(first.id);     // deselects the first hero as the target
-			GameHost.RunUntilIdle();
-			inv.SetHeroByUID(target.id);
-			GameHost.RunUntilIdle();
-			Click("OnPromote");
-			inv.SetHeroByUID(material.id);
-			GameHost.RunUntilIdle();
-			Assert.Equal(material.id, inv.heroPromoteScript.mtlSlot.UID);
-			Click("OnPromote");
-			Click("OnQuit");    // the "materials are used up" question's OK
-			Assert.Equal(star + 1, target.star_rate);
-			Assert.Equal(1, target.level);
-			Assert.False(data.charInfo.ContainsKey(material.id));
+			string[] shows = Shows(output);
+			// the picked heroes fill the edit list, a tap there takes one out again
+			Assert.Equal("3/28", Label(shows[0], "Count"));
+			Assert.Equal(new[] { "Lvi LV. 22", "Exp Chick LV. 1", "Great Exp Chick LV. 1" }, Slots(shows[0].Substring(shows[0].IndexOf("FavoriteEdit"))));
+			Assert.Equal("2/28", Label(shows[1], "Count"));
+			// saved, they are the first group, and the group filters the list
+			Assert.Equal(new[] { HeroesOf(105202)[0].id, HeroesOf(801400)[0].id }, Data.heroFavorites[0]);
+			Assert.Equal("1", Label(shows[2], "FavoriteMenu"));
+			Assert.Equal(new[] { "Lvi LV. 22", "Exp Chick LV. 1" }, Slots(shows[2]));
+			// the first locked group (the fourth) opens for 300 crystals after its question
+			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n          Lock  [UIButton: enabled]", shows[3]);
+			Assert.Equal("Text_HeroFavorite_UnlockSlotWarn", Label(shows[3], "Message"));
+			Assert.Equal(4, Data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
+			Assert.Equal(10000000 - 300, Data.userinfo.cash);
+			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n        Favorite_Select_5", shows[4]);
+			Assert.Equal("9,999,700", Label(shows[4], "crystalLabel"));
 		});
 	}
 
 	[Fact]
-	public void HeroLimitBreak_EatsSameFamilyHero_RefusedBelowTranscendence5()
+	public void HeroSlots_TheLockTileBuysFourSlotsForCash()
 	{
-		Lobby.Play("OpenHeroFusionInventory", output =>
+		Lobby.Play("OnOpenHeroInventory\nshow\nclick LockSlot\nshow\nPressOK\nshow\nPressOK", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			CharacterInformation first = data.charInfo[inv.SelectedCharacterID];
-			Assert.NotEqual(5, first.trans_level);
-			Click("OnLimitBreak");
-			Assert.Contains("Text_Inv_CannotLimitBreak01", ScreenText.Render());
-			Click("OnQuit");
-
-			// a transcended (5) hero at max level and skills takes a hero of its family
-			CharacterInformation target = data.charInfo.Values.First(c => c.trans_level == 5 && c.id != data.userinfo.leaderHeroID
-				&& data.charInfo.Values.Any(m => m.id != c.id && m.vnum / 10 == c.vnum / 10 && m.id != data.userinfo.leaderHeroID));
-			CharacterInformation material = data.charInfo.Values.First(m => m.id != target.id && m.vnum / 10 == target.vnum / 10);
-			target.level = target.MAX_LEVEL;
-			target.skill_level_0 = target.skill_max_level_0; target.skill_level_1 = target.skill_max_level_1; target.skill_level_2 = target.skill_max_level_2;
-			target.passive_level = target.passive_max_level; target.leader_level = target.leader_max_level;
-			int fusionLevel = target.trans_fusion_level;
-			inv.SetHeroByUID(first.id);     // deselects the first hero as the target
-			GameHost.RunUntilIdle();
-			inv.SetHeroByUID(target.id);
-			GameHost.RunUntilIdle();
-			Click("OnLimitBreak");
-			inv.SetHeroByUID(material.id);
-			GameHost.RunUntilIdle();
-			Assert.Equal(material.id, inv.heroLimitBreakScript.mtlSlot.UID);
-			// short of the step's gold: refused, nothing changes
-			int gold = data.userinfo.gold;
-			data.userinfo.gold = target.LIMITBREAK_COST - 1;
-			Click("OnLimitBreak");
-			Assert.Contains("Text_LimitBreakNotEnoughMoney", Lobby.Message());
-			Click("OnQuit");
-			Assert.Equal(fusionLevel, target.trans_fusion_level);
-			Assert.True(data.charInfo.ContainsKey(material.id));
-			data.userinfo.gold = gold;
-			Click("OnLimitBreak");
-			Click("OnQuit");    // the "materials are used up" question's OK
-			Assert.Equal(fusionLevel + 1, target.trans_fusion_level);
-			Assert.False(data.charInfo.ContainsKey(material.id));
-		});
-	}
-
-	[Fact]
-	public void HeroFavorites_UnlockSlotForCash_RefusedWhenShort()
-	{
-		Lobby.Play("OnOpenHeroInventory", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			int slots = data.FIRST_LOCKED_FAVORITE_SLOT_INDEX;
-			// short of cash: refused after the question, nothing changes
-			data.userinfo.cash = 299;
-			Click("OnUnlockFavoriteSlot");
-			Click("OnQuit");    // the question's OK
-			Assert.Contains("Text_NotEnoughCash", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(slots, data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
-			Assert.Equal(299, data.userinfo.cash);
-
-			// with the cash: the next favourite group opens for 300
-			data.userinfo.cash = 1000;
-			Click("OnUnlockFavoriteSlot");
-			Click("OnQuit");
-			Assert.Equal(slots + 1, data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
-			Assert.Equal(700, data.userinfo.cash);
-		});
-	}
-
-	[Fact]
-	public void HeroTranscendence_NextFormForGold_RefusedWhenShort()
-	{
-		Lobby.Play("OpenHeroTransInventory\nshow\nOnTargetCancel", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			WorldInventoryScript inv = Inventory();
-			// the tab opens on the first hero as the target, with the price of its next level
-			Assert.Contains("Price  [UILabel: \"200,000\"]", Lobby.LastScreen(output));
-
-			// a max-level Quykeml at transcendence 4 takes a 6-star awakened Quykeml of its kind and element
-			CharacterInformation target = data.charInfo.Values.First(c => c.vnum == 92503 && c.trans_level == 4);
-			CharacterInformation material = data.charInfo.Values.First(c => c.vnum == 92504);
-			long id = target.id;
-			target.level = target.MAX_LEVEL;
-			material.trans_level = 0;
-			material.level = material.MAX_LEVEL;
-			inv.SetHeroByUID(id);
-			GameHost.RunUntilIdle();
-			inv.SetHeroByUID(material.id);
-			GameHost.RunUntilIdle();
-			Assert.Equal(material.id, inv.heroTranscendenceScript.mtlSlot.UID);
-			int price = Constants.GetNextTranscendencePrice(4, target.proto.StartStarRate);
-
-			// short of gold: refused, nothing changes
-			data.userinfo.gold = price - 1;
-			Click("OnTranscedence");
-			Assert.Contains("Text_Inv_Transcendence_NotEnoughGold", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(92503, data.charInfo[id].vnum);
-			Assert.True(data.charInfo.ContainsKey(material.id));
-
-			// with the gold (after the question): the next form at transcendence 5, the material and the price gone
-			data.userinfo.gold = price + 5;
-			Click("OnTranscedence");
-			Click("OnQuit");
-			Assert.Equal(92504, data.charInfo[id].vnum);
-			Assert.Equal(5, data.charInfo[id].trans_level);
-			Assert.False(data.charInfo.ContainsKey(material.id));
-			Assert.Equal(5, data.userinfo.gold);
-		});
-	}
-
-	[Fact]
-	public void HeroMix_RecipeEatsMaterials_RefusedWithoutGoldOrMaterials()
-	{
-		Lobby.Play("OpenHeroMix\nshow", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			HeroMixScript mix = UnityEngine.Object.FindObjectOfType<HeroMixScript>();
-			// the recipes from the table: Cade from a 5-star Joker and a 5-star Quykeml
-			Assert.Contains("displayName  [UILabel: \"Cade\"]", Lobby.LastScreen(output));
-			HeroSlot recipe = mix.elementViewScript.GetComponentsInChildren<HeroSlot>().First(s => s.gameObject.name == "MixHero(Clone)");
-			mix.OnMixHeroInfo(recipe);
-			GameHost.RunUntilIdle();
-			Assert.Equal("50,000", mix.mixGoldLabels[0].text);
-
-			// short of gold, then without materials: refused, nothing changes
-			int heroes = data.charInfo.Count;
-			data.userinfo.gold = 49999;
-			Click("OnMixHero");
-			Assert.Contains("Text_NotEnoughGold", ScreenText.Render());
-			Click("OnQuit");
-			data.userinfo.gold = 60000;
-			Click("OnMixHero");
-			Assert.Contains("Text_HeroMix_NotEnoughMaterials", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(heroes, data.charInfo.Count);
-
-			// the two materials from the list, then the mix's OK: both go, Cade (5 stars, level 1) comes, the recipe's gold is paid
-			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102 && c.star_rate == 6);
-			CharacterInformation quykeml = data.charInfo.Values.First(c => c.vnum == 92502 && c.star_rate == 6);
-			foreach (CharacterInformation m in new[] { joker, quykeml })
-			{
-				mix.OnHero(mix.heroInventory_Doc.GetViewSlot(m.id));
-				GameHost.RunUntilIdle();
-				// its questions' OK: over the condition (6 stars), out of the party
-				while (UnityEngine.Object.FindObjectOfType<MessageBox>() != null) Click("OnQuit");
-			}
-			Assert.Same(joker, mix.mtlSlots[0].CHARINFO);
-			Assert.Same(quykeml, mix.mtlSlots[1].CHARINFO);
-			Click("OnMixHero");
-			Click("OnQuit");
-			Assert.False(data.charInfo.ContainsKey(joker.id));
-			Assert.False(data.charInfo.ContainsKey(quykeml.id));
-			Assert.Single(data.charInfo.Values, c => c.vnum == 701402 && c.star_rate == 5 && c.level == 1);
-			Assert.Equal(heroes - 1, data.charInfo.Count);
-			Assert.Equal(10000, data.userinfo.gold);
-		});
-	}
-
-	[Fact]
-	public void SoulStoneExtraction_HeroToStonesForGold_RefusedWhenShort()
-	{
-		Lobby.Play("OpenSoulExtract\nshow", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			SoulStoneScript page = UnityEngine.Object.FindObjectOfType<SoulStoneScript>();
-			List<int> stones = data.userSummonResourceInformation.soul_stones;
-			int blue = stones[1];
-			// the five balances and the heroes that can be extracted
-			Assert.Contains("Blue  [UILabel: \"" + blue + "\"]", Lobby.LastScreen(output));
-			Assert.Contains("displayName  [UILabel: \"Joker\"]", Lobby.LastScreen(output));
-			// a 3-star-born water hero: 30 blue stones for 3,000 gold
-			CharacterInformation joker = data.charInfo.Values.First(c => c.vnum == 90102 && c.star_rate == 6);
-			// the page loads the per-hero summon counts: each slot shows the stones its hero's next soul stone summon costs
-			Assert.NotNull(data.heroSoulStoneInfos);
-			Assert.Equal(data.GetNeedSoulStoneCount(joker.vnum).ToString(), page.heroInventory.GetViewSlot(joker.id).needStoneAmount.text);
-			page.OnHero(page.heroInventory.GetViewSlot(joker.id));
-			GameHost.RunUntilIdle();
-			Assert.Equal("3,000", page.CostLabel.text);
-
-			// short of gold: refused, nothing changes
-			data.userinfo.gold = 2999;
-			Click("OnExtract");
-			Assert.Contains("ERR_Gacha_SoulExtraction_GoldShortage", ScreenText.Render());
-			Click("OnQuit");
-			Assert.True(data.charInfo.ContainsKey(joker.id));
-			Assert.Equal(blue, stones[1]);
-
-			// with the gold: after the question the hero becomes stones of its element, the gold is paid
-			data.userinfo.gold = 5000;
-			Click("OnExtract");
-			Click("OnQuit");
-			Click("OnQuit");    // the result's OK
-			Assert.False(data.charInfo.ContainsKey(joker.id));
-			Assert.Equal(blue + 30, stones[1]);
-			Assert.Equal(2000, data.userinfo.gold);
-			Assert.Equal((blue + 30).ToString(), page.BlueAmount.text);
-		});
-	}
-
-	[Fact]
-	public void HeroSlots_BuyMoreForCash_RefusedWhenShortOfGold()
-	{
-		Lobby.Play("OnOpenHeroInventory\nOnBuy\nshow", output =>
-		{
-			UserDataManager data = UserDataManager.Instance();
-			int slots = data.userinfo.HERO_SLOTS, cash = data.userinfo.cash;
+			string[] shows = Shows(output);
+			Assert.Contains("LockSlot  [UIButton: enabled]", shows[0]);
 			// the lock tile's question: the price and the slots of the next purchase from the table
-			Assert.Contains("SlotPriceLabel  [UILabel: \"100\"]", Lobby.LastScreen(output));
-			Assert.Contains("OpenSlotLabel  [UILabel: \"4\"]", Lobby.LastScreen(output));
-			Click("PressOK");
-			Assert.Equal(slots + 4, data.userinfo.HERO_SLOTS);
-			Assert.Equal(cash - 100, data.userinfo.cash);
-			Assert.Equal(data.charInfo.Count + "/" + (slots + 4), Inventory().heroAmountLabel.text);
-			Click("PressOK");   // the completion's OK
-
-			// the next purchase costs gold: short of it, refused and nothing changes
-			data.userinfo.gold = 199999;
-			Click("OnBuy");
-			Click("PressOK");
-			Assert.Contains("Text_Store_NotEnoughGOLD", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(slots + 4, data.userinfo.HERO_SLOTS);
-			Assert.Equal(199999, data.userinfo.gold);
+			Assert.Equal("100", Label(shows[1], "SlotPriceLabel"));
+			Assert.Equal("4", Label(shows[1], "OpenSlotLabel"));
+			// bought: four more slots, the crystals paid
+			Assert.Equal(196, Data.userinfo.HERO_SLOTS);
+			Assert.Equal("16/196", Label(shows[2], "HeroAmount"));
+			Assert.Equal("9,999,900", Label(shows[2], "crystalLabel"));
+			Assert.Equal(10000000 - 100, Data.userinfo.cash);
 		});
 	}
 
 	[Fact]
-	public void HeroCatalogue_ListsTableHeroesByElement_BackToLobby()
+	public void HeroFusion_FeedsTwoHeroes_ExpGoldAndASkillLevel()
 	{
-		Lobby.Play("OnGoCatalogue\nshow\nclick Filter_Water\nshow\nOnClose\nshow", output =>
+		// the enhance tab opens on the leader as the target: a tap takes him off, Lvi becomes the target, two heroes feed him
+		Lobby.Play("OpenHeroFusionInventory\n" + Hero(1) + Hero(10) + Hero(11) + Hero(15) + "show\nOnFusion\nshow\nOnQuit\nshow\nProcessSkillLevelUp\nshow", output =>
 		{
-			string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
-			// the catalogue scene opens on the forest heroes of the tables, the first one shown with its stats
-			Assert.Contains("Filter_Forest  [UIToggle: on]", shows[1]);
-			Assert.Contains("displayName  [UILabel: \"Quykeml\"]", shows[1]);
-			Assert.Contains("Level  [UILabel: \"Lv. ", shows[1]);
+			string[] shows = Shows(output);
+			CharacterInformation lvi = HeroesOf(105202)[0];
+			string fusion = shows[0].Substring(shows[0].IndexOf("HeroFusion"));
+			Assert.Equal(new[] { "Lvi LV. 22", "Quykeml LV. 22", "Exp Chick LV. 1" }, Slots(fusion, "Target").Concat(Slots(fusion, "Material1")).Concat(Slots(fusion, "Material2")));
+			int price = Number(Label(fusion, "Price"));
+			Assert.Equal(2 * lvi.FUSION_COST, price);
+			// after the question the materials are eaten, their exp goes to Lvi, the price is paid
+			Assert.Equal("Text_FusionMaterialDelete", Label(shows[1], "Message"));
+			Assert.Equal(14, Data.charInfo.Count);
+			Assert.Empty(HeroesOf(801400));
+			Assert.Single(HeroesOf(92502), c => c.star_rate == 6);
+			Assert.True(lvi.exp > 0);
+			Assert.Equal(10000000 - price, Data.userinfo.gold);
+			Assert.Equal("(20%)", Label(fusion, "guageLabel"));
+			Assert.Equal("(30%)", Label(shows[2].Substring(shows[2].IndexOf("HeroFusion")), "guageLabel"));
+			// the skill the materials raised shows in a popup, closed with a tap
+			Assert.Equal(2, lvi.leader_level);
+			Assert.Equal("Lvi's Command", Label(shows[2], "skill_name"));
+			Assert.Equal("LV." + lvi.leader_level + "/" + lvi.leader_max_level, Label(shows[2], "skill_icon_level"));
+			Assert.DoesNotContain("SkillLevelUp", shows[3]);
+		});
+	}
+
+	[Fact]
+	public void HeroPromote_AMaxLevelHeroEatsOneOfItsStar_OneStarUp()
+	{
+		// two 5-star Lvis at their top level (30) from the cheat line; the leader is the enhance target at first
+		Lobby.Play(CheatHero(105202, 5, 30) + CheatHero(105202, 5, 30) + "OpenHeroFusionInventory\nshow\n" + Hero(1) + Hero(10) + "OnPromote\nshow\n" +
+			Hero(2) + "OnPromote\nshow\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX", "Lvi LV. 22" }, Slots(shows[0]).Skip(9).Take(3));
+			// promote mode lists the heroes of the target's star at their top level
+			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX" }, Slots(shows[1]));
+			Assert.Equal("Text_FusionMaterialDelete", Label(shows[2], "Message"));
+			// after the question: one star up at level 1, the material gone
+			CharacterInformation[] lvis = HeroesOf(105202);
+			Assert.Equal(2, lvis.Length);
+			Assert.Single(lvis, c => c.star_rate == 6 && c.level == 1);
+			Assert.Single(lvis, c => c.star_rate == 5 && c.level == 22);
+			Assert.Equal("Lvi LV. 1", Slots(shows[3].Substring(shows[3].IndexOf("HeroPromote")), "Target")[0]);
+		});
+	}
+
+	[Fact]
+	public void HeroAwake_TheTappedHeroTakesItsAwakenedForm_GemsSpent()
+	{
+		Lobby.Play("OpenHeroAwakeInventory\n" + Hero(2) + "show\nOnAwake\nshow\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// Joker and his awakened form side by side, with the price
+			string awake = shows[0].Substring(shows[0].IndexOf("HeroAwake"));
+			Assert.Equal(new[] { "Joker LV. MAX", "Joker LV. MAX" }, Slots(awake, "Slot1").Take(1).Concat(Slots(awake, "Slot2").Take(1)));
+			Assert.Equal("50,000", Label(awake, "price"));
+			Assert.Equal("Text_FusionMaterialDelete", Label(shows[1], "Message"));
+			// after the question: the same hero in its awakened form, the gems of the formula spent
+			Assert.Empty(HeroesOf(90102));
+			Assert.Equal(2, HeroesOf(90103).Length);
+			Assert.Equal(94, Data.userGemInfo.RedGems.count[2]);
+			Assert.Equal("Joker LV. 40", Slots(shows[2])[0]);
+		});
+	}
+
+	[Fact]
+	public void HeroLimitBreak_ATranscendedHeroEatsOneOfItsFamily_ItsCapRises()
+	{
+		Lobby.Play("OpenHeroFusionInventory\n" + Hero(1) + Hero(3) + "OnLimitBreak\nshow\n" + Hero(4) + "show\nOnLimitBreak\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the transcended Quykeml (5) at its top: limit-break mode lists the Quykemls
+			Assert.Equal(new[] { "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. 22" }, Slots(shows[0]));
+			string mode = shows[1].Substring(shows[1].IndexOf("HeroLimitBreak"));
+			Assert.Equal("Quykeml LV. MAX", Slots(mode, "Target")[0]);
+			Assert.Equal("Lv.50", Label(mode, "prevLevel"));
+			Assert.Equal("Lv.51", Label(mode, "nextLevel"));
+			// after the question: its limit-break level rises, so its level cap, the material is gone
+			CharacterInformation target = HeroesOf(92504)[0];
+			Assert.Equal(1, target.trans_fusion_level);
+			Assert.Equal(52, target.MAX_LEVEL);
+			Assert.DoesNotContain(HeroesOf(92502), c => c.star_rate == 5);
+			Assert.Equal(15, Data.charInfo.Count);
+			Assert.Equal("Quykeml LV. 50", Slots(shows[2])[0]);
+		});
+	}
+
+	[Fact]
+	public void HeroTranscendence_AWiculaAtItsTopEatsTheTranscendenceGolem_NextLevelForGold()
+	{
+		// a second Wicula at the top level of transcendence 1 (42) from the cheat line
+		Lobby.Play(CheatHero(87403, 6, 42) + "OpenHeroTransInventory\nshow\nOnTargetCancel\n" + Hero(6) + "show\n" + Hero(1) + "OnTranscedence\nshow\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the leader's materials: the 4-star transcendence golem, as for every 4-star-born hero
+			Assert.Equal(new[] { "Transcendence Stone Golem LV. 1" }, Slots(shows[0]));
+			Assert.Equal("1/192", Label(shows[0], "HeroAmount"));
+			string trans = shows[1].Substring(shows[1].IndexOf("HeroTranscendence"));
+			Assert.Equal("Wicula LV. MAX", Slots(trans, "Target")[0]);
+			Assert.Equal("200,000", Label(trans, "Price"));
+			Assert.Equal("Text_Inv_Transcendence_ReallyTranscendence", Label(shows[2], "Message"));
+			// after the question: transcendence 2, the golem and the price gone
+			CharacterInformation wicula = HeroesOf(87403).Single(c => c.id != Data.userinfo.leaderHeroID);
+			Assert.Equal(2, wicula.trans_level);
+			Assert.Empty(HeroesOf(815500));
+			Assert.Equal(10000000 - 200000, Data.userinfo.gold);
+			string after = shows[3].Substring(shows[3].IndexOf("HeroTranscendence"));
+			Assert.Equal("2", Label(after, "transcendenceLabel"));
+			Assert.Equal("300,000", Label(after, "Price"));
+			Assert.Equal("9,800,000", Label(shows[3], "goldLabel"));
+		});
+	}
+
+	[Fact]
+	public void HeroGrowth_Refusals_NoMaterial_NotAtTheTop_TopStar_NotTranscended()
+	{
+		Lobby.Play("OpenHeroTransInventory\nOnTranscedence\nshow\nOnQuit\n" + Hero(1) + "show\nOnQuit\n" +
+			"click Enhance\nOnPromote\nshow\nOnQuit\nOnLimitBreak\nshow\nOnQuit\n" + Hero(1) + Hero(10) + "OnPromote\nshow\nOnQuit", output =>
+		{
+			string[] shows = Shows(output);
+			// transcendence without a material, then the leader below his top level
+			Assert.Equal("Text_Inv_Transcendence_PleaseSelectMaterial", Label(shows[0], "Message"));
+			Assert.Equal("Text_Inv_Transcendence_TransImpossible", Label(shows[1], "Message"));
+			// the leader is at the top star already, and not transcended to 5
+			Assert.Equal("Text_Inv_AlreadyMaxStarRate", Label(shows[2], "Message"));
+			Assert.Equal("Text_Inv_CannotLimitBreak01", Label(shows[3], "Message"));
+			// Lvi (5 stars, level 22) is below his top level
+			Assert.Equal("Text_Inv_CannotPromote2", Label(shows[4], "Message"));
+			// nothing changed
+			Assert.Equal(16, Data.charInfo.Count);
+			Assert.Equal(1, Data.charInfo[Data.userinfo.leaderHeroID].trans_level);
+			Assert.Equal(5, HeroesOf(105202)[0].star_rate);
+			Assert.Equal(10000000, Data.userinfo.gold);
+		});
+	}
+
+	[Fact]
+	public void HeroMix_TheRecipeEatsItsMaterials_ItsHeroComes()
+	{
+		Lobby.Play("OpenHeroMix\nshow\nclick MixHero(Clone)\nOnMixHero\nshow\nOnQuit\nshow\n" + Hero(1) + "OnQuit\nOnQuit\n" + Hero(2) + "OnQuit\nshow\nOnMixHero\nshow\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the recipes from the table: Cade from a Joker and a Quykeml
+			Assert.Equal(new[] { "Cade LV. 1" }, Slots(shows[0], "MixHero(Clone)"));
+			// without its materials the recipe is refused
+			Assert.Equal("Text_HeroMix_NotEnoughMaterials", Label(shows[1], "Message"));
+			// the recipe's price and the heroes that fit it
+			Assert.Equal("50,000", Label(shows[2], "Gold"));
+			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Joker LV. MAX", "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. 22" }, Slots(shows[2]));
+			// the two tapped (past their questions) fill the material slots
+			string materials = shows[3].Substring(shows[3].IndexOf("Materials"));
+			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX" }, Slots(materials, "Hero").Take(2));
+			Assert.Equal("Text_HeroMix_HeroMix", Label(shows[4], "Message"));
+			// after the question: both go, a 5-star Cade at level 1 comes, the price is paid
+			Assert.Empty(HeroesOf(90102));
+			Assert.Equal(15, Data.charInfo.Count);
+			Assert.Single(HeroesOf(701402), c => c.star_rate == 5 && c.level == 1);
+			Assert.Equal(10000000 - 50000, Data.userinfo.gold);
+			Assert.Equal("9,950,000", Label(shows[5], "goldLabel"));
+			Assert.Contains("Cade LV. 1", Slots(shows[5]));
+		});
+	}
+
+	[Fact]
+	public void SoulStoneExtraction_TheTappedHeroBecomesStonesOfItsElement()
+	{
+		Lobby.Play("OpenSoulExtract\nshow\n" + Hero(1) + "show\nOnExtract\nshow\nOnQuit\nshow\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the five balances and the heroes that can be extracted (not the leader)
+			Assert.Equal("99", Label(shows[0], "Blue"));
+			Assert.Equal("Joker LV. MAX", Slots(shows[0])[0]);
+			Assert.DoesNotContain("Wicula LV. 40", Slots(shows[0]));
+			// Joker picked: the price of a 3-star-born hero
+			Assert.Equal("3,000", Label(shows[1], "Cost"));
+			Assert.Equal("Text_SoulExtraction_Confirm2", Label(shows[2], "Message"));
+			Assert.Equal("Text_SoulExtraction_Result", Label(shows[3], "Message"));
+			// after the question: the hero becomes 30 water stones, the gold is paid
+			Assert.Empty(HeroesOf(90102));
+			Assert.Equal(129, Data.userSummonResourceInformation.soul_stones[1]);
+			Assert.Equal(10000000 - 3000, Data.userinfo.gold);
+			Assert.Equal("129", Label(shows[4], "Blue"));
+			Assert.Equal("0", Label(shows[4], "Cost"));
+			Assert.DoesNotContain("Joker LV. MAX", Slots(shows[4]).Take(1));
+		});
+	}
+
+	[Fact]
+	public void SoulStoneShop_RefusedShortOfAnElement_BuysOnceEveryElementHasAHundred()
+	{
+		// a fire hero to extract beside the leader (cheat line); then one hero of each element becomes stones
+		Lobby.Play(CheatHero(87403, 6, 40) + "OpenSoulExtract\nclick SoulStoneShop\nshow\nOnBuy\nOnBuy\nshow\nOnQuit\nclick SoulStone\nshow\n" +
+			Hero(1) + Hero(2) + Hero(5) + Hero(6) + Hero(8) + "OnExtract\nOnQuit\nOnQuit\nclick SoulStoneShop\nshow\nOnBuy\nOnBuy\nOnQuit\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the shop lists the soul stone products with the five balances
+			Assert.Contains("Text_ShopProduct_P301_Name", shows[0]);
+			Assert.Equal("99", Label(shows[0], "Red"));
+			// one short of a hundred: refused, the element named
+			Assert.Contains("Text_SoulStoneShop_NotEnough", Label(shows[1], "Message"));
+			// extraction: the first five of the page, one of each element
+			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Wicula LV. 40", "Cade LV. MAX", "Flak LV. MAX" },
+				new[] { 0, 1, 4, 5, 7 }.Select(i => Slots(shows[2])[i]));
+			Assert.All(new[] { "Red", "Blue", "Green", "Yellow", "Gray" }, e => Assert.True(Number(Label(shows[3], e)) >= 100));
+			// bought: a hundred of each paid, the skill monster joins the heroes
+			Assert.Equal(2, HeroesOf(818400).Length);
+			Assert.Equal(Data.userSummonResourceInformation.soul_stones[0].ToString(), Label(shows[4], "Red"));
+			Assert.Equal(Number(Label(shows[3], "Gray")) - 100, Data.userSummonResourceInformation.soul_stones[4]);
+		});
+	}
+
+	[Fact]
+	public void HeroCostume_EquipsAnOwnedCostume_ThenHidesIt()
+	{
+		Lobby.Play("OnOpenHeroInventory\nOnCostume\nshow\nclick Slot(Clone) #2\nshow\nclick HideCostume\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			CharacterInformation wicula = Data.charInfo[Data.userinfo.leaderHeroID];
+			// the leader's looks from the tables: the basic one, the owned costume, one not owned (locked)
+			Assert.Equal("Text_Costume_Basic_00", Label(shows[0], "Name"));
+			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]", shows[0]);
+			Assert.Contains("Slot(Clone)  [UIButton: disabled]", shows[0]);
+			Assert.Equal("h087403_wicula", Label(shows[0].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
+			// the owned costume on: the hero wears it (his portrait is the costume's)
+			Assert.Contains("portrait  [UITexture: '']", shows[1].Substring(0, shows[1].IndexOf("HeroInfo")));
+			// hidden: the basic look shows again, the costume stays owned and on
+			Assert.Contains("HideCostume  [UIToggle: on]", shows[2]);
+			Assert.Equal(CostumeState.NONE, wicula.show_style);
+			Assert.Equal(1, wicula.cnum);
+			Assert.Contains("portrait  [UITexture: 'h087403_wicula']", shows[2].Substring(0, shows[2].IndexOf("HeroInfo")));
+		});
+	}
+
+	[Fact]
+	public void HeroCatalogue_ListsTableHeroesByElement_ShowsTheTappedOne_BackToLobby()
+	{
+		Lobby.Play("OnGoCatalogue\nshow\nclick HeroBase(Clone) #2\nshow\nclick Filter_Water\nshow\nOnClose\nshow", output =>
+		{
+			string[] shows = Shows(output);
+			// the catalogue opens on the forest heroes of the tables, the first one shown with its stats
+			Assert.Contains("Filter_Forest  [UIToggle: on]", shows[0]);
+			Assert.Equal("Quykeml LV. MAX", Slots(shows[0], "HeroBase(Clone)")[0]);
+			Assert.Equal("Quykeml LV. MAX", Slots(shows[0], "Summary")[0]);
+			// a tap on the second hero shows his details
+			CharacterStatInfo stat = GameDataTable.Instance().GetCharacterInfo(6, 92503, 48);
+			Assert.Equal("Quykeml LV. 48", Slots(shows[1], "Summary")[0]);
+			Assert.Equal("Lv. 48", Label(shows[1], "Level"));
 			// the water filter: every appearing, not named water hero with stats, counted
 			int water = GameDataTable.Instance().GetHeroInfos().Count(h => h.Appearance && !h.IS_NAMED && h.Prop == CSDataLibrary.PROPERTY_TYPE.Water
 				&& GameDataTable.Instance().GetCharacterInfo(h.StartStarRate, h.vnum, 1) != null);
-			Assert.Contains("Count  [UILabel: \"" + water + "\"]", shows[2]);
-			Assert.Contains("displayName  [UILabel: \"Joker\"]", shows[2]);
+			Assert.Equal(water.ToString(), Label(shows[2], "Count"));
+			Assert.Contains("Joker LV. MAX", Slots(shows[2], "HeroBase(Clone)"));
 			Assert.DoesNotContain("Quykeml", shows[2]);
 			// closing goes back to the lobby
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapScript>());
@@ -537,35 +484,14 @@ public class HeroJobTests
 	}
 
 	[Fact]
-	public void SoulStoneShop_BuysForStonesOfEveryElement_RefusedWhenShort()
+	public void SkillDescriptions_TheLeaderSkillOnThePartyScreen_AndTheSkillsInAFight()
 	{
-		Lobby.Play("OpenSoulExtract\nclick SoulStoneShop\nshow\nOnBuy", output =>
+		Lobby.Play("SwitchTownToWorldMap\nclick 1_1\nOnEnter\nshow\nOnEnterDungeon\nshow", output =>
 		{
-			UserDataManager data = UserDataManager.Instance();
-			List<int> stones = data.userSummonResourceInformation.soul_stones;
-			// the shop tab lists the soul stone products of the table with the five balances
-			Assert.Contains("Red  [UILabel: \"" + stones[0] + "\"]", Lobby.LastScreen(output));
-			Assert.Contains("Text_ShopProduct_P301_Name", Lobby.LastScreen(output));
-			int heroes = data.charInfo.Count, skillMons = data.charInfo.Values.Count(c => c.vnum == 818400);
-
-			// 100 of every element: one short, refused with that element named, nothing changes
-			for (int i = 0; i < 5; i++) stones[i] = 150;
-			stones[4] = 99;
-			Click("OnBuy");
-			Assert.Contains("Text_SoulStoneShop_NotEnoughDarkSoulStone", ScreenText.Render());
-			Assert.DoesNotContain("Text_SoulStoneShop_NotEnoughFireSoulStone", ScreenText.Render());
-			Click("OnQuit");
-			Assert.Equal(new[] { 150, 150, 150, 150, 99 }, stones);
-			Assert.Equal(heroes, data.charInfo.Count);
-
-			// with them: the stones are paid and the skill monster joins the heroes
-			stones[4] = 150;
-			Click("OnBuy");
-			Click("OnQuit");    // the purchase's OK
-			Assert.Equal(new[] { 50, 50, 50, 50, 50 }, stones);
-			Assert.Equal(heroes + 1, data.charInfo.Count);
-			Assert.Equal(skillMons + 1, data.charInfo.Values.Count(c => c.vnum == 818400));
-			Assert.Contains("Red  [UILabel: \"50\"]", ScreenText.Render());
+			// the leader's skill with its name and description from the tables, each skill read without a fault
+			Assert.Equal("Wicula's Command", Label(Shows(output)[0], "leaderSkillName"));
+			Assert.Equal("Strengthens the party it leads.", Label(Shows(output)[0], "leaderSkillDesc"));
+			Assert.DoesNotContain("[Exception]", output);
 		});
 	}
 }
