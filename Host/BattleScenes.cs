@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// The battle scenes of the first act, the tower and the world boss (wave_table SceneName) and the arena's, as the host holds them: the battle object with Battle and
+// The battle scenes of the first act, the tower, the world boss and the guild raid (wave_table SceneName) and the arena's, as the host holds them: the battle object with Battle and
 // MoveManager, the places the waves and the party stand on, the ground, the main camera, and the UI root with
 // UIBattleHUD (data/Scenes/BattleUI.prefab.json); every other field is blank-filled as the editor's wiring would leave it.
 public static class BattleScenes
 {
 	static readonly string[] s_Names = { "001_Forest/Act01_Stage01", "001_Forest/Act01_Stage02", "001_Forest/Act01_Stage03",
-		"001_Forest/Tower01", "001_Forest/Boss01", "Arena/ArenaStage" };
+		"001_Forest/Tower01", "001_Forest/Boss01", "Arena/ArenaStage", "001_Forest/Raid01" };
 
 	/// <summary>Adds the battle scenes to the build and puts their builder before the host's other scenes.</summary>
 	public static void Install()

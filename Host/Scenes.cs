@@ -10,6 +10,7 @@ public static class Scenes
 	public const string Title = "Title";
 	public const string WorldMap = "000_WorldMap/WorldMap";
 	public const string Catalogue = "Catalogue/CatalogueStageWithN2";
+	public const string HallOfHonor = "HallOfHonor/ArenaGlory";
 
 	public static void Install()
 	{
@@ -18,6 +19,7 @@ public static class Scenes
 		Application.SceneLoader = Load;
 		BattleScenes.Install();
 		Application.SceneNames.Add(Catalogue);
+		Application.SceneNames.Add(HallOfHonor);
 	}
 
 	static void Load(string name, int index)
@@ -26,6 +28,7 @@ public static class Scenes
 		if (name == Title) { BuildBugReport(); root = BuildTitle(); }
 		else if (name == WorldMap || WorldMap.EndsWith("/" + name)) { BuildChatManager(); root = BuildWorldMap(); }
 		else if (name == Catalogue || Catalogue.EndsWith("/" + name)) root = BuildCatalogue();
+		else if (name == HallOfHonor || HallOfHonor.EndsWith("/" + name)) root = Prefab.Spawn(System.IO.File.ReadAllText(System.IO.Path.Combine(Resources.DataRoot, "Scenes", "ArenaGlory.prefab.json")), "UI Root");
 		else { Debug.LogWarning("Scene '" + name + "' (" + index + ") is not held by this host"); return; }
 		Prefab.Complete(root);
 		if (root.GetComponent<WorldMapScript>() != null) WireLobbyHeader(root.GetComponent<WorldMapScript>());

@@ -381,7 +381,7 @@ public class TowerOfExamCulvertScript : MonoBehaviour
 
 		if(ChangeDungeonIndxBtn != null)
 		{
-			UILabel labeltext =  ChangeDungeonIndxBtn.GetComponentInChildren<UILabel>();
+			UILabel labeltext =  ChangeDungeonIndxBtn.GetComponentInChildren<UILabel>(true);
 			labeltext.text = DungeonActIndx.ToString();
 		}
 		StartCoroutine(InitializeProcess());
