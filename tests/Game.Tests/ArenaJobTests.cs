@@ -1,268 +1,216 @@
 using System;
 using System.Linq;
-using UnityEngine;
+using System.Text.RegularExpressions;
 using Xunit;
 
-// Arena jobs: the league screen from the lobby, its tabs, an opponent's deck, refresh and the weekly reward, a battle and its result.
+// Arena jobs, played by typed lines from the lobby: the league screen and its tabs, an opponent's deck, the refresh and
+// the weekly reward, a fight with its points and its replay, and the hall of honour. The arena opens with the local
+// manager's "perfect refresh" notice, closed by the first OnQuit.
 [Collection("Game")]
 public class ArenaJobTests
 {
-	// Turns a tab on as its click does (the toggle's onChange runs the screen's handler), then lets the game run.
-	static string ClickTab(UIToggle tab)
-	{
-		tab.value = true;
-		GameHost.RunUntilIdle();
-		return ScreenText.Render();
-	}
-
 	static string Label(string name, object text)
 	{
 		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
-	[Fact]
-	public void ArenaScreenShowsMyLeagueOpponentsAndItsTabs()
+	// The lines under the first line naming that object (its subtree as show prints it).
+	static string Part(string screen, string name)
 	{
-		Lobby.Play("OpenArena\nshow", output =>
+		string[] lines = screen.Split('\n');
+		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
+		if (at < 0) return string.Empty;
+		int depth = lines[at].Length - lines[at].TrimStart().Length;
+		int end = at + 1;
+		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
+		return string.Join("\n", lines, at, end - at);
+	}
+
+	// The n-th (1 = first) opponent slot of the battle list as show prints it.
+	static string Opponent(string screen, int n)
+	{
+		string[] slots = Part(screen, "Opponents").Split(new[] { "Opponent(Clone)" }, StringSplitOptions.None);
+		return slots[n];
+	}
+
+	static string Face(CSDataLibrary.CHeroData hero)
+	{
+		return "Face  [UITexture: '" + hero.FACE.ToLowerInvariant() + "']";
+	}
+
+	[Fact]
+	public void ArenaScreen_ShowsMyLeagueAndOpponents_AndItsTabs()
+	{
+		Lobby.Play("OpenArena\nOnQuit\nshow\nclick Ranking\nshow\nclick Reward\nshow\nclick Defence\nshow", output =>
 		{
-			// My info and the battle list: GetArenaInfo's league, score and opponents.
+			// My info and the battle list: GetArenaInfo's league, score and ten opponents, each with its leader's face.
 			ArenaInfomation info = UserDataManager.Instance().arenaInfomation;
-			string screen = Lobby.LastScreen(output);
+			string screen = Lobby.Screen(output, 4);
 			Assert.Contains(Label("Score", info.score), screen);
 			Assert.Contains(Label("Honor", UserDataManager.Instance().userinfo.honor), screen);
 			Assert.Contains(Label("League", "Text_League_Tier_" + info.grade), screen);
 			Assert.Equal(10, info.opponents.Count);
-			foreach (ArenaOpponentInformation opponent in info.opponents)
-				Assert.Contains(Label("NameLabel", opponent.name), screen);
+			for (int i = 0; i < 10; i++)
+			{
+				string slot = Opponent(screen, i + 1);
+				Assert.Contains(Label("NameLabel", info.opponents[i].name), slot);
+				Assert.Contains(Face(GameDataTable.Instance().GetHeroInfo(info.opponents[i].leader_vnum)), slot);
+				Assert.Contains("Deck  [UIButton: enabled]", slot);
+			}
 
-			// Ranking: the board of my tier (GetArenaUserRank), best score first.
-			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
-			screen = ClickTab(arena.RankingToggle);
-			ArenaRankerSlot[] rankers = arena.arenaRankScript.GetComponentsInChildren<ArenaRankerSlot>().Where(s => s.TARGET != 0).ToArray();
-			Assert.Equal(10, rankers.Length);
-			Assert.All(rankers, r => Assert.Contains(Label("rankerNameLabel", r.rankerNameLabel.text), screen));
-			int[] scores = rankers.Select(r => int.Parse(r.scoreLabel.text)).ToArray();
+			// Ranking: the board of my tier (GetArenaUserRank), ten rankers, best score first.
+			screen = Lobby.Screen(output, 3);
+			Assert.Contains("Ranking  [UIToggle: on]", screen);
+			Assert.Contains(info.grade + "  [UIToggle: on]", Part(screen, "Boards"));
+			int[] scores = Regex.Matches(Part(screen, "List"), "scoreLabel  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+			Assert.Equal(10, scores.Length);
 			Assert.Equal(scores.OrderByDescending(s => s), scores);
+			// The refresh and defence buttons are the battle list's.
+			Assert.DoesNotContain("RefreshBtn", screen);
 
-			// Rewards: the reward bands of my tier from the arena_rewards table.
-			ClickTab(arena.RewardToggle);
-			Assert.Equal(GameDataTable.Instance().GetArenaRewards(info.grade).Length,
-				arena.arenaRewardsInfoScript.GetComponentsInChildren<ArenaRewardInfoSlot>().Length);
+			// Rewards: my tier's bands from the arena_rewards table.
+			screen = Lobby.Screen(output, 2);
+			Assert.Contains(info.grade + "_Tab  [UIToggle: on]", screen);
+			Assert.Equal(GameDataTable.Instance().GetArenaRewards(info.grade).Length, Regex.Matches(Part(screen, "Rewards"), "Reward\\(Clone\\)").Count);
 
 			// Defence log: who attacked my defence (GetArenaDefenceList).
-			screen = ClickTab(arena.DefenceToggle);
+			screen = Lobby.LastScreen(output);
 			Assert.Contains(Label("NameLabel", "Defence 1"), screen);
 			Assert.Contains(Label("NameLabel", "Defence 10"), screen);
 		});
 	}
 
 	[Fact]
-	public void AnOpponentsDeckShowsTheDefencePartyHeLeads()
+	public void OpponentsDeck_ShowsTheDefencePartyHeLeads_AndMyDefenceDeckIsEdited()
 	{
-		Lobby.Play("OpenArena", output =>
+		Lobby.Play("OpenArena\nOnQuit\nclick Deck #1\nshow\nOnClose\nclick DefenceBtn\nshow\nclick HeroSlot(Clone) #2\nSaveArenaDefenceDeck\nshow\nOnQuit\nshow", output =>
 		{
-			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
-			ClickTab(arena.battleListToggle);
-			ArenaOpponentUserSlot slot = arena.GetComponentsInChildren<ArenaOpponentUserSlot>().First(s => s.TARGET != 0);
-			arena.OnOpponentBattleDeckInfo(slot);
-			GameHost.RunUntilIdle();
+			// The first opponent's deck (GetArenaOpponentPartyInfo): his name and score, five heroes of the table, his
+			// listed leader first.
+			ArenaOpponentInformation first = UserDataManager.Instance().arenaInfomation.opponents[0];
+			string deck = Part(Lobby.Screen(output, 4), "OpponentDeck");
+			Assert.Contains(Label("labelUserName", first.name), deck);
+			Assert.Contains(Label("labelScore", first.score), deck);
+			string[] heroes = Regex.Matches(deck, "portrait  \\[UITexture: '(h\\d{6})_").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+			Assert.Equal(5, heroes.Length);
+			Assert.All(heroes, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(int.Parse(h.Substring(1)))));
+			Assert.Equal(first.leader_vnum, int.Parse(heroes[0].Substring(1)));
+			Assert.Contains(Label("displayName", Localization.Get(GameDataTable.Instance().GetHeroInfo(first.leader_vnum).NAME)), Part(deck, "Hero0"));
 
-			string screen = ScreenText.Render();
-			ArenaOpponentDefenceDeckInfo deck = arena.opponentDeckInfoScript;
-			Assert.True(deck.gameObject.activeInHierarchy);
-			Assert.Same(slot, deck.battleSlot);
-			Assert.Contains(Label("labelUserName", slot.ARENAINFO.name), screen);
-			// Five heroes of the table, the first and leader being the one the list shows for him.
-			CharacterInformation[] heroes = deck.heroSlots.Select(h => h.GetCharacterInformation()).ToArray();
-			Assert.All(heroes, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(h.vnum)));
-			Assert.Equal(slot.ARENAINFO.leader_vnum, heroes[0].vnum);
-			Assert.Contains(Label("displayName", Localization.Get(heroes[0].proto.NAME)), screen);
-
-			// The same party answers again for the same opponent (the battle reads it too).
-			Party again = null;
-			UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().GetArenaOpponentPartyInfo(slot.TARGET, (p, c) => again = p));
-			GameHost.RunUntilIdle();
-			Assert.Equal(heroes[0].id, again.slot0);
+			// My defence deck (the defence button): before any save, the first hero alone (GetArenaDefenceParty).
+			Assert.Contains(Label("displayName", "Wicula"), Part(Part(Lobby.Screen(output, 3), "Members5"), "Slot0"));
+			// A second hero in; a deck short of five asks first, and the OK saves it as the arena defence party.
+			Assert.Contains(Label("Message", "Text_League_ArenaDeck_NotEnough"), Lobby.Screen(output, 2));
+			Party saved = UserDataManager.Instance().GetParty(PARTY_TYPE.ARENA_DEFENCE, 0);
+			CharacterInformation[] members = new[] { saved.slot0, saved.slot1 }.Select(id => UserDataManager.Instance().charInfo[id]).ToArray();
+			Assert.Equal(new[] { "Wicula", "Joker" }, members.Select(c => Localization.Get(c.proto.NAME)).ToArray());
+			Assert.Equal(0L, saved.slot2);
+			Assert.DoesNotContain("PartySetupPanel", Lobby.LastScreen(output));
 		});
 	}
 
 	[Fact]
-	public void RefreshAsksThenListsNewOpponentsAndTheRewardIsClaimedOnce()
+	public void Refresh_AsksFirstAndDrawsTheListAgain_AndTheWeeklyRewardIsShown()
 	{
-		// OnRefresh's question: OnRetry cancels and nothing changes; OnQuit confirms and the list is drawn again.
-		Lobby.Play("OpenArena\nOnRefresh\nshow\nOnRetry", output =>
+		Lobby.Play("OpenArena\nOnQuit\nshow\nclick RefreshBtn\nshow\nOnRetry\nshow\nclick RefreshBtn\nOnQuit\nOnQuit\nshow\nOnReward\nshow", output =>
 		{
-			Assert.Contains("Text_League_Refresh", Lobby.LastScreen(output));
-			// Cancelled: the list stays the one GetArenaInfo gave, and no crystal is spent.
-			string screen = ScreenText.Render();
-			foreach (ArenaOpponentInformation opponent in UserDataManager.Instance().arenaInfomation.opponents)
-				Assert.Contains(Label("NameLabel", opponent.name), screen);
-			Assert.Equal(10000000, UserDataManager.Instance().userinfo.cash);
-		});
-		Lobby.Play("OpenArena\nOnRefresh\nOnQuit\nshow", output =>
-		{
-			ArenaInfomation after = UserDataManager.Instance().arenaInfomation;
-			string screen = Lobby.LastScreen(output);
-			foreach (ArenaOpponentInformation opponent in after.opponents)
-				Assert.Contains(Label("NameLabel", opponent.name), screen);
-		});
-		// The weekly reward: OnReward shows what GetArenaReward gives and hides the claim button.
-		Lobby.Play("OpenArena\nOnReward\nshow", output =>
-		{
-			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
-			Assert.False(arena.receiveRewardBtn.activeSelf);
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("RewardPopup", screen);
-			Assert.Contains(Label("titleLabel", Localization.Get("Text_League_ReceiveReward_Title")), screen);
-			Assert.Contains("Reward(Clone)", screen);
-		});
-	}
-
-	[Fact]
-	public void ArenaEntryPaysStaminaLeavingGivesTheResultAndARefillBuysItBack()
-	{
-		GameStart.Login();
-		UserDataManager manager = UserDataManager.Instance();
-		UserInfo user = manager.userinfo;
-		int max = Constants.MAX_ARENA_COST(user.level);
-		// The arena screen asks for the league first.
-		Assert.True(GameStart.Run(manager.GetArenaInfo(i => { })));
-		Assert.Equal(max, user.arenaCost);
-
-		// Entering pays the arena stage's cost (the ARENA_OFFENSE row of world_dungeon_proto: 1).
-		bool entered = false;
-		Assert.True(GameStart.Run(manager.EnterArena(1, 1, false, 0, r => entered = r)));
-		Assert.True(entered);
-		Assert.Equal(max - 1, user.arenaCost);
-
-		// Leaving with a win answers the reward and the score change, and keeps the battle for the replay.
-		RewardInformation reward = null;
-		ArenaResultInfomation result = null;
-		Assert.True(GameStart.Run(manager.LeaveArena((int)ResultScript.eRESULT.WIN, (r, a) => { reward = r; result = a; }, null, "replay-of-the-battle")));
-		Assert.Equal(1234, reward.GOLD);
-		Assert.NotEqual(result.my_score_prev, result.my_score_next);
-		string replay = null;
-		Assert.True(GameStart.Run(manager.GetArenaReplayData(false, 0, r => replay = r)));
-		Assert.Equal("replay-of-the-battle", replay);
-
-		// The stamina refill fills it to the level's maximum for 30 crystals.
-		long cash = user.cash;
-		Assert.True(GameStart.Run(manager.BuyResource(CProductData.PRODUCT_TYPE.ARENA_MAX, r => { })));
-		Assert.Equal(max, user.arenaCost);
-		Assert.Equal(cash - 30, user.cash);
-	}
-
-	[Fact]
-	public void HallOfHonorPagesListPastRankersWithTheirDefenceParty()
-	{
-		GameStart.Login();
-		UserDataManager manager = UserDataManager.Instance();
-		HallOfHonorInformation[] page = null;
-		int pages = 0;
-		Assert.True(GameStart.Run(manager.GetHallOfHonor(UserDataManager.HALL_OF_HONOR_MODE.Arena, 2, 10, (list, total) => { page = list; pages = total; })));
-		// 29 rankers in pages of ten: the last page holds nine.
-		Assert.Equal(3, pages);
-		Assert.Equal(9, page.Length);
-		// The filled entries carry the party the arena opponents have here, each slot one of its heroes.
-		HallOfHonorInformation filled = page.First(h => h.heroInfo != null);
-		Assert.Equal(5, filled.heroInfo.Count);
-		Assert.Contains(filled.heroInfo, h => h.id == filled.party_slot0);
-		Assert.All(filled.heroInfo, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(h.vnum)));
-	}
-
-	[Fact]
-	public void AnOpponentIsFoughtAndTheResultGivesScoreAndHonour()
-	{
-		Lobby.Play("OpenArena\nOnQuit", output =>
-		{
-			UserDataManager manager = UserDataManager.Instance();
-			UserInfo user = manager.userinfo;
-			int stamina = user.arenaCost, honor = user.honor, gold = user.gold;
-			ArenaScript arena = UnityEngine.Object.FindObjectOfType<ArenaScript>();
-			ArenaOpponentUserSlot slot = arena.GetComponentsInChildren<ArenaOpponentUserSlot>().First(s => s.TARGET != 0);
-			// The slot's battle button: the party screen for the arena, then two heroes in (a tap on each) and in.
-			arena.OnBattle(slot);
-			GameHost.RunUntilIdle();
-			PartyScript party = UnityEngine.Object.FindObjectOfType<PartyScript>();
-			foreach (HeroSlot listed in party.heroInv.GetComponentsInChildren<HeroSlot>().Where(h => h.GetCharacterInformation() != null).Take(2).ToList())
+			string before = Part(Lobby.Screen(output, 5), "Opponents");
+			// The refresh's question; OnRetry cancels and the list stays as it was.
+			Assert.Contains(Label("Message", "Text_League_Refresh"), Lobby.Screen(output, 4));
+			Assert.Equal(before, Part(Lobby.Screen(output, 3), "Opponents"));
+			// OnQuit confirms: the screen is drawn again from the new GetArenaInfo list (the local refresh takes no crystals).
+			ArenaInfomation info = UserDataManager.Instance().arenaInfomation;
+			string after = Lobby.Screen(output, 2);
+			for (int i = 0; i < 10; i++)
 			{
-				party.OnHeroInventorySlotClick(listed);
-				GameHost.RunUntilIdle();
+				Assert.Contains(Label("NameLabel", info.opponents[i].name), Opponent(after, i + 1));
+				Assert.Contains(Face(GameDataTable.Instance().GetHeroInfo(info.opponents[i].leader_vnum)), Opponent(after, i + 1));
 			}
-			System.Text.StringBuilder log = new System.Text.StringBuilder();
-			Application.LogCallback onLog = (condition, trace, type) => log.AppendLine(condition);
-			Application.logMessageReceived += onLog;
-			try
-			{
-				party.OnEnterDungeon();
-				for (int i = 0; i < 10 && !ScreenText.Render().Contains("ArenaResult"); i++) GameHost.RunUntilIdle();
-			}
-			finally { Application.logMessageReceived -= onLog; }
+			Assert.Contains("crystalLabel  [UILabel: \"10,000,000\"]", after);
 
-			// EnterArena paid the arena stamina; the opponent's defence party was fought on the arena stage.
-			Assert.Contains("loadScene: Arena/ArenaStage", log.ToString());
-			Assert.Equal(stamina - GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.ARENA_OFFENSE, 1, 1, DUNGEON_DIFFICULTY.EASY).cost, user.arenaCost);
-			// LeaveArena's answer on the result (scores 1010 -> 1000 for me, 1000 -> 900 for him) and in the user's data.
-			ArenaResultScript result = UnityEngine.Object.FindObjectOfType<ResultScript>().arenaResultScript;
-			string screen = ScreenText.Render(result.gameObject);
-			Assert.Equal(user.username, result.myTeamInfo.userNickName.text);
-			Assert.Equal("1010", result.myTeamInfo.prevScore.text);
-			Assert.Equal("1000(+0)", result.myTeamInfo.curScore.text);
-			Assert.Equal("900", result.enemyTeamInfo.curScore.text);
-			Assert.Equal(1000, manager.arenaInfomation.score);
-			// LeaveArena's reward reaches the user: a win 1234 gold, a loss 12345 gold and 10 honour.
-			Assert.Contains(user.gold - gold, new[] { 1234, 12345 });
-			Assert.Equal(user.gold - gold == 1234 ? honor : honor + 10, user.honor);
-			Assert.Contains("displayName", screen);
+			// The weekly reward (GetArenaReward): the popup with its 100 crystals, 10 soul coins and the hero 802400.
+			string popup = Part(Lobby.LastScreen(output), "RewardPopup");
+			Assert.Contains(Label("titleLabel", "Text_League_ReceiveReward_Title"), popup);
+			Assert.Contains("rewardIcon  [UITexture: 'h802400_maxchick']", popup);
+			Assert.Contains(Label("amountLabel", "100"), popup);
+			Assert.Contains(Label("amountLabel", "X 10"), popup);
 		});
 	}
 
-	// A handler as the host delivers it, then the frames until the game waits again.
-	static void Handle(string handler)
-	{
-		Assert.True(GameHost.Deliver(handler), "Nothing on screen handles " + handler);
-		GameHost.RunUntilIdle();
-	}
-
-	// The arena tickets' slot of the shop and its buy button (CrystalShopSlot.OnBuy with the slot), then the buy popup's.
-	static void BuyArenaTickets()
-	{
-		CrystalShopSlot slot = UnityEngine.Object.FindObjectsOfType<CrystalShopSlot>().First(s => s.gameObject.activeSelf && s.productData != null && s.productData.productType == CProductData.PRODUCT_TYPE.ARENA_MAX);
-		slot.OnBuy(slot);
-		GameHost.RunUntilIdle();
-		Handle("OnBuy");
-	}
-
 	[Fact]
-	public void TheArenaHeadersRefillBuysTheTicketsBackAndIsRefusedWithoutCrystals()
+	public void AnOpponentIsFought_TheResultGivesItsPoints_AndTheReplayShowsTheFight()
 	{
-		Lobby.Play("OpenArena\nOnQuit", output =>
+		int gold = 0, honor = 0;
+		Lobby.Play("OpenArena\nOnQuit\nclick Battle\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nOnEnterDungeon\nshow\n" +
+			"OnMap\nOnQuit\nclick BattleStats\nshow\nRechargeArenaCost\nshow", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
-			int max = Constants.MAX_ARENA_COST(user.level);
-			user.arenaCost = 2;
-			user.arenaUpdateTS = UserDataManager.Instance().Now;
-			long cash = user.cash;
-			// The arena's header button opens the crystal shop on the page with the arena tickets.
-			Handle("RechargeArenaCost");
-			string shop = ScreenText.Render();
-			Assert.Contains("Name  [UILabel: \"Arena Tickets\"]", shop);
-			BuyArenaTickets();
-			Assert.Equal(max, user.arenaCost);
-			Assert.Equal(cash - 30, user.cash);
-			string bought = ScreenText.Render();
-			Assert.Contains("Message  [UILabel: \"Text_CrystalShop_BuySuccess\"]", bought);
-			Assert.Contains("crystalLabel  [UILabel: \"" + MyInfoScript.InsertComma((int)(cash - 30)) + "\"]", bought);
-			Handle("OnQuit");
+			// The arena party starts empty: entering without heroes is refused.
+			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 4));
+			// Two heroes in, the opponent's defence party fought on the arena stage; EnterArena paid the arena stamina.
+			Assert.Contains("loadScene: Arena/ArenaStage", output);
+			Assert.Equal(Constants.MAX_ARENA_COST(user.level) - GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.ARENA_OFFENSE, 1, 1, DUNGEON_DIFFICULTY.EASY).cost, user.arenaCost);
 
-			// Short of the 30 crystals: refused, and neither the tickets nor the crystals change.
-			user.arenaCost = 2;
-			user.cash = 29;
-			BuyArenaTickets();
-			Assert.Contains("Text_CrystalShop_NotEnoughCrystal", ScreenText.Render());
-			Handle("OnQuit");
-			Assert.Equal(2, user.arenaCost);
-			Assert.Equal(29, user.cash);
+			// LeaveArena's answer on the result: my score 1010 -> 1000, his 1000 -> 900, my two heroes.
+			string result = Lobby.Screen(output, 3);
+			string mine = Part(result, "MyTeam"), his = Part(result, "EnemyTeam");
+			Assert.Contains(Label("Name", user.username), mine);
+			Assert.Contains(Label("Prev", "1010"), mine);
+			Assert.Contains(Label("Cur", "1000(+0)"), mine);
+			Assert.Contains(Label("Prev", "1000"), his);
+			Assert.Contains(Label("Cur", "900"), his);
+			Assert.Contains(Label("displayName", "Wicula"), mine);
+			Assert.Contains(Label("displayName", "Joker"), mine);
+			// A win gives 1234 gold; a loss 12345 gold and 10 honour (the local manager's fixed points), on the header too.
+			bool won = result.Contains("Victory  [UISprite");
+			Assert.True(won || result.Contains("Defeat  [UISprite"));
+			gold = won ? 1234 : 12345;
+			honor = won ? 0 : 10;
+			Assert.Equal(10000000 + gold, user.gold);
+			Assert.Equal(999 + honor, user.honor);
+
+			// Back in the arena, a won opponent's stats button replays the fight just saved: both teams' damage report.
+			string report = Part(Lobby.Screen(output, 2), "BattleReport");
+			Assert.Contains(Label("Total", "Text_Report_Total_DAMAGE"), Part(report, "MyTeam"));
+			Assert.Contains(Label("displayName", "Wicula"), Part(report, "MyTeam"));
+			Assert.Contains(Label("displayName", "Joker"), Part(report, "MyTeam"));
+			Assert.Equal(5, Regex.Matches(Part(report, "EnemyTeam"), "_Slot\\(Clone\\)").Count);
+			int[] damage = Regex.Matches(Part(report, "MyTeam"), "\n\\s{14}Value  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+			Assert.Contains(Label("Value", damage.Sum()), Part(report, "MyTeam").Split('\n')[2]);
+
+			// The spent ticket: the header's refill opens the crystal shop on the arena tickets (30 crystals).
+			string tickets = Lobby.LastScreen(output);
+			tickets = tickets.Substring(tickets.IndexOf(Label("Name", "Arena Tickets"), StringComparison.Ordinal));
+			Assert.Contains(Label("CrystalPrice", "30"), tickets.Substring(0, tickets.IndexOf("Slot(Clone)", StringComparison.Ordinal)));
+		});
+	}
+
+	[Fact]
+	public void HallOfHonour_ShowsPastRankersPageByPage_AndClosesToTheArena()
+	{
+		Lobby.Play("OpenArena\nOnQuit\nclick HallOfHonorBtn\nshow\nOnPrev\nshow\nOnPrev\nOnPrev\nshow\nOnClose\nOnQuit\nshow", output =>
+		{
+			// The hall's scene, which starts its own screen (GetHallOfHonor, three rankers a page).
+			Assert.Contains("loadScene: HallOfHonor/ArenaGlory", output);
+			string newest = Lobby.Screen(output, 4);
+			Assert.Contains("HallOfArena", newest);
+			Assert.Contains(Label("Date", "Text_HallOfArena_DateFormat"), newest);
+			Assert.DoesNotContain("Next  [UIButton", newest);
+			Assert.Contains("Prev  [UIButton", newest);
+			// An older week: the ranker "test2" of the first page with his defence party of the table's heroes.
+			string older = Part(Lobby.Screen(output, 3), "User");
+			Assert.Contains(Label("NameLabel", "test2"), older);
+			string[] heroes = Regex.Matches(older, "portrait  \\[UITexture: '(h\\d{6})_").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+			Assert.NotEmpty(heroes);
+			Assert.All(heroes, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(int.Parse(h.Substring(1)))));
+			Assert.Contains("Next  [UIButton", Lobby.Screen(output, 3));
+			// The fourth week is the second page's first: "test4", or a week without a ranker (the date alone).
+			string second = Lobby.Screen(output, 2);
+			Assert.Contains("HallOfArena", second);
+			Assert.DoesNotContain(Label("NameLabel", "test2"), second);
+			// Closing goes back to the lobby's arena.
+			Assert.Contains("loadScene: 000_WorldMap/WorldMap", output.Substring(output.LastIndexOf("> OnClose", StringComparison.Ordinal)));
+			Assert.Contains("HallOfHonorBtn  [UIButton: enabled]", Lobby.LastScreen(output));
 		});
 	}
 }

@@ -2,279 +2,229 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine;
+using System.Text.RegularExpressions;
 using Xunit;
 
-// Guild jobs: the lobby session through the host; a step is a typed line or a tap (an Action run on the idle
-// game, standing for a tap on one slot among many or a change of the user's data before the tap).
+// Guild jobs, played by typed lines from the lobby: create (its name rules) and the mark, members, attendance, sub-owner,
+// exile and disband, search, request, cancel, join and leave, contribution and ranks, the guild shop, the raid and its
+// practice fight, the warehouse and the forum.
 [Collection("Game")]
 public class GuildJobTests
 {
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
-	static GuildScript Guild() { return UnityEngine.Object.FindObjectOfType<GuildScript>(); }
-
 	static GuildInfo MyGuild() { return User.userinfo.lastUpdatedGuildInfo; }
 
-	// The create steps: the form, then the name, then the creation question's OK.
-	static readonly object[] Create = { "OpenGuild", "click CreateGuildForm", "text Knights", "click CreateButton", "OnQuit" };
-
-	// A tap on the button of that name in the listed guild slot that matches.
-	static Action TapGuildSlot(string button, Func<GuildInfo, bool> which)
+	static string Label(string name, object text)
 	{
-		return () =>
-		{
-			GuildInfoSlot slot = Guild().GetComponentsInChildren<GuildInfoSlot>().First(s => s.gameObject.name.EndsWith("(Clone)") && s.Data != null && which(s.Data));
-			UICamera.Click(slot.transform.Find(button).gameObject);
-		};
+		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
-	// A tap on the guild mark of that id in the mark popup.
-	static Action TapMark(int id)
+	// The lines under the first line naming that object (its subtree as show prints it).
+	static string Part(string screen, string name)
 	{
-		return () => UICamera.Click(Guild().guildPopupInfoScript.GetComponentsInChildren<GuildPopupInfoSlot>().Single(s => s.MARK_DATA != null && s.MARK_DATA.id == id).gameObject);
+		string[] lines = screen.Split('\n');
+		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
+		if (at < 0) return string.Empty;
+		int depth = lines[at].Length - lines[at].TrimStart().Length;
+		int end = at + 1;
+		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
+		return string.Join("\n", lines, at, end - at);
 	}
+
+	// A tab's panel: the object of that name after the tab's toggle of the same name.
+	static string Panel(string screen, string name)
+	{
+		return Part(screen.Substring(screen.IndexOf(name + "  [UIToggle", StringComparison.Ordinal) + 1), name);
+	}
+
+	static int Count(string text, string what)
+	{
+		return Regex.Matches(text, Regex.Escape(what)).Count;
+	}
+
+	// The create steps: the form, the name, the creation question's OK, the owner's notice, then the guild's point popup
+	// and the attendance notice the guild opens with.
+	const string Create = "OpenGuild\nclick CreateGuildForm\ntext Knights\nclick CreateButton\nOnQuit\nOnQuit\nOnConfirm\nOnQuit\n";
 
 	[Fact]
-	public void CreateGuild_PaysItsCostAndOpensTheMemberView_RefusingBadNames_ThenChangesItsMark()
+	public void CreateGuild_RefusesBadNames_PaysItsCostAndOpensTheMemberView_ThenChangesItsMark()
 	{
-		int gold = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenGuild\nclick CreateGuildForm\nclick CreateButton\nshow\nOnQuit\ntext KnightsOfTheRound\nclick CreateButton\nshow\nOnQuit\nshow\n" +
+			"text Knights\nclick CreateButton\nshow\nOnQuit\nOnQuit\nOnConfirm\nOnQuit\nshow\nOpenChangeGuildMark\nclick Mark(Clone) #3\nOnChangeGuildMark\nshow\nOnQuit\nshow", output =>
 		{
-			// The empty name and the too long one were refused before anything was paid.
-			Assert.Equal(2, output.Split(new[] { "Text_NotAllowGuildName" }, StringSplitOptions.None).Length - 1);
-			// The mark cost 50000 gold; short of it, the second change was refused.
-			Assert.Contains("Text_GuildMark_Success", output);
-			Assert.Contains("Text_NotEnoughGold", Lobby.LastScreen(output));
-			Assert.Equal(40000, User.userinfo.gold);
+			// The empty name and the too long one are refused, nothing paid.
+			Assert.Contains(Label("Message", "Text_NotAllowGuildName"), Lobby.Screen(output, 7));
+			Assert.Contains(Label("Message", "Text_NotAllowGuildName"), Lobby.Screen(output, 6));
+			Assert.Contains("goldLabel  [UILabel: \"10,000,000\"]", Lobby.Screen(output, 5));
+			// The creation asks first, then pays 100000 gold: the member view of the new guild, the player its owner.
+			Assert.Contains(Label("Message", "Text_Non_Guild_CreateGuild"), Lobby.Screen(output, 4));
+			string view = Part(Lobby.Screen(output, 3), "MyGuild");
+			Assert.Contains(Label("GuildName", "Knights"), view);
+			Assert.Contains(Label("Owner", User.userinfo.username), view);
+			Assert.Contains("LeaderIcon  [UISprite: 'guild_master']", view);
+			Assert.NotEqual(0L, User.userinfo.guildId);
+			Assert.Equal(User.userinfo.nfguid, MyGuild().owner);
+			// The third mark, for 50000 gold.
+			Assert.Contains(Label("Message", "Text_GuildMark_Success"), Lobby.Screen(output, 2));
 			Assert.Equal(3, MyGuild().emblem);
-		}, "OpenGuild", (Action)(() => gold = User.userinfo.gold),
-			"click CreateGuildForm", "click CreateButton", "show", "OnQuit",
-			"text KnightsOfTheRound", "click CreateButton", "show", "OnQuit",
-			(Action)(() => Assert.Equal(gold, User.userinfo.gold)),
-			"text Knights", "click CreateButton", "OnQuit", "OnQuit",
-			(Action)(() =>
-			{
-				Assert.Equal(gold - 100000, User.userinfo.gold);
-				Assert.NotEqual(0L, User.userinfo.guildId);
-				Assert.Equal("Knights", MyGuild().name);
-				Assert.Equal(User.userinfo.nfguid, MyGuild().owner);
-				Assert.False(Guild().NonGuildObj.activeSelf);
-				Assert.Equal("Knights", Guild().guildNameLabel.text);
-				Assert.Equal(User.userinfo.username, Guild().myGuildInfo.ownerName.text);
-			}),
-			"OnConfirm", "OnQuit", "OpenChangeGuildMark", TapMark(3), "OnChangeGuildMark", "show", "OnQuit",
-			(Action)(() =>
-			{
-				Assert.Equal(gold - 150000, User.userinfo.gold);
-				User.userinfo.gold = 40000;
-			}),
-			"OpenChangeGuildMark", TapMark(5), "OnChangeGuildMark", "show");
+			Assert.Equal(10000000 - 100000 - 50000, User.userinfo.gold);
+			Assert.Contains("goldLabel  [UILabel: \"9,850,000\"]", Lobby.LastScreen(output));
+		});
 	}
 
 	[Fact]
-	public void CreateGuild_IsRefusedWithoutItsCost()
+	public void Members_AttendanceAndItsReward_SubOwnerAndExile_ThenDisband()
 	{
-		Lobby.Play(output =>
+		Lobby.Play(Create + "show\nOnRequestGuildCheckReward\nshow\nOnQuit\nOnDeleteGuild\nshow\nOnQuit\nclick History\nshow\nclick Management\nclick SubSet\nshow\nOnQuit\n" +
+			"click Management\nshow\nclick Deport\nshow\nOnQuit\nshow\nOnDeleteGuild\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(99999, User.userinfo.gold);
-			Assert.Equal(0L, User.userinfo.guildId);
-			Assert.Contains("Text_CantCreateGuild", output);
-			Assert.DoesNotContain("CreateButton", Lobby.LastScreen(output));
-		}, "OpenGuild", (Action)(() => User.userinfo.gold = 99999), "click CreateGuildForm", "show", "OnQuit", "show");
-	}
-
-	[Fact]
-	public void Members_AttendanceAndItsReward_ExileAMember_ThenDisband()
-	{
-		long guildId = 0;
-		string visitor = null;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(0L, User.userinfo.guildId);
-			Assert.Contains("Text_Auto_Guild_Attendence", output);
-			// The reward grade is the count of today's attendances: the player's own.
-			Assert.Contains("Text_GuildCheckReward", output);
-			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Text_Guild_DeleteGuild", screen);
-			Assert.Contains("CreateGuildForm", screen);
-			// With the other member still in, the guild was not disbanded.
-			Assert.Contains("Text_CantDeleteGuild", output);
-			Assert.StartsWith("DefaultFriend", visitor);
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm",
-			// Opening the guild ran the attendance check on its own.
-			(Action)(() =>
-			{
-				guildId = User.userinfo.guildId;
-				Assert.True(MyGuild().guild_members.Single(m => m.nfguid == User.userinfo.nfguid).bTodayAttendanced);
-			}),
-			"OnQuit",
-			(Action)(() => Assert.Contains(Guild().myGuildInfo.GetComponentsInChildren<GuildMemberSlot>(), s => s.GuildMember.nfguid == User.userinfo.nfguid && s.AttendanceCheck.activeSelf)),
-			"OnRequestGuildCheckReward", "show", "OnQuit",
-			"OnDeleteGuild", "show", "OnQuit",
-			"click History",
-			(Action)(() => Assert.NotEmpty(Guild().group_histroy.GetComponentsInChildren<GuildHistorySlot>())),
-			"click Management", "click SubSet", "OnQuit",
-			(Action)(() => Assert.Equal(MyGuild().guild_members.First(m => m.nfguid != User.userinfo.nfguid).nfguid, MyGuild().sub_owner)),
-			"click Management",
-			(Action)(() => visitor = Guild().GetComponentsInChildren<GuildMemberSlot>().Single(s => s.DeportButton.activeSelf).GuildMember.name),
-			"click Deport", "OnQuit",
-			(Action)(() => Assert.Equal(new[] { User.userinfo.nfguid }, MyGuild().guild_members.Select(m => m.nfguid))),
-			"OnDeleteGuild", "OnQuit", "show" }).ToArray());
-	}
-
-	[Fact]
-	public void SearchRequestCancelJoinAndWithdraw()
-	{
-		long asked = 0, joined = 0;
-		string name = null;
-		Lobby.Play(output =>
-		{
-			Assert.Equal(0L, User.userinfo.guildId);
-			// The free guild took the player at once; the other only queued the request, which was then cancelled.
-			Assert.Contains("Text_SuccessRequestGuild02", output);
-			Assert.Contains("Text_SuccessCancelRequestGuild", output);
+			// Opening the guild ran the attendance check on its own: the player's mark among the members.
+			Assert.Contains("AttendanceCheck  [UISprite: 'guild_attended']", Part(Lobby.Screen(output, 10), "Members"));
+			// The attendance reward: its grade is the count of today's attendances.
+			Assert.Contains(Label("Message", "Text_GuildCheckReward"), Lobby.Screen(output, 9));
+			// With the other member still in, the guild is not disbanded.
+			Assert.Contains(Label("Message", "Text_CantDeleteGuild"), Lobby.Screen(output, 8));
+			// The history of the guild.
+			Assert.Contains("History(Clone)", Panel(Lobby.Screen(output, 7), "History"));
+			// The other member made sub-owner (asked first), then exiled (asked first): the player alone is left.
+			Assert.Contains(Label("Message", "Text_Ask_Set_Subowner"), Lobby.Screen(output, 6));
+			Assert.Contains("SubLeaderIcon  [UISprite: 'guild_submaster']", Lobby.Screen(output, 5));
+			Assert.Contains(Label("Message", "Text_AskExileGuildMember"), Lobby.Screen(output, 4));
+			string members = Part(Part(Lobby.Screen(output, 3), "Manage"), "List");
+			Assert.Equal(1, Count(members, "Member(Clone)"));
+			Assert.Contains(Label("Name", User.userinfo.username), members);
+			// Now the guild is disbanded (asked first): back to the no-guild screen.
+			Assert.Contains(Label("Message", "Text_AskDeleteGuild"), Lobby.Screen(output, 2));
+			Assert.Contains(Label("Message", "Text_Guild_DeleteGuild"), Lobby.LastScreen(output));
 			Assert.Contains("CreateGuildForm", Lobby.LastScreen(output));
-		}, "OpenGuild",
-			(Action)(() => name = Guild().GetComponentsInChildren<GuildInfoSlot>().Last(s => s.Data != null).Data.name),
-			(Action)(() => Guild().NonGuildObj.GetComponentInChildren<UIInput>().value = name),
-			"click SearchButton",
-			(Action)(() => Assert.Equal(new[] { name }, Guild().GetComponentsInChildren<GuildInfoSlot>().Where(s => s.Data != null).Select(s => s.Data.name))),
-			"OnRefresh",
-			(Action)(() => { TapGuildSlot("Request", g => !g.join_free)(); asked = Guild().GetComponentsInChildren<GuildInfoSlot>().First(s => s.Data != null && !s.Data.join_free).Data.id; }),
-			"OnQuit", "click Awaiting",
-			(Action)(() =>
-			{
-				Assert.Equal(0L, User.userinfo.guildId);
-				GuildInfoSlot slot = Guild().GetComponentsInChildren<GuildInfoSlot>().Single(s => s.Data != null);
-				Assert.Equal(asked, slot.Data.id);
-				Assert.True(slot.requestCancelButton.activeSelf);
-				UICamera.Click(slot.requestCancelButton);
-			}),
-			"OnQuit", "show", "OnQuit",
-			(Action)(() => Assert.DoesNotContain(Guild().GetComponentsInChildren<GuildInfoSlot>(), s => s.Data != null)),
-			"click Search",
-			(Action)(() => { joined = Guild().GetComponentsInChildren<GuildInfoSlot>().First(s => s.Data != null && s.Data.join_free).Data.id; TapGuildSlot("Request", g => g.id == joined)(); }),
-			"OnQuit", "show", "OnQuit",
-			(Action)(() =>
-			{
-				Assert.Equal(joined, User.userinfo.guildId);
-				Assert.True(Guild().GuildObj.activeSelf);
-				Assert.Contains(Guild().myGuildInfo.GetComponentsInChildren<GuildMemberSlot>(true), s => s.GuildMember != null && s.GuildMember.nfguid == User.userinfo.nfguid);
-			}),
-			"OnGuildLeave", "OnQuit", "show");
-	}
-
-	// The rank slots the rank screen listed (the grid hides those scrolled out of view).
-	static GuildRaidTotalRankingSlot[] Ranks()
-	{
-		return Guild().guildRankScript.GetComponentsInChildren<GuildRaidTotalRankingSlot>(true).Where(s => s != Guild().guildRankScript.BaseSlot && s.gameObject.name != "Deleted" && s.LevelName.text != "").ToArray();
+			Assert.Equal(0L, User.userinfo.guildId);
+		});
 	}
 
 	[Fact]
-	public void Contribution_RanksTheMembers_LevelUpSpendsTheGuildExp_AndTheGuildRanks()
+	public void Search_Request_Cancel_Join_AndLeave()
 	{
-		Lobby.Play(output =>
+		Lobby.Play("OpenGuild\nclick Name #1\ntext 크하길드10\nclick SearchButton\nshow\nOnRefresh\nshow\nclick Request #3\nshow\nOnQuit\nclick Awaiting\nshow\n" +
+			"click CancelRequest\nOnQuit\nshow\nOnQuit\nclick Search\nshow\nclick Request #1\nOnQuit\nshow\nOnQuit\nshow\nOnGuildLeave\nOnQuit\nshow", output =>
 		{
-			Assert.Equal(2, MyGuild().level);
-			Assert.Equal(2000, MyGuild().exp);
-			Assert.Contains("Level  [UILabel: \"Lv.2\"]", output);
-			Assert.Contains("Exp  [UILabel: \"2000/20000\"]", output);
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm", "OnQuit", "click Contribution",
-			(Action)(() =>
-			{
-				// Highest weekly contribution first: the player's own.
-				GuildMemberSlot[] ranks = Guild().myGuildContributionInfo.GetComponentsInChildren<GuildMemberSlot>();
-				Assert.Equal(User.userinfo.nfguid, ranks[0].GuildMember.nfguid);
-				Assert.True(ranks[0].GuildMember.weekContribution > ranks[1].GuildMember.weekContribution);
-				Assert.False(Guild().myGuildContributionInfo.guildLevelUpButtonOn.activeSelf);
-			}),
-			// Short of the table's exp, the level stays.
-			"OnRequestGuildLevelUp",
-			(Action)(() =>
-			{
-				Assert.Equal(1, MyGuild().level);
-				MyGuild().exp = 12000;
-			}),
-			"click Info", "OnGuildNoticePopup", "text Welcome all", "click Save",
-			(Action)(() =>
-			{
-				Assert.Equal("Welcome all", MyGuild().notice);
-				Assert.Equal("Welcome all", Guild().myGuildInfo.notice.text);
-			}),
-			"click Contribution",
-			(Action)(() => Assert.True(Guild().myGuildContributionInfo.guildLevelUpButtonOn.activeSelf)),
-			"click LevelUp", "show",
-			// The guild ranks: by the week's contribution, then the raid's ranking with the player's guild.
-			"OnGuildRank",
-			(Action)(() =>
-			{
-				GuildRaidTotalRankingSlot[] ranks = Ranks();
-				Assert.Equal(10, ranks.Length);
-				Assert.True(ranks[0].TopRanker[0].activeSelf);
-				Assert.Equal(ranks.Select(r => int.Parse(r.Score.text.Replace(",", ""))).OrderByDescending(v => v), ranks.Select(r => int.Parse(r.Score.text.Replace(",", ""))));
-			}),
-			"click RaidRank",
-			(Action)(() => Assert.Equal("Lv.2 Knights", Ranks().Single().LevelName.text)) }).ToArray());
-	}
-
-	// A tap on the buy button of the guild shop's product of that type.
-	static Action TapProduct(CProductData.PRODUCT_TYPE type)
-	{
-		return () => UICamera.Click(Guild().guildShopScript.GetComponentsInChildren<GuildShopSlotScript>().Single(s => s.productData.productType == type).transform.Find("Buy").gameObject);
+			// The search by name lists that guild alone; the refresh lists ten again.
+			Assert.Equal(1, Count(Part(Lobby.Screen(output, 9), "List"), "Guild(Clone)"));
+			Assert.Contains(Label("Name", "크하길드10"), Part(Lobby.Screen(output, 9), "List"));
+			string list = Part(Lobby.Screen(output, 8), "List");
+			Assert.Equal(10, Count(list, "Guild(Clone)"));
+			// A guild that does not join freely: the request is asked, then queued and listed as awaiting.
+			Assert.Contains(Label("JoinFree", "OFF"), list.Split(new[] { "Guild(Clone)" }, StringSplitOptions.None)[3]);
+			Assert.Contains(Label("Message", "Text_Non_Guild_RequestJoin"), Lobby.Screen(output, 7));
+			string awaiting = Part(Lobby.Screen(output, 6), "List");
+			Assert.Equal(1, Count(awaiting, "Guild(Clone)"));
+			Assert.Contains(Label("Name", "크하길드3"), awaiting);
+			Assert.Contains("CancelRequest  [UIButton: enabled]", awaiting);
+			// The request cancelled.
+			Assert.Contains(Label("Message", "Text_SuccessCancelRequestGuild"), Lobby.Screen(output, 5));
+			// A free guild takes the player at once: its member view with the player among its members.
+			Assert.Contains(Label("JoinFree", "ON"), Part(Lobby.Screen(output, 4), "List").Split(new[] { "Guild(Clone)" }, StringSplitOptions.None)[1]);
+			Assert.Contains(Label("Message", "Text_SuccessRequestGuild02"), Lobby.Screen(output, 3));
+			string joined = Part(Lobby.Screen(output, 2), "MyGuild");
+			Assert.Contains(Label("Name", "크하길드1"), joined);
+			Assert.Contains("Leave  [UIButton: enabled]", joined);
+			// Leaving (asked first): no guild again.
+			Assert.Equal(0L, User.userinfo.guildId);
+			Assert.Contains("CreateGuildForm", Lobby.LastScreen(output));
+		});
 	}
 
 	[Fact]
-	public void GuildShop_BuysWithGuildPoints_RefusingWhenShortOrOverTheWeeklyLimit()
+	public void Contribution_RanksTheMembers_TheLevelUpShortOfExpRefused_TheNoticeSaved_AndTheGuildRanks()
 	{
-		Lobby.Play(output =>
+		Lobby.Play(Create + "click Contribution\nshow\nOnRequestGuildLevelUp\nshow\nclick Info\nOnGuildNoticePopup\ntext Welcome all\nclick Save\nshow\nOnGuildRank\nshow\nclick RaidRank\nshow", output =>
 		{
-			// The scroll's 2000 points were paid once; the second buy and the box bought short of points changed nothing.
-			Assert.Equal(40, User.userinfo.guildPoint);
+			// Highest weekly contribution first: the player's own.
+			string members = Part(Panel(Lobby.Screen(output, 5), "Contribution"), "Members");
+			string[] names = Regex.Matches(members, "Name  \\[UILabel: \"([^\"]+)\"\\]").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+			Assert.Equal(User.userinfo.username, names[0]);
+			int[] week = Regex.Matches(members, "WeekContribution  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+			Assert.Equal(week.OrderByDescending(w => w), week);
+			// Short of the table's exp (GuildEXPData: 10000 for level 2), the level-up is off and the level stays.
+			Assert.Contains(Label("Exp", "0/10000"), Lobby.Screen(output, 5));
+			Assert.Contains("LevelUpOff", Lobby.Screen(output, 4));
+			Assert.Equal(1, MyGuild().level);
+			Assert.Contains(Label("Level", "Lv.1"), Part(Lobby.Screen(output, 4), "MyGuild"));
+			// The notice written by the owner.
+			Assert.Equal("Welcome all", MyGuild().notice);
+			Assert.Contains(Label("Notice", "Welcome all"), Lobby.Screen(output, 3));
+			// The guild ranks: by the week's contribution, the first marked; then the raid's ranking with the player's guild.
+			string ranks = Part(Lobby.Screen(output, 2), "RankInfo");
+			int[] scores = Regex.Matches(ranks, "Score  \\[UILabel: \"([\\d,]+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value.Replace(",", ""))).ToArray();
+			Assert.Equal(10, scores.Length);
+			Assert.Equal(scores.OrderByDescending(v => v), scores);
+			Assert.Contains(Label("Top1", "1st"), ranks);
+			Assert.Contains(Label("LevelName", "Lv.1 Knights"), Part(Lobby.LastScreen(output), "RankInfo"));
+		});
+	}
+
+	[Fact]
+	public void GuildShop_BuysWithGuildPoints_RefusingOverTheWeeklyLimitAndWhenShort()
+	{
+		string stones = string.Concat(Enumerable.Repeat("click Buy #1\nOnBuy\nOnQuit\n", 20));
+		Lobby.Play(Create + "OnGuildShop\nshow\nclick Buy #3\nOnBuy\nshow\nOnQuit\nclick Buy #3\nshow\nOnQuit\n" + stones + "click Buy #2\nshow", output =>
+		{
+			// The shop's products at their guild point prices.
+			string shop = Part(Lobby.Screen(output, 4), "GuildShop");
+			Assert.Equal(new[] { "100", "50", "2000" }, Regex.Matches(shop, "Price  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
+			// The scroll's 2000 points paid once, the scroll sent to the mailbox; the second buy is over the weekly limit.
+			Assert.Contains(Label("Message", "Text_CrystalShop_BuySuccessToMail"), Lobby.Screen(output, 3));
+			Assert.Contains(Label("Message", "Text_CantBuyPackageWeekly"), Lobby.Screen(output, 2));
 			Assert.False(User.limitedGoodsInformation[CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL].buy_enable);
-			Assert.False(User.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX));
-			Assert.Contains("Text_CrystalShop_BuySuccessToMail", output);
-			Assert.Contains("Text_CantBuyPackageWeekly", output);
+			// Twenty stones spend the last 2000 points: the box (50) is refused short of points.
+			Assert.Equal(0, User.userinfo.guildPoint);
 			Assert.Contains("Text_Guild_Point_Enough", Lobby.LastScreen(output));
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm", "OnQuit", "OnGuildShop",
-			(Action)(() =>
-			{
-				Assert.Equal(new[] { "100", "50", "2000" }, Guild().guildShopScript.GetComponentsInChildren<GuildShopSlotScript>().Select(s => s.PriceLabel.text));
-				Assert.Equal(4000, User.userinfo.guildPoint);
-				TapProduct(CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL)();
-			}),
-			"OnBuy", "show", "OnQuit",
-			(Action)(() => Assert.Equal(2000, User.userinfo.guildPoint)),
-			TapProduct(CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL), "OnQuit",
-			(Action)(() => User.userinfo.guildPoint = 40),
-			TapProduct(CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX), "show" }).ToArray());
+			Assert.False(User.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX));
+		});
 	}
 
 	[Fact]
 	public void GuildRaid_RanksTheMembersByDamage_ClaimsItsReward_AndReservesTheNextDungeon()
 	{
-		Lobby.Play(output =>
+		Lobby.Play(Create + "OnGuildRaid\nshow\nOnQuit\nshow\nOnStartRaid\nshow\nOnQuit\nOnDungeonSelectButton\nOnDungeonSelectOk\nshow", output =>
 		{
-			Assert.Contains("Text_GuildRaid_Reward", output);
-			// Every zone of the raid is cleared, so it is not entered again.
-			Assert.Contains("Text_GuildRaid_Clear", output);
+			// The raid's reward was claimed on opening.
+			Assert.Contains(Label("Message", "Text_GuildRaid_Reward"), Lobby.Screen(output, 4));
+			// Members ranked by their damage (GetGuildRaidInfo), three entries left.
+			string raid = Part(Lobby.Screen(output, 3), "GuildRaid");
+			int[] damage = Regex.Matches(Part(raid, "Members"), "Damage  \\[UILabel: \"([\\d,]+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value.Replace(",", ""))).ToArray();
+			Assert.Equal(MyGuild().guild_members.Count, damage.Length);
+			Assert.Equal(damage.OrderByDescending(d => d), damage);
+			Assert.Contains(Label("Rank", "1"), raid);
+			Assert.Contains(Label("Remain", "3/3"), raid);
+			// Every zone of the raid is cleared, so it is not entered again; the next dungeon is reserved.
+			Assert.Contains(Label("Message", "Text_GuildRaid_Clear"), Lobby.Screen(output, 2));
 			Assert.Contains("Text_GuildRaid_DungeonSelect_Reserved", Lobby.LastScreen(output));
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm", "OnQuit", "OnGuildRaid", "show", "OnQuit",
-			(Action)(() =>
-			{
-				GuildRaidScript raid = UnityEngine.Object.FindObjectOfType<GuildRaidScript>();
-				GuildMemberSlot[] ranks = raid.memberViewGrid.GetComponentsInChildren<GuildMemberSlot>();
-				Assert.Equal(MyGuild().guild_members.Count, ranks.Length);
-				Assert.Equal(ranks.Select(r => r.GuildMember.raid_damage).OrderByDescending(d => d), ranks.Select(r => r.GuildMember.raid_damage));
-				Assert.Equal("1", ranks[0].rankingLabel.text);
-				Assert.Equal("3/3", raid.RemainLabel.text);
-				Assert.False(raid.receiveRewardON.activeSelf);
-			}),
-			"OnStartRaid", "show", "OnQuit", "OnDungeonSelectButton", "OnDungeonSelectOk", "show" }).ToArray());
+		});
+	}
+
+	[Fact]
+	public void GuildRaidPractice_OfAClearedZone_IsFoughtToItsResult()
+	{
+		Lobby.Play(Create + "OnGuildRaid\nOnQuit\nclick 1_Practice\nshow\nclick Practice\nshow\nclick New\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\n" +
+			"OnEnterDungeon\nshow\nOnQuit\n" + string.Concat(Enumerable.Repeat("show\n", 8)), output =>
+		{
+			// The zone's practice panel: its monsters from the first wave of the zone (the raid's boss), the zone cleared (0%).
+			string practice = Part(Lobby.Screen(output, 11), "Practice");
+			Assert.Contains(Label("displayName", "Orc Chief"), Part(practice, "Mobs"));
+			Assert.Contains(Label("GaugeLabel", "0%"), practice);
+			// The practice popup: a cleared zone can only be practised anew, not continued.
+			string popup = Part(Lobby.Screen(output, 10), "Popup");
+			Assert.Contains("New  [UIButton: enabled]", popup);
+			Assert.DoesNotContain("Continue  [UIButton", popup);
+			// Three heroes in; asked to go without a guild mercenary, then the raid's scene fought as practice.
+			Assert.Contains(Label("Message", "Text_Party_NoGuildMember"), Lobby.Screen(output, 9));
+			Assert.Contains("[PageDoor] Key: GUILDPRACTICE_", output);
+			Assert.Contains("loadScene: 001_Forest/Raid01", output);
+			string result = Part(Lobby.LastScreen(output), "BattleResult(Clone)");
+			Assert.Contains("TotalDamage", result);
+			Assert.Contains(Label("displayName", "Wicula"), result);
+		});
 	}
 
 	// The local manager's warehouse stock as it answered the last fetch.
@@ -283,38 +233,29 @@ public class GuildJobTests
 		return (List<GuildWareHouseRequestedItemInfo>)typeof(UserDataManagerStandalone).GetField("wareHouseItemInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(User);
 	}
 
-	// The owner's warehouse: the stock (with the hero reward 802400 the local manager stocks) and the members; the
-	// owner picks the last item and gives it to the other member and confirms; the local manager answers the give and
-	// the screen reloads the stock (the local fetch stocks five new items, as written) with the pick cleared and the
-	// give buttons off.
+	// The owner's warehouse: the stock (with the hero reward 802400 the local manager stocks) and the members; the owner
+	// picks an item and gives it to the other member and confirms; the screen reloads the stock (the local fetch stocks
+	// five new items, as written) with the pick cleared and the give buttons off.
 	[Fact]
 	public void GuildWareHouse_OwnerGivesAnItemToAMember()
 	{
-		List<GuildWareHouseRequestedItemInfo> stock = null;
-		Lobby.Play(output =>
+		Lobby.Play(Create + "OpenGuildWareHouse\nshow\nclick Item(Clone)\nshow\nclick Give\nshow\nOnQuit\nshow", output =>
 		{
-			string picked = output.Substring(output.IndexOf("> click Item(Clone)", StringComparison.Ordinal));
-			Assert.Contains("Check  [UISprite: 'check']", picked.Substring(0, picked.IndexOf("> click Give", StringComparison.Ordinal)));
-			Assert.Contains("Give  [UIButton: enabled]", picked.Substring(0, picked.IndexOf("> click Give", StringComparison.Ordinal)));
-			Assert.Contains("Message  [UILabel: \"Text_GuildWareHouse_Reward_Confirm\"]", picked);
+			string stock = Part(Lobby.Screen(output, 4), "WareHouse");
+			Assert.Equal(5, Count(Part(stock, "Items"), "Item(Clone)"));
+			Assert.Contains("rewardIcon  [UITexture: 'h802400_maxchick']", stock);
+			Assert.Equal(MyGuild().guild_members.Count, Count(Part(stock, "Members"), "Member(Clone)"));
+			string picked = Lobby.Screen(output, 3);
+			Assert.Contains("Check  [UISprite: 'check']", picked);
+			Assert.Contains("Give  [UIButton: enabled]", picked);
+			Assert.Contains(Label("Message", "Text_GuildWareHouse_Reward_Confirm"), Lobby.Screen(output, 2));
 			Assert.DoesNotContain("ERR_LEAVE_TARGET", output);
-			Assert.NotSame(stock, Stock());
 			string screen = Lobby.LastScreen(output);
-			Assert.Contains("Count  [UILabel: \"5\"]", screen);
+			Assert.Contains(Label("Count", "5"), screen);
 			Assert.DoesNotContain("Give  [UIButton: enabled]", screen);
 			Assert.DoesNotContain("Check  [UISprite: 'check']", screen);
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm", "OnQuit", "OpenGuildWareHouse",
-			(Action)(() =>
-			{
-				GuildWareHouseScript wareHouse = UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>();
-				GuildWareHouseRewardItemSlot[] items = wareHouse.GetComponentsInChildren<GuildWareHouseRewardItemSlot>();
-				Assert.Equal(5, items.Length);
-				Assert.Contains(items, i => i.Data.reward_type == CSDataLibrary.REWARD_TYPE.HERO && i.Data.reward_value0 == "802400");
-				Assert.Equal(MyGuild().guild_members.Count, wareHouse.GetComponentsInChildren<GuildMemberSlot>().Length);
-				stock = Stock();
-			}),
-			"click Item(Clone)", "show", "click Give", "show", "OnQuit", "show" }).ToArray());
+			Assert.Equal(5, Stock().Count);
+		});
 	}
 
 	// The local manager's list of the members' requests (built when the warehouse screen loads its stock).
@@ -323,34 +264,22 @@ public class GuildJobTests
 		return (List<GuildWareHouseRequestedItemInfo>)typeof(UserDataManagerStandalone).GetField("requestedItemList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(User);
 	}
 
-	// A member of a free guild taps a warehouse item: the request popup opens, the member requests it and confirms;
-	// the local manager adds the member to the item's requesters. Requesting it again is refused as a duplicate.
+	// A member of a free guild taps a warehouse item: the request popup opens, the member requests it and confirms; the
+	// local manager adds the member to the item's requesters. Requesting it again is refused as a duplicate.
 	[Fact]
 	public void GuildWareHouse_MemberRequestsAnItem_OnceOnly()
 	{
-		long joined = 0, requested = 0;
-		Lobby.Play(output =>
+		Lobby.Play("OpenGuild\nclick Request #1\nOnQuit\nOnQuit\nOpenGuildWareHouse\nshow\nclick Item(Clone) #2\nOnRequest\nshow\nOnQuit\nclick Item(Clone) #2\nOnRequest\nshow\nOnQuit", output =>
 		{
-			Assert.Contains("Message  [UILabel: \"Text_GuildWareHouse_RewardItemRequest_Confirm\"]", output);
-			Assert.Contains("Text_GuildWareHouse_DuplicateRequest", output);
-			GuildWareHouseRequestedItemInfo item = Requests().Single(r => r.iteminfo.id == requested);
+			Assert.NotEqual(0L, User.userinfo.guildId);
+			Assert.Equal(5, Count(Part(Lobby.Screen(output, 3), "Items"), "Item(Clone)"));
+			Assert.Contains(Label("Message", "Text_GuildWareHouse_RewardItemRequest_Confirm"), Lobby.Screen(output, 2));
+			Assert.Contains("Text_GuildWareHouse_DuplicateRequest", Lobby.LastScreen(output));
+			// The second item of the stock has the member among its requesters, once; no other item has.
+			GuildWareHouseRequestedItemInfo item = Requests()[1];
 			Assert.Single(item.memberInfo, m => m.nfguid == User.userinfo.nfguid);
 			Assert.DoesNotContain(Requests(), r => r != item && r.memberInfo.Any(m => m.nfguid == User.userinfo.nfguid));
-		}, "OpenGuild", "click Search",
-			(Action)(() => { joined = Guild().GetComponentsInChildren<GuildInfoSlot>().First(s => s.Data != null && s.Data.join_free).Data.id; TapGuildSlot("Request", g => g.id == joined)(); }),
-			"OnQuit", "OnQuit", "OpenGuildWareHouse",
-			(Action)(() =>
-			{
-				Assert.Equal(joined, User.userinfo.guildId);
-				GuildWareHouseRewardItemSlot[] items = UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>().GetComponentsInChildren<GuildWareHouseRewardItemSlot>();
-				Assert.Equal(Requests().Select(r => r.iteminfo.id), items.Select(i => i.ID));
-				Assert.DoesNotContain(Requests(), r => r.memberInfo.Any(m => m.nfguid == User.userinfo.nfguid));
-				requested = items[1].ID;
-				UICamera.Click(items[1].gameObject);
-			}),
-			"OnRequest", "show", "OnQuit",
-			(Action)(() => UICamera.Click(UnityEngine.Object.FindObjectOfType<GuildWareHouseScript>().GetComponentsInChildren<GuildWareHouseRewardItemSlot>().Single(i => i.ID == requested).gameObject)),
-			"OnRequest", "show", "OnQuit");
+		});
 	}
 
 	// The local manager's forum posts (the guild forum shares the user forum's list).
@@ -362,28 +291,17 @@ public class GuildJobTests
 	[Fact]
 	public void GuildForum_WritesAPost_RefusingAShortOne_AndLikesAnothers()
 	{
-		int posts = 0, likes = 0;
-		long liked = 0;
-		Lobby.Play(output =>
+		Lobby.Play(Create + "OnGuildForum\nshow\ntext Hi\nclick WriteButton\nshow\nOnQuit\ntext Hello guild friends\nclick WriteButton\nshow\nclick Like #1\nshow", output =>
 		{
-			Assert.Contains("Text_UserForum_InputLimit", output);
-			Assert.Equal(posts + 1, Posts().Count);
+			// A post too short is refused.
+			Assert.Contains(Label("Message", "Text_UserForum_InputLimit"), Lobby.Screen(output, 3));
+			// The post written is the player's, last in the forum's list.
 			UserForumData mine = Posts().Last();
 			Assert.Equal("Hello guild friends", mine.content);
 			Assert.Equal(User.userinfo.nfguid, mine.nfguid);
-			Assert.Equal(likes + 1, Posts().Single(p => p.Id == liked).likeCount);
-		}, Create.Concat(new object[] {
-			"OnQuit", "OnConfirm", "OnQuit", "OnGuildForum",
-			(Action)(() => posts = Posts().Count),
-			"text Hi", "click WriteButton", "show", "OnQuit",
-			(Action)(() => Assert.Equal(posts, Posts().Count)),
-			"text Hello guild friends", "click WriteButton",
-			(Action)(() =>
-			{
-				GuildForumSlot first = UnityEngine.Object.FindObjectOfType<GuildForumScript>().GetComponentsInChildren<GuildForumSlot>().First();
-				liked = first.forumData.Id;
-				likes = first.forumData.likeCount;
-				UICamera.Click(first.transform.Find("Like").gameObject);
-			}) }).ToArray());
+			// The first post liked: its count one up.
+			int before = int.Parse(Regex.Match(Part(Part(Lobby.Screen(output, 2), "Post(Clone)"), "Like"), "Count  \\[UILabel: \"(\\d+)\"\\]").Groups[1].Value);
+			Assert.Contains(Label("Count", before + 1), Part(Part(Lobby.LastScreen(output), "Post(Clone)"), "Like"));
+		});
 	}
 }

@@ -50,14 +50,15 @@ public static class Lobby
 		}
 	}
 
-	// A new process starts the game's statics anew: the local manager's id counters, the lobby's menu and the web notice
-	// not yet seen.
+	// A new process starts the game's statics anew: the local manager's id counters, the lobby's menu, the web notice
+	// not yet seen and the arena's first tab.
 	static void FreshStatics()
 	{
 		foreach (string counter in new[] { "itemIDGenerator", "runeIDGenerator", "heroIDGenerator", "mailIDGenerator" })
 			typeof(UserDataManagerStandalone).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0L);
 		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
 		typeof(WorldMapScript).GetField("bOpendNotice", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		typeof(ArenaScript).GetField("toggleIndex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
 	}
 
 	/// <summary>Plays the start, then the steps: a step is a host line, or an action run between two lines where the
