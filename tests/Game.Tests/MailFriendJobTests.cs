@@ -143,7 +143,7 @@ public class MailFriendJobTests
 	{
 		Lobby.Play("OpenFriends\nOnAllSendHeart\nOnQuit\nToLobby\nOpenMailMenu\nclick email_community\nclick ReceiveButton #1\nshow\nOnQuit\nOnMailReceiveAll\nshow", output =>
 		{
-			Assert.Contains("Text_Exceed_UserFriendship", Lobby.Screen(output, 2));
+			Assert.Contains(Localization.Get("Text_Exceed_UserFriendship"), Lobby.Screen(output, 2));
 			Assert.Contains("Text_GetFail_Friendship", Lobby.LastScreen(output));
 			Assert.Equal(10, Count(Lobby.LastScreen(output), Label("title", "Text_Mail_Reward_Heart")));
 			Assert.Equal(5000, User.userinfo.friendshipScore);
