@@ -831,10 +831,12 @@ public partial class UserDataManagerStandalone : UserDataManager
 		}));
 		
 	    List<CharacterInformationFriend> newHeroInfos = new List<CharacterInformationFriend>();
-		// Every hero returned for the arena opponent is cast to the friend variant. The same hero
+		// Every hero returned for the arena opponent is copied into the friend variant. The same hero
 		// list is shared by every rank entry built below.
 		foreach (KeyValuePair<long, CharacterInformation> kv in heroInfos) {
-		    newHeroInfos.Add((CharacterInformationFriend)kv.Value);
+		    CharacterInformationFriend friendHero = new CharacterInformationFriend();
+		    friendHero.Clone(kv.Value);
+		    newHeroInfos.Add(friendHero);
 		}
 		
 		List<DungeonRankInfo> infos = new List<DungeonRankInfo>();

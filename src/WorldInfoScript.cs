@@ -65,6 +65,14 @@ public class WorldInfoScript : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A difficulty button of the map, named after the difficulty it selects (EASY, HARD, HELL).
+	/// </summary>
+	public void OnDifficult(GameObject button)
+	{
+		SetDiffcult((DUNGEON_DIFFICULTY)System.Enum.Parse(typeof(DUNGEON_DIFFICULTY), button.name), false);
+	}
+
 	public void OpenHellDungeon()
 	{
 		if (hellDungeon != null)
