@@ -30,7 +30,7 @@ public class ArenaJobTests
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains(Label("Score", info.score), screen);
 			Assert.Contains(Label("Honor", UserDataManager.Instance().userinfo.honor), screen);
-			Assert.Contains(Label("League", "Text_League_Tier_" + info.grade), screen);
+			Assert.Contains(Label("League", Localization.Get("Text_League_Tier_" + info.grade)), screen);
 			Assert.Equal(10, info.opponents.Count);
 			foreach (ArenaOpponentInformation opponent in info.opponents)
 				Assert.Contains(Label("NameLabel", opponent.name), screen);
@@ -92,7 +92,7 @@ public class ArenaJobTests
 		// OnRefresh's question: OnRetry cancels and nothing changes; OnQuit confirms and the list is drawn again.
 		Lobby.Play("OpenArena\nOnRefresh\nshow\nOnRetry", output =>
 		{
-			Assert.Contains("Text_League_Refresh", Lobby.LastScreen(output));
+			Assert.Contains(Localization.Get("Text_League_Refresh").Split('{')[0], Lobby.LastScreen(output));
 			// Cancelled: the list stays the one GetArenaInfo gave, and no crystal is spent.
 			string screen = ScreenText.Render();
 			foreach (ArenaOpponentInformation opponent in UserDataManager.Instance().arenaInfomation.opponents)

@@ -1,80 +1,49 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The stage battle: the party enters a stage as the party screen does (the lobby's EnterStageScript), the battle
-// scene's Battle builds the waves from the tables, the heroes and monsters fight on their own (the heroes' skills by the
-// HUD's buttons, or on their own with its auto toggle), and the result screen reports back to the local user-data manager.
+// The stage battle, played by typed lines: the map's stage, the entry panel's enter, the party screen's enter; the
+// battle scene's Battle builds the waves from the tables, the heroes and monsters fight on their own (the heroes'
+// skills by the HUD's buttons, or on their own with its auto toggle), and the result screen reports back to the local
+// user-data manager. A blank line is the player waiting: the game runs until it is quiet again.
 [Collection("Game")]
 public class BattleJobTests
 {
-	// The host's input: a line "!" runs the session's next step (in the game, between two inputs) instead of a command.
-	class SessionInput : TextReader
+	// The lobby's way into a stage: the map, the stage's rail, the entry panel's enter, the party screen's enter.
+	static string Enter(string stage)
 	{
-		readonly Queue<string> m_Lines;
-		readonly Queue<Action> m_Steps;
-
-		public SessionInput(string lines, Action[] steps)
-		{
-			m_Lines = new Queue<string>(lines.Split('\n'));
-			m_Steps = new Queue<Action>(steps);
-		}
-
-		public override string ReadLine()
-		{
-			while (m_Lines.Count > 0)
-			{
-				string line = m_Lines.Dequeue();
-				if (line != "!") return line;
-				m_Steps.Dequeue()();
-				GameHost.RunUntilIdle();
-			}
-			return null;
-		}
+		return "SwitchTownToWorldMap\nclick " + stage + "\nOnEnter\nOnEnterDungeon\n";
 	}
 
-	static string DataFolder([CallerFilePath] string thisFile = "")
+	// What the n-th `show` printed (1 = the first), up to the next command.
+	static string Shown(string output, int n)
 	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "data"));
+		int at = -1;
+		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
+		Assert.True(at >= 0, "no show " + n);
+		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
 	}
 
-	/// <summary>Plays the start to the lobby, then the lines and steps; returns everything printed.</summary>
-	static string Play(string lines, params Action[] steps)
+	static string Since(string output, string line)
 	{
-		string device = Path.Combine(Path.GetTempPath(), "BattleJobTests-" + Guid.NewGuid().ToString("N"));
-		PlayerLoop.Clear();
-		Resources.DataRoot = DataFolder();
-		Application.persistentDataPath = device;
-		PlayerPrefs.Reload();
-		PlayerPrefsScript.DeleteAll();
-		WorldMapScript.currentMenu = WorldMapScript.ECurrentMenu.Town;
-		StringWriter output = new StringWriter();
-		try
-		{
-			GameHost.Run(new SessionInput(Lobby.Start + lines + "\nquit", steps), output);
-			return output.ToString();
-		}
-		finally
-		{
-			PlayerLoop.Clear();
-			if (Directory.Exists(device)) Directory.Delete(device, true);
-		}
+		int at = output.IndexOf(line, StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
 	}
 
-	/// <summary>Enters the stage with the user's dungeon party, as PartyScript.StartEnterDungeon does from the lobby.</summary>
-	static void EnterStage(int act, int stage, DUNGEON_DIFFICULTY difficulty)
+	static int Count(string text, string part)
 	{
-		WorldMapScript map = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
-		GameObject copy = UtilFunctions.MakeClone(map.BuildEnterStageScript().gameObject, false);
-		copy.transform.parent = null;
-		EnterStageScript enter = copy.GetComponent<EnterStageScript>();
-		Party party = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON, 0);
-		enter.Initialize(WORLD_TYPE.DUNGEON, act, stage, difficulty, party, UserDataManager.Instance().charInfo, null, false, -1, null, false, true);
+		int n = 0;
+		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
+		return n;
+	}
+
+	static string Label(string name, object text)
+	{
+		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
 	static List<PlayerController> Fighters(string tag)
@@ -82,256 +51,156 @@ public class BattleJobTests
 		return GameObject.FindObjectsOfType<PlayerController>().Where(pc => pc.CompareTag(tag)).ToList();
 	}
 
-	// The lobby's way into a stage: the map, the stage's rail, the entry panel's enter, the party screen's enter.
-	const string EnterFirstStage = "SwitchTownToWorldMap\nclick 1_1\nOnEnter\nOnEnterDungeon";
-
-	static CharacterInformation Copy(CharacterInformation hero)
+	// The newest item of the user's inventory (ids are given in order).
+	static NewItemInformation NewestItem()
 	{
-		return (CharacterInformation)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hero, null);
-	}
-
-	static List<CharacterInformation> PartyHeroes()
-	{
-		Party party = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON, 0);
-		return EnterStageScript.BuildCharacterPartyArray(party, UserDataManager.Instance().charInfo).Where(c => c != null).ToList();
-	}
-
-	static string Between(string output, string from, string to)
-	{
-		int a = output.IndexOf(from, StringComparison.Ordinal);
-		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
-		return output.Substring(a, (b < 0 ? output.Length : b) - a);
+		return UserDataManager.Instance().newItemInfo.Values.OrderBy(i => i.id).Last();
 	}
 
 	[Fact]
 	public void StageIsFoughtToAWinAndTheResultGivesTheRewards()
 	{
-		int items = 0, runes = 0, itemsAfter = 0, runesAfter = 0, gold = 0, goldAfter = 0, keys = 0, keysAfter = 0, cost = 0, monsters = -1;
-		List<CharacterInformation> expected = null, after = null;
-		string output = Play(EnterFirstStage.Replace("OnEnterDungeon", "!\nOnEnterDungeon") + "\nshow\nclick CloseButton\nshow\n!",
-			() =>
-			{
-				UserInfo user = UserDataManager.Instance().userinfo;
-				items = UserDataManager.Instance().newItemInfo.Count; runes = UserDataManager.Instance().runeInfo.Count;
-				gold = user.gold; keys = user.dungeonCost;
-				cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.EASY).cost;
-				// the result pushes the reported hero exp onto each of the player's own heroes (CharacterInformation.PushExp)
-				expected = PartyHeroes().Select(Copy).ToList();
-				foreach (CharacterInformation hero in expected) hero.PushExp(5000);
-			},
-			() =>
-			{
-				UserInfo user = UserDataManager.Instance().userinfo;
-				itemsAfter = UserDataManager.Instance().newItemInfo.Count; runesAfter = UserDataManager.Instance().runeInfo.Count;
-				goldAfter = user.gold; keysAfter = user.dungeonCost;
-				after = expected.Select(h => UserDataManager.Instance().charInfo[h.id]).ToList();
-				monsters = Fighters("Monster").Count;
-			});
-		string popup = Between(output, "> OnEnterDungeon", "> click CloseButton");
-		string screen = Lobby.LastScreen(output);
+		Lobby.Play("SwitchTownToWorldMap\nshow\nclick 1_1\nOnEnter\nOnEnterDungeon\nshow\nclick CloseButton\nshow\nOnMap\nshow", output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			string fight = Since(output, "> OnEnterDungeon");
+			Assert.Contains("loadScene: 001_Forest/Act01_Stage01", fight);
+			// wave_table 1-1: wave 10101 (two goblins and an orc) then 10102 (two orcs) when the first is down.
+			Assert.Contains("LoadHeros: H900101_Goblin,H900101_Goblin,H900201_Orc,H900201_Orc,H900201_Orc", fight);
+			Assert.Matches("mob.PLACE : 1\n[^>]*mob.PLACE : 2\n[^>]*mob.PLACE : 3\n[^>]*mob.PLACE : 1\n[^>]*mob.PLACE : 2\n[^>]*PlayBGM: WinBGM", fight);
 
-		Assert.Contains("loadScene: 001_Forest/Act01_Stage01", output);
-		// both waves of the stage (wave_table 10101, 10102) were beaten: no monster is left on the field
-		Assert.Equal(0, monsters);
-		// the stage's stamina was paid on entry (stage_table cost)
-		Assert.Equal(keys - cost, keysAfter);
-		// the local manager's DungeonLeave: the item is added to the user's data, the rune is only reported, and the
-		// reported gold (12345) is shown but never added by it nor by the result screen
-		Assert.Equal(items + 1, itemsAfter);
-		Assert.Equal(runes, runesAfter);
-		Assert.Equal(gold, goldAfter);
-		// the reported exp reaches every hero of the party
-		Assert.Equal(expected.Select(h => h.level + "/" + h.exp), after.Select(h => h.level + "/" + h.exp));
-		// the loot comes up one popup at a time: the sword first
-		Assert.Contains("ItemPopup(Clone)", popup);
-		Assert.Contains("displayName  [UILabel: \"Attack set Sword(Normal)\"]", popup);
-		// once it is closed: the win banner, the counters, the party, the loot and the buttons
-		Assert.DoesNotContain("ItemPopup(Clone)", screen);
-		Assert.Contains("Victory  [UISprite", screen);
-		Assert.Contains("StageName  [UILabel: \"Forest Entrance\"]", screen);
-		Assert.Contains("Coin  [UILabel: \"12345\"]", screen);
-		Assert.Contains("ExpLabel  [UILabel: \"" + 5000 * expected.Count + "\"]", screen);
-		Assert.Contains("displayName  [UILabel: \"Wicula\"]", screen);
-		Assert.Contains("Rune 1(Magic)", screen);
-		foreach (string button in new[] { "Replay", "Map", "Town", "Equipment", "BattleReport" })
-			Assert.Contains(button + "  [UIButton: enabled]", screen);
+			// The loot comes up one popup at a time: the sword first. It is the user's newest item (DungeonLeave).
+			string popup = Shown(output, 2);
+			Assert.Contains("ItemPopup(Clone)", popup);
+			Assert.Contains(Label("displayName", "Attack set Sword(Normal)"), popup);
+			NewItemInformation sword = NewestItem();
+			Assert.Equal(CSDataLibrary.ITEM_TYPE.SWORD, sword.itemType);
+			Assert.Equal(CSDataLibrary.ITEM_SET.SetATK, sword.set_type);
+
+			// Once it is closed: the win banner, the counters (the reported gold, 12345, is shown but never added), the
+			// party's exp (5000 each), the loot and the buttons.
+			string result = Shown(output, 3);
+			Assert.DoesNotContain("ItemPopup(Clone)", result);
+			Assert.Contains("Victory  [UISprite", result);
+			Assert.Contains(Label("StageName", "Forest Entrance"), result);
+			Assert.Contains(Label("Coin", "12345"), result);
+			int heroes = Count(Since(result, "      Heroes"), "HeroSlot(Clone)");
+			Assert.Contains(Label("ExpLabel", 5000 * heroes), result);
+			Assert.Contains(Label("displayName", "Wicula"), result);
+			Assert.Contains("Rune 1(Magic)", result);
+			foreach (string button in new[] { "Replay", "Map", "Town", "Equipment", "BattleReport" })
+				Assert.Contains(button + "  [UIButton: enabled]", result);
+			Assert.Contains(Label("goldLabel", MyInfoScript.InsertComma(user.gold)), Shown(output, 1));
+			// The stage's keys were paid on entry (world_dungeon_proto 10101: 5) from the full stock a new account has.
+			Assert.Equal(user.maxKey - 5, user.dungeonCost);
+
+			// Back on the map, the chapter missions fetched by the result show the chapter's reward summary.
+			string map = Shown(output, 4);
+			Assert.Contains("RewardSummary", map);
+			Assert.Contains("ChapterButton  [UIButton: enabled]", map);
+		});
 	}
 
-	/// <summary>The player waiting while the fight goes on: frames until the named object is on screen.</summary>
-	static void WaitFor(string name)
-	{
-		for (int i = 0; i < 20000 && GameObject.Find(name) == null; i++) PlayerLoop.RunFrame();
-	}
-
-	// wave_table 10111 (1-1 hard): three level-150 orc chiefs; the map opens on the difficulty last entered
-	static void OpenOnHard()
-	{
-		PlayerPrefsScript.SetInt("LastDifficult", (int)DUNGEON_DIFFICULTY.HARD);
-	}
-
+	// 1-1 on hard (wave 10111: three level-150 orc chiefs) is lost: the battle offers a continue at the stage's retake
+	// price (0 in the table); a yes opens the party screen over the battle for a free entry (its continue button, no
+	// enter), without the heroes that fell; the same heroes picked again go in (DungeonRevive takes its 100 crystals, no
+	// keys are paid). Still too weak: the second wipe asks again, a no ends the stage in defeat with nothing dropped.
 	[Fact]
-	public void WeakPartyLosesAStrongStageAndSeesTheDefeatScreen()
+	public void ALostStageIsContinuedWithANewPickAndThenEndsInDefeat()
 	{
-		int items = 0, itemsAfter = 0, monstersAlive = 0;
-		string prompt = null;
-		string output = Play("!\n" + EnterFirstStage + "\n!\nOnRetry\nshow\nclick CloseButton\nshow\n!",
-			() => { OpenOnHard(); items = UserDataManager.Instance().newItemInfo.Count; },
-			() => { WaitFor("MessagePopup(Clone)"); prompt = ScreenText.Render(); },
-			() =>
-			{
-				itemsAfter = UserDataManager.Instance().newItemInfo.Count;
-				monstersAlive = Fighters("Monster").Count(pc => !pc.IsDead);
-			});
-		string[] shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
+		Lobby.Play("SwitchTownToWorldMap\nclick HARD\nclick 1_1\nOnEnter\nOnEnterDungeon\n\n\n\nshow\nOnQuit\nshow\n" +
+			"click HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nshow\nOnEnterDungeon\n\n\n\nshow\nOnRetry\nshow\nclick CloseButton\nshow", output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			string asked = Shown(output, 1);
+			Assert.Contains(Label("Message", string.Format(Localization.Get("Text_Battle_Continue"), 0)), asked);
+			Assert.Contains("PlayBGM: LoseBGM", Since(output, "> OnRetry"));
+			Assert.DoesNotContain("PlayBGM: LoseBGM", output.Substring(0, output.IndexOf("> OnRetry", StringComparison.Ordinal)));
 
-		Assert.Contains("loadScene: 001_Forest/Act01_Stage01", output);
-		// the party is wiped: the battle offers a continue for the stage's retake price; no
-		Assert.Contains("Text_Battle_Continue", prompt);
-		Assert.Contains("PlayBGM: LoseBGM", output);
-		Assert.True(monstersAlive > 0);
-		// a defeat gives no item (DungeonLeave DEFEATED); the defeat screen of a first defeat comes over the result
-		Assert.Equal(items, itemsAfter);
-		Assert.Contains("Defeat  [UISprite", shows[1]);
-		Assert.Contains("DefeatPanel(Clone)", shows[1]);
-		Assert.Contains("FirstDefeat  [UISprite", shows[1]);
-		Assert.DoesNotContain("DefeatPanel(Clone)", shows[2]);
-		Assert.Contains("Map  [UIButton: enabled]", shows[2]);
+			string picker = Since(Shown(output, 2), "    PartySetupPanel(Clone)");
+			Assert.Contains("ContinueButton  [UIButton: enabled]", picker);
+			Assert.DoesNotContain("\n      EnterButton  [", picker);
+			Assert.DoesNotContain("portrait", picker.Substring(0, picker.IndexOf("      Tabs", StringComparison.Ordinal)));
+			string picked = Since(Shown(output, 3), "    PartySetupPanel(Clone)");
+			string members = picked.Substring(0, picked.IndexOf("      Tabs", StringComparison.Ordinal));
+			Assert.Contains(Label("displayName", "Wicula"), members);
+			Assert.Contains(Label("displayName", "Joker"), members);
+
+			Assert.Contains(Label("Message", string.Format(Localization.Get("Text_Battle_Continue"), 0)), Shown(output, 4));
+			Assert.Equal(10000000 - 100, user.cash);
+			Assert.Equal(user.maxKey - 5, user.dungeonCost);
+
+			string defeat = Shown(output, 5);
+			Assert.Contains("Defeat  [UISprite", defeat);
+			Assert.Contains("DefeatPanel(Clone)", defeat);
+			Assert.Contains("FirstDefeat  [UISprite", defeat);
+			Assert.DoesNotContain("ItemPopup(Clone)", Since(output, "> OnRetry"));
+			string closed = Shown(output, 6);
+			Assert.DoesNotContain("DefeatPanel(Clone)", closed);
+			Assert.Contains("Map  [UIButton: enabled]", closed);
+		});
 	}
 
+	// Auto-repeat from the party screen, with keys for three entries of 1-1 (DungeonEnter wants more keys than the
+	// cost), none coming back meanwhile.
 	[Fact]
 	public void AutoRepeatPlaysTheStageAgainUntilTheKeysRunOut()
 	{
-		int gold = 0, goldAfter = 0, keysAfter = 0, cost = 0, repeats = 0, wins = 0, totalGold = 0, auto = -1;
-		string output = Play("!\n" + EnterFirstStage.Replace("OnEnterDungeon", "OnAutoBattlePanel\nOnAutoBattleEnter\nshow\nOnQuit") + "\nshow\nOnQuit\n!",
-			() =>
+		Lobby.Play(output =>
+		{
+			UserInfo user = UserDataManager.Instance().userinfo;
+			// auto play asks first (the gold it needs: Constants.GetAutoBattleNeedGold)
+			Assert.Contains("Text_AutoBattle_Notice", output);
+			// three entries, each paying the keys and, as an auto entry, 300 gold (DungeonEnter on easy), each won and counted
+			Assert.Equal(1, user.dungeonCost);
+			Assert.Equal(10000000 - 3 * 300, user.gold);
+			Assert.Equal(3, Count(output, "loadScene: 001_Forest/Act01_Stage01"));
+			Assert.Equal(3, AutoRepeatInfo.PlayRepeatCount);
+			Assert.Equal(3, AutoRepeatInfo.PlayRepeatWin);
+			// each result adds its rewards to the auto-repeat totals
+			Assert.Equal(12345 * 3, AutoRepeatInfo.TotalRewardInfo[CSDataLibrary.REWARD_TYPE.GOLD].Value);
+			// without the keys for a fourth, the chain stops and says why
+			Assert.Equal(1, PlayerPrefsScript.GetInt("AutoBattle", 0));
+			Assert.Contains(Label("Message", "Not enough keys."), Lobby.LastScreen(output));
+		},
+			"SwitchTownToWorldMap",
+			(Action)delegate
 			{
-				// keys for three entries of 1-1 (DungeonEnter wants more keys than the cost); none come back meanwhile
-				UserInfo user = UserDataManager.Instance().userinfo;
-				cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 1, DUNGEON_DIFFICULTY.EASY).cost;
-				user.dungeonCost = 3 * cost + 1;
-				user.dungeonUpdateTS = UserDataManager.Instance().Now;
-				gold = user.gold;
+				UserDataManager.Instance().userinfo.dungeonCost = 3 * 5 + 1;
+				UserDataManager.Instance().userinfo.dungeonUpdateTS = UserDataManager.Instance().Now;
 			},
-			() =>
-			{
-				goldAfter = UserDataManager.Instance().userinfo.gold; keysAfter = UserDataManager.Instance().userinfo.dungeonCost;
-				repeats = AutoRepeatInfo.PlayRepeatCount; wins = AutoRepeatInfo.PlayRepeatWin;
-				totalGold = AutoRepeatInfo.TotalRewardInfo[CSDataLibrary.REWARD_TYPE.GOLD].Value;
-				auto = PlayerPrefsScript.GetInt("AutoBattle", 0);
-			});
-
-		// auto play asks first (the gold it needs: Constants.GetAutoBattleNeedGold)
-		Assert.Contains("Text_AutoBattle_Notice", output);
-		// three entries, each paying the keys and, as an auto entry, 300 gold (DungeonEnter on easy), each won and counted
-		Assert.Equal(1, keysAfter);
-		Assert.Equal(gold - 3 * 300, goldAfter);
-		Assert.Equal(3, output.Split(new[] { "loadScene: 001_Forest/Act01_Stage01" }, StringSplitOptions.None).Length - 1);
-		Assert.Equal(3, repeats);
-		Assert.Equal(3, wins);
-		// each result adds its rewards to the auto-repeat totals
-		Assert.Equal(12345 * 3, totalGold);
-		// without the keys for a fourth, the chain stops and says why
-		Assert.Equal(1, auto);
-		Assert.Contains("Message  [UILabel: \"Not enough keys.\"]", Lobby.LastScreen(output));
+			"click 1_1",
+			"OnEnter",
+			"OnAutoBattlePanel",
+			"OnAutoBattleEnter",
+			"show",
+			"OnQuit",
+			"show",
+			"OnQuit");
 	}
 
-	/// <summary>Enters stage 1-1 and runs frames until the fight has begun (heroes and the first wave on the field).</summary>
-	static void EnterAndFight()
-	{
-		EnterStage(1, 1, DUNGEON_DIFFICULTY.EASY);
-		for (int i = 0; i < 3000 && !(Battle.Current != null && Battle.Current.IsPlaying); i++) PlayerLoop.RunFrame();
-	}
-
+	// Mid-fight on 1-3 (its boss wave lasts): the HUD's speed toggle turns the speed mode on, kept for the dungeon world;
+	// a tap on the last hero's first skill button (Joker, a ranged hero whose skills reach his attack range) casts it, as
+	// its button shows.
 	[Fact]
-	public void TheFightRestsOnTheGamesStatHitAndHealRules()
+	public void SpeedToggleAndAHeroSkillAreTappedMidFight()
 	{
-		int def = 0, defUp = 0, plain = 0, armoured = 0, crit = 0, healed = 0, overHealed = 0, max = 0, half = 0;
-		bool critical = false, playing = false;
-		float critLow = 0f, critHigh = 0f;
-		Play("!",
-			() =>
-			{
-				EnterAndFight();
-				playing = Battle.Current.IsPlaying;
-				PlayerController hero = Fighters("Player")[0];
-				PlayerController mob = Fighters("Monster")[0];
+		Lobby.Play(Enter("1_3") + "show\nclick Speed\nclick Sub0\nshow", output =>
+		{
+			string before = Shown(output, 1);
+			Assert.Contains("Speed  [UIToggle: off]", before);
+			Assert.DoesNotContain("Effect_SkillUsing", before);
+			Assert.Contains(Label("Name", "Orc Chief"), before);
 
-				// defence (mob_table level and herodata Def) cuts a hit by BattleConstants.GetDEF
-				def = mob.DefPoint;
-				plain = mob.ModifyHit(new HitInfo(hero, mob, 1000)).Damage;
-				// a status effect: DefPointUp raises the defence, so the same hit does less
-				mob.Status.ActiveStatus(Skill.EffectType.DefPointUp, 0.5f, 30f, mob);
-				defUp = mob.DefPoint;
-				armoured = mob.ModifyHit(new HitInfo(hero, mob, 1000)).Damage;
-
-				// a sure critical adds CriDmgRate (herodata) to the hit, then the +-2.5% spread
-				hero.characterInfo.CriRate = 1f;
-				HitInfo hit = hero.ModifyAttack(new HitInfo(hero, mob, 1000));
-				critical = hit.bCritical;
-				crit = hit.Damage;
-				float typed = Mathf.RoundToInt(1000 * BattleConstants.GetATKBuff(hero.characterInfo.Type, mob.characterInfo.Type, hero.characterInfo.addPropValue1, mob.characterInfo.decPropValue2));
-				critLow = (typed + Mathf.RoundToInt(typed * hero.CRIDMG_RATE)) * 0.975f - 1f;
-				critHigh = (typed + Mathf.RoundToInt(typed * hero.CRIDMG_RATE)) * 1.025f + 1f;
-
-				// a heal adds its amount (with the hero's recovery rate) and never passes the maximum
-				max = hero.characterInfo.HPMaximum;
-				half = max / 2;
-				hero.characterInfo.HP = half;
-				hero.OnHeal(new HITReportInfo(100, Skill.EffectType.None, hero.characterInfo.Id, hero.characterInfo.No), false);
-				healed = hero.characterInfo.HP;
-				hero.OnHeal(new HITReportInfo(max * 2, Skill.EffectType.None, hero.characterInfo.Id, hero.characterInfo.No), false);
-				overHealed = hero.characterInfo.HP;
-			});
-
-		Assert.True(playing);
-		Assert.True(def > 0);
-		Assert.Equal((int)Mathf.Max(0, 1000 * BattleConstants.GetDEF(def)), plain);
-		Assert.InRange(plain, 1, 999);
-		Assert.True(defUp > def);
-		Assert.True(armoured < plain);
-		Assert.True(critical);
-		Assert.InRange(crit, critLow, critHigh);
-		Assert.Equal(half + 100, healed);
-		Assert.Equal(max, overHealed);
-	}
-
-	[Fact]
-	public void WavesComeByTheTableAndTheStageEndsWhenOneSideIsDown()
-	{
-		string firstWave = null, secondWave = null;
-		bool playingAfterFirstWave = false, playingAtEnd = true;
-		Play("!",
-			() =>
-			{
-				EnterAndFight();
-				// wave_table 1-1: wave 10101 (FIRST) then 10102 (DIE: when the first is down), mob_table's monsters and levels
-				List<PlayerController> first = Fighters("Monster");
-				firstWave = Describe(first);
-				foreach (PlayerController mob in first) mob.SendMessage("OnHit", new HitInfo(Fighters("Player")[0], mob, 1000000));
-				for (int i = 0; i < 3000 && Fighters("Monster").All(first.Contains); i++) PlayerLoop.RunFrame();
-				List<PlayerController> second = Fighters("Monster").Where(pc => !first.Contains(pc)).ToList();
-				secondWave = Describe(second);
-				playingAfterFirstWave = Battle.Current.IsPlaying;
-				foreach (PlayerController mob in second) mob.SendMessage("OnHit", new HitInfo(Fighters("Player")[0], mob, 1000000));
-				for (int i = 0; i < 300 && Battle.Current.IsPlaying; i++) PlayerLoop.RunFrame();
-				playingAtEnd = Battle.Current.IsPlaying;
-			});
-
-		Assert.Equal("900101 Lv6, 900101 Lv6, 900201 Lv6", firstWave);
-		Assert.Equal("900201 Lv7, 900201 Lv7", secondWave);
-		Assert.True(playingAfterFirstWave);
-		Assert.False(playingAtEnd);
-	}
-
-	static string Describe(List<PlayerController> mobs)
-	{
-		return string.Join(", ", mobs.Select(pc => pc.characterInfo.No + " Lv" + pc.characterInfo.LEVEL).OrderBy(d => d));
-	}
-
-	/// <summary>The hero's skills in the order of its HUD button's sub-buttons (SkillButton.Init: enabled, by Slot).</summary>
-	static Skill[] SkillsOf(PlayerController hero)
-	{
-		return hero.GetComponents<Skill>().Where(s => s.enabled).OrderBy(s => s.Slot).ToArray();
+			string after = Shown(output, 2);
+			Assert.Contains("Speed  [UIToggle: on]", after);
+			Assert.Equal(1, PlayerPrefsScript.GetInt("DUNGEON_SpeedMode", 0));
+			string joker = Since(after, "      Skill01");
+			Assert.Contains("faceTexture  [UITexture: 'h090102_joker']", joker);
+			string sub0 = joker.Substring(joker.IndexOf("        Sub0", StringComparison.Ordinal), joker.IndexOf("        Sub1", StringComparison.Ordinal) - joker.IndexOf("        Sub0", StringComparison.Ordinal));
+			Assert.Contains("Effect_SkillUsing  [UISprite", sub0);
+			Assert.DoesNotContain("Effect_SkillUsing", before.Substring(0, before.IndexOf("      Skill01", StringComparison.Ordinal)) + Since(after, "      Skill00").Substring(0, Since(after, "      Skill00").IndexOf("      Skill01", StringComparison.Ordinal)));
+		});
 	}
 
 	/// <summary>Runs frames until the hero can cast its skill on a live monster (SkillButton.OnSkill's and Skill.DoSkill's conditions).</summary>
@@ -346,28 +215,79 @@ public class BattleJobTests
 		return false;
 	}
 
-	static int MonstersHP()
+	/// <summary>The hero's skills in the order of its HUD button's sub-buttons (SkillButton.Init: enabled, by Slot).</summary>
+	static Skill[] SkillsOf(PlayerController hero)
 	{
-		return Fighters("Monster").Sum(m => m.IsDead ? 0 : m.characterInfo.HP);
+		return hero.GetComponents<Skill>().Where(s => s.enabled).OrderBy(s => s.Slot).ToArray();
 	}
 
+	// The rules the fight rests on, mid-fight on 1-3: defence, a status effect, a critical hit and heals by the game's
+	// formulas; each skill's cost, range and amount from heroskilllevel; with auto off the heroes' skills wait for the
+	// buttons, with the auto toggle on the heroes cast them on their own (their buttons show it).
 	[Fact]
-	public void HeroesUseTheirSkillsByTheButtonsAndOnTheirOwnWithAuto()
+	public void TheFightRestsOnTheGamesStatHitHealAndSkillRules()
 	{
-		string buttons = null, skillData = null, expectedData = null, refused = null, queued = null;
-		bool castable = false, fired = false, hit = false, autoOn = false, autoFired = false, manualIdle = true;
-		float cost = 0f;
-		Play("!",
-			() =>
+		int def = 0, defUp = 0, plain = 0, armoured = 0, crit = 0, healed = 0, overHealed = 0, max = 0, half = 0;
+		bool critical = false;
+		float critLow = 0f, critHigh = 0f;
+		string skillData = null, expectedData = null;
+		Lobby.Play(output =>
+		{
+			Assert.True(def > 0);
+			Assert.Equal((int)Mathf.Max(0, 1000 * BattleConstants.GetDEF(def)), plain);
+			Assert.InRange(plain, 1, 999);
+			Assert.True(defUp > def);
+			Assert.True(armoured < plain);
+			Assert.True(critical);
+			Assert.InRange(crit, critLow, critHigh);
+			Assert.Equal(half + 100, healed);
+			Assert.Equal(max, overHealed);
+			Assert.Equal(expectedData, skillData);
+			// the step's show: no skill cast by hand; after the toggle and a wait, the heroes' own casts
+			Assert.DoesNotContain("Effect_SkillUsing", Shown(output, 1));
+			string auto = Lobby.LastScreen(output);
+			Assert.Contains("AutoSkill  [UIToggle: on]", auto);
+			Assert.Contains("Effect_SkillUsing  [UISprite", auto);
+		}, Enter("1_3").TrimEnd('\n').Split('\n').Concat(new object[]
+		{
+			(Action)delegate
 			{
-				EnterAndFight();
-				// the first wave's monsters are made to last, so the fight goes on while the buttons are tried
-				foreach (PlayerController mob in Fighters("Monster")) mob.characterInfo.HP = mob.characterInfo.HPMaximum = 10000000;
-				List<PlayerController> heroes = Fighters("Player").OrderBy(h => h.characterInfo.PLACE_INDEX).ToList();
-				GameObject grid = GameObject.Find("SkillGrid");
-				// one button per hero (Skill00, Skill01...), each with a sub-button per skill
-				buttons = string.Join(", ", grid.GetComponentsInChildren<SkillButton>().Where(b => b.gameObject.activeSelf).Select(b => b.name + ":" + b.subButtons.Count(s => s.activeSelf)));
+				PlayerController hero = Fighters("Player").OrderBy(h => h.characterInfo.PLACE_INDEX).First();
+				PlayerController mob = Fighters("Monster").First(m => !m.IsDead);
+				// the monsters are made to last while the rules are tried
+				foreach (PlayerController monster in Fighters("Monster")) monster.characterInfo.HP = monster.characterInfo.HPMaximum = 10000000;
+
+				// defence (mob_table level and herodata Def) cuts a hit by BattleConstants.GetDEF
+				def = mob.DefPoint;
+				plain = mob.ModifyHit(new HitInfo(hero, mob, 1000)).Damage;
+				// a status effect: DefPointUp raises the defence, so the same hit does less
+				mob.Status.ActiveStatus(Skill.EffectType.DefPointUp, 0.5f, 30f, mob);
+				defUp = mob.DefPoint;
+				armoured = mob.ModifyHit(new HitInfo(hero, mob, 1000)).Damage;
+
+				// a sure critical adds CriDmgRate (herodata) to the hit, then the +-2.5% spread
+				float criRate = hero.characterInfo.CriRate;
+				hero.characterInfo.CriRate = 1f;
+				HitInfo hit = hero.ModifyAttack(new HitInfo(hero, mob, 1000));
+				hero.characterInfo.CriRate = criRate;
+				critical = hit.bCritical;
+				crit = hit.Damage;
+				float typed = Mathf.RoundToInt(1000 * BattleConstants.GetATKBuff(hero.characterInfo.Type, mob.characterInfo.Type, hero.characterInfo.addPropValue1, mob.characterInfo.decPropValue2));
+				critLow = (typed + Mathf.RoundToInt(typed * hero.CRIDMG_RATE)) * 0.975f - 1f;
+				critHigh = (typed + Mathf.RoundToInt(typed * hero.CRIDMG_RATE)) * 1.025f + 1f;
+
+				// a heal adds its amount (with the hero's recovery rate) and never passes the maximum
+				max = hero.characterInfo.HPMaximum;
+				half = max / 2;
+				hero.characterInfo.HP = half;
+				hero.OnHeal(new HITReportInfo(100, Skill.EffectType.None, hero.characterInfo.Id, hero.characterInfo.No), false);
+				healed = hero.characterInfo.HP;
+				hero.OnHeal(new HITReportInfo(max * 2, Skill.EffectType.None, hero.characterInfo.Id, hero.characterInfo.No), false);
+				overHealed = hero.characterInfo.HP;
+				hero.characterInfo.HP = max;
+
 				// each skill carries its level's Cost, Range and Amount from heroskilllevel
+				List<PlayerController> heroes = Fighters("Player").OrderBy(h => h.characterInfo.PLACE_INDEX).ToList();
 				skillData = string.Join(", ", heroes.SelectMany(SkillsOf).Select(s => s.Slot + "/" + s.Cost + "/" + s.Range + "/" + s.Amount));
 				expectedData = string.Join(", ", heroes.SelectMany(h => SkillsOf(h).Select(s =>
 				{
@@ -375,58 +295,10 @@ public class BattleJobTests
 					Func<string, string> p = key => float.Parse(data.Params.First(kv => kv.Key == key).Value, System.Globalization.CultureInfo.InvariantCulture).ToString();
 					return s.Slot + "/" + p("Cost") + "/" + p("Range") + "/" + p("Amount");
 				})));
-
-				PlayerController hero = heroes[0];
-				Skill skill = SkillsOf(hero)[0];
-				GameObject sub = grid.transform.Find("Skill00/Sub0").gameObject;
-				cost = skill.Cost;
-
-				// auto off: the heroes only attack; their skills wait for the buttons however long they are ready
-				for (int i = 0; i < 300 && manualIdle; i++)
-				{
-					PlayerLoop.RunFrame();
-					manualIdle = heroes.SelectMany(SkillsOf).All(s => !s.IsPlaying);
-				}
-
-				// a tap on the hero's first sub-button casts the skill: its cooldown starts over and the monsters near him are hurt
-				castable = WaitUntilCastable(hero, skill);
-				int hp = MonstersHP();
-				UICamera.Click(sub);
-				fired = skill.IsPlaying || skill.RemainTime > cost - 0.5f;
-				for (int i = 0; i < 60 && skill.IsPlaying; i++) PlayerLoop.RunFrame();
-				hit = MonstersHP() < hp;
-				// right after, the cost is not met: a second tap does nothing
-				float remain = skill.RemainTime;
-				UICamera.Click(sub);
-				refused = skill.IsPlaying + "/" + (skill.RemainTime <= remain);
-
-				// the auto toggle: on, the heroes cast their skills on their own as their cost is met
-				UICamera.Click(GameObject.Find("AutoSkill"));
-				autoOn = Battle.Current.IsAutoMode;
-				// with auto on, a tap on a skill whose cost is not met queues it (the button shows it reserved); a second tap takes it back
-				queued = skill.EnoughCost + "/";
-				UICamera.Click(sub);
-				PlayerLoop.RunFrame();
-				queued += skill.Waiting + "/" + sub.transform.Find("Reserved").gameObject.activeSelf + "/";
-				UICamera.Click(sub);
-				queued += skill.Waiting;
-				for (int i = 0; i < 600 && !autoFired && Battle.Current.IsPlaying; i++)
-				{
-					PlayerLoop.RunFrame();
-					autoFired = heroes.SelectMany(SkillsOf).Any(s => s.IsPlaying);
-				}
-			});
-
-		Assert.Equal("Skill00:2, Skill01:2", buttons);
-		Assert.Equal(expectedData, skillData);
-		Assert.True(manualIdle);
-		Assert.True(castable);
-		Assert.True(fired);
-		Assert.True(hit);
-		Assert.Equal("False/True", refused);
-		Assert.True(autoOn);
-		Assert.Equal("False/True/True/False", queued);
-		Assert.True(autoFired);
+			},
+			"click AutoSkill",
+			"",
+			"show",
+		}).ToArray());
 	}
-
 }

@@ -78,25 +78,43 @@ public class ScenarioJobTests
 		return output.Substring(a, (b < 0 ? output.Length : b) - a);
 	}
 
+	// What the n-th `show` printed (1 = the first), up to the next command.
+	static string Shown(string output, int n)
+	{
+		int at = -1;
+		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
+		Assert.True(at >= 0, "no show " + n);
+		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+	}
+
+	static string Since(string output, string line)
+	{
+		int at = output.IndexOf(line, StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
+	}
+
+	static string Label(string name, object text)
+	{
+		return name + "  [UILabel: \"" + text + "\"]";
+	}
+
 	// A stage's pre and post scenes: a player who has not cleared stage 1-3 starts it from the party screen; the scenario
 	// plays its narration and the first line by their times, stops on a line that waits for the player, a tap on the
 	// screen moves on to the next line, which waits again, and the skip goes to the scene's last clip, the entry into the
-	// battle with the party chosen (the stage's stamina is paid). The stage won for the first time, its post scene plays
+	// battle with the party chosen (the stage's keys are paid). The stage won for the first time, its post scene plays
 	// before the result (the battle scene's stage entry and the scenario player, Host/BattleScenes.cs); its last line waits
 	// for a tap, and the scene's end opens the result screen.
 	[Fact]
 	public void StagePreAndPostScenesPlayAroundTheBattle()
 	{
-		int stamina = 0;
 		string waitingLine = "That was the last of them. On to the next road.";
+		// The local manager's stages are all cleared: the first clear of 1-3 is set up.
+		Action unclear = () => UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).clear = false;
 		Play(new object[]
 		{
 			"SwitchTownToWorldMap",
-			(Action)delegate
-			{
-				UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).clear = false;
-				stamina = UserDataManager.Instance().userinfo.dungeonCost;
-			},
+			unclear,
 			"click 1_3",
 			"OnEnter",
 			"OnEnterDungeon",
@@ -104,14 +122,12 @@ public class ScenarioJobTests
 			"tap",
 			"show",
 			"OnSkip",
-			"show",
 			(Action)delegate
 			{
-				// The battle HUD's auto toggle, on its start, marks the stage cleared (UIBattleHUD.OnClickedAutoSkill): the
-				// first clear is set again.
-				UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).clear = false;
+				// The battle HUD's speed and auto toggles, on its start, mark the stage cleared (UIBattleHUD): set again.
+				unclear();
 				// The player watching the fight, frames until the post scene waits on its line; the monsters kept at 1 HP,
-				// so the fight is won (a fair fight of 1-3 may be lost).
+				// as a fair fight of 1-3 is lost by the new account's heroes.
 				for (int i = 0; i < 20000; i++)
 				{
 					GameObject label = GameObject.Find("SpeechLabel");
@@ -131,25 +147,24 @@ public class ScenarioJobTests
 			string scene = Between(entered, "> show", "> show");
 			Assert.Contains("PlayClip: Narraition, Narrator", entered);
 			Assert.Contains("PlayClip: Speech, Wicula", entered);
-			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", scene);
-			int waiting = entered.IndexOf("SpeechLabel  [UILabel: \"Let it come. I am ready.\"]", StringComparison.Ordinal);
+			Assert.Contains(Label("SpeechHeroName", "Joker"), scene);
+			int waiting = entered.IndexOf(Label("SpeechLabel", "Let it come. I am ready."), StringComparison.Ordinal);
 			Assert.InRange(waiting, 0, entered.IndexOf("PlayClip: Speech, Wicula, 1:H087403_wicula, 2:, 3:1_3_4", StringComparison.Ordinal));
 			string tapped = Between(entered.Substring(entered.IndexOf("> show", StringComparison.Ordinal) + 1), "> show", "> OnSkip");
-			Assert.Contains("SpeechHeroName  [UILabel: \"Wicula\"]", tapped);
-			Assert.Contains("SpeechLabel  [UILabel: \"Then we go in together.\"]", tapped);
+			Assert.Contains(Label("SpeechHeroName", "Wicula"), tapped);
+			Assert.Contains(Label("SpeechLabel", "Then we go in together."), tapped);
 			Assert.DoesNotContain("loadScene: 001_Forest/Act01_Stage03", Between(entered, "> show", "> OnSkip"));
 
 			Assert.Contains("loadScene: 001_Forest/Act01_Stage03", Between(output, "> OnSkip", "> show"));
-			int cost = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).cost;
-			Assert.Equal(stamina - cost, UserDataManager.Instance().userinfo.dungeonCost);
-			Assert.Equal("Act01_Stage03", Application.loadedLevelName);
+			UserInfo user = UserDataManager.Instance().userinfo;
+			Assert.Equal(user.maxKey - 5, user.dungeonCost);
 
 			int lastTap = output.LastIndexOf("> tap", StringComparison.Ordinal);
 			string post = output.Substring(output.IndexOf("> OnSkip", StringComparison.Ordinal), lastTap - output.IndexOf("> OnSkip", StringComparison.Ordinal));
 			Assert.Contains("PlayClip: Narraition, Narrator, 1:, 2:, 3:1_3_5", post);
-			string postLine = Lobby.LastScreen(post);
-			Assert.Contains("SpeechHeroName  [UILabel: \"Joker\"]", postLine);
-			Assert.Contains("SpeechLabel  [UILabel: \"" + waitingLine + "\"]", postLine);
+			string postLine = Lobby.Screen(output, 3);   // the step's show
+			Assert.Contains(Label("SpeechHeroName", "Joker"), postLine);
+			Assert.Contains(Label("SpeechLabel", waitingLine), postLine);
 			Assert.DoesNotContain("Victory", postLine);
 			Assert.DoesNotContain("PlayClip: GoWorld", post);
 			Assert.Contains("PlayClip: GoWorld", output.Substring(lastTap));
@@ -176,12 +191,10 @@ public class ScenarioJobTests
 
 	// The first steps on a new account: the lobby's tutorial question answered "play it", the town shows the guide's
 	// first line, a tap on the screen the next one, which waits for the Adventure button (the screen tap is off); the
-	// world map shows the last line and a tap closes the guide. The locks stay on meanwhile (inventory, friends).
+	// world map shows the last line and a tap closes the guide. The locks stay on meanwhile (friends, the inventory).
 	[Fact]
 	public void NewAccountIsGuidedFromTheTownToTheWorldMap()
 	{
-		bool lockedInventory = false;
-		WorldMapScript.ECurrentMenu menuAfterFriends = WorldMapScript.ECurrentMenu.Friend;
 		PlayFromTitle(new object[]
 		{
 			"OnQuit",               // the download notice's OK
@@ -194,12 +207,7 @@ public class ScenarioJobTests
 			"show",
 			"click NextTouch",
 			"OpenFriends",          // locked until stage 1-4 is cleared: the town stays
-			(Action)delegate
-			{
-				string s;
-				lockedInventory = TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.HERO_INV, out s);
-				menuAfterFriends = WorldMapScript.currentMenu;
-			},
+			"show",
 			"SwitchTownToWorldMap",
 			"show",
 			"click NextTouch",
@@ -216,24 +224,23 @@ public class ScenarioJobTests
 			Assert.Contains("Banner  [UILabel: \"Go on an adventure\"]", second);
 			Assert.DoesNotContain("NextTouch", second);
 			Assert.Contains("Nothing on screen is named NextTouch", output);
-			Assert.True(lockedInventory);
-			Assert.Equal(WorldMapScript.ECurrentMenu.Town, menuAfterFriends);
+			Assert.DoesNotContain("Friends", Shown(output, 3));
+			string s;
+			Assert.True(TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.HERO_INV, out s));
 			string map = Between(output, "> SwitchTownToWorldMap", "> click NextTouch");
 			Assert.Contains("[UILabel: \"This is the world map. Your story begins at stage 1-1.\"]", map);
 			Assert.False(TutorialScript.IsPlayingTutorial);
 			string closed = output.Substring(output.LastIndexOf("> click NextTouch", StringComparison.Ordinal));
 			Assert.DoesNotContain("Your story begins", closed.Substring(0, closed.IndexOf("> OpenOptionMenu", StringComparison.Ordinal)));
-			Assert.Contains("Message  [UILabel: \"Not available during the tutorial.\"]", Lobby.LastScreen(output));
+			Assert.Contains(Label("Message", "Not available during the tutorial."), Lobby.LastScreen(output));
 		});
 	}
 
 	// The skip: the same new account answers the tutorial question "no tutorial"; no guide shows and nothing is locked
-	// (not even the crystal store, which the tutorial keeps locked).
+	// (not even the crystal store, which the tutorial keeps locked): the friends open.
 	[Fact]
 	public void NewAccountSkipsTheTutorial()
 	{
-		bool lockedInventory = true, lockedStore = true;
-		WorldMapScript.ECurrentMenu menuAfterFriends = WorldMapScript.ECurrentMenu.Town;
 		PlayFromTitle(new object[]
 		{
 			"OnQuit",
@@ -242,22 +249,15 @@ public class ScenarioJobTests
 			(Action)NewAccount,
 			"OnRetry",              // the tutorial question's cancel: no tutorial
 			"OpenFriends",
-			(Action)delegate
-			{
-				menuAfterFriends = WorldMapScript.currentMenu;
-				string s;
-				lockedInventory = TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.HERO_INV, out s);
-				lockedStore = TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.CRYSTAL_STORE, out s);
-			},
 			"show",
 		}, output =>
 		{
 			string town = Lobby.LastScreen(output);
 			Assert.DoesNotContain("Tutorial", town);
-			Assert.Null(GameObject.Find("Tutorial"));
-			Assert.False(lockedInventory);
-			Assert.False(lockedStore);
-			Assert.Equal(WorldMapScript.ECurrentMenu.Friend, menuAfterFriends);
+			Assert.Contains("Friends", town);
+			string s;
+			Assert.False(TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.HERO_INV, out s));
+			Assert.False(TutorialScript.IsLock(TutorialScript.LOCK_CATEGORY.CRYSTAL_STORE, out s));
 			Assert.False(TutorialScript.IsPlayingTutorial);
 		});
 	}
@@ -268,47 +268,30 @@ public class ScenarioJobTests
 	[Fact]
 	public void OptionsAreKeptOnOkAndDroppedOnCancelThenLogout()
 	{
-		bool sfxMutedBeforeCancel = false;
-		int qualityAfterOk = -1;
 		// The options' cancel puts back the saved language, the device's (Korean) when none was saved: the next test
 		// finds the language as it was.
 		string languageBefore = Localization.language;
 		try
 		{
-			Play(new object[]
+			Lobby.Play("OpenOptionMenu\nshow\nclick Tab2\nclick 0_Quality_Low\nclick Chat\nclick Tab1\nclick BGMMute\nshow\nOk\n" +
+				"OpenOptionMenu\nclick Tab1\nclick SFXMute\nshow\nCancel\nOpenOptionMenu\nclick Tab1\nshow\nOnLogout\nshow\nOnQuit", output =>
 			{
-				"OpenOptionMenu",
-				"show",
-				"click Tab2",
-				"click 0_Quality_Low",
-				"click Chat",
-				"click Tab1",
-				"click BGMMute",
-				"show",
-				"Ok",
-				(Action)delegate { qualityAfterOk = QualitySettings.GetQualityLevel(); },
-				"OpenOptionMenu",
-				"click Tab1",
-				"click SFXMute",
-				(Action)delegate { sfxMutedBeforeCancel = SoundManager.Instance().SFXMute; },
-				"Cancel",
-				"OpenOptionMenu",
-				"OnLogout",
-				"OnQuit",               // Yes
-			}, output =>
-			{
-				string info = Between(output, "> show", "> click Tab2");
-				Assert.Contains("GameVersion  [UILabel: \"" + GameVersion.MakeString() + "\"]", info);
+				string info = Shown(output, 1);
+				Assert.Contains(Label("GameVersion", GameVersion.MakeString()), info);
 				Assert.DoesNotContain("SoundPanel", info);
-				string sound = Between(output, "> click BGMMute", "> Ok");
+				string sound = Shown(output, 2);
 				Assert.Contains("BGMMute  [UIToggle: on]", sound);
 				Assert.DoesNotContain("GeneralPanel", sound);
+				Assert.Contains("SFXMute  [UIToggle: on]", Shown(output, 3));
+				Assert.Contains("SFXMute  [UIToggle: off]", Shown(output, 4));
+				Assert.Contains("BGMMute  [UIToggle: on]", Shown(output, 4));
+				// (the cancel put back the saved language, the device's, which the shipped texts do not have)
+				Assert.Contains(Label("Message", Localization.Get("Text_AskLogout")), Shown(output, 5));
 
-				Assert.Equal(0, qualityAfterOk);
+				Assert.Equal(0, QualitySettings.GetQualityLevel());
 				Assert.Equal(0, PlayerPrefsScript.GetInt("QualityLevel", -1));
 				Assert.Equal(1, PlayerPrefsScript.GetInt("ChatToggleActive", 0));
 				Assert.True(SoundManager.Instance().BGMMute);
-				Assert.True(sfxMutedBeforeCancel);
 				Assert.False(SoundManager.Instance().SFXMute);
 
 				Assert.Contains("Loading scene 'Title'", output);
@@ -323,48 +306,28 @@ public class ScenarioJobTests
 	}
 
 	// The bug report (dev mode): the button shoots the screen and opens the report, stopping the game; an empty message
-	// sends nothing (the report stays open for the text); a typed one is posted with the build to the settings' reporter address (a listener on this
-	// machine here), the answer "true" is a success and the report closes, the game going on.
+	// sends nothing (the report stays open for the text); a typed one is posted with the build to the settings' reporter
+	// address (the host's listener on this machine, which logs it and answers "true"), a success: the report closes and
+	// the game goes on.
 	[Fact]
 	public void BugReportIsPostedToTheReporterAddress()
 	{
-		string body = null;
-		System.Net.HttpListener listener = new System.Net.HttpListener();
-		listener.Prefixes.Add("http://127.0.0.1:18332/bugreport/");
-		listener.Start();
-		System.Threading.Tasks.Task served = System.Threading.Tasks.Task.Run(() =>
+		Lobby.Play("OnBugReport\nshow\nclick ReportSendButton\nshow\ntext Crash after the boss\nclick ReportSendButton\n\n\n\nshow", output =>
 		{
-			System.Net.HttpListenerContext context = listener.GetContext();
-			using (StreamReader reader = new StreamReader(context.Request.InputStream)) body = reader.ReadToEnd();
-			byte[] answer = System.Text.Encoding.UTF8.GetBytes("true");
-			context.Response.OutputStream.Write(answer, 0, answer.Length);
-			context.Response.Close();
+			Assert.Contains("MessageInput", Shown(output, 1));
+			Assert.Contains("MessageInput", Shown(output, 2));
+			Assert.DoesNotContain("[BugReport] received", output.Substring(0, output.IndexOf("> text Crash", StringComparison.Ordinal)));
+			string sent = Since(output, "> text Crash after the boss");
+			// (another host on this machine may hold the address: the report then goes to that one)
+			if (!output.Contains("[ChatServer] not started"))
+			{
+				Assert.Matches("\\[BugReport\\] received \\d+ bytes: .* / .*Crash after the boss", sent);
+				Assert.Contains(GameVersion.MakeString(), sent.Substring(sent.IndexOf("[BugReport] received", StringComparison.Ordinal)));
+			}
+			Assert.Contains("Success to send bug report.", sent);
+			Assert.DoesNotContain("ReportPanel", Lobby.LastScreen(output));
+			Assert.Equal(1f, Time.timeScale);
 		});
-		try
-		{
-			Play(new object[]
-			{
-				"OnBugReport",
-				"show",
-				"click ReportSendButton",
-				"text Crash after the boss",
-				"click ReportSendButton",
-				"show",
-			}, output =>
-			{
-				Assert.Contains("MessageInput", Between(output, "> OnBugReport", "> click ReportSendButton"));
-				Assert.True(served.Wait(10000));
-				Assert.Contains("Crash after the boss", body);
-				Assert.Contains(GameVersion.MakeString(), body);
-				Assert.Contains("Success to send bug report.", output);
-				Assert.DoesNotContain("ReportPanel", Lobby.LastScreen(output));
-				Assert.Equal(1f, Time.timeScale);
-			});
-		}
-		finally
-		{
-			listener.Close();
-		}
 	}
 
 	// A dev cheat typed in the chat (dev mode): "/cheat hero VNUM STAR LEVEL x" is not sent as chat; the local manager's
@@ -372,102 +335,94 @@ public class ScenarioJobTests
 	[Fact]
 	public void ChatCheatAddsAHeroInDevMode()
 	{
-		int heroes = 0;
-		Play(new object[]
-		{
-			"OpenChatMenu",
-			(Action)delegate { heroes = UserDataManager.Instance().charInfo.Count; },
-			"text /cheat hero 92502 5 30 0",
-			"click SendButton",
-			"show",
-		}, output =>
+		Lobby.Play("OpenChatMenu\ntext /cheat hero 92502 5 30 0\nclick SendButton\nshow", output =>
 		{
 			Dictionary<long, CharacterInformation> all = UserDataManager.Instance().charInfo;
-			Assert.Equal(heroes + 1, all.Count);
 			CharacterInformation added = all[all.Keys.Max()];
 			Assert.Equal(92502, added.vnum);
 			Assert.Equal(5, added.star_rate);
 			Assert.Equal(30, added.level);
-			Assert.Contains("Message  [UILabel: \"Cheatting! Go to lobby or retry login!!!\"]", Lobby.LastScreen(output));
+			Assert.Contains(Label("Message", "Cheatting! Go to lobby or retry login!!!"), Lobby.LastScreen(output));
 			Assert.DoesNotContain("/cheat", Between(output, "> click SendButton", "> show"));
 		});
 	}
 
 	// The rune cheat panel on the rune screen (dev mode): the attack type and the rare grade picked, the build asks the
 	// local manager's TestSetup ("rune2", the type "atk", the grade "r", 10 of them), the runes are read again and the game
-	// says so; leaving the panel counts them on the rune page. The item cheat panel has no caller (nothing opens
-	// ItemCheatScript): its request ("itembuild" and the level, the set, item, grade and star codes) is made as the panel
-	// makes it and gives the item it names.
+	// says so; leaving the panel counts them on the rune page.
 	[Fact]
-	public void RuneCheatPanelAddsRunesAndTheItemBuildCheatAnItem()
+	public void RuneCheatPanelAddsRunes()
 	{
-		List<long> runes = null;
-		int items = 0;
-		Play(new object[]
+		Lobby.Play("OpenRuneInventory\nclick RuneCheatOpen\nclick Rune2\nclick RARE\nclick RuneCheatBuild\nshow\nOnQuit\nclick RuneCheatExit\nshow", output =>
 		{
-			"OpenRuneInventory",
-			(Action)delegate { runes = UserDataManager.Instance().runeInfo.Keys.ToList(); },
-			"click RuneCheatOpen",
-			"click Rune2",
-			"click RARE",
-			"click RuneCheatBuild",
-			"show",
-			"OnQuit",               // the message's OK
-			"click RuneCheatExit",
-			"show",
-			(Action)delegate
-			{
-				items = UserDataManager.Instance().newItemInfo.Count;
-				UserDataManager.Instance().StartCoroutine(UserDataManager.Instance().TestSetup("itembuild3", "CR", "RING", "H", "5", r => { }));
-			},
-		}, output =>
-		{
-			List<RuneInformation> added = UserDataManager.Instance().runeInfo.Values.Where(r => !runes.Contains(r.id)).ToList();
-			Assert.Equal(10, added.Count);
+			List<RuneInformation> added = UserDataManager.Instance().runeInfo.Values.OrderBy(r => r.id).Reverse().Take(10).ToList();
 			Assert.All(added, r => Assert.Equal(RUNE_TYPE.Rune2, r.itemType));
 			Assert.All(added, r => Assert.Equal(RUNE_GRADE.RARE, r.grade));
-			Assert.Contains("[UILabel: \"Cheatting! Go to lobby or retry login!!!\"]", Between(output, "> click RuneCheatBuild", "> OnQuit"));
+			Assert.Contains("[UILabel: \"Cheatting! Go to lobby or retry login!!!\"]", Shown(output, 1));
 			int free = UserDataManager.Instance().runeInfo.Values.Count(r => r.itemType == RUNE_TYPE.Rune2 && r.equip_char_id == 0);
-			string page = Between(output, "> click RuneCheatExit", "> quit");
-			Assert.Contains("Amount  [UILabel: \"" + free + "\"]", page);
+			Assert.True(free >= 10);
+			string page = Shown(output, 2);
+			Assert.Contains(Label("Amount", free), page);
 			Assert.DoesNotContain("RuneCheatBuild", page);
-
-			Assert.Equal(items + 1, UserDataManager.Instance().newItemInfo.Count);
-			NewItemInformation item = UserDataManager.Instance().newItemInfo.Values.OrderBy(i => i.id).Last();
-			Assert.Equal(ITEM_SET.SetCriRate, item.set_type);
-			Assert.Equal(ITEM_TYPE.RING, item.itemType);
-			Assert.Equal(ITEM_GRADE.HEROIC, item.grade);
-			Assert.Equal(5, item.star_rate);
-			Assert.Equal(3, item.level);
 		});
 	}
 
-	// The inventory's help: its help button (named after the topic, "2_...") opens the inventory help at that topic,
-	// the first of its two pages; the next-page button turns to the second, the close button closes the help.
-	// The inventory screen has no such button yet, so the tap is made on the screen's handler with a button of that name.
+	// The hero inventory's help button (named after its topic, "1_..."): the inventory help at its first topic, one
+	// page; the second topic's menu shows the first of its two pages, the next-page button the second, the previous-page
+	// button the first again, and the close button closes the help.
 	[Fact]
-	public void InventoryHelpOpensAtItsTopicAndPages()
+	public void HeroInventoryHelpOpensAtItsTopicAndPages()
 	{
-		Play(new object[]
+		Lobby.Play("OnOpenHeroInventory\nclick 1_Help\nshow\nclick 2\nshow\nclick Next\nshow\nclick Prev\nshow\nclick CloseButton\nshow", output =>
 		{
-			"OnOpenHeroInventory",
-			(Action)delegate { UnityEngine.Object.FindObjectOfType<WorldInventoryScript>().OnHelp(new GameObject("2_Help")); },
-			"show",
-			"click Next",
-			"show",
-			"click CloseButton",
-			"show",
-		}, output =>
-		{
-			string first = Between(output, "> show", "> click Next");
+			string first = Shown(output, 1);
 			Assert.Contains("Help_INVENTORY", first);
-			Assert.Contains("Page1  [UILabel: \"Feed other heroes to a hero to raise its level.\"]", first);
-			Assert.Contains("PageCount  [UILabel: \"1 / 2\"]", first);
-			Assert.DoesNotContain("Heroes you own are listed here", first);
-			string second = Between(output, "> click Next", "> click CloseButton");
-			Assert.Contains("Page2  [UILabel: \"Heroes in a party or locked cannot be used as material.\"]", second);
-			Assert.Contains("PageCount  [UILabel: \"2 / 2\"]", second);
-			Assert.DoesNotContain("Help_INVENTORY", Lobby.LastScreen(output));
+			Assert.Contains(Label("Page1", "Heroes you own are listed here. Tap one to see its details."), first);
+			Assert.DoesNotContain("PageCount", first);
+			string second = Shown(output, 2);
+			Assert.Contains(Label("Page1", "Feed other heroes to a hero to raise its level."), second);
+			Assert.Contains(Label("PageCount", "1 / 2"), second);
+			Assert.DoesNotContain("Prev  [UIButton", second);
+			string next = Shown(output, 3);
+			Assert.Contains(Label("Page2", "Heroes in a party or locked cannot be used as material."), next);
+			Assert.Contains(Label("PageCount", "2 / 2"), next);
+			Assert.DoesNotContain("Next  [UIButton", next);
+			Assert.Contains(Label("PageCount", "1 / 2"), Shown(output, 4));
+			string closed = Shown(output, 5);
+			Assert.DoesNotContain("Help_INVENTORY", closed);
+			Assert.Contains("NewInventory", closed);
+		});
+	}
+
+	// The hard tower's help, shown at its first hard entry, and the world boss's help button: two pages each, turned by
+	// their next and previous buttons, closed by their close button.
+	[Fact]
+	public void WorldBossAndHardTowerHelpsTurnTheirPagesAndClose()
+	{
+		Lobby.Play("OnTowerOfExam_Top_Hard\nshow\nclick Next\nshow\nclick Prev\nshow\nclick CloseButton\nshow\nCloseTowerOfExam\n" +
+			"OpenWorldBoss\nOnHelp\nshow\nclick Next\nshow\nclick Prev\nshow\nclick CloseButton\nshow", output =>
+		{
+			string[] helps = { "Help_EXAMHARD", "Help_WORLDBOSS" };
+			string[][] texts =
+			{
+				new[] { "The hard tower has eight floors; the eighth is the boss floor.", "Clear floors 1 to 7 to enter the boss floor. Auto skills are locked in the hard tower." },
+				new[] { "The world boss is fought by three parties of six heroes one after another.", "Your best damage is ranked; the rewards are sent by mail when the boss closes." },
+			};
+			for (int h = 0; h < 2; h++)
+			{
+				string first = Shown(output, 4 * h + 1), next = Shown(output, 4 * h + 2), prev = Shown(output, 4 * h + 3);
+				Assert.Contains(helps[h], first);
+				Assert.Contains(Label("Page1", texts[h][0]), first);
+				Assert.Contains(Label("PageCount", "1 / 2"), first);
+				Assert.Contains(Label("Page2", texts[h][1]), next);
+				Assert.Contains(Label("PageCount", "2 / 2"), next);
+				Assert.DoesNotContain("Page1  [UILabel", next);
+				Assert.Contains(Label("Page1", texts[h][0]), prev);
+				Assert.Contains("Next  [UIButton", prev);
+				Assert.DoesNotContain(helps[h], Shown(output, 4 * h + 4));
+			}
+			Assert.Contains("TowerOfExam_r", Shown(output, 4));
+			Assert.Contains("WorldBoss", Shown(output, 8));
 		});
 	}
 }

@@ -304,7 +304,7 @@ public class TowerJobTests
 			// All three parties empty: refused.
 			party.OnEnterDungeon();
 			GameHost.RunUntilIdle();
-			Assert.Contains(Label("Message", "Text_WorldBossParty_Empty_Warring"), Message());
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty_Empty_Warring")), Message());
 			Handle("OnQuit");
 			// One hero in the first party: it must hold six, so the entry is refused and nothing is fought.
 			HeroSlot first = party.heroInv.GetComponentsInChildren<HeroSlot>().First(h => h.GetCharacterInformation() != null);
@@ -313,7 +313,7 @@ public class TowerJobTests
 			Assert.Equal(first.GetCharacterInformation().id, party.partyMembersForWorldBoss[0].GetCharacterInformation().id);
 			party.OnEnterDungeon();
 			GameHost.RunUntilIdle();
-			Assert.Contains(Label("Message", "Text_WorldBossParty1slot_Empty_Warring"), Message());
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty1slot_Empty_Warring")), Message());
 			Handle("OnQuit");
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<PartyScript>());
 
@@ -334,7 +334,7 @@ public class TowerJobTests
 			{
 				party.OnEnterDungeon();
 				GameHost.RunUntilIdle();
-				Assert.Contains(Label("Message", "Text_WorldBossParty23slot_Empty_Warring"), Message());
+				Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty23slot_Empty_Warring")), Message());
 				Handle("OnQuit");
 				// Up to the moment the game asks for the boss's scene (wave_table WORLDBOSS 1-1); the fight's HUD is the battle's.
 				for (int frame = 0; frame < 3000 && !log.ToString().Contains("loadScene: 001_Forest/Boss01"); frame++) PlayerLoop.RunFrame();
