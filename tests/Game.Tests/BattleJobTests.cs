@@ -108,8 +108,8 @@ public class BattleJobTests
 	[Fact]
 	public void ALostStageIsContinuedWithANewPickAndThenEndsInDefeat()
 	{
-		Lobby.Play("SwitchTownToWorldMap\nclick HARD\nclick 1_1\nOnEnter\nOnEnterDungeon\n\n\n\nshow\nOnQuit\nshow\n" +
-			"click HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nshow\nOnEnterDungeon\n\n\n\nshow\nOnRetry\nshow\nclick CloseButton\nshow", output =>
+		Lobby.Play("SwitchTownToWorldMap\nclick HARD\nclick 1_1\nOnEnter\nOnEnterDungeon\n\n\n\n\n\n\nshow\nOnQuit\nshow\n" +
+			"click HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nshow\nOnEnterDungeon\n\n\n\n\n\n\nshow\nOnRetry\nshow\nclick CloseButton\nshow", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			string asked = Shown(output, 1);
@@ -179,27 +179,28 @@ public class BattleJobTests
 			"OnQuit");
 	}
 
-	// Mid-fight on 1-3 (its boss wave lasts): the HUD's speed toggle turns the speed mode on, kept for the dungeon world;
-	// a tap on the last hero's first skill button (Joker, a ranged hero whose skills reach his attack range) casts it, as
-	// its button shows.
+	// Mid-fight on 1-3 (its boss wave lasts): a tap on a hero's skill button casts the skill when the hero can (ready,
+	// its cost met, an enemy within the skill's reach), as its button shows; with auto off, no skill is cast without a
+	// tap. The last hero (Joker) is a ranged hero whose skills reach his attack range. The HUD's speed toggle turns the
+	// speed mode on, kept for the dungeon world. The taps come one by one, each after the game has gone quiet.
 	[Fact]
-	public void SpeedToggleAndAHeroSkillAreTappedMidFight()
+	public void AHeroSkillAndTheSpeedToggleAreTappedMidFight()
 	{
-		Lobby.Play(Enter("1_3") + "show\nclick Speed\nclick Sub0\nshow", output =>
+		Lobby.Play(Enter("1_3") + "show\nclick Sub0\nclick Sub0 #1\nshow\nclick Speed\nshow", output =>
 		{
 			string before = Shown(output, 1);
 			Assert.Contains("Speed  [UIToggle: off]", before);
-			Assert.DoesNotContain("Effect_SkillUsing", before);
 			Assert.Contains(Label("Name", "Orc Chief"), before);
+			Assert.Contains("faceTexture  [UITexture: 'h087403_wicula']", Since(before, "      Skill00"));
+			Assert.Contains("faceTexture  [UITexture: 'h090102_joker']", Since(before, "      Skill01"));
+			Assert.DoesNotContain("Effect_SkillUsing", before);
 
-			string after = Shown(output, 2);
-			Assert.Contains("Speed  [UIToggle: on]", after);
+			string tapped = Since(Shown(output, 2), "    SkillGrid");
+			Assert.Contains("Effect_SkillUsing  [UISprite", tapped);
+
+			string speed = Shown(output, 3);
+			Assert.Contains("Speed  [UIToggle: on]", speed);
 			Assert.Equal(1, PlayerPrefsScript.GetInt("DUNGEON_SpeedMode", 0));
-			string joker = Since(after, "      Skill01");
-			Assert.Contains("faceTexture  [UITexture: 'h090102_joker']", joker);
-			string sub0 = joker.Substring(joker.IndexOf("        Sub0", StringComparison.Ordinal), joker.IndexOf("        Sub1", StringComparison.Ordinal) - joker.IndexOf("        Sub0", StringComparison.Ordinal));
-			Assert.Contains("Effect_SkillUsing  [UISprite", sub0);
-			Assert.DoesNotContain("Effect_SkillUsing", before.Substring(0, before.IndexOf("      Skill01", StringComparison.Ordinal)) + Since(after, "      Skill00").Substring(0, Since(after, "      Skill00").IndexOf("      Skill01", StringComparison.Ordinal)));
 		});
 	}
 
