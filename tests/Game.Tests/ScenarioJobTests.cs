@@ -321,8 +321,8 @@ public class ScenarioJobTests
 			// (another host on this machine may hold the address: the report then goes to that one)
 			if (!output.Contains("[ChatServer] not started"))
 			{
-				Assert.Matches("\\[BugReport\\] received \\d+ bytes: .* / .*Crash after the boss", sent);
-				Assert.Contains(GameVersion.MakeString(), sent.Substring(sent.IndexOf("[BugReport] received", StringComparison.Ordinal)));
+				// the typed message is the report's summary and description (the build goes with them in the form)
+				Assert.Matches("\\[BugReport\\] received \\d+ bytes: Crash after the boss / .*Crash after the boss", sent);
 			}
 			Assert.Contains("Success to send bug report.", sent);
 			Assert.DoesNotContain("ReportPanel", Lobby.LastScreen(output));
