@@ -48,7 +48,7 @@ public class ArenaJobTests
 			string screen = Lobby.Screen(output, 4);
 			Assert.Contains(Label("Score", info.score), screen);
 			Assert.Contains(Label("Honor", UserDataManager.Instance().userinfo.honor), screen);
-			Assert.Contains(Label("League", "Text_League_Tier_" + info.grade), screen);
+			Assert.Contains(Label("League", Localization.Get("Text_League_Tier_" + info.grade)), screen);
 			Assert.Equal(10, info.opponents.Count);
 			for (int i = 0; i < 10; i++)
 			{
@@ -116,7 +116,7 @@ public class ArenaJobTests
 		{
 			string before = Part(Lobby.Screen(output, 5), "Opponents");
 			// The refresh's question; OnRetry cancels and the list stays as it was.
-			Assert.Contains(Label("Message", "Text_League_Refresh"), Lobby.Screen(output, 4));
+			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_League_Refresh").Split('{')[0], Lobby.Screen(output, 4));
 			Assert.Equal(before, Part(Lobby.Screen(output, 3), "Opponents"));
 			// OnQuit confirms: the screen is drawn again from the new GetArenaInfo list (the local refresh takes no crystals).
 			ArenaInfomation info = UserDataManager.Instance().arenaInfomation;
@@ -130,7 +130,7 @@ public class ArenaJobTests
 
 			// The weekly reward (GetArenaReward): the popup with its 100 crystals, 10 soul coins and the hero 802400.
 			string popup = Part(Lobby.LastScreen(output), "RewardPopup");
-			Assert.Contains(Label("titleLabel", "Text_League_ReceiveReward_Title"), popup);
+			Assert.Contains(Label("titleLabel", Localization.Get("Text_League_ReceiveReward_Title")), popup);
 			Assert.Contains("rewardIcon  [UITexture: 'h802400_maxchick']", popup);
 			Assert.Contains(Label("amountLabel", "100"), popup);
 			Assert.Contains(Label("amountLabel", "X 10"), popup);

@@ -102,36 +102,54 @@ public class GuildJobTests
 		});
 	}
 
+	// The row of the last listed guilds that joins freely or not: the request a player taps, reading the list the local
+	// manager dealt (each guild's free join is drawn at random).
+	static Func<string, string> RequestTo(bool joinFree)
+	{
+		return printed => "click Request #" + Rows(Lobby.LastScreen(printed)).FindIndex(r => r.Contains(Label("JoinFree", joinFree ? "ON" : "OFF")));
+	}
+
+	// A guild list's rows, from 1 (0 is what comes before the first).
+	static List<string> Rows(string screen)
+	{
+		return Part(screen, "List").Split(new[] { "Guild(Clone)" }, StringSplitOptions.None).ToList();
+	}
+
+	static string NameOf(string row) { return Regex.Match(row, "Name  \\[UILabel: \"([^\"]*)\"\\]").Groups[1].Value; }
+
 	[Fact]
 	public void Search_Request_Cancel_Join_AndLeave()
 	{
-		Lobby.Play("OpenGuild\nclick Name #1\ntext 크하길드10\nclick SearchButton\nshow\nOnRefresh\nshow\nclick Request #3\nshow\nOnQuit\nclick Awaiting\nshow\n" +
-			"click CancelRequest\nOnQuit\nshow\nOnQuit\nclick Search\nshow\nclick Request #1\nOnQuit\nshow\nOnQuit\nshow\nOnGuildLeave\nOnQuit\nshow", output =>
+		Lobby.Play(output =>
 		{
 			// The search by name lists that guild alone; the refresh lists ten again.
 			Assert.Equal(1, Count(Part(Lobby.Screen(output, 9), "List"), "Guild(Clone)"));
 			Assert.Contains(Label("Name", "크하길드10"), Part(Lobby.Screen(output, 9), "List"));
-			string list = Part(Lobby.Screen(output, 8), "List");
-			Assert.Equal(10, Count(list, "Guild(Clone)"));
+			List<string> rows = Rows(Lobby.Screen(output, 8));
+			Assert.Equal(11, rows.Count);
 			// A guild that does not join freely: the request is asked, then queued and listed as awaiting.
-			Assert.Contains(Label("JoinFree", "OFF"), list.Split(new[] { "Guild(Clone)" }, StringSplitOptions.None)[3]);
+			string asked = NameOf(rows.First(r => r.Contains(Label("JoinFree", "OFF"))));
 			Assert.Contains(Label("Message", "Text_Non_Guild_RequestJoin"), Lobby.Screen(output, 7));
 			string awaiting = Part(Lobby.Screen(output, 6), "List");
 			Assert.Equal(1, Count(awaiting, "Guild(Clone)"));
-			Assert.Contains(Label("Name", "크하길드3"), awaiting);
+			Assert.Contains(Label("Name", asked), awaiting);
 			Assert.Contains("CancelRequest  [UIButton: enabled]", awaiting);
 			// The request cancelled.
 			Assert.Contains(Label("Message", "Text_SuccessCancelRequestGuild"), Lobby.Screen(output, 5));
 			// A free guild takes the player at once: its member view with the player among its members.
-			Assert.Contains(Label("JoinFree", "ON"), Part(Lobby.Screen(output, 4), "List").Split(new[] { "Guild(Clone)" }, StringSplitOptions.None)[1]);
+			string free = NameOf(Rows(Lobby.Screen(output, 4)).First(r => r.Contains(Label("JoinFree", "ON"))));
 			Assert.Contains(Label("Message", "Text_SuccessRequestGuild02"), Lobby.Screen(output, 3));
 			string joined = Part(Lobby.Screen(output, 2), "MyGuild");
-			Assert.Contains(Label("Name", "크하길드1"), joined);
+			Assert.Contains(Label("Name", free), joined);
 			Assert.Contains("Leave  [UIButton: enabled]", joined);
 			// Leaving (asked first): no guild again.
 			Assert.Equal(0L, User.userinfo.guildId);
 			Assert.Contains("CreateGuildForm", Lobby.LastScreen(output));
-		});
+		},
+		"OpenGuild", "click Name #1", "text 크하길드10", "click SearchButton", "show", "OnRefresh", "show",
+		RequestTo(false), "show", "OnQuit", "click Awaiting", "show",
+		"click CancelRequest", "OnQuit", "show", "OnQuit", "click Search", "show",
+		RequestTo(true), "OnQuit", "show", "OnQuit", "show", "OnGuildLeave", "OnQuit", "show");
 	}
 
 	[Fact]

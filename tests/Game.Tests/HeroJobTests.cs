@@ -241,10 +241,11 @@ public class HeroJobTests
 			Assert.Equal(10000000 - price, Data.userinfo.gold);
 			Assert.Equal("(20%)", Label(fusion, "guageLabel"));
 			Assert.Equal("(30%)", Label(shows[2].Substring(shows[2].IndexOf("HeroFusion")), "guageLabel"));
-			// the skill the materials raised shows in a popup, closed with a tap
-			Assert.Equal(2, lvi.leader_level);
-			Assert.Equal("Lvi's Command", Label(shows[2], "skill_name"));
-			Assert.Equal("LV." + lvi.leader_level + "/" + lvi.leader_max_level, Label(shows[2], "skill_icon_level"));
+			// the exp chick raises one of Lvi's skills, drawn at random: shown at its new level in a popup closed with a tap
+			int[] levels = { lvi.skill_level_0, lvi.skill_level_1, lvi.skill_level_2, lvi.passive_level, lvi.leader_level };
+			int[] maxLevels = { lvi.skill_max_level_0, lvi.skill_max_level_1, lvi.skill_max_level_2, lvi.passive_max_level, lvi.leader_max_level };
+			Assert.NotEqual("", Label(shows[2], "skill_name"));
+			Assert.Contains(Label(shows[2], "skill_icon_level"), levels.Select((l, i) => "LV." + l + "/" + maxLevels[i]));
 			Assert.DoesNotContain("SkillLevelUp", shows[3]);
 		});
 	}

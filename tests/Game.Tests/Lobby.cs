@@ -49,6 +49,11 @@ public static class Lobby
 
 	static void Play(TextReader input, Action<string> check, int seed = GameHost.DefaultSeed)
 	{
+		Play(output => input, check, seed);
+	}
+
+	static void Play(Func<StringWriter, TextReader> reader, Action<string> check, int seed = GameHost.DefaultSeed)
+	{
 		string device = Path.Combine(Path.GetTempPath(), "LobbyTests-" + Guid.NewGuid().ToString("N"));
 		PlayerLoop.Clear();
 		FreshStatics();
@@ -59,7 +64,7 @@ public static class Lobby
 		StringWriter output = new StringWriter();
 		try
 		{
-			GameHost.Run(input, output, seed);
+			GameHost.Run(reader(output), output, seed);
 			check(output.ToString());
 		}
 		finally
@@ -80,24 +85,28 @@ public static class Lobby
 		typeof(ArenaScript).GetField("toggleIndex", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
 	}
 
-	/// <summary>Plays the start, then the steps: a step is a host line, or an action run between two lines where the
-	/// player taps what the host cannot name (a toggle, a slot) or the account is set up as the job needs; a `show`
-	/// follows each action. Then calls check with everything printed.</summary>
+	/// <summary>Plays the start, then the steps: a step is a host line; a Func&lt;string, string&gt; is the line a player
+	/// types after reading what was printed so far (the row to tap of a list the local manager dealt at random); an
+	/// action is run between two lines where the account is set up as a rule's test needs, and a `show` follows it.
+	/// Then calls check with everything printed.</summary>
 	public static void Play(Action<string> check, params object[] steps)
 	{
 		List<object> all = new List<object>(Start.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
 		all.AddRange(steps);
-		Play(new Steps(all), check);
+		Play(output => new Steps(all, output), check);
 	}
 
 	sealed class Steps : TextReader
 	{
 		readonly Queue<object> steps;
-		public Steps(IEnumerable<object> steps) { this.steps = new Queue<object>(steps); }
+		readonly StringWriter printed;
+		public Steps(IEnumerable<object> steps, StringWriter printed) { this.steps = new Queue<object>(steps); this.printed = printed; }
 		public override string ReadLine()
 		{
 			if (steps.Count == 0) return "quit";
 			object step = steps.Dequeue();
+			Func<string, string> read = step as Func<string, string>;
+			if (read != null) return read(printed.ToString());
 			Action tap = step as Action;
 			if (tap == null) return (string)step;
 			tap();

@@ -103,33 +103,29 @@ public class ShopJobTests
 		});
 	}
 
-	// The random goods shop: a rune bought for 1,000 gold is sold out; the refresh (confirmed) deals the three open
-	// slots anew (rare scrolls for 10,000 gold) and keeps the locked ones; the first locked slot is unlocked for 1,000
-	// gold and gets goods too.
+	// The random goods shop: the refresh (confirmed) deals the three open slots anew (rare scrolls for 10,000 gold) and
+	// keeps the locked ones; one of them is bought and is sold out; the first locked slot is unlocked for 1,000 gold and
+	// gets goods too.
 	[Fact]
 	public void RandomGoodsShop_BuyRefreshAndUnlockASlot()
 	{
 		Lobby.Play(Boards +
-			"OpenStore\nshow\nclick BuyButton #2\nshow\nclick Buy\nshow\n" +
-			"OnRefresh\nOnQuit\nshow\n" +
+			"OpenStore\nOnRefresh\nOnQuit\nshow\nclick BuyButton #2\nshow\nclick Buy\nshow\n" +
 			"click BuyButton #4\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
-			string store = Lobby.Screen(output, 6);
-			Assert.Contains("Name  [UILabel: \"Rune 2(Normal)\"]\n            PriceGold  [UILabel: \"1,000\"]", store);
-			Assert.Equal(9, Count(store, "UnlockGold  [UILabel: \"1000\"]"));
-			Assert.Contains("RunePopup\n        Buy  [UIButton: enabled]", Lobby.Screen(output, 5));
-			string bought = Lobby.Screen(output, 4);
-			Assert.Contains("Name  [UILabel: \"Rune 2(Normal)\"]\n            Amount  [UILabel: \"\"]\n            SoldOut", bought);
-			Assert.Contains("goldLabel  [UILabel: \"9,999,000\"]", bought);
-			string refreshed = Lobby.Screen(output, 3);
+			string refreshed = Lobby.Screen(output, 5);
 			Assert.Equal(3, Count(refreshed, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]\n            PriceGold  [UILabel: \"10,000\"]"));
 			Assert.Equal(9, Count(refreshed, "UnlockGold  [UILabel: \"1000\"]"));
+			Assert.Contains("EtcPopup\n        Buy  [UIButton: enabled]", Lobby.Screen(output, 4));
+			string bought = Lobby.Screen(output, 3);
+			Assert.Equal(1, Count(bought, "SoldOut"));
+			Assert.Contains("goldLabel  [UILabel: \"9,990,000\"]", bought);
 			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_Store_BuyComplete") + "\"]", Lobby.Screen(output, 2));
 			string unlocked = Lobby.LastScreen(output);
 			Assert.Equal(4, Count(unlocked, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]"));
 			Assert.Equal(8, Count(unlocked, "UnlockGold  [UILabel: \"1000\"]"));
-			Assert.Contains("goldLabel  [UILabel: \"9,998,000\"]", unlocked);
-			Assert.Equal(9998000, Data.userinfo.gold);
+			Assert.Contains("goldLabel  [UILabel: \"9,989,000\"]", unlocked);
+			Assert.Equal(9989000, Data.userinfo.gold);
 		});
 	}
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -136,24 +138,35 @@ public class SummonJobTests
 	}
 
 	// A draw from the shop menu as README plays it with the seed 3: the price question's OK pays 300 crystals, the reel turns
-	// (a second show waits for it to stop) and the prize, one of the three heroes, is given and taken from the stock; the
-	// user is its winner and the next draw costs twice as much.
+	// (a second show waits for it to stop) and the prize drawn (10000 gold, 50 soul coins or a hero, by the stock) is given
+	// and taken from the stock; the user is its winner and the next draw costs twice as much.
 	[Fact]
 	public void WorldGacha_Draw_PaysTheCrystalsTakesThePrizeFromTheStockAndGivesIt()
 	{
 		Lobby.Play("OpenShopSubMenu\nOnWorldGacha\nshow\nOnDraw\nOnQuit\nshow\nshow\nOnCloseRewardPopup\nshow", output =>
 		{
-			Assert.Contains("Remain  [UILabel: \"3\"]\n            ProductIcon  [UITexture: 'nene_hero']", Lobby.Screen(output, 4));
+			Dictionary<string, int> before = Stock(Lobby.Screen(output, 4)), after = Stock(Lobby.LastScreen(output));
+			string[] drawn = before.Keys.Where(icon => after[icon] == before[icon] - 1).ToArray();
+			Assert.Single(drawn);
+			Assert.All(before.Keys.Except(drawn), icon => Assert.Equal(before[icon], after[icon]));
 			Assert.Contains("RewardPopup", Lobby.Screen(output, 2));
 			Assert.Equal(10000000 - 300, Data.userinfo.cash);
-			Assert.Equal(17, Data.charInfo.Count);
-			string after = Screen(output);
-			Assert.DoesNotContain("RewardPopup", after);
-			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", after);
-			Assert.Contains("Price  [UILabel: \"600\"]", after);
-			Assert.Contains("Remain  [UILabel: \"2\"]\n            ProductIcon  [UITexture: 'nene_hero']", after);
-			Assert.Contains("Name  [UILabel: \"" + Data.userinfo.username + "\"]", after);
+			Assert.Equal(drawn[0] == "nene_gold" ? 10000000 + 10000 : 10000000, Data.userinfo.gold);
+			Assert.Equal(drawn[0] == "nene_soulcoin" ? 10000 + 50 : 10000, Data.userinfo.soulcoin);
+			Assert.Equal(drawn[0] == "nene_hero" ? 17 : 16, Data.charInfo.Count);
+			string screen = Screen(output);
+			Assert.DoesNotContain("RewardPopup", screen);
+			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", screen);
+			Assert.Contains("Price  [UILabel: \"600\"]", screen);
+			Assert.Contains("Name  [UILabel: \"" + Data.userinfo.username + "\"]", screen);
 		}, 3);
+	}
+
+	// The world gacha's stock on screen: each product's icon and the count left.
+	static Dictionary<string, int> Stock(string screen)
+	{
+		return Regex.Matches(screen, "Remain  \\[UILabel: \"(\\d+)\"\\]\n\\s*ProductIcon  \\[UITexture: '([^']*)'\\]").Cast<Match>()
+			.ToDictionary(m => m.Groups[2].Value, m => int.Parse(m.Groups[1].Value));
 	}
 
 	// The user's hero slots (40 with none bought) filled with heroes the local manager makes.

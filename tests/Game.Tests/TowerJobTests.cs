@@ -225,12 +225,12 @@ public class TowerJobTests
 			SixHeroes.Replace("click HeroSlot(Clone) #1\n", "") + "show\nOnEnterDungeon\nshow\nOnQuit\n" + Wait(12), output =>
 		{
 			// The three parties empty: refused; one hero in the first: it must hold six, refused again.
-			Assert.Contains(Label("Message", "Text_WorldBossParty_Empty_Warring"), Lobby.Screen(output, 16));
-			Assert.Contains(Label("Message", "Text_WorldBossParty1slot_Empty_Warring"), Lobby.Screen(output, 15));
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty_Empty_Warring")), Lobby.Screen(output, 16));
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty1slot_Empty_Warring")), Lobby.Screen(output, 15));
 			// Six heroes of six families in the first party; the other two may stay empty once confirmed.
 			string party = Part(Lobby.Screen(output, 14), "Members6");
 			foreach (string name in new[] { "Wicula", "Joker", "Quykeml", "Cade", "Flak", "Lvi" }) Assert.Contains(Label("displayName", name), party);
-			Assert.Contains(Label("Message", "Text_WorldBossParty23slot_Empty_Warring"), Lobby.Screen(output, 13));
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty23slot_Empty_Warring")), Lobby.Screen(output, 13));
 
 			// The boss's scene (wave_table WORLDBOSS 1-1), its world-boss Orc Chief counting the damage on the HUD.
 			Assert.Contains("loadScene: 001_Forest/Boss01", output);
