@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Arena jobs, played by typed lines from the lobby: the league screen and its tabs, an opponent's deck, the refresh and
 // the weekly reward, a fight with its points and its replay, and the hall of honour. The arena opens with the local
@@ -9,23 +10,6 @@ using Xunit;
 [Collection("Game")]
 public class ArenaJobTests
 {
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
-	}
-
-	// The lines under the first line naming that object (its subtree as show prints it).
-	static string Part(string screen, string name)
-	{
-		string[] lines = screen.Split('\n');
-		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
-		if (at < 0) return string.Empty;
-		int depth = lines[at].Length - lines[at].TrimStart().Length;
-		int end = at + 1;
-		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
-		return string.Join("\n", lines, at, end - at);
-	}
-
 	// The n-th (1 = first) opponent slot of the battle list as show prints it.
 	static string Opponent(string screen, int n)
 	{
@@ -140,18 +124,17 @@ public class ArenaJobTests
 	[Fact]
 	public void AnOpponentIsFought_TheResultGivesItsPoints_AndTheReplayShowsTheFight()
 	{
-		int gold = 0, honor = 0;
-		Lobby.Play("OpenArena\nOnQuit\nclick Battle\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nOnEnterDungeon\nshow\n" +
+		Lobby.Play("OpenArena\nOnQuit\nclick Battle\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\nclick HeroSlot(Clone) #6\nclick HeroSlot(Clone) #8\nOnEnterDungeon\nshow\n" +
 			"OnMap\nOnQuit\nclick BattleStats\nshow\nRechargeArenaCost\nshow", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// The arena party starts empty: entering without heroes is refused.
 			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 4));
-			// Two heroes in, the opponent's defence party fought on the arena stage; EnterArena paid the arena stamina.
+			// Five heroes in (a party strong enough to win, which the replay below needs), the opponent's defence party fought on the arena stage; EnterArena paid the arena stamina.
 			Assert.Contains("loadScene: Arena/ArenaStage", output);
 			Assert.Equal(Constants.MAX_ARENA_COST(user.level) - GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.ARENA_OFFENSE, 1, 1, DUNGEON_DIFFICULTY.EASY).cost, user.arenaCost);
 
-			// LeaveArena's answer on the result: my score 1010 -> 1000, his 1000 -> 900, my two heroes.
+			// LeaveArena's answer on the result: my score 1010 -> 1000, his 1000 -> 900, my heroes.
 			string result = Lobby.Screen(output, 3);
 			string mine = Part(result, "MyTeam"), his = Part(result, "EnemyTeam");
 			Assert.Contains(Label("Name", user.username), mine);
@@ -161,13 +144,10 @@ public class ArenaJobTests
 			Assert.Contains(Label("Cur", "900"), his);
 			Assert.Contains(Label("displayName", "Wicula"), mine);
 			Assert.Contains(Label("displayName", "Joker"), mine);
-			// A win gives 1234 gold; a loss 12345 gold and 10 honour (the local manager's fixed points), on the header too.
-			bool won = result.Contains("Victory  [UISprite");
-			Assert.True(won || result.Contains("Defeat  [UISprite"));
-			gold = won ? 1234 : 12345;
-			honor = won ? 0 : 10;
-			Assert.Equal(10000000 + gold, user.gold);
-			Assert.Equal(999 + honor, user.honor);
+			// The win gives 1234 gold and no honour (the local manager's fixed points).
+			Assert.Contains("Victory  [UISprite", result);
+			Assert.Equal(10000000 + 1234, user.gold);
+			Assert.Equal(999, user.honor);
 
 			// Back in the arena, a won opponent's stats button replays the fight just saved: both teams' damage report.
 			string report = Part(Lobby.Screen(output, 2), "BattleReport");

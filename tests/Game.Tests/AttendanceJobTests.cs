@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // Attendance, chapter-mission and login package jobs: the lobby session through the host; a step is a typed line or a tap (an
 // Action run on the idle game, standing for a button the host cannot name or a change of the user's data before it).
@@ -74,13 +75,6 @@ public class AttendanceJobTests
 		"OpenAttendance",
 		"OnClose", "OnClose",
 		"show");
-	}
-
-	static int Count(string text, string part)
-	{
-		int n = 0;
-		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
-		return n;
 	}
 
 	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }

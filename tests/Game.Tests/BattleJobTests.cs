@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // The stage battle, played by typed lines: the map's stage, the entry panel's enter, the party screen's enter; the
 // battle scene's Battle builds the waves from the tables, the heroes and monsters fight on their own (the heroes'
@@ -16,34 +17,6 @@ public class BattleJobTests
 	static string Enter(string stage)
 	{
 		return "SwitchTownToWorldMap\nclick " + stage + "\nOnEnter\nOnEnterDungeon\n";
-	}
-
-	// What the n-th `show` printed (1 = the first), up to the next command.
-	static string Shown(string output, int n)
-	{
-		int at = -1;
-		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
-		Assert.True(at >= 0, "no show " + n);
-		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-	}
-
-	static string Since(string output, string line)
-	{
-		int at = output.IndexOf(line, StringComparison.Ordinal);
-		return at < 0 ? string.Empty : output.Substring(at);
-	}
-
-	static int Count(string text, string part)
-	{
-		int n = 0;
-		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
-		return n;
-	}
-
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
 	static List<PlayerController> Fighters(string tag)

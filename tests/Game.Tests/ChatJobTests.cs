@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Chat jobs: the lobby session through the host, whose chat server stand-in (HTTP steps and MQTT broker) listens at
 // the addresses the settings give; the chat screen sends through ChatManager and shows what the broker hands back.
@@ -8,11 +9,6 @@ using Xunit;
 public class ChatJobTests
 {
 	static string Me { get { return UserDataManager.Instance().userinfo.username; } }
-
-	static int Count(string output, string text)
-	{
-		return Regex.Matches(output, Regex.Escape(text)).Count;
-	}
 
 	[Fact]
 	public void Chat_JoinsAChannelSendsAndReceivesTheMessage()

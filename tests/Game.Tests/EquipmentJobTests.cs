@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using CSDataLibrary;
 using Xunit;
+using static Printed;
 
 // Equipment, gems, runes and grinder jobs, each played by typed lines from the lobby: the equipment screen
 // (`OpenItemInventory`) lists the items no hero wears, the first five being the new account's level-1 speed-set swords
@@ -20,34 +21,9 @@ public class EquipmentJobTests
 
 	static Dictionary<long, RuneInformation> Runes { get { return Data.RUNES; } }
 
-	// The text of the first label of that name in a screen printed by `show`.
-	static string Label(string screen, string name)
-	{
-		Match m = Regex.Match(screen, "^ *" + Regex.Escape(name) + "  \\[UILabel: \"(.*?)\"\\]", RegexOptions.Multiline);
-		Assert.True(m.Success, name + " is not on the screen");
-		return m.Groups[1].Value;
-	}
-
 	static long Number(string text) { return long.Parse(text.Replace(",", "").Replace("(", "").Replace(")", "").Replace("+", "")); }
 
-	static long Gold(string screen) { return Number(Label(screen, "goldLabel")); }
-
-	// The lines of the n-th object of that name (1 = the first listed) and of everything under it.
-	static string Block(string screen, string name, int nth = 1)
-	{
-		string[] lines = screen.Split('\n');
-		for (int i = 0, found = 0; i < lines.Length; i++)
-		{
-			Match m = Regex.Match(lines[i], "^( *)" + Regex.Escape(name) + "( |$)");
-			if (!m.Success || ++found < nth) continue;
-			int indent = m.Groups[1].Length;
-			int end = i + 1;
-			while (end < lines.Length && lines[end].Length - lines[end].TrimStart(' ').Length > indent) end++;
-			return string.Join("\n", lines, i, end - i);
-		}
-		Assert.Fail(name + " #" + nth + " is not on the screen");
-		return null;
-	}
+	static long Gold(string screen) { return Number(LabelText(screen, "goldLabel")); }
 
 	static int[] Gems(GEM_TYPE type) { return Data.userGemInfo.GetGemInformation(type).count; }
 
@@ -59,16 +35,16 @@ public class EquipmentJobTests
 			// Worn: the sword shows in the hero's first slot and leaves the list.
 			string worn = Lobby.Screen(output, 2);
 			Assert.Contains("displayName  [UILabel: \"Element set Sword(Legend) + 2\"]", Block(worn, "Slot0"));
-			Assert.Equal("39 / 150", Label(worn, "Amount"));
+			Assert.Equal("39 / 150", LabelText(worn, "Amount"));
 			// A tap on the slot takes it off for the level table's lift gold; it is back in the list.
 			NewItemInformation sword = Items.Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetProperty);
 			Assert.All(Data.charInfo.Values, h => Assert.Equal(0, h.itemSlot0));
 			Assert.All(Items.Values, i => Assert.Equal(0, i.equip_char_id));
 			Assert.Equal(StartGold - sword.UNEQUIP_PRICE, Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("40 / 150", Label(screen, "Amount"));
+			Assert.Equal("40 / 150", LabelText(screen, "Amount"));
 			Assert.Contains("displayName  [UILabel: \"\"]", Block(screen, "Slot0"));
-			Assert.Equal((StartGold - sword.UNEQUIP_PRICE).ToString("N0"), Label(screen, "goldLabel"));
+			Assert.Equal((StartGold - sword.UNEQUIP_PRICE).ToString("N0"), LabelText(screen, "goldLabel"));
 		});
 	}
 
@@ -99,16 +75,16 @@ public class EquipmentJobTests
 		{
 			string cancelled = Lobby.Screen(output, 4);
 			Assert.Equal(StartGold, Gold(cancelled));
-			Assert.Equal("40 / 150", Label(cancelled, "Amount"));
-			long one = Number(Label(Block(cancelled, "ItemSell"), "price"));
+			Assert.Equal("40 / 150", LabelText(cancelled, "Amount"));
+			long one = Number(LabelText(Block(cancelled, "ItemSell"), "price"));
 			Assert.True(one > 0);
 			string soldOne = Lobby.Screen(output, 3);
 			Assert.Equal(StartGold + one, Gold(soldOne));
-			Assert.Equal("39 / 150", Label(soldOne, "Amount"));
-			long two = Number(Label(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
+			Assert.Equal("39 / 150", LabelText(soldOne, "Amount"));
+			long two = Number(LabelText(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
 			Assert.Equal(2 * one, two);
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("37 / 150", Label(screen, "Amount"));
+			Assert.Equal("37 / 150", LabelText(screen, "Amount"));
 			Assert.Equal(StartGold + one + two, Data.userinfo.gold);
 			Assert.Equal(StartGold + one + two, Gold(screen));
 			Assert.Equal(37, Items.Count);
@@ -129,11 +105,11 @@ public class EquipmentJobTests
 			Assert.Single(swords, i => i.equip_char_id != 0);
 			Assert.Equal(37, Items.Count);
 			string chosen = Lobby.Screen(output, 2);
-			Assert.Equal("3", Label(Block(chosen, "BatchSell"), "selectedCountLabel"));
-			long price = Number(Label(Block(chosen, "BatchSell"), "totalPriceLabel"));
+			Assert.Equal("3", LabelText(Block(chosen, "BatchSell"), "selectedCountLabel"));
+			long price = Number(LabelText(Block(chosen, "BatchSell"), "totalPriceLabel"));
 			Assert.Equal(3 * swords[0].SELL_PRICE, price);
 			Assert.Equal(StartGold + price, Data.userinfo.gold);
-			Assert.Equal("36 / 150", Label(Lobby.LastScreen(output), "Amount"));
+			Assert.Equal("36 / 150", LabelText(Lobby.LastScreen(output), "Amount"));
 		});
 	}
 
@@ -147,7 +123,7 @@ public class EquipmentJobTests
 			string chosen = Block(Lobby.Screen(output, 2), "ItemFusion");
 			Assert.Contains("Material1", chosen);
 			Assert.Contains("Material2", chosen);
-			long price = Number(Label(chosen, "Price"));
+			long price = Number(LabelText(chosen, "Price"));
 			NewItemInformation target = Items.Values.Single(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetAtkSpeed && (i.level > 1 || i.exp > 0));
 			NewItemInformation same = Items.Values.First(i => i.itemType == ITEM_TYPE.SWORD && i.set_type == ITEM_SET.SetAtkSpeed && i.level == 1);
 			Assert.Equal(2 * same.BUILD_PRICE, price);
@@ -163,9 +139,9 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nOnFusion\nshow\nOnQuit\nclick Item\nclick ItemSlot(Clone) #6\nclick Fusion\nclick ItemSlot(Clone) #1\nOnFusion\nshow", output =>
 		{
-			Assert.Equal("Text_NoMaterialItem", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Text_NoMaterialItem", LabelText(Lobby.Screen(output, 2), "Message"));
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("Text_FusionItem_NoMoreFusion", Label(screen, "Message"));
+			Assert.Equal("Text_FusionItem_NoMoreFusion", LabelText(screen, "Message"));
 			Assert.DoesNotContain("Material1", Block(screen, "ItemFusion"));
 			Assert.Equal(40, Items.Count);
 			Assert.All(Items.Values.Where(i => i.set_type == ITEM_SET.SetAtkSpeed && i.itemType == ITEM_TYPE.SWORD), i => Assert.Equal(1, i.level));
@@ -182,10 +158,10 @@ public class EquipmentJobTests
 		{
 			string before = Block(Block(Lobby.Screen(output, 2), "OptionChange"), "Item");
 			string after = Block(Block(Lobby.LastScreen(output), "OptionResult"), "Item");
-			Assert.Equal(Label(before, "opt1Stat"), Label(after, "opt1Stat"));
-			Assert.Equal(Label(before, "mainStat"), Label(after, "mainStat"));
-			string[] rerolled = { Label(after, "opt2Stat"), Label(after, "opt3Stat"), Label(after, "opt4Stat") };
-			Assert.DoesNotContain(Label(after, "opt1Stat"), rerolled);
+			Assert.Equal(LabelText(before, "opt1Stat"), LabelText(after, "opt1Stat"));
+			Assert.Equal(LabelText(before, "mainStat"), LabelText(after, "mainStat"));
+			string[] rerolled = { LabelText(after, "opt2Stat"), LabelText(after, "opt3Stat"), LabelText(after, "opt4Stat") };
+			Assert.DoesNotContain(LabelText(after, "opt1Stat"), rerolled);
 			Assert.Equal(3, rerolled.Distinct().Count());
 			Assert.Equal(StartGold - GameDataTable.Instance().GetItemExchangePay(6), Data.userinfo.cash);
 		});
@@ -239,9 +215,9 @@ public class EquipmentJobTests
 			Assert.Equal(new[] { 89, 100, 99 }, Gems(GEM_TYPE.RED_GEM).Take(3).ToArray());
 			Assert.Equal(StartGold - Constants.REFINE_GRADE_COSTS[0], Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("89", Label(Block(screen, "Red"), "Amount1"));
-			Assert.Equal("100(+1)", Label(Block(screen, "Next"), "Amount"));
-			Assert.Equal((StartGold - Constants.REFINE_GRADE_COSTS[0]).ToString("N0"), Label(screen, "goldLabel"));
+			Assert.Equal("89", LabelText(Block(screen, "Red"), "Amount1"));
+			Assert.Equal("100(+1)", LabelText(Block(screen, "Next"), "Amount"));
+			Assert.Equal((StartGold - Constants.REFINE_GRADE_COSTS[0]).ToString("N0"), LabelText(screen, "goldLabel"));
 		});
 	}
 
@@ -253,9 +229,9 @@ public class EquipmentJobTests
 		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade3 #1\nOnRefineGem\nshow\nOnQuit\nclick Grade1 #6\n" +
 			string.Concat(Enumerable.Repeat("OnRefineGem\n", 9)) + "show\nOnRefineGem\nshow", output =>
 		{
-			Assert.Equal("Text_RefineLastGrade", Label(Lobby.Screen(output, 3), "Message"));
-			Assert.Equal("9(+1)", Label(Lobby.Screen(output, 2), "Amount"));
-			Assert.Equal("Text_RefineNotEnoughGem", Label(Lobby.LastScreen(output), "Message"));
+			Assert.Equal("Text_RefineLastGrade", LabelText(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("9(+1)", LabelText(Lobby.Screen(output, 2), "Amount"));
+			Assert.Equal("Text_RefineNotEnoughGem", LabelText(Lobby.LastScreen(output), "Message"));
 			Assert.Equal(9, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
 			foreach (GEM_TYPE colour in new[] { GEM_TYPE.RED_GEM, GEM_TYPE.BLUE_GEM, GEM_TYPE.GREEN_GEM, GEM_TYPE.YELLOW_GEM, GEM_TYPE.GRAY_GEM })
 				Assert.Equal(9, Gems(colour)[2]);
@@ -269,12 +245,12 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade1 #1\nOnDecompositionGem\nshow\nOnQuit\nclick Grade2 #1\nOnDecompositionGem\nshow", output =>
 		{
-			Assert.Equal("Text_RefineDecompositionMinGrade", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Text_RefineDecompositionMinGrade", LabelText(Lobby.Screen(output, 2), "Message"));
 			Assert.Equal(new[] { 109, 98, 99 }, Gems(GEM_TYPE.RED_GEM).Take(3).ToArray());
 			Assert.Equal(StartGold - Constants.DECOMPOSITION_GRADE_COSTS[1], Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("109(+10)", Label(Block(screen, "Prev"), "Amount"));
-			Assert.Equal("98", Label(Block(screen, "Red"), "Amount2"));
+			Assert.Equal("109(+10)", LabelText(Block(screen, "Prev"), "Amount"));
+			Assert.Equal("98", LabelText(Block(screen, "Red"), "Amount2"));
 		});
 	}
 
@@ -287,8 +263,8 @@ public class EquipmentJobTests
 		{
 			string worn = Lobby.Screen(output, 3);
 			Assert.Contains("displayName  [UILabel: \"Rune 1(Legend)\"]", Block(worn, "RuneSlot0"));
-			Assert.Equal("109/150", Label(worn, "RuneInventorySize"));
-			Assert.Equal("Text_Open_SecondRuneSlot", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("109/150", LabelText(worn, "RuneInventorySize"));
+			Assert.Equal("Text_Open_SecondRuneSlot", LabelText(Lobby.Screen(output, 2), "Message"));
 			RuneInformation rune = Runes.Values.Single(r => r.is_lock);
 			Assert.Equal(0, rune.equip_char_id);
 			Assert.Equal(RUNE_TYPE.Rune1, rune.itemType);
@@ -296,8 +272,8 @@ public class EquipmentJobTests
 			Assert.Equal(10000 - rune.UNEQUIP_PRICE, Data.userinfo.soulcoin);
 			Assert.Equal(0, Data.charInfo.Values.Single(h => h.vnum == 87403).runeSlot1);
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("110/150", Label(screen, "RuneInventorySize"));
-			Assert.Equal("9,999,900", Label(screen, "crystalLabel"));
+			Assert.Equal("110/150", LabelText(screen, "RuneInventorySize"));
+			Assert.Equal("9,999,900", LabelText(screen, "crystalLabel"));
 			Assert.Equal(StartGold - 100, Data.userinfo.cash);
 		});
 	}
@@ -311,23 +287,23 @@ public class EquipmentJobTests
 			"click RuneSlot(Clone) #2\nOnPromoteForSelected\nclick RuneSlot(Clone) #12\nshow\nOnFixedPromote\nOnQuit\nclick PromoteClose\nshow\n" +
 			"click RuneSlot(Clone) #1\nOnEnhanceForSelected\nclick RuneSlot(Clone) #3\nclick RuneSlot(Clone) #4\nshow\nOnFusion\nOnQuit\nshow", output =>
 		{
-			long random = Number(Label(Lobby.Screen(output, 5), "RandomCost"));
-			long soul = Number(Label(Lobby.Screen(output, 4), "FixedCost"));
+			long random = Number(LabelText(Lobby.Screen(output, 5), "RandomCost"));
+			long soul = Number(LabelText(Lobby.Screen(output, 4), "FixedCost"));
 			Assert.Contains("Material", Block(Lobby.Screen(output, 4), "RunePromote"));
 			Assert.Equal(10000 - soul, Data.userinfo.soulcoin);
 			string promoted = Lobby.Screen(output, 3);
-			Assert.Equal("108/150", Label(promoted, "RuneInventorySize"));
+			Assert.Equal("108/150", LabelText(promoted, "RuneInventorySize"));
 			Assert.Equal(2, Block(promoted, "RunePage").Split("level  [UILabel: \"1\"]").Length - 1);
 			string enhance = Block(Lobby.Screen(output, 2), "RuneFusion");
 			Assert.Contains("Material2", enhance);
-			long price = Number(Label(enhance, "Price"));
+			long price = Number(LabelText(enhance, "Price"));
 			List<RuneInformation> news = Runes.Values.Where(r => r.itemType == RUNE_TYPE.Rune2 && r.level < 3).ToList();
 			Assert.Equal(2, news.Count);
 			Assert.All(news, r => Assert.Equal(RUNE_GRADE.LEGEND, r.grade));
 			Assert.Single(news, r => r.level > 1 || r.exp > 0);
 			Assert.Equal(106, Runes.Count);
 			Assert.Equal(StartGold - random - price, Data.userinfo.gold);
-			Assert.Equal((StartGold - random - price).ToString("N0"), Label(Lobby.LastScreen(output), "goldLabel"));
+			Assert.Equal((StartGold - random - price).ToString("N0"), LabelText(Lobby.LastScreen(output), "goldLabel"));
 		});
 	}
 
@@ -337,8 +313,8 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenRuneInventory\nclick Rune2\nclick RuneSlot(Clone) #1\nOnPromoteForSelected\nOnRandomPromote\nshow\nOnQuit\nOnFixedPromote\nshow", output =>
 		{
-			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", Label(Lobby.Screen(output, 2), "Message"));
-			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", Label(Lobby.LastScreen(output), "Message"));
+			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", LabelText(Lobby.LastScreen(output), "Message"));
 			Assert.Equal(110, Runes.Count);
 			Assert.Equal(StartGold, Data.userinfo.gold);
 			Assert.Equal(10000, Data.userinfo.soulcoin);
@@ -354,19 +330,19 @@ public class EquipmentJobTests
 			"OnConfirmToMultipleSell\nPressOK\nPressOK\nshow\nOnBatchSell\nclick Grade5\nshow\nOnSell\nPressOK\nshow", output =>
 		{
 			Assert.Equal(9, Block(Lobby.Screen(output, 5), "RunePage").Split("RuneSlot(Clone)").Length - 1);
-			long two = Number(Label(Block(Lobby.Screen(output, 4), "RuneSell"), "Price"));
+			long two = Number(LabelText(Block(Lobby.Screen(output, 4), "RuneSell"), "Price"));
 			string sold = Lobby.Screen(output, 3);
-			Assert.Equal("108/150", Label(sold, "RuneInventorySize"));
+			Assert.Equal("108/150", LabelText(sold, "RuneInventorySize"));
 			Assert.Equal(StartGold + two, Gold(sold));
 			string batch = Block(Lobby.Screen(output, 2), "RuneBatchSell");
-			Assert.Equal("107", Label(batch, "SelectedCount"));
-			long price = Number(Label(batch, "TotalPrice"));
+			Assert.Equal("107", LabelText(batch, "SelectedCount"));
+			long price = Number(LabelText(batch, "TotalPrice"));
 			RuneInformation locked = Runes.Values.Single();
 			Assert.True(locked.is_lock);
 			Assert.Equal(RUNE_TYPE.Rune5, locked.itemType);
 			Assert.Equal(2 * locked.SELL_PRICE, two);
 			Assert.Equal(StartGold + two + price, Data.userinfo.gold);
-			Assert.Equal("1/150", Label(Lobby.LastScreen(output), "RuneInventorySize"));
+			Assert.Equal("1/150", LabelText(Lobby.LastScreen(output), "RuneInventorySize"));
 		});
 	}
 
@@ -378,7 +354,7 @@ public class EquipmentJobTests
 		Lobby.Play("OpenItemGrinderInventory\nclick ItemSlot(Clone) #10\nclick GrinderSlot(Clone) #1\nshow\nOnGrinder\nOnQuit\nshow\nOnReset\nOnReset\nOnQuit\n" +
 			"OnGrinderSellMode\nclick GrinderSlot(Clone) #1\nshow\nSellGrinderConfirm\nshow", output =>
 		{
-			long grind = Number(Label(Block(Lobby.Screen(output, 4), "Grinder", 2), "Price"));
+			long grind = Number(LabelText(Block(Lobby.Screen(output, 4), "Grinder", 2), "Price"));
 			string ground = Lobby.Screen(output, 3);
 			Assert.Contains("displayName  [UILabel: \"Speed set Plate(Legend) + 1\"]", Block(ground, "Grinder", 2));
 			Assert.Equal(StartGold - grind, Gold(ground));
@@ -388,7 +364,7 @@ public class EquipmentJobTests
 				Assert.Equal(0, i.opt1_value_01 + i.opt2_value_01 + i.opt3_value_01 + i.opt4_value_01);
 			});
 			Assert.Equal(StartGold - 500, Data.userinfo.cash);
-			long sale = Number(Label(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
+			long sale = Number(LabelText(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
 			Assert.Equal(StartGold - grind + sale, Data.userinfo.gold);
 			Assert.Equal(4, Block(Lobby.LastScreen(output), "ItemInventory").Split("GrinderSlot(Clone)").Length - 1);
 			Assert.Equal(4, Data.GRINDERS.Count);

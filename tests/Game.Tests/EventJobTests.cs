@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // Event jobs: the lobby session through the host, played by typed lines; the checks read the printed screens and the
 // user's data. The event table holds a bingo (the lobby's front event, opened by the middle menu's OnEvent), a challenge
@@ -224,5 +225,4 @@ public class EventJobTests
 		});
 	}
 
-	static int Count(string text, string part) { return text.Split(new[] { part }, StringSplitOptions.None).Length - 1; }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Guild jobs, played by typed lines from the lobby: create (its name rules) and the mark, members, attendance, sub-owner,
 // exile and disband, search, request, cancel, join and leave, contribution and ranks, the guild shop, the raid and its
@@ -15,32 +16,10 @@ public class GuildJobTests
 
 	static GuildInfo MyGuild() { return User.userinfo.lastUpdatedGuildInfo; }
 
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
-	}
-
-	// The lines under the first line naming that object (its subtree as show prints it).
-	static string Part(string screen, string name)
-	{
-		string[] lines = screen.Split('\n');
-		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
-		if (at < 0) return string.Empty;
-		int depth = lines[at].Length - lines[at].TrimStart().Length;
-		int end = at + 1;
-		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
-		return string.Join("\n", lines, at, end - at);
-	}
-
 	// A tab's panel: the object of that name after the tab's toggle of the same name.
 	static string Panel(string screen, string name)
 	{
 		return Part(screen.Substring(screen.IndexOf(name + "  [UIToggle", StringComparison.Ordinal) + 1), name);
-	}
-
-	static int Count(string text, string what)
-	{
-		return Regex.Matches(text, Regex.Escape(what)).Count;
 	}
 
 	// The create steps: the form, the name, the creation question's OK, the owner's notice, then the guild's point popup

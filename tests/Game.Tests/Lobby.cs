@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using UnityEngine;
+using Xunit;
 
 // A player's session through the host: a fresh launch on a fresh device, the guest start to the lobby, then the
 // test's own lines. The check runs while the session is still up; the session ends with it.
@@ -135,5 +137,83 @@ public static class Lobby
 	{
 		int at = output.LastIndexOf("> show", StringComparison.Ordinal);
 		return at < 0 ? string.Empty : output.Substring(at);
+	}
+}
+
+// Readers of what the host printed, shared by the job tests (`using static Printed;`).
+public static class Printed
+{
+	/// <summary>A label's line as `show` prints it (without its indent).</summary>
+	public static string Label(string name, object text)
+	{
+		return name + "  [UILabel: \"" + text + "\"]";
+	}
+
+	/// <summary>The text of the first label of that name on a screen printed by `show`.</summary>
+	public static string LabelText(string screen, string name)
+	{
+		Match m = Regex.Match(screen, "^ *" + Regex.Escape(name) + "  \\[UILabel: \"(.*?)\"\\]", RegexOptions.Multiline);
+		Assert.True(m.Success, name + " is not on the screen");
+		return m.Groups[1].Value;
+	}
+
+	/// <summary>The lines under the first line naming that object (its subtree as show prints it).</summary>
+	public static string Part(string screen, string name)
+	{
+		string[] lines = screen.Split('\n');
+		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
+		if (at < 0) return string.Empty;
+		int depth = lines[at].Length - lines[at].TrimStart().Length;
+		int end = at + 1;
+		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
+		return string.Join("\n", lines, at, end - at);
+	}
+
+	/// <summary>The lines of the n-th object of that name (1 = the first listed) and of everything under it.</summary>
+	public static string Block(string screen, string name, int nth = 1)
+	{
+		string[] lines = screen.Split('\n');
+		for (int i = 0, found = 0; i < lines.Length; i++)
+		{
+			Match m = Regex.Match(lines[i], "^( *)" + Regex.Escape(name) + "( |$)");
+			if (!m.Success || ++found < nth) continue;
+			int indent = m.Groups[1].Length;
+			int end = i + 1;
+			while (end < lines.Length && lines[end].Length - lines[end].TrimStart(' ').Length > indent) end++;
+			return string.Join("\n", lines, i, end - i);
+		}
+		Assert.Fail(name + " #" + nth + " is not on the screen");
+		return null;
+	}
+
+	/// <summary>What the n-th `show` printed (1 = the first), up to the next command.</summary>
+	public static string Shown(string output, int n)
+	{
+		int at = -1;
+		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
+		Assert.True(at >= 0, "no show " + n);
+		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+	}
+
+	/// <summary>What was printed from the first line starting with that text.</summary>
+	public static string Since(string output, string line)
+	{
+		int at = output.IndexOf(line, StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
+	}
+
+	/// <summary>What was printed from the first `from` up to the next `to`.</summary>
+	public static string Between(string output, string from, string to)
+	{
+		int a = output.IndexOf(from, StringComparison.Ordinal);
+		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
+		return output.Substring(a, (b < 0 ? output.Length : b) - a);
+	}
+
+	/// <summary>How many times the text holds that part.</summary>
+	public static int Count(string text, string part)
+	{
+		return Regex.Matches(text, Regex.Escape(part)).Count;
 	}
 }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using CSDataLibrary;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // Mailbox jobs as a player types them into the host: a mail row's own buttons (ReceiveButton claims its one reward,
 // DeleteButton deletes a mail without rewards, OpenButton and a tap on the row read it), the reader's buttons and the
@@ -17,27 +18,9 @@ public class MailFriendJobTests
 {
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
 
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
-	}
-
-	// The first label of that name a screen shows.
-	static string LabelText(string screen, string name)
-	{
-		Match m = Regex.Match(screen, Regex.Escape(name) + "  \\[UILabel: \"([^\"]*)\"\\]");
-		Assert.True(m.Success, name + " is not on screen");
-		return m.Groups[1].Value;
-	}
-
 	static int Gold(string screen) { return int.Parse(LabelText(screen, "goldLabel").Replace(",", "")); }
 	static int Crystals(string screen) { return int.Parse(LabelText(screen, "crystalLabel").Replace(",", "")); }
 	static int Friendship(string screen) { return int.Parse(LabelText(screen, "friendshipScoreLabel").Replace(",", "")); }
-
-	static int Count(string screen, string text)
-	{
-		return Regex.Matches(screen, Regex.Escape(text)).Count;
-	}
 
 	static bool Single(MailInformation m, REWARD_TYPE type)
 	{
@@ -203,16 +186,6 @@ public class MailFriendJobTests
 public class FriendJobTests
 {
 	static UserDataManager User { get { return UserDataManager.Instance(); } }
-
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
-	}
-
-	static int Count(string screen, string text)
-	{
-		return Regex.Matches(screen, Regex.Escape(text)).Count;
-	}
 
 	static T Field<T>(string name)
 	{

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Party jobs, each played by typed lines from the lobby: the party screen (heroes in and out by tapping the list's
 // `HeroSlot(Clone)` and the party's `Slot0`.. slots, the five parties, the leader button, the list order, the enter
@@ -11,30 +12,6 @@ using Xunit;
 public class PartyJobTests
 {
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
-
-	static string Label(string screen, string name)
-	{
-		Match m = Regex.Match(screen, "^ *" + Regex.Escape(name) + "  \\[UILabel: \"(.*?)\"\\]", RegexOptions.Multiline);
-		Assert.True(m.Success, name + " is not on the screen");
-		return m.Groups[1].Value;
-	}
-
-	// The lines of the n-th object of that name (1 = the first listed) and of everything under it.
-	static string Block(string screen, string name, int nth = 1)
-	{
-		string[] lines = screen.Split('\n');
-		for (int i = 0, found = 0; i < lines.Length; i++)
-		{
-			Match m = Regex.Match(lines[i], "^( *)" + Regex.Escape(name) + "( |$)");
-			if (!m.Success || ++found < nth) continue;
-			int indent = m.Groups[1].Length;
-			int end = i + 1;
-			while (end < lines.Length && lines[end].Length - lines[end].TrimStart(' ').Length > indent) end++;
-			return string.Join("\n", lines, i, end - i);
-		}
-		Assert.Fail(name + " #" + nth + " is not on the screen");
-		return null;
-	}
 
 	// The portraits of the slots of that name, in the order listed.
 	static string[] Portraits(string screen, string slot)
@@ -88,7 +65,7 @@ public class PartyJobTests
 			Assert.Contains("Leader  [UISprite", Block(edited, "Slot1"));
 			Assert.DoesNotContain("Leader  [UISprite", Block(edited, "Slot0"));
 			Assert.DoesNotContain("displayName", Block(edited, "Slot2"));
-			Assert.Equal("Text_League_ArenaDeck_NotEnough", Label(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("Text_League_ArenaDeck_NotEnough", LabelText(Lobby.Screen(output, 3), "Message"));
 			Assert.DoesNotContain("PartySetupPanel", Lobby.Screen(output, 2));
 			Party saved = Data.GetParty(PARTY_TYPE.ARENA_DEFENCE, 0);
 			Assert.Equal(new[] { 87403, 90102 }, Slots(saved).Take(2).Select(id => Data.charInfo[id].vnum).ToArray());
@@ -106,9 +83,9 @@ public class PartyJobTests
 	{
 		Lobby.Play("OpenArena\nOnQuit\nOnDefenceDeck\nclick HeroSlot(Clone) #1\nSaveArenaDefenceDeck\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nSaveArenaDefenceDeck\nshow\nOnRetry\nshow", output =>
 		{
-			Assert.Equal("Text_League_ArenaDeck_NoOrganization", Label(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("Text_League_ArenaDeck_NoOrganization", LabelText(Lobby.Screen(output, 3), "Message"));
 			Assert.DoesNotContain("displayName", Block(Lobby.Screen(output, 3), "Members5"));
-			Assert.Equal("Text_League_ArenaDeck_NotEnough", Label(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Text_League_ArenaDeck_NotEnough", LabelText(Lobby.Screen(output, 2), "Message"));
 			Assert.False(Data.partyInfo[PARTY_TYPE.ARENA_DEFENCE].ContainsKey(0));
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("PartySetupPanel", screen);
@@ -130,7 +107,7 @@ public class PartyJobTests
 			Assert.Contains("friendName  [UILabel: \"DefaultFriend9998\"]", Block(friends, "HeroSlot(Clone)", 1));
 			Assert.Contains("displayName  [UILabel: \"" + name + "\"]", Block(friends, "HeroSlot(Clone)", 1));
 			string refused = Lobby.Screen(output, 3);
-			Assert.Equal("Text_UseFriendOnlyOneChoice", Label(refused, "Message"));
+			Assert.Equal("Text_UseFriendOnlyOneChoice", LabelText(refused, "Message"));
 			Assert.Contains("friendName  [UILabel: \"DefaultFriend9998\"]", Block(refused, "Slot2"));
 			Assert.DoesNotContain("displayName", Block(refused, "Slot3"));
 			string leads = Lobby.Screen(output, 2);
@@ -155,7 +132,7 @@ public class PartyJobTests
 				.Select(vnum => GameDataTable.Instance().GetHeroInfo(vnum).FACE.ToLower()).ToArray();
 			Assert.Equal(faces, Portraits(Block(Lobby.Screen(output, 4), "HeroInventory"), "HeroSlot(Clone)").Take(3).ToArray());
 			string refused = Lobby.Screen(output, 3);
-			Assert.Equal("Text_CannotAddToParty_Duplicated_Vnum", Label(refused, "Message"));
+			Assert.Equal("Text_CannotAddToParty_Duplicated_Vnum", LabelText(refused, "Message"));
 			Assert.DoesNotContain("displayName", Block(refused, "Slot2"));
 			string joined = Block(Lobby.Screen(output, 2), "Slot2");
 			Assert.Contains("portrait  [UITexture: '" + faces[2] + "']", joined);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // Quest jobs: the lobby session through the host, played by typed lines (OpenQuest, the tabs, a row's Receive button,
 // OnAllReceive); the checks read the printed screens and the user's data. The local manager makes every quest of the
@@ -12,8 +13,6 @@ public class QuestJobTests
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
 
 	static QuestInformation Quest(int protoId) { return Data.questInfos.Values.First(q => q.proto_id == protoId); }
-
-	static int Count(string text, string part) { return text.Split(new[] { part }, StringSplitOptions.None).Length - 1; }
 
 	// One row's block of a printed screen: from the row's name label to the row's end.
 	static string Row(string screen, string name)

@@ -6,6 +6,7 @@ using System.Reflection;
 using CSDataLibrary;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // The scenario, tutorial, options, bug report and dev cheat jobs as a player types them into the host. A step is a host
 // line, or an action run between two lines where the player's account is set up as the job needs (an uncleared stage,
@@ -69,34 +70,6 @@ public class ScenarioJobTests
 	static void Play(object[] steps, Action<string> check)
 	{
 		Lobby.Play(check, steps);
-	}
-
-	static string Between(string output, string from, string to)
-	{
-		int a = output.IndexOf(from, StringComparison.Ordinal);
-		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
-		return output.Substring(a, (b < 0 ? output.Length : b) - a);
-	}
-
-	// What the n-th `show` printed (1 = the first), up to the next command.
-	static string Shown(string output, int n)
-	{
-		int at = -1;
-		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
-		Assert.True(at >= 0, "no show " + n);
-		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-	}
-
-	static string Since(string output, string line)
-	{
-		int at = output.IndexOf(line, StringComparison.Ordinal);
-		return at < 0 ? string.Empty : output.Substring(at);
-	}
-
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
 	// A stage's pre and post scenes: a player who has not cleared stage 1-3 starts it from the party screen; the scenario

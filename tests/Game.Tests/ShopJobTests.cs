@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Shop jobs: the lobby session through the host, played by typed lines. The lobby's boards and the character package
 // offered after them are closed first.
@@ -11,8 +12,6 @@ public class ShopJobTests
 	const string Boards = "OnClose\nOnClose\nOnClose\n";   // the beginner board, the daily board, the character package
 
 	static UserDataManager Data { get { return UserDataManager.Instance(); } }
-
-	static int Count(string text, string part) { return Regex.Matches(text, Regex.Escape(part)).Count; }
 
 	// The shop menu's crystal shop opens on the summons; its item tab lists gold (1st) and keys (2nd), each slot with its
 	// buy button and the buy popup's OK.

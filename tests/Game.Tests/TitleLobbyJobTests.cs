@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // The title, account and lobby jobs as a player types them into the host. A step is a host line, or an action run
 // between two lines where the player would tap something the host cannot name (a toggle, a slot, a typed test ID).
@@ -63,13 +64,6 @@ public class TitleLobbyJobTests
 	static T Find<T>() where T : Component
 	{
 		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
-	static string Between(string output, string from, string to)
-	{
-		int a = output.IndexOf(from, StringComparison.Ordinal);
-		int b = output.IndexOf(to, a + 1, StringComparison.Ordinal);
-		return output.Substring(a, (b < 0 ? output.Length : b) - a);
 	}
 
 	// The title: the terms and privacy links, then the two terms toggles (the terms close once both are on); the

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Printed;
 
 // Tower of exam, culvert and world boss jobs, played by typed lines from the lobby: the tower screen (floors, top ranks,
 // my info, history, ranking and its rank modes), a floor fought, the hard tower and its reset, the culvert's reset and a
@@ -9,23 +10,6 @@ using Xunit;
 [Collection("Game")]
 public class TowerJobTests
 {
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
-	}
-
-	// The lines under the first line naming that object (its subtree as show prints it).
-	static string Part(string screen, string name)
-	{
-		string[] lines = screen.Split('\n');
-		int at = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + "  [", StringComparison.Ordinal) || l.Trim() == name);
-		if (at < 0) return string.Empty;
-		int depth = lines[at].Length - lines[at].TrimStart().Length;
-		int end = at + 1;
-		while (end < lines.Length && lines[end].Length - lines[end].TrimStart().Length > depth) end++;
-		return string.Join("\n", lines, at, end - at);
-	}
-
 	static int[] Numbers(string text, string label)
 	{
 		return Regex.Matches(text, label + "  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static Printed;
 
 // The world map, the stage entry panel, the hell stages, the comment boards, the special dungeons and the scenario
 // replay, played from the lobby by typed lines.
@@ -40,35 +41,6 @@ public class WorldMapJobTests
 			string entry = block.Split(new[] { "\n\n" }, StringSplitOptions.None)[0];
 			Assert.True(entry.Contains("CSkillDesc.GetSkillDesc"), "[Exception]" + entry);
 		}
-	}
-
-	// What the n-th `show` printed (1 = the first), up to the next command.
-	static string Shown(string output, int n)
-	{
-		int at = -1;
-		for (int i = 0; i < n; i++) at = output.IndexOf("> show", at + 1, StringComparison.Ordinal);
-		Assert.True(at >= 0, "no show " + n);
-		int next = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-		return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-	}
-
-	// What was printed from the first line starting with that text.
-	static string Since(string output, string line)
-	{
-		int at = output.IndexOf(line, StringComparison.Ordinal);
-		return at < 0 ? string.Empty : output.Substring(at);
-	}
-
-	static int Count(string text, string part)
-	{
-		int n = 0;
-		for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal)) n++;
-		return n;
-	}
-
-	static string Label(string name, object text)
-	{
-		return name + "  [UILabel: \"" + text + "\"]";
 	}
 
 	// The labels of that name in the screen, in order.
