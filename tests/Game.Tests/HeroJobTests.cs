@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static Printed;
 
 // The hero jobs, played by typed lines from the lobby: the hero inventory (list, lock, sell, favourites, slots,
 // costumes), hero growth (feeding, promotion, awakening, limit break, transcendence), hero mix, soul-stone extraction
@@ -31,16 +32,6 @@ public class HeroJobTests
 		return output.Split(new[] { "> show" }, StringSplitOptions.None).Skip(1).ToArray();
 	}
 
-	// The text of the first label of that name on a screen.
-	static string Label(string screen, string name)
-	{
-		string mark = " " + name + "  [UILabel: \"";
-		int at = screen.IndexOf(mark, StringComparison.Ordinal);
-		Assert.True(at >= 0, name + " is not on the screen");
-		at += mark.Length;
-		return screen.Substring(at, screen.IndexOf('"', at) - at);
-	}
-
 	static int Number(string text) { return int.Parse(text.Replace(",", "")); }
 
 	// The slots of that name on a screen, each as "displayName level", in the order show lists them.
@@ -56,8 +47,8 @@ public class HeroJobTests
 			string name = "", level = "";
 			for (int j = i + 1; j < lines.Length && lines[j].Length - lines[j].TrimStart().Length > depth; j++)
 			{
-				if (name == "" && lines[j].Contains(" displayName  [UILabel: \"")) name = Label(lines[j], "displayName");
-				if (level == "" && lines[j].Contains(" level  [UILabel: \"")) level = Label(lines[j], "level");
+				if (name == "" && lines[j].Contains(" displayName  [UILabel: \"")) name = LabelText(lines[j], "displayName");
+				if (level == "" && lines[j].Contains(" level  [UILabel: \"")) level = LabelText(lines[j], "level");
 			}
 			slots.Add(name + " " + level);
 		}
@@ -76,15 +67,15 @@ public class HeroJobTests
 			Assert.Equal(Data.charInfo.Count, Slots(shows[0]).Count);
 			Assert.Equal("Wicula LV. 40", Slots(shows[0])[0]);
 			Assert.Equal("Great Exp Chick LV. 1", Slots(shows[0])[15]);
-			Assert.Equal(Data.charInfo.Count + "/" + Data.userinfo.HERO_SLOTS, Label(shows[0], "HeroAmount"));
-			Assert.Equal("Wicula", Label(shows[0], "nameLabel"));
+			Assert.Equal(Data.charInfo.Count + "/" + Data.userinfo.HERO_SLOTS, LabelText(shows[0], "HeroAmount"));
+			Assert.Equal("Wicula", LabelText(shows[0], "nameLabel"));
 			// a tap on the second hero shows his details
 			CharacterInformation joker = HeroesOf(90102)[0];
-			Assert.Equal("Joker", Label(shows[1], "nameLabel"));
-			Assert.Equal(joker.STAT.HP.ToString(), Label(shows[1], "hp"));
+			Assert.Equal("Joker", LabelText(shows[1], "nameLabel"));
+			Assert.Equal(joker.STAT.HP.ToString(), LabelText(shows[1], "hp"));
 			// sorted by latest, the newest hero comes first; the details popup shows the tapped hero's stats
 			CharacterInformation newest = Data.charInfo[Data.charInfo.Keys.Max()];
-			Assert.Equal("Text_HeroSort_LATEST", Label(shows[2], "SortLabel"));
+			Assert.Equal("Text_HeroSort_LATEST", LabelText(shows[2], "SortLabel"));
 			Assert.StartsWith(Localization.Get(newest.proto.NAME) + " ", Slots(shows[2])[0]);
 			Assert.Contains("Stat  [UILabel: \"Text_HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + joker.STAT.HPMaximum + "\"]", shows[3]);
 		});
@@ -98,13 +89,13 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			CharacterInformation joker = HeroesOf(90102)[0];
 			// locked: the button reads "unlock"
-			Assert.Equal("Joker", Label(shows[0], "nameLabel"));
+			Assert.Equal("Joker", LabelText(shows[0], "nameLabel"));
 			Assert.Contains("LockButton  [UIToggle: on]", shows[0]);
-			Assert.Equal("Text_Inv_HeroLock_Clear", Label(shows[0].Substring(shows[0].IndexOf("LockButton")), "Label"));
+			Assert.Equal("Text_Inv_HeroLock_Clear", LabelText(shows[0].Substring(shows[0].IndexOf("LockButton")), "Label"));
 			// unlocking asks first; after the OK the hero is free again
-			Assert.Equal("Text_Inventory_HeroLock", Label(shows[1], "Message"));
+			Assert.Equal("Text_Inventory_HeroLock", LabelText(shows[1], "Message"));
 			Assert.Contains("LockButton  [UIToggle: off]", shows[2]);
-			Assert.Equal("Text_Inv_HeroLock", Label(shows[2].Substring(shows[2].IndexOf("LockButton")), "Label"));
+			Assert.Equal("Text_Inv_HeroLock", LabelText(shows[2].Substring(shows[2].IndexOf("LockButton")), "Label"));
 			Assert.False(joker.is_lock);
 			Assert.DoesNotContain(Data.charInfo.Values, c => c.is_lock);
 		});
@@ -117,30 +108,30 @@ public class HeroJobTests
 			"OnSelectSell\n" + Hero(12) + Hero(13) + Hero(14) + Hero(16) + "show\nclick SaleButton\nshow\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
 			string[] shows = Shows(output);
-			int gold = Number(Label(shows[0], "goldLabel"));
+			int gold = Number(LabelText(shows[0], "goldLabel"));
 			// one: the exp chick leaves, its price is paid, the count drops
 			Assert.Equal("Exp Chick LV. 1", Slots(shows[0])[14]);
 			Assert.Empty(HeroesOf(801400));
-			Assert.Equal("15/192", Label(shows[1], "HeroAmount"));
+			Assert.Equal("15/192", LabelText(shows[1], "HeroAmount"));
 			Assert.DoesNotContain("Exp Chick LV. 1", Slots(shows[1]));
 			// (the local manager pays a flat 200 gold a hero)
-			int sold = Number(Label(shows[1], "goldLabel"));
+			int sold = Number(LabelText(shows[1], "goldLabel"));
 			Assert.Equal(gold + 200, sold);
 			// several: the skill mushroom and the two golems are picked in sell mode, the mushroom tapped off again in the
 			// sell list; the total shown, then both golems sold together after the questions
 			Assert.Equal(new[] { "Skill Mushroom LV. 1", "Great Transcendence Golem LV. 1", "Transcendence Stone Golem LV. 1" }, Slots(shows[1]).Skip(11).Take(3));
-			Assert.Equal((GameDataTable.Instance().GetSellPrice(4, 0) + GameDataTable.Instance().GetSellPrice(5, 0)).ToString("N0"), Label(shows[2], "Price"));
+			Assert.Equal((GameDataTable.Instance().GetSellPrice(4, 0) + GameDataTable.Instance().GetSellPrice(5, 0)).ToString("N0"), LabelText(shows[2], "Price"));
 			Assert.Equal(new[] { "Great Transcendence Golem LV. 1", "Transcendence Stone Golem LV. 1" }, Slots(shows[2].Substring(shows[2].IndexOf("SelectSell"))));
 			// golems are special: a warning first, then the sale's question
-			Assert.Equal("Text_SelectSell_Hero_SpecialCheck", Label(shows[3], "Message"));
-			Assert.Equal("Text_SelectSell_Hero_Confirm", Label(shows[4], "Message"));
+			Assert.Equal("Text_SelectSell_Hero_SpecialCheck", LabelText(shows[3], "Message"));
+			Assert.Equal("Text_SelectSell_Hero_Confirm", LabelText(shows[4], "Message"));
 			Assert.Empty(HeroesOf(815500));
 			Assert.Empty(HeroesOf(816500));
 			Assert.Single(HeroesOf(818400));
 			Assert.Equal(13, Data.charInfo.Count);
-			Assert.Equal("13/192", Label(shows[5], "HeroAmount"));
-			Assert.Equal("0", Label(shows[5], "Price"));
-			Assert.Equal(sold + 400, Number(Label(shows[5], "goldLabel")));
+			Assert.Equal("13/192", LabelText(shows[5], "HeroAmount"));
+			Assert.Equal("0", LabelText(shows[5], "Price"));
+			Assert.Equal(sold + 400, Number(LabelText(shows[5], "goldLabel")));
 			Assert.Equal(sold + 400, Data.userinfo.gold);
 		});
 	}
@@ -159,21 +150,21 @@ public class HeroJobTests
 			CharacterInformation leader = Data.charInfo[Data.userinfo.leaderHeroID];
 			CharacterInformation joker = HeroesOf(90102)[0], locked = HeroesOf(90103)[0];
 			// the leader, an arena defender (after the price question) and a locked hero are refused
-			Assert.Equal("Text_CantSellPlayerLeader", Label(shows[0], "Message"));
-			Assert.Equal("Joker", Label(shows[1], "nameLabel"));
-			Assert.Equal("Text_CantSellArenaMember", Label(shows[1], "Message"));
-			Assert.Equal("Text_Inventory_HeroisLocked", Label(shows[2], "Message"));
+			Assert.Equal("Text_CantSellPlayerLeader", LabelText(shows[0], "Message"));
+			Assert.Equal("Joker", LabelText(shows[1], "nameLabel"));
+			Assert.Equal("Text_CantSellArenaMember", LabelText(shows[1], "Message"));
+			Assert.Equal("Text_Inventory_HeroisLocked", LabelText(shows[2], "Message"));
 			Assert.True(locked.is_lock);
 			// sell mode takes neither the leader nor a locked hero
-			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", Label(shows[3], "Message"));
-			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", Label(shows[4], "Message"));
-			Assert.Equal("0", Label(shows[4], "Price"));
+			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", LabelText(shows[3], "Message"));
+			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", LabelText(shows[4], "Message"));
+			Assert.Equal("0", LabelText(shows[4], "Price"));
 			Assert.True(Data.charInfo.ContainsKey(leader.id) && Data.charInfo.ContainsKey(joker.id) && Data.charInfo.ContainsKey(locked.id));
 			Assert.Equal(joker.id, Data.GetParty(PARTY_TYPE.ARENA_DEFENCE).slot1);
 			// a favourite sold leaves its group
 			Assert.Empty(HeroesOf(801500));
 			Assert.Empty(Data.heroFavorites[0]);
-			Assert.Equal("15/192", Label(shows[5], "HeroAmount"));
+			Assert.Equal("15/192", LabelText(shows[5], "HeroAmount"));
 		});
 	}
 
@@ -185,20 +176,20 @@ public class HeroJobTests
 		{
 			string[] shows = Shows(output);
 			// the picked heroes fill the edit list, a tap there takes one out again
-			Assert.Equal("3/28", Label(shows[0], "Count"));
+			Assert.Equal("3/28", LabelText(shows[0], "Count"));
 			Assert.Equal(new[] { "Lvi LV. 22", "Exp Chick LV. 1", "Great Exp Chick LV. 1" }, Slots(shows[0].Substring(shows[0].IndexOf("FavoriteEdit"))));
-			Assert.Equal("2/28", Label(shows[1], "Count"));
+			Assert.Equal("2/28", LabelText(shows[1], "Count"));
 			// saved, they are the first group, and the group filters the list
 			Assert.Equal(new[] { HeroesOf(105202)[0].id, HeroesOf(801400)[0].id }, Data.heroFavorites[0]);
-			Assert.Equal("1", Label(shows[2], "FavoriteMenu"));
+			Assert.Equal("1", LabelText(shows[2], "FavoriteMenu"));
 			Assert.Equal(new[] { "Lvi LV. 22", "Exp Chick LV. 1" }, Slots(shows[2]));
 			// the first locked group (the fourth) opens for 300 crystals after its question
 			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n          Lock  [UIButton: enabled]", shows[3]);
-			Assert.Equal("Text_HeroFavorite_UnlockSlotWarn", Label(shows[3], "Message"));
+			Assert.Equal("Text_HeroFavorite_UnlockSlotWarn", LabelText(shows[3], "Message"));
 			Assert.Equal(4, Data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
 			Assert.Equal(10000000 - 300, Data.userinfo.cash);
 			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n        Favorite_Select_5", shows[4]);
-			Assert.Equal("9,999,700", Label(shows[4], "crystalLabel"));
+			Assert.Equal("9,999,700", LabelText(shows[4], "crystalLabel"));
 		});
 	}
 
@@ -210,12 +201,12 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			Assert.Contains("LockSlot  [UIButton: enabled]", shows[0]);
 			// the lock tile's question: the price and the slots of the next purchase from the table
-			Assert.Equal("100", Label(shows[1], "SlotPriceLabel"));
-			Assert.Equal("4", Label(shows[1], "OpenSlotLabel"));
+			Assert.Equal("100", LabelText(shows[1], "SlotPriceLabel"));
+			Assert.Equal("4", LabelText(shows[1], "OpenSlotLabel"));
 			// bought: four more slots, the crystals paid
 			Assert.Equal(196, Data.userinfo.HERO_SLOTS);
-			Assert.Equal("16/196", Label(shows[2], "HeroAmount"));
-			Assert.Equal("9,999,900", Label(shows[2], "crystalLabel"));
+			Assert.Equal("16/196", LabelText(shows[2], "HeroAmount"));
+			Assert.Equal("9,999,900", LabelText(shows[2], "crystalLabel"));
 			Assert.Equal(10000000 - 100, Data.userinfo.cash);
 		});
 	}
@@ -230,22 +221,22 @@ public class HeroJobTests
 			CharacterInformation lvi = HeroesOf(105202)[0];
 			string fusion = shows[0].Substring(shows[0].IndexOf("HeroFusion"));
 			Assert.Equal(new[] { "Lvi LV. 22", "Quykeml LV. 22", "Exp Chick LV. 1" }, Slots(fusion, "Target").Concat(Slots(fusion, "Material1")).Concat(Slots(fusion, "Material2")));
-			int price = Number(Label(fusion, "Price"));
+			int price = Number(LabelText(fusion, "Price"));
 			Assert.Equal(2 * lvi.FUSION_COST, price);
 			// after the question the materials are eaten, their exp goes to Lvi, the price is paid
-			Assert.Equal("Text_FusionMaterialDelete", Label(shows[1], "Message"));
+			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[1], "Message"));
 			Assert.Equal(14, Data.charInfo.Count);
 			Assert.Empty(HeroesOf(801400));
 			Assert.Single(HeroesOf(92502), c => c.star_rate == 6);
 			Assert.True(lvi.exp > 0);
 			Assert.Equal(10000000 - price, Data.userinfo.gold);
-			Assert.Equal("(20%)", Label(fusion, "guageLabel"));
-			Assert.Equal("(30%)", Label(shows[2].Substring(shows[2].IndexOf("HeroFusion")), "guageLabel"));
+			Assert.Equal("(20%)", LabelText(fusion, "guageLabel"));
+			Assert.Equal("(30%)", LabelText(shows[2].Substring(shows[2].IndexOf("HeroFusion")), "guageLabel"));
 			// the exp chick raises one of Lvi's skills, drawn at random: shown at its new level in a popup closed with a tap
 			int[] levels = { lvi.skill_level_0, lvi.skill_level_1, lvi.skill_level_2, lvi.passive_level, lvi.leader_level };
 			int[] maxLevels = { lvi.skill_max_level_0, lvi.skill_max_level_1, lvi.skill_max_level_2, lvi.passive_max_level, lvi.leader_max_level };
-			Assert.NotEqual("", Label(shows[2], "skill_name"));
-			Assert.Contains(Label(shows[2], "skill_icon_level"), levels.Select((l, i) => "LV." + l + "/" + maxLevels[i]));
+			Assert.NotEqual("", LabelText(shows[2], "skill_name"));
+			Assert.Contains(LabelText(shows[2], "skill_icon_level"), levels.Select((l, i) => "LV." + l + "/" + maxLevels[i]));
 			Assert.DoesNotContain("SkillLevelUp", shows[3]);
 		});
 	}
@@ -261,7 +252,7 @@ public class HeroJobTests
 			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX", "Lvi LV. 22" }, Slots(shows[0]).Skip(9).Take(3));
 			// promote mode lists the heroes of the target's star at their top level
 			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX" }, Slots(shows[1]));
-			Assert.Equal("Text_FusionMaterialDelete", Label(shows[2], "Message"));
+			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[2], "Message"));
 			// after the question: one star up at level 1, the material gone
 			CharacterInformation[] lvis = HeroesOf(105202);
 			Assert.Equal(2, lvis.Length);
@@ -280,8 +271,8 @@ public class HeroJobTests
 			// Joker and his awakened form side by side, with the price
 			string awake = shows[0].Substring(shows[0].IndexOf("HeroAwake"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Joker LV. MAX" }, Slots(awake, "Slot1").Take(1).Concat(Slots(awake, "Slot2").Take(1)));
-			Assert.Equal("50,000", Label(awake, "price"));
-			Assert.Equal("Text_FusionMaterialDelete", Label(shows[1], "Message"));
+			Assert.Equal("50,000", LabelText(awake, "price"));
+			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[1], "Message"));
 			// after the question: the same hero in its awakened form, the gems of the formula spent
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(2, HeroesOf(90103).Length);
@@ -300,8 +291,8 @@ public class HeroJobTests
 			Assert.Equal(new[] { "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. 22" }, Slots(shows[0]));
 			string mode = shows[1].Substring(shows[1].IndexOf("HeroLimitBreak"));
 			Assert.Equal("Quykeml LV. MAX", Slots(mode, "Target")[0]);
-			Assert.Equal("Lv.50", Label(mode, "prevLevel"));
-			Assert.Equal("Lv.51", Label(mode, "nextLevel"));
+			Assert.Equal("Lv.50", LabelText(mode, "prevLevel"));
+			Assert.Equal("Lv.51", LabelText(mode, "nextLevel"));
 			// after the question: its limit-break level rises, so its level cap, the material is gone
 			CharacterInformation target = HeroesOf(92504)[0];
 			Assert.Equal(1, target.trans_fusion_level);
@@ -321,20 +312,20 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			// the leader's materials: the 4-star transcendence golem, as for every 4-star-born hero
 			Assert.Equal(new[] { "Transcendence Stone Golem LV. 1" }, Slots(shows[0]));
-			Assert.Equal("1/192", Label(shows[0], "HeroAmount"));
+			Assert.Equal("1/192", LabelText(shows[0], "HeroAmount"));
 			string trans = shows[1].Substring(shows[1].IndexOf("HeroTranscendence"));
 			Assert.Equal("Wicula LV. MAX", Slots(trans, "Target")[0]);
-			Assert.Equal("200,000", Label(trans, "Price"));
-			Assert.Equal("Text_Inv_Transcendence_ReallyTranscendence", Label(shows[2], "Message"));
+			Assert.Equal("200,000", LabelText(trans, "Price"));
+			Assert.Equal("Text_Inv_Transcendence_ReallyTranscendence", LabelText(shows[2], "Message"));
 			// after the question: transcendence 2, the golem and the price gone
 			CharacterInformation wicula = HeroesOf(87403).Single(c => c.id != Data.userinfo.leaderHeroID);
 			Assert.Equal(2, wicula.trans_level);
 			Assert.Empty(HeroesOf(815500));
 			Assert.Equal(10000000 - 200000, Data.userinfo.gold);
 			string after = shows[3].Substring(shows[3].IndexOf("HeroTranscendence"));
-			Assert.Equal("2", Label(after, "transcendenceLabel"));
-			Assert.Equal("300,000", Label(after, "Price"));
-			Assert.Equal("9,800,000", Label(shows[3], "goldLabel"));
+			Assert.Equal("2", LabelText(after, "transcendenceLabel"));
+			Assert.Equal("300,000", LabelText(after, "Price"));
+			Assert.Equal("9,800,000", LabelText(shows[3], "goldLabel"));
 		});
 	}
 
@@ -346,13 +337,13 @@ public class HeroJobTests
 		{
 			string[] shows = Shows(output);
 			// transcendence without a material, then the leader below his top level
-			Assert.Equal("Text_Inv_Transcendence_PleaseSelectMaterial", Label(shows[0], "Message"));
-			Assert.Equal("Text_Inv_Transcendence_TransImpossible", Label(shows[1], "Message"));
+			Assert.Equal("Text_Inv_Transcendence_PleaseSelectMaterial", LabelText(shows[0], "Message"));
+			Assert.Equal("Text_Inv_Transcendence_TransImpossible", LabelText(shows[1], "Message"));
 			// the leader is at the top star already, and not transcended to 5
-			Assert.Equal("Text_Inv_AlreadyMaxStarRate", Label(shows[2], "Message"));
-			Assert.Equal("Text_Inv_CannotLimitBreak01", Label(shows[3], "Message"));
+			Assert.Equal("Text_Inv_AlreadyMaxStarRate", LabelText(shows[2], "Message"));
+			Assert.Equal("Text_Inv_CannotLimitBreak01", LabelText(shows[3], "Message"));
 			// Lvi (5 stars, level 22) is below his top level
-			Assert.Equal("Text_Inv_CannotPromote2", Label(shows[4], "Message"));
+			Assert.Equal("Text_Inv_CannotPromote2", LabelText(shows[4], "Message"));
 			// nothing changed
 			Assert.Equal(16, Data.charInfo.Count);
 			Assert.Equal(1, Data.charInfo[Data.userinfo.leaderHeroID].trans_level);
@@ -370,20 +361,20 @@ public class HeroJobTests
 			// the recipes from the table: Cade from a Joker and a Quykeml
 			Assert.Equal(new[] { "Cade LV. 1" }, Slots(shows[0], "MixHero(Clone)"));
 			// without its materials the recipe is refused
-			Assert.Equal("Text_HeroMix_NotEnoughMaterials", Label(shows[1], "Message"));
+			Assert.Equal("Text_HeroMix_NotEnoughMaterials", LabelText(shows[1], "Message"));
 			// the recipe's price and the heroes that fit it
-			Assert.Equal("50,000", Label(shows[2], "Gold"));
+			Assert.Equal("50,000", LabelText(shows[2], "Gold"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Joker LV. MAX", "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. 22" }, Slots(shows[2]));
 			// the two tapped (past their questions) fill the material slots
 			string materials = shows[3].Substring(shows[3].IndexOf("Materials"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX" }, Slots(materials, "Hero").Take(2));
-			Assert.Equal("Text_HeroMix_HeroMix", Label(shows[4], "Message"));
+			Assert.Equal("Text_HeroMix_HeroMix", LabelText(shows[4], "Message"));
 			// after the question: both go, a 5-star Cade at level 1 comes, the price is paid
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(15, Data.charInfo.Count);
 			Assert.Single(HeroesOf(701402), c => c.star_rate == 5 && c.level == 1);
 			Assert.Equal(10000000 - 50000, Data.userinfo.gold);
-			Assert.Equal("9,950,000", Label(shows[5], "goldLabel"));
+			Assert.Equal("9,950,000", LabelText(shows[5], "goldLabel"));
 			Assert.Contains("Cade LV. 1", Slots(shows[5]));
 		});
 	}
@@ -395,19 +386,19 @@ public class HeroJobTests
 		{
 			string[] shows = Shows(output);
 			// the five balances and the heroes that can be extracted (not the leader)
-			Assert.Equal("99", Label(shows[0], "Blue"));
+			Assert.Equal("99", LabelText(shows[0], "Blue"));
 			Assert.Equal("Joker LV. MAX", Slots(shows[0])[0]);
 			Assert.DoesNotContain("Wicula LV. 40", Slots(shows[0]));
 			// Joker picked: the price of a 3-star-born hero
-			Assert.Equal("3,000", Label(shows[1], "Cost"));
-			Assert.Equal("Text_SoulExtraction_Confirm2", Label(shows[2], "Message"));
-			Assert.Equal("Text_SoulExtraction_Result", Label(shows[3], "Message"));
+			Assert.Equal("3,000", LabelText(shows[1], "Cost"));
+			Assert.Equal("Text_SoulExtraction_Confirm2", LabelText(shows[2], "Message"));
+			Assert.Equal("Text_SoulExtraction_Result", LabelText(shows[3], "Message"));
 			// after the question: the hero becomes 30 water stones, the gold is paid
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(129, Data.userSummonResourceInformation.soul_stones[1]);
 			Assert.Equal(10000000 - 3000, Data.userinfo.gold);
-			Assert.Equal("129", Label(shows[4], "Blue"));
-			Assert.Equal("0", Label(shows[4], "Cost"));
+			Assert.Equal("129", LabelText(shows[4], "Blue"));
+			Assert.Equal("0", LabelText(shows[4], "Cost"));
 			Assert.DoesNotContain("Joker LV. MAX", Slots(shows[4]).Take(1));
 		});
 	}
@@ -422,17 +413,17 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			// the shop lists the soul stone products with the five balances
 			Assert.Contains("Text_ShopProduct_P301_Name", shows[0]);
-			Assert.Equal("99", Label(shows[0], "Red"));
+			Assert.Equal("99", LabelText(shows[0], "Red"));
 			// one short of a hundred: refused, the element named
-			Assert.Contains("Text_SoulStoneShop_NotEnough", Label(shows[1], "Message"));
+			Assert.Contains("Text_SoulStoneShop_NotEnough", LabelText(shows[1], "Message"));
 			// extraction: the first five of the page, one of each element
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Wicula LV. 40", "Cade LV. MAX", "Flak LV. MAX" },
 				new[] { 0, 1, 4, 5, 7 }.Select(i => Slots(shows[2])[i]));
-			Assert.All(new[] { "Red", "Blue", "Green", "Yellow", "Gray" }, e => Assert.True(Number(Label(shows[3], e)) >= 100));
+			Assert.All(new[] { "Red", "Blue", "Green", "Yellow", "Gray" }, e => Assert.True(Number(LabelText(shows[3], e)) >= 100));
 			// bought: a hundred of each paid, the skill monster joins the heroes
 			Assert.Equal(2, HeroesOf(818400).Length);
-			Assert.Equal(Data.userSummonResourceInformation.soul_stones[0].ToString(), Label(shows[4], "Red"));
-			Assert.Equal(Number(Label(shows[3], "Gray")) - 100, Data.userSummonResourceInformation.soul_stones[4]);
+			Assert.Equal(Data.userSummonResourceInformation.soul_stones[0].ToString(), LabelText(shows[4], "Red"));
+			Assert.Equal(Number(LabelText(shows[3], "Gray")) - 100, Data.userSummonResourceInformation.soul_stones[4]);
 		});
 	}
 
@@ -444,10 +435,10 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			CharacterInformation wicula = Data.charInfo[Data.userinfo.leaderHeroID];
 			// the leader's looks from the tables: the basic one, the owned costume, one not owned (locked)
-			Assert.Equal("Text_Costume_Basic_00", Label(shows[0], "Name"));
+			Assert.Equal("Text_Costume_Basic_00", LabelText(shows[0], "Name"));
 			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]", shows[0]);
 			Assert.Contains("Slot(Clone)  [UIButton: disabled]", shows[0]);
-			Assert.Equal("h087403_wicula", Label(shows[0].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
+			Assert.Equal("h087403_wicula", LabelText(shows[0].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
 			// the owned costume on: the hero wears it (his portrait is the costume's)
 			Assert.Contains("portrait  [UITexture: '']", shows[1].Substring(0, shows[1].IndexOf("HeroInfo")));
 			// hidden: the basic look shows again, the costume stays owned and on
@@ -471,11 +462,11 @@ public class HeroJobTests
 			// a tap on the second hero shows his details
 			CharacterStatInfo stat = GameDataTable.Instance().GetCharacterInfo(6, 92503, 48);
 			Assert.Equal("Quykeml LV. 48", Slots(shows[1], "Summary")[0]);
-			Assert.Equal("Lv. 48", Label(shows[1], "Level"));
+			Assert.Equal("Lv. 48", LabelText(shows[1], "Level"));
 			// the water filter: every appearing, not named water hero with stats, counted
 			int water = GameDataTable.Instance().GetHeroInfos().Count(h => h.Appearance && !h.IS_NAMED && h.Prop == CSDataLibrary.PROPERTY_TYPE.Water
 				&& GameDataTable.Instance().GetCharacterInfo(h.StartStarRate, h.vnum, 1) != null);
-			Assert.Equal(water.ToString(), Label(shows[2], "Count"));
+			Assert.Equal(water.ToString(), LabelText(shows[2], "Count"));
 			Assert.Contains("Joker LV. MAX", Slots(shows[2], "HeroBase(Clone)"));
 			Assert.DoesNotContain("Quykeml", shows[2]);
 			// closing goes back to the lobby
@@ -490,8 +481,8 @@ public class HeroJobTests
 		Lobby.Play("SwitchTownToWorldMap\nclick 1_1\nOnEnter\nshow\nOnEnterDungeon\nshow", output =>
 		{
 			// the leader's skill with its name and description from the tables, each skill read without a fault
-			Assert.Equal("Wicula's Command", Label(Shows(output)[0], "leaderSkillName"));
-			Assert.Equal("Strengthens the party it leads.", Label(Shows(output)[0], "leaderSkillDesc"));
+			Assert.Equal("Wicula's Command", LabelText(Shows(output)[0], "leaderSkillName"));
+			Assert.Equal("Strengthens the party it leads.", LabelText(Shows(output)[0], "leaderSkillDesc"));
 			Assert.DoesNotContain("[Exception]", output);
 		});
 	}
