@@ -80,6 +80,14 @@ public class WorldInfoScript : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The chapter reward box's button: opens the shown act's chapter missions.
+	/// </summary>
+	public void OpenChapterReward()
+	{
+		UtilFunctions.GetWorldMapScript().OpenChapterReward(world, act, difficult);
+	}
+
+	/// <summary>
 	/// Shows the chapter reward summary when the user has chapter missions for the selected act
 	/// and difficulty, hides it otherwise, and returns whether it is shown.
 	/// </summary>

@@ -17,8 +17,6 @@ public class AttendanceJobTests
 	// The day's gold from the attendance table (book 1, day 1).
 	static int DayOneGold() { return int.Parse(GameDataTable.Instance().GetAttendanceProto(1, 1).reward_value0); }
 
-	static string Message() { return Lobby.Message(); }
-
 	[Fact]
 	public void Attendance_LobbyShowsTheBeginnerThenTheDailyBoard_AndTheMenuReopensIt()
 	{
@@ -77,71 +75,58 @@ public class AttendanceJobTests
 		"show");
 	}
 
-	static WorldMapScript WorldMap() { return UnityEngine.Object.FindObjectOfType<WorldMapScript>(); }
-
 	static ChapterMissionInformation Chapter() { return Data.GetCpaterRewardQuestCurrent(WORLD_TYPE.DUNGEON, 1, DUNGEON_DIFFICULTY.EASY); }
 
-	// As the battle result does before the map: the quests and the chapter missions are fetched.
-	static readonly Action FetchMissions = () =>
-	{
-		Data.StartCoroutine(Data.GetQuestInfo());
-		Data.StartCoroutine(Data.GetChapterRewardInfo());
-	};
-
-	// The world map's chapter reward box for act 1, easy.
-	static readonly Action OpenChapter = () => WorldMap().OpenChapterReward(WORLD_TYPE.DUNGEON, 1, DUNGEON_DIFFICULTY.EASY);
+	// Stage 1-1 won and back on the map: the result fetched the chapter missions, and the map's chapter reward box (act 1,
+	// easy) shows its button.
+	static readonly string[] WonStage = { "SwitchTownToWorldMap", "click 1_1", "OnEnter", "OnEnterDungeon", "click CloseButton", "OnMap" };
 
 	[Fact]
-	public void ChapterMissions_ShowTheActsMissions_AndTheClaimGivesTheRewardOnce()
+	public void ChapterMissions_TheMapsButtonShowsTheActsMissions_AndTheClaimGivesTheRewardOnce()
 	{
-		int cash = 0;
-		Lobby.Play(output =>
+		Lobby.Play(string.Join("\n", WonStage) + "\nclick ChapterButton\nshow\nclick RewardButton\nshow\n" +
+			"OnCheckBtn\nclick ChapterButton\nclick RewardButton\nshow", output =>
 		{
-			string panel = Screen(output, 4);
+			string panel = Screen(output, 3);
 			Assert.Contains("stageNameLabel  [UILabel: \"Act 1: The Forest Road - Easy\"]", panel);
 			Assert.Equal(4, Count(panel, "Clear  [UISprite: 'mission_clear']"));
 			Assert.Contains("Contents  [UILabel: \"Forest road\"]", panel);
 			Assert.Contains("Face  [UITexture: 'h900301_orcchief']", panel);
 			Assert.Contains("Amount  [UILabel: \"X 10000\"]", panel);
 			Assert.Contains("RewardButton  [UIButton: enabled]", panel);
+			Assert.Contains("crystalLabel  [UILabel: \"10,000,000\"]", panel);
 			// the local rule gives the first reward of the chapter (50 crystals) and finishes it
-			string claimed = Screen(output, 3);
+			string claimed = Screen(output, 2);
 			Assert.Contains("questName  [UILabel: \"[Chapter missions]\"]", claimed);
-			Assert.Contains("crystalLabel  [UILabel: \"" + (cash + 50).ToString("N0") + "\"]", claimed);
-			Assert.Equal(cash + 50, Data.userinfo.cash);
+			Assert.Contains("crystalLabel  [UILabel: \"10,000,050\"]", claimed);
+			Assert.Equal(10000050, Data.userinfo.cash);
 			Assert.Equal(QUEST_STATUS.FINISH, Chapter().status);
-			// reopened, the claimed chapter's button stays off and a tap gives nothing
+			// reopened by the button (the reward window's OK closed the panel), the claimed chapter's button stays off
+			// and a tap gives nothing
 			Assert.Contains("stageNameLabel", Screen(output));
 			Assert.DoesNotContain("RewardButton  [UIButton: enabled]", Screen(output));
-		},
-		"OnClose", "OnClose",
-		FetchMissions,
-		(Action)(() => { cash = Data.userinfo.cash; OpenChapter(); }),
-		"show",
-		"click RewardButton",
-		"show",
-		"OnCheckBtn",      // the reward window's OK; the panel closes
-		OpenChapter,
-		"click RewardButton",
-		"show");
+			Assert.Equal(10000050, Data.userinfo.cash);
+		});
 	}
 
 	[Fact]
 	public void ChapterMissions_ARewardOverTheKeyCapIsRefused()
 	{
-		string refusal = null;
+		List<object> steps = new List<object>(WonStage);
+		steps.AddRange(new object[]
+		{
+			(Action)(() => { Data.userinfo.dungeonCost = 1995; }),
+			"click ChapterButton",
+			"click RewardButton",
+			"show",
+			"OnQuit"
+		});
 		Lobby.Play(output =>
 		{
-			Assert.Contains("You cannot hold more keys.", refusal);
+			Assert.Contains(Label("Message", "You cannot hold more keys."), Screen(output));
 			Assert.Equal(1995, Data.userinfo.dungeonCost);
 			Assert.Equal(QUEST_STATUS.COMPLETED, Chapter().status);
-		},
-		"OnClose", "OnClose",
-		FetchMissions,
-		(Action)(() => { Data.userinfo.dungeonCost = 1995; OpenChapter(); }),
-		"click RewardButton",
-		(Action)(() => { refusal = Message(); }),
-		"OnQuit");
+		}, steps.ToArray());
 	}
 
 	// After the boards the town offers the character package, sold for real money: its purchase goes through the game's
