@@ -232,7 +232,8 @@ public class WorldMapJobTests
 		List<int> open = PropActsOpenToday();
 		int locked = Enumerable.Range(1, 5).First(act => !open.Contains(act));
 		Play("OpenPropDungeon\nshow\nclick PropListBase(Clone)\nshow\nclick CloseButton\n" +
-			"click " + locked + "_Lock\nOnRetry\nshow\nclick " + locked + "_Lock\nOnQuit\nclick " + PropTabs[locked - 1] + "\nshow", output =>
+			"click " + locked + "_Lock\nOnRetry\nshow\nclick " + locked + "_Lock\nOnQuit\nclick " + PropTabs[locked - 1] + "\nshow\n" +
+			"click " + PropTabs[open[0] - 1] + "\nshow", output =>
 		{
 			string screen = Shown(output, 1);
 			for (int act = 1; act <= 5; act++)
@@ -247,6 +248,13 @@ public class WorldMapJobTests
 			Assert.DoesNotContain(locked + "_Lock  [UIButton", unlocked);
 			Assert.Contains(Label("dungeonTitle", Shrines[locked - 1]), unlocked);
 			Assert.NotNull(UserDataManager.Instance().GetStageInfo(WORLD_TYPE.PROP, locked, 1, DUNGEON_DIFFICULTY.EASY));
+			// The tabs switch one at a time: the first act's tab, turned off by the unlocked one, lists its stage again.
+			Assert.Contains(PropTabs[locked - 1] + "  [UIToggle: on]", unlocked);
+			string back = Shown(output, 5);
+			Assert.Contains(PropTabs[open[0] - 1] + "  [UIToggle: on]", back);
+			Assert.Contains(PropTabs[locked - 1] + "  [UIToggle: off]", back);
+			Assert.Contains(Label("dungeonTitle", Shrines[open[0] - 1]), back);
+			Assert.DoesNotContain(Label("dungeonTitle", Shrines[locked - 1]), back);
 		});
 	}
 
