@@ -158,8 +158,15 @@ public class TowerJobTests
 			string panel = Part(Lobby.Screen(output, 4), "EnterGamePanel");
 			Assert.Contains(Label("StageNumber", "1-1"), panel);
 			Assert.Contains(Label("StageTitle", "Text_StageName_CULVERT_1_1"), panel);
-			// Set 1 takes water heroes only: Wicula (fire) stays out and the party is refused as empty; Joker (water) goes in.
-			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 3));
+			// Set 1 takes water heroes only: the list marks Wicula (fire) banned, not Joker (water); Wicula stays out and the
+			// party is refused as empty; Joker goes in.
+			string party = Lobby.Screen(output, 3);
+			string[] slots = party.Split(new[] { "HeroSlot(Clone)  [" }, StringSplitOptions.None);
+			Assert.Contains(Label("displayName", "Wicula"), slots[1]);
+			Assert.Contains("Banned  [UISprite", slots[1]);
+			Assert.Contains(Label("displayName", "Joker"), slots[2]);
+			Assert.DoesNotContain("Banned  [UISprite", slots[2]);
+			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), party);
 			Assert.Contains("LoadHeros: H090102_Joker,H090102_Joker\n", output);
 			// The floor fought on the tower's scene: its stamina paid, its result given.
 			Assert.Contains("loadScene: 001_Forest/Tower01", output);
