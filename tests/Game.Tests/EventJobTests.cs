@@ -209,13 +209,23 @@ public class EventJobTests
 		});
 	}
 
-	// The middle menu's monthly cards are bought with real money (refused here), so a user holds none: the receive
-	// handlers give no crystals or keys.
+	// The middle menu's monthly card opens the shop's package page, which lists the card; it is sold for real money and
+	// its purchase is refused (this device has no billing), so the user holds no card: the receive handlers give no
+	// crystals or keys.
 	[Fact]
-	public void MonthlyCards_WithoutACard_TheMiddleMenusReceiveGivesNothing()
+	public void MonthlyCards_TheCardIsRefusedUnpaid_AndWithoutACardTheMiddleMenusReceiveGivesNothing()
 	{
-		Lobby.Play(LobbyPopupsClosed + "OnFixedMonthlyReceive\nOnFixedMonthlyKeyReceive\nshow", output =>
+		Lobby.Play(LobbyPopupsClosed + "OnFixedMonthlyPurchase\nshow\nclick BuyButton #1\nclick OkButton\nshow\nOnQuit\n" +
+			"OnFixedMonthlyReceive\nOnFixedMonthlyKeyReceive\nshow", output =>
 		{
+			string page = Screen(output, 3);
+			Assert.Contains("Package  [UIToggle: on]", page);
+			Assert.Contains("Name  [UILabel: \"Monthly Card\"]\n          CashPrice  [UILabel: \"5,500\"]", page);
+			string refused = Screen(output, 2);
+			Assert.Contains("BuyPopupPolicy\n      Title  [UILabel: \"Monthly Card\"]", refused);
+			Assert.Contains(Label("Message", Localization.Get("Text_CrystalShop_BuyFail")), refused);
+			Assert.DoesNotContain("[OnPurchaseItemOk]", output);
+			Assert.False(Data.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.MONTHLY));
 			string screen = Screen(output);
 			Assert.DoesNotContain("MessagePopup", screen);
 			Assert.Contains("crystalLabel  [UILabel: \"10,000,000\"]", screen);
