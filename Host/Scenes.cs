@@ -111,6 +111,7 @@ public static class Scenes
 		// The lobby's header (MyInfoScript): the player's resources and the chat, mail and option buttons; its worldScript is the lobby.
 		MyInfoScript header = Add(root, "MyInfo", typeof(MyInfoScript)).GetComponent<MyInfoScript>();
 		header.worldScript = map;
+		header.dungeonCostLabel = new[] { Add(header.gameObject, "dungeonCostLabel", typeof(UILabel)).GetComponent<UILabel>() };
 		Wire(map, "myInfoScript", header);
 		Wire(map, "fadePanel", Add(root, "FadePanel", typeof(UITexture), typeof(StartFadeScript)).GetComponent<StartFadeScript>());
 		Wire(map, "BGM", Resources.Placeholder(typeof(AudioClip), "BGM"));
@@ -131,6 +132,17 @@ public static class Scenes
 		middle.AttendancePackageBase = Hidden(Add(middle.gameObject, "AttendancePackageBase", typeof(AttendancePackageMiddleMenuButton), typeof(UIButton)));
 		middle.AttendancePackageBase.GetComponent<UIButton>().onClick.Add(new EventDelegate(middle.AttendancePackageBase.GetComponent<AttendancePackageMiddleMenuButton>(), "OnButtonClicked"));
 		middle.FestivalButtonObject = Add(middle.gameObject, "FestivalButtonObject", typeof(BoxCollider));
+		// Beside it the hot-time and buff buttons, each opening its panel; their containers show how many are on.
+		HotTimeScript hotTime = Add(middle.transform.parent.gameObject, "HotTime", typeof(HotTimeScript), typeof(UIButton)).GetComponent<HotTimeScript>();
+		hotTime.GetComponent<UIButton>().onClick.Add(new EventDelegate(hotTime, "OnOpen"));
+		hotTime.HotTimeContainer = Add(hotTime.gameObject, "HotTimeContainer");
+		hotTime.InfoLabel = Add(hotTime.HotTimeContainer, "InfoLabel", typeof(UILabel)).GetComponent<UILabel>();
+		BuffTimeScript buffTime = Add(middle.transform.parent.gameObject, "BuffTime", typeof(BuffTimeScript), typeof(UIButton)).GetComponent<BuffTimeScript>();
+		buffTime.GetComponent<UIButton>().onClick.Add(new EventDelegate(buffTime, "OnOpen"));
+		buffTime.BuffTimeContainer = Add(buffTime.gameObject, "BuffTimeContainer");
+		buffTime.InfoLabel = Add(buffTime.BuffTimeContainer, "InfoLabel", typeof(UILabel)).GetComponent<UILabel>();
+		// The way back from a visited town, which the visit shows.
+		Wire(map, "returnMyWorldBtn", Hidden(Button(middle.transform.parent.gameObject, "ReturnMyWorldBtn", map, "CloseOtherUser")));
 		return root;
 	}
 

@@ -13,6 +13,25 @@ public partial class UserDataManagerStandalone : UserDataManager
 {
     #region GuildWar PC Simulation Overriding
 
+    // The user's own collections, kept aside while a visit (WorldMapScript.GoOtherUser) puts another player's in their
+    // place, and given back on the download that follows the visit's clearing (WorldMapScript.CloseOtherUserProcess).
+    Dictionary<long, CharacterInformation> ownCharInfo;
+    Dictionary<long, NewItemInformation> ownItemInfo;
+    Dictionary<long, RuneInformation> ownRuneInfo;
+    Dictionary<PARTY_TYPE, Dictionary<int, Party>> ownPartyInfo;
+    Dictionary<long, GrinderInformation> ownGrinderInfos;
+
+    void GiveBackOwnCollections()
+    {
+        if (ownCharInfo == null || charInfo == ownCharInfo || charInfo.Count > 0) return;
+        charInfo = ownCharInfo;
+        newItemInfo = ownItemInfo;
+        runeInfo = ownRuneInfo;
+        foreach (KeyValuePair<PARTY_TYPE, Dictionary<int, Party>> p in ownPartyInfo) partyInfo[p.Key] = p.Value;
+        foreach (KeyValuePair<long, GrinderInformation> g in ownGrinderInfos) GrinderInfos[g.Key] = g.Value;
+        ownCharInfo = null;
+    }
+
     public override IEnumerator GetUserInfo(long nfguid, Action<FriendInformation, Dictionary<long, CharacterInformation>, Party> response)
     {
         // Every request in this class waits a random time first, so callers see delays the way
@@ -117,6 +136,14 @@ public partial class UserDataManagerStandalone : UserDataManager
             i.RUNES = runeDict;
         }
 
+        if (ownCharInfo == null || ownCharInfo == charInfo)
+        {
+            ownCharInfo = charInfo;
+            ownItemInfo = newItemInfo;
+            ownRuneInfo = runeInfo;
+            ownPartyInfo = new Dictionary<PARTY_TYPE, Dictionary<int, Party>>(partyInfo);
+            ownGrinderInfos = new Dictionary<long, GrinderInformation>(GrinderInfos);
+        }
         response(fi, chDict, friendParty);
         yield return null;
     }

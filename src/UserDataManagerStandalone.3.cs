@@ -536,6 +536,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 	public override IEnumerator GetItems()
 	{
 		yield return WaitForRandom();
+		// After a visit, the first request of the download again (WorldMapScript.CloseOtherUserProcess).
+		GiveBackOwnCollections();
 
 		// The test set is built only once. Later calls keep whatever the player has done to it.
 		if(newItemInfo != null && 0 < newItemInfo.Count)

@@ -64,8 +64,11 @@ public class BattleJobTests
 			foreach (string button in new[] { "Replay", "Map", "Town", "Equipment", "BattleReport" })
 				Assert.Contains(button + "  [UIButton: enabled]", result);
 			Assert.Contains(Label("goldLabel", MyInfoScript.InsertComma(user.gold)), Shown(output, 1));
-			// The stage's keys were paid on entry (world_dungeon_proto 10101: 5) from the full stock a new account has.
+			// The stage's keys were paid on entry (world_dungeon_proto 10101: 5) from the full stock a new account has; the
+			// header shows them.
 			Assert.Equal(user.maxKey - 5, user.dungeonCost);
+			Assert.Contains(Label("dungeonCostLabel", user.maxKey + "/" + user.maxKey), Shown(output, 1));
+			Assert.Contains(Label("dungeonCostLabel", user.dungeonCost + "/" + user.maxKey), Shown(output, 4));
 
 			// Back on the map, the chapter missions fetched by the result show the chapter's reward summary.
 			string map = Shown(output, 4);

@@ -242,42 +242,56 @@ public class TitleLobbyJobTests
 		});
 	}
 
-	// Visiting another player's town shows that player in the header and party; leaving brings the user's own back.
+	// Visiting a member of a listed guild (the guild's detail, the member's visit button) shows that player in the header;
+	// the return button brings the user's own back: the same heroes, party, items and runes, and my info opens on them.
 	[Fact]
-	public void VisitAnotherPlayersTownAndBack()
+	public void VisitAGuildMembersTownAndBack()
 	{
-		long[] visitedParty = null;
-		int visitedHeroes = 0;
+		Dictionary<long, string> heroes = null;
+		long[] party = null, items = null, runes = null;
 		PlayInLobby(new object[]
 		{
-			"OpenOtherUser",
-			"show",
 			(Action)delegate
 			{
-				visitedParty = UserDataManager.Instance().GetParty(PARTY_TYPE.DUNGEON).GetPartySlotArr();
-				visitedHeroes = UserDataManager.Instance().charInfo.Count;
+				UserDataManager data = UserDataManager.Instance();
+				heroes = data.charInfo.ToDictionary(h => h.Key, h => Localization.Get(h.Value.proto.NAME) + " " + h.Value.level);
+				party = data.GetParty(PARTY_TYPE.DUNGEON).GetPartySlotArr();
+				items = data.newItemInfo.Keys.ToArray();
+				runes = data.runeInfo.Keys.ToArray();
 			},
-			"CloseOtherUser",
+			"OpenGuild",
+			"click Detail",
+			"click Visit",
+			"show",
+			"click ReturnMyWorldBtn",
+			"OpenMyInfoPopup",
 			"show",
 		}, output =>
 		{
-			string visit = Between(output, "> show", "> CloseOtherUser");
-			Assert.Contains("nameLabel  [UILabel: \"Friend\"]", visit);
-			Assert.Contains("levelLabel  [UILabel: \"Lv.30\"]", visit);
-			Assert.Equal(7, visitedHeroes);
-			Assert.Equal(4, visitedParty.Count(id => id != 0));
+			UserDataManager data = UserDataManager.Instance();
+			string visit = Lobby.Screen(output, 2);
+			Assert.Contains(Label("nameLabel", "Friend"), visit);
+			Assert.Contains(Label("levelLabel", "Lv.30"), visit);
+			Assert.Contains("ReturnMyWorldBtn  [UIButton: enabled]", visit);
 
 			Assert.False(WorldMapScript.bVisitOtherUserMode);
+			Assert.Equal(heroes, data.charInfo.ToDictionary(h => h.Key, h => Localization.Get(h.Value.proto.NAME) + " " + h.Value.level));
+			Assert.Equal(party, data.GetParty(PARTY_TYPE.DUNGEON).GetPartySlotArr());
+			Assert.Equal(items, data.newItemInfo.Keys.ToArray());
+			Assert.Equal(runes, data.runeInfo.Keys.ToArray());
 			string back = Lobby.LastScreen(output);
-			Assert.Contains("nameLabel  [UILabel: \"" + UserDataManager.Instance().userinfo.username + "\"]", back);
-			Assert.Contains("levelLabel  [UILabel: \"Lv.11\"]", back);
-			Assert.Equal(16, UserDataManager.Instance().charInfo.Count);
+			Assert.DoesNotContain("ReturnMyWorldBtn", back);
+			Assert.Contains(Label("nameLabel", data.userinfo.username), back);
+			Assert.Contains(Label("displayName", "Wicula"), Part(back, "MyInfoPanel"));
+			Assert.Contains(Label("heroAmount", heroes.Count + "/" + data.userinfo.HERO_SLOTS), back);
 		});
 	}
 
-	// The lobby header recovers stamina over time: two charge periods past give two points back.
+	// The lobby header recovers stamina over time: two charge periods past give two points back, and its keys show it.
+	// The hot-time and buff buttons open their panels on what the local manager answers: its hot times (of a day in 2016)
+	// and the user's buffs (none) are not on, so neither lists a bonus nor shows a count on its button.
 	[Fact]
-	public void LobbyRecoversStaminaOverTime()
+	public void LobbyRecoversStaminaOverTime_TheHotTimeAndBuffButtonsOpenTheirPanels()
 	{
 		int max = 0;
 		PlayInLobby(new object[]
@@ -292,9 +306,23 @@ public class TitleLobbyJobTests
 				user.dungeonUpdateTS = manager.Now.AddMinutes(-13);
 			},
 			"show",
+			"click HotTime",
+			"show",
+			"click Close",
+			"click BuffTime",
+			"show",
 		}, output =>
 		{
 			Assert.Equal(max - 1, UserDataManager.Instance().userinfo.dungeonCost);
+			Assert.Contains(Label("dungeonCostLabel", (max - 1) + "/" + max), Lobby.Screen(output, 3));
+			string hotTime = Part(Lobby.Screen(output, 2), "hottimeBuffApply");
+			Assert.Contains("HottimeTitle", hotTime);
+			Assert.DoesNotContain("HotTimeSlot", hotTime);
+			string buffs = Part(Lobby.LastScreen(output), "hottimeBuffApply");
+			Assert.Contains("BuffTitle", buffs);
+			Assert.DoesNotContain("HottimeTitle", buffs);
+			Assert.DoesNotContain("BuffSlot", buffs);
+			Assert.DoesNotContain("InfoLabel", Lobby.LastScreen(output));
 		});
 	}
 
