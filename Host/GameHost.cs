@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -10,6 +11,8 @@ using UnityEngine;
 //   text VALUE   sets the value of the input field on screen (the one last tapped with click, if still on screen)
 //   click NAME   taps the object of that name on screen (the top one); click NAME #N taps the N-th of that name as
 //                show lists them (1 = the first listed)
+//   scroll NAME DX DY  moves the content of the scroll view of that name on screen (the top one) by DX, DY, as a drag
+//                does (a positive DY brings the rows below into view)
 //   show         prints the screen
 //   tap          a tap on the screen (mouse button 0 down for one frame): moves a scenario line on
 //   quit         ends
@@ -54,6 +57,7 @@ public static class GameHost
 				if (line == "show") output.Write(ScreenText.Render());
 				else if (line.StartsWith("text ")) SetText(line.Substring(5));
 				else if (line.StartsWith("click ")) Guarded(() => Click(line.Substring(6)));
+				else if (line.StartsWith("scroll ")) Guarded(() => Scroll(line.Substring(7)));
 				else if (line == "tap") Input.Tap();
 				else Guarded(() => Deliver(line));
 			}
@@ -151,6 +155,21 @@ public static class GameHost
 		GameObject target = named[nth > 0 ? nth - 1 : named.Count - 1];
 		s_Tapped = target.GetComponent<UIInput>();
 		UICamera.Click(target);
+	}
+
+	/// <summary>"NAME DX DY": moves the content of the top scroll view of that name on screen as a drag does.</summary>
+	static void Scroll(string args)
+	{
+		string[] parts = args.Split(' ');
+		string name = string.Join(" ", parts, 0, parts.Length - 2);
+		List<GameObject> named = OnScreen().FindAll(go => go.name == name && go.GetComponent<UIScrollView>() != null);
+		if (named.Count == 0)
+		{
+			s_Out.WriteLine("No scroll view on screen is named " + name);
+			return;
+		}
+		float dx = float.Parse(parts[parts.Length - 2], CultureInfo.InvariantCulture), dy = float.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture);
+		named[named.Count - 1].GetComponent<UIScrollView>().MoveRelative(new Vector3(dx, dy, 0f));
 	}
 
 	static void SetText(string value)

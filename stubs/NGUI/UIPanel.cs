@@ -61,14 +61,15 @@ public class UIPanel : UIRect
 		set { mClipRange = value; }
 	}
 
-	/// <summary>Clip rectangle (center x, center y, width, height) with the offset applied; the screen when not clipped.</summary>
+	/// <summary>Clip rectangle (center x, center y, width, height) with the offset applied; the screen when not clipped (the
+	/// offset keeps it in place while a scroll view moves the content).</summary>
 	public Vector4 finalClipRegion
 	{
 		get
 		{
 			if (mClipping != Clipping.None)
 				return new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w);
-			return new Vector4(0f, 0f, Screen.width, Screen.height);
+			return new Vector4(mClipOffset.x, mClipOffset.y, Screen.width, Screen.height);
 		}
 	}
 

@@ -193,20 +193,28 @@ public class HeroJobTests
 		});
 	}
 
+	// With 26 heroes (ten more from the cheat line) the list shows the five rows the screen holds; scrolled two rows on,
+	// the 26th hero and the lock tile after the last row come into view.
 	[Fact]
-	public void HeroSlots_TheLockTileBuysFourSlotsForCash()
+	public void HeroSlots_AScrolledListReachesTheLastHero_TheLockTileBuysFourSlotsForCash()
 	{
-		Lobby.Play("OnOpenHeroInventory\nshow\nclick LockSlot\nshow\nPressOK\nshow\nPressOK", output =>
+		string cheats = string.Concat(Enumerable.Repeat(CheatHero(105202, 5, 30), 10));
+		Lobby.Play(cheats + "OnOpenHeroInventory\nshow\nscroll Panel 0 200\n" + Hero(26) + "show\nclick LockSlot\nshow\nPressOK\nshow\nPressOK", output =>
 		{
 			string[] shows = Shows(output);
-			Assert.Contains("LockSlot  [UIButton: enabled]", shows[0]);
+			Assert.Equal(25, Slots(shows[0]).Count);
+			Assert.DoesNotContain("LockSlot", shows[0]);
+			Assert.Equal(26, Slots(shows[1]).Count);
+			Assert.Equal("Great Exp Chick LV. 1", Slots(shows[1])[25]);
+			Assert.Equal("Great Exp Chick", LabelText(shows[1], "nameLabel"));
+			Assert.Contains("LockSlot  [UIButton: enabled]", shows[1]);
 			// the lock tile's question: the price and the slots of the next purchase from the table
-			Assert.Equal("100", LabelText(shows[1], "SlotPriceLabel"));
-			Assert.Equal("4", LabelText(shows[1], "OpenSlotLabel"));
+			Assert.Equal("100", LabelText(shows[2], "SlotPriceLabel"));
+			Assert.Equal("4", LabelText(shows[2], "OpenSlotLabel"));
 			// bought: four more slots, the crystals paid
 			Assert.Equal(196, Data.userinfo.HERO_SLOTS);
-			Assert.Equal("16/196", LabelText(shows[2], "HeroAmount"));
-			Assert.Equal("9,999,900", LabelText(shows[2], "crystalLabel"));
+			Assert.Equal("26/196", LabelText(shows[3], "HeroAmount"));
+			Assert.Equal("9,999,900", LabelText(shows[3], "crystalLabel"));
 			Assert.Equal(10000000 - 100, Data.userinfo.cash);
 		});
 	}
