@@ -38,7 +38,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Korean;
+		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static int targetFrameRate { get; set; } = 30;
 
 		// ---- logging ----

@@ -237,17 +237,18 @@ public class ScenarioJobTests
 
 	// The options: the info tab shows the version; on the general tab the lowest quality and the chat toggle, on the
 	// sound tab the music mute; OK keeps them in the player prefs and applies them. A second visit mutes the effects and
-	// cancels: nothing is kept. The logout asks, then clears the world and goes back to the title.
+	// cancels: nothing is kept, and the texts still read. The unregister question's buttons read Unregister and Cancel (a
+	// cancel keeps the account). The logout asks, then clears the world and goes back to the title.
 	[Fact]
 	public void OptionsAreKeptOnOkAndDroppedOnCancelThenLogout()
 	{
-		// The options' cancel puts back the saved language, the device's (Korean) when none was saved: the next test
-		// finds the language as it was.
+		// The options' cancel puts back the saved language, the device's when none was saved: the next test finds the
+		// language as it was.
 		string languageBefore = Localization.language;
 		try
 		{
 			Lobby.Play("OpenOptionMenu\nshow\nclick Tab2\nclick 0_Quality_Low\nclick Chat\nclick Tab1\nclick BGMMute\nshow\nOk\n" +
-				"OpenOptionMenu\nclick Tab1\nclick SFXMute\nshow\nCancel\nOpenOptionMenu\nclick Tab1\nshow\nOnLogout\nshow\nOnQuit", output =>
+				"OpenOptionMenu\nclick Tab1\nclick SFXMute\nshow\nCancel\nOpenOptionMenu\nclick Tab1\nshow\nOnUnRegister\nshow\nOnRetry\nOnLogout\nshow\nOnQuit", output =>
 			{
 				string info = Shown(output, 1);
 				Assert.Contains(Label("GameVersion", GameVersion.MakeString()), info);
@@ -258,8 +259,13 @@ public class ScenarioJobTests
 				Assert.Contains("SFXMute  [UIToggle: on]", Shown(output, 3));
 				Assert.Contains("SFXMute  [UIToggle: off]", Shown(output, 4));
 				Assert.Contains("BGMMute  [UIToggle: on]", Shown(output, 4));
-				// (the cancel put back the saved language, the device's, which the shipped texts do not have)
-				Assert.Contains(Label("Message", Localization.Get("Text_AskLogout")), Shown(output, 5));
+				// (the cancel put back the saved language, the device's, which the shipped texts hold)
+				Assert.Equal("English", Localization.language);
+				string unregister = Shown(output, 5);
+				Assert.Contains(Label("Message", Localization.Get("Text_UnregisterConfirm")), unregister);
+				Assert.Contains(Label("Label", Localization.Get("Text_Unregister")), Block(unregister, "QuitButton"));
+				Assert.Contains(Label("Label", Localization.Get("Text_Cancel")), Block(unregister, "RetryButton"));
+				Assert.Contains(Label("Message", Localization.Get("Text_AskLogout")), Shown(output, 6));
 
 				Assert.Equal(0, QualitySettings.GetQualityLevel());
 				Assert.Equal(0, PlayerPrefsScript.GetInt("QualityLevel", -1));
