@@ -84,7 +84,7 @@ public class ArenaJobTests
 			// My defence deck (the defence button): before any save, the first hero alone (GetArenaDefenceParty).
 			Assert.Contains(Label("displayName", "Wicula"), Part(Part(Lobby.Screen(output, 3), "Members5"), "Slot0"));
 			// A second hero in; a deck short of five asks first, and the OK saves it as the arena defence party.
-			Assert.Contains(Label("Message", "Text_League_ArenaDeck_NotEnough"), Lobby.Screen(output, 2));
+			Assert.Contains(Label("Message", "The arena defence party is not full. Save it anyway?"), Lobby.Screen(output, 2));
 			Party saved = UserDataManager.Instance().GetParty(PARTY_TYPE.ARENA_DEFENCE, 0);
 			CharacterInformation[] members = new[] { saved.slot0, saved.slot1 }.Select(id => UserDataManager.Instance().charInfo[id]).ToArray();
 			Assert.Equal(new[] { "Wicula", "Joker" }, members.Select(c => Localization.Get(c.proto.NAME)).ToArray());
@@ -129,7 +129,7 @@ public class ArenaJobTests
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// The arena party starts empty: entering without heroes is refused.
-			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 4));
+			Assert.Contains(Label("Message", "Please put your heroes in the party."), Lobby.Screen(output, 4));
 			// Five heroes in (a party strong enough to win, which the replay below needs), the opponent's defence party fought on the arena stage; EnterArena paid the arena stamina.
 			Assert.Contains("loadScene: Arena/ArenaStage", output);
 			Assert.Equal(Constants.MAX_ARENA_COST(user.level) - GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.ARENA_OFFENSE, 1, 1, DUNGEON_DIFFICULTY.EASY).cost, user.arenaCost);
@@ -151,7 +151,7 @@ public class ArenaJobTests
 
 			// Back in the arena, a won opponent's stats button replays the fight just saved: both teams' damage report.
 			string report = Part(Lobby.Screen(output, 2), "BattleReport");
-			Assert.Contains(Label("Total", "Text_Report_Total_DAMAGE"), Part(report, "MyTeam"));
+			Assert.Contains(Label("Total", "Total Damage"), Part(report, "MyTeam"));
 			Assert.Contains(Label("displayName", "Wicula"), Part(report, "MyTeam"));
 			Assert.Contains(Label("displayName", "Joker"), Part(report, "MyTeam"));
 			Assert.Equal(5, Regex.Matches(Part(report, "EnemyTeam"), "_Slot\\(Clone\\)").Count);

@@ -123,7 +123,7 @@ public class BattleJobTests
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// auto play asks first (the gold it needs: Constants.GetAutoBattleNeedGold)
-			Assert.Contains("Text_AutoBattle_Notice", output);
+			Assert.Contains("Auto battle needs at least 1000 gold. Start auto battle?", output);
 			// three entries, each paying the keys and, as an auto entry, 300 gold (DungeonEnter on easy), each won and counted
 			Assert.Equal(1, user.dungeonCost);
 			Assert.Equal(10000000 - 3 * 300, user.gold);

@@ -139,9 +139,9 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nOnFusion\nshow\nOnQuit\nclick Item\nclick ItemSlot(Clone) #6\nclick Fusion\nclick ItemSlot(Clone) #1\nOnFusion\nshow", output =>
 		{
-			Assert.Equal("Text_NoMaterialItem", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Please select the materials.", LabelText(Lobby.Screen(output, 2), "Message"));
 			string screen = Lobby.LastScreen(output);
-			Assert.Equal("Text_FusionItem_NoMoreFusion", LabelText(screen, "Message"));
+			Assert.Equal("Already at the maximum level.", LabelText(screen, "Message"));
 			Assert.DoesNotContain("Material1", Block(screen, "ItemFusion"));
 			Assert.Equal(40, Items.Count);
 			Assert.All(Items.Values.Where(i => i.set_type == ITEM_SET.SetAtkSpeed && i.itemType == ITEM_TYPE.SWORD), i => Assert.Equal(1, i.level));
@@ -229,9 +229,9 @@ public class EquipmentJobTests
 		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade3 #1\nOnRefineGem\nshow\nOnQuit\nclick Grade1 #6\n" +
 			string.Concat(Enumerable.Repeat("OnRefineGem\n", 9)) + "show\nOnRefineGem\nshow", output =>
 		{
-			Assert.Equal("Text_RefineLastGrade", LabelText(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("This gem is already at the highest grade.", LabelText(Lobby.Screen(output, 3), "Message"));
 			Assert.Equal("9(+1)", LabelText(Lobby.Screen(output, 2), "Amount"));
-			Assert.Equal("Text_RefineNotEnoughGem", LabelText(Lobby.LastScreen(output), "Message"));
+			Assert.Equal("Not enough gems. Refining needs 10.", LabelText(Lobby.LastScreen(output), "Message"));
 			Assert.Equal(9, Gems(GEM_TYPE.RAINBOW_GEM)[0]);
 			foreach (GEM_TYPE colour in new[] { GEM_TYPE.RED_GEM, GEM_TYPE.BLUE_GEM, GEM_TYPE.GREEN_GEM, GEM_TYPE.YELLOW_GEM, GEM_TYPE.GRAY_GEM })
 				Assert.Equal(9, Gems(colour)[2]);
@@ -245,7 +245,7 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenShopSubMenu\nOnCraft\nclick Grade1 #1\nOnDecompositionGem\nshow\nOnQuit\nclick Grade2 #1\nOnDecompositionGem\nshow", output =>
 		{
-			Assert.Equal("Text_RefineDecompositionMinGrade", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("A gem of the lowest grade cannot be split.", LabelText(Lobby.Screen(output, 2), "Message"));
 			Assert.Equal(new[] { 109, 98, 99 }, Gems(GEM_TYPE.RED_GEM).Take(3).ToArray());
 			Assert.Equal(StartGold - Constants.DECOMPOSITION_GRADE_COSTS[1], Data.userinfo.gold);
 			string screen = Lobby.LastScreen(output);
@@ -264,7 +264,7 @@ public class EquipmentJobTests
 			string worn = Lobby.Screen(output, 3);
 			Assert.Contains("displayName  [UILabel: \"Rune 1(Legend)\"]", Block(worn, "RuneSlot0"));
 			Assert.Equal("109/150", LabelText(worn, "RuneInventorySize"));
-			Assert.Equal("Text_Open_SecondRuneSlot", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Open the second rune slot for 100 crystals?", LabelText(Lobby.Screen(output, 2), "Message"));
 			RuneInformation rune = Runes.Values.Single(r => r.is_lock);
 			Assert.Equal(0, rune.equip_char_id);
 			Assert.Equal(RUNE_TYPE.Rune1, rune.itemType);
@@ -313,8 +313,8 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenRuneInventory\nclick Rune2\nclick RuneSlot(Clone) #1\nOnPromoteForSelected\nOnRandomPromote\nshow\nOnQuit\nOnFixedPromote\nshow", output =>
 		{
-			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", LabelText(Lobby.Screen(output, 2), "Message"));
-			Assert.Equal("Text_Rune_NoSelectedMaterialRuneToPromote", LabelText(Lobby.LastScreen(output), "Message"));
+			Assert.Equal("Please select a material rune.", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("Please select a material rune.", LabelText(Lobby.LastScreen(output), "Message"));
 			Assert.Equal(110, Runes.Count);
 			Assert.Equal(StartGold, Data.userinfo.gold);
 			Assert.Equal(10000, Data.userinfo.soulcoin);

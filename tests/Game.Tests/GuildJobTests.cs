@@ -215,7 +215,7 @@ public class GuildJobTests
 			Assert.Contains("New  [UIButton: enabled]", popup);
 			Assert.DoesNotContain("Continue  [UIButton", popup);
 			// Three heroes in; asked to go without a guild mercenary, then the raid's scene fought as practice.
-			Assert.Contains(Label("Message", "Text_Party_NoGuildMember"), Lobby.Screen(output, 9));
+			Assert.Contains(Label("Message", "There is no guild member's hero in the last slot. Enter anyway?"), Lobby.Screen(output, 9));
 			Assert.Contains("[PageDoor] Key: GUILDPRACTICE_", output);
 			Assert.Contains("loadScene: 001_Forest/Raid01", output);
 			string result = Part(Lobby.LastScreen(output), "BattleResult(Clone)");

@@ -59,14 +59,14 @@ public class GuildWarJobTests
 			Assert.DoesNotContain("JoinInPopUp", Lobby.Screen(output, 4));
 			Assert.Contains("JoinIn  [UIToggle: off]", Lobby.Screen(output, 3));
 			Assert.Contains("DoNotJoinIn  [UIToggle: on]", Lobby.Screen(output, 3));
-			Assert.Contains("Text_SomeGuildWarDefencePartyAreNotFullySetWarning", Lobby.Screen(output, 2));
+			Assert.Contains("The guild war defence party is not full. Save it anyway?", Lobby.Screen(output, 2));
 
 			// The save follows the war window the clock is in: stored with the screen's word in the defence-setting window,
 			// refused outside it (the windows change on the hour: a session well inside an hour ran in the window it ends in).
 			long wicula = User.charInfo.Values.First(c => c.vnum == 87403).id;
 			bool kept = DefenceDecks().Any(d => d.EndsWith(":" + wicula + ",0,0,0,0"));
 			string screen = Lobby.LastScreen(output);
-			bool saved = screen.Contains("Text_GuildWarDefencePartySavedFormat");
+			bool saved = screen.Contains("Defence party 1 has been saved.");
 			Assert.Equal(kept, saved);
 			Assert.NotEqual(saved, screen.Contains("Text_NotAvailableTimeToSetGuildWarDefenceParty"));
 			if (User.Now.Minute >= 2)

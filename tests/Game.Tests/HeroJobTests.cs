@@ -75,9 +75,9 @@ public class HeroJobTests
 			Assert.Equal(joker.STAT.HP.ToString(), LabelText(shows[1], "hp"));
 			// sorted by latest, the newest hero comes first; the details popup shows the tapped hero's stats
 			CharacterInformation newest = Data.charInfo[Data.charInfo.Keys.Max()];
-			Assert.Equal("Text_HeroSort_LATEST", LabelText(shows[2], "SortLabel"));
+			Assert.Equal("Latest", LabelText(shows[2], "SortLabel"));
 			Assert.StartsWith(Localization.Get(newest.proto.NAME) + " ", Slots(shows[2])[0]);
-			Assert.Contains("Stat  [UILabel: \"Text_HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + joker.STAT.HPMaximum + "\"]", shows[3]);
+			Assert.Contains("Stat  [UILabel: \"HP\"]\n" + new string(' ', 12) + "value  [UILabel: \"" + joker.STAT.HPMaximum + "\"]", shows[3]);
 		});
 	}
 
@@ -91,11 +91,11 @@ public class HeroJobTests
 			// locked: the button reads "unlock"
 			Assert.Equal("Joker", LabelText(shows[0], "nameLabel"));
 			Assert.Contains("LockButton  [UIToggle: on]", shows[0]);
-			Assert.Equal("Text_Inv_HeroLock_Clear", LabelText(shows[0].Substring(shows[0].IndexOf("LockButton")), "Label"));
+			Assert.Equal("Unlock", LabelText(shows[0].Substring(shows[0].IndexOf("LockButton")), "Label"));
 			// unlocking asks first; after the OK the hero is free again
-			Assert.Equal("Text_Inventory_HeroLock", LabelText(shows[1], "Message"));
+			Assert.Equal("Unlock this hero?", LabelText(shows[1], "Message"));
 			Assert.Contains("LockButton  [UIToggle: off]", shows[2]);
-			Assert.Equal("Text_Inv_HeroLock", LabelText(shows[2].Substring(shows[2].IndexOf("LockButton")), "Label"));
+			Assert.Equal("Lock", LabelText(shows[2].Substring(shows[2].IndexOf("LockButton")), "Label"));
 			Assert.False(joker.is_lock);
 			Assert.DoesNotContain(Data.charInfo.Values, c => c.is_lock);
 		});
@@ -123,8 +123,8 @@ public class HeroJobTests
 			Assert.Equal((GameDataTable.Instance().GetSellPrice(4, 0) + GameDataTable.Instance().GetSellPrice(5, 0)).ToString("N0"), LabelText(shows[2], "Price"));
 			Assert.Equal(new[] { "Great Transcendence Golem LV. 1", "Transcendence Stone Golem LV. 1" }, Slots(shows[2].Substring(shows[2].IndexOf("SelectSell"))));
 			// golems are special: a warning first, then the sale's question
-			Assert.Equal("Text_SelectSell_Hero_SpecialCheck", LabelText(shows[3], "Message"));
-			Assert.Equal("Text_SelectSell_Hero_Confirm", LabelText(shows[4], "Message"));
+			Assert.Equal("This includes a hero with 4 or more stars, awakening or raised skills. Go on?", LabelText(shows[3], "Message"));
+			Assert.Equal("Sell the selected heroes?", LabelText(shows[4], "Message"));
 			Assert.Empty(HeroesOf(815500));
 			Assert.Empty(HeroesOf(816500));
 			Assert.Single(HeroesOf(818400));
@@ -150,14 +150,14 @@ public class HeroJobTests
 			CharacterInformation leader = Data.charInfo[Data.userinfo.leaderHeroID];
 			CharacterInformation joker = HeroesOf(90102)[0], locked = HeroesOf(90103)[0];
 			// the leader, an arena defender (after the price question) and a locked hero are refused
-			Assert.Equal("Text_CantSellPlayerLeader", LabelText(shows[0], "Message"));
+			Assert.Equal("The leader hero cannot be sold.", LabelText(shows[0], "Message"));
 			Assert.Equal("Joker", LabelText(shows[1], "nameLabel"));
-			Assert.Equal("Text_CantSellArenaMember", LabelText(shows[1], "Message"));
-			Assert.Equal("Text_Inventory_HeroisLocked", LabelText(shows[2], "Message"));
+			Assert.Equal("A hero in the arena defence party cannot be sold.", LabelText(shows[1], "Message"));
+			Assert.Equal("This hero is locked.", LabelText(shows[2], "Message"));
 			Assert.True(locked.is_lock);
 			// sell mode takes neither the leader nor a locked hero
-			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", LabelText(shows[3], "Message"));
-			Assert.Equal("Text_SelectSell_HeroLeaderArenaDeck", LabelText(shows[4], "Message"));
+			Assert.Equal("The leader, a locked hero or an arena defence hero cannot be sold.", LabelText(shows[3], "Message"));
+			Assert.Equal("The leader, a locked hero or an arena defence hero cannot be sold.", LabelText(shows[4], "Message"));
 			Assert.Equal("0", LabelText(shows[4], "Price"));
 			Assert.True(Data.charInfo.ContainsKey(leader.id) && Data.charInfo.ContainsKey(joker.id) && Data.charInfo.ContainsKey(locked.id));
 			Assert.Equal(joker.id, Data.GetParty(PARTY_TYPE.ARENA_DEFENCE).slot1);
@@ -185,7 +185,7 @@ public class HeroJobTests
 			Assert.Equal(new[] { "Lvi LV. 22", "Exp Chick LV. 1" }, Slots(shows[2]));
 			// the first locked group (the fourth) opens for 300 crystals after its question
 			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n          Lock  [UIButton: enabled]", shows[3]);
-			Assert.Equal("Text_HeroFavorite_UnlockSlotWarn", LabelText(shows[3], "Message"));
+			Assert.Equal("Unlock a favorites slot for 300 crystals?", LabelText(shows[3], "Message"));
 			Assert.Equal(4, Data.FIRST_LOCKED_FAVORITE_SLOT_INDEX);
 			Assert.Equal(10000000 - 300, Data.userinfo.cash);
 			Assert.Contains("Favorite_Select_4  [UIButton: enabled]\n        Favorite_Select_5", shows[4]);
@@ -224,7 +224,7 @@ public class HeroJobTests
 			int price = Number(LabelText(fusion, "Price"));
 			Assert.Equal(2 * lvi.FUSION_COST, price);
 			// after the question the materials are eaten, their exp goes to Lvi, the price is paid
-			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[1], "Message"));
+			Assert.Equal("The materials will be used up. Continue?", LabelText(shows[1], "Message"));
 			Assert.Equal(14, Data.charInfo.Count);
 			Assert.Empty(HeroesOf(801400));
 			Assert.Single(HeroesOf(92502), c => c.star_rate == 6);
@@ -252,7 +252,7 @@ public class HeroJobTests
 			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX", "Lvi LV. 22" }, Slots(shows[0]).Skip(9).Take(3));
 			// promote mode lists the heroes of the target's star at their top level
 			Assert.Equal(new[] { "Lvi LV. MAX", "Lvi LV. MAX" }, Slots(shows[1]));
-			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[2], "Message"));
+			Assert.Equal("The materials will be used up. Continue?", LabelText(shows[2], "Message"));
 			// after the question: one star up at level 1, the material gone
 			CharacterInformation[] lvis = HeroesOf(105202);
 			Assert.Equal(2, lvis.Length);
@@ -272,7 +272,7 @@ public class HeroJobTests
 			string awake = shows[0].Substring(shows[0].IndexOf("HeroAwake"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Joker LV. MAX" }, Slots(awake, "Slot1").Take(1).Concat(Slots(awake, "Slot2").Take(1)));
 			Assert.Equal("50,000", LabelText(awake, "price"));
-			Assert.Equal("Text_FusionMaterialDelete", LabelText(shows[1], "Message"));
+			Assert.Equal("The materials will be used up. Continue?", LabelText(shows[1], "Message"));
 			// after the question: the same hero in its awakened form, the gems of the formula spent
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(2, HeroesOf(90103).Length);
@@ -316,7 +316,7 @@ public class HeroJobTests
 			string trans = shows[1].Substring(shows[1].IndexOf("HeroTranscendence"));
 			Assert.Equal("Wicula LV. MAX", Slots(trans, "Target")[0]);
 			Assert.Equal("200,000", LabelText(trans, "Price"));
-			Assert.Equal("Text_Inv_Transcendence_ReallyTranscendence", LabelText(shows[2], "Message"));
+			Assert.Equal("Transcend Wicula? Its maximum level rises from 42 to 44.", LabelText(shows[2], "Message"));
 			// after the question: transcendence 2, the golem and the price gone
 			CharacterInformation wicula = HeroesOf(87403).Single(c => c.id != Data.userinfo.leaderHeroID);
 			Assert.Equal(2, wicula.trans_level);
@@ -337,13 +337,13 @@ public class HeroJobTests
 		{
 			string[] shows = Shows(output);
 			// transcendence without a material, then the leader below his top level
-			Assert.Equal("Text_Inv_Transcendence_PleaseSelectMaterial", LabelText(shows[0], "Message"));
-			Assert.Equal("Text_Inv_Transcendence_TransImpossible", LabelText(shows[1], "Message"));
+			Assert.Equal("Please select a material hero.", LabelText(shows[0], "Message"));
+			Assert.Equal("This hero cannot be transcended.", LabelText(shows[1], "Message"));
 			// the leader is at the top star already, and not transcended to 5
-			Assert.Equal("Text_Inv_AlreadyMaxStarRate", LabelText(shows[2], "Message"));
-			Assert.Equal("Text_Inv_CannotLimitBreak01", LabelText(shows[3], "Message"));
+			Assert.Equal("This hero already has the most stars.", LabelText(shows[2], "Message"));
+			Assert.Equal("Only a hero transcended five times can break its limit.", LabelText(shows[3], "Message"));
 			// Lvi (5 stars, level 22) is below his top level
-			Assert.Equal("Text_Inv_CannotPromote2", LabelText(shows[4], "Message"));
+			Assert.Equal("The hero must be at its maximum level to promote.", LabelText(shows[4], "Message"));
 			// nothing changed
 			Assert.Equal(16, Data.charInfo.Count);
 			Assert.Equal(1, Data.charInfo[Data.userinfo.leaderHeroID].trans_level);
@@ -361,14 +361,14 @@ public class HeroJobTests
 			// the recipes from the table: Cade from a Joker and a Quykeml
 			Assert.Equal(new[] { "Cade LV. 1" }, Slots(shows[0], "MixHero(Clone)"));
 			// without its materials the recipe is refused
-			Assert.Equal("Text_HeroMix_NotEnoughMaterials", LabelText(shows[1], "Message"));
+			Assert.Equal("Not all materials are set.", LabelText(shows[1], "Message"));
 			// the recipe's price and the heroes that fit it
 			Assert.Equal("50,000", LabelText(shows[2], "Gold"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Joker LV. MAX", "Quykeml LV. MAX", "Quykeml LV. MAX", "Quykeml LV. 22" }, Slots(shows[2]));
 			// the two tapped (past their questions) fill the material slots
 			string materials = shows[3].Substring(shows[3].IndexOf("Materials"));
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX" }, Slots(materials, "Hero").Take(2));
-			Assert.Equal("Text_HeroMix_HeroMix", LabelText(shows[4], "Message"));
+			Assert.Equal("The material heroes will be used up. Mix the heroes?", LabelText(shows[4], "Message"));
 			// after the question: both go, a 5-star Cade at level 1 comes, the price is paid
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(15, Data.charInfo.Count);
@@ -391,8 +391,8 @@ public class HeroJobTests
 			Assert.DoesNotContain("Wicula LV. 40", Slots(shows[0]));
 			// Joker picked: the price of a 3-star-born hero
 			Assert.Equal("3,000", LabelText(shows[1], "Cost"));
-			Assert.Equal("Text_SoulExtraction_Confirm2", LabelText(shows[2], "Message"));
-			Assert.Equal("Text_SoulExtraction_Result", LabelText(shows[3], "Message"));
+			Assert.Equal("Heroes to extract: 1. Extract their souls for 3000 gold?", LabelText(shows[2], "Message"));
+			Assert.Equal("You received 30 soul stones.", LabelText(shows[3], "Message"));
 			// after the question: the hero becomes 30 water stones, the gold is paid
 			Assert.Empty(HeroesOf(90102));
 			Assert.Equal(129, Data.userSummonResourceInformation.soul_stones[1]);
@@ -435,8 +435,8 @@ public class HeroJobTests
 			string[] shows = Shows(output);
 			CharacterInformation wicula = Data.charInfo[Data.userinfo.leaderHeroID];
 			// the leader's looks from the tables: the basic one, the owned costume, one not owned (locked)
-			Assert.Equal("Text_Costume_Basic_00", LabelText(shows[0], "Name"));
-			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]", shows[0]);
+			Assert.Equal("Basic", LabelText(shows[0], "Name"));
+			Assert.Contains("Name  [UILabel: \"Wicula Costume I\"]", shows[0]);
 			Assert.Contains("Slot(Clone)  [UIButton: disabled]", shows[0]);
 			Assert.Equal("h087403_wicula", LabelText(shows[0].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
 			// the owned costume on: the hero wears it (his portrait is the costume's)

@@ -150,7 +150,7 @@ public class MailFriendJobTests
 			"click CloseButton",       // the summoned hero's view closes the scroll
 			"show"), output =>
 		{
-			Assert.Contains("Text_Choice_Job_NotSelect", Lobby.Screen(output, 4));
+			Assert.Contains("Please choose a class.", Lobby.Screen(output, 4));
 			Assert.Contains("Selected  [UISprite: 'job_selected']", Lobby.Screen(output, 3));
 			Assert.DoesNotContain(User.mailInfos.Values, m => Single(m, REWARD_TYPE.JOB_SCROLL));
 			CharacterInformation hero = User.charInfo.Values.Last();

@@ -65,7 +65,7 @@ public class PartyJobTests
 			Assert.Contains("Leader  [UISprite", Block(edited, "Slot1"));
 			Assert.DoesNotContain("Leader  [UISprite", Block(edited, "Slot0"));
 			Assert.DoesNotContain("displayName", Block(edited, "Slot2"));
-			Assert.Equal("Text_League_ArenaDeck_NotEnough", LabelText(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("The arena defence party is not full. Save it anyway?", LabelText(Lobby.Screen(output, 3), "Message"));
 			Assert.DoesNotContain("PartySetupPanel", Lobby.Screen(output, 2));
 			Party saved = Data.GetParty(PARTY_TYPE.ARENA_DEFENCE, 0);
 			Assert.Equal(new[] { 87403, 90102 }, Slots(saved).Take(2).Select(id => Data.charInfo[id].vnum).ToArray());
@@ -83,9 +83,9 @@ public class PartyJobTests
 	{
 		Lobby.Play("OpenArena\nOnQuit\nOnDefenceDeck\nclick HeroSlot(Clone) #1\nSaveArenaDefenceDeck\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nSaveArenaDefenceDeck\nshow\nOnRetry\nshow", output =>
 		{
-			Assert.Equal("Text_League_ArenaDeck_NoOrganization", LabelText(Lobby.Screen(output, 3), "Message"));
+			Assert.Equal("Put at least one hero in the defence party.", LabelText(Lobby.Screen(output, 3), "Message"));
 			Assert.DoesNotContain("displayName", Block(Lobby.Screen(output, 3), "Members5"));
-			Assert.Equal("Text_League_ArenaDeck_NotEnough", LabelText(Lobby.Screen(output, 2), "Message"));
+			Assert.Equal("The arena defence party is not full. Save it anyway?", LabelText(Lobby.Screen(output, 2), "Message"));
 			Assert.False(Data.partyInfo[PARTY_TYPE.ARENA_DEFENCE].ContainsKey(0));
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("PartySetupPanel", screen);
@@ -107,7 +107,7 @@ public class PartyJobTests
 			Assert.Contains("friendName  [UILabel: \"DefaultFriend9998\"]", Block(friends, "HeroSlot(Clone)", 1));
 			Assert.Contains("displayName  [UILabel: \"" + name + "\"]", Block(friends, "HeroSlot(Clone)", 1));
 			string refused = Lobby.Screen(output, 3);
-			Assert.Equal("Text_UseFriendOnlyOneChoice", LabelText(refused, "Message"));
+			Assert.Equal("Only one friend's hero can join the party.", LabelText(refused, "Message"));
 			Assert.Contains("friendName  [UILabel: \"DefaultFriend9998\"]", Block(refused, "Slot2"));
 			Assert.DoesNotContain("displayName", Block(refused, "Slot3"));
 			string leads = Lobby.Screen(output, 2);
@@ -132,7 +132,7 @@ public class PartyJobTests
 				.Select(vnum => GameDataTable.Instance().GetHeroInfo(vnum).FACE.ToLower()).ToArray();
 			Assert.Equal(faces, Portraits(Block(Lobby.Screen(output, 4), "HeroInventory"), "HeroSlot(Clone)").Take(3).ToArray());
 			string refused = Lobby.Screen(output, 3);
-			Assert.Equal("Text_CannotAddToParty_Duplicated_Vnum", LabelText(refused, "Message"));
+			Assert.Equal("The same hero is already in the party.", LabelText(refused, "Message"));
 			Assert.DoesNotContain("displayName", Block(refused, "Slot2"));
 			string joined = Block(Lobby.Screen(output, 2), "Slot2");
 			Assert.Contains("portrait  [UITexture: '" + faces[2] + "']", joined);

@@ -144,13 +144,13 @@ public class ShopJobTests
 			Assert.Contains("BuyButton1  [UIButton: enabled]", package);
 			string list = Lobby.Screen(output, 2);
 			Assert.DoesNotContain("CostumePackagePurchasePopUpPanel", list);
-			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: enabled]", list);
-			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula01\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", list);
+			Assert.Contains("Name  [UILabel: \"Wicula Costume II\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: enabled]", list);
+			Assert.Contains("Name  [UILabel: \"Wicula Costume I\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", list);
 			Assert.Equal(10000000 - 300, Data.userinfo.cash);
 			Assert.True(OwnsCostume(2));
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", screen);
-			Assert.Contains("Name  [UILabel: \"Text_Costume_Wicula02\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", screen);
+			Assert.Contains("Name  [UILabel: \"Wicula Costume II\"]\n                Icon  [UITexture: '']\n                BuyButton  [UIButton: disabled]", screen);
 		});
 	}
 }

@@ -64,7 +64,7 @@ public class SummonJobTests
 		string shortOfFriendship = null, heroesFull = null, itemsFull = null;
 		Lobby.Play(output =>
 		{
-			Assert.Contains("Text_SummonHero_Error_Friendship", shortOfFriendship);
+			Assert.Contains("Not enough friendship points.", shortOfFriendship);
 			Assert.Contains("Text_SlotInsufficiency_Hero", heroesFull);
 			Assert.Contains("Text_SlotInsufficiency_Item", itemsFull);
 			Assert.Equal(299, Data.userinfo.friendshipScore);

@@ -77,7 +77,7 @@ public class TowerJobTests
 			// Every floor is cleared (GetWorldInfo): entering again asks first; OnQuit goes on to the entry panel and the party.
 			Assert.Contains(Label("Message", Localization.Get("Text_TowerOfExam_Clear")), Lobby.Screen(output, 5));
 			// The tower's party starts empty: refused.
-			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 4));
+			Assert.Contains(Label("Message", "Please put your heroes in the party."), Lobby.Screen(output, 4));
 			// Two heroes in: the floor's stamina paid and its scene fought to the result, DungeonLeave's gold above the floor's own.
 			Assert.Contains("loadScene: 001_Forest/Tower01", output);
 			Assert.Equal(user.maxKey - floor.cost, user.dungeonCost);
@@ -151,21 +151,21 @@ public class TowerJobTests
 			Assert.Contains(Label("Message", "Text_Error_NoSettingWorldProto"), Lobby.Screen(output, 6));
 			// The next weekly set (1): its floors from the CULVERT rows of act 1.
 			string set = Lobby.Screen(output, 5);
-			Assert.Contains(Label("BuffIntro", "Text_EnterProp_1"), set);
+			Assert.Contains(Label("BuffIntro", "Only Water heroes may enter."), set);
 			WorldDungeonRewardData floor = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.CULVERT, 1, 1, DUNGEON_DIFFICULTY.EASY);
 			Assert.Contains(Label("CountLabel", GameDataTable.Instance().GetDropList(floor.drop_item01)[0].RewardMaxValue), Part(set, "01_Door"));
 			// Its first floor's entry panel.
 			string panel = Part(Lobby.Screen(output, 4), "EnterGamePanel");
 			Assert.Contains(Label("StageNumber", "1-1"), panel);
-			Assert.Contains(Label("StageTitle", "Text_StageName_CULVERT_1_1"), panel);
+			Assert.Contains(Label("StageTitle", "Water Culvert Floor 1"), panel);
 			// Set 1 takes water heroes only: Wicula (fire) stays out and the party is refused as empty; Joker (water) goes in.
-			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 3));
+			Assert.Contains(Label("Message", "Please put your heroes in the party."), Lobby.Screen(output, 3));
 			Assert.Contains("LoadHeros: H090102_Joker,H090102_Joker\n", output);
 			// The floor fought on the tower's scene: its stamina paid, its result given.
 			Assert.Contains("loadScene: 001_Forest/Tower01", output);
 			Assert.Equal(user.maxKey - floor.cost, user.dungeonCost);
 			string result = Lobby.LastScreen(output);
-			Assert.Contains(Label("StageName", "Text_StageName_CULVERT_1_1"), result);
+			Assert.Contains(Label("StageName", "Water Culvert Floor 1"), result);
 			Assert.Contains("Victory  [UISprite", result);
 			Assert.Contains(Label("amount", 12345 - floor.gold), result);
 		});

@@ -257,7 +257,7 @@ public class WorldMapJobTests
 		Play(output =>
 		{
 			// (the step's own show is the first)
-			Assert.Contains("Text_NotEnoughCash", Shown(output, 2));
+			Assert.Contains("Not enough crystals.", Shown(output, 2));
 			Assert.Contains(locked + "_Lock  [UIButton", Shown(output, 3));
 			Assert.Equal(299, UserDataManager.Instance().userinfo.cash);
 		},
