@@ -687,7 +687,7 @@ public class ArenaScript : MonoBehaviour
 		if (_info.battleSlot != null)
 		{
 			UILoadManager.Instance().Close(opponentDeckInfoScript.gameObject);
-			StartCoroutine(OnBattleEnterDataCheck(_info.battleSlot));
+			OnBattle(_info.battleSlot);
 		}
 	}
 

@@ -25,11 +25,11 @@ public class ArenaJobTests
 	[Fact]
 	public void ArenaScreen_ShowsMyLeagueAndOpponents_AndItsTabs()
 	{
-		Lobby.Play("OpenArena\nOnQuit\nshow\nclick Ranking\nshow\nclick Reward\nshow\nclick Defence\nshow", output =>
+		Lobby.Play("OpenArena\nOnQuit\nshow\nclick Ranking\nshow\nclick Reward\nshow\nclick Defence\nshow\nclick BattleList\nshow\nclick Battle\nshow", output =>
 		{
 			// My info and the battle list: GetArenaInfo's league, score and ten opponents, each with its leader's face.
 			ArenaInfomation info = UserDataManager.Instance().arenaInfomation;
-			string screen = Lobby.Screen(output, 4);
+			string screen = Lobby.Screen(output, 6);
 			Assert.Contains(Label("Score", info.score), screen);
 			Assert.Contains(Label("Honor", UserDataManager.Instance().userinfo.honor), screen);
 			Assert.Contains(Label("League", Localization.Get("Text_League_Tier_" + info.grade)), screen);
@@ -43,7 +43,7 @@ public class ArenaJobTests
 			}
 
 			// Ranking: the board of my tier (GetArenaUserRank), ten rankers, best score first.
-			screen = Lobby.Screen(output, 3);
+			screen = Lobby.Screen(output, 5);
 			Assert.Contains("Ranking  [UIToggle: on]", screen);
 			Assert.Contains(info.grade + "  [UIToggle: on]", Part(screen, "Boards"));
 			int[] scores = Regex.Matches(Part(screen, "List"), "scoreLabel  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
@@ -53,14 +53,22 @@ public class ArenaJobTests
 			Assert.DoesNotContain("RefreshBtn", screen);
 
 			// Rewards: my tier's bands from the arena_rewards table.
-			screen = Lobby.Screen(output, 2);
+			screen = Lobby.Screen(output, 4);
 			Assert.Contains(info.grade + "_Tab  [UIToggle: on]", screen);
 			Assert.Equal(GameDataTable.Instance().GetArenaRewards(info.grade).Length, Regex.Matches(Part(screen, "Rewards"), "Reward\\(Clone\\)").Count);
 
 			// Defence log: who attacked my defence (GetArenaDefenceList).
-			screen = Lobby.LastScreen(output);
+			screen = Lobby.Screen(output, 3);
 			Assert.Contains(Label("NameLabel", "Defence 1"), screen);
 			Assert.Contains(Label("NameLabel", "Defence 10"), screen);
+
+			// Back on the battle list tab: its ten opponents shown again; a slot's battle button opens the party screen
+			// with my heroes to pick.
+			screen = Lobby.Screen(output, 2);
+			Assert.Contains("BattleList  [UIToggle: on]", screen);
+			Assert.Equal(10, Count(Part(screen, "Opponents"), "Opponent(Clone)"));
+			Assert.Contains(Label("NameLabel", info.opponents[9].name), Opponent(screen, 10));
+			Assert.Contains("HeroSlot(Clone)  [UIButton: enabled]", Part(Lobby.LastScreen(output), "PartySetupPanel"));
 		});
 	}
 
@@ -80,6 +88,7 @@ public class ArenaJobTests
 			Assert.All(heroes, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(int.Parse(h.Substring(1)))));
 			Assert.Equal(first.leader_vnum, int.Parse(heroes[0].Substring(1)));
 			Assert.Contains(Label("displayName", Localization.Get(GameDataTable.Instance().GetHeroInfo(first.leader_vnum).NAME)), Part(deck, "Hero0"));
+			Assert.Contains("BattleButton  [UIButton: enabled]", deck);
 
 			// My defence deck (the defence button): before any save, the first hero alone (GetArenaDefenceParty).
 			Assert.Contains(Label("displayName", "Wicula"), Part(Part(Lobby.Screen(output, 3), "Members5"), "Slot0"));
@@ -122,13 +131,15 @@ public class ArenaJobTests
 	}
 
 	[Fact]
-	public void AnOpponentIsFought_TheResultGivesItsPoints_AndTheReplayShowsTheFight()
+	public void AnOpponentIsFoughtFromHisDeck_TheResultGivesItsPoints_AndTheReplayShowsTheFight()
 	{
-		Lobby.Play("OpenArena\nOnQuit\nclick Battle\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\nclick HeroSlot(Clone) #6\nclick HeroSlot(Clone) #8\nOnEnterDungeon\nshow\n" +
+		Lobby.Play("OpenArena\nOnQuit\nclick Deck #1\nclick BattleButton\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\nclick HeroSlot(Clone) #6\nclick HeroSlot(Clone) #8\nOnEnterDungeon\nshow\n" +
 			"OnMap\nOnQuit\nclick BattleStats\nshow\nRechargeArenaCost\nshow", output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
-			// The arena party starts empty: entering without heroes is refused.
+			// The first opponent's deck, its battle button: the deck closes for the party screen, whose arena party
+			// starts empty: entering without heroes is refused.
+			Assert.DoesNotContain("OpponentDeck", Lobby.Screen(output, 4));
 			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 4));
 			// Five heroes in (a party strong enough to win, which the replay below needs), the opponent's defence party fought on the arena stage; EnterArena paid the arena stamina.
 			Assert.Contains("loadScene: Arena/ArenaStage", output);
