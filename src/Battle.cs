@@ -1372,16 +1372,18 @@ public class Battle : MonoBehaviour
             GameObject mob_instance = InstantiateMob(wave, mob, Direction, bModifiedMobInfo);
             if (bFirstWave && battleInfo != null)
             {
-                if (battleInfo.world == WORLD_TYPE.GUILDRAID || battleInfo.world == WORLD_TYPE.GUILDPRACTICE_CONTINUE)
+                if (battleInfo.world == WORLD_TYPE.GUILDRAID || battleInfo.world == WORLD_TYPE.GUILDPRACTICE || battleInfo.world == WORLD_TYPE.GUILDPRACTICE_CONTINUE)
                 {
                     if (mob.monsterType == SMonsterInfo.MonsterType.Boss)
                     {
                         RaidBoss = mob_instance.GetComponent<PlayerController>().characterInfo;
                         raidBoss = mob_instance;
+                        start_raid_boss_hp = RaidBoss.HP;
                     }
                     else if (mob.monsterType == SMonsterInfo.MonsterType.Elite)
                     {
                         RaidElite[currentRaidEliteSlot] = mob_instance.GetComponent<PlayerController>().characterInfo;
+                        start_raid_hp[currentRaidEliteSlot] = RaidElite[currentRaidEliteSlot].HP;
                         raidElite[currentRaidEliteSlot] = mob_instance;
                         currentRaidEliteSlot++;
                     }

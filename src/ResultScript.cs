@@ -3041,7 +3041,9 @@ public class ResultScript : MonoBehaviour {
 			
 		}
 		
-		if (battle.BATTLE_INFO.world == WORLD_TYPE.GUILDRAID)
+		if (battle.BATTLE_INFO.world == WORLD_TYPE.GUILDRAID
+			|| battle.BATTLE_INFO.world == WORLD_TYPE.GUILDPRACTICE
+			|| battle.BATTLE_INFO.world == WORLD_TYPE.GUILDPRACTICE_CONTINUE)
 		{
 			// Raid damage is the starting HP minus the current HP for the boss and for each elite
 			// that is present.

@@ -201,7 +201,7 @@ public class GuildJobTests
 	}
 
 	[Fact]
-	public void GuildRaidPractice_OfAClearedZone_IsFoughtToItsResult()
+	public void GuildRaidPractice_OfAClearedZone_IsFoughtToItsResult_WithTheDamageDealt()
 	{
 		Lobby.Play(Create + "OnGuildRaid\nOnQuit\nclick 1_Practice\nshow\nclick Practice\nshow\nclick New\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\n" +
 			"OnEnterDungeon\nshow\nOnQuit\n" + string.Concat(Enumerable.Repeat("show\n", 8)), output =>
@@ -218,8 +218,9 @@ public class GuildJobTests
 			Assert.Contains(Label("Message", "Text_Party_NoGuildMember"), Lobby.Screen(output, 9));
 			Assert.Contains("[PageDoor] Key: GUILDPRACTICE_", output);
 			Assert.Contains("loadScene: 001_Forest/Raid01", output);
+			// The result: the damage the party dealt to the zone's boss, with its heroes.
 			string result = Part(Lobby.LastScreen(output), "BattleResult(Clone)");
-			Assert.Contains("TotalDamage", result);
+			Assert.True(int.Parse(LabelText(Part(result, "TotalDamage"), "totalDamageScoreLabel")) > 0);
 			Assert.Contains(Label("displayName", "Wicula"), result);
 		});
 	}
