@@ -172,26 +172,38 @@ public class TowerJobTests
 	}
 
 	[Fact]
-	public void WorldBoss_ShowsMyScoreRanksARankersDeck_AndGivesTheRewardOnce()
+	public void WorldBoss_ShowsMyScoreRanksARankersDeckAndTheRewardBands_AndGivesTheRewardOnce()
 	{
-		Lobby.Play("OpenWorldBoss\nshow\nOnRankingCheck\nshow\nclick Ranker(Clone) #1\nshow\nOnClose\nOnclose\nOnReward\nshow\nOnQuit\nshow", output =>
+		Lobby.Play("OpenWorldBoss\nshow\nOnRankingCheck\nshow\nclick Ranker(Clone) #1\nshow\nOnClose\nclick 4\nshow\nOnclose\nOnclose\nOnReward\nshow\nOnQuit\nshow", output =>
 		{
 			// GetWorldBossInfo: my score and rank, two entries a day.
-			string screen = Lobby.Screen(output, 5);
+			string screen = Lobby.Screen(output, 6);
 			Assert.Contains(Label("Score", UtilFunctions.GetMoneyUnit(123456789)), screen);
 			Assert.Contains(Label("Ranking", "99"), screen);
 			Assert.Contains(Label("EnterCount", Localization.Format("Text_WorldBoss_EnterCount", 2, 2)), screen);
 			// The rank list (GetWorldBossRankList): my line, then the others ranked from 1 (the first three by their mark).
-			string list = Part(Lobby.Screen(output, 4), "RankList");
+			string list = Part(Lobby.Screen(output, 5), "RankList");
 			Assert.Contains(Label("Name", UserDataManager.Instance().userinfo.username), Part(list, "Mine"));
 			int[] ranks = Numbers(Part(list, "List"), "Rank");
 			Assert.NotEmpty(ranks);
 			Assert.Equal(Enumerable.Range(4, ranks.Length).ToArray(), ranks);
 			// The first ranker's deck (GetWorldBossPartyInfo): his first party's heroes, from the tables.
-			string deck = Part(Lobby.Screen(output, 3), "UserDeck");
+			string deck = Part(Lobby.Screen(output, 4), "UserDeck");
 			string[] heroes = Regex.Matches(deck, "portrait  \\[UITexture: '(h\\d{6})_").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 			Assert.NotEmpty(heroes);
 			Assert.All(heroes, h => Assert.NotNull(GameDataTable.Instance().GetHeroInfo(int.Parse(h.Substring(1)))));
+			// The rewards tab: a slot for each band of WorldBossRewardData, its rewards shown (rank 1: 300 crystals and
+			// 100000 gold; the band of 0-100%: 20000 gold).
+			string bands = Part(Lobby.Screen(output, 3), "Rewards");
+			Assert.Equal(GameDataTable.Instance().GetWorldBossRewardArr().Length, Count(bands, "Reward(Clone)"));
+			string first = Block(bands, "Reward(Clone)");
+			Assert.Contains(Label("RankLabel", "1위"), first);
+			Assert.Contains("rewardIcon  [UITexture: 'crystal']", Part(first, "Reward0"));
+			Assert.Contains(Label("amountLabel", "300"), Part(first, "Reward0"));
+			Assert.Contains(Label("amountLabel", "X 100000"), Part(first, "Reward1"));
+			string last = Block(bands, "Reward(Clone)", 3);
+			Assert.Contains(Label("RankLabel", "0% ~ 100%"), last);
+			Assert.Contains(Label("amountLabel", "X 20000"), Part(last, "Reward0"));
 
 			// The reward of the last round (GetWorldBossReward): the popup, then the button is gone, the reward in the
 			// mailbox: rank 9999999 is past the ranked rows of WorldBossRewardData, so the band row of 0-100% gives 20000 gold.
@@ -226,7 +238,9 @@ public class TowerJobTests
 			string panel = Part(screen, "WorldBossResult");
 			Assert.Contains(Label("StageName", Localization.Get(GameDataTable.Instance().GetStageName(WORLD_TYPE.WORLDBOSS, 1, 1, DUNGEON_DIFFICULTY.EASY))), panel);
 			long score = long.Parse(Regex.Match(panel, "Score  \\[UILabel: \"(\\d+)\"\\]").Groups[1].Value);
-			Assert.True(score > 0);
+			// The boss's HP lasts the fight (it stays above its floor of 1 HP), so the score is all the damage dealt: past
+			// the 143,749 a boss of the Orc Chief's HP stopped at.
+			Assert.True(score > 143749);
 			Assert.Contains(Label("Damage", score), Part(screen, "WorldBossDamage"));
 			int[] damage = Numbers(Part(panel, "Heroes"), "damageLabel");
 			Assert.NotEmpty(damage);
