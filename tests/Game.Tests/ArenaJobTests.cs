@@ -151,7 +151,7 @@ public class ArenaJobTests
 
 			// Back in the arena, a won opponent's stats button replays the fight just saved: both teams' damage report.
 			string report = Part(Lobby.Screen(output, 2), "BattleReport");
-			Assert.Contains(Label("Total", "Text_Report_Total_DAMAGE"), Part(report, "MyTeam"));
+			Assert.Contains(Label("Total", "Total damage"), Part(report, "MyTeam"));
 			Assert.Contains(Label("displayName", "Wicula"), Part(report, "MyTeam"));
 			Assert.Contains(Label("displayName", "Joker"), Part(report, "MyTeam"));
 			Assert.Equal(5, Regex.Matches(Part(report, "EnemyTeam"), "_Slot\\(Clone\\)").Count);
@@ -174,7 +174,7 @@ public class ArenaJobTests
 			Assert.Contains("loadScene: HallOfHonor/ArenaGlory", output);
 			string newest = Lobby.Screen(output, 4);
 			Assert.Contains("HallOfArena", newest);
-			Assert.Contains(Label("Date", "Text_HallOfArena_DateFormat"), newest);
+			Assert.Matches("Date  \\[UILabel: \"Week \\d+ of \\d{4}\"\\]", newest);
 			Assert.DoesNotContain("Next  [UIButton", newest);
 			Assert.Contains("Prev  [UIButton", newest);
 			// An older week: the ranker "test2" of the first page with his defence party of the table's heroes.

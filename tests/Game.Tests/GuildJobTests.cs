@@ -33,11 +33,11 @@ public class GuildJobTests
 			"text Knights\nclick CreateButton\nshow\nOnQuit\nOnQuit\nOnConfirm\nOnQuit\nshow\nOpenChangeGuildMark\nclick Mark(Clone) #3\nOnChangeGuildMark\nshow\nOnQuit\nshow", output =>
 		{
 			// The empty name and the too long one are refused, nothing paid.
-			Assert.Contains(Label("Message", "Text_NotAllowGuildName"), Lobby.Screen(output, 7));
-			Assert.Contains(Label("Message", "Text_NotAllowGuildName"), Lobby.Screen(output, 6));
+			Assert.Contains(Label("Message", "A guild name needs 4 to 8 characters and no spaces."), Lobby.Screen(output, 7));
+			Assert.Contains(Label("Message", "A guild name needs 4 to 8 characters and no spaces."), Lobby.Screen(output, 6));
 			Assert.Contains("goldLabel  [UILabel: \"10,000,000\"]", Lobby.Screen(output, 5));
 			// The creation asks first, then pays 100000 gold: the member view of the new guild, the player its owner.
-			Assert.Contains(Label("Message", "Text_Non_Guild_CreateGuild"), Lobby.Screen(output, 4));
+			Assert.Contains(Label("Message", "Create the guild Knights?"), Lobby.Screen(output, 4));
 			string view = Part(Lobby.Screen(output, 3), "MyGuild");
 			Assert.Contains(Label("GuildName", "Knights"), view);
 			Assert.Contains(Label("Owner", User.userinfo.username), view);
@@ -45,7 +45,7 @@ public class GuildJobTests
 			Assert.NotEqual(0L, User.userinfo.guildId);
 			Assert.Equal(User.userinfo.nfguid, MyGuild().owner);
 			// The third mark, for 50000 gold.
-			Assert.Contains(Label("Message", "Text_GuildMark_Success"), Lobby.Screen(output, 2));
+			Assert.Contains(Label("Message", "The guild mark has been changed."), Lobby.Screen(output, 2));
 			Assert.Equal(3, MyGuild().emblem);
 			Assert.Equal(10000000 - 100000 - 50000, User.userinfo.gold);
 			Assert.Contains("goldLabel  [UILabel: \"9,850,000\"]", Lobby.LastScreen(output));
@@ -61,21 +61,22 @@ public class GuildJobTests
 			// Opening the guild ran the attendance check on its own: the player's mark among the members.
 			Assert.Contains("AttendanceCheck  [UISprite: 'guild_attended']", Part(Lobby.Screen(output, 10), "Members"));
 			// The attendance reward: its grade is the count of today's attendances.
-			Assert.Contains(Label("Message", "Text_GuildCheckReward"), Lobby.Screen(output, 9));
+			Assert.Contains(Label("Message", "You received the attendance reward."), Lobby.Screen(output, 9));
 			// With the other member still in, the guild is not disbanded.
-			Assert.Contains(Label("Message", "Text_CantDeleteGuild"), Lobby.Screen(output, 8));
+			Assert.Contains(Label("Message", "A guild with other members cannot be disbanded."), Lobby.Screen(output, 8));
 			// The history of the guild.
 			Assert.Contains("History(Clone)", Panel(Lobby.Screen(output, 7), "History"));
 			// The other member made sub-owner (asked first), then exiled (asked first): the player alone is left.
-			Assert.Contains(Label("Message", "Text_Ask_Set_Subowner"), Lobby.Screen(output, 6));
+			string other = Names(Part(Part(Lobby.Screen(output, 6), "Manage"), "List")).Single(n => n != User.userinfo.username);
+			Assert.Contains(Label("Message", "Make " + other + " the sub-owner of the guild?"), Lobby.Screen(output, 6));
 			Assert.Contains("SubLeaderIcon  [UISprite: 'guild_submaster']", Lobby.Screen(output, 5));
-			Assert.Contains(Label("Message", "Text_AskExileGuildMember"), Lobby.Screen(output, 4));
+			Assert.Contains(Label("Message", "Exile " + other + " from the guild?"), Lobby.Screen(output, 4));
 			string members = Part(Part(Lobby.Screen(output, 3), "Manage"), "List");
 			Assert.Equal(1, Count(members, "Member(Clone)"));
 			Assert.Contains(Label("Name", User.userinfo.username), members);
 			// Now the guild is disbanded (asked first): back to the no-guild screen.
-			Assert.Contains(Label("Message", "Text_AskDeleteGuild"), Lobby.Screen(output, 2));
-			Assert.Contains(Label("Message", "Text_Guild_DeleteGuild"), Lobby.LastScreen(output));
+			Assert.Contains(Label("Message", "Disband the guild?"), Lobby.Screen(output, 2));
+			Assert.Contains(Label("Message", "The guild has been disbanded."), Lobby.LastScreen(output));
 			Assert.Contains("CreateGuildForm", Lobby.LastScreen(output));
 			Assert.Equal(0L, User.userinfo.guildId);
 		});
@@ -96,6 +97,12 @@ public class GuildJobTests
 
 	static string NameOf(string row) { return Regex.Match(row, "Name  \\[UILabel: \"([^\"]*)\"\\]").Groups[1].Value; }
 
+	// The names of a list's rows.
+	static string[] Names(string list)
+	{
+		return Regex.Matches(list, "Name  \\[UILabel: \"([^\"]*)\"\\]").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+	}
+
 	[Fact]
 	public void Search_Request_Cancel_Join_AndLeave()
 	{
@@ -108,16 +115,16 @@ public class GuildJobTests
 			Assert.Equal(11, rows.Count);
 			// A guild that does not join freely: the request is asked, then queued and listed as awaiting.
 			string asked = NameOf(rows.First(r => r.Contains(Label("JoinFree", "OFF"))));
-			Assert.Contains(Label("Message", "Text_Non_Guild_RequestJoin"), Lobby.Screen(output, 7));
+			Assert.Contains(Label("Message", "Ask to join " + asked + "?"), Lobby.Screen(output, 7));
 			string awaiting = Part(Lobby.Screen(output, 6), "List");
 			Assert.Equal(1, Count(awaiting, "Guild(Clone)"));
 			Assert.Contains(Label("Name", asked), awaiting);
 			Assert.Contains("CancelRequest  [UIButton: enabled]", awaiting);
 			// The request cancelled.
-			Assert.Contains(Label("Message", "Text_SuccessCancelRequestGuild"), Lobby.Screen(output, 5));
+			Assert.Contains(Label("Message", "Your request to join " + asked + " has been cancelled."), Lobby.Screen(output, 5));
 			// A free guild takes the player at once: its member view with the player among its members.
 			string free = NameOf(Rows(Lobby.Screen(output, 4)).First(r => r.Contains(Label("JoinFree", "ON"))));
-			Assert.Contains(Label("Message", "Text_SuccessRequestGuild02"), Lobby.Screen(output, 3));
+			Assert.Contains(Label("Message", "You have joined the guild."), Lobby.Screen(output, 3));
 			string joined = Part(Lobby.Screen(output, 2), "MyGuild");
 			Assert.Contains(Label("Name", free), joined);
 			Assert.Contains("Leave  [UIButton: enabled]", joined);
@@ -175,7 +182,7 @@ public class GuildJobTests
 			Assert.False(User.limitedGoodsInformation[CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL].buy_enable);
 			// Twenty stones spend the last 2000 points: the box (50) is refused short of points.
 			Assert.Equal(0, User.userinfo.guildPoint);
-			Assert.Contains("Text_Guild_Point_Enough", Lobby.LastScreen(output));
+			Assert.Contains("Not enough guild points.", Lobby.LastScreen(output));
 			Assert.False(User.limitedGoodsInformation.ContainsKey(CProductData.PRODUCT_TYPE.GUILD_BRONZE_BOX));
 		});
 	}
@@ -186,7 +193,7 @@ public class GuildJobTests
 		Lobby.Play(Create + "OnGuildRaid\nshow\nOnQuit\nshow\nOnStartRaid\nshow\nOnQuit\nOnDungeonSelectButton\nOnDungeonSelectOk\nshow", output =>
 		{
 			// The raid's reward was claimed on opening.
-			Assert.Contains(Label("Message", "Text_GuildRaid_Reward"), Lobby.Screen(output, 4));
+			Assert.Matches("Message  \\[UILabel: \"You received the grade [123] raid reward.\"\\]", Lobby.Screen(output, 4));
 			// Members ranked by their damage (GetGuildRaidInfo), three entries left.
 			string raid = Part(Lobby.Screen(output, 3), "GuildRaid");
 			int[] damage = Regex.Matches(Part(raid, "Members"), "Damage  \\[UILabel: \"([\\d,]+)\"\\]").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value.Replace(",", ""))).ToArray();
@@ -195,8 +202,8 @@ public class GuildJobTests
 			Assert.Contains(Label("Rank", "1"), raid);
 			Assert.Contains(Label("Remain", "3/3"), raid);
 			// Every zone of the raid is cleared, so it is not entered again; the next dungeon is reserved.
-			Assert.Contains(Label("Message", "Text_GuildRaid_Clear"), Lobby.Screen(output, 2));
-			Assert.Contains("Text_GuildRaid_DungeonSelect_Reserved", Lobby.LastScreen(output));
+			Assert.Contains(Label("Message", "Every zone of this raid is cleared."), Lobby.Screen(output, 2));
+			Assert.Contains("The next raid dungeon is reserved.", Lobby.LastScreen(output));
 		});
 	}
 
@@ -245,7 +252,8 @@ public class GuildJobTests
 			string picked = Lobby.Screen(output, 3);
 			Assert.Contains("Check  [UISprite: 'check']", picked);
 			Assert.Contains("Give  [UIButton: enabled]", picked);
-			Assert.Contains(Label("Message", "Text_GuildWareHouse_Reward_Confirm"), Lobby.Screen(output, 2));
+			string other = Names(Part(stock, "Members")).Single(n => n != User.userinfo.username);
+			Assert.Contains(Label("Message", "Give " + other + " the selected items (1)?"), Lobby.Screen(output, 2));
 			Assert.DoesNotContain("ERR_LEAVE_TARGET", output);
 			string screen = Lobby.LastScreen(output);
 			Assert.Contains(Label("Count", "5"), screen);
@@ -270,8 +278,8 @@ public class GuildJobTests
 		{
 			Assert.NotEqual(0L, User.userinfo.guildId);
 			Assert.Equal(5, Count(Part(Lobby.Screen(output, 3), "Items"), "Item(Clone)"));
-			Assert.Contains(Label("Message", "Text_GuildWareHouse_RewardItemRequest_Confirm"), Lobby.Screen(output, 2));
-			Assert.Contains("Text_GuildWareHouse_DuplicateRequest", Lobby.LastScreen(output));
+			Assert.Contains(Label("Message", "Request Keys x40 from the guild warehouse?"), Lobby.Screen(output, 2));
+			Assert.Contains("You have already requested this item.", Lobby.LastScreen(output));
 			// The second item of the stock has the member among its requesters, once; no other item has.
 			GuildWareHouseRequestedItemInfo item = Requests()[1];
 			Assert.Single(item.memberInfo, m => m.nfguid == User.userinfo.nfguid);
@@ -291,7 +299,7 @@ public class GuildJobTests
 		Lobby.Play(Create + "OnGuildForum\nshow\ntext Hi\nclick WriteButton\nshow\nOnQuit\ntext Hello guild friends\nclick WriteButton\nshow\nclick Like #1\nshow", output =>
 		{
 			// A post too short is refused.
-			Assert.Contains(Label("Message", "Text_UserForum_InputLimit"), Lobby.Screen(output, 3));
+			Assert.Contains(Label("Message", "A comment needs at least 6 characters."), Lobby.Screen(output, 3));
 			// The post written is the player's, last in the forum's list.
 			UserForumData mine = Posts().Last();
 			Assert.Equal("Hello guild friends", mine.content);

@@ -41,7 +41,7 @@ public class GuildWarJobTests
 		{
 			// With no opponent the lobby says first that the guild is not in today's war; the guild's name, no opponent.
 			string lobby = Lobby.Screen(output, 8);
-			Assert.Contains("Text_GuildWar_NotJoinInGuildWar", lobby);
+			Assert.Contains("Your guild is not in today's guild war.", lobby);
 			string info = lobby.Substring(lobby.IndexOf("GuildWarLobby", StringComparison.Ordinal));
 			Assert.Contains("MyGuild\n          GuildName  [UILabel: \"Knights\"]", info);
 			Assert.Contains("OpponentGuild\n          GuildName  [UILabel: \"\"]", info);
@@ -54,7 +54,7 @@ public class GuildWarJobTests
 			// Join-in: the popup shows the guild's entry (on); switching it off asks first, a cancel keeps the popup, the OK
 			// closes it; opened again, it reads the new entry back: off.
 			Assert.Contains("JoinIn  [UIToggle: on]", Lobby.Screen(output, 7));
-			Assert.Contains("Text_GuildWar_DoNotJoinInGuildWarConfirm", Lobby.Screen(output, 6));
+			Assert.Contains("Keep the guild out of the guild war?", Lobby.Screen(output, 6));
 			Assert.Contains("JoinInPopUp", Lobby.Screen(output, 5));
 			Assert.DoesNotContain("JoinInPopUp", Lobby.Screen(output, 4));
 			Assert.Contains("JoinIn  [UIToggle: off]", Lobby.Screen(output, 3));
@@ -68,7 +68,7 @@ public class GuildWarJobTests
 			string screen = Lobby.LastScreen(output);
 			bool saved = screen.Contains("Text_GuildWarDefencePartySavedFormat");
 			Assert.Equal(kept, saved);
-			Assert.NotEqual(saved, screen.Contains("Text_NotAvailableTimeToSetGuildWarDefenceParty"));
+			Assert.NotEqual(saved, screen.Contains("The defence party can only be set in the defence setting time."));
 			if (User.Now.Minute >= 2)
 				Assert.Equal(User.GuildWarOpenState == GuildWarOpenState.DefenceSettingTime, saved);
 		});

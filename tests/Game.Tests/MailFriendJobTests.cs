@@ -229,7 +229,7 @@ public class FriendJobTests
 		Lobby.Play("OpenFriends\nOnAllSendHeart\nshow\nOnQuit\nshow", output =>
 		{
 			Assert.Equal(5000, User.userinfo.friendshipScore);
-			Assert.Contains("Text_Friend_AllSend", Lobby.Screen(output, 2));
+			Assert.Contains("Friendship points sent to 10 friends.", Lobby.Screen(output, 2));
 			Assert.Contains(Label("friendshipAmount", "5000/5000"), Lobby.LastScreen(output));
 			Assert.Equal(10, User.friendInfos.Values.Count(f => f.nextFriendshipSendableDate > User.Now));
 		});
@@ -308,7 +308,7 @@ public class FriendJobTests
 	{
 		Lobby.Play("OpenFriends\nclick DeleteButton #1\nshow\nOnQuit\nshow", output =>
 		{
-			Assert.Contains("Text_FriendSureDelete", Lobby.Screen(output, 2));
+			Assert.Contains("Delete DefaultFriend9949 from your friends?", Lobby.Screen(output, 2));
 			Assert.Equal(49, User.friendInfos.Count);
 			Assert.Null(Friend("DefaultFriend9949"));
 			Assert.Contains(Label("friendAmount", "49/100"), Lobby.LastScreen(output));
@@ -325,9 +325,9 @@ public class FriendJobTests
 			"click Search", "text " + Environment.UserName, "click SearchButton", "show", "OnQuit",
 			"click MyFriend", "OnAllSendHeart", "OnQuit", "OnAllSendHeart", "show"), output =>
 		{
-			Assert.Contains("Text_Friend_IsNullOrEmpty", Lobby.Screen(output, 3));
-			Assert.Contains("Text_Friend_MyNameErr", Lobby.Screen(output, 2));
-			Assert.Contains("Text_SendFail_Friendship", Lobby.LastScreen(output));
+			Assert.Contains("Enter a nickname to search for.", Lobby.Screen(output, 3));
+			Assert.Contains("You cannot search for yourself.", Lobby.Screen(output, 2));
+			Assert.Contains("Your friendship points are full.", Lobby.LastScreen(output));
 			Assert.Equal(5000, User.userinfo.friendshipScore);
 		});
 	}
@@ -413,12 +413,12 @@ public class FriendJobTests
 			Assert.Contains(Label("regiseredCount", "3"), list);
 			Assert.Equal(2, Count(list, "RequestButton  [UIButton: enabled]"));
 			Assert.Equal(1, Count(list, "MsgDisableButton"));
-			Assert.Contains("Text_AskRequestKakao", ask);
+			Assert.Contains("Send Mina a KakaoTalk message?", ask);
 			Assert.Contains("RestApi: https://game-kapi.kakao.com/v1/api/talk/message/send", output);
 			Assert.Contains("Success!", output);
 			Assert.Equal(1, Count(asked, "AlreadyRequestButton"));
 			Assert.Equal(1, Count(asked, "RequestButton  [UIButton: enabled]"));
-			Assert.Contains("Text_CantSendKakaoMessageNotYet", again);
+			Assert.Contains("Wait a minute before sending this friend another message.", again);
 		});
 	}
 
@@ -438,13 +438,13 @@ public class FriendJobTests
 			Assert.Contains(Label("kakaoNickName", "Tae"), list);
 			Assert.Equal(2, Count(list, "InviteButton  [UIButton: enabled]"));
 			Assert.Equal(5, Count(list, " DisableButton  ["));
-			Assert.Contains("Text_AskInviteKakao", ask);
+			Assert.Contains("Invite Seo to the game?", ask);
 			Assert.Equal(1, Count(invited, "AlreadyInviteButton"));
 			Assert.Equal(1, Count(invited, "InviteButton  [UIButton: enabled]"));
 			Assert.Contains(Label("InviteCount", "1"), invited);
 			Assert.Contains("ReceiveButton  [UIButton: enabled]", invited);
 			Assert.Contains("uuid-2001", PlayerPrefsScript.GetString("KakaoInvites", "{}"));
-			Assert.Contains("Text_Kakao_Received_Reward", taken);
+			Assert.Contains("You received the invite reward.", taken);
 			Assert.Equal(1, invites.totalCount);
 			Assert.Equal(1, invites.rewardCount);
 			Assert.Contains("ReceivedButton", after);

@@ -148,16 +148,16 @@ public class TowerJobTests
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// The local open week (-1) gives the set of act 0, which the entry panel refuses as a missing row.
-			Assert.Contains(Label("Message", "Text_Error_NoSettingWorldProto"), Lobby.Screen(output, 6));
+			Assert.Contains(Label("Message", "This stage's data is missing."), Lobby.Screen(output, 6));
 			// The next weekly set (1): its floors from the CULVERT rows of act 1.
 			string set = Lobby.Screen(output, 5);
-			Assert.Contains(Label("BuffIntro", "Text_EnterProp_1"), set);
+			Assert.Contains(Label("BuffIntro", "Only Water heroes may enter."), set);
 			WorldDungeonRewardData floor = GameDataTable.Instance().GetStageRewardInfo(WORLD_TYPE.CULVERT, 1, 1, DUNGEON_DIFFICULTY.EASY);
 			Assert.Contains(Label("CountLabel", GameDataTable.Instance().GetDropList(floor.drop_item01)[0].RewardMaxValue), Part(set, "01_Door"));
 			// Its first floor's entry panel.
 			string panel = Part(Lobby.Screen(output, 4), "EnterGamePanel");
 			Assert.Contains(Label("StageNumber", "1-1"), panel);
-			Assert.Contains(Label("StageTitle", "Text_StageName_CULVERT_1_1"), panel);
+			Assert.Contains(Label("StageTitle", "Water Culvert, Floor 1"), panel);
 			// Set 1 takes water heroes only: Wicula (fire) stays out and the party is refused as empty; Joker (water) goes in.
 			Assert.Contains(Label("Message", "Text_Party_SelectParty_Plz"), Lobby.Screen(output, 3));
 			Assert.Contains("LoadHeros: H090102_Joker,H090102_Joker\n", output);
@@ -165,7 +165,7 @@ public class TowerJobTests
 			Assert.Contains("loadScene: 001_Forest/Tower01", output);
 			Assert.Equal(user.maxKey - floor.cost, user.dungeonCost);
 			string result = Lobby.LastScreen(output);
-			Assert.Contains(Label("StageName", "Text_StageName_CULVERT_1_1"), result);
+			Assert.Contains(Label("StageName", "Water Culvert, Floor 1"), result);
 			Assert.Contains("Victory  [UISprite", result);
 			Assert.Contains(Label("amount", 12345 - floor.gold), result);
 		});

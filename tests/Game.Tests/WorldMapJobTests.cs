@@ -275,7 +275,7 @@ public class WorldMapJobTests
 		Play("OpenSoulDungeon\nshow\nCloseEventDungeon\nOpenGoldenCat\nshow\nclick ListBase(Clone)\nshow", output =>
 		{
 			string soul = Shown(output, 1);
-			Assert.Contains(Label("title", "Text_SoulDungeon_Title"), soul);
+			Assert.Contains(Label("title", "Soul Dungeons"), soul);
 			Assert.Contains(Label("soulCoinLabel", MyInfoScript.InsertComma(UserDataManager.Instance().userinfo.soulcoin)), soul);
 			Assert.Contains(Label("dungeonTitle", "Soul Gate of Water"), soul);
 			Assert.Contains(Label("dungeonTitle", "Golden Cat Den"), Shown(output, 2));
