@@ -185,7 +185,7 @@ public class ArenaJobTests
 			Assert.Contains("loadScene: HallOfHonor/ArenaGlory", output);
 			string newest = Lobby.Screen(output, 4);
 			Assert.Contains("HallOfArena", newest);
-			Assert.Contains(Label("Date", "Text_HallOfArena_DateFormat"), newest);
+			Assert.Matches("Date  \\[UILabel: \"Week \\d+ of \\d{4}\"\\]", newest);
 			Assert.DoesNotContain("Next  [UIButton", newest);
 			Assert.Contains("Prev  [UIButton", newest);
 			// An older week: the ranker "test2" of the first page with his defence party of the table's heroes.

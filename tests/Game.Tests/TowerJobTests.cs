@@ -148,7 +148,7 @@ public class TowerJobTests
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// The local open week (-1) gives the set of act 0, which the entry panel refuses as a missing row.
-			Assert.Contains(Label("Message", "Text_Error_NoSettingWorldProto"), Lobby.Screen(output, 6));
+			Assert.Contains(Label("Message", "This stage's data is missing."), Lobby.Screen(output, 6));
 			// The next weekly set (1): its floors from the CULVERT rows of act 1.
 			string set = Lobby.Screen(output, 5);
 			Assert.Contains(Label("BuffIntro", "Only Water heroes may enter."), set);
