@@ -170,8 +170,8 @@ public class GuildJobTests
 			string shop = Part(Lobby.Screen(output, 4), "GuildShop");
 			Assert.Equal(new[] { "100", "50", "2000" }, Regex.Matches(shop, "Price  \\[UILabel: \"(\\d+)\"\\]").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
 			// The scroll's 2000 points paid once, the scroll sent to the mailbox; the second buy is over the weekly limit.
-			Assert.Contains(Label("Message", "Text_CrystalShop_BuySuccessToMail"), Lobby.Screen(output, 3));
-			Assert.Contains(Label("Message", "Text_CantBuyPackageWeekly"), Lobby.Screen(output, 2));
+			Assert.Contains(Label("Message", "Purchase complete. The goods were sent to your mailbox."), Lobby.Screen(output, 3));
+			Assert.Contains(Label("Message", "You have reached this week's purchase limit."), Lobby.Screen(output, 2));
 			Assert.False(User.limitedGoodsInformation[CProductData.PRODUCT_TYPE.GUILD_HERO_SCOLL].buy_enable);
 			// Twenty stones spend the last 2000 points: the box (50) is refused short of points.
 			Assert.Equal(0, User.userinfo.guildPoint);

@@ -412,10 +412,10 @@ public class HeroJobTests
 		{
 			string[] shows = Shows(output);
 			// the shop lists the soul stone products with the five balances
-			Assert.Contains("Text_ShopProduct_P301_Name", shows[0]);
+			Assert.Contains(Label("Name", Localization.Get("Text_ShopProduct_P301_Name")), shows[0]);
 			Assert.Equal("99", LabelText(shows[0], "Red"));
 			// one short of a hundred: refused, the element named
-			Assert.Contains("Text_SoulStoneShop_NotEnough", LabelText(shows[1], "Message"));
+			Assert.Contains(Localization.Get("Text_SoulStoneShop_NotEnoughFireSoulStone"), LabelText(shows[1], "Message"));
 			// extraction: the first five of the page, one of each element
 			Assert.Equal(new[] { "Joker LV. MAX", "Quykeml LV. MAX", "Wicula LV. 40", "Cade LV. MAX", "Flak LV. MAX" },
 				new[] { 0, 1, 4, 5, 7 }.Select(i => Slots(shows[2])[i]));

@@ -95,9 +95,9 @@ public class MailFriendJobTests
 		{
 			string tab = Lobby.Screen(output, 3), message = Lobby.Screen(output, 2), after = Lobby.LastScreen(output);
 			Assert.Contains("email_community  [UIToggle: on]", tab);
-			Assert.Equal(10, Count(tab, Label("title", "Text_Mail_Reward_Heart")));
+			Assert.Equal(10, Count(tab, Label("title", Localization.Format("Text_Mail_Reward_Heart", "Nickname"))));
 			Assert.DoesNotContain("Reward!!GOLD10000", tab);
-			Assert.Contains("Text_FriendShipScore_AllGet", message);
+			Assert.Contains(Localization.Format("Text_FriendShipScore_AllGet", 100), message);
 			Assert.Equal(0, Count(after, "Mail(Clone)"));
 			Assert.Equal(Friendship(tab) + 100, Friendship(after));
 			Assert.Equal(Friendship(after), User.userinfo.friendshipScore);
@@ -127,8 +127,8 @@ public class MailFriendJobTests
 		Lobby.Play("OpenFriends\nOnAllSendHeart\nOnQuit\nToLobby\nOpenMailMenu\nclick email_community\nclick ReceiveButton #1\nshow\nOnQuit\nOnMailReceiveAll\nshow", output =>
 		{
 			Assert.Contains(Localization.Get("Text_Exceed_UserFriendship"), Lobby.Screen(output, 2));
-			Assert.Contains("Text_GetFail_Friendship", Lobby.LastScreen(output));
-			Assert.Equal(10, Count(Lobby.LastScreen(output), Label("title", "Text_Mail_Reward_Heart")));
+			Assert.Contains(Localization.Get("Text_GetFail_Friendship"), Lobby.LastScreen(output));
+			Assert.Equal(10, Count(Lobby.LastScreen(output), Label("title", Localization.Format("Text_Mail_Reward_Heart", "Nickname"))));
 			Assert.Equal(5000, User.userinfo.friendshipScore);
 			Assert.Equal(10, User.mailInfos.Values.Count(m => Single(m, REWARD_TYPE.FRIENDSHIP) && !m.gotReward && !m.isRead));
 		});

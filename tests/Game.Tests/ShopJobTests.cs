@@ -113,7 +113,7 @@ public class ShopJobTests
 			"click BuyButton #4\nOnQuit\nshow\nOnQuit\nshow", output =>
 		{
 			string refreshed = Lobby.Screen(output, 5);
-			Assert.Equal(3, Count(refreshed, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]\n            PriceGold  [UILabel: \"10,000\"]"));
+			Assert.Equal(3, Count(refreshed, "Name  [UILabel: \"" + Localization.Get("TextCommonEtc_RARE_SCROLL") + "\"]\n            PriceGold  [UILabel: \"10,000\"]"));
 			Assert.Equal(9, Count(refreshed, "UnlockGold  [UILabel: \"1000\"]"));
 			Assert.Contains("EtcPopup\n        Buy  [UIButton: enabled]", Lobby.Screen(output, 4));
 			string bought = Lobby.Screen(output, 3);
@@ -121,7 +121,7 @@ public class ShopJobTests
 			Assert.Contains("goldLabel  [UILabel: \"9,990,000\"]", bought);
 			Assert.Contains("Message  [UILabel: \"" + Localization.Get("Text_Store_BuyComplete") + "\"]", Lobby.Screen(output, 2));
 			string unlocked = Lobby.LastScreen(output);
-			Assert.Equal(4, Count(unlocked, "Name  [UILabel: \"TextCommonEtc_RARE_SCROLL\"]"));
+			Assert.Equal(4, Count(unlocked, "Name  [UILabel: \"" + Localization.Get("TextCommonEtc_RARE_SCROLL") + "\"]"));
 			Assert.Equal(8, Count(unlocked, "UnlockGold  [UILabel: \"1000\"]"));
 			Assert.Contains("goldLabel  [UILabel: \"9,989,000\"]", unlocked);
 			Assert.Equal(9989000, Data.userinfo.gold);

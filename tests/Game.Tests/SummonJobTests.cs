@@ -65,8 +65,8 @@ public class SummonJobTests
 		Lobby.Play(output =>
 		{
 			Assert.Contains("Text_SummonHero_Error_Friendship", shortOfFriendship);
-			Assert.Contains("Text_SlotInsufficiency_Hero", heroesFull);
-			Assert.Contains("Text_SlotInsufficiency_Item", itemsFull);
+			Assert.Contains(Localization.Get("Text_SlotInsufficiency_Hero"), heroesFull);
+			Assert.Contains(Localization.Get("Text_SlotInsufficiency_Item"), itemsFull);
 			Assert.Equal(299, Data.userinfo.friendshipScore);
 			Assert.Equal(rareScrolls, Data.userSummonResourceInformation.rare_scroll);
 			Assert.Equal(heroes, Data.charInfo.Count);
