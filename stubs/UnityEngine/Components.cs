@@ -457,8 +457,9 @@ namespace UnityEngine
 	/// <summary>A plain state holder. A state played (Play/CrossFade, a trigger named like a state or a state's trigger, a bool
 	/// holding a state) is current at once; its time advances with the player loop (after Update) at speed; its normalizedTime is
 	/// time / length; as its time passes an event's point the event's function is sent to the object; a one-shot state, at its
-	/// end, returns to the state a set bool holds, else to "Idle". The states come from the prefab ("states": name, length, loop,
-	/// trigger, holdBool, rootSpeed = metres a second the root moves forward while in it, events: functionName, time in seconds,
+	/// end, goes on to its next state (as an exit transition), else returns to the state a set bool holds, else to "Idle". The
+	/// states come from the prefab ("states": name, length, loop, trigger, holdBool, next = the state it goes on to,
+	/// rootSpeed = metres a second the root moves forward while in it, events: functionName, time in seconds,
 	/// intParameter/floatParameter/stringParameter); an undefined state lasts 1 s ("Idle" loops). OnAnimatorMove is sent each
 	/// update with deltaPosition.</summary>
 	public class Animator : Behaviour
@@ -471,6 +472,7 @@ namespace UnityEngine
 			public bool loop;
 			public string trigger;
 			public string holdBool;
+			public string next;
 			public float rootSpeed;
 			public List<AnimationEvent> events = new List<AnimationEvent>();
 		}
@@ -601,8 +603,8 @@ namespace UnityEngine
 				if (Loops(id, st)) m_Time = length > 0f ? m_Time % length : 0f;
 				else
 				{
-					int next = s_Idle;
-					if (states != null)
+					int next = st != null && !string.IsNullOrEmpty(st.next) ? StringToHash(st.next) : s_Idle;
+					if (next == s_Idle && states != null)
 						foreach (State h in states)
 							if (h != null && !string.IsNullOrEmpty(h.holdBool) && GetBool(h.holdBool) && StringToHash(h.name) != id) { next = StringToHash(h.name); break; }
 					Play(next);

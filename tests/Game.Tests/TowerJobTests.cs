@@ -224,23 +224,26 @@ public class TowerJobTests
 	[Fact]
 	public void WorldBoss_IsFoughtWithASixHeroParty_ScoringItsDamage_AfterItsPartyRefusals()
 	{
+		// The fight runs until the party falls, about two minutes, its length varying from run to run.
 		Lobby.Play("OpenWorldBoss\nOnEnter\nOnEnter\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nOnEnterDungeon\nshow\nOnQuit\n" +
-			SixHeroes.Replace("click HeroSlot(Clone) #1\n", "") + "show\nOnEnterDungeon\nshow\nOnQuit\n" + Wait(12), output =>
+			SixHeroes.Replace("click HeroSlot(Clone) #1\n", "") + "show\nOnEnterDungeon\nshow\nOnQuit\n" + Wait(16), output =>
 		{
 			// The three parties empty: refused; one hero in the first: it must hold six, refused again.
-			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty_Empty_Warring")), Lobby.Screen(output, 16));
-			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty1slot_Empty_Warring")), Lobby.Screen(output, 15));
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty_Empty_Warring")), Lobby.Screen(output, 20));
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty1slot_Empty_Warring")), Lobby.Screen(output, 19));
 			// Six heroes of six families in the first party; the other two may stay empty once confirmed.
-			string party = Part(Lobby.Screen(output, 14), "Members6");
-			foreach (string name in new[] { "Wicula", "Joker", "Quykeml", "Cade", "Flak", "Lvi" }) Assert.Contains(Label("displayName", name), party);
-			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty23slot_Empty_Warring")), Lobby.Screen(output, 13));
+			string party = Part(Lobby.Screen(output, 18), "Members6");
+			string[] names = { "Wicula", "Joker", "Quykeml", "Cade", "Flak", "Lvi" };
+			foreach (string name in names) Assert.Contains(Label("displayName", name), party);
+			Assert.Contains(Label("Message", Localization.Get("Text_WorldBossParty23slot_Empty_Warring")), Lobby.Screen(output, 17));
 
 			// The boss's scene (wave_table WORLDBOSS 1-1), its world-boss Orc Chief counting the damage on the HUD.
 			Assert.Contains("loadScene: 001_Forest/Boss01", output);
 			Assert.Contains("LoadHeros: H900302_WorldOrcChief", output);
 			Assert.DoesNotContain("[Exception] NullReferenceException", output.Substring(output.IndexOf("loadScene: 001_Forest/Boss01", StringComparison.Ordinal)));
 
-			// The result panel: the boss's stage, the score the boss counted (the HUD's damage), each hero's damage.
+			// The result panel: the boss's stage, the score the boss counted (the HUD's damage), each hero's damage, all six
+			// listed (a hero is listed as its fall ends, the last one too, before the result is built).
 			string screen = Lobby.LastScreen(output);
 			string panel = Part(screen, "WorldBossResult");
 			Assert.Contains(Label("StageName", Localization.Get(GameDataTable.Instance().GetStageName(WORLD_TYPE.WORLDBOSS, 1, 1, DUNGEON_DIFFICULTY.EASY))), panel);
@@ -249,8 +252,10 @@ public class TowerJobTests
 			// the 143,749 a boss of the Orc Chief's HP stopped at.
 			Assert.True(score > 143749);
 			Assert.Contains(Label("Damage", score), Part(screen, "WorldBossDamage"));
-			int[] damage = Numbers(Part(panel, "Heroes"), "damageLabel");
-			Assert.NotEmpty(damage);
+			string heroes = Part(panel, "Heroes");
+			foreach (string name in names) Assert.Contains(Label("displayName", name), heroes);
+			int[] damage = Numbers(heroes, "damageLabel");
+			Assert.Equal(6, damage.Length);
 			Assert.Contains(damage, d => d > 0);
 			Assert.All(damage, d => Assert.True(d <= score));
 		});
