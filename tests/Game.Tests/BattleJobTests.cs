@@ -61,6 +61,7 @@ public class BattleJobTests
 			Assert.Contains(Label("ExpLabel", 5000 * heroes), result);
 			Assert.Contains(Label("displayName", "Wicula"), result);
 			Assert.Contains("Rune 1(Magic)", result);
+			Assert.Contains(Label("RuneDescLabel", "Rune 1: main stat Attack, Defense or HP"), result);
 			foreach (string button in new[] { "Replay", "Map", "Town", "Equipment", "BattleReport" })
 				Assert.Contains(button + "  [UIButton: enabled]", result);
 			Assert.Contains(Label("goldLabel", MyInfoScript.InsertComma(user.gold)), Shown(output, 1));

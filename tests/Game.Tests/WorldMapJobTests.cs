@@ -280,15 +280,17 @@ public class WorldMapJobTests
 	[Fact]
 	public void SoulAndGoldenCatDungeonsListTheirStagesAndOpenTheEntryPanel()
 	{
-		Play("OpenSoulDungeon\nshow\nCloseEventDungeon\nOpenGoldenCat\nshow\nclick ListBase(Clone)\nshow", output =>
+		Play("OpenSoulDungeon\nshow\nclick 3_Fire\nshow\nCloseEventDungeon\nOpenGoldenCat\nshow\nclick ListBase(Clone)\nshow", output =>
 		{
 			string soul = Shown(output, 1);
 			Assert.Contains(Label("title", "Soul Dungeons"), soul);
 			Assert.Contains(Label("soulCoinLabel", MyInfoScript.InsertComma(UserDataManager.Instance().userinfo.soulcoin)), soul);
 			Assert.Contains(Label("dungeonTitle", "Soul Gate of Water"), soul);
-			Assert.Contains(Label("dungeonTitle", "Golden Cat Den"), Shown(output, 2));
+			// The soul acts run Water, Forest, Fire, Dark, Light: the third tab is Fire's.
+			Assert.Contains(Label("dungeonTitle", "Soul Gate of Fire"), Shown(output, 2));
+			Assert.Contains(Label("dungeonTitle", "Golden Cat Den"), Shown(output, 3));
 			// world_dungeon_proto 80101: 2000 gold.
-			string panel = Since(Shown(output, 3), "    EnterGamePanel");
+			string panel = Since(Shown(output, 4), "    EnterGamePanel");
 			Assert.Contains(Label("StageTitle", "Golden Cat Den"), panel);
 			Assert.Contains(Label("Gold", "2000"), panel);
 		});
