@@ -210,6 +210,8 @@ public class FriendJobTests
 			Assert.Contains(Label("nameLabel", "DefaultFriend9949"), before);
 			Assert.Contains(Label("friendAmount", "50/100"), before);
 			Assert.Contains(Label("friendshipAmount", "4950/5000"), before);
+			Assert.Contains(Label("sortMenuLabel", "Level"), before);
+			Assert.Contains(Label("orderMenuLabel", "Descending"), before);
 			// The guest start signs nobody in to Kakao: the Kakao friend and invite tabs are hidden.
 			Assert.True(User.userinfo.GuestMode);
 			Assert.DoesNotContain("[KakaoLogin]", output);

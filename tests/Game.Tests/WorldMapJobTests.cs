@@ -80,6 +80,7 @@ public class WorldMapJobTests
 			"click RewardSlot(Clone) #2\nshow\nclick CloseButton\n" +
 			"click RewardSlot(Clone) #4\nshow\nclick CloseButton\n" +
 			"click RewardSlot(Clone) #3\nshow\nclick CloseButton\n" +
+			"click RewardSlot(Clone) #1\nshow\nclick CloseButton\n" +
 			"click CloseButton\nshow\nclick 1_1\nshow", output =>
 		{
 			// Stage 1-2 (world_dungeon_proto 10102: 200 exp, 1000 gold), waves 10201/10202: one slot per monster kind
@@ -108,13 +109,18 @@ public class WorldMapJobTests
 			Assert.Contains(Label("Grade", "Normal ~ Legend"), rune);
 			Assert.Equal(11, Count(rune, "TypeSlot(Clone)"));
 			Assert.DoesNotContain("HeroPopup(Clone)", Shown(output, 4));
+			// The gold's popup names the reward.
+			string gold = Since(Shown(output, 5), "  EtcPopup(Clone)");
+			Assert.Contains(Label("Title", "Gold"), gold);
+			Assert.DoesNotContain("RuneDropInfo(Clone)", Shown(output, 5));
 
 			// The panel's close button leaves it for the map, and the next stage's rail opens it for that stage.
-			string closed = Shown(output, 5);
+			string closed = Shown(output, 6);
 			Assert.DoesNotContain("EnterGamePanel", closed);
 			Assert.DoesNotContain("RuneDropInfo(Clone)", closed);
 			Assert.Contains("1_1  [UIButton: enabled]", closed);
-			string next = Since(Shown(output, 6), "    EnterGamePanel");
+			Assert.DoesNotContain("EtcPopup(Clone)", closed);
+			string next = Since(Shown(output, 7), "    EnterGamePanel");
 			Assert.Contains(Label("StageNumber", "1-1"), next);
 			Assert.Contains(Label("StageTitle", "Forest Entrance"), next);
 			Assert.Contains(Label("Gold", "500"), next);
