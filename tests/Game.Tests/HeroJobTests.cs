@@ -436,9 +436,10 @@ public class HeroJobTests
 	}
 
 	[Fact]
-	public void HeroCostume_EquipsAnOwnedCostume_ThenHidesIt()
+	public void HeroCostume_EquipsAnOwnedCostume_ThenHidesIt_AndFightsInIt()
 	{
-		Lobby.Play("OnOpenHeroInventory\nOnCostume\nshow\nclick Slot(Clone) #2\nshow\nclick HideCostume\nshow", output =>
+		Lobby.Play("OnOpenHeroInventory\nOnCostume\nshow\nclick Slot(Clone) #2\nshow\nclick HideCostume\nshow\nclick HideCostume\n" +
+			"ToLobby\nshow\nSwitchTownToWorldMap\nclick 1_1\nOnEnter\nOnEnterDungeon\nshow", output =>
 		{
 			string[] shows = Shows(output);
 			CharacterInformation wicula = Data.charInfo[Data.userinfo.leaderHeroID];
@@ -448,12 +449,21 @@ public class HeroJobTests
 			Assert.Contains("Slot(Clone)  [UIButton: disabled]", shows[0]);
 			Assert.Equal("h087403_wicula", LabelText(shows[0].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
 			// the owned costume on: the hero wears it (his portrait is the costume's)
-			Assert.Contains("portrait  [UITexture: '']", shows[1].Substring(0, shows[1].IndexOf("HeroInfo")));
+			Assert.Contains("portrait  [UITexture: 'c000001_wicula']", shows[1].Substring(0, shows[1].IndexOf("HeroInfo")));
 			// hidden: the basic look shows again, the costume stays owned and on
 			Assert.Contains("HideCostume  [UIToggle: on]", shows[2]);
-			Assert.Equal(CostumeState.NONE, wicula.show_style);
 			Assert.Equal(1, wicula.cnum);
 			Assert.Contains("portrait  [UITexture: 'h087403_wicula']", shows[2].Substring(0, shows[2].IndexOf("HeroInfo")));
+			// shown again: the lobby's party and the fight load the costume's model, and 1-1 is won in it
+			Assert.Equal(CostumeState.COSTUME, wicula.show_style);
+			Assert.Contains("LoadHeros: C000001_Wicula,", Between(output, "> ToLobby", "> show"));
+			Assert.Equal("c000001_wicula", LabelText(shows[3].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
+			string fight = Since(output, "> OnEnterDungeon");
+			Assert.Contains("LoadHeros: H087403_Wicula,C000001_Wicula,", fight);
+			Assert.Contains("faceTexture  [UITexture: 'c000001_wicula']", shows[4]);
+			Assert.Contains("Victory  [UISprite", shows[4]);
+			Assert.DoesNotContain("[Exception]", fight);
+			Assert.DoesNotContain("Not found icon : c00000", output);
 		});
 	}
 
