@@ -457,7 +457,7 @@ public class HeroJobTests
 			// shown again: the lobby's party and the fight load the costume's model, and 1-1 is won in it
 			Assert.Equal(CostumeState.COSTUME, wicula.show_style);
 			Assert.Contains("LoadHeros: C000001_Wicula,", Between(output, "> ToLobby", "> show"));
-			Assert.Equal("c000001_wicula", LabelText(shows[3].Replace("[UITexture: '", "[UILabel: \"").Replace("']", "\"]"), "portrait"));
+			Assert.Contains("portrait  [UITexture: 'c000001_wicula']", Part(shows[3], "MyInfo"));
 			string fight = Since(output, "> OnEnterDungeon");
 			Assert.Contains("LoadHeros: H087403_Wicula,C000001_Wicula,", fight);
 			Assert.Contains("faceTexture  [UITexture: 'c000001_wicula']", shows[4]);
