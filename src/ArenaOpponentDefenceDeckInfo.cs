@@ -132,8 +132,8 @@ public class ArenaOpponentDefenceDeckInfo : MonoBehaviour
         }
 
         leaderSkillContainer.SetActive( false );
-		// If no filled seat matches the leader index, leaderSlot stays null and the leader skill
-		// lookup dereferences it.
+		// If no filled seat matches the leader index, leaderSlot stays null and the display shows
+		// no leader skill.
 		yield return StartCoroutine( StartUpdateLeaderSkillDisplay( leaderSlot ) );
 
         // The profile area and battle button are only filled when a leader face was passed, which
@@ -166,7 +166,7 @@ public class ArenaOpponentDefenceDeckInfo : MonoBehaviour
 
 	IEnumerator StartUpdateLeaderSkillDisplay( HeroSlot leader )
 	{
-		CharacterInformation CI = leader.GetCharacterInformation();
+		CharacterInformation CI = leader != null ? leader.GetCharacterInformation() : null;
 
 		GameDataTable.CSkillDesc skillDesc = null;
 		if( CI != null )
