@@ -55,6 +55,7 @@ public class AttendancePackageScript : MonoBehaviour
 			if (slots.Count > slotNum)
 			{
 				AttendancePackageRewardSlot slot = slots[slotNum];
+				slot.gameObject.SetActive(true);
 				// A day counts as received when last_receive_level has reached it.
 				slot.Initialize(data, attendanceInfo.last_receive_level >= data.Day, maxPerLine != maxGridPerline && slotNum != last, slotNum != last && showEffect);
 			}
