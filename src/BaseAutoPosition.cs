@@ -31,10 +31,10 @@ public class BaseAutoPosition : MonoBehaviour {
             float baseRatio = (Screen.width / baseAspect.x);
             float ratioFacortY = (Screen.height / baseAspect.y);
 
-            // Offsets scale per axis with the resolution. With a width of 1920, x 100 adds 150,
-            // giving 250.
-            float aspectPosX = oriPosX * baseRatio;
-            float aspectPosY = oriPosY * ratioFacortY;
+            // Offsets scale per axis with the resolution. With a width of 1920, x 100 adds 50,
+            // giving 150.
+            float aspectPosX = oriPosX * (baseRatio - 1);
+            float aspectPosY = oriPosY * (ratioFacortY - 1);
 
             aspectPosX = oriPosX + aspectPosX;
             aspectPosY = oriPosY + aspectPosY;
