@@ -1683,7 +1683,7 @@ public class Battle : MonoBehaviour
                 if (passive != null && passive.enabled)
                 {
                     List<KeyValuePair<string, string>> propValue = null;
-                    for (int i = 0; i < mob.usedSkills.Length; ++i)
+                    for (int i = 0; mob.usedSkills != null && i < mob.usedSkills.Length; ++i)
                     {
                         if (mob.usedSkills[i] == (int)PassiveScript.FIXED_SKILLNO.PASSIVE)
                         {
@@ -2987,10 +2987,10 @@ public class Battle : MonoBehaviour
 		EnterBattleInfo enterInfo = BATTLE_INFO;
         List<string> prefabPaths = new List<string>();
         int zoneCount = 0;
-        if (enterInfo.world == WORLD_TYPE.GUILDPRACTICE) zoneCount = GameDataTable.Instance().GetZoneCount(WORLD_TYPE.GUILDRAID, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
+        if (enterInfo.world == WORLD_TYPE.GUILDPRACTICE || enterInfo.world == WORLD_TYPE.GUILDPRACTICE_CONTINUE) zoneCount = GameDataTable.Instance().GetZoneCount(WORLD_TYPE.GUILDRAID, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
         else zoneCount = GameDataTable.Instance().GetZoneCount(enterInfo.world, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
         SWaveInfo[] waves = null;
-        if (enterInfo.world == WORLD_TYPE.GUILDPRACTICE) waves = GameDataTable.Instance().GetStageData(WORLD_TYPE.GUILDRAID, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
+        if (enterInfo.world == WORLD_TYPE.GUILDPRACTICE || enterInfo.world == WORLD_TYPE.GUILDPRACTICE_CONTINUE) waves = GameDataTable.Instance().GetStageData(WORLD_TYPE.GUILDRAID, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
         else waves = GameDataTable.Instance().GetStageData(enterInfo.world, enterInfo.Act, enterInfo.Stage, enterInfo.difficult);
         foreach (SWaveInfo wave in waves)
         {
