@@ -23,6 +23,7 @@ public class BattleFriendSlot : MonoBehaviour
 	public void Initialize(FriendInformation FI)
 	{
 		CurrentFI = FI;
+		bRefreshed = false;
 		// An inactive slot does not apply the friend info here; Update applies it later, once the
 		// slot is active.
 		if (base.gameObject.activeSelf)
