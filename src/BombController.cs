@@ -231,6 +231,7 @@ public class BombController : MonoBehaviour
 					else if (condition == eBombCondition.INSTANT_NOT_HEIGHT)
 					{
 						Explosion(false, false);
+						return;
 					}
 					if (hitInfo.Victim.tag == hitInfo.Attacker.tag)
 					{
