@@ -20,7 +20,10 @@ public class BounceProjectile_Continue : BounceProjectileController
 			{
 				Destroy(gameObject);
 			}
-			particleTerminator.PlzDestroy();
+			else
+			{
+				particleTerminator.PlzDestroy();
+			}
 		}
 
 		// During the delay it drifts toward the last target's XZ at 2 units per second, stopping
