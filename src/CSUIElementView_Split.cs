@@ -93,7 +93,7 @@ public class CSUIElementView_Split : MonoBehaviour {
         if (gridType == GRID_TYPE.HORIZON)
 			AddWidth(width);
 		else
-			AddHeight(-height);
+			AddHeight(height);
 
 		cols++;
 
