@@ -29,9 +29,9 @@ public class CSUI_RepositionLabels : MonoBehaviour
 			}
 			else
 			{
-				// Vertical layout also steps by label width, not height, and stacks upward because
+				// Vertical layout steps by label height, and stacks upward because
 				// y grows.
-				v.y += labels[i - 1].width + padding;
+				v.y += labels[i - 1].height + padding;
 			}
 
 			labels[i].transform.localPosition = v;
