@@ -77,7 +77,12 @@ public class Cache<T> where T : struct
     {
         while (IsCacheFull())
         {
+            int countBefore = dict.Count;
             RemoveCacheOne();
+            if (dict.Count == countBefore)
+            {
+                break;
+            }
         }
 
         var info = new Info();
@@ -120,6 +125,10 @@ public class Cache<T> where T : struct
 
         foreach (var data in infoDict)
         {
+            if (!AllowCacheOut(dict[data.Key]))
+            {
+                continue;
+            }
             var elapsed = Time.unscaledTime - data.Value.lastAccessTime;
             // Score falls as idle time per access grows: idle 10s with 4 accesses gives
             // 1/(1+2.5)=0.29, then times priority. The floor on elapsed keeps a just-touched entry
@@ -159,7 +168,7 @@ public class Cache<T> where T : struct
     }
 
     /// <summary>
-    /// A subclass may redefine fullness, but SetCache loops until this turns false.
+    /// A subclass may redefine fullness, but SetCache loops until this turns false or nothing more can be evicted.
     /// </summary>
     protected virtual bool IsCacheFull()
     {
