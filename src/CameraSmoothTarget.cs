@@ -67,8 +67,9 @@ public class CameraSmoothTarget : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		// Assumes at least three players; any index below 3 throws.
-		this.target = this.players[2];
+		// Uses the third player when no target is set and at least three players exist.
+		if (!this.target && this.players.Length > 2)
+			this.target = this.players[2];
 
 		Vector3 targetPos;
 
