@@ -201,9 +201,9 @@ public class ChapterMissionSlot : MonoBehaviour
                 yield break;
             }
 
-            // Looks up the user's stage state under WORLD_TYPE.DUNGEON; null means the stage is
+            // Looks up the user's stage state under the slot's world; null means the stage is
             // not yet open and a message is shown instead.
-            StageInfo StageInfo = UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, act, HistoryStage, difficult);
+            StageInfo StageInfo = UserDataManager.Instance().GetStageInfo(world, act, HistoryStage, difficult);
             if (StageInfo == null)
             {
                 yield return MessageBox.ShowOk(Localization.Format("Text_StageNotActive", act, HistoryStage), 
