@@ -164,11 +164,12 @@ public class ChapterRewardScript : MonoBehaviour
         yield return StartCoroutine(UserDataManager.Instance().GetChapterRewardInfo());
 
         ChapterMissionInformation currentInformation = UserDataManager.Instance().GetCpaterRewardQuestCurrent(world, act, difficult);
-        // Assumes all four quests exist on the refreshed chapter; a null quest throws here.
-        UserDataManager.Instance().RemoveQusetFirstview(currentInformation.QUEST_1.id);
-        UserDataManager.Instance().RemoveQusetFirstview(currentInformation.QUEST_2.id);
-        UserDataManager.Instance().RemoveQusetFirstview(currentInformation.QUEST_3.id);
-        UserDataManager.Instance().RemoveQusetFirstview(currentInformation.QUEST_4.id);
+        // Quests missing from the refreshed chapter are skipped.
+        foreach (var q in new QuestInformation[] { currentInformation.QUEST_1, currentInformation.QUEST_2, currentInformation.QUEST_3, currentInformation.QUEST_4 })
+        {
+            if (q != null)
+                UserDataManager.Instance().RemoveQusetFirstview(q.id);
+        }
 
         //여기서 Quest_first를 지워주고, 리스프레쉬을 해줘서 완전히 확인된 상태로 만들어줌.
         loading.SendMessage("SetDestroy");
