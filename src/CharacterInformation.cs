@@ -352,13 +352,14 @@ public class CharacterInformation : BaseInformation
 		if (trans_level != 0)
 		{
 			CHeroTranscendenceData[] transData = null;
-			// This reuses the cached vnum, which has just been updated above, so a hero change
+			// This uses its own cached vnum, separate from the base row key, so a hero change
 			// still causes a reload.
-			if (_cached_stat_info.vnum == vnum && _cached_stat_info.trans_level == trans_level) {
+			if (_cached_stat_info.trans_vnum == vnum && _cached_stat_info.trans_level == trans_level) {
 				transData = _cached_stat_info.trans_info;
 			} else {
 				transData = GameDataTable.Instance ().GetHeroTranscendenceDatas (vnum, trans_level);
 				_cached_stat_info.trans_info = transData;
+				_cached_stat_info.trans_vnum = vnum;
 				_cached_stat_info.trans_level = trans_level;
 			}
 			if (transData != null)
@@ -1123,6 +1124,7 @@ public class CharacterInformation : BaseInformation
 		public int vnum;
 		public int level;
 		public int trans_level;
+		public int trans_vnum;
 		public CSDataLibrary.ITEM_SET[] item_sets;
 	}
 }
