@@ -76,6 +76,11 @@ public class CharacterShadow : MonoBehaviour
 
     void DestroyShadowMaterial()
     {
+        if (shadowMaterial != null)
+        {
+            Destroy(shadowMaterial);
+            shadowMaterial = null;
+        }
     }
 
     void OnDestroy()
