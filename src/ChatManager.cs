@@ -84,9 +84,13 @@ public class ChatManager : MonoBehaviour
     [System.NonSerialized] public string chatFailedToConnectChatServer;
 
     /// <summary>
-    /// Filled by sends, channel moves and MQTT callbacks. Update hands the items to receivers.
+    /// Filled by sends, channel moves and, through Update, by MQTT callbacks. Update hands the items to receivers.
     /// </summary>
     private Queue<string> ChatMessageQueue = new Queue<string>();
+    /// <summary>
+    /// MQTT callbacks add to this under its lock. Update moves the items into ChatMessageQueue.
+    /// </summary>
+    private Queue<string> receivedMessageQueue = new Queue<string>();
     protected Dictionary<long, bool> muteUsers = new Dictionary<long, bool>();
 
     protected bool CheckCheat(string msg)
@@ -168,6 +172,12 @@ public class ChatManager : MonoBehaviour
         {
             ChatManager.MessageInfo info = SendMessages.Peek();
 
+            if ((currentServerInfo == null) && ((info.MessageType == MessageInfo.Type.ChannelChat) || (info.MessageType == MessageInfo.Type.CustomMessage)))
+            {
+                SendMessages.Dequeue();
+                continue;
+            }
+
             NetworkForm form = new NetworkForm();
 
             string ch = string.Empty;
@@ -194,7 +204,12 @@ public class ChatManager : MonoBehaviour
                 case MessageInfo.Type.OtherGuildChat:
                     // For this type TargetNickname carries the guild id, which must parse as a
                     // long.
-                    long targetGuildId = long.Parse(info.TargetNickname);
+                    long targetGuildId;
+                    if (!long.TryParse(info.TargetNickname, out targetGuildId))
+                    {
+                        SendMessages.Dequeue();
+                        continue;
+                    }
                     ch = string.Format("GUILD/{0}", targetGuildId);
                     break;
                 
@@ -255,7 +270,7 @@ public class ChatManager : MonoBehaviour
             ChannelInfo info = LitJson.JsonMapper.ToObject<ChannelInfo>(response.jsonString);
             if (info.isSuccess)
             {
-                if ((info.data != null) && info.data.ContainsKey("publicChannel"))
+                if ((info.data != null) && info.data.ContainsKey("publicChannel") && (currentServerInfo != null))
                 {
                     Debug.Log("[NewChannel] " + info.data["publicChannel"].ToString());
 
@@ -560,6 +575,11 @@ public class ChatManager : MonoBehaviour
                 Debug.LogException(e);
             }
 
+            if ((currentServerInfo != null) && !currentServerInfo.isSuccess)
+            {
+                currentServerInfo = null;
+            }
+
             if (currentServerInfo == null)
             {
                 if (maxConnectRetry <= curConnectRetry)
@@ -648,9 +668,9 @@ public class ChatManager : MonoBehaviour
             }
         });
         connectingThread.Start();
-        // Join waits up to one second per check, then yields a frame. The coroutine moves on only
+        // The thread is checked once per frame without blocking. The coroutine moves on only
         // after the thread has ended.
-        while (!connectingThread.Join(new TimeSpan(0, 0, 1)))
+        while (connectingThread.IsAlive)
         {
             yield return null;
         }
@@ -732,14 +752,20 @@ public class ChatManager : MonoBehaviour
             message = string.Format("[A0A060][{0}:From] {1}[FFFFFF]", chatWishper, message);
         }
 
-        ChatMessageQueue.Enqueue(message);
+        lock (receivedMessageQueue)
+        {
+            receivedMessageQueue.Enqueue(message);
+        }
     }
 
     private void OnMqttDisconnected(object sender, EventArgs e)
     {
 
         Debug.Log("[Chat] Disconnected");
-        ChatMessageQueue.Enqueue(chatFailedToConnectChatServer);
+        lock (receivedMessageQueue)
+        {
+            receivedMessageQueue.Enqueue(chatFailedToConnectChatServer);
+        }
         // Clearing the server info makes the next connect authenticate again.
         currentServerInfo = null;
     }
@@ -755,6 +781,14 @@ public class ChatManager : MonoBehaviour
         // Messages beyond ChatScript.MaxLine are dropped oldest first, then one is delivered per
         // frame. With MaxLine 50 and 53 queued, 3 are dropped and 1 delivered, leaving 49. Without
         // a receiver, messages stay queued up to that cap.
+        lock (receivedMessageQueue)
+        {
+            while (0 < receivedMessageQueue.Count)
+            {
+                ChatMessageQueue.Enqueue(receivedMessageQueue.Dequeue());
+            }
+        }
+
         if (0 < ChatMessageQueue.Count)
         {
             if (ChatMessageQueue.Count > ChatScript.MaxLine)
