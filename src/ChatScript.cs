@@ -128,7 +128,7 @@ public class ChatScript : MonoBehaviour
 					Battle.bShowDPS = true;
 					return;
 				}
-				else if( chatArgs.Length >= 6 )
+				else if( AssetBundleManager.Instance().devMode && chatArgs.Length >= 6 )
 				{
 					StartCoroutine(CheatProcess(chatArgs));
 				}
