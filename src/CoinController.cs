@@ -130,7 +130,7 @@ public class CoinController : MonoBehaviour {
 	private void UpdateVerticalUpDownward() {
 		current_time += Time.deltaTime * this.verticalUpDownward_TimeScale;
 		
-		float incremental = verticalUpDownward_Velocity * current_time - 0.5f * (verticalUpDownward_Gravity * current_time * current_time);
+		float incremental = verticalUpDownward_Velocity * current_time + 0.5f * (verticalUpDownward_Gravity * current_time * current_time);
 		var pos = this.transform.position;
 		pos.y = incremental;
 		float half_size = 0;
