@@ -98,7 +98,10 @@ public class Console : MonoBehaviour {
 	{
 		// The static flag keeps only the first console; later copies destroy themselves.
 		if ( bAwaken )
+		{
+			enabled = false;
 			Destroy(this.gameObject);
+		}
 
 		else
 			bAwaken = true;
