@@ -125,6 +125,7 @@ public class DungeonListBaseSlot : MonoBehaviour
 
         LoadFaceIcons textureLoader = UtilFunctions.GetTextureLoader();
         face_path = bestMob.face_path;
+        face.mainTexture = null;
         textureLoader.RequestHeroFace(bestMob.face_path);
 
         face_level.text = "LV." + bestMob.LEVEL;
