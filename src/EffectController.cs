@@ -477,10 +477,11 @@ public class EffectController : MonoBehaviour {
         {
             foreach (SkinnedMeshRenderer meshRenderer in skinnedMeshes)
             {
-                meshRenderer.material.SetColor("_MultiplyColor", MultiplyColor);
-                meshRenderer.material.SetColor("_AdditiveColor", AdditiveColor);
-                meshRenderer.material.SetTextureOffset("_LightMapTex", environment.LightMapOffset);
-                meshRenderer.material.SetTextureScale("_LightMapTex", environment.LightMapTiling);
+                Material material = bUpdatedMaterial ? meshRenderer.sharedMaterial : meshRenderer.material;
+                material.SetColor("_MultiplyColor", MultiplyColor);
+                material.SetColor("_AdditiveColor", AdditiveColor);
+                material.SetTextureOffset("_LightMapTex", environment.LightMapOffset);
+                material.SetTextureScale("_LightMapTex", environment.LightMapTiling);
             }
         }
 
@@ -488,10 +489,11 @@ public class EffectController : MonoBehaviour {
         {
             foreach (MeshRenderer mesh in meshes)
             {
-                mesh.material.SetColor("_MultiplyColor", MultiplyColor);
-                mesh.material.SetColor("_AdditiveColor", AdditiveColor);
-                mesh.material.SetTextureOffset("_LightMapTex", environment.LightMapOffset);
-                mesh.material.SetTextureScale("_LightMapTex", environment.LightMapTiling);
+                Material material = bUpdatedMaterial ? mesh.sharedMaterial : mesh.material;
+                material.SetColor("_MultiplyColor", MultiplyColor);
+                material.SetColor("_AdditiveColor", AdditiveColor);
+                material.SetTextureOffset("_LightMapTex", environment.LightMapOffset);
+                material.SetTextureScale("_LightMapTex", environment.LightMapTiling);
             }
         }
     }
