@@ -78,13 +78,12 @@ public class EffectObjectEmitter : MonoBehaviour
 
 		startTime = Time.time;
 
-		// The first rate is drawn from [rate - range, rate + range]. Later draws use [rate, rate +
-		// range].
-		rateNow = Random.Range(rate - rateRandomRange, rate + rateRandomRange);
+		// The first rate is drawn from [rate, rate + range], as are later draws.
+		rateNow = Random.Range(rate, rate + rateRandomRange);
 
 		foreach (var obj in objs)
 		{
-			obj.SetActive(true);
+			obj.SetActive(false);
 		}
 	}
 
@@ -141,6 +140,14 @@ public class EffectObjectEmitter : MonoBehaviour
 			return;
 		}
 		
+		for (int i = 0; i < maxCount; ++i)
+		{
+			if (objs[i].activeSelf && Time.time - objActiveTime[i] > effectDuration)
+			{
+				objs[i].SetActive(false);
+			}
+		}
+
 		// Emits only between startDelay and startDelay + emitterDuration after enable. With delay
 		// 1 and duration 5, that is from 1 s to 6 s.
 		if (nowTime - startTime > emitterDuration + startDelay)
@@ -154,14 +161,6 @@ public class EffectObjectEmitter : MonoBehaviour
 		}
 		
 		float interval = Time.time - emittedTime;
-
-		for (int i = 0; i < maxCount; ++i)
-		{
-			if (objs[i].activeSelf && Time.time - objActiveTime[i] > effectDuration)
-			{
-				objs[i].SetActive(false);
-			}
-		}
 
 		// Seconds per emission: rate 2 gives 0.5 s.
 		float d = 1.0f / rateNow;
