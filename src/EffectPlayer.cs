@@ -8,6 +8,8 @@ public class EffectPlayer : MonoBehaviour
 	public GameObject terminateEffect;
 
 	private ParticleSystem[] ps;
+
+	private bool[] psLoop;
 	
 	private TrailRenderer[] tr;
 
@@ -76,6 +78,12 @@ public class EffectPlayer : MonoBehaviour
 		}
 
 		ps = gameObject.GetComponentsInChildren<ParticleSystem>();
+
+		psLoop = new bool[ps.Length];
+		for (int i = 0; i < ps.Length; i++)
+		{
+			if (ps[i]) psLoop[i] = ps[i].loop;
+		}
 	}
 	
 	public void Play ()
@@ -138,6 +146,16 @@ public class EffectPlayer : MonoBehaviour
 				lapsedTime = 0.0f;
 
 				trailTime = float.MinValue;
+
+				foreach (var cand in tr)
+				{
+					if (cand) trailTime = Mathf.Max (cand.time, trailTime);
+				}
+
+				for (int i = 0; i < ps.Length; i++)
+				{
+					if (ps[i]) ps[i].loop = psLoop[i];
+				}
 
 				isEnded = false;
 
