@@ -366,11 +366,11 @@ public class EnterStageScript : MonoBehaviour {
 				yield return StartCoroutine(UserDataManager.Instance().EnterGuildRaid(enterParty,friend as GuildMemberInformation,
 				                                                                      (bool isSuccess, string error_code) => {bSucceed = isSuccess; err_msg = error_code;}));
 				// A failed guild raid entry returns to the world map and leaves the error in
-				// static fields for GuildRaidScript to show. This exit does not clear
-				// bEnteringLevel.
+				// static fields for GuildRaidScript to show.
 				if (bSucceed == false)
 				{
 					loading.SendMessage("SetDestroy");
+					bEnteringLevel = false;
 					
 					WorldMapScript.SetWorldMapForDungeon(WORLD_TYPE.GUILDRAID);
 					
@@ -403,11 +403,11 @@ public class EnterStageScript : MonoBehaviour {
 				
 				yield return StartCoroutine(UserDataManager.Instance().EnterWorldBoss(act, WorldBossParties,
 				                                                                      (bool isSuccess, string error_code) => {bSucceed = isSuccess; err_msg = error_code;}));
-				// Same recovery as the guild raid path, without an error message. bEnteringLevel
-				// also stays set on this exit.
+				// Same recovery as the guild raid path, without an error message.
 				if (!bSucceed)
 				{
 					loading.SendMessage("SetDestroy");
+					bEnteringLevel = false;
 					
 					GameObject Door_Inst = UtilFunctions.GetPageDoor();
 					if (Door_Inst)
@@ -804,9 +804,10 @@ public class EnterStageScript : MonoBehaviour {
 				yield return StartCoroutine(UserDataManager.Instance().EnterCheckWorldBoss(act,
 				                                                                           (bool IsSucced, string error_code) => {bSucceed = IsSucced; err_msg = error_code;}));
 				// A failed post-load world boss check sends the player back to the world map and
-				// posts the error for WorldBossScript. bEnteringLevel is left set.
+				// posts the error for WorldBossScript.
 				if (!bSucceed)
 				{
+					bEnteringLevel = false;
 					WorldMapScript.SetWorldMapForDungeon(WORLD_TYPE.WORLDBOSS);
 					
 					GameObject Door_Inst = UtilFunctions.GetPageDoor();
@@ -834,6 +835,7 @@ public class EnterStageScript : MonoBehaviour {
 				                                                                           (bool isSuccess, string error_code) => {bSucceed = isSuccess; err_msg = error_code;}));
 				if (bSucceed == false)
 				{
+					bEnteringLevel = false;
 					WorldMapScript.SetWorldMapForDungeon(WORLD_TYPE.GUILDRAID);
 					
 					GameObject Door_Inst = UtilFunctions.GetPageDoor();
