@@ -48,7 +48,7 @@ public class EventBingoPopupScript : MonoBehaviour
 		}
 		if(CountLabel)
 		{
-			CountLabel.text = string.Format("{0}/{1}", slotScript.EventTriggerProgressData.count, slotScript.EventTriggerTableData.Goal);
+			CountLabel.text = string.Format("{0}/{1}", slotScript.EventTriggerProgressData != null ? slotScript.EventTriggerProgressData.count : 0, slotScript.EventTriggerTableData.Goal);
 		}
 		if(DescriptionLabel)
 		{
