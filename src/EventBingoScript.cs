@@ -98,8 +98,12 @@ public class EventBingoScript : MonoBehaviour
 
 			EventBingoSlotScript.SLOT_STATE state = EventBingoSlotScript.SLOT_STATE.NONE;
 
-			// Slots whose progress entry is missing get null here, so EventProgressData must hold
-			// a trigger entry for every slot's TriggerID.
+			// Slots whose progress entry is missing get null here and keep their current state.
+			if (slot.EventTriggerProgressData == null)
+			{
+				continue;
+			}
+
 			if (slot.EventTriggerProgressData.reward)
 			{
 				state = EventBingoSlotScript.SLOT_STATE.COMPLETE;
