@@ -701,8 +701,9 @@ namespace EventChallenge
 			
 			if(isSuccess == false)
 			{
-				// On failure the loading indicator is left in place and the main container stays
+				// On failure the loading indicator is removed and the main container stays
 				// hidden.
+				loading.SendMessage("SetDestroy");
 				yield break;
 			}
 			
