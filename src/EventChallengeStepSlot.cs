@@ -131,9 +131,12 @@ public class EventChallengeStepSlot : MonoBehaviour
             }
         }
             
-        // currentData is read here before the null check below, so it must not be null.
-        labelProceeding_Current.text = currentData.count.ToString();
-        labelProceeding_Total.text = currentData.goal.ToString();
+        // Without a progress record yet, the labels keep the values set by UpdateSlot.
+        if(currentData != null)
+        {
+            labelProceeding_Current.text = currentData.count.ToString();
+            labelProceeding_Total.text = currentData.goal.ToString();
+        }
         ChageStateLayer(E_StateLayer.Proceeding);
         EnableProceedingEffect(true);
 
