@@ -162,15 +162,15 @@ public class EventLuckyNumberScript : MonoBehaviour
         // refreshes.
         TriggerIDs.Sort();
 
-        // A mismatch is only logged; both loops below still index TriggerIDs by label count and
-        // fail if there are fewer IDs than labels.
+        // A mismatch is only logged; both loops below stop at whichever runs out first, labels or
+        // IDs.
         if (TriggerIDs.Count != ChanceDescs.Length)
         {
             Debug.LogWarning("Event Mission Is Over");
         }
 
         // uiRefresh
-        for (int i = 0; i < ChanceDescs.Length; i++)
+        for (int i = 0; i < ChanceDescs.Length && i < TriggerIDs.Count; i++)
         {
             EventTriggerData triggerData = GameDataTable.Instance().GetEventTriggerData(EventID, TriggerIDs[i]);
             string summary = EventUtility.GetEventTypeStringSummary(triggerData);
@@ -180,7 +180,7 @@ public class EventLuckyNumberScript : MonoBehaviour
         }
 
         //uiRefresh
-        for (int i = 0; i < ChanceCounts.Length; i++)
+        for (int i = 0; i < ChanceCounts.Length && i < TriggerIDs.Count; i++)
         {
             EventTriggerData triggerData = GameDataTable.Instance().GetEventTriggerData(EventID, TriggerIDs[i]);
             EventTriggerProgressData TableData = dataTable[TriggerIDs[i]];
@@ -450,6 +450,11 @@ public class EventLuckyNumberScript : MonoBehaviour
     {
         TriggerIDs.Clear();
         CardsData.Clear();
+        for (int i = 0; i < Slots.Count; ++i)
+        {
+            if (Slots[i] != null)
+                Destroy(Slots[i].gameObject);
+        }
         Slots.Clear();
     }
 
