@@ -25,6 +25,7 @@ public class ForumScript : MonoBehaviour
 	List<GameObject>	pageObjects = new List<GameObject>();
 	List<GameObject> 	commentObjects = new List<GameObject>();
 	private int MAX_PAGE = 5;
+	private UIInput writeInput;
 	#endregion
 
 	public void Open(Texture tex, string text, int id)
@@ -259,8 +260,9 @@ public class ForumScript : MonoBehaviour
 		if(!string.IsNullOrEmpty(uiInput.value))
 		{
 			string msg = uiInput.value;
-			// The input is cleared before the request starts, so the text is not kept if the
-			// request fails.
+			// The input is cleared before the request starts, and SendComment puts the text back
+			// if the request fails.
+			writeInput = uiInput;
 			uiInput.value = string.Empty;
 			StartCoroutine(SendComment(msg));
 		}
@@ -289,6 +291,15 @@ public class ForumScript : MonoBehaviour
 			, false, false));
 		
 		progress.SendMessage(@"SetDestroy");
+
+		DefaultResult result = res.ResultToObject<DefaultResult>();
+		if(result == null || !result.r)
+		{
+			if(writeInput)	writeInput.value = text;
+			OnWritePanel();
+			processing = false;
+			yield break;
+		}
 
 		yield return MessageBox.ShowOk(@"Text_Success", (b)=>{});
 
