@@ -219,9 +219,13 @@ public class FusionScript : MonoBehaviour {
 
         if (NeedMoney != null)
         {
-            // The per-material price here is always 0, so the shown cost is 0 until
-            // RemoveMaterialSlot recomputes it from BUILD_PRICE for items.
+            // Items cost BUILD_PRICE for each material; heroes cost nothing.
             int NeedMoneyByItem = 0;
+            if (targetType == BASE_TYPE.ITEM)
+            {
+                NewItemInformation baseItem = UserDataManager.Instance().ITEMS[FUSION_BASE];
+                NeedMoneyByItem = baseItem.BUILD_PRICE;
+            }
             NeedMoney.text = Localization.Get("Text_NeedMoney") + ": " + (NeedMoneyByItem * MaterialCount);
         }
 
