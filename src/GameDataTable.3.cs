@@ -481,6 +481,11 @@ public partial class GameDataTable : MonoBehaviour
 						yield return null;
 					}
 
+					if (www.State != BestHTTP.HTTPRequestStates.Finished || www.Response == null)
+					{
+						continue;
+					}
+
 					string csPath = string.Format("{0}/{1}", Application.temporaryCachePath, downloadFileList[i].Key);
 
 					System.IO.File.WriteAllBytes(csPath, www.Response.Data);
@@ -1048,7 +1053,7 @@ public partial class GameDataTable : MonoBehaviour
 				_data.Shortcut = QUEST_SHORTCUT.NONE;
 				foreach (QUEST_SHORTCUT _type in Enum.GetValues(typeof(QUEST_SHORTCUT)))
 				{
-					if (_type.ToString().ToUpper() == iterator.Value.ToString())
+					if (_type.ToString().ToUpper() == Convert.ToString(iterator.Value))
 					{
 						_data.Shortcut = _type;
 						break;
@@ -1057,7 +1062,7 @@ public partial class GameDataTable : MonoBehaviour
 
 				if (_data.Shortcut == QUEST_SHORTCUT.NONE)
 				{
-					_data.Shortcut_DungeonMapID = ExtractDungeonMapID(iterator.Value.ToString());
+					_data.Shortcut_DungeonMapID = ExtractDungeonMapID(Convert.ToString(iterator.Value));
 				}
 				else
 				{
