@@ -997,9 +997,7 @@ public partial class GameDataTable : MonoBehaviour
 					string abilityValue = array_stat[1];
 
 					bool bResult = false;
-					// The name match ignores case, but Enum.Parse below is case-sensitive. A stat
-					// whose only difference from the enum name is letter case passes this check
-					// and then throws ArgumentException.
+					// The name match ignores case, and so does Enum.Parse below.
 					foreach (string name in Enum.GetNames(typeof(SMonsterInfo.AdditionalAbility))) {
 						if (name.ToLower() == abilityName.ToLower()) {
 							bResult = true;
@@ -1010,7 +1008,7 @@ public partial class GameDataTable : MonoBehaviour
 					// Unknown ability names are skipped without any log. A bad number in a known
 					// one throws FormatException, and the whole monster becomes null.
 					if (bResult) {
-						SMonsterInfo.AdditionalAbility ability = (SMonsterInfo.AdditionalAbility)Enum.Parse(typeof(SMonsterInfo.AdditionalAbility), abilityName);
+						SMonsterInfo.AdditionalAbility ability = (SMonsterInfo.AdditionalAbility)Enum.Parse(typeof(SMonsterInfo.AdditionalAbility), abilityName, true);
 						float value = float.Parse(abilityValue);
 
 						KeyValuePair<SMonsterInfo.AdditionalAbility, float> stat_pair = new KeyValuePair<SMonsterInfo.AdditionalAbility, float>(ability, value);
@@ -1056,11 +1054,11 @@ public partial class GameDataTable : MonoBehaviour
 					if (world == "ADVENT" && int.Parse(key_num) >= 900000)
 						continue;
 
-					// A duplicate No stops the loop, so every row after it is never loaded. The
-					// other tables in this file only log duplicates and keep going.
+					// A duplicate No is logged and skipped, as the other tables in this file
+					// log duplicates and keep going.
 					if (monsterInfos.ContainsKey(No)) {
 						Debug.LogError("mob_table.csv ID:" + No + " is duplicated");
-						break;
+						continue;
 					}
 
 					List<SMonsterInfo> infos = new List<SMonsterInfo>(5);

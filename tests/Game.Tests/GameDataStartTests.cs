@@ -137,9 +137,9 @@ public class GameDataStartTests
             // The wave row is logged and skipped; the rows after it still load.
             Assert.Equal(new[] { 2 }, table.GetStageData(WORLD_TYPE.DUNGEON, 1, 2, DUNGEON_DIFFICULTY.EASY).Select(w => w.waveRound).ToArray());
             Assert.Equal(2, table.GetStageData(WORLD_TYPE.DUNGEON, 1, 3, DUNGEON_DIFFICULTY.EASY).Length);
-            // The repeated mob group is logged and ends the load: the groups before it stay, those after it are absent.
+            // The repeated mob group is logged and skipped: the groups before and after it stay.
             Assert.NotNull(table.GetMonsterInfos(10102));
-            Assert.Null(table.GetMonsterInfos(10201));
+            Assert.NotNull(table.GetMonsterInfos(10201));
         }
         finally
         {
