@@ -66,25 +66,24 @@ public partial class GameDataTable : MonoBehaviour
             }
 
             
-            // Each open time is added to DateTime's zero value, so it carries the time of day on
-            // year 1 rather than today's date; an empty string gives DateTime.MinValue.
-            DateTime[] s_open_times = new DateTime[5] {         string.IsNullOrEmpty(data.open_time01_str) ? DateTime.MinValue : new DateTime().Add(data.open_time01),
-                                                                string.IsNullOrEmpty(data.open_time02_str) ? DateTime.MinValue : new DateTime().Add(data.open_time02),
-                                                                string.IsNullOrEmpty(data.open_time03_str) ? DateTime.MinValue : new DateTime().Add(data.open_time03),
-                                                                string.IsNullOrEmpty(data.open_time04_str) ? DateTime.MinValue : new DateTime().Add(data.open_time04),
-                                                                string.IsNullOrEmpty(data.open_time05_str) ? DateTime.MinValue : new DateTime().Add(data.open_time05),
+            // Each open time is added to today's date, so it carries the time of day on the
+            // current day; an empty string gives DateTime.MinValue.
+            DateTime[] s_open_times = new DateTime[5] {         string.IsNullOrEmpty(data.open_time01_str) ? DateTime.MinValue : currentTime.Date.Add(data.open_time01),
+                                                                string.IsNullOrEmpty(data.open_time02_str) ? DateTime.MinValue : currentTime.Date.Add(data.open_time02),
+                                                                string.IsNullOrEmpty(data.open_time03_str) ? DateTime.MinValue : currentTime.Date.Add(data.open_time03),
+                                                                string.IsNullOrEmpty(data.open_time04_str) ? DateTime.MinValue : currentTime.Date.Add(data.open_time04),
+                                                                string.IsNullOrEmpty(data.open_time05_str) ? DateTime.MinValue : currentTime.Date.Add(data.open_time05),
                                                         };
             
             foreach (DateTime open_start in s_open_times)
             {
                 var open_end = open_start.AddMinutes(data.open_min);
 
-                // Because each open_start falls on year 1, it is earlier than any current time, so
-                // the first slot always matches and later slots are never reached.
-                if (open_start <= currentTime && currentTime <= lastTime)
+                // The slot matches only when the current time lies between its start and end.
+                if (open_start <= currentTime && currentTime <= open_end)
                 {
-                    // open_end is open_start plus open_min minutes, still on year 1; for example
-                    // 10:00 plus 90 minutes gives 11:30 on year 1.
+                    // open_end is open_start plus open_min minutes on the current day; for example
+                    // 10:00 plus 90 minutes gives 11:30 today.
                     lastTime = open_end;
                     break;
                 }
