@@ -280,9 +280,9 @@ public partial class GameDataTable : MonoBehaviour {
 				continue;
 			}
 			
-			// The rate pass compares rank_rate with the RankMin/RankMax columns, not with the
-			// Percent columns loaded alongside them.
-			if(data.guildContributionRankMin  <= rank_rate && rank_rate <= data.guildContributionRankMax)
+			// The rate pass compares rank_rate with the PercentMin/PercentMax columns loaded
+			// alongside the rank columns.
+			if(data.guildContributionPercentMin  <= rank_rate && rank_rate <= data.guildContributionPercentMax)
 			{
 				return data;
 			}
