@@ -86,6 +86,7 @@ public class GemRefineryScript : MonoBehaviour {
 		
 		refineCost.text = string.Empty;
 		decompositionCost.text = string.Empty;
+		refineSelectGem = GEM_TYPE.RED_GEM;
 		refineSelectGrade = -1;
 		
 		src_gem_path = string.Empty;
