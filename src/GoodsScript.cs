@@ -140,6 +140,7 @@ public class GoodsScript : MonoBehaviour
                     obj.SetActive(true);
 
                     Lock.SetActive (false);
+                    LockDisable.SetActive (false);
                     buyBtn.SetActive(true);
                     
                     UnlockPriceCash.SetActive(false);

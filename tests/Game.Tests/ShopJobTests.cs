@@ -104,7 +104,7 @@ public class ShopJobTests
 
 	// The random goods shop: the refresh (confirmed) deals the three open slots anew (rare scrolls for 10,000 gold) and
 	// keeps the locked ones; one of them is bought and is sold out; the first locked slot is unlocked for 1,000 gold and
-	// gets goods too.
+	// gets goods too, without the locked slots' overlay.
 	[Fact]
 	public void RandomGoodsShop_BuyRefreshAndUnlockASlot()
 	{
@@ -125,6 +125,8 @@ public class ShopJobTests
 			Assert.Equal(8, Count(unlocked, "UnlockGold  [UILabel: \"1000\"]"));
 			Assert.Contains("goldLabel  [UILabel: \"9,989,000\"]", unlocked);
 			Assert.Equal(9989000, Data.userinfo.gold);
+			// the lock overlay (LockDisable, a blank here that show leaves out) is off on every dealt slot
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GoodsScript>(), g => g.currentInfo != null && g.currentInfo.status != PACKAGE_STATUS_TYPE.LOCKED && g.LockDisable.activeSelf);
 		});
 	}
 
