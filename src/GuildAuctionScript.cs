@@ -106,10 +106,11 @@ public class GuildAuctionScript : MonoBehaviour
             auctioninfo = r;
         }));
 
-        // On a null reply or a missing slot, this returns before the loading indicator is
-        // destroyed.
+        // On a null reply or a missing slot, the loading indicator is destroyed before this
+        // returns.
         if (auctioninfo == null)
         {
+            loading.SendMessage("SetDestroy");
             yield break;
         }
 
@@ -118,6 +119,7 @@ public class GuildAuctionScript : MonoBehaviour
         if(findSlot==null)
         {
             Debug.LogError(string.Format("Not Find Item ID [{0}]", id));
+            loading.SendMessage("SetDestroy");
             yield break;
         }
 
@@ -161,6 +163,7 @@ public class GuildAuctionScript : MonoBehaviour
 
         if (auctioninfo == null)
         {
+            loading.SendMessage("SetDestroy");
             yield break;
         }
 
@@ -169,6 +172,7 @@ public class GuildAuctionScript : MonoBehaviour
         if (findSlot == null)
         {
             Debug.LogError(string.Format("Not Find Item ID [{0}]", id));
+            loading.SendMessage("SetDestroy");
             yield break;
         }
 
