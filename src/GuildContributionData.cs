@@ -128,7 +128,7 @@ public class CGuildContributionReward
     public bool IsInContribution(int contrib)
     {
 		// Both bounds are inclusive: Excess 100 and Under 200 accept 100 through 200.
-		return (totalConrtibutionExcess <= contrib && contrib <= totalConrtibutionUnder) ? true : false;
+		return (totalConrtibutionExcess <= contrib && (totalConrtibutionUnder == 0 || contrib <= totalConrtibutionUnder)) ? true : false;
     }
 
 	/// <summary>
