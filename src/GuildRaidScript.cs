@@ -587,7 +587,7 @@ public class GuildRaidScript : MonoBehaviour {
 		yield return StartCoroutine(UserDataManager.Instance().GetGuildInfo(UserDataManager.Instance().userinfo.guildId,(gi)=>{guildInfo = gi;}));
 		GuildRaidInfo raidInfo = null;
 		yield return StartCoroutine(UserDataManager.Instance().GetGuildRaidInfo(UserDataManager.Instance().userinfo.guildId,(gr)=>{raidInfo=gr;},false));
-		if(guildInfo == null){
+		if(guildInfo == null || raidInfo == null){
 			yield return MessageBox.ShowOk("Text_GuildInfo_Failed",(_bOK)=>{}, null, 10000);// メッセージボックス
 			loading.SendMessage("SetDestroy");
 			yield break;
@@ -607,7 +607,7 @@ public class GuildRaidScript : MonoBehaviour {
 				}
 			}
 			System.DateTime enterTime = raidInfo.currentJoinUserStartDate;
-			yield return MessageBox.ShowOk(string.Format(Localization.Get("Text_GuildRaid_MemberJoining"), currentMember.name, enterTime.Hour, enterTime.Minute),(r)=>{}, null, 10000 );	// メッセージボックス	
+			yield return MessageBox.ShowOk(string.Format(Localization.Get("Text_GuildRaid_MemberJoining"), currentMember != null ? currentMember.name : "", enterTime.Hour, enterTime.Minute),(r)=>{}, null, 10000 );	// メッセージボックス	
 			yield break;
 		}
 
