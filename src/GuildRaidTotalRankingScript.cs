@@ -55,6 +55,7 @@ public class GuildRaidTotalRankingScript : MonoBehaviour {
     /// </summary>
     private GuildRaidTotalRankInfo[] raidRankInfos = new GuildRaidTotalRankInfo[2];
     private List<GameObject> gridItemList = new List<GameObject>(100);
+    private List<GameObject> activeLoadings = new List<GameObject>();
     
 	/// <summary>
 	/// Clears the cached season results so reopening the window fetches fresh data, then rebinds
@@ -132,6 +133,15 @@ public class GuildRaidTotalRankingScript : MonoBehaviour {
         gameObject.SetActive(false);
     }
 
+    void OnDisable() {
+        // Coroutines stop with the object, so any loading indicators they own are removed here.
+        for (int i = 0; i < activeLoadings.Count; i++) {
+            if (activeLoadings[i] != null)
+                activeLoadings[i].SendMessage("SetDestroy");
+        }
+        activeLoadings.Clear();
+    }
+
     /// <summary>
     /// Loads the selected layer once, then fills the player's guild entry and the top list; a null
     /// or empty result shows the no-record text.
@@ -144,6 +154,7 @@ public class GuildRaidTotalRankingScript : MonoBehaviour {
         NoRanking.text = string.Empty;
 
         GameObject loading = UtilFunctions.GetLoadingProgress();
+        activeLoadings.Add(loading);
         GuildRaidTotalRankInfo data = raidRankInfos[(int)type];
         // 이미 받은 데이타가 있으면, 처리 X
         if(data == null) {
@@ -182,6 +193,7 @@ public class GuildRaidTotalRankingScript : MonoBehaviour {
         }
 
         // The loading indicator is removed on every path that reaches here.
+        activeLoadings.Remove(loading);
         loading.SendMessage("SetDestroy");
     }
 
