@@ -372,8 +372,8 @@ public class GuildScript : MonoBehaviour {
 
 		long myGuildId = UserDataManager.Instance().userinfo.guildId;
 		GuildInfo detailInfo = null;
-		// This fetch only updates the member count header. detailInfo is used without a null check
-		// here.
+		// This fetch only updates the member count header. The header is left as is when no info
+		// came back.
 		yield return StartCoroutine(UserDataManager.Instance().GetGuildInfo(myGuildId,
 		                                                             (GuildInfo info) =>
 		                                                             {
@@ -383,7 +383,7 @@ public class GuildScript : MonoBehaviour {
         if (group_manage != null)
         {
 	        GuildInfoSlot infoSlot = group_manage.GetComponent<GuildInfoSlot>();
-	        if (infoSlot != null)
+	        if (infoSlot != null && detailInfo != null)
 		        infoSlot.Initialize_ManagementTab(detailInfo.members, detailInfo.max_members);            
         }
 
@@ -705,7 +705,7 @@ public class GuildScript : MonoBehaviour {
 			group_contribution.SetActive(false);
 		}
 
-		yield return StartCoroutine(RefreshGuildManage(detailInfo.guild_members));
+		yield return StartCoroutine(RefreshGuildManage(detailInfo != null ? detailInfo.guild_members : null));
 
         loading.SendMessage("SetDestroy");
     }
@@ -753,7 +753,7 @@ public class GuildScript : MonoBehaviour {
         }
 
         // The true flag selects the request button group on each slot.
-        yield return StartCoroutine(RefreshGuildManage(detailInfo.awaiting_members, true));
+        yield return StartCoroutine(RefreshGuildManage(detailInfo != null ? detailInfo.awaiting_members : null, true));
 
         loading.SendMessage("SetDestroy");
     }
