@@ -36,6 +36,11 @@ public class GuildWarBannedHero : MonoBehaviour
 
             // A vnum with no hero data would leave hero null here.
             CSDataLibrary.CHeroData hero = GameDataTable.Instance().GetHeroInfo(bannedVNums[i]);
+            if (hero == null)
+            {
+                gridItemList[i].SetActive(false);
+                continue;
+            }
             heroSlot.Initialize(hero.vnum,
                 0,
                 0,
