@@ -69,6 +69,7 @@ public class GuildWarDefenceDeckInfo : MonoBehaviour
 
 			if (playerInfoToShow == null)
 			{
+				loading.SendMessage("SetDestroy");
 				MessageBox.ShowOk("ERR_FAILED_TO_GET_USER_INFO", (b) => { ;});
 				yield break;
 			}
