@@ -202,6 +202,12 @@ public class GuildWarDefenceDeckScript : MonoBehaviour
 			}
 		}));
 
+		if(targetParty == null)
+		{
+			loading.SendMessage("SetDestroy");
+			yield break;
+		}
+
 		if(targetParty.Count == 0)
 		{
 			targetParty.slot0	= 1;
