@@ -52,8 +52,9 @@ public class GuildWareHouseRequestedMemberSlot : MonoBehaviour
             // Requests the face before reading it, so a cached texture shows at once and an
             // uncached one stays blank here.
             LoadFaceIcons textureLoader = UtilFunctions.GetTextureLoader();
-            // Unlike UpdateFace, this does not check leaderInfo for null.
-            textureLoader.RequestHeroFace(memberinfo.leaderInfo.FACE);
+            // Like UpdateFace, this skips the request when leaderInfo is null.
+            if (memberinfo.leaderInfo != null)
+                textureLoader.RequestHeroFace(memberinfo.leaderInfo.FACE);
             UpdateFace();
 
             face.gameObject.SetActive(true);
