@@ -263,8 +263,9 @@ public class GuildWareHouseScript : MonoBehaviour
             if (isValid)
             {
                 var rewardName = UtilFunctions.GetRewardTextSimplicity(requestedItemInfo.iteminfo.reward_type, "Text_GuildTender_RewardInfo_{0}", requestedItemInfo.iteminfo.reward_value0, requestedItemInfo.iteminfo.reward_value1, requestedItemInfo.iteminfo.reward_value2);
-                // The requested item is added to the current leader selection instead of replacing
-                // it. A random hand-out therefore sends anything already selected along with it.
+                // The current leader selection is replaced with just the requested item before the
+                // random hand-out.
+                lstSelectItem.Clear();
                 AddItemID(requestedItemInfo.iteminfo.id, rewardName);
 
                 StartCoroutine(ProcessGuildWareHouseMemberRewardGiving(lstMemberIds, GuildWareItemType.Random));
@@ -386,10 +387,11 @@ public class GuildWareHouseScript : MonoBehaviour
             detailInfo = info;
         }));
 
-        // If no guild info arrives, the coroutine ends without destroying the loading indicator
-        // created above.
+        // If no guild info arrives, the loading indicator created above is destroyed and the
+        // coroutine ends.
         if (detailInfo == null)
         {
+            loading.SendMessage("SetDestroy");
             yield break;
         }
         // Only the guild owner counts as manager. This flag decides whether member reward buttons
