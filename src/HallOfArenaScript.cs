@@ -314,8 +314,8 @@ public class HallOfArenaScript : MonoBehaviour
 		}
 		for (int i = Idx; i < Idx + BlockBase.Length; ++i)
 		{
-			GameObject baseObj = BlockBase[Mathf.Abs(i) % BlockBase.Length];
-			// Blocks are laid out leftward by index, with Mathf.Abs keeping the array index
+			GameObject baseObj = BlockBase[((i % BlockBase.Length) + BlockBase.Length) % BlockBase.Length];
+			// Blocks are laid out leftward by index, with the wrapped modulo keeping the array index
 			// non-negative when Idx is -1.
 			baseObj.transform.localPosition = new Vector3(-BlockOffset * i, baseObj.transform.localPosition.y, 0.0f);
 		}
@@ -323,7 +323,7 @@ public class HallOfArenaScript : MonoBehaviour
 	
 	public void OnPrev()
 	{
-		if (bMoving)
+		if (bMoving || !bInitialized)
 			return;
 		++CurSpotIdx;
 		RepositionBlocks(true);
@@ -341,7 +341,7 @@ public class HallOfArenaScript : MonoBehaviour
 	
 	public void OnNext()
 	{
-		if (bMoving)
+		if (bMoving || !bInitialized)
 			return;
 		// Index 0 is the newest entry, so there is nothing further to move to.
 		if (CurSpotIdx == 0)
