@@ -370,6 +370,9 @@ public class HeroAwakeScript : MonoBehaviour
         }
        
 		// The awakened hero has a new UID, so the screen reloads from the user's character table.
+		if (!UserDataManager.Instance().charInfo.ContainsKey(resultHeroUID))
+			yield break;
+
 		targetInfo = UserDataManager.Instance().charInfo[resultHeroUID];
 		
         Initialize(targetInfo);
