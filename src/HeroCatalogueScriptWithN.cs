@@ -203,9 +203,9 @@ public class HeroCatalogueScriptWithN : MonoBehaviour
 			heroBase.gameObject.SetActive(false);
 			heroGrid.Reposition();
 		}
-		// Selects the first hero shown; with an empty list firstSlot stays null and OnHero
-		// dereferences it.
-		this.OnHero(firstSlot);
+		// Selects the first hero shown; with an empty list firstSlot stays null and nothing is
+		// selected.
+		if(firstSlot != null) this.OnHero(firstSlot);
 
 		splitBase.SetActive(false);
 		heroBase.gameObject.SetActive(false);
