@@ -146,15 +146,16 @@ public class HeroCostumeScript : MonoBehaviour
 		// ordering, so ties and relative order among owned entries are not guaranteed stable.
 		heroCostumeDatas.Sort( 
 		              delegate (CHeroCostumeData x, CHeroCostumeData y) { 
+						bool xOwned = false, yOwned = false;
 						foreach ( var item in myCostumeDatas )
 						{
 							if ( x.id == item.cnum )
-								return -1;
-							else if ( y.id == item.cnum )
-								return 1; 
+								xOwned = true;
+							if ( y.id == item.cnum )
+								yOwned = true; 
 						}
 				
-						return 0;
+						return xOwned == yOwned ? 0 : (xOwned ? -1 : 1);
 					});
 		
 		// 지금 데이터에는 자기 장비 표시해준다
