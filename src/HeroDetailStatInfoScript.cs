@@ -64,7 +64,7 @@ public class HeroDetailStatInfoScript : MonoBehaviour {
 		curHeroID = this.GetComponentInParent<WorldInventoryScript>().SelectedCharacterID;
 
 		// The stat rows are cloned from statLabel only on the first open; HP reuses the template
-		// itself. IGNORE_DEF and STUN_RATE are never created here, so they stay null.
+		// itself. IGNORE_DEF and STUN_RATE are created only in SpecialMode, otherwise they stay null.
 		if(!bTextInit) {
 			GetAbilityUpDown(HP = statLabel.GetComponent<UILocalize>());
 
@@ -93,6 +93,8 @@ public class HeroDetailStatInfoScript : MonoBehaviour {
 			MOVE_SPEED.key = "Text_MOVE_SPEED";
 
 			if(SpecialMode) {
+				GetAbilityUpDown(IGNORE_DEF = MakeAbilityLabel(statLabel));
+				GetAbilityUpDown(STUN_RATE = MakeAbilityLabel(statLabel));
 				IGNORE_DEF.key = Localization.Get("Text_IGNORE_DEF");
 				STUN_RATE.key = Localization.Get("Text_STUN_RATE");
 			}
@@ -214,7 +216,8 @@ public class HeroDetailStatInfoScript : MonoBehaviour {
 	/// </summary>
 	protected IEnumerator CloseProcess()
 	{
-		Tween.PlayReverse();
+		if(Tween != null)
+			Tween.PlayReverse();
 		
 		yield return new WaitForSeconds(0.2f);
 		
