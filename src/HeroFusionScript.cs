@@ -413,9 +413,9 @@ public class HeroFusionScript : MonoBehaviour
 				++currentSkillLevel;
 		}
 		
-		// True only when the summed levels, counting queued same-kind materials, exactly equal the
+		// True when the summed levels, counting queued same-kind materials, reach or pass the
 		// summed max.
-		var bMaxSkillLevel	= maxSkillLevel == currentSkillLevel;
+		var bMaxSkillLevel	= currentSkillLevel >= maxSkillLevel;
 		var same_kind2	= target.proto.Kind == materialCandidate.proto.Kind || materialCandidate.proto.Job == CSDataLibrary.JOB_TYPE.Skill;
 		
 		if( bMax && bMaxSkillLevel )
@@ -639,6 +639,26 @@ public class HeroFusionScript : MonoBehaviour
 		var progress		= UtilFunctions.GetLoadingProgress( 0 );
 		
 		yield return StartCoroutine( UserDataManager.Instance().GetPartyInfo() );
+		// A material in an arena or guild arena defence party stops fusion before any party is
+		// changed or saved.
+		foreach( var partyContainer in UserDataManager.Instance().partyInfo )
+		{
+			if( partyContainer.Value == null || ( partyContainer.Key != PARTY_TYPE.ARENA_DEFENCE && partyContainer.Key != PARTY_TYPE.GUILD_ARENA_DEFENCE ) )
+				continue;
+			foreach( var party in partyContainer.Value )
+			{
+				if( party.Value.Count <= 0 )
+					continue;
+				for( var i = 0; i < 6; ++i )
+				{
+					if( party.Value[i] == 0 || !material_uids.Contains( party.Value[i] ) )
+						continue;
+					progress.SendMessage( "SetDestroy", SendMessageOptions.DontRequireReceiver );
+					yield return MessageBox.ShowOk( partyContainer.Key == PARTY_TYPE.ARENA_DEFENCE ? "Text_FusionMtlArenaMember" : "Text_FusionMaterial_GuildWarDefencePartyMember", (result) => {}, "Text_OK" );
+					yield break;
+				}
+			}
+		}
 		bool bNoPartyMember = false;
 		// Removes materials from parties one party at a time. After each SetParty the scan starts
 		// again from the top, until a full pass finds no material left.
