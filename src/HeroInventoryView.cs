@@ -23,6 +23,7 @@ public class HeroInventoryView : MonoBehaviour
     protected class SlotInfo<T> where T : class
     {
         public T slot;
+        public T origin;
         public int viewIdx = -1;
     }
 
@@ -172,27 +173,32 @@ public class HeroInventoryView : MonoBehaviour
                 var heroInfo = doc.heroInfos[viewIdx];
 
                 SlotInfo<HeroSlot> slotInfo = null;
-                if (heroSlotPool.slotPool.Count > 0)
+                HeroSlot slotSelect = heroSlot;
+                if ( heroInfo.IsFriend && heroSlotForFriend != null )
+                {
+                    slotSelect = heroSlotForFriend;
+                }
+
+                var idleNode = heroSlotPool.slotPool.First;
+                while (idleNode != null && idleNode.Value.origin != slotSelect)
+                    idleNode = idleNode.Next;
+
+                if (idleNode != null)
                 {
                     // 유휴목록에서 선택
-                    slotInfo = heroSlotPool.slotPool.First();
-                    heroSlotPool.slotPool.RemoveFirst();
+                    slotInfo = idleNode.Value;
+                    heroSlotPool.slotPool.Remove(idleNode);
                 }
                 else
                 {
                     // 없으면 새로 만들어야 한다.
                     slotInfo = new SlotInfo<HeroSlot>();
 
-                    HeroSlot slotSelect = heroSlot;
-                    if ( heroInfo.IsFriend && heroSlotForFriend != null )
-                    {
-                        slotSelect = heroSlotForFriend;
-                    }
-
-                    // The template is picked only when a new clone is made. A slot taken from the
-                    // idle list keeps whichever template it was cloned from.
+                    // The template is picked first. Only an idle slot cloned from that same
+                    // template is reused.
                     var newGo = slotSelect.gameObject.MakeClone();
                     slotInfo.slot = newGo.GetComponent<HeroSlot>();
+                    slotInfo.origin = slotSelect;
                 }
                 slotInfo.viewIdx = viewIdx;
 
