@@ -272,8 +272,8 @@ public class HeroMixScript : MonoBehaviour
         MakeFavoriteCharInfos(ref tempCharInfos);
         CharacterInformation[] arrCharacterInfos = tempCharInfos.ToArray();
 
-        // charInfos gathers the candidate heroes of every slot without duplicates. A hero offered
-        // by a slot it does not MATCH is disabled, which makes it visible but not selectable.
+        // charInfos gathers the candidate heroes of every slot without duplicates. A hero that no
+        // offering slot MATCHes is disabled, which makes it visible but not selectable.
         List<CharacterInformation> charInfos = new List<CharacterInformation>(200);
         List<long> disableIds = new List<long>();
 
@@ -312,6 +312,10 @@ public class HeroMixScript : MonoBehaviour
                         disableIds.Add(slotInfo.id);
                     }
                     charInfos.Add(slotInfo);
+                }
+                else if (mtlSlot.MATCH(slotInfo))
+                {
+                    disableIds.Remove(slotInfo.id);
                 }
             }
         }
