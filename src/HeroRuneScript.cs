@@ -354,6 +354,8 @@ public class HeroRuneScript : MonoBehaviour
 	/// </summary>
 	private void SetHeroStat()
 	{
+		if (targetHero == null)
+			return;
 		long[] items = { targetHero.itemSlot0, targetHero.itemSlot1, targetHero.itemSlot2, targetHero.itemSlot3, targetHero.itemSlot4, targetHero.itemSlot5 };
 		if (selectedEquippedSlotIndex == -1 || selectedRuneId == 0)
 		{
@@ -1002,6 +1004,7 @@ public class HeroRuneScript : MonoBehaviour
 		yield return StartCoroutine(UserDataManager.Instance().SellRune(new List<long>() { selectedRuneId }));
 
 		runeContainer.SelectItem(selectedRuneId, false);
+		SelectedRuneDetail.Initialize(null);
 		SelectedRuneDetail.gameObject.SetActive(false);
 		RefreshInventory(false);
 	}
