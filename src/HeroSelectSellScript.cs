@@ -118,6 +118,13 @@ public class HeroSelectSellScript : MonoBehaviour {
         CharacterInformation info = slot.GetCharacterInformation();
         // Empty slots give no information and are ignored.
         if(info != null) {
+            if(heroInventoryScript == null) {
+                heroInventoryScript = GetComponentInParent<WorldInventoryScript>();
+                if( null == heroInventoryScript) {
+                    Debug.LogError("OnHero : Not Find heroInventoryScript");
+                    return;
+                }
+            }
             heroInventoryScript.OnHero(slot);
         }
     }
