@@ -244,15 +244,15 @@ public class HeroTranscendenceScript : MonoBehaviour {
 		string transString = "Text_Transcendence_H";
 		
 		int transNext = transLevel + 1;
-		// At trans level 0 the text key is built from the linked trans hero's vnum. The lookup
-		// result is used without a null check, unlike in SetTargetHero.
+		// At trans level 0 the text key is built from the linked trans hero's vnum. Without a
+		// linked trans hero the hero's own vnum is used.
 		if(targetInfo.trans_level == 0) {
 			//트랜스페디아에 발견되지 않은 허수아비일 경우 이므로 무조건 6성 3돌진화 됨
 			CHeroData tranData = GameDataTable.Instance().GetFindTransHero(targetInfo.vnum);
 			
 			// The key has the form "Text_Transcendence_H<vnum>_<transLevel+1>", e.g. vnum 1234 at
 			// level 2 gives "Text_Transcendence_H1234_3".
-			transString += tranData.vnum.ToString() + "_" + transNext.ToString();
+			transString += (tranData != null ? tranData.vnum : targetInfo.vnum).ToString() + "_" + transNext.ToString();
 		}
 		else {
 			transString += targetInfo.vnum.ToString() + "_" + transNext.ToString();
