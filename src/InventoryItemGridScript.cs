@@ -17,7 +17,7 @@ public class InventoryItemGridScript : MonoBehaviour
 		itemInfos.Clear();
 		itemInfos.AddRange(items);
 		slotBase.gameObject.SetActive(false);
-		foreach (HeroSlot obj in GetComponentsInChildren<HeroSlot>())
+		foreach (ItemSlot obj in GetComponentsInChildren<ItemSlot>())
 		{
 			if (obj != slotBase)
 			{
@@ -41,7 +41,7 @@ public class InventoryItemGridScript : MonoBehaviour
 
 	public void Clear()
 	{
-		foreach (HeroSlot obj in GetComponentsInChildren<HeroSlot>())
+		foreach (ItemSlot obj in GetComponentsInChildren<ItemSlot>())
 		{
 			if (obj != slotBase)
 			{
