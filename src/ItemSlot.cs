@@ -133,9 +133,8 @@ public class ItemSlot : SlotBase
 
             if (GrinderMaxLevel)
             {
-                // On the null path this hides the whole slot, not just the label, whenever a
-                // GrinderMaxLevel label is wired.
-                this.gameObject.SetActive(false);
+                // On the null path this hides the GrinderMaxLevel label.
+                GrinderMaxLevel.gameObject.SetActive(false);
             }
 
 			if( UpgradeByRune)
