@@ -359,13 +359,13 @@ public class KaKaoFriendInfoScript : MonoBehaviour {
 		GameObject loading = UtilFunctions.GetLoadingProgress(0);
 
 		yield return StartCoroutine(UserDataManager.Instance().InviteKakaoFriend(target.uuid, delegate(UserDataManager.InviteInfo info) {
-			// The invite is recorded locally even when the server returns null info, which hides
+			// The invite is recorded locally only when the server returns info, which hides
 			// the invite button on the next refresh for 31 days; the slot buttons change only on
 			// success.
 			string json = PlayerPrefsScript.GetString("KakaoInvites", "{}");
 			Dictionary<string,DateTime> invites = JsonMapper.ToObject<Dictionary<string,DateTime>>(json);
 
-			if (!invites.ContainsKey(target.uuid)) {
+			if (info != null && !invites.ContainsKey(target.uuid)) {
 				invites.Add(target.uuid, UserDataManager.Instance().Now);
 			}
 
