@@ -28,6 +28,7 @@ public class KaKaoFriendInfoSlot : MonoBehaviour {
 	public void Initialize(KakaoPlatform.FriendInfo data, FriendInformation friendInfo = null) {
 		Data = data;
         FriendData = friendInfo;
+		bCompletedLoadThumbnail = false;
 
 		if(msgDisableButton != null) {
 			msgDisableButton.SetActive(!data.allowed_msg);
