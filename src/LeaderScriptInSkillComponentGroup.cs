@@ -243,9 +243,8 @@ public class LeaderScript : MonoBehaviour
 					break;
 				default:
 					{
-						// CreateModifier(float) switches on Type, not Type2, so a second-slot
-						// TakeHealUp only produces a modifier when the first slot's Type is also
-						// TakeHealUp.
+						// CreateModifier(float) switches on Type2, so a second-slot TakeHealUp
+						// produces a modifier whatever the first slot's Type is.
 						Modifier modifier = CreateModifier(Amount2);
 						if (modifier != null)
 						{
@@ -428,7 +427,7 @@ public class LeaderScript : MonoBehaviour
 
 	protected Modifier CreateModifier(float _value)
 	{
-		switch (Type)
+		switch (Type2)
 		{
 			case LeaderType.TakeHealUp: return new Mod_TakeHealUp(_value);
 		}
