@@ -104,6 +104,7 @@ public class LevelTest : MonoBehaviour {
 		if(prefab == null)
         {
             Debug.LogError(string.Format("Failed to load {0}", info2.prefab_path));
+            return null;
         }
 
 		// Throws if no place of this side has index place, so place must match a PlaceIndex in the
@@ -114,8 +115,7 @@ public class LevelTest : MonoBehaviour {
 		if (bEnemy)// 몬스터일 경우
 			qt = Quaternion.AngleAxis(-90, Vector3.up);
 
-		// A failed prefab load is only logged above, so a null prefab still reaches Instantiate
-		// and fails here.
+		// A failed prefab load is logged and returns above, so prefab is not null here.
 		GameObject newbie = Instantiate(prefab, placeObject.position, qt) as GameObject;
 
 		newbie.name = prefab.name;
@@ -236,6 +236,8 @@ public class LevelTest : MonoBehaviour {
 			if (info.vnum != 0)
 			{
 				GameObject monster = CreatePlayer(gdt, info.vnum, info.level, i + 1, false);
+				if (monster == null)
+					continue;
 				PlayerController pc = monster.GetComponent<PlayerController>();
 				// HP and HPMaximum use the same factor so the hero still starts at full health.
 				pc.characterInfo.HP = Mathf.RoundToInt(pc.characterInfo.HP * info.HP);
@@ -253,6 +255,8 @@ public class LevelTest : MonoBehaviour {
 				if (info.vnum != 0)
 				{
 					GameObject monster = CreatePlayer(gdt, info.vnum, info.level, i + 1, true);
+					if (monster == null)
+						continue;
 					PlayerController pc = monster.GetComponent<PlayerController>();
 					pc.characterInfo.HP = Mathf.RoundToInt(pc.characterInfo.HP * info.HP);
 					pc.characterInfo.HPMaximum = Mathf.RoundToInt(pc.characterInfo.HPMaximum * info.HP);
@@ -333,6 +337,8 @@ public class LevelTest : MonoBehaviour {
 			// minus one.
 			int place = party.GetPartySlot(hero.id);
 			GameObject newbie = CreatePlayer(GameDataTable.Instance(), hero.vnum, hero.level, place, bEnemy);
+			if (newbie == null)
+				continue;
 			PlayerController pc = newbie.GetComponent<PlayerController>();
 			// The arena STAT replaces the table stats but has no place, so PLACE_INDEX is saved
 			// first and put back.
