@@ -361,7 +361,7 @@ public class LineEffect : MonoBehaviour
 			{
 				Stop();
 			}
-			else if (destroyRequest)
+			else if (destroyRequest && bPlaying)
 			{
 				Stop();
 			}
