@@ -15,6 +15,7 @@ public class LoadingProgressScript : MonoBehaviour {
 			panel.alpha = 0.004f;
 		}
 		LoadingCount ++;
+		bAlreadyDecCount = false;
 		enableTime = RealTime.time;
 	}
 	
