@@ -118,12 +118,9 @@ public class MailReaderScript : MonoBehaviour {
 		{
 			// Puts USER_EXP, then GOLD, ahead of other rewards.
 			mailInfo.rewards.Sort((RewardInfo a, RewardInfo b) => {
-				if (a.reward == CSDataLibrary.REWARD_TYPE.USER_EXP)
-					return -1;
-				else if (a.reward == CSDataLibrary.REWARD_TYPE.GOLD && b.reward != CSDataLibrary.REWARD_TYPE.USER_EXP)
-					return -1;
-				else
-					return 0; 
+				int rankA = a.reward == CSDataLibrary.REWARD_TYPE.USER_EXP ? 0 : (a.reward == CSDataLibrary.REWARD_TYPE.GOLD ? 1 : 2);
+				int rankB = b.reward == CSDataLibrary.REWARD_TYPE.USER_EXP ? 0 : (b.reward == CSDataLibrary.REWARD_TYPE.GOLD ? 1 : 2);
+				return rankA.CompareTo(rankB);
 			});
 
 			// Templates must be active while cloning so the clones start active, and while

@@ -38,9 +38,9 @@ public class MailFriendJobTests
 			Assert.Contains(Label("titleLabel", "Text with Item!"), reader);
 			Assert.Contains(Label("textLabelForReward", "Hello! Welocome to Hell!!"), reader);
 			Assert.Contains(Label("amountLabel", "X 10000"), reader);
-			Assert.Contains("GoldReward(Clone)", reader);
-			Assert.Contains("ExpReward(Clone)", reader);
-			Assert.Contains("Reward(Clone)", reader);
+			// The rewards in the order experience, gold, then the rest.
+			Assert.Equal(new[] { "ExpReward(Clone)", "GoldReward(Clone)", "Reward(Clone)" },
+				Regex.Matches(Part(reader, "RewardTable"), @"\w*Reward\(Clone\)").Select(m => m.Value));
 			Assert.Contains("RecieveButton  [UIButton: enabled]", reader);
 			// The reader closed, the mail left the mailbox and the list, and its gold came to the user.
 			Assert.Equal(27, User.mailInfos.Values.Count(m => m.title == "Text with Item!"));
