@@ -53,6 +53,7 @@ public class MailSlot : MonoBehaviour
     public void Initialize(MailInformation mail)
     {
         mailInfo = mail;
+        bExpired = false;
 
         // For max-level mail the first reward's value1 is read as a hero vnum. It replaces
         // leader_vnum, so the portrait shows that hero, and the hero's localized name becomes the
@@ -60,7 +61,7 @@ public class MailSlot : MonoBehaviour
         if (mailInfo.title == "TEXT_MAXLEVEL_MAIL")
         {
             int heroVnum = mail.leader_vnum;
-            if (mail.rewards.Count > 0)
+            if (mail.rewards != null && mail.rewards.Count > 0)
             {
                 // int.Parse throws if value1 is not an integer.
                 heroVnum = int.Parse(mail.rewards[0].value1);
