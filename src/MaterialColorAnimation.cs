@@ -44,11 +44,14 @@ public class MaterialColorAnimation : MonoBehaviour
 		orgSpeed = this.speed;
 		this.speed = speed;
 		timerValue = 0;
+		step = 0;
+		bTimerStarted = true;
 	}
 	
 	public void TimerStart()
 	{
 		timerValue = 0;
+		step = 0;
 		bTimerStarted = true;
 
 		// The delay is copied so it runs again on every enable, not only the first.
@@ -99,8 +102,8 @@ public class MaterialColorAnimation : MonoBehaviour
 				}
 				else if( type == TYPE.PINGPONG )
 				{
-					// PINGPONG rises at speed, then falls at speed2; step is never reset, so a
-					// loop repeats only the falling half.
+					// PINGPONG rises at speed, then falls at speed2; a loop restarts from the
+					// rising half.
 					if( step == 0 )
 					{
 						timerValue += Time.deltaTime*speed;
@@ -125,9 +128,15 @@ public class MaterialColorAnimation : MonoBehaviour
 				{
 					if( isLoop == true )
 					{
-						// Keeps the overshoot past the end point for looping. For PINGPONG the
-						// value is below 0, so it drops further.
-						timerValue--;
+						// Keeps the overshoot past the end point for looping. PINGPONG
+						// restarts its rising half from 0.
+						if( type == TYPE.PINGPONG )
+						{
+							step = 0;
+							timerValue = 0;
+						}
+						else
+							timerValue--;
 					}
 					else
 					{
