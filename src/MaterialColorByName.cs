@@ -15,7 +15,7 @@ public class MaterialColorByName : MonoBehaviour {
 	/// per-renderer material instance.
 	/// </summary>
 	void Update(){
-		if (targetObjects==null)
+		if (targetObjects==null || targetObjects.Length==0)
 		{
 			targetObjects = new GameObject[1];
 			targetObjects[0] = gameObject;
