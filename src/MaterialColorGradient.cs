@@ -121,7 +121,10 @@ public class MaterialColorGradient : MonoBehaviour {
 		Update ();
 	}
 	void OnEnable() {
-		Play ();
+		if ( isPlayOnAwake)
+		{
+			Play ();
+		}
 	}
 	void Update () {
 		if ( bPlaying)
