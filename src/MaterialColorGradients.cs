@@ -104,7 +104,10 @@ public class MaterialColorGradients : MonoBehaviour {
 		Update ();
 	}
 	void OnEnable() {
-		Play ();
+		if ( isPlayOnAwake)
+		{
+			Play ();
+		}
 	}
 	void Update () {
 		if ( bPlaying)
@@ -124,9 +127,15 @@ public class MaterialColorGradients : MonoBehaviour {
 						if( isAutoDestruction) {
 							Destroy( gameObject );
 						}else if( gradients[gradientIndex].nextPlayIndex != -1) {
-
-							//再生中のグラデーションを変更する
-							SetMaterialColorGradient( gradients[ gradientIndex].nextPlayIndex );
+							int nextIndex = gradients[ gradientIndex].nextPlayIndex;
+							if ( nextIndex >= 0 && nextIndex < gradients.Length) {
+								//再生中のグラデーションを変更する
+								SetMaterialColorGradient( nextIndex );
+								if ( !bPlaying) {
+									Play ();
+								}
+								return;
+							}
 						}
 					}
 				}
