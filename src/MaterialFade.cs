@@ -227,7 +227,8 @@ public class MaterialFade : ObjectAnimator
 					break;
 				case FADE_TYPE.RGBA:
 					
-					// RGBA leaves f white, so colours are not scaled at all.
+					// RGBA scales both colour and alpha by t.
+					f.r = f.g = f.b = f.a = t;
 					break;
 				}
 				
