@@ -87,7 +87,10 @@ public class MaterialFloatCurve : MonoBehaviour {
 		Update ();
 	}
 	void OnEnable() {
-		Play ();
+		if ( isPlayOnAwake)
+		{
+			Play ();
+		}
 	}
 	void Update () {
 		if ( bPlaying)
