@@ -42,6 +42,7 @@ public class MaterialTimerAdvance : MonoBehaviour
 		orgSpeed = this.speed;
 		this.speed = speed;
 		timerValue = 0;
+		bTimerStarted = true;
 	}
 
 	public void TimerStart()
@@ -124,8 +125,13 @@ public class MaterialTimerAdvance : MonoBehaviour
 					if( isLoop == true )
 					{
 						// Subtracting 1 keeps the overshoot, e.g. 1.02 becomes 0.02, so loops do
-						// not drift. FADE_OUT_IN does not reset step, so later loops only rise.
+						// not drift. FADE_OUT_IN resets step so each loop fades out then in again.
 						timerValue--;
+						if( type == TYPE.FADE_OUT_IN )
+						{
+							step = 0;
+							timerValue = 1;
+						}
 					}
 					else
 					{
