@@ -626,11 +626,11 @@ public class MiddleMenuScript : MonoBehaviour
             {
                 var attendanceDatas = GameDataTable.Instance().GetAttendancePackageDatas(productType);
                 // maxLevel is the count of attendance package rows for this product, so a
-                // last_receive_level above it counts as still owed here. Together with the
+                // last_receive_level below it counts as still owed here. Together with the
                 // same-day check, the button stays only while now is before bonus_expire.
                 int maxLevel = attendanceDatas.Count;
                 if (UserDataManager.Instance().Now < status.bonus_expire &&
-                    (maxLevel < status.last_receive_level || status.last_receive_date.Date == userData.Now.Date))
+                    (status.last_receive_level < maxLevel || status.last_receive_date.Date == userData.Now.Date))
                 {
                     // 보상 마지막 레벨을 아직 받지 못했거나 오늘 레벨업했지만 수령하지 않음
 
@@ -684,7 +684,8 @@ public class MiddleMenuScript : MonoBehaviour
                 // A limited-goods entry with buy_enable false means the package can no longer be
                 // bought. Its button is removed even when it is inside the open window, and the
                 // date check below is skipped.
-                if (userData.limitedGoodsInformation.TryGetValue(productType, out buyInfo) && !buyInfo.buy_enable)
+                if (userData.limitedGoodsInformation != null &&
+                    userData.limitedGoodsInformation.TryGetValue(productType, out buyInfo) && !buyInfo.buy_enable)
                 {
                     if (button != null)
                     {
