@@ -47,6 +47,10 @@ public class Mod_LinkTarget : Mod_Link
                     {
                         if (Skill.LinkedInfos[i].PC)
                         {
+                            // The hit character already takes its share through inHitInfo.
+                            if (Skill.LinkedInfos[i].PC == PC)
+                                continue;
+
                             // 제외는 대상자는 무시
                             if (Skill.LinkType == Skill_LinkTeam.DamageLinkType.ExceptOwner)
                             {
