@@ -598,10 +598,10 @@ public class MoveManager : MonoBehaviour
                 {
                     if (Vector3.Distance(info.center, position) < info.radius)
                     {
-                        // Subtracting (center-position) moves the point to 2*position - center,
-                        // its mirror image through the point. For example, center (0,0,0) and
-                        // position (1,0,0) give (2,0,0).
-                        position -= (info.center - position).normalized * (info.center - position).magnitude;
+                        // The point is pushed out along the line from the center onto the block's
+                        // edge. For example, center (0,0,0), radius 3 and position (1,0,0) give
+                        // (3,0,0).
+                        position = info.center + (position - info.center).normalized * info.radius;
                     }
                 }
             }
@@ -646,7 +646,7 @@ public class MoveManager : MonoBehaviour
 
 			// BF에서 밀려난 경우
 			result.y = 0.0f;
-			bool bAttackerInBf = result.magnitude < _attackerPos.magnitude;
+			bool bAttackerInBf = _attackerPos.magnitude < battleScript.GroundSize;
 			bool bTargetInNoTflBf = result.magnitude >= battleScript.GroundSize;
 			if( bAttackerInBf && bTargetInNoTflBf ) {
 				Vector3 pos = result.normalized * battleScript.GroundSize;
@@ -713,7 +713,7 @@ public class MoveManager : MonoBehaviour
 		if (bGoToInner == true && bIntoCenter == true)
 		{
 			if (bDirection == true)
-				newPosition = center + (((oldPosition - newPosition) - center).normalized * radius);
+				newPosition = center + ((oldPosition - newPosition).normalized * radius);
 			else
 				newPosition = center + ((newPosition - center).normalized * radius);
 		}
