@@ -1196,14 +1196,14 @@ public class MyInfoScript : MonoBehaviour {
             {
                 if (mainAdventCostContainer != null)
                 {
-                    mainAdventCostContainer.SetActive(false);
+                    mainAdventCostContainer.SetActive(true);
                 }
             }
             else if (enterInfo.world == WORLD_TYPE.GOLDENCAT)
             {
                 if (mainGoldCatCostContainer != null)
                 {
-                    mainGoldCatCostContainer.SetActive(false);
+                    mainGoldCatCostContainer.SetActive(true);
                 }
             }
         }
