@@ -22,7 +22,7 @@ public class NGUI_CountDownToLabel : MonoBehaviour {
 		// shows the remaining span, not the absolute value.
 		remainedTime = start - end;
 
-        labelTarget.text = start.ToString();
+        labelTarget.text = (isRound ? Mathf.Round(remainedTime) : remainedTime).ToString();
     }
 
 
