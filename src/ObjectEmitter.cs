@@ -82,11 +82,11 @@ public class ObjectEmitter : MonoBehaviour
 		switch(shape)
 		{
 		case SHAPE.Cylinder:
-			float f = Random.Range(0,Mathf.PI);
-			// The angle covers only half a turn, so the points lie on one arc of a circle with
-			// radius shapeSize times √2.
-			pos.x = Mathf.Cos(f)*shapeSize + Mathf.Sin(f)*shapeSize;
-			pos.y = Mathf.Sin(f)*shapeSize - Mathf.Cos(f)*shapeSize;
+			float f = Random.Range(0,Mathf.PI*2);
+			// The angle covers a full turn, so the points lie on a circle with
+			// radius shapeSize.
+			pos.x = Mathf.Cos(f)*shapeSize;
+			pos.y = Mathf.Sin(f)*shapeSize;
 				
 			break;
 		case SHAPE.Box:
