@@ -167,6 +167,9 @@ public class ObjectShakeAdvanced : MonoBehaviour {
 		for (int i = 0; i < targetObjects.Length; i++) {
 			originalLocalPositions[i] = targetObjects[i].transform.localPosition;
 		}
+
+		if (isAwakePlay)
+			OnAwake();
 	}
 
 	// 진동
@@ -176,7 +179,9 @@ public class ObjectShakeAdvanced : MonoBehaviour {
 			//진동의 강도는 매 프레임마다 답어짐.
 			//time 클래스 실시간 추적을 통해서 진행시간에 따라 강도가 달라짐.
 
-			if (Time.time - startTime >= startDelay) {
+			if (Time.time - startTime < startDelay) {
+				// 딜레이 동안 대기
+			} else if (Time.time - startTime < startDelay + durationTime) {
 				// The curve is read on time normalized after the delay: 0 when the delay ends and
 				// 1 after durationTime. Example: delay 0.5, duration 2, 1.5s in reads 0.5.
 				float percent = intensityCurve.Evaluate((Time.time - startTime - startDelay) / durationTime);
