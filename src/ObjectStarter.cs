@@ -73,12 +73,15 @@ public class ObjectStarter : MonoBehaviour {
 		for (int i = 0; i < subs.Length; i++) {
 			if (subs[i] == null)
 				continue;
+			if (startTimes.Length <= i)
+				break;
 			if (subs[i].activeSelf == false)
 				if (subs[i])
 					if (startTimes[i] + myTime < Time.time) {
 						// Times count from the last OnEnable: a sub with start time 1 turns on
 						// once more than 1s has passed.
-						subs[i].SetActive(true);
+						if (durationTimes.Length <= i || durationTimes[i] <= 0 || Time.time <= durationTimes[i] + myTime)
+							subs[i].SetActive(true);
 					}
 		}
 
@@ -87,6 +90,7 @@ public class ObjectStarter : MonoBehaviour {
 			// An endTime of 0 turns this cut-off off. Otherwise, once endTime has passed, the
 			// completion callbacks run and every sub is switched off.
 			if (endTime + myTime < Time.time) {
+				bUpdate = false;
 				EventDelegate.Execute(onCompleted);
 
 				// 모든 놈들 Off;
@@ -119,6 +123,7 @@ public class ObjectStarter : MonoBehaviour {
 	/// 스킵 이펙트
 	/// </summary>
 	public void SkipEffect() {
+		bUpdate = false;
 		EventDelegate.Execute(onCompleted);
 		// 모든 놈들 Off;
 		foreach (GameObject sub in subs) {
