@@ -57,7 +57,7 @@ public class ObjectStarterAsGroup : MonoBehaviour {
 			}
 
 			// 활성화
-			if (false == isEnable) {
+			if (false == isEnable && (duration <= 0.0f || sub < duration)) {
 				foreach (GameObject go in targets) {
 					go.SetActive(true);
 				}
@@ -67,7 +67,7 @@ public class ObjectStarterAsGroup : MonoBehaviour {
 			// 비활성화
 			if (0.0f < duration) {
 				// A duration of zero or less leaves the targets on once they have been activated.
-				if (duration <= sub) {
+				if (isEnable && duration <= sub) {
 					isEnable = false;
 					foreach (GameObject go in targets) {
 						go.SetActive(false);
