@@ -168,7 +168,7 @@ public class OptionScript : MonoBehaviour {
     }
 
     void Initialize() {
-        locale = PlayerPrefsScript.GetString("Language", Application.systemLanguage.ToString());
+        locale = PlayerPrefsScript.GetString("Language", Localization.language);
         qualityLevel = QualitySettings.GetQualityLevel();
         // These defaults differ from ApplyOption, but ApplyOption writes its values first, so the
         // defaults only matter when it has not run.

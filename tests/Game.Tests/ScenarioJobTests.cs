@@ -242,7 +242,7 @@ public class ScenarioJobTests
 	[Fact]
 	public void OptionsAreKeptOnOkAndDroppedOnCancelThenLogout()
 	{
-		// The options' cancel puts back the saved language, the device's when none was saved: the next test finds the
+		// The options' cancel puts back the saved language, the game's own when none was saved: the next test finds the
 		// language as it was.
 		string languageBefore = Localization.language;
 		try
@@ -259,7 +259,7 @@ public class ScenarioJobTests
 				Assert.Contains("SFXMute  [UIToggle: on]", Shown(output, 3));
 				Assert.Contains("SFXMute  [UIToggle: off]", Shown(output, 4));
 				Assert.Contains("BGMMute  [UIToggle: on]", Shown(output, 4));
-				// (the cancel put back the saved language, the device's, which the shipped texts hold)
+				// (the cancel put back the game's own language, which the shipped texts hold)
 				Assert.Equal("English", Localization.language);
 				string unregister = Shown(output, 5);
 				Assert.Contains(Label("Message", Localization.Get("Text_UnregisterConfirm")), unregister);
