@@ -244,7 +244,6 @@ public class PageDoorScript : MonoBehaviour {
     }
 
     public void MoveToStage(string stageName) {
-        ToWorld = true;
         StartCoroutine(MovingStage(stageName));
     }
 
