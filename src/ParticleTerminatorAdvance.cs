@@ -20,13 +20,14 @@ public class ParticleTerminatorAdvance : MonoBehaviour
 	float trailTime = -1f * float.MaxValue;
 	float lapsedTime;
 	/// <summary>
-	/// The field initializer runs when the object is created, not when Start runs.
+	/// Captured in Start, when the component begins running.
 	/// </summary>
-	float startTime = Time.time;
+	float startTime;
 	public float duration = 1;
 
 	void Start()
 	{
+		startTime = Time.time;
 		tr = GetComponentsInChildren<TrailRenderer>();
 		foreach( TrailRenderer t in tr )
 		{
