@@ -140,15 +140,14 @@ public class PassiveScript : MonoBehaviour
 						EnterBattleInfo.PartyPassiveInfo partyBuffInfo = info.partyBuffInfo[PartyIndex].passiveInfo;
 						if (partyBuffInfo != null)
 						{
-							// With None the dictionary keys themselves are summed, not the counts
-							// stored under them.
+							// With None the counts stored under every kinship key are summed.
 							if (Kinship == KinshipType.None) 
 							{
 								List<int> keys = new List<int>(partyBuffInfo.dicKinship.Keys);
 								int iCount = keys.Count;
 								for (int i = 0; i < iCount; i++)
 								{
-									KinshipCount += keys[i];
+									KinshipCount += partyBuffInfo.dicKinship[keys[i]];
 								}
 							}
 							else if (Kinship == KinshipType.Kinship)
