@@ -62,6 +62,12 @@ public class PassiveStack : MonoBehaviour
 		{
 			for (int i = 0; i < curCount; ++i)
 			{
+				if (!effects[i])
+				{
+					GameObject stackEffect_ = Instantiate(stackEffect) as GameObject;
+					stackEffect_.transform.parent = gameObject.transform;
+					effects[i] = stackEffect_.GetComponent<ParticleTerminator>();
+				}
 				if (effects[i])
 				{
 					effects[i].gameObject.SetActive(true);		
@@ -88,8 +94,8 @@ public class PassiveStack : MonoBehaviour
 			{
 				if (effects[i])
 				{
-					// The effects are destroyed but the array keeps its references, and Initialize
-					// will not rebuild it.
+					// The effects are destroyed or recycled; AddCount makes again any that
+					// were destroyed.
 					effects[i].PlzDestroy();
 				}
 			}
