@@ -1072,7 +1072,7 @@ public partial class PlayerController : MonoBehaviour
 			bool bDoSkill = !StayMode && SkillReserved == false && f == CanUseSkill;
 			if( tag == "Player" && AutoSkillMode == false )
 				bDoSkill = false;
-			else if( tag == "Monster" && battleScript.ArenaMode == false )
+			else if( tag == "Monster" && ( !battleScript || battleScript.ArenaMode == false ) )
 			{
 				bDoSkill = false;
 			}
