@@ -981,7 +981,7 @@ public partial class PlayerController : MonoBehaviour {
         // This unit yields when the other has a lower slot index, or when the collider is a Player
         // and this unit is a Monster; both units must be moving.
         return ((controller.characterInfo.PLACE_INDEX < characterInfo.PLACE_INDEX ||
-            collider.CompareTag("Player") && CompareTag("Monster")) &&
+            other.CompareTag("Player") && CompareTag("Monster")) &&
             IsMove && controller.IsMove);
     }
 
