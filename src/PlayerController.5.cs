@@ -800,7 +800,7 @@ public partial class PlayerController : MonoBehaviour
 			collisions = new List<GameObject>();
 			return false;
 		}
-		GetObstaclesByTags(new [] { "Player", "Monster" }, new[] { gameObject }, obstacles);
+		GetObstaclesByTags(new [] { "Player", "Monster" }, ignoreObjects, obstacles);
 
 		float bestDist = 0;
 		GameObject resultObstacle = null;
