@@ -432,8 +432,11 @@ public partial class PlayerController : MonoBehaviour
 		if(resist < 0.0f)
 		{
 			
-			// Only this call skips the hud null check and ignores dontDisplay.
-			hud.OnMagicResist(this);
+			// Only this call ignores dontDisplay.
+			if(hud)
+			{
+				hud.OnMagicResist(this);
+			}
 			return 0;
 		}
 
@@ -559,7 +562,7 @@ public partial class PlayerController : MonoBehaviour
 			}
 			else if(type==Skill.EffectType.Stun && IsImmune(ImmuneType.Stun))
 			{
-				if(!dontDisplay)
+				if(!dontDisplay && hud)
 				{
 					hud.OnImmune(this, ImmuneType.Stun);
 				}
@@ -1111,9 +1114,9 @@ public partial class PlayerController : MonoBehaviour
 					float	remain = infos[i].amount - amount;
 					if (0.0f >= remain)
 					{
-						// remain is zero or negative here, so this takes away the part the slot
-						// could not absorb, not the slot's own amount.
-						amount -= Mathf.Abs(remain);
+						// remain is zero or negative here, so this takes away the slot's own
+						// amount, leaving the part the slot could not absorb.
+						amount -= infos[i].amount;
 						
 						infos[i].amount = 0.0f;
 						infos[i].time = 0.0f;
