@@ -229,7 +229,10 @@ public partial class PlayerController : MonoBehaviour
 
 			if (ExistSameCharater)
 			{
-				battle.RemovePlayer(this.gameObject);
+				if (battle)
+				{
+					battle.RemovePlayer(this.gameObject);
+				}
 				Destroy(this.gameObject);
 			}
 		}
