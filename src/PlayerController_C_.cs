@@ -178,7 +178,7 @@ public partial class PlayerController : MonoBehaviour
             {
                 if (Status[Skill.EffectType.StatusReflection].isActive)
                 {
-                    if (info.Attacker.Status[Skill.EffectType.Addicted].isActive)
+                    if (info.Attacker != null && info.Attacker.Status[Skill.EffectType.Addicted].isActive)
                         info.Attacker.Status.ModifyStatusAmount(Skill.EffectType.Addicted, info.Damage);
                 }
                 else
@@ -247,7 +247,7 @@ public partial class PlayerController : MonoBehaviour
             }
         }
 
-        if (battleScript.AILogEnable)
+        if (battleScript && battleScript.AILogEnable && info.Attacker)
         {
             Debug.Log("[=ATK=]" + info.Attacker.name + " >> " + name + "(" + info.Damage + ")");
         }
@@ -420,7 +420,7 @@ public partial class PlayerController : MonoBehaviour
             //냉각 또는 동결 처리...
             if (IsFrozen)
             {
-                if (info.forceDirection == eForceDirection.None)
+                if (info.forceDirection == eForceDirection.None && (info.Projectile || info.Attacker))
                 {
                     //냉각에 의한 밀려남
                     GameObject weaponObject = info.Projectile ? info.Projectile : info.Attacker.gameObject;
@@ -704,10 +704,10 @@ public partial class PlayerController : MonoBehaviour
                 else
                 {
                     // Back half only counts when the cone exceeds 180 degrees. For 270 the
-                    // threshold is -(1 - 45/90) = -0.5, so targets behind with dot below -0.5 are
-                    // hit; for 180 or less the threshold is -1 and nothing behind qualifies.
-                    float a = -(1f - Mathf.Max(0, AreaAttackDegree - 180) / 2f / 90f);
-                    if (dot < a)
+                    // threshold is -(90/2/90) = -0.5, so targets behind with dot above -0.5 are
+                    // hit; for 180 or less the threshold is 0 and nothing behind qualifies.
+                    float a = -(Mathf.Max(0, AreaAttackDegree - 180) / 2f / 90f);
+                    if (a < dot)
                         return true;
                 }
 
@@ -971,9 +971,9 @@ public partial class PlayerController : MonoBehaviour
             if (StateName == "MoveTarget" || StateName == "SearchTarget")
             {
                 GameObject obj = collider.gameObject;
-                // The check is against EnemyTag, so this redirects onto touched non-enemies with
+                // The check is against EnemyTag, so this redirects onto touched enemies with
                 // HP. The return then skips skill trigger forwarding while searching or moving.
-                if (obj.tag != EnemyTag)
+                if (obj.tag == EnemyTag)
                 {
                     PlayerController pc = obj.GetComponent<PlayerController>();
                     if (pc != null && 0 < pc.characterInfo.HP)
