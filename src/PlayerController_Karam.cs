@@ -86,10 +86,9 @@ public class PlayerController_Karam : PlayerController
 			if( enableWeakness )
 			{
 				// 해당 공격에 치명타 기능을 추가 한다.
-				if( weaknessCritical && !info.bCritical )
+				if( weaknessCritical && !info.bCritical && info.Attacker != null )
 				{
-					// info.Attacker is used here without a null check, although the log below
-					// allows for a null attacker.
+					// Needs an attacker, since the bonus uses the attacker's critical damage rate.
 					info.Damage += (int)(info.Damage * info.Attacker.CRIDMG_RATE);
 					info.bCritical = true;
 				}
@@ -198,8 +197,8 @@ public class PlayerController_Karam : PlayerController
 		// Addicted stacks grow by the damage actually taken, or by the attacker's stacks when
 		// reflected.
 		if ((info.exInfo & HitInfo.HIT_EXINFO_ADDICTENABLE) != 0 && Status[Skill.EffectType.Addicted].isActive)  {
-			// This reads info.Attacker.Status with no null check on the attacker.
-			if (Status[Skill.EffectType.StatusReflection].isActive && info.Attacker.Status[Skill.EffectType.Addicted].isActive) {
+			// Reflection needs an attacker to pass the stacks to.
+			if (Status[Skill.EffectType.StatusReflection].isActive && info.Attacker != null && info.Attacker.Status[Skill.EffectType.Addicted].isActive) {
 				info.Attacker.Status.ModifyStatusAmount(Skill.EffectType.Addicted, info.Damage);
 			}
 			else{
@@ -251,7 +250,7 @@ public class PlayerController_Karam : PlayerController
 		}
 		//---------------------------
 		
-		if (BattleScript.AILogEnable) Debug.Log("[=ATK=]" + info.Attacker.name + " >> " + this.name + "("+info.Damage+")");
+		if (BattleScript && BattleScript.AILogEnable && info.Attacker != null) Debug.Log("[=ATK=]" + info.Attacker.name + " >> " + this.name + "("+info.Damage+")");
 		
 		bool bHitMotion = HitMotionFilter(info);
 		
@@ -368,7 +367,7 @@ public class PlayerController_Karam : PlayerController
 			else if (info.bStun) {
 				ActiveStatus(info.Attacker, Skill.EffectType.Stun, 1.0f, info.StunLength, 0.0f, Resist);
 			}
-			if (IsFrozen && info.forceDirection == eForceDirection.Direction_Relative_Front) {
+			if (IsFrozen && info.forceDirection == eForceDirection.Direction_Relative_Front && (info.Projectile || info.Attacker)) {
 				GameObject from = info.Projectile ? info.Projectile : info.Attacker.gameObject;
 				Vector3 dir = transform.position - from.transform.position;
 				dir = dir.normalized * info.Power;
