@@ -86,8 +86,10 @@ public class PlayerPrefsScript : MonoBehaviour {
 
 	// 키 체크
 	public static bool HasKey(string key) {
-		// Cached keys answer without asking PlayerPrefs, so a default cached by an earlier Get
-		// counts as present here even if it was never saved.
+		// Only keys that PlayerPrefs holds count as present, so a default cached by an earlier Get
+		// is not reported here unless it was saved.
+		if (PlayerPrefs.HasKey(key) == false)
+			return false;
 		if (_integers.ContainsKey(key) == true)
 			return true;
 		if (_floats.ContainsKey(key) == true)
