@@ -25,8 +25,8 @@ public class PopupFilterScript : MonoBehaviour
         selected_toggle = Mathf.Min(defaultSelect, filters.Length);
         gameObject.SetActive(true);
 
-        // Toggles are rebuilt only when the count changes; with the same count, existing labels
-        // are kept and only their values reset.
+        // Toggles are rebuilt only when the count changes; with the same count, existing toggles
+        // are kept and their labels and values reset.
         if (toggle_lists.Count != filters.Length)
         {
             foreach (GameObject go in toggle_lists)
@@ -63,6 +63,10 @@ public class PopupFilterScript : MonoBehaviour
             int id = 0;
             foreach (GameObject toggle in toggle_lists)
             {
+                UILocalize localize = toggle.GetComponentInChildren<UILocalize>();
+                localize.key = filters[id];
+                localize.SendMessage("OnLocalize");
+
                 if (defaultSelect == id)
                 {
                     toggle.GetComponent<UIToggle>().value = true;
