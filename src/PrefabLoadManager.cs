@@ -248,7 +248,7 @@ public class PrefabLoadManager : MonoBehaviour {
 			}
 		}
 		if(li != null){
-			li.Load(this);
+			li.LoadPrefab(this);
 			return li.prefab;
 		}
 		return go;
