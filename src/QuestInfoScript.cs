@@ -107,7 +107,9 @@ public class QuestInfoScript : MonoBehaviour, CListDocInterface {
 		if (data == null || data.Length == 0)
 		{
 			OnDetailInfoForQuest(null);
+			currentQuestInfos = new QuestInformation[0];
 			view.Clear();
+			ShowAllReceive_DisableBtn();
 			return;
 		}
 		
@@ -241,7 +243,7 @@ public class QuestInfoScript : MonoBehaviour, CListDocInterface {
 
 	/// <summary>
 	/// The "receive all" disable overlay stays on unless at least one listed quest is COMPLETED.
-	/// This needs currentQuestInfos to be set, which RefreshQuests only does for a non-empty list.
+	/// This needs currentQuestInfos to be set, which RefreshQuests does for every list, empty or not.
 	/// </summary>
 	void ShowAllReceive_DisableBtn()
 	{
@@ -704,7 +706,7 @@ public class QuestInfoScript : MonoBehaviour, CListDocInterface {
 			}
 		}
 		//완료된 퀘스트 중 아이템보상이 있으면 아이템슬롯의 빈자리가 충분한지 확인.
-		else if(need_i_slot > 0)
+		if(need_i_slot > 0)
 		{
 			int empty_i_slot = UserDataManager.Instance().ItemSlotEmptyCount;
 			if(empty_i_slot < need_i_slot)
