@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using CSDataLibrary;
 
 /// <summary>
@@ -16,6 +17,8 @@ public class QuestRewardPopup : MonoBehaviour {
 	public UIGrid rewardGrid;   // 보여줄 목록 등이 많지 않고 평이하여 슬롯만으로 구성
 	
 	public bool SelfDestroy = true;
+	
+	private List<GameObject> clonedSlots = new List<GameObject>();
 	
 	public void Initialize(QuestInformation quest, int value = 0)
 	{
@@ -68,6 +71,13 @@ public class QuestRewardPopup : MonoBehaviour {
 	/// </summary>
 	protected void InitRewardSlots( CSDataLibrary.REWARD_TYPE[] types, string[] value0, string[] value1 )
 	{
+		foreach( GameObject old in clonedSlots ) {
+			if( old == null ) continue;
+			old.SetActive(false);
+			Destroy(old);
+		}
+		clonedSlots.Clear();
+		
 		// The template is activated before cloning so the clones start active, then hidden again
 		// so it never shows as a row.
 		if(listBase_RewardBase != null)
@@ -81,12 +91,14 @@ public class QuestRewardPopup : MonoBehaviour {
 			if(listBase_RewardBase != null)
 			{
 				GameObject newObject_new = UtilFunctions.MakeClone( listBase_RewardBase.gameObject, false);
+				clonedSlots.Add(newObject_new);
 				RewardSlot slot_new = newObject_new.GetComponent<RewardSlot>();
 				slot_new.Initialize( types[i], value0[i], value1[i], false);
 			}
 			else
 			{
 				GameObject newObject = UtilFunctions.MakeClone( listBase.gameObject, false );
+				clonedSlots.Add(newObject);
 				QuestRewardPopupSlot slot = newObject.GetComponent<QuestRewardPopupSlot>();
 				slot.Initialize( types[i], value0[i], value1[i] );
 			}
