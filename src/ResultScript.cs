@@ -305,11 +305,12 @@ public class ResultScript : MonoBehaviour {
 
 			// bSuccess is set only inside the callback. If the guild-war leave never reports back,
 			// a minimal result is kept so OnMap has a world to return to, and the screen leaves
-			// right away. Execution still continues past this point.
+			// right away. Execution stops at this point in that case.
 			if (!bSuccess)
 			{
 				currentResultInfo = new ResultPendingInfo() { world = battleInfo.world, Act = battleInfo.Act, Stage = battleInfo.Stage, difficult = battleInfo.difficult };
 				OnMap();
+				yield break;
 			}
 		}
 		else if (battleInfo.world == WORLD_TYPE.GUILDRAID)
