@@ -66,9 +66,9 @@ public class RewardSlot : MonoBehaviour {
 		rewardValue0 = value0;
 		rewardValue1 = value1;
 		
-		// A slot reused without the CWorldDropData overload keeps its first rewardInfo, since it
-		// is only built when still null.
-		if (rewardInfo == null) {
+		// rewardInfo is rebuilt unless it already holds these three values, so a reused slot
+		// never keeps an earlier reward.
+		if (rewardInfo == null || rewardInfo.RewardType01 != reward || rewardInfo.RewardType02 != value0 || rewardInfo.RewardType03 != value1) {
 			rewardInfo = new CWorldDropData();
 			rewardInfo.RewardType01 = reward;
 			rewardInfo.RewardType02 = value0;
@@ -88,7 +88,7 @@ public class RewardSlot : MonoBehaviour {
 		rewardValue0 = type2;
 		rewardValue1 = type3;
 
-		if (rewardInfo == null) {
+		if (rewardInfo == null || rewardInfo.RewardType01 != type1 || rewardInfo.RewardType02 != type2 || rewardInfo.RewardType03 != type3) {
 			rewardInfo = new CWorldDropData();
 			rewardInfo.RewardType01 = type1;
 			rewardInfo.RewardType02 = type2;
