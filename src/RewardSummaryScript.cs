@@ -253,6 +253,7 @@ public class RewardSummaryScript : MonoBehaviour
 
 
 		int nComplete = 0;
+		currentInfo = null;
 		// With no reward list, or no matching entry, the count stays 0, so the bar resets to
 		// empty.
 		if (UserDataManager.Instance().chapterRewardInfos != null)
