@@ -46,6 +46,7 @@ public class ScenarioCharacterOnOff : ScenarioClipBase
 		{
 			characterInstance.AddComponent<SetupEnvironmentMaterial>();
 		}
+		if (characterInstance == null) yield break;
 
 		// Faces the camera by default; SubValue05 can override the yaw below.
 		characterInstance.transform.rotation = Quaternion.Euler(0.0f, 180.0f, 0.0f);
@@ -77,6 +78,8 @@ public class ScenarioCharacterOnOff : ScenarioClipBase
 
 	protected IEnumerator CharacterOffProcess()
 	{
+		if (characterInstance == null) yield break;
+
 		Vector3 lastPos = ParsePosition(clip.SubValue02);
 
 		Quaternion rot = characterInstance.transform.rotation;
@@ -94,6 +97,8 @@ public class ScenarioCharacterOnOff : ScenarioClipBase
 
 	protected IEnumerator CharacterMoveProcess()
 	{
+		if (characterInstance == null) yield break;
+
 		Vector3 lastPos = characterInstance.transform.position;
 		if (!string.IsNullOrEmpty(clip.SubValue02))
 		{
@@ -161,8 +166,6 @@ public class ScenarioCharacterOnOff : ScenarioClipBase
 			characterInstance.transform.localPosition = currentPos;
 			characterInstance.transform.rotation = slerpRot;
 			
-			// Time advances twice per frame, so the move completes in about half of timeLength.
-			currentT += Time.deltaTime;
 			yield return null;
 		}
 	}
