@@ -11,7 +11,7 @@ public class ScenarioCharacterAnim : ScenarioClipBase
 
 	public override IEnumerator ScenarioProcess()
 	{
-		Animator animator = characterInstance.GetComponent<Animator>();
+		Animator animator = characterInstance ? characterInstance.GetComponent<Animator>() : null;
 		if (animator)
 		{
 			animator.Play(clip.SubValue01);
@@ -169,7 +169,7 @@ public class ScenarioSceneShake : ScenarioClipBase
 		float power = 1.0f;
 		if(!string.IsNullOrEmpty(clip.SubValue03))
 		{
-			power = float.Parse(clip.SubValue03);
+			power = float.Parse(clip.SubValue03, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 
