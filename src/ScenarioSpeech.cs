@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class ScenarioSpeech : ScenarioClipBase
 {
@@ -39,8 +40,8 @@ public class ScenarioSpeech : ScenarioClipBase
 		if (2 < subValue04s.Length)
 		{
 			// 진동을 준다.
-			float intensity = float.Parse(subValue04s[1]);
-			float duration = float.Parse(subValue04s[2]);
+			float intensity = float.Parse(subValue04s[1], CultureInfo.InvariantCulture);
+			float duration = float.Parse(subValue04s[2], CultureInfo.InvariantCulture);
 
 			ObjectShake shakeObj = parent.GetComponent<ObjectShake>();
 			if (shakeObj)
