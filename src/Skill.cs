@@ -1445,7 +1445,7 @@ public class Skill : MonoBehaviour
         }
         else
         {
-            value = Mathf.RoundToInt(GetAmount(target));
+            value = Mathf.RoundToInt(GetAmount(inTarget));
         }
 
         HitInfo hit = new HitInfo(Owner, inTarget, value);
@@ -1540,7 +1540,7 @@ public class Skill : MonoBehaviour
         }
         else
         {
-            value = Mathf.RoundToInt(GetAmount(target));
+            value = Mathf.RoundToInt(GetAmount(inTarget));
         }
 
         HitInfo hit = new HitInfo(Owner, inTarget, value);
