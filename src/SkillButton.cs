@@ -156,8 +156,7 @@ public class SkillButton : MonoBehaviour
 		this.faceTexture.mainTexture = AssetBundleManager.Instance().GetIcon(pc.characterInfo.face_path);
 
 		if( WORLD_TYPE.WORLDBOSS == battle.BATTLE_INFO.world ) {
-			// nextHeroFace is set by ReloadHero or SetNextHeroFace before Init runs; ReloadSkills
-			// assigns it only after Init, so there the previous value is shown.
+			// nextHeroFace is set by ReloadHero, ReloadSkills or SetNextHeroFace before Init runs.
 			if( null != nextHeroFace ) {
 				this.nextFaceTexture.mainTexture = AssetBundleManager.Instance().GetIcon(nextHeroFace);
 				goWorldBossNextFace.SetActive(true);
@@ -215,10 +214,10 @@ public class SkillButton : MonoBehaviour
 				if(null != sub.Go && sub.Go.activeSelf) {
 					if (sub.CoolTime) {
 
-						// Above one second the fill is the remaining fraction of Cost, e.g. Cost
-						// 20, RemainTime 5 gives 0.25; at or below one second RemainTime itself is
+						// For a Cost above one second the fill is the remaining fraction of Cost,
+						// e.g. Cost 20, RemainTime 5 gives 0.25; otherwise RemainTime itself is
 						// the fill.
-						if (1 < this.skills [index].RemainTime) {
+						if (1 < this.skills [index].Cost) {
 							float per = (this.skills [index].Cost - this.skills [index].RemainTime) / this.skills [index].Cost;
 							sub.CoolTime.fillAmount = 1 - per;
 						}
@@ -391,11 +390,11 @@ public class SkillButton : MonoBehaviour
 
 	public void ReloadSkills(GameObject owner, string _nextHeroFace)
 	{
+		nextHeroFace = _nextHeroFace;
+
 		Init(owner.GetComponent<PlayerController>());
 
 		gameObject.transform.parent.GetComponent<UIGrid>().repositionNow = true;
-
-		nextHeroFace = _nextHeroFace;
 	}
 
 	public void ReloadHero(GameObject owner, string _nextHeroFace)
