@@ -31,6 +31,7 @@ public class Skill_GlobalEnemy : Skill
 		public Vector3 Forward;
 		public int AttackCount;
 		public GameObject Impact;
+		public Vector3 TargetPoint;
 	}
 	public override Skill.TargetType Target { get { return Skill.TargetType.Enemy; } }
 	public float DamagePower = 1.0f;
@@ -146,6 +147,7 @@ public class Skill_GlobalEnemy : Skill
 				targetPos	=	effect.transform.position;
 			}
 		}
+		info.TargetPoint = targetPos;
 		AttackInfos.Add(info);
 	}
 	
@@ -190,6 +192,7 @@ public class Skill_GlobalEnemy : Skill
 					// Allies are included in the scan; ApplyDamage decides by tag what each one
 					// receives.
 					targetList.AddRange(FindCharacters(Owner.MemberTag, true));
+					targetPos = info.TargetPoint;
 					
 					for (int i = 0; i < targetList.Count; ++i)
 					{
