@@ -86,11 +86,11 @@ protected struct AttackInfo
 				// target-centred placement.
 				if(diameter == 0)
 				{
-					cloneInfo.Position = UnityEngine.Random.rotation * Vector3.one * battle.GroundSize/2;
+					cloneInfo.Position = UnityEngine.Random.rotation * Vector3.forward * battle.GroundSize/2;
 				}
 				else
 				{
-					cloneInfo.Position = UnityEngine.Random.rotation * Vector3.one * diameter/2;
+					cloneInfo.Position = UnityEngine.Random.rotation * Vector3.forward * diameter/2;
 				}
 				cloneInfo.Position.y = 0;
 				cloneInfo.EffectTime += GlobalSpawnDelay*i;
