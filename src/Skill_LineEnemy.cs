@@ -259,7 +259,7 @@ public class Skill_LineEnemy : Skill
                 }
 
                 // No replacement was found, or retargeting is off, so the beam ends early.
-                if (target == null)
+                if (target == null || target.IsDead == true)
                 {
                     break;   
                 }
