@@ -31,6 +31,8 @@ public class Skill_LineTarget : Skill
 
     bool skillStarted = false;
 
+    bool skillCancelled = false;
+
     protected GameObject impactEffect;
 
     protected GameObject lineEffect;
@@ -107,6 +109,7 @@ public class Skill_LineTarget : Skill
 
         // Zero multiplier makes any tick that still runs apply no amount.
         AmountMultiplier = 0.0f;
+        skillCancelled = true;
 
         if (lineEffect)
         {
@@ -140,6 +143,7 @@ public class Skill_LineTarget : Skill
 	{
 		inSkillAction = true;		
 		skillStarted = false;
+		skillCancelled = false;
 
         // 배율 초기화
         AmountMultiplier = 1.0f;
@@ -165,9 +169,8 @@ public class Skill_LineTarget : Skill
 		// 발동 시간 지정
 		float goalTime = Time.time + LineDuration;
 
-        // This loop has no cancel check; a cancel only zeroes the multiplier and removes the beam,
-        // and ticks run until the time runs out or no target is left.
-        while (Time.time <= goalTime)
+        // Ticks run until the time runs out, the skill is cancelled, or no target is left.
+        while (Time.time <= goalTime && skillCancelled == false)
         {
             if (target)
             {
@@ -236,7 +239,7 @@ public class Skill_LineTarget : Skill
                 }
 
                 // No replacement was found, or retargeting is off, so the beam ends early.
-                if (target == null)
+                if (target == null || target.IsDead == true)
                 {
                     break;
                 }
