@@ -32,7 +32,7 @@ public class Skill_LineTeam : Skill_LineEnemy
 				Owner.characterInfo.friendHero,
 				Owner.characterInfo.scenarioHero);
 
-			target.SendMessage("OnHeal", hitReportInfo, SendMessageOptions.DontRequireReceiver);
+			inTarget.SendMessage("OnHeal", hitReportInfo, SendMessageOptions.DontRequireReceiver);
 		}
 
         // 단일 상태 이상 공격연
