@@ -157,6 +157,7 @@ public class Skill_Summon : Skill
 			{
 				summonObjects.RemoveAt(i);
 				i = -1;
+				Result = 0;
 				continue;
 			}
 
@@ -166,6 +167,7 @@ public class Skill_Summon : Skill
 			{
 				summonObjects.RemoveAt(i);
 				i = -1;
+				Result = 0;
 				continue;
 			}
 
