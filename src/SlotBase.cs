@@ -34,9 +34,8 @@ public abstract class SlotBase : MonoBehaviour
 			{
 				if(sprite != null)
 				{
-					// Only markers whose state differs from bShow are turned off; when hiding,
-					// every shown marker goes off.
-					if (sprite.gameObject.activeSelf != bShow)
+					// Every shown marker is turned off before the chosen one is set.
+					if (sprite.gameObject.activeSelf)
 					{
 						sprite.gameObject.SetActive(false);
 					}
