@@ -151,12 +151,12 @@ public class SlotExtendPopupScript : MonoBehaviour
 
 
 	/// <summary>
-	/// Disabling the popup by any route other than Cancel counts as a cancel. PressCancel sets
+	/// Disabling the popup while still waiting for an answer counts as a cancel. PressCancel sets
 	/// Cancel before deactivating, so this does not repeat.
 	/// </summary>
 	void OnDisable()
 	{
-		if (state != SlotExtendPopupScript.POPUP_STATE.Cancel)
+		if (state == SlotExtendPopupScript.POPUP_STATE.Wait)
 		{
 			PressCancel();
 		}
