@@ -441,7 +441,7 @@ public class StatusEffectManager
     #endregion
     /// <summary>
     /// Drains amount across every active entry of the type, carrying only the overflow onward. With
-    /// entries of 30 and 50 and decAmount 40, the first drops to -10 and ends, and the second takes
+    /// entries of 30 and 50 and decAmount 40, the first drops to 0 and ends, and the second takes
     /// the leftover 10 and stays at 40. Returns whatever could not be absorbed, 0 if something
     /// absorbed it all.
     /// </summary>
@@ -459,6 +459,7 @@ public class StatusEffectManager
                 if (temp.Amount <= 0)
                 {
                     decAmount = -temp.Amount;
+                    temp.Amount = 0;
                     // An emptied entry keeps isActive until the next StatusProcess, which then
                     // ends it.
                     temp.duration = 0;
