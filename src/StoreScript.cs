@@ -438,7 +438,7 @@ public class StoreScript : MonoBehaviour {
             bCancel = bOK;
         }, "Text_OK", "Text_Cancel");
 
-        if (bCancel)
+        if (bCancel || currentShopItemInfo == null)
         {
             bInitializing = false;
             yield break;
