@@ -309,7 +309,7 @@ public class SummonScript : MonoBehaviour
         }
 
         CharacterInformation[] newHero = null;
-        // On an empty result newHero stays null and is still passed to the reveal.
+        // On an empty result newHero stays null and no reveal is shown.
         yield return StartCoroutine(UserDataManager.Instance().SummonHero(currentSummonType, 0, ( CharacterInformation[] resultHero, NewItemInformation[] resultItem, int[] resultGold, int[] resultCash ) => {
             if (resultHero == null || resultHero.Length == 0)
             {
@@ -324,6 +324,9 @@ public class SummonScript : MonoBehaviour
         {
             mileageScript.Initialize();
         }
+
+        if (newHero == null)
+            yield break;
 
         // Mileage display is refreshed first so it reflects the finished summon.
         StartSummmonCard(newHero, currentSummonType);
