@@ -53,6 +53,10 @@ public class SummonSelectScript : MonoBehaviour
 			Destroy(hs.gameObject);
 		}
 		selectHeroList.Clear();
+		// The selected hero keeps its scroll vnum even when the new job list does not show it.
+		CharacterInformation selectedInfo = heroInfo.GetCharacterInformation();
+		int selectedScrollVnum = 0;
+		bool keepSelected = selectedInfo != null && lookupVnum.TryGetValue(selectedInfo.vnum, out selectedScrollVnum);
 		lookupVnum.Clear();
 
 		RewardInfo selectScrollReward = null;
@@ -122,6 +126,9 @@ public class SummonSelectScript : MonoBehaviour
 			}
 			selectHeroList.Add(heroSlot);
 		}
+
+		if (keepSelected && lookupVnum.ContainsKey(selectedInfo.vnum) == false)
+			lookupVnum.Add(selectedInfo.vnum, selectedScrollVnum);
 
 		heroBase.gameObject.SetActive(false);
 		elementViewScript.Reposition();
