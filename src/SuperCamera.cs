@@ -49,7 +49,7 @@ public class SuperCamera : MonoBehaviour
 		if (this.mainCamera != null)
 			this.mainCamera.SetActive(false);
 
-		this.startTime = 0f;
+		this.startTime = Time.time;
 		this.superCamera = camera.GetComponent<TargetTransform>();
 
 		CameraAnimation(this.cameraMoveIdx, true);
