@@ -23,6 +23,8 @@ public class TalkBallonScript : MonoBehaviour
 	
 	private Vector3 initialScale = Vector3.zero;
 	
+	private bool ballonMaterialSet = false;
+	
 	public void SetAnimationType(int idx)
 	{
 	}
@@ -38,11 +40,13 @@ public class TalkBallonScript : MonoBehaviour
 		{
 		case 0 :
 			chatBox.GetComponent<MeshRenderer>().material = materials[0];
+			ballonMaterialSet = true;
 			// Sets initialScale, so Start keeps this size instead of the default scale of 2.
 			SetSize(0.1f, 0.1f);
 			break;
 		case 1 :
 			chatBox.GetComponent<MeshRenderer>().material = materials[1];
+			ballonMaterialSet = true;
 			SetSize(0.07f, 0.1f);
 			break;
 		}
@@ -51,6 +55,7 @@ public class TalkBallonScript : MonoBehaviour
 	public void SetColor(Color col)
 	{
 		chatBox.GetComponent<MeshRenderer>().material.SetColor("_Color", col);
+		ballonMaterialSet = true;
 	}
 	
 	public void SetText(string text)
@@ -109,9 +114,12 @@ public class TalkBallonScript : MonoBehaviour
 			}
 		}	
 
-		// The chat box starts with materials[0] at zero alpha, so the list needs at least one
-		// entry.
-		chatBox.GetComponent<MeshRenderer>().material = materials[0];
+		// Unless a balloon type or colour was already chosen, the chat box starts with
+		// materials[0], so the list needs at least one entry. It starts at zero alpha.
+		if(!ballonMaterialSet)
+		{
+			chatBox.GetComponent<MeshRenderer>().material = materials[0];
+		}
 		chatBox.GetComponent<MeshRenderer>().material.color = new Color (chatBox.GetComponent<MeshRenderer>().material.color.r, chatBox.GetComponent<MeshRenderer>().material.color.g, chatBox.GetComponent<MeshRenderer>().material.color.b, 0.0f);
 	
 	}
