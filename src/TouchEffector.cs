@@ -16,7 +16,7 @@ public class TouchEffector : MonoBehaviour {
     private bool inUISpace = true;
     void Start()
     {
-        if (cam == null && inUISpace)
+        if (inUISpace)
         {
             uiRoot = UtilFunctions.GetUIRoot();
         }
