@@ -218,11 +218,11 @@ public class TowerMyInfoScript : MonoBehaviour
 
 		int HISTORT_LENGTH = 5;
 		// Requests up to five rounds just before inCurrentNo. With inCurrentNo 3, startNo is -2,
-		// so the length becomes 3 and startNo 1, covering rounds 1 to 3.
+		// so the length becomes 2 and startNo 1, covering rounds 1 to 2.
 		int startNo = currentNo - HISTORT_LENGTH;
 		if(0 >= startNo)
 		{
-			HISTORT_LENGTH = HISTORT_LENGTH + startNo;
+			HISTORT_LENGTH = HISTORT_LENGTH + startNo - 1;
 			startNo = 1;
 		}
 
@@ -334,12 +334,12 @@ public class TowerMyInfoScript : MonoBehaviour
 
 	public void OnPrevHistory()
 	{
-		// Steps by 6 and HistoryProcess then subtracts 5 more; passing inCurrentNo - 6 gives a
-		// window ending 6 rounds earlier.
-		base.StartCoroutine(HistoryProcess(this.currentNo - 6));
+		// Steps by PAGE_LENGTH and HistoryProcess then subtracts 5 more; passing inCurrentNo -
+		// PAGE_LENGTH gives the window ending just before the current one.
+		base.StartCoroutine(HistoryProcess(this.currentNo - PAGE_LENGTH));
 	}
 	public void OnNextHistory()
 	{
-		base.StartCoroutine(HistoryProcess(this.currentNo + 6));
+		base.StartCoroutine(HistoryProcess(this.currentNo + PAGE_LENGTH));
 	}
 }

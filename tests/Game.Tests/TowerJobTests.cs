@@ -27,9 +27,9 @@ public class TowerJobTests
 	[Fact]
 	public void Tower_ShowsItsFloorsRanksMyInfoAndHistory_AndItsRankingByMode()
 	{
-		Lobby.Play("OpenTowerOfExam\nshow\nOnShowHistory\nshow\nShowTowerRanking\nshow\nclick Friend\nshow\nclick Guild\nshow", output =>
+		Lobby.Play("OpenTowerOfExam\nshow\nOnShowHistory\nshow\nOnPrevHistory\nshow\nShowTowerRanking\nshow\nclick Friend\nshow\nclick Guild\nshow", output =>
 		{
-			string screen = Lobby.Screen(output, 5);
+			string screen = Lobby.Screen(output, 6);
 			// GetTowerInfo's round (8 or 9), the normal floors of the EXAM rows, each with its number and its first drop (gold).
 			string no = Regex.Match(screen, "TowerNo  \\[UILabel: \"(\\d+)\"\\]").Groups[1].Value;
 			Assert.Contains(no, new[] { "8", "9" });
@@ -49,7 +49,9 @@ public class TowerJobTests
 			Assert.Contains(Label("Name", UserDataManager.Instance().userinfo.username), Part(screen, "MyInfo"));
 
 			// The history: the five rounds before this one, newest first (GetTowerHistory).
-			Assert.Equal(Enumerable.Range(int.Parse(no) - 5, 5).Reverse().ToArray(), Numbers(Part(Lobby.Screen(output, 4), "History"), "RoundLabel"));
+			Assert.Equal(Enumerable.Range(int.Parse(no) - 5, 5).Reverse().ToArray(), Numbers(Part(Lobby.Screen(output, 5), "History"), "RoundLabel"));
+			// Prev: the rounds before that page, from round 1, none shown twice.
+			Assert.Equal(Enumerable.Range(1, int.Parse(no) - 6).Reverse().ToArray(), Numbers(Part(Lobby.Screen(output, 4), "History"), "RoundLabel"));
 
 			// The ranking: every friend ranked from 1, page 1 of 5; each rank mode toggle draws the list again.
 			foreach (int n in new[] { 3, 2, 1 })
