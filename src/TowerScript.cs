@@ -694,7 +694,7 @@ public class TowerScript : MonoBehaviour
 				yield break;
 			}
 		}
-		else if (stageInfo.clear) {
+		else if (stageInfo != null && stageInfo.clear) {
 			bool bCancel = false;
 			yield return MessageBox.ShowYesNo("Text_TowerOfExam_Clear", (res) => { bCancel = res; }, "Text_OK", "Text_Cancel", false);
 			if (bCancel) {
@@ -740,7 +740,7 @@ public class TowerScript : MonoBehaviour
 	        int infoIndex = Array.FindIndex<FriendStageInfo>(
 				towerInfo.friendStageInfos, 
 				((FriendStageInfo x) => {
-					return x.friendInfo.kId == slot.friendInfo.kId;
+					return x.friendInfo.kId == slot.friendInfo.kId && x.dungeon_id == slot.Info.dungeon_id;
 					}
 				));
 			FriendInfo.gameObject.SetActive(true);
@@ -984,6 +984,6 @@ public class TowerScript : MonoBehaviour
         }
 
 		StageInfo dungeonInfo = UserDataManager.Instance().GetStageInfo(world, act, stage, difficult);
-        bClear = dungeonInfo.clear;
+        bClear = dungeonInfo != null && dungeonInfo.clear;
     }
 }
