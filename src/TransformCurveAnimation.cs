@@ -190,6 +190,14 @@ public class TransformCurveAnimation : MonoBehaviour {
 				sub %= duration;
 				startTime = now + sub;
 				break;
+
+				// 핑퐁 처리
+			case PLAY_STYLE.PINGPONG:
+				sub %= (duration * 2.0f);
+				if (duration < sub) {
+					sub = duration * 2.0f - sub;
+				}
+				break;
 			}
 		}
 
