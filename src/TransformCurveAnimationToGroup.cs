@@ -135,6 +135,11 @@ public class TransformCurveAnimationToGroup : MonoBehaviour {
 					sub %= duration;
 					startTime = now + sub;
 					break;
+
+					// 핑퐁 처리
+				case PLAY_STYLE.PINGPONG:
+					sub = Mathf.PingPong(sub, duration);
+					break;
 				}
 			}
 			
@@ -179,6 +184,12 @@ public class TransformCurveAnimationToGroup : MonoBehaviour {
 			case TransformCurveAnimationToGroup.ANIMATION_TYPE.WORLD_POSITION:
 				foreach (GameObject go in targets) {
 					go.transform.position = n;
+				}
+				break;
+
+			case TransformCurveAnimationToGroup.ANIMATION_TYPE.ROTATION:
+				foreach (GameObject go in targets) {
+					go.transform.localRotation = Quaternion.Euler(n);
 				}
 				break;
 
