@@ -53,7 +53,11 @@ public class TransformMove : ObjectAnimator
 			if( lapsedTime >= durationTime )
 			{
 				if( isLoop == true )
+				{
+					Vector3 loopStartPosition = startPosition;
 					Play();
+					startPosition = loopStartPosition;
+				}
 				else
 				{
 					Stop();
