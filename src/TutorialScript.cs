@@ -132,7 +132,7 @@ public class TutorialScript : MonoBehaviour
 			break;
 		case LOCK_CATEGORY.CAT_DUNGEON:
 			local_str = string.Format(Localization.Get("Text_LockStage"), 4, 1);
-			StageInfo chapterAdventureEasyD = UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 3, 8, DUNGEON_DIFFICULTY.EASY);
+			StageInfo chapterAdventureEasyD = UserDataManager.Instance().GetStageInfo(WORLD_TYPE.DUNGEON, 4, 1, DUNGEON_DIFFICULTY.EASY);
 			if (chapterAdventureEasyD != null && chapterAdventureEasyD.clear)
 				return false;
 			break;
@@ -926,21 +926,21 @@ public class TutorialScript : MonoBehaviour
 						anim_played = true;
 					}
 
-					tw2 = NimueObjectRight.GetComponent<UITweener>();
-					if (tw2)
+					UITweener tw2Right = NimueObjectRight.GetComponent<UITweener>();
+					if (tw2Right)
 					{
-						tw2.PlayReverse();
+						tw2Right.PlayReverse();
 						anim_played = true;
+						tw2 = tw2Right;
 					}
 
 					bNimueHided = false;
 					// 좀 느리지만, 애니메이션 끝난 후 카메라를 사라지게 한다.
 					if (anim_played)
 					{
-						// The delay uses tw2's duration, and tw2 is the right-side guide's tweener
-						// at this point. If that object has no tweener, tw2 is null here even
-						// though anim_played is true.
-						Invoke("InvokeNimueHide", tw2.duration);
+						// The delay uses the right-side guide's tweener duration, else the left
+						// guide's, else the speech container's.
+						Invoke("InvokeNimueHide", tw2 ? tw2.duration : (tw ? tw.duration : 0f));
 					}
 					else 
 					{
