@@ -2201,6 +2201,12 @@ public class UIBattleHUD : MonoBehaviour
 	{
 		if (skillWarningLine != null)
 		{
+			if (warningLineScaleOut != null)
+			{
+				StopCoroutine(warningLineScaleOut);
+				warningLineScaleOut = null;
+			}
+			CancelInvoke("CloseWarningLine");
 			skillWarningLine.SetActive(true);
 			// Reset first: a previous scale-out leaves x at 0, and a previous call changed y.
 			skillWarningLine.transform.localScale = skillWarningLine_OriginalScale;
@@ -2303,7 +2309,8 @@ public class UIBattleHUD : MonoBehaviour
 		}
 		if (skillWarningLine != null)
 		{
-			StartCoroutine(StartScaleXOut(skillWarningLine));
+			warningLineScaleOut = StartScaleXOut(skillWarningLine);
+			StartCoroutine(warningLineScaleOut);
 		}
 
 		Invoke("CloseWarningLine", 0.5f);
@@ -2321,6 +2328,7 @@ public class UIBattleHUD : MonoBehaviour
 	}
 
 	bool bAutoRetry = false;
+	IEnumerator warningLineScaleOut = null;
 
 	IEnumerator GiveupGame()
 	{
@@ -3915,7 +3923,7 @@ public class UIBattleHUD : MonoBehaviour
 					UISprite type;
 					if (UtilFunctions.GetChildComponentByName<UISprite>(bossContainer, string.Format("Prop_{0:D2}", i + 1), out type))
 					{
-						type.enabled = (i == (int)pc.characterInfo.Type);
+						type.enabled = (i + 1 == (int)pc.characterInfo.Type);
 					}
 				}
 
