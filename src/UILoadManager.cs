@@ -65,7 +65,7 @@ public class UILoadManager : MonoBehaviour {
 		return instance;
 	}
 		
-	void OnLevelwasLoaded()
+	void OnLevelWasLoaded(int level)
 	{
 		UIStack.Clear();
 	}
