@@ -248,6 +248,12 @@ public class UISoundManager : MonoBehaviour
     public int PlaySound(UISOUNDKEY key, GameObject transform, float volume = 1)
     {
         if (!bAudioSorting || realUIVolume == 0) return -1;
+
+        if (!AudioClips.ContainsKey(key) || AudioClips[key] == null)
+        {
+            Debug.LogWarning("Not found ui sound! " + key);
+            return -1;
+        }
             
 		var source = transform.AddComponent<AudioSource>();
 
