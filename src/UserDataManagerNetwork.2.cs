@@ -150,7 +150,7 @@ public partial class UserDataManagerNetwork : UserDataManager
 					}
 				}			
 			}
-			response(result.targets.ToArray());
+			response(result.targets != null ? result.targets.ToArray() : new long[0]);
 		}
 	}
 
