@@ -116,6 +116,13 @@ public partial class UserDataManagerNetwork : UserDataManager
 
         var result = GetResultData<MileageRewardResult>(res);
 
+        if (result == null)
+        {
+            // fatal
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
+
         if (!result.r)
         {
             Debug.LogError(result.e);
@@ -664,6 +671,13 @@ public partial class UserDataManagerNetwork : UserDataManager
 		yield return StartCoroutine(ServerRequest(req, res));
 
 		var result = GetResultData<ChapterRewardResult>(res);
+
+		if (result == null)
+		{
+			// fatal
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 
 		if (result.r)
 		{
