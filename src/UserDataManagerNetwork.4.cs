@@ -315,6 +315,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 		
 		var result = GetResultData<AttendanceResult>(res);
+		if( result == null )
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 
         if ( result.r )
         {
@@ -335,6 +340,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 		
 		var result = GetResultData<LimitedGoodsResult>(res);
+		if( result == null )
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 
         if ( result.r )
         {
@@ -403,6 +413,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 		
 		var result = GetResultData<DailyBonusResult>(res);
+		if( result == null )
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 
         if ( result.r)
         {
@@ -449,6 +464,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<HeroMixResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
         if (result.r)
         {
             //그동안 가지고 있던 아이템 및 캐릭터 정보 업데이트
@@ -496,6 +516,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 		
 		var result = GetResultData<CostumeInfoResult>(res);
+		if( result == null )
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 
         if(result.r)
         {
@@ -518,6 +543,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         DefaultResult result = GetResultData<DefaultResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result.r)
         {
@@ -541,6 +571,12 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         DefaultResult result = GetResultData<DefaultResult>(res);
+
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         // A successful equip changes no local state.
         if (result.r)
@@ -618,6 +654,7 @@ public partial class UserDataManagerNetwork : UserDataManager
         HashSet<long> oldNewGrinder = new HashSet<long>();
         // The server data carries no bNewItem flag, so the ids still marked new are gathered
         // before the dictionary is replaced. Otherwise every refresh would clear the new marks.
+        if(this.GrinderInfos != null)
         foreach(KeyValuePair<long, GrinderInformation> v in this.GrinderInfos)
         {
             if(v.Value.bNewItem)
@@ -629,6 +666,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         this.GrinderInfos = null;
 
         GrinderInfoResult result = GetResultData<GrinderInfoResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
         if(result.r)
         {
             // 그동안 받아온 단련 데이터 사용
@@ -782,6 +824,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<WorldBossInfoResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result != null && result.r)
         {
@@ -822,6 +869,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<DefaultResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result != null && result.r)
         {
@@ -864,6 +916,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<WorldBossHighRankResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result != null && result.r)
         {
@@ -899,6 +956,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<DefaultResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result != null && result.r)
         {
@@ -926,6 +988,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         yield return StartCoroutine(ServerRequest(req, res));
 
         var result = GetResultData<WorldBossRewardResult>(res);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
 
         if (result != null && result.r)
         {
