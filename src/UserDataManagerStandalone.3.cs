@@ -597,7 +597,8 @@ public partial class UserDataManagerStandalone : UserDataManager
 		foreach(var id in ids)
 		{
 			var item = ITEMS[id];
-			UnequipItem(item.equip_char_id);
+			if(item.equip_char_id != 0)
+				yield return StartCoroutine(UnequipItem(id));
 
 			// Gold is paid only when the id was actually removed.
 			if(ITEMS.Remove(id))
