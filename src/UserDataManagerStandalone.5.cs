@@ -386,7 +386,13 @@ public partial class UserDataManagerStandalone : UserDataManager
                 retRewardInfo.HERO = new List<CharacterInformation>();
                 retRewardInfo.HERO.Add(hero);
 
-            } else if (reward.reward == CSDataLibrary.REWARD_TYPE.ITEM) {
+            } else if (reward.reward == CSDataLibrary.REWARD_TYPE.ITEM
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_SWORD
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_PLATE
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_ROBE
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_EARRING
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_NECKLACE
+                || reward.reward == CSDataLibrary.REWARD_TYPE.SELECT_ITEM_RING) {
 
                 CSDataLibrary.ITEM_TYPE itemType = CSDataLibrary.ITEM_TYPE.NONE;
 
