@@ -665,11 +665,10 @@ public partial class UserDataManagerStandalone : UserDataManager
                 wareHouseItemInfo.Remove(item);
             }
         }
-        // An emptied storehouse becomes null. Later calls that use wareHouseItemInfo without a
-        // null check will throw until GetGuildWareHouseItems runs again.
+        // An emptied storehouse becomes an empty list until GetGuildWareHouseItems runs again.
         if(wareHouseItemInfo.Count <= 0)
         {
-            wareHouseItemInfo = null;            
+            wareHouseItemInfo = new List<GuildWareHouseRequestedItemInfo>();            
         }
 
 
