@@ -115,10 +115,17 @@ public partial class UserDataManagerNetwork : UserDataManager
 			}
 		}
 
-		// After a failed refresh newItemInfo stays null, so callers must allow for that.
+		// After a failed refresh newItemInfo keeps its previous contents.
+		var prevItemInfo = newItemInfo;
 		newItemInfo = null;
 
 		var result = GetResultData<ItemInfoResult>(res);
+		if (result == null)
+		{
+			newItemInfo = prevItemInfo;
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r)
 		{
 			if(result.itemInfo != null)
@@ -141,6 +148,7 @@ public partial class UserDataManagerNetwork : UserDataManager
 		}
 		else
 		{
+			newItemInfo = prevItemInfo;
 			Debug.LogError(result.e);
 		}
 	}
@@ -371,6 +379,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<DefaultResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r)
 		{
 			newItemInfo[target].is_lock = is_lock;
@@ -419,6 +432,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<ItemOptionChangeResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r)
 		{
 			if (result.updateItem != null) 
@@ -455,6 +473,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 		}
 
 		var result = GetResultData<RuneInfoResult>(res);
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r)
 		{
 			if(result.RuneInfo != null)
@@ -838,6 +861,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<DefaultResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r)
 		{
 			runeInfo[target].is_lock = is_lock;
@@ -932,6 +960,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<AddFriendResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r == true)
 		{
 			Debug.Log(result.status);
@@ -962,6 +995,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<AddFriendResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r == true)
 		{
 			Debug.Log(result.status);
@@ -986,6 +1024,11 @@ public partial class UserDataManagerNetwork : UserDataManager
 
 		var result = GetResultData<FriendListResult>(res);
 
+		if (result == null)
+		{
+			yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+			yield break;
+		}
 		if (result.r == true)
 		{
 			// Each leader is replaced by a fresh object holding only level, star_rate, vnum, cnum
