@@ -20,6 +20,7 @@ public class UserForumScript : MonoBehaviour {
 	public GameObject nextButton;
 	private long contentId;
 	private int startNum;
+	private int forumRequestSerial = 0;
 	protected int CurStarScore = 0;
 
 	/// <summary>
@@ -28,6 +29,7 @@ public class UserForumScript : MonoBehaviour {
 	/// </summary>
 	public void Initialize(int vnum) {
 		contentId = vnum;
+		++forumRequestSerial;
 		startNum = 0;
 		moreShowBtn.SetActive(false);
 		baseSlot.gameObject.SetActive(false);
@@ -103,6 +105,7 @@ public class UserForumScript : MonoBehaviour {
 			Destroy(showbtn);
 		}
 
+		int requestSerial = forumRequestSerial;
 		List<UserForumData> forumData = new List<UserForumData>();
 		UserForumInformation forumInfo = new UserForumInformation();
 
@@ -115,6 +118,10 @@ public class UserForumScript : MonoBehaviour {
 																		forumData = userForumList;
 																	forumInfo = userForumInfo;
 																}));
+
+		// A hero switch or reload while waiting makes this page outdated.
+		if (requestSerial != forumRequestSerial)
+			yield break;
 
 		startNum += forumData.Count;
 		ResetStarMarker();
