@@ -404,13 +404,13 @@ public class UtilFunctions
 	//오브젝트 정리를 위한 그룹 생성
 	public static GameObject PushToGroup(string groupName, GameObject obj)
 	{
-		GameObject group = GameObject.Find(groupName);
+		GameObject group = GameObject.Find("Group" + groupName);
 		if(null == group)
 		{
 			group = new GameObject();
 			group.name = "Group" + groupName;
-			obj.transform.parent = group.transform;
 		}
+		obj.transform.parent = group.transform;
 		
 		return group;
 	}
@@ -781,7 +781,7 @@ public class UtilFunctions
 			BuffPanelScript bps = go.GetComponent<BuffPanelScript>();
 			bps.Initialize(type);
 		}
-		return null;
+		return go;
 	}
 	public static GameObject CreateNoticePanel()
 	{
@@ -1023,7 +1023,7 @@ public class UtilFunctions
 			over = 0;
 			while(true)
 			{
-				if(sizeX + divGap > Standard)
+				if(sizeX - divGap > Standard)
 				{
 					sizeX -= defaultGap;
 					++value;
