@@ -60,7 +60,8 @@ public class BoomerangController : MonoBehaviour
 			{
 				Destroy(gameObject);
 			}
-			particleTerminator.PlzDestroy();
+			else
+				particleTerminator.PlzDestroy();
 			return;
 		}
 
