@@ -93,7 +93,8 @@ public class BounceProjectileController : MonoBehaviour
 			{
 				Destroy(gameObject);
 			}
-			particleTerminator.PlzDestroy();
+			else
+				particleTerminator.PlzDestroy();
 		}
 
 		// While NextTargetDelay is pending, the projectile holds still.
