@@ -107,7 +107,7 @@ public class GuildWarDefenceDeckSlot : MonoBehaviour
 	/// </summary>
 	IEnumerator StartUpdateLeaderSkillDisplay(HeroSlot leader)
 	{
-		var	CI	= leader.GetCharacterInformation();
+		var	CI	= leader != null ? leader.GetCharacterInformation() : null;
 		GameDataTable.CSkillDesc skillDesc = null;
 		if (CI != null)
 		{
