@@ -2,8 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plays an AnimationCurve into alpha, on the UIRect of target if it has one, otherwise on its
-/// renderer's material colour. PINGPONG is handled like ONCE without the finish step: the curve is
-/// clamped at its end.
+/// renderer's material colour. PINGPONG plays the curve forward and back without end.
 /// </summary>
 public class NGUI_AlphaCurveAnimation : MonoBehaviour {
 
@@ -124,6 +123,9 @@ public class NGUI_AlphaCurveAnimation : MonoBehaviour {
 				// Keeps the overshoot so the loop does not drift, for example 1.2 % 1 = 0.2.
 				durationTime = durationTime % duration;
 				startTime = curTime + durationTime;
+				break;
+			case PLAY_STYLE.PINGPONG:
+				durationTime = Mathf.PingPong(durationTime, duration);
 				break;
 			
 			}
