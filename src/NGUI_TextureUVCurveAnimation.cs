@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Moves the UV offset of target from from to to along an AnimationCurve. PINGPONG is handled like
-/// ONCE.
+/// Moves the UV offset of target from from to to along an AnimationCurve. PINGPONG plays it
+/// forward and back without end.
 /// </summary>
 public class NGUI_TextureUVCurveAnimation : MonoBehaviour {
     //원 기능은 거의 NGUI_AlphaCurveAnimation과 동일. 다만 그것은 TweenAlpha를 만들다가 도저히 이펙트 기능이 부족해서 만들었던 것이니까
@@ -79,6 +79,9 @@ public class NGUI_TextureUVCurveAnimation : MonoBehaviour {
                     durationTime = durationTime % duration;
                     // The loop's startTime is set ahead of curTime, not behind it.
                     startTime = curTime + durationTime;
+                    break;
+                case PLAY_STYLE.PINGPONG:
+                    durationTime = Mathf.PingPong(durationTime, duration);
                     break;
 
             }
