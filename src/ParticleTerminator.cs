@@ -117,8 +117,6 @@ public class ParticleTerminator : MonoBehaviour
 		}
 
 		lapsedTime = 0;
-		// trailTime goes to 0, so after a Play the trail wait is skipped.
-		trailTime = 0f;
 		isEnded = false;
 		isWaitingEnd = false;
 		isEnded = false;
@@ -211,7 +209,6 @@ public class ParticleTerminator : MonoBehaviour
 				}
 				
 				lapsedTime = 0;
-				trailTime = 0f;
 				isEnded = false;
 				isWaitingEnd = false;
 				isEnded = false;
