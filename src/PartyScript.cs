@@ -2607,7 +2607,7 @@ public class PartyScript : MonoBehaviour
 
             // Only one guild member can run the raid at a time. The message names the running
             // member and the start hour and minute.
-            if ( raidInfo.currentJoinUserNFGUID != 0 && this.currentInfo.world == WORLD_TYPE.GUILDRAID)
+            if ( raidInfo != null && raidInfo.currentJoinUserNFGUID != 0 && this.currentInfo.world == WORLD_TYPE.GUILDRAID)
             {
                 GuildMemberInformation currentMember = null;
                 foreach (GuildMemberInformation member in guildInfo.guild_members)
@@ -2620,7 +2620,7 @@ public class PartyScript : MonoBehaviour
                 }
 
                 System.DateTime enterTime = raidInfo.currentJoinUserStartDate;
-                yield return MessageBox.ShowOk(string.Format(Localization.Get("Text_GuildRaid_MemberJoining"), currentMember.name, enterTime.Hour, enterTime.Minute) , r => {});
+                yield return MessageBox.ShowOk(string.Format(Localization.Get("Text_GuildRaid_MemberJoining"), currentMember != null ? currentMember.name : "", enterTime.Hour, enterTime.Minute) , r => {});
                 bEnterDungeon = false;
                 yield break;
             }
