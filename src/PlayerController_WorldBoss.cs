@@ -149,7 +149,7 @@ public class PlayerController_WorldBoss : PlayerController
             {
                 // A weakness hit that did not crit is turned into a crit. For example, Damage 1000
                 // with CRIDMG_RATE 0.5 becomes 1500.
-                if (weaknessCritical && !info.bCritical)
+                if (weaknessCritical && !info.bCritical && info.Attacker != null)
                 {
                     info.Damage += Mathf.RoundToInt(info.Damage * info.Attacker.CRIDMG_RATE);
                     info.bCritical = true;
@@ -257,7 +257,7 @@ public class PlayerController_WorldBoss : PlayerController
             {
                 if (Status[Skill.EffectType.StatusReflection].isActive)
                 {
-                    if (info.Attacker.Status[Skill.EffectType.Addicted].isActive)
+                    if (info.Attacker != null && info.Attacker.Status[Skill.EffectType.Addicted].isActive)
                     {
                         info.Attacker.Status.ModifyStatusAmount(Skill.EffectType.Addicted, info.Damage);
                     }
@@ -322,7 +322,7 @@ public class PlayerController_WorldBoss : PlayerController
             }
         }
 
-        if( battleScript.AILogEnable )
+        if( battleScript && battleScript.AILogEnable && info.Attacker )
         {
             Debug.Log("[=ATK=]" + info.Attacker.name + " >> " + name + "(" + info.Damage + ")");
         }
@@ -469,7 +469,7 @@ public class PlayerController_WorldBoss : PlayerController
                 ActiveStatus(info.Attacker, Skill.EffectType.Stun, 1f, info.StunLength, 0, Resist);
             }
 
-            if( IsFrozen && info.forceDirection == eForceDirection.Direction_Default  )
+            if( IsFrozen && info.forceDirection == eForceDirection.Direction_Default && (info.Projectile || info.Attacker) )
             {
                 GameObject pushEffect = info.Projectile ? info.Projectile : info.Attacker.gameObject;
                 Vector3 dir					= (transform.position - pushEffect.transform.position).normalized;
