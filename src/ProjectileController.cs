@@ -67,12 +67,11 @@ public class ProjectileController : MonoBehaviour {
 	{
 		if (isDeaded)
 		{
-			// Without a ParticleTerminator, Destroy runs but PlzDestroy is still called next on
-			// the null reference.
+			// Without a ParticleTerminator, Destroy runs instead of PlzDestroy.
 			if(null == particleTerminator)
 				Destroy(gameObject);
-
-			particleTerminator.PlzDestroy();
+			else
+				particleTerminator.PlzDestroy();
 			return;
 		}
 
