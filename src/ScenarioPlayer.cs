@@ -894,12 +894,12 @@ public abstract class ScenarioClipBase
 		string[] parsedString = str.Split('_');
 		Vector3 result = Vector3.zero;
 		
-		result.x = float.Parse(parsedString[0]);
-		result.y = float.Parse(parsedString[1]);
+		result.x = float.Parse(parsedString[0], System.Globalization.CultureInfo.InvariantCulture);
+		result.y = float.Parse(parsedString[1], System.Globalization.CultureInfo.InvariantCulture);
 		
 		if(parsedString.Length == 3)
 		{
-			result.z = float.Parse(parsedString[2]);
+			result.z = float.Parse(parsedString[2], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		
 		return result;
