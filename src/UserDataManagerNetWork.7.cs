@@ -19,6 +19,11 @@ public partial class UserDataManagerNetwork : UserDataManager
         var networkResponse = new NetworkResponse();
         yield return StartCoroutine(ServerRequest(form, networkResponse));
         var result = GetResultData<GuildWarInfoResult>(networkResponse);
+        if (result == null)
+        {
+            yield return StartCoroutine(NetworkFail("NetworkUnknown"));
+            yield break;
+        }
         if (result.r)
         {
             // With an empty array onResponse is never called, so the caller gets no callback at
