@@ -133,8 +133,15 @@ public class ArenaJobTests
 	[Fact]
 	public void AnOpponentIsFoughtFromHisDeck_TheResultGivesItsPoints_AndTheReplayShowsTheFight()
 	{
-		Lobby.Play("OpenArena\nOnQuit\nclick Deck #1\nclick BattleButton\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\nclick HeroSlot(Clone) #6\nclick HeroSlot(Clone) #8\nOnEnterDungeon\nshow\n" +
-			"OnMap\nOnQuit\nclick BattleStats\nshow\nRechargeArenaCost\nshow", output =>
+		// Back in the arena the list is dealt anew, each opponent's status at random: with no won opponent on it, the
+		// player refreshes it (confirmed) until one shows.
+		bool refresh = false;
+		Func<string, string> look = _ => (refresh = !UnityEngine.Object.FindObjectsOfType<ArenaOpponentUserSlot>().Any(s => s.gameObject.activeInHierarchy && s.BattleStats.activeSelf)) ? "OnRefresh" : "";
+		Func<string, string> confirm = _ => refresh ? "OnQuit" : "";
+		var steps = "OpenArena\nOnQuit\nclick Deck #1\nclick BattleButton\nOnEnterDungeon\nshow\nOnQuit\nclick HeroSlot(Clone) #1\nclick HeroSlot(Clone) #2\nclick HeroSlot(Clone) #3\nclick HeroSlot(Clone) #6\nclick HeroSlot(Clone) #8\nOnEnterDungeon\nshow\nOnMap\nOnQuit".Split('\n').Cast<object>().ToList();
+		for (int i = 0; i < 10; i++) steps.AddRange(new object[] { look, confirm });
+		steps.AddRange(new object[] { "click BattleStats", "show", "RechargeArenaCost", "show" });
+		Lobby.Play(output =>
 		{
 			UserInfo user = UserDataManager.Instance().userinfo;
 			// The first opponent's deck, its battle button: the deck closes for the party screen, whose arena party
@@ -173,7 +180,7 @@ public class ArenaJobTests
 			string tickets = Lobby.LastScreen(output);
 			tickets = tickets.Substring(tickets.IndexOf(Label("Name", "Arena Tickets"), StringComparison.Ordinal));
 			Assert.Contains(Label("CrystalPrice", "30"), tickets.Substring(0, tickets.IndexOf("Slot(Clone)", StringComparison.Ordinal)));
-		});
+		}, steps.ToArray());
 	}
 
 	[Fact]
