@@ -96,6 +96,7 @@ public class WaveDieChecker : WaveConditionChecker {
 					break;
 				}
 			}
+			if(!ret) return true;
 		}
 		return !ret;
 	}
