@@ -90,7 +90,7 @@ public class WorldGachaDrawScript : MonoBehaviour
 
 		// Starting below the end of the list and wrapping with the modulo places the middle slot
 		// on the first icon; with 3 names and 6 slots it starts at 0.
-		int index = spriteNames.Count - rewardSlots.Count/2;
+		int index = ((spriteNames.Count - rewardSlots.Count/2) % spriteNames.Count + spriteNames.Count) % spriteNames.Count;
 		foreach (UITexture tex in rewardSlots) {
 			SetTexture( tex, spriteNames[ index++ % spriteNames.Count] );
 		}
