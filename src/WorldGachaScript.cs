@@ -80,7 +80,7 @@ public class WorldGachaScript : MonoBehaviour
 		var loading = UtilFunctions.GetLoadingProgress();
 
 		// Stops the running timer so two timer loops never update the labels and buttons at once;
-		// it is restarted at the end only when the load succeeds.
+		// it is restarted once the load finishes, whether or not it succeeds.
 		if (null != timerCoroutine)
 			StopCoroutine(timerCoroutine);
 
@@ -90,11 +90,13 @@ public class WorldGachaScript : MonoBehaviour
 			info = response;
 		}));
 
-		// On a failed fetch the previous currentInfo and screen stay as they were, and no timer is
+		// On a failed fetch the previous currentInfo and screen stay as they were, and the timer is
 		// restarted.
 		if (null == info)
 		{
 			Debug.LogError("Cannot get world gacha info from server.");
+			loading.SendMessage("SetDestroy");
+			timerCoroutine = StartCoroutine(TimerProcess());
 			yield break;
 		}
 
