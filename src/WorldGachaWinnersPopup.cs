@@ -152,16 +152,21 @@ public class WorldGachaWinnersPopup : MonoBehaviour {
 
 		loading.SendMessage("SetDestroy");
 
+		if (null == userInfo)
+			yield break;
+
 		UserInfoPopup.gameObject.SetActive(true);
-		// userInfo is used without a null check, so a failed search would throw here.
 		UserInfoPopup.Initialize(userInfo.name, userInfo.leaderInfo.FACE, userInfo.level, userInfo.nfguid, userInfo.guildInfo != null ? userInfo.guildInfo.name : null);
 	}
 
 	public void Close()
 	{
-		foreach (var obj in nameLabels)
+		if (null != nameLabels)
 		{
-			obj.SetActive(false);
+			foreach (var obj in nameLabels)
+			{
+				obj.SetActive(false);
+			}
 		}
 
 		gameObject.SetActive(false);
