@@ -180,7 +180,7 @@ public class WorldMapRailContainer : MonoBehaviour
 			this.railContainerObject.SetActive(false);
 
 			if (bossIconObject != null)	bossIconObject.SetActive(false);
-			if (hellIconObject != null) 
+			if (hellIconObject != null && !this.bClosed)
             {
                 hellIconObject.SetActive(true);
                 // In hell difficulty the hell icon is the only touch target, and it always maps to

@@ -143,6 +143,8 @@ public class WorldMapJobTests
 			Assert.Contains(Label("difficultyLabel", "Hell"), map);
 			Assert.Contains("1_1  [UIButton: enabled]", map);
 			Assert.DoesNotContain("1_2  [UIButton", map);
+			// Acts 2 to 5 are closed to a new user: they show no hell mark.
+			Assert.DoesNotContain("2_1  [UIButton", map);
 
 			// The hell list of the act: its one stage, named by its waves.
 			string list = Since(Shown(output, 2), "      HellDungeon");
