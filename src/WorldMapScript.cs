@@ -4105,7 +4105,7 @@ public class WorldMapScript : MonoBehaviour
 
         if (currentMenu == ECurrentMenu.Adventure)
         {
-            yield return StartCoroutine(SwitchWorldToQuestProcess());
+            yield return StartCoroutine(ShowTownMapProcess());
         }
         else
         {
