@@ -641,22 +641,16 @@ public class HeroFusionScript : MonoBehaviour
 		yield return StartCoroutine( UserDataManager.Instance().GetPartyInfo() );
 		// A material in an arena or guild arena defence party stops fusion before any party is
 		// changed or saved.
-		foreach( var partyContainer in UserDataManager.Instance().partyInfo )
+		foreach( var mtl_id in material_uids )
 		{
-			if( partyContainer.Value == null || ( partyContainer.Key != PARTY_TYPE.ARENA_DEFENCE && partyContainer.Key != PARTY_TYPE.GUILD_ARENA_DEFENCE ) )
-				continue;
-			foreach( var party in partyContainer.Value )
+			CharacterInformation mtlInfo;
+			UserDataManager.Instance().charInfo.TryGetValue( mtl_id, out mtlInfo );
+			bool bArenaDefence = UserDataManager.Instance().IsInParty( PARTY_TYPE.ARENA_DEFENCE, mtlInfo );
+			if( bArenaDefence || UserDataManager.Instance().IsInParty( PARTY_TYPE.GUILD_ARENA_DEFENCE, mtlInfo ) )
 			{
-				if( party.Value.Count <= 0 )
-					continue;
-				for( var i = 0; i < 6; ++i )
-				{
-					if( party.Value[i] == 0 || !material_uids.Contains( party.Value[i] ) )
-						continue;
-					progress.SendMessage( "SetDestroy", SendMessageOptions.DontRequireReceiver );
-					yield return MessageBox.ShowOk( partyContainer.Key == PARTY_TYPE.ARENA_DEFENCE ? "Text_FusionMtlArenaMember" : "Text_FusionMaterial_GuildWarDefencePartyMember", (result) => {}, "Text_OK" );
-					yield break;
-				}
+				progress.SendMessage( "SetDestroy", SendMessageOptions.DontRequireReceiver );
+				yield return MessageBox.ShowOk( bArenaDefence ? "Text_FusionMtlArenaMember" : "Text_FusionMaterial_GuildWarDefencePartyMember", (result) => {}, "Text_OK" );
+				yield break;
 			}
 		}
 		bool bNoPartyMember = false;

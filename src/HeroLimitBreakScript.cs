@@ -279,24 +279,13 @@ public class HeroLimitBreakScript : MonoBehaviour
 			yield return StartCoroutine(UserDataManager.Instance().GetPartyInfo());
 			// A hero in an arena or guild arena defence party cannot be used, so this is checked
 			// before any party is changed or saved.
-			foreach(var partyContainer in UserDataManager.Instance().partyInfo)
+			bool bArenaDefence = UserDataManager.Instance().IsInParty(PARTY_TYPE.ARENA_DEFENCE, mtlHero);
+			if( bArenaDefence || UserDataManager.Instance().IsInParty(PARTY_TYPE.GUILD_ARENA_DEFENCE, mtlHero))
 			{
-				if( partyContainer.Value == null) continue;
-				if( partyContainer.Key != PARTY_TYPE.ARENA_DEFENCE && partyContainer.Key != PARTY_TYPE.GUILD_ARENA_DEFENCE) continue;
-				foreach(var party in partyContainer.Value)
-				{
-					if( party.Value.Count == 0) continue;
-					for(int i=0;i<6;++i)
-					{
-						if( party.Value[i] != 0 && party.Value[i] == mtlHero.id )
-						{
-							loading.SendMessage("SetDestroy");
-							string msgKey = partyContainer.Key == PARTY_TYPE.ARENA_DEFENCE ? "Text_PromoteMtlArenaMember" : "Text_TranscendenceMaterial_GuildWarDefencePartyMember";
-							yield return MessageBox.ShowOk(msgKey, (bool _) => { return; }, "Text_OK");
-							yield break;
-						}
-					}
-				}
+				loading.SendMessage("SetDestroy");
+				string msgKey = bArenaDefence ? "Text_PromoteMtlArenaMember" : "Text_TranscendenceMaterial_GuildWarDefencePartyMember";
+				yield return MessageBox.ShowOk(msgKey, (bool _) => { return; }, "Text_OK");
+				yield break;
 			}
 			// Each pass removes the material hero from one party and saves it. The loop repeats
 			// until a full scan finds it nowhere, since the hero may sit in several parties.
