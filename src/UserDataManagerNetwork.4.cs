@@ -830,7 +830,7 @@ public partial class UserDataManagerNetwork : UserDataManager
             yield break;
         }
 
-        if (result != null && result.r)
+        if (result.r)
         {
             // The boss entry count is what MyWorldBossCost holds.
             MyWorldBossCost = result.info.EnterCount;
@@ -875,7 +875,7 @@ public partial class UserDataManagerNetwork : UserDataManager
             yield break;
         }
 
-        if (result != null && result.r)
+        if (result.r)
         {
             // The local party cache changes only after the server accepts the entry. It is keyed
             // by the party type derived from boss_id, then by the party's position in
@@ -922,7 +922,7 @@ public partial class UserDataManagerNetwork : UserDataManager
             yield break;
         }
 
-        if (result != null && result.r)
+        if (result.r)
         {
             Dictionary<long, long> DicTable = null;
             if (result.info != null)
@@ -962,7 +962,7 @@ public partial class UserDataManagerNetwork : UserDataManager
             yield break;
         }
 
-        if (result != null && result.r)
+        if (result.r)
         {
             Debug.Log(result.r);
         }
@@ -994,7 +994,7 @@ public partial class UserDataManagerNetwork : UserDataManager
             yield break;
         }
 
-        if (result != null && result.r)
+        if (result.r)
         {
             // Arguments are rank, rank_percent, score, in that order.
             response(result.r, result.rank, result.rank_percent, result.score);            
