@@ -193,10 +193,7 @@ public class TransformCurveAnimation : MonoBehaviour {
 
 				// 핑퐁 처리
 			case PLAY_STYLE.PINGPONG:
-				sub %= (duration * 2.0f);
-				if (duration < sub) {
-					sub = duration * 2.0f - sub;
-				}
+				sub = Mathf.PingPong(sub, duration);
 				break;
 			}
 		}
