@@ -678,10 +678,10 @@ public class AssetBundleManager : MonoBehaviour
 
         ++processingCount;
 
-        foreach (string shadTest in heroNames)
+        foreach (string heroName in heroNames)
         {
-            int shad_key = HeroShadKey(shadTest);
-            Debug.Log(shadTest + " = " + shad_key);
+            int shad_key = HeroShadKey(heroName);
+            Debug.Log(heroName + " = " + shad_key);
         }
 
         var loadedPrefabs = new Dictionary<string, GameObject>();
@@ -1769,9 +1769,7 @@ public class AssetBundleManager : MonoBehaviour
         WWW www = new WWW(url);
         yield return www;
 
-        Texture originalTex = www.texture;
-
-        response(originalTex as Texture2D);
+        response(www.texture);
         loader.SendMessage("SetDestroy");
     }
 
