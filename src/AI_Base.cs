@@ -542,7 +542,7 @@ public class AI_Base : MonoBehaviour
                         {
                             // Range with int arguments excludes the upper bound, so this yields 0
                             // to Length-1. Skills must not be empty, because 0 % 0 throws.
-                            int selectedSkillIdx = (int)((UnityEngine.Random.Range(0, seq.Skills.Length)) % seq.Skills.Length);
+                            int selectedSkillIdx = UnityEngine.Random.Range(0, seq.Skills.Length) % seq.Skills.Length;
                             yield return StartCoroutine( PlaySkill( seq.Skills[selectedSkillIdx], seq.CoolTimes[selectedSkillIdx], seq.AggroTypes[selectedSkillIdx] ));
                         }
                         break;

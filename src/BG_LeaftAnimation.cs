@@ -77,7 +77,7 @@ public class BG_LeaftAnimation : MonoBehaviour
 			float timer = Time.fixedTime + this.randomTimes[i];
 			Transform targetTransform = this.leafs[i];
 			// Angle in degrees, within ±range. With speed 1.75, one sway takes 2π / 1.75 ≈ 3.6 s.
-			float delta = (float)Mathf.Cos( timer * this.speed) * this.range;
+			float delta = Mathf.Cos( timer * this.speed) * this.range;
 			targetTransform.rotation = this.originalRotation[i] * Quaternion.AngleAxis(delta, Vector3.forward);
 			// Added each frame and never reset to originalPosition.
 			targetTransform.localPosition += new Vector3(delta/8000,delta/10000,0);

@@ -178,7 +178,7 @@ public class Console : MonoBehaviour {
 		Log prevLog = default(Log);
         // Sizes are shown in KB: 2,097,152 bytes shows as 2048.
         buf += "reserved:" + (reserved_mem / 1024u) + " unused_reserved:" + (unused_reserved_mem / 1024u) + " used_heap:" + (used_heap / 1024u) + "\n";
-        buf += "mono_used:" + (mono_used / 1024u) + " mono_heap:" + (mono_heap / 1024u) + " total_alloc:" + string.Format("{0:F2} MB",((float)(total_alloc/1024f/1024f))) + "\n";
+        buf += "mono_used:" + (mono_used / 1024u) + " mono_heap:" + (mono_heap / 1024u) + " total_alloc:" + string.Format("{0:F2} MB",(total_alloc/1024f/1024f)) + "\n";
 		if (Debug.isDebugBuild)
             buf += "Texture:" + (texture_mem / 1024u) + " Anim:" + (animation_mem / 1024u) + " Mesh:" + (mesh_mem / 1024u) + " Mtl:" + (material_mem / 1024u) + " Audio:" + (audio_mem / 1024u) + "\n";
         buf += string.Format("Battery: {0} (is_charging {1})\n", PlatformScript.GetBatteryInfo(), PlatformScript.IsBatteryCharging());
