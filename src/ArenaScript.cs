@@ -489,8 +489,8 @@ public class ArenaScript : MonoBehaviour
 		// 지난 주 순위
 		if (arenaInfo != null && MyInfoContainer.Prev_RankingLabel != null)
 		{
-			// A prev_grade of 0 means there was no league last week.
-			if (arenaInfo.prev_grade == 0)
+			// A prev_grade of UNRANK means there was no league last week.
+			if (arenaInfo.prev_grade == CArenaDefine.ARENA_TIER.UNRANK)
 			{
 				MyInfoContainer.Prev_RankingLabel.text = Localization.Get("Text_League_NothingRanking");
 			}
@@ -918,8 +918,8 @@ public class ArenaScript : MonoBehaviour
 			}
 			elementViewScript.Reposition();
 
-			// Grades above 2 show the defence leader-skill hint instead of the battle list help.
-			if (arenaInfo != null && (int)arenaInfo.grade > 2)
+			// Grades above LEATHER show the defence leader-skill hint instead of the battle list help.
+			if (arenaInfo != null && arenaInfo.grade > CArenaDefine.ARENA_TIER.LEATHER)
 			{
 				helpLabel.text = Localization.Get("Text_League_DefenceLeaderSkill_Info");
 			}
@@ -1314,8 +1314,8 @@ public class ArenaScript : MonoBehaviour
 		nfGuidList.Clear();
 		for (int i = 0; i < OpponentList.Count; ++i)
 		{
-			// Only opponents with status 0 can be auto-fought, and only the first of them is used.
-			if (OpponentList[i].ARENAINFO.status == 0)
+			// Only opponents with status NONE can be auto-fought, and only the first of them is used.
+			if (OpponentList[i].ARENAINFO.status == ARENA_BATTLE_STATUS.NONE)
 			{
 				nfGuidList.Add(OpponentList[i]);
 			}
