@@ -476,10 +476,10 @@ public class ArenaResultScript : MonoBehaviour
                     if (PlayerPrefsScript.GetInt("ArenaBattleFail", 0) == 1)
                     {
                         PlayerPrefsScript.SetInt("ArenaBattleList", 1);
-                        UIBattleHUD sc1 = UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD> ();
-                        if(sc1 != null)
+                        UIBattleHUD battleHUD = UtilFunctions.GetUIRoot().GetComponent<UIBattleHUD> ();
+                        if(battleHUD != null)
                         {
-                            sc1.SetAutoStopButton(false);
+                            battleHUD.SetAutoStopButton(false);
                         }
                         MessageBox.ShowOk(
                             "Popup_AutoArena_BattleFail", 

@@ -122,7 +122,7 @@ public class UIBattleHUD : MonoBehaviour
 	public GameObject battleDPSContainer;
 	public UILabel[] battleDPSLabels = new UILabel[4];
 	public DamageMetorScript BattleDPSMetor;
-	// #7081 글로벌 공격력 상승 버프를 남은 시간동안 HUD에 텍스트 출력합니다.
+	// 글로벌 공격력 상승 버프를 남은 시간동안 HUD에 텍스트 출력합니다.
 	public UILabel GlobalAttackUpLabel = null;
 	public CHMeterLabelComponent meterArenaOwner;
 	public CHMeterLabelComponent meterArenaEnemy;
@@ -799,21 +799,21 @@ public class UIBattleHUD : MonoBehaviour
 
 		if (UtilFunctions.GetChildComponentByName<UILabel>(ArenaZone, "TargetName", out targetName, true))
 		{
-			string temp = null;
+			string opponentName = null;
 			EnterBattleInfo parentObject = UtilFunctions.GetBattleInfo();
 			if (parentObject != null)
 			{
 				var pt = parentObject.GetComponent<EnterBattleInfo>();
-				temp = pt.arenaOpponentName;
+				opponentName = pt.arenaOpponentName;
 
-				if (string.IsNullOrEmpty(temp))
+				if (string.IsNullOrEmpty(opponentName))
 				{
 					targetName.text = "TargetName Find fail";
 					Debug.LogWarning("UIBattleHUD : ZonePanelArenaSetting Func Wrning");
 					return;
 				}
 
-				targetName.text = temp;
+				targetName.text = opponentName;
 			}
 		}
 	}
@@ -4046,14 +4046,14 @@ public class UIBattleHUD : MonoBehaviour
 
 			for (int i = 0; i < bossPC.Count; i++)
 			{
-				PlayerController temppc = bossPC[i];
-				if (temppc == null || temppc.IsDead)
+				PlayerController boss = bossPC[i];
+				if (boss == null || boss.IsDead)
 				{
 					continue;
 				}
 
-				rate += temppc.HPRate;
-				if (temppc.IsRecovery())
+				rate += boss.HPRate;
+				if (boss.IsRecovery())
 				{
 					recovery = true;
 				}
@@ -4146,7 +4146,7 @@ public class UIBattleHUD : MonoBehaviour
 				// marker.
 				info.AggroMarker.SetActive(gmc != null && gmc.AggroTarget == pc.gameObject);
 
-				// #7930 전투 도중 HP바가 보이지 않는 현상이 있음.
+				// 전투 도중 HP바가 보이지 않는 현상이 있음.
 				if (!info.Panel.activeSelf)
 				{
 					info.Panel.SetActive(true);
