@@ -978,14 +978,13 @@ public class Battle : MonoBehaviour
 
     void OnGUI()
     {
-        bool flag = true;
         GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(Screen.width / 1280f, Screen.height / 720f, 1f));
         if (testCenter)
         {
             if (GUI.Button(new Rect(10, 650, 100, 50), bAutoCamera ? "CAMERA" : "ZOOM CAM"))
             {
                 GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
-                bAutoCamera = bAutoCamera ? false : flag;
+                bAutoCamera = !bAutoCamera;
                 if (bAutoCamera == false)
                 {
                     if (mainCamera && testCenter)
@@ -1031,12 +1030,12 @@ public class Battle : MonoBehaviour
                 long _id = GetWorldBossParty(x, y);
                 if (_id > 0)
                 {
-                    sWorldBossPartySlot _tmp;
+                    sWorldBossPartySlot partySlot;
 
-                    _tmp.group = x;
-                    _tmp.index = y;
+                    partySlot.group = x;
+                    partySlot.index = y;
 
-                    WorldBossPartySlot.Add(_id, _tmp);
+                    WorldBossPartySlot.Add(_id, partySlot);
                 }
             }
         }
@@ -3073,22 +3072,22 @@ public class Battle : MonoBehaviour
 	}
     bool Reconfirm_GuildRaid()
     {
-        bool bFalse = false;
+        bool bAnyAlive = false;
         Battle Get = UtilFunctions.GetBattleScript();
         // RaidBoss is read without a null check, so this requires a raid boss to have been set.
         if (Get.RaidBoss.HP > 0)
-            bFalse = true;
+            bAnyAlive = true;
         if (Get.RaidElite[0] != null && Get.RaidElite[0].HP > 0)
-            bFalse = true;
+            bAnyAlive = true;
         if (Get.RaidElite[1] != null && Get.RaidElite[1].HP > 0)
-            bFalse = true;
+            bAnyAlive = true;
         if (Get.RaidElite[2] != null && Get.RaidElite[2].HP > 0)
-            bFalse = true;
+            bAnyAlive = true;
         if (Get.RaidElite[3] != null && Get.RaidElite[3].HP > 0)
-            bFalse = true;
+            bAnyAlive = true;
 
         // Returns true while any raid boss or elite still has HP.
-        return bFalse;
+        return bAnyAlive;
     }
     /// <summary>
     /// Handles a guild raid that ends with the zone's boss and elites all down but not by a normal
