@@ -49,8 +49,7 @@ public class BattleEquipmentScript : MonoBehaviour
 		{
 			return;
 		}
-		CharacterInformation[] array2 = array;
-		foreach (CharacterInformation characterInformation in array2)
+		foreach (CharacterInformation characterInformation in array)
 		{
 			// After the inventory is rebuilt, the earlier selection is marked again only if that
 			// hero still exists.

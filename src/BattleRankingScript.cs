@@ -82,8 +82,7 @@ public class BattleRankingScript : MonoBehaviour
 			int currentOffset = 0;
 			int lastRank = 0;
 			bool bInsertLine = false;
-			DungeonRankInfo[] array2 = array;
-			foreach (DungeonRankInfo info in array2)
+			foreach (DungeonRankInfo info in array)
 			{
 				// In guild mode, one split line is added before the first rank above 10 that does
 				// not follow the previous rank. Example: ranks 1 to 10 and then 25 put the line

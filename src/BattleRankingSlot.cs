@@ -78,8 +78,8 @@ public class BattleRankingSlot : MonoBehaviour
 		if ((bool)MyRankObj)
 		{
 			// With no user info the id is 0, which is taken to mean "not my rank".
-			long num = (UserDataManager.Instance().userinfo != null) ? UserDataManager.Instance().userinfo.nfguid : 0;
-			MyRankObj.SetActive(info.nfguid == num);
+			long myGuid = (UserDataManager.Instance().userinfo != null) ? UserDataManager.Instance().userinfo.nfguid : 0;
+			MyRankObj.SetActive(info.nfguid == myGuid);
 		}
 		rankInfo = info;
 	}
@@ -88,23 +88,23 @@ public class BattleRankingSlot : MonoBehaviour
 	{
 		// Timespan is in seconds. Example: 3725 gives 1 hour, 2 minutes and 5 seconds. Hours and
 		// minutes are left out when 0; seconds are always shown.
-		long num = timespan / 60 / 60;
-		long num2 = timespan % 3600 / 60;
-		long num3 = timespan % 60;
+		long hours = timespan / 60 / 60;
+		long minutes = timespan % 3600 / 60;
+		long seconds = timespan % 60;
 		string text = string.Empty;
-		if (num > 0)
+		if (hours > 0)
 		{
 			// Spaces are removed inside each part, and the parts are then joined with single
 			// spaces.
-			text += string.Format(Localization.Get("Text_Hours"), num, Localization.Get("hours")).Replace(" ", string.Empty);
+			text += string.Format(Localization.Get("Text_Hours"), hours, Localization.Get("hours")).Replace(" ", string.Empty);
 		}
-		if (num2 > 0)
+		if (minutes > 0)
 		{
 			text += " ";
-			text += string.Format(Localization.Get("Text_Minutes"), num2, Localization.Get("minutes")).Replace(" ", string.Empty);
+			text += string.Format(Localization.Get("Text_Minutes"), minutes, Localization.Get("minutes")).Replace(" ", string.Empty);
 		}
 		text += " ";
-		text += string.Format(Localization.Get("Text_Seconds"), num3, Localization.Get("seconds")).Replace(" ", string.Empty);
+		text += string.Format(Localization.Get("Text_Seconds"), seconds, Localization.Get("seconds")).Replace(" ", string.Empty);
 		return text.Trim();
 	}
 
