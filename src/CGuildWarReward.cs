@@ -49,7 +49,7 @@ public class CGuildWarReward
 			string[] rewardValue1s = { reward_0_value_1, reward_1_value_1, reward_2_value_1 };
 			for (int itr = 0; itr < 3; ++itr)
 			{
-				if (rewardTypes[itr] == 0) continue;
+				if (rewardTypes[itr] == REWARD_TYPE.NONE) continue;
 				RewardInfo info = new RewardInfo();
 				info.reward = rewardTypes[itr];
 				info.value0 = rewardValue0s[itr];
