@@ -41,11 +41,11 @@ public class CHMeterLabelComponent : MonoBehaviour
 		float t = Mathf.Clamp01((Time.time - meterStartT) / meterSpeed);
 		// Rounding keeps the label on whole numbers. The label text changes only when that whole
 		// number changes.
-		int num = Mathf.RoundToInt(Mathf.Lerp(currentMeter, destMeter, t));
-		if (num != last_meter)
+		int meterValue = Mathf.RoundToInt(Mathf.Lerp(currentMeter, destMeter, t));
+		if (meterValue != last_meter)
 		{
-			meter.text = prefix + num + postfix;
-			last_meter = num;
+			meter.text = prefix + meterValue + postfix;
+			last_meter = meterValue;
 		}
 	}
 }

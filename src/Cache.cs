@@ -121,7 +121,7 @@ public class Cache<T> where T : struct
     private void RemoveCacheOne()
     {
         string key = null;
-        float val = float.MaxValue;
+        float lowestScore = float.MaxValue;
 
         foreach (var data in infoDict)
         {
@@ -138,10 +138,10 @@ public class Cache<T> where T : struct
 
             // The empty-key test takes the first entry whatever its score; the lowest score after
             // that wins.
-            if (string.IsNullOrEmpty(key) || val > score)
+            if (string.IsNullOrEmpty(key) || lowestScore > score)
             {
                 key = data.Key;
-                val = score;
+                lowestScore = score;
             }
         }
 

@@ -239,12 +239,12 @@ public class DamageMetorScript : MonoBehaviour
 
     protected void AddData(long id, long vnum, bool bFriendOrScenario)
     {
-        DamagemetorInfo temp = new DamagemetorInfo(id, vnum, bFriendOrScenario);
+        DamagemetorInfo memberInfo = new DamagemetorInfo(id, vnum, bFriendOrScenario);
         // vnum is narrowed to int for the hero table lookup.
-        CHeroData HeroData = GameDataTable.Instance().GetHeroInfo((int)temp.vnum);
-        temp.name = HeroData.NAME;
-        temp.HeorType = HeroData.Prop;
-        MemberInfos.Add(temp);
+        CHeroData HeroData = GameDataTable.Instance().GetHeroInfo((int)memberInfo.vnum);
+        memberInfo.name = HeroData.NAME;
+        memberInfo.HeorType = HeroData.Prop;
+        MemberInfos.Add(memberInfo);
     }
 
     /// <summary>

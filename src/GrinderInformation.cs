@@ -174,10 +174,10 @@ public class GrinderInformation : BaseInformation
 		get
 		{			
 			string prefix = Localization.Get("Text_Item_ITEMSET_" + set_type.ToString() );
-			string grade2 = Localization.Get("Text_Item_ITEMGRADE_" + grade.ToString());	
+			string gradeName = Localization.Get("Text_Item_ITEMGRADE_" + grade.ToString());	
 			string grinder = Localization.Get("Text_Grinder");
 
-			return prefix + " " + grinder + "(" + grade2 + ")";
+			return prefix + " " + grinder + "(" + gradeName + ")";
 		}
 	}
 }

@@ -39,14 +39,14 @@ public class GuildRaidInfo
 	{
 		get
 		{
-			int a = 0;
-			a += current_boss_hp;
-			a += current_elite_1;
-			a += current_elite_2;
-			a += current_elite_3;
-			a += current_elite_4;
+			int total = 0;
+			total += current_boss_hp;
+			total += current_elite_1;
+			total += current_elite_2;
+			total += current_elite_3;
+			total += current_elite_4;
 			
-			return a;
+			return total;
 		}
 	}
 	
