@@ -217,14 +217,12 @@ public static class EventUtility
 
     public static string GetEventKindName(EVENT_KIND eventKind)
     {
-        string event_kind_name = Localization.Get(string.Format("Text_EVENT_EVENTNAME_{0}", eventKind));
-        return event_kind_name;
+        return Localization.Get(string.Format("Text_EVENT_EVENTNAME_{0}", eventKind));
     }
 
     public static string GetEventKindRule(EVENT_KIND eventKind)
     {
-        string event_kind_rule = Localization.Get(string.Format("Text_EVENT_Rule_{0}", eventKind));
-        return event_kind_rule;
+        return Localization.Get(string.Format("Text_EVENT_Rule_{0}", eventKind));
     }
 
     /// <summary>

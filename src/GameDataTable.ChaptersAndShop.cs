@@ -272,8 +272,7 @@ public partial class GameDataTable : MonoBehaviour
 	{
 		if (chapterLastDifficultInfos.ContainsKey(chapter))
 		{
-			DUNGEON_DIFFICULTY a = chapterLastDifficultInfos[chapter];
-			return a;
+			return chapterLastDifficultInfos[chapter];
 		}
 		throw new System.Exception("[GetLastDifficultFromChapter] Not found chapter : " + chapter);
 	}

@@ -641,8 +641,7 @@ public class HeroCatalogueScript : MonoBehaviour
 		float dist = heroObject != null ? Vector3.Distance(Camera.main.transform.position, heroObject.transform.position) : 1.0f;
 		var min = Camera.main.ScreenToWorldPoint(cam.WorldToScreenPoint(TopLeft.transform.position) + new Vector3(0, 0, dist));
 		var max = Camera.main.ScreenToWorldPoint(cam.WorldToScreenPoint(BottomRight.transform.position) + new Vector3(0, 0, dist));
-		var bounds = new Bounds((min + max) / 2, max - min);
-		return bounds;
+		return new Bounds((min + max) / 2, max - min);
 	}
 	
 	void OnDrag(Vector2 delta)

@@ -421,8 +421,7 @@ public class HeroCatalogueScriptWithN : MonoBehaviour
 			uiCamera.WorldToScreenPoint(BottomRight.transform.position) + new Vector3(0, 0, distance)
 		);
 
-		Bounds bound = new Bounds(minBound + (maxBound - minBound) / 2, maxBound - minBound);
-		return bound;
+		return new Bounds(minBound + (maxBound - minBound) / 2, maxBound - minBound);
 	}
 
 	void OnDrag(Vector2 delta)

@@ -605,8 +605,7 @@ public class HeroCatalogueScriptWithN2 : MonoBehaviour
 		// get the world area the model should fill.
 		Vector3 topleft = Camera.main.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(TopLeft.transform.position) + new Vector3(0.0f, 0.0f, z));
 		Vector3 bottomright = Camera.main.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(BottomRight.transform.position) + new Vector3(0.0f, 0.0f, z));
-		Bounds previewBounds = new Bounds(topleft + (bottomright-topleft)/2.0f, bottomright - topleft);
-		return previewBounds;
+		return new Bounds(topleft + (bottomright-topleft)/2.0f, bottomright - topleft);
 	}
 	private void OnDrag(Vector2 delta)
 	{

@@ -273,8 +273,7 @@ public class HeroFavoriteEditScript : MonoBehaviour
         string[] splitted = name.Split('_');
         // The part after the last underscore is a 1-based number, so "Slot_3" gives index 2. A
         // non-numeric suffix makes int.Parse throw.
-        int index = int.Parse(splitted.Last()) - 1;
-        return index;
+        return int.Parse(splitted.Last()) - 1;
     }
 
     public void OnClose()

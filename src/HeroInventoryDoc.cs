@@ -271,8 +271,7 @@ public class HeroInventoryDoc : MonoBehaviour
     /// </summary>
     public int FindIndex(long UID)
     {
-        int index = heroInfos.FindIndex(v => v.CHARINFO.id == UID);
-        return index;
+        return heroInfos.FindIndex(v => v.CHARINFO.id == UID);
     }
 
 	/// <summary>

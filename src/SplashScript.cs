@@ -39,8 +39,7 @@ public class SplashScript : MonoBehaviour
 	{
 		get
 		{
-			string current_id = string.Format("{0}_{1}", GameVersion.Major, GameVersion.Minor);
-			return current_id;
+			return string.Format("{0}_{1}", GameVersion.Major, GameVersion.Minor);
 		}
 	}
 

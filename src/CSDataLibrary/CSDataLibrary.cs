@@ -884,8 +884,7 @@ public class SerializableList<T>
 
     public bool Containes(T data)
     {
-        var ret = this.datas.Contains(data);
-        return ret;
+        return this.datas.Contains(data);
     }
 
     public T[] ToArray()
