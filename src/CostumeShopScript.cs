@@ -42,9 +42,9 @@ public class CostumeShopScript : MonoBehaviour {
 	public void Initialize()
 	{		
 		ListsContainer.SetActive(true);		
-		((Component)costumeShopList).gameObject.SetActive(false);
+		costumeShopList.gameObject.SetActive(false);
 		
-		((Component)CostumeCamera).gameObject.SetActive(true);
+		CostumeCamera.gameObject.SetActive(true);
 		
 		UISoundManager.Instance().MainCamera = CostumeCamera;
 		

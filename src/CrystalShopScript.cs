@@ -88,7 +88,7 @@ public class CrystalShopScript : MonoBehaviour
 				TopMyInfoScript = worldmappanel.GetMyInfo();
 			else
 			{
-				TopMyInfoScript = (MyInfoScript)UtilFunctions.GetUIRoot().GetComponentInChildren<MyInfoScript>();
+				TopMyInfoScript = UtilFunctions.GetUIRoot().GetComponentInChildren<MyInfoScript>();
 			}
 		}
 

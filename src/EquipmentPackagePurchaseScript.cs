@@ -166,7 +166,7 @@ public class EquipmentPackagePurchaseScript : MonoBehaviour
         yield return StartCoroutine(AssetBundleManager.Instance().LoadBytesJPG("equipment_package.jpg", (byte[] r) => { if (null != r)
                                                                                                                     {
                                                                                                                         //create new two dimensional image
-                                                                                                                        Texture2D new2DTexture = new Texture2D((int)BgTexture.width, (int)BgTexture.height, TextureFormat.RGB24, false);
+                                                                                                                        Texture2D new2DTexture = new Texture2D(BgTexture.width, BgTexture.height, TextureFormat.RGB24, false);
 
                                                                                                                         //load image
                                                                                                                         if (new2DTexture && new2DTexture.LoadImage(r))

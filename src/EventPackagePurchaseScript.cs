@@ -68,7 +68,7 @@ public class EventPackagePurchaseScript : MonoBehaviour
         yield return StartCoroutine(AssetBundleManager.Instance().LoadBytesJPG(tex_name, (byte[] r) => { if (null != r)
                                                                                                         {
                                                                                                             //create new two dimensional image
-                                                                                                            Texture2D new2DTexture = new Texture2D((int)BgTexture.width, (int)BgTexture.height, TextureFormat.RGB24, false);
+                                                                                                            Texture2D new2DTexture = new Texture2D(BgTexture.width, BgTexture.height, TextureFormat.RGB24, false);
 
                                                                                                             //load image
                                                                                                             if (new2DTexture && new2DTexture.LoadImage(r))
