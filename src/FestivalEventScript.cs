@@ -296,8 +296,7 @@ public class FestivalEventScript : MonoBehaviour, CListDocInterface
 	protected void ShowAllReceive_DisableBtn()
 	{
 		bool bStart = true;
-		QuestInformation[] array = currentQuestInfos;
-		foreach (QuestInformation ques in array)
+		foreach (QuestInformation ques in currentQuestInfos)
 		{
 			if (ques.status == QUEST_STATUS.COMPLETED)
 			{
@@ -406,10 +405,9 @@ public class FestivalEventScript : MonoBehaviour, CListDocInterface
 		currentQuestInfos = data;
 		view.Clear();
 		questShowNew.Clear();
-		QuestInformation[] array = data;
 		// Only unfinished quests get new markers. A quest is flagged new the first time it is
 		// listed, and it is recorded at once, so the marker shows only for this listing.
-		foreach (QuestInformation qi in array)
+		foreach (QuestInformation qi in data)
 		{
 			if (qi.status == QUEST_STATUS.FINISH)
 			{
@@ -433,8 +431,7 @@ public class FestivalEventScript : MonoBehaviour, CListDocInterface
 		}
 		else
 		{
-			QuestInformation[] array2 = data;
-			foreach (QuestInformation v in array2)
+			foreach (QuestInformation v in data)
 			{
 				if (v.id == shortcutQuestID)
 				{
@@ -478,10 +475,10 @@ public class FestivalEventScript : MonoBehaviour, CListDocInterface
 			switch (shortCut)
 			{
 			case QUEST_SHORTCUT.EXAM:
-				PlayerPrefsScript.SetInt("TowerLastDifficult", 0);
+				PlayerPrefsScript.SetInt("TowerLastDifficult", (int)DUNGEON_DIFFICULTY.EASY);
 				break;
 			case QUEST_SHORTCUT.EXAM_HARD:
-				PlayerPrefsScript.SetInt("TowerLastDifficult", 1);
+				PlayerPrefsScript.SetInt("TowerLastDifficult", (int)DUNGEON_DIFFICULTY.HARD);
 				break;
 			}
 			EnterStageScript entrenceScript = UtilFunctions.GetUIRoot().GetComponentInChildren<EnterStageScript>();
@@ -618,8 +615,7 @@ public class FestivalEventScript : MonoBehaviour, CListDocInterface
 		// progress.
 		allQuestReceiveBtnOff.SetActive(true);
 		int spawnGap = 0;
-		QuestInformation[] array = currentQuestInfos;
-		foreach (QuestInformation quest in array)
+		foreach (QuestInformation quest in currentQuestInfos)
 		{
 			if (quest.status != QUEST_STATUS.COMPLETED)
 			{
