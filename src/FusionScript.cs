@@ -288,7 +288,7 @@ public class FusionScript : MonoBehaviour {
 
         //업데이트
         float pp = (next_level - cur_level) * 100.0f;
-        pp = pp + (int)((float)_TEST_EXP / (float)_TEST_MAX_EXP * (float)100.0f);
+        pp = pp + (int)((float)_TEST_EXP / (float)_TEST_MAX_EXP * 100.0f);
 
         baseExp.text = string.Format("{0:F2}", pp) + "%";
     }
@@ -1017,9 +1017,9 @@ public class FusionScript : MonoBehaviour {
             case BASE_TYPE.ITEM:
                 // Copied before FusionEffect clears the slots, for the same reason as the hero
                 // case.
-                long[] th = materials.ToArray();
+                long[] itemMaterialUids = materials.ToArray();
                 yield return StartCoroutine( FusionEffect() );
-                yield return StartCoroutine(UserDataManager.Instance().FusionItem(targetFusionBase.id, th ));
+                yield return StartCoroutine(UserDataManager.Instance().FusionItem(targetFusionBase.id, itemMaterialUids ));
                 //업데이트
                 targetFusionBase = UserDataManager.Instance().ITEMS[targetFusionBase.id];
                 {
