@@ -709,10 +709,10 @@ public partial class GameDataTable : MonoBehaviour
 		case CSDataLibrary.REWARD_TYPE.SOULSTONE_YELLOW:
 		case CSDataLibrary.REWARD_TYPE.SOULSTONE_GRAY:
 			string[] arrSoulStoneImage = new string[] { "etc/soulstone_red", "etc/soulstone_blue", "etc/soulstone_green", "etc/soulstone_light", "etc/soulstone_dark" };
-			// Subtracting 21 maps the five soulstone values onto this array's five paths, so it
+			// Subtracting SOULSTONE_RED maps the five soulstone values onto this array's five paths, so it
 			// relies on SOULSTONE_RED..SOULSTONE_GRAY being 21..25 in this order; reordering or
 			// renumbering the enum shifts icons or throws IndexOutOfRangeException.
-			ret = arrSoulStoneImage[((int)reward_type - 21)];
+			ret = arrSoulStoneImage[((int)reward_type - (int)CSDataLibrary.REWARD_TYPE.SOULSTONE_RED)];
 			break;
 		case CSDataLibrary.REWARD_TYPE.GEM_RED:
 		case CSDataLibrary.REWARD_TYPE.GEM_BLUE:
@@ -722,11 +722,11 @@ public partial class GameDataTable : MonoBehaviour
 		case CSDataLibrary.REWARD_TYPE.GEM_RAINBOW:
 			{
 					string[] arrGemImage = new string[] { "etc/Gem_R0" + nVal0, "etc/Gem_B0" + nVal0, "etc/Gem_G0" + nVal0, "etc/Gem_Y0" + nVal0, "etc/Gem_D0" + nVal0, "etc/stone_rainbow" };
-					// Subtracting 15 maps the six gem values onto this array, so it relies on
+					// Subtracting GEM_RED maps the six gem values onto this array, so it relies on
 					// GEM_RED..GEM_RAINBOW being 15..20 in this order. nVal0 is appended after
 					// "0", e.g. nVal0 = 3 on GEM_BLUE gives "etc/Gem_B03"; it is 0 when
 					// reward_value_0 does not parse.
-					ret = arrGemImage[((int)reward_type - 15)];
+					ret = arrGemImage[((int)reward_type - (int)CSDataLibrary.REWARD_TYPE.GEM_RED)];
 			}
 			break;
 		case CSDataLibrary.REWARD_TYPE.CASH:
