@@ -1373,8 +1373,7 @@ public partial class GameDataTable : MonoBehaviour
         string keyString = CRuneInfos.GetKeyString(level, grade);
         if (runeLevelInfos.ContainsKey(keyString))
         {
-            CRuneInfos info = runeLevelInfos[keyString];
-            return info;
+            return runeLevelInfos[keyString];
         }
 
         throw new Exception("[GetRuneLevelInfo]rune level info not found(Level:" + level + " Grade:" + grade );
@@ -1385,8 +1384,7 @@ public partial class GameDataTable : MonoBehaviour
         string keyString = CRuneBuildData.GetKeyString(grade, level);
         if (runeBuildDatas.ContainsKey(keyString))
         {
-            CRuneBuildData info = runeBuildDatas[keyString];
-            return info;
+            return runeBuildDatas[keyString];
         }
 
         throw new Exception("[GetRuneBuildData]rune build data not found(Level:" + level + " Grade:" + grade );
@@ -1447,8 +1445,8 @@ public partial class GameDataTable : MonoBehaviour
             info.NORMALPerValue = reader.GetDataInt(rowIndex, "NORMALPerValue");
             info.MAGICPerValue = reader.GetDataInt(rowIndex, "MAGICPerValue");
             info.RAREPerValue = reader.GetDataInt(rowIndex, "RAREPerValue");
-            info.HEROICPerValue = (int)reader.GetDataInt(rowIndex, "HEROICPerValue");
-            info.LEGENDPerValue = (int)reader.GetDataInt(rowIndex, "LEGENDPerValue");
+            info.HEROICPerValue = reader.GetDataInt(rowIndex, "HEROICPerValue");
+            info.LEGENDPerValue = reader.GetDataInt(rowIndex, "LEGENDPerValue");
             info.Rune1PerValue = reader.GetDataInt(rowIndex, "Rune1Value");
             info.Rune2PerValue = reader.GetDataInt(rowIndex, "Rune2Value");
             info.Rune3PerValue = reader.GetDataInt(rowIndex, "Rune3Value");

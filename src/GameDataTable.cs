@@ -458,7 +458,7 @@ public partial class GameDataTable : MonoBehaviour	{
 			arenaDefinesDict = new Dictionary<ARENA_TIER, CArenaDefine>(arenaDefines.Count);
 			for(int i=0; i<arenaDefines.Count; ++i) {
 				CArenaDefine arenaDefine = arenaDefines[i];
-				ARENA_TIER key = (ARENA_TIER)arenaDefine.ArenaClass;
+				ARENA_TIER key = arenaDefine.ArenaClass;
 				arenaDefinesDict.Add(key, arenaDefine);
 			}
 		}	
@@ -475,7 +475,7 @@ public partial class GameDataTable : MonoBehaviour	{
 			arenaRewardsDict = new Dictionary<ARENA_TIER, List<CArenaReward>>(entries.Count);
 			for(int i=0; i<entries.Count; ++i) {
 				CArenaReward entryData = entries[i];
-				ARENA_TIER key = (ARENA_TIER)entryData.ArenaClass;
+				ARENA_TIER key = entryData.ArenaClass;
 				List<CArenaReward> list = null;
 				if(arenaRewardsDict.ContainsKey(key)) {
 					list = arenaRewardsDict[key];
@@ -500,7 +500,7 @@ public partial class GameDataTable : MonoBehaviour	{
 			arenaVictoryRewardsDict = new Dictionary<ARENA_TIER, List<CArenaVictoryReward>>(7);
 			for(int i=0; i<entries.Count; ++i) {
 				CArenaVictoryReward entryData = entries[i];
-				ARENA_TIER key = (ARENA_TIER)entryData.grade;
+				ARENA_TIER key = entryData.grade;
 				List<CArenaVictoryReward> list = null;
 				if(arenaVictoryRewardsDict.ContainsKey(key)) {
 					list = arenaVictoryRewardsDict[key];

@@ -136,11 +136,11 @@ public partial class GameDataTable : MonoBehaviour {
 				data.guildBuffType01 = reader.GetDataEnum<CGuildContributionBuff.GUILD_BUFF>(nRow, "GuildBuffType01");
 				// Table values are percentages and are stored as fractions. For example, 15
 				// becomes 0.15 and 2.5 becomes 0.025.
-				data.guildBuffValue01 = ( (float)reader.GetDataFloat(nRow, "GuildBuffValue01") ) / 100f;
+				data.guildBuffValue01 = reader.GetDataFloat(nRow, "GuildBuffValue01") / 100f;
 				data.guildBuffType02 = reader.GetDataEnum<CGuildContributionBuff.GUILD_BUFF>(nRow, "GuildBuffType02");
-				data.guildBuffValue02 = ( (float)reader.GetDataFloat(nRow, "GuildBuffValue02") ) / 100f;
+				data.guildBuffValue02 = reader.GetDataFloat(nRow, "GuildBuffValue02") / 100f;
 				data.guildBuffType03 = reader.GetDataEnum<CGuildContributionBuff.GUILD_BUFF>(nRow, "GuildBuffType03");
-				data.guildBuffValue03 = ( (float)reader.GetDataFloat(nRow, "GuildBuffValue03") ) / 100f;
+				data.guildBuffValue03 = reader.GetDataFloat(nRow, "GuildBuffValue03") / 100f;
 
 				// The first row for a buff class id is kept, and later duplicates are logged and
 				// dropped.
