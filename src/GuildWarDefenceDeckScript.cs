@@ -212,15 +212,15 @@ public class GuildWarDefenceDeckScript : MonoBehaviour
 		{
 			targetParty.slot0	= 1;
 			targetCharInfos	= new Dictionary <long, CharacterInformation>();
-			CharacterInformation tmp	= new CharacterInformation();
-			tmp.owner = opponentNFGUID;
-			tmp.id	= targetParty.slot0;
-			tmp.vnum = 908500;
-			tmp.level = 1;
-			tmp.star_rate = 1;
-			tmp.skill_level_0 = 1;
-			tmp.skill_level_1 = 1;
-			targetCharInfos.Add(targetParty.slot0, tmp);
+			CharacterInformation dummyInfo	= new CharacterInformation();
+			dummyInfo.owner = opponentNFGUID;
+			dummyInfo.id	= targetParty.slot0;
+			dummyInfo.vnum = 908500;
+			dummyInfo.level = 1;
+			dummyInfo.star_rate = 1;
+			dummyInfo.skill_level_0 = 1;
+			dummyInfo.skill_level_1 = 1;
+			targetCharInfos.Add(targetParty.slot0, dummyInfo);
 		}
 
 		loading.SendMessage("SetDestroy");

@@ -61,11 +61,11 @@ public class GuildWarDefenceDeckSlot : MonoBehaviour
 		leaderSkillContainer.SetActive(false);
 		if(party.Count == 0)
 		{
-			CharacterInformation tmp	= new CharacterInformation();
-			tmp.vnum	= 908500;
-			tmp.level	= 1;
-			tmp.star_rate	= 1;
-			heroSlots[0].Initialize(tmp);
+			CharacterInformation dummyInfo	= new CharacterInformation();
+			dummyInfo.vnum	= 908500;
+			dummyInfo.level	= 1;
+			dummyInfo.star_rate	= 1;
+			heroSlots[0].Initialize(dummyInfo);
 			party.leader	= 0;
 			leaderSlot	= heroSlots[0];
 		}
