@@ -90,8 +90,8 @@ public class HeroCostumeScript : MonoBehaviour
 			return;
 		
 		currentCharInfo = charInfo;
-		// A hero with show_style 0 and no costume number is treated as state 4 instead.
-		costumeState = (CostumeState)(charInfo.show_style == 0 && charInfo.cnum == 0 ? 4 : (int)charInfo.show_style);
+		// A hero with show_style COSTUME (0) and no costume number is treated as NONE (4) instead.
+		costumeState = charInfo.show_style == CostumeState.COSTUME && charInfo.cnum == 0 ? CostumeState.NONE : charInfo.show_style;
 		
 		if ( !costumeChangeInfo2.ContainsKey( charInfo.id ) )
 		{
