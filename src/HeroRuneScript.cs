@@ -1010,12 +1010,12 @@ public class HeroRuneScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Warns for grade 3 and up or LEVEL 3 and up. For example, a grade 1 rune at LEVEL 3 still
+	/// Warns for grade RARE (3) and up or LEVEL 3 and up. For example, a grade 1 rune at LEVEL 3 still
 	/// warns.
 	/// </summary>
 	public static bool ShowSaleWarning(RuneInformation runeInfo)
 	{
-		return (((int)runeInfo.grade >= 3) || (runeInfo.LEVEL >= 3));
+		return ((runeInfo.grade >= CSDataLibrary.RUNE_GRADE.RARE) || (runeInfo.LEVEL >= 3));
 	}
 
 	public void OnEnhanceForEquipped()
