@@ -460,10 +460,10 @@ public class HeroFusionScript : MonoBehaviour
 			// True only if every skill level equals its max exactly; a level above its max counts
 			// as not maxed.
 			bool ret = true;
-			int[] arr1 = new int[] {info.skill_level_0, info.skill_level_1, info.skill_level_2};
-			int[] arr2 = new int[] {info.skill_max_level_0, info.skill_max_level_1, info.skill_max_level_2};
-			for(int i=0;i<arr1.Length;i++){
-				if (arr1[i] != arr2[i]) {
+			int[] levels = new int[] {info.skill_level_0, info.skill_level_1, info.skill_level_2};
+			int[] maxLevels = new int[] {info.skill_max_level_0, info.skill_max_level_1, info.skill_max_level_2};
+			for(int i=0;i<levels.Length;i++){
+				if (levels[i] != maxLevels[i]) {
 					ret = false;
 					break;
 				}

@@ -116,11 +116,11 @@ public class HeroItemOptionChangeScript : MonoBehaviour {
 			yield break;
 		}
 
-		bool b2 = true;
+		bool bCancel = true;
 		string confirmMessageText = Localization.Format("Text_ConfirmChangeOptionFormat", new object[]{changeRequireCash});
-		yield return MessageBox.ShowYesNo(confirmMessageText, (bool b) => b2 = b, null, null);
+		yield return MessageBox.ShowYesNo(confirmMessageText, (bool b) => bCancel = b, null, null);
 		// As above, true means cancel and no request is sent.
-		if (b2)
+		if (bCancel)
 			yield break;
 
 		// Exactly four lock toggles are read, so Locks needs at least four entries.

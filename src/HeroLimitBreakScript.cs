@@ -130,28 +130,28 @@ public class HeroLimitBreakScript : MonoBehaviour
 			int nextLv = target.level + 1;
 			nextLevel.text = "Lv." + nextLv.ToString();
 
-			CharacterInformation temp = new CharacterInformation();
-			temp.vnum = target.vnum;
-			temp.level = nextLv;
-			temp.owner = target.owner;
-			temp.star_rate = target.star_rate;
+			CharacterInformation nextInfo = new CharacterInformation();
+			nextInfo.vnum = target.vnum;
+			nextInfo.level = nextLv;
+			nextInfo.owner = target.owner;
+			nextInfo.star_rate = target.star_rate;
 
-			temp.itemSlot0 = target.itemSlot0;
-			temp.itemSlot1 = target.itemSlot1;
-			temp.itemSlot2 = target.itemSlot2;
-			temp.itemSlot3 = target.itemSlot3;
-			temp.itemSlot4 = target.itemSlot4;
-			temp.itemSlot5 = target.itemSlot5;
+			nextInfo.itemSlot0 = target.itemSlot0;
+			nextInfo.itemSlot1 = target.itemSlot1;
+			nextInfo.itemSlot2 = target.itemSlot2;
+			nextInfo.itemSlot3 = target.itemSlot3;
+			nextInfo.itemSlot4 = target.itemSlot4;
+			nextInfo.itemSlot5 = target.itemSlot5;
 
-			temp.runeSlot0 = target.runeSlot0;
-			temp.runeSlot1 = target.runeSlot1;
-			temp.runeSlot2 = target.runeSlot2;
+			nextInfo.runeSlot0 = target.runeSlot0;
+			nextInfo.runeSlot1 = target.runeSlot1;
+			nextInfo.runeSlot2 = target.runeSlot2;
 
-			temp.trans_level = target.trans_level;
-			temp.trans_fusion_level = target.trans_fusion_level + 1;
-			temp.cnum = target.cnum;
+			nextInfo.trans_level = target.trans_level;
+			nextInfo.trans_fusion_level = target.trans_fusion_level + 1;
+			nextInfo.cnum = target.cnum;
 
-			CharacterStatInfo result = temp.STAT;
+			CharacterStatInfo result = nextInfo.STAT;
 			result_hp.text = result.HP.ToString();
 			result_atk.text = result.ATK.ToString();
 			result_def.text = result.DEF.ToString();

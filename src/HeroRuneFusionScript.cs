@@ -355,13 +355,13 @@ public class HeroRuneFusionScript : MonoBehaviour
 		{
 			return 1;
 		}
-		int num = GetAutoAddRuneOrderPointByRuneType(lhs.itemType);
-		int num2 = GetAutoAddRuneOrderPointByRuneType(rhs.itemType);
-		if (num < num2)
+		int lhsOrderPoint = GetAutoAddRuneOrderPointByRuneType(lhs.itemType);
+		int rhsOrderPoint = GetAutoAddRuneOrderPointByRuneType(rhs.itemType);
+		if (lhsOrderPoint < rhsOrderPoint)
 		{
 			return -1;
 		}
-		if (num > num2)
+		if (lhsOrderPoint > rhsOrderPoint)
 		{
 			return 1;
 		}

@@ -115,11 +115,11 @@ public class InventoryHeroSplitContanier_Fix : MonoBehaviour {
     {
         int idx = heroInfos.FindIndex( _ =>
         {
-            CharacterInformation temp = null;
-            if (_ is FriendInformation) temp = (_ as FriendInformation).leaderInfo;
-            else temp = _ as CharacterInformation;
+            CharacterInformation hero = null;
+            if (_ is FriendInformation) hero = (_ as FriendInformation).leaderInfo;
+            else hero = _ as CharacterInformation;
 
-            return temp.id == UID;
+            return hero.id == UID;
         } );
 
         return idx;
