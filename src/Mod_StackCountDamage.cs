@@ -40,7 +40,7 @@ public class Mod_StackCountDamage : Modifier
 				{
 					// Crit is forced only when bit value 8 of exInfo is clear. Extra damage equals
 					// Damage times CRIDMG_RATE, so 100 damage at 1.5 adds 150.
-					if ((inHitInfo.exInfo & 8) == 0)
+					if ((inHitInfo.exInfo & (int)HitInfo.eExInfo.IgnoreCritical) == 0)
 					{
 						inHitInfo.bCritical = true;
 						inHitInfo.Damage += UnityEngine.Mathf.RoundToInt((float)inHitInfo.Damage * inHitInfo.Attacker.CRIDMG_RATE);

@@ -539,7 +539,7 @@ public partial class PlayerController : MonoBehaviour
 			return false;
 
 		// 자기자신이 자기자신에게 때리면 return
-		if( ((info.exInfo & 2) == 0) && (info.Attacker == info.Victim) )
+		if( ((info.exInfo & (int)HitInfo.eExInfo.CurseDamage) == 0) && (info.Attacker == info.Victim) )
 		{
 			return true;
 		}

@@ -275,7 +275,7 @@ public partial class PlayerController : MonoBehaviour
 			// adjusted damage.
 			vHitInfo.Damage = Mathf.RoundToInt(vHitInfo.Damage * ATKbuff);
 			// 크리티컬 적용 
-			if ((inHitInfo.exInfo & 8) == 0)
+			if ((inHitInfo.exInfo & (int)HitInfo.eExInfo.IgnoreCritical) == 0)
 			{
 				float vCRI_RATE = vHitInfo.Attacker.CRI_RATE;
 				// Each target rolls its own critical, so one skill can crit some targets and not

@@ -159,7 +159,7 @@ public partial class PlayerController : MonoBehaviour
 
             // HP is captured before OnDamage so the real loss can be measured afterward. Clamping
             // at 0 keeps heals or overflow from producing negative damage.
-            var oinfo = characterInfo.HP;
+            var hpBefore = characterInfo.HP;
 
             var HitReport = new HITReportInfo(info.Damage, info, Skill.EffectType.DamageReflection);
             HitReport.fixedDamage = info.FixedDamage;
@@ -168,13 +168,13 @@ public partial class PlayerController : MonoBehaviour
                 !info.bNoDamageInfo,
                 info.bCritical);
 
-            var diff_dmg = Mathf.Max(0, oinfo - characterInfo.HP);
+            var diff_dmg = Mathf.Max(0, hpBefore - characterInfo.HP);
             // From here on info.Damage holds the HP actually lost, not the requested damage. The
             // addicted amount, the logs and OnVictimDamage all use this value.
             info.Damage = diff_dmg;
-            // Bit 4 of exInfo feeds the lost HP into an addicted status. It goes onto the attacker
+            // The AddictedPostDamage flag of exInfo feeds the lost HP into an addicted status. It goes onto the attacker
             // when status reflection is up, otherwise onto this character.
-            if ((info.exInfo & 4) != 0)
+            if ((info.exInfo & (int)HitInfo.eExInfo.AddictedPostDamage) != 0)
             {
                 if (Status[Skill.EffectType.StatusReflection].isActive)
                 {

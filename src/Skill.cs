@@ -1493,9 +1493,10 @@ public class Skill : MonoBehaviour
             switch (AddStatus)
             {
                 case AddStatusType.Critical:
-                    // This forces a critical only when the hit is not already critical and exInfo
-                    // bit 8 is clear. For example, damage 100 with CRIDMG_RATE 0.5 becomes 150.
-                    if (false == hit.bCritical && (hit.exInfo & 8) == 0)
+                    // This forces a critical only when the hit is not already critical and the
+                    // IgnoreCritical flag of exInfo is clear. For example, damage 100 with CRIDMG_RATE 0.5
+                    // becomes 150.
+                    if (false == hit.bCritical && (hit.exInfo & (int)HitInfo.eExInfo.IgnoreCritical) == 0)
                     {
                         hit.bCritical = true;
                         hit.Damage += Mathf.RoundToInt(hit.Damage * hit.Attacker.CRIDMG_RATE);
@@ -1506,8 +1507,7 @@ public class Skill : MonoBehaviour
                     hit.IgnoreDefPointAmount = AddStatusAmount;
                     break;
                 case AddStatusType.InvaildReflection:
-                    // Sets exInfo bit 1 for the InvaildReflection option.
-                    hit.exInfo |= 1;
+                    hit.exInfo |= (int)HitInfo.eExInfo.InvaildReflection;
                     break;
             }
         }
@@ -1558,7 +1558,7 @@ public class Skill : MonoBehaviour
             switch (AddStatus)
             {
                 case AddStatusType.Critical:
-                    if (false == hit.bCritical && (hit.exInfo & 8) == 0)
+                    if (false == hit.bCritical && (hit.exInfo & (int)HitInfo.eExInfo.IgnoreCritical) == 0)
                     {
                         hit.bCritical = true;
                         hit.Damage += Mathf.RoundToInt(hit.Damage * hit.Attacker.CRIDMG_RATE);
@@ -1569,7 +1569,7 @@ public class Skill : MonoBehaviour
                     hit.IgnoreDefPointAmount = AddStatusAmount;
                     break;
                 case AddStatusType.InvaildReflection:
-                    hit.exInfo |= 1;
+                    hit.exInfo |= (int)HitInfo.eExInfo.InvaildReflection;
                     break;
             }
         }
