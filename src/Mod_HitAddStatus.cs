@@ -13,12 +13,12 @@ public class Mod_HitAddStatus : Modifier
 		// nonzero.
 		if (0 < inHitInfo.Damage)
 		{
-			bool flag = false;
-			flag = flag || PC.Status[Skill.EffectType.Invincibility].isActive;
-			flag = flag || PC.Status[Skill.EffectType.Shield].isActive;
-			flag = flag || PC.Status[Skill.EffectType.ExchangeDamage].isActive;
-			flag = flag || PC.Status[Skill.EffectType.Charmed].isActive;
-			if (!flag)
+			bool blocked = false;
+			blocked = blocked || PC.Status[Skill.EffectType.Invincibility].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.Shield].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.ExchangeDamage].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.Charmed].isActive;
+			if (!blocked)
 			{
 				// The status is applied to both the victim and the attacker. Each call has its own
 				// effect spawn.

@@ -11,21 +11,21 @@ public class Mod_HitAddStatusAll : Modifier
 	{
 		if (0 < inHitInfo.Damage)
 		{
-			bool flag = false;
-			flag = flag || PC.Status[Skill.EffectType.Invincibility].isActive;
-			flag = flag || PC.Status[Skill.EffectType.Shield].isActive;
-			flag = flag || PC.Status[Skill.EffectType.ExchangeDamage].isActive;
-			flag = flag || PC.Status[Skill.EffectType.Charmed].isActive;
-			if (!flag)
+			bool blocked = false;
+			blocked = blocked || PC.Status[Skill.EffectType.Invincibility].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.Shield].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.ExchangeDamage].isActive;
+			blocked = blocked || PC.Status[Skill.EffectType.Charmed].isActive;
+			if (!blocked)
 			{
-				bool flag2 = false;
+				bool isBuff = false;
 				// A buff goes to all allies and anything else goes to all enemies. The victim is
 				// included in either group.
 				if (PC.Status.IsBuff(Owner.AttackAddStatus))
 				{
-					flag2 = true;
+					isBuff = true;
 				}
-				UnityEngine.GameObject[] array = ((!flag2) ? UtilFunctions.GetPlayers(PC.EnemyTag) : UtilFunctions.GetPlayers(PC.MemberTag));
+				UnityEngine.GameObject[] array = ((!isBuff) ? UtilFunctions.GetPlayers(PC.EnemyTag) : UtilFunctions.GetPlayers(PC.MemberTag));
 				for (int i = 0; i < array.Length; i++)
 				{
 					if (!(array[i] == null))

@@ -35,7 +35,7 @@ public class Mod_StackCountDamageAll : Modifier
 				PC.bStackPassive = true;
 				if (stackType == PassiveStack.StackType.Critical)
 				{
-					if ((inHitInfo.exInfo & 8) == 0)
+					if ((inHitInfo.exInfo & (int)HitInfo.eExInfo.IgnoreCritical) == 0)
 					{
 						inHitInfo.bCritical = true;
 						inHitInfo.Damage += UnityEngine.Mathf.RoundToInt((float)inHitInfo.Damage * inHitInfo.Attacker.CRIDMG_RATE);
@@ -94,7 +94,7 @@ public class Mod_StackCountDamageAll : Modifier
 						PlayerController component = players[i].GetComponent<PlayerController>();
 						// The victim is excluded because it already takes the original hit. Dead
 						// enemies are not filtered here.
-						if (component != null && !((UnityEngine.Object)component).Equals(inHitInfo.Victim))
+						if (component != null && !component.Equals(inHitInfo.Victim))
 						{
 							list.Add(component);
 						}
@@ -117,23 +117,23 @@ public class Mod_StackCountDamageAll : Modifier
 				}
 				else
 				{
-					bool flag = false;
+					bool isBuff = false;
 					if (PC.Status.IsBuff(Owner.AttackAddStatus))
 					{
-						flag = true;
+						isBuff = true;
 					}
-					UnityEngine.GameObject[] array = ((!flag) ? UtilFunctions.GetPlayers(PC.EnemyTag) : UtilFunctions.GetPlayers(PC.MemberTag));
+					UnityEngine.GameObject[] array = ((!isBuff) ? UtilFunctions.GetPlayers(PC.EnemyTag) : UtilFunctions.GetPlayers(PC.MemberTag));
 					for (int j = 0; j < array.Length; j++)
 					{
 						if (!(array[j] == null))
 						{
-							PlayerController component2 = array[j].GetComponent<PlayerController>();
+							PlayerController target = array[j].GetComponent<PlayerController>();
 							// The owner and the victim are both skipped. The victim's status comes
 							// from the attack itself.
-							if (!(component2 == null) && !component2.IsDead && !((UnityEngine.Object)component2).Equals(Owner.PC) && !((UnityEngine.Object)component2).Equals(inHitInfo.Victim))
+							if (!(target == null) && !target.IsDead && !target.Equals(Owner.PC) && !target.Equals(inHitInfo.Victim))
 							{
-								Skill.AddStatusEffect(PC, component2, 1f, Skill.AmountBaseType.AttackPoint, Skill.TargetType.Enemy, Owner.AttackAddStatus, Owner.AttackAddStatusRate, Owner.AttackAddStatusAmount, Owner.AttackAddStatusDuration, null);
-								Skill.AddSkillEffect(PC, null, component2, Skill.TargetType.Team, Owner.AttackAddStatus, Owner.AttackAddStatusRate, Owner.AttackAddStatusAmount, Owner.AttackAddStatusDuration, null);
+								Skill.AddStatusEffect(PC, target, 1f, Skill.AmountBaseType.AttackPoint, Skill.TargetType.Enemy, Owner.AttackAddStatus, Owner.AttackAddStatusRate, Owner.AttackAddStatusAmount, Owner.AttackAddStatusDuration, null);
+								Skill.AddSkillEffect(PC, null, target, Skill.TargetType.Team, Owner.AttackAddStatus, Owner.AttackAddStatusRate, Owner.AttackAddStatusAmount, Owner.AttackAddStatusDuration, null);
 							}
 						}
 					}
