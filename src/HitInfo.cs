@@ -99,8 +99,8 @@ public struct HitInfo
                 if(!Attacker.CompareTag(Victim.tag))
                 { 
                     // PvP
-                    PassiveScript tmp = Victim.GetComponent<PassiveScript>();
-                    if (tmp != null && tmp.Type == PassiveScript.PassiveType.Hit_NotCritical)
+                    PassiveScript passive = Victim.GetComponent<PassiveScript>();
+                    if (passive != null && passive.Type == PassiveScript.PassiveType.Hit_NotCritical)
                     {
                         exInfo |= (int)eExInfo.IgnoreCritical;
                     }

@@ -369,8 +369,8 @@ public partial class PlayerController : MonoBehaviour {
         // Example: max 2000 and Amount 0.1 keep HP at 200 or more.
         if (Status[Skill.EffectType.FixMinHp].isActive)
         {
-            int mendamage = Mathf.RoundToInt(characterInfo.HPMaximum * Status[Skill.EffectType.FixMinHp].Amount);
-            characterInfo.HP = Mathf.Max(characterInfo.HP, mendamage);
+            int minHP = Mathf.RoundToInt(characterInfo.HPMaximum * Status[Skill.EffectType.FixMinHp].Amount);
+            characterInfo.HP = Mathf.Max(characterInfo.HP, minHP);
         }
 
         if (smart)
@@ -927,8 +927,8 @@ public partial class PlayerController : MonoBehaviour {
     protected Vector3 GetFormationPosition(Vector3 center, Vector3 dir)
     {
         // Units without a placemap slot keep their current position. Keys are PLACE_INDEX+1.
-        Transform TTest = battleScript.player_placemap.ContainsKey(characterInfo.PLACE_INDEX + 1) ? battleScript.player_placemap[characterInfo.PLACE_INDEX + 1] : null;
-        if (TTest == null)
+        Transform placeSlot = battleScript.player_placemap.ContainsKey(characterInfo.PLACE_INDEX + 1) ? battleScript.player_placemap[characterInfo.PLACE_INDEX + 1] : null;
+        if (placeSlot == null)
         {
             return this.transform.position;
         }
@@ -962,7 +962,7 @@ public partial class PlayerController : MonoBehaviour {
 
         Vector3 normalized = new Vector3(-4.5f, 0, 0);
         // The slot position is shifted by 4.5 on x, then rotated to face dir and moved to center.
-        Vector3 crosspos = TTest.position - normalized;
+        Vector3 crosspos = placeSlot.position - normalized;
 
         Quaternion q = Quaternion.LookRotation(dir);
         return (q * crosspos) + center;
