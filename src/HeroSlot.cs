@@ -1156,7 +1156,7 @@ public class HeroSlot : SlotBase
 	{
 		// The inputs are written as 0 to 255 channel values and scaled down to Unity's 0 to 1
 		// range. For example, 166 becomes about 0.651.
-		return new Color( (float)color.r / 255.0f, (float)color.g / 255.0f, (float)color.b / 255.0f );
+		return new Color( color.r / 255.0f, color.g / 255.0f, color.b / 255.0f );
 	}
 
 	public	void OnLocalization()

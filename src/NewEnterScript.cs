@@ -93,8 +93,8 @@ public class NewEnterScript : MonoBehaviour {
 			levelKey = @"Difficulty_Hell_Level";
             break;
 		}
-		UILabel label = nameObject.GetComponent<UILabel>() as UILabel;
-		UILabel subLabel = levelObject.GetComponent<UILabel>() as UILabel;
+		UILabel label = nameObject.GetComponent<UILabel>();
+		UILabel subLabel = levelObject.GetComponent<UILabel>();
 		// The title takes the color of the matching popup label, so difficult_popup_labels needs
 		// an entry for every value CurrentDifficulty can hold.
 		label.color = difficult_popup_labels[CurrentDifficulty].color;

@@ -186,8 +186,7 @@ public class NoticeScript : MonoBehaviour {
 			{
 				try
 				{
-					NoticeReadInfos noticeReadinfos = JsonMapper.ToObject<NoticeReadInfos>(noticeReadDataString);
-					return noticeReadinfos;
+					return JsonMapper.ToObject<NoticeReadInfos>(noticeReadDataString);
 				}
 				catch (System.Exception e)
 				{
@@ -234,7 +233,7 @@ public class NoticeScript : MonoBehaviour {
             List<string> removeKeys = new List<string>();
             foreach (KeyValuePair<string, NoticeReadInfo> item in noticeReadInfos.noticeInfos)
             {
-                NoticeReadInfo readInfo = item.Value as NoticeReadInfo;
+                NoticeReadInfo readInfo = item.Value;
                 if (readInfo.noReadDay.Year != UserDataManager.Instance().Now.Year
                     || readInfo.noReadDay.Month != UserDataManager.Instance().Now.Month
                     || readInfo.noReadDay.Day != UserDataManager.Instance().Now.Day)

@@ -175,7 +175,7 @@ public class OptionScript : MonoBehaviour {
         resolutionLevel = PlayerPrefsScript.GetInt("Resolution", 2);
         frameLevel = PlayerPrefsScript.GetInt("Framerates", 2);
         HPBarDisplay = PlayerPrefsScript.GetInt("HPBarDisplay", 1);
-		SkillMenuDisplay = (int)PlayerPrefsScript.GetInt("SkillMenuDisplay", 1);
+		SkillMenuDisplay = PlayerPrefsScript.GetInt("SkillMenuDisplay", 1);
         if( gameVersion != null)
 		{
 			gameVersion.text = GameVersion.MakeString();

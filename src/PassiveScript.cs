@@ -670,7 +670,7 @@ public class PassiveScript : MonoBehaviour
 			
 			bool bEnemy = member.CompareTag(PC.EnemyTag);
 			
-			Skill.TargetType targetType = (Skill.TargetType)(bEnemy ? Skill.TargetType.Enemy : Skill.TargetType.Team );
+			Skill.TargetType targetType = bEnemy ? Skill.TargetType.Enemy : Skill.TargetType.Team;
 			
 			Skill.AddStatusEffect(PC, pc, 1.0f, Skill.AmountBaseType.AttackPoint, 
 				targetType, 

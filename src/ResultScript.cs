@@ -2102,7 +2102,7 @@ public class ResultScript : MonoBehaviour {
 			
 			// The casts to int compare the enum values numerically, so this behaves the same as
 			// comparing the enum directly.
-			if ((int)currentResultInfo.world == (int)WORLD_TYPE.DUNGEON)
+			if (currentResultInfo.world == WORLD_TYPE.DUNGEON)
 			{
 				PlayerPrefsScript.SetInt("LastAct", currentResultInfo.Act);
 				PlayerPrefsScript.SetInt("LastStage", currentResultInfo.Stage);
@@ -2150,7 +2150,7 @@ public class ResultScript : MonoBehaviour {
 		
 		if (page)
 		{
-			if ((int)currentResultInfo.world == (int)WORLD_TYPE.DUNGEON)
+			if (currentResultInfo.world == WORLD_TYPE.DUNGEON)
 			{
 				PlayerPrefsScript.SetInt("LastAct", currentResultInfo.Act);
 				PlayerPrefsScript.SetInt("LastStage", currentResultInfo.Stage);
@@ -2683,7 +2683,7 @@ public class ResultScript : MonoBehaviour {
 	/// </summary>
 	private IEnumerator ProcessChapterReward()
 	{
-		if ((int)currentResultInfo.world == (int)WORLD_TYPE.DUNGEON)
+		if (currentResultInfo.world == WORLD_TYPE.DUNGEON)
 		{		
 			yield return StartCoroutine(UserDataManager.Instance().UpdateInfo());
 			yield return StartCoroutine(UserDataManager.Instance().GetQuestInfo());

@@ -140,7 +140,7 @@ public class SkillButton : MonoBehaviour
 
 				this.subInfos[index] = sub;
 
-				this.subinfosUsingFx[index] = ((GameObject)UtilFunctions.GetChildObjectByName(sub.Go, "Effect_SkillUsing", true));
+				this.subinfosUsingFx[index] = UtilFunctions.GetChildObjectByName(sub.Go, "Effect_SkillUsing", true);
 			}
 			else {
 				if (WORLD_TYPE.WORLDBOSS == battle.BATTLE_INFO.world) {

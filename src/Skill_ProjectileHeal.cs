@@ -117,8 +117,8 @@ public class Skill_ProjectileHeal : Skill_Projectile
                 int valueB = 0;
 
                 // HP ratio, e.g. 300/1000 = 0.3 comes before 0.5.
-                float p_a = (float)( (float)a.characterInfo.HP / (float)a.characterInfo.HPMaximum );
-                float p_b = (float)( (float)b.characterInfo.HP / (float)b.characterInfo.HPMaximum );
+                float p_a = (float)a.characterInfo.HP / (float)a.characterInfo.HPMaximum;
+                float p_b = (float)b.characterInfo.HP / (float)b.characterInfo.HPMaximum;
                 if (p_a > p_b) valueA += 1000;
                 if (p_a < p_b) valueB += 1000;
 

@@ -240,7 +240,7 @@ public class Skill_Summon : Skill
 		// 0.5 gives 500, never below 1.
 		pc.characterInfo = CharacterStatInfo.Clone(summonHeroInfo);
 		int hpBonus = Mathf.RoundToInt(pc.characterInfo.HPMaximum * SummonHPRate);
-		pc.characterInfo.HPMaximum = Mathf.Max(1, (int)hpBonus);	// 일단 최대 체력으로 시작
+		pc.characterInfo.HPMaximum = Mathf.Max(1, hpBonus);	// 일단 최대 체력으로 시작
 		pc.characterInfo.HP = pc.characterInfo.HPMaximum;
 		pc.characterInfo.OwenrReportID = Owner.MyReportID;
 		pc.characterInfo.friendHero = Owner.characterInfo.friendHero;

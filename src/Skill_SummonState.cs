@@ -17,7 +17,7 @@ public class Skill_SummonState : Skill_Summon
 
 		// HP scales the owner's max HP, not the summon's; never below 1.
 		int hpBonus = Mathf.RoundToInt(Owner.characterInfo.HPMaximum * SummonHPRate);
-		pc.characterInfo.HPMaximum = Mathf.Max(1, (int)hpBonus);	// 일단 최대 체력으로 시작
+		pc.characterInfo.HPMaximum = Mathf.Max(1, hpBonus);	// 일단 최대 체력으로 시작
 		pc.characterInfo.HP = pc.characterInfo.HPMaximum;
 
 		pc.characterInfo.ATK = Mathf.RoundToInt(Owner.AttackPoint * SummonATKRate);

@@ -22,7 +22,7 @@ public class Skill_SummonState_Enemy : Skill_Summon
 		pc.characterInfo = CharacterStatInfo.Clone(summonHeroInfo);
 		
 		int hpBonus = Mathf.RoundToInt(Owner.characterInfo.HPMaximum * SummonHPRate);
-		pc.characterInfo.HPMaximum = Mathf.Max(1, (int)hpBonus);	// 일단 최대 체력으로 시작
+		pc.characterInfo.HPMaximum = Mathf.Max(1, hpBonus);	// 일단 최대 체력으로 시작
 		pc.characterInfo.HP = pc.characterInfo.HPMaximum;
 
 		pc.characterInfo.ATK = Mathf.RoundToInt(Owner.AttackPoint * SummonATKRate);

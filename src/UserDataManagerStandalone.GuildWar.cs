@@ -319,7 +319,7 @@ public partial class UserDataManagerStandalone : UserDataManager
             {
                 playerInfo = new GuildWarPlayerInfo()
                 {
-                    nfguid = (long)memberInfo.nfguid,
+                    nfguid = memberInfo.nfguid,
                     name = memberInfo.name,
                     level = memberInfo.level,
                     leaderInfo = memberInfo.leaderInfo

@@ -785,8 +785,7 @@ public class UtilFunctions
 	}
 	public static GameObject CreateNoticePanel()
 	{
-		GameObject go = GetPrefabLoadManager().GetAsset(newNoticePanelAssetName);
-		return go;
+		return GetPrefabLoadManager().GetAsset(newNoticePanelAssetName);
 	}
 		
 	public static GameObject CreateHelp(HelpScript.HelpInfo info)
@@ -2366,7 +2365,7 @@ public class UtilFunctions
 		
 		// stage is 1-based, and stage 1 maps to "Easy". A stage above 10 returns null. stage 0 or
 		// less makes the index negative, and the array access throws.
-		if(level_str.Length > (int)(stage-1))
+		if(level_str.Length > stage-1)
 		{
 			result = "[" + Localization.Get("Text_PropDungeon_" + level_str[stage-1]) + "]";
 		}
