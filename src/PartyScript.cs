@@ -429,14 +429,14 @@ public class PartyScript : MonoBehaviour
             heroInv.SetSelectHeroStatus(hi.id, false, false, bIsFriend, hi is CharacterInformationScenario);
         }
 
-        TempPartyInfo politics = temp_parties[LastActivePartyIndex];
+        TempPartyInfo tempParty = temp_parties[LastActivePartyIndex];
         // Walks all 8 slots rather than currentInfo.slots, so members in locked slots would also
         // be marked.
         for( int i = 0; i < 8; i++ ) {
-            CharacterInformation hi = politics.heroesInfo[i];
+            CharacterInformation hi = tempParty.heroesInfo[i];
             if( hi != null ) {
-                bool IsFriend = politics.IsFriend(i) || politics.IsGuildMember(i) ? true : false;
-                bool IsScenario = politics.IsScenario(i) ? true : false;
+                bool IsFriend = tempParty.IsFriend(i) || tempParty.IsGuildMember(i) ? true : false;
+                bool IsScenario = tempParty.IsScenario(i) ? true : false;
                 if( IsFriend && currentMode != HERO_MODE.FRIENDS && currentMode != HERO_MODE.MERCENARY )
                 {
                     continue;
@@ -1554,13 +1554,13 @@ public class PartyScript : MonoBehaviour
     //월드보스덱은 파티 3개라 파티 바뀔 때마다 사용제한 free 코드
     protected void CurrentPartyHeroDisableFree( int indx )
     {
-        TempPartyInfo politics = temp_parties[ indx ];
-        if( politics.COUNT == 0 )
+        TempPartyInfo tempParty = temp_parties[ indx ];
+        if( tempParty.COUNT == 0 )
         {
             return;
         }
 
-        foreach( var heroInfo in politics.heroesInfo ) {
+        foreach( var heroInfo in tempParty.heroesInfo ) {
             if( heroInfo == null ) continue;
             SetUsedHeroesByCharacterRemove( heroInfo.vnum );
         }
@@ -1581,21 +1581,21 @@ public class PartyScript : MonoBehaviour
 
         List<int> retVnums = new List<int>();
 
-        int JaThis = 1;
-        int JaNext = 2;
+        int firstOtherIndex = 1;
+        int secondOtherIndex = 2;
         switch (PartyIndx) {
-            case 1: JaThis = 0; break;
-            case 2: JaThis = 0; JaNext = 1; break;
+            case 1: firstOtherIndex = 0; break;
+            case 2: firstOtherIndex = 0; secondOtherIndex = 1; break;
         }
 
-        TempPartyInfo politics = temp_parties[ JaThis ];
-        TempPartyInfo politics2 = temp_parties[ JaNext ];
+        TempPartyInfo firstOtherParty = temp_parties[ firstOtherIndex ];
+        TempPartyInfo secondOtherParty = temp_parties[ secondOtherIndex ];
 
-        foreach( var heroInfo in politics.heroesInfo ) {
+        foreach( var heroInfo in firstOtherParty.heroesInfo ) {
             if( heroInfo == null ) continue;
             retVnums.Add( heroInfo.vnum );
         }
-        foreach( var heroInfo in politics2.heroesInfo ) {
+        foreach( var heroInfo in secondOtherParty.heroesInfo ) {
             if( heroInfo == null ) continue;
             retVnums.Add( heroInfo.vnum );
         }
@@ -1726,7 +1726,7 @@ public class PartyScript : MonoBehaviour
             }
         }
         else {      // 리더 선택 상태일 때
-            // #228062 - 길드 원정대일 시 길드 파견대원으로 강제 된 슬롯에서는 선택 해제를 제한
+            // 길드 원정대일 시 길드 파견대원으로 강제 된 슬롯에서는 선택 해제를 제한
             leaderButton.value = false;
             if(CurrentPartyType == PARTY_TYPE.GUILDRAID || CurrentPartyType == PARTY_TYPE.GUILDPRACTICE)
             {
@@ -1778,10 +1778,10 @@ public class PartyScript : MonoBehaviour
         int vnum = 0;
         vnum = slot.GetCharacterInformation().proto.vnum;
         
-        TempPartyInfo politics = temp_parties[LastActivePartyIndex];
+        TempPartyInfo tempParty = temp_parties[LastActivePartyIndex];
         for( int i = 0; i < 8; ++i )
         {
-            var info = politics.heroesInfo[i];
+            var info = tempParty.heroesInfo[i];
             if( info == null )
                 continue;
             if( CheckSameFamily( info.proto.vnum, vnum ) )
@@ -2330,7 +2330,7 @@ public class PartyScript : MonoBehaviour
     /// </summary>
     protected void LeaderUpdate()
     {
-        TempPartyInfo politics = temp_parties[LastActivePartyIndex];
+        TempPartyInfo tempParty = temp_parties[LastActivePartyIndex];
         UISprite[] leaderMarkers = GetLeaderMarkers();
         HeroSlot[] partySlots = GetPartySlots();
 
@@ -2338,13 +2338,13 @@ public class PartyScript : MonoBehaviour
             marker.gameObject.SetActive( false );
         }
 
-        if( politics.leader != -1 ) {
+        if( tempParty.leader != -1 ) {
             // A leader index beyond the layout's marker count shows no marker and no skill.
-            if( politics.leader < leaderMarkers.Length ) {
-                leaderMarkers[politics.leader].gameObject.SetActive( true );
+            if( tempParty.leader < leaderMarkers.Length ) {
+                leaderMarkers[tempParty.leader].gameObject.SetActive( true );
                 if (bMercenaryLeader == false)
                 {
-                    StartCoroutine(StartUpdateLeaderSkillDisplay(partySlots[politics.leader]));
+                    StartCoroutine(StartUpdateLeaderSkillDisplay(partySlots[tempParty.leader]));
                 }
             }
         }
@@ -2358,7 +2358,7 @@ public class PartyScript : MonoBehaviour
 
         if(bMercenaryLeader == true)
         {
-            if(politics.IsGuildMember(4) == false)
+            if(tempParty.IsGuildMember(4) == false)
             {
                 StartCoroutine(StartUpdateLeaderSkillDisplay(null));
             }
