@@ -25,45 +25,45 @@ public class PlayerAnimationPlay : MonoBehaviour {
 	/// </summary>
 	public void SetAnimatorSpeed(string objIdx_stateName)
 	{
-		string [] temp = objIdx_stateName.Split(',');
+		string [] parts = objIdx_stateName.Split(',');
 		
-		Animator target = GetAnimator(temp[0]);
+		Animator target = GetAnimator(parts[0]);
 		if(target != null)
 		{
-			float speed = float.Parse( temp[1] );
+			float speed = float.Parse( parts[1] );
 			target.speed = speed;
 		}
 	}
 	
 	public void SetAnimatorParamsBool(string objIdx_paramName_bool)
 	{
-		string [] temp = objIdx_paramName_bool.Split(',');
+		string [] parts = objIdx_paramName_bool.Split(',');
 		
-		Animator target = GetAnimator(temp[0]);
+		Animator target = GetAnimator(parts[0]);
 		
 		if(target == null) return;
 		
 		// Any text other than "true", in any case, sets the parameter to false.
-		if( temp[2].ToUpper() == "TRUE")
-			target.SetBool(temp[1], true);
+		if( parts[2].ToUpper() == "TRUE")
+			target.SetBool(parts[1], true);
 		else
-			target.SetBool(temp[1], false);
+			target.SetBool(parts[1], false);
 	}	
 	
 	public void SetState(string objIdx_stateName)
 	{
-		string [] temp = objIdx_stateName.Split(',');
+		string [] parts = objIdx_stateName.Split(',');
 		
-		Animator target = GetAnimator(temp[0]);
+		Animator target = GetAnimator(parts[0]);
 		if(target != null)
-			target.Play(temp[1]);
+			target.Play(parts[1]);
 		
 	}
 	
 	public void OnSendEvent(string objIdx_stateName)
 	{
-		string [] temp = objIdx_stateName.Split(',');
-		int idx = int.Parse(temp[0]);
+		string [] parts = objIdx_stateName.Split(',');
+		int idx = int.Parse(parts[0]);
 		
 		if(targetList == null || idx >= targetList.Length || idx < 0 || targetList[idx] == null)
 			return;
@@ -73,7 +73,7 @@ public class PlayerAnimationPlay : MonoBehaviour {
 		if(target != null)
 		{
 			// Sends to the target and all its children; receivers are optional.
-			target.BroadcastMessage(temp[1], SendMessageOptions.DontRequireReceiver);
+			target.BroadcastMessage(parts[1], SendMessageOptions.DontRequireReceiver);
 		}
 	}
 	

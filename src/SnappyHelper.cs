@@ -77,25 +77,25 @@ public static class SnappyHelper
   /// </summary>
   public static byte[] UnCompressToMemory(string path)
   {
-    byte[] decompressedBytes = null;
-    byte[] numArray1 = null;
+    byte[] compressedBytes = null;
+    byte[] uncompressedBytes = null;
 
-    decompressedBytes = File.ReadAllBytes(path);
-    if (decompressedBytes == null)
+    compressedBytes = File.ReadAllBytes(path);
+    if (compressedBytes == null)
     {
       Debug.Log(string.Format("Not Read File[{0}]", path));
       return null;
     }
 
-    numArray1 = SnappyCodec.Uncompress(decompressedBytes);
-    decompressedBytes = null;
-    if (numArray1 == null)
+    uncompressedBytes = SnappyCodec.Uncompress(compressedBytes);
+    compressedBytes = null;
+    if (uncompressedBytes == null)
     {
       Debug.Log(string.Format("Failed To Uncompress[{0}]", path));
     }
 
     System.GC.Collect();
-    return numArray1;
+    return uncompressedBytes;
   }
 
   /// <summary>
@@ -116,8 +116,8 @@ public static class SnappyHelper
             // be positive or the loop never ends.
             for (int index = 0, bitLength = (int)binaryReader.BaseStream.Length; index < bitLength; index += bufferSize)
             {
-              byte[] numArray = binaryReader.ReadBytes(bufferSize);
-              inputBuffSm.Write(numArray, 0, numArray.Length);
+              byte[] chunk = binaryReader.ReadBytes(bufferSize);
+              inputBuffSm.Write(chunk, 0, chunk.Length);
             }
           }
         }
@@ -132,22 +132,22 @@ public static class SnappyHelper
   /// </summary>
   public static byte[] UnCompressToMemory(string path, int bufferSize)
   {
-    byte[] numArray1 = null;
+    byte[] uncompressedBytes = null;
     using (MemoryStream memoryStream = new MemoryStream())
     {
       using (FileStream inputStream = File.Open(path, FileMode.Open, FileAccess.Read))
       {
         using (SnappyStream snappyStream = new SnappyStream((Stream)inputStream, CompressionMode.Decompress))
         {
-          int num = 0;
-          byte[] numArray2 = new byte[bufferSize];
-          while ((num = snappyStream.Read(numArray2, 0, numArray2.Length)) > 0)
-            memoryStream.Write(numArray2, 0, num);
-          numArray1 = memoryStream.ToArray();
+          int readCount = 0;
+          byte[] buffer = new byte[bufferSize];
+          while ((readCount = snappyStream.Read(buffer, 0, buffer.Length)) > 0)
+            memoryStream.Write(buffer, 0, readCount);
+          uncompressedBytes = memoryStream.ToArray();
         }
       }
     }
-    return numArray1;
+    return uncompressedBytes;
   }
 
   public static AssetBundle CreateFromType(AssetBundleManager.E_BundleLoadType type, string filepath)
