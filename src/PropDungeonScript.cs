@@ -921,9 +921,9 @@ public class PropDungeonScript : MonoBehaviour
 		if(dungeonType != WORLD_TYPE.PROP)
 			return;
 		
-		// Enum value 0 is taken as the plain difficulty, which has no entry condition or hard
+		// EASY (0) is taken as the plain difficulty, which has no entry condition or hard
 		// effect.
-		if((int)GemDifficulty == 0)	
+		if(GemDifficulty == DUNGEON_DIFFICULTY.EASY)	
 		{
 			GemDifficultyEnterInfo.SetActive(false);
 			GemHardEffect.SetActive(false);
