@@ -78,8 +78,6 @@ internal class SelectBattleFriend : MonoBehaviour
 		Transform parent = friendTemplate.transform.parent;
 		foreach (FriendInformation fr in friends)
 		{
-			// A loop variable named v in the friend loop above would clash with nothing, but fr is
-			// used for every clone.
 			GameObject newFriend = UnityEngine.Object.Instantiate(friendTemplate) as GameObject;
 			newFriend.transform.parent = parent;
 			newFriend.transform.localScale = friendTemplate.transform.localScale;
