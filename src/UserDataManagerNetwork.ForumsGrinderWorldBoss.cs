@@ -924,14 +924,14 @@ public partial class UserDataManagerNetwork : UserDataManager
 
         if (result.r)
         {
-            Dictionary<long, long> DicTable = null;
+            Dictionary<long, long> scoreTable = null;
             if (result.info != null)
             {
                 // Both keys and values come as strings and are parsed to long. If info is null,
                 // the caller gets r true with a null dictionary.
-                DicTable = result.info.ToDictionary(e => long.Parse(e.Key), e => long.Parse(e.Value));
+                scoreTable = result.info.ToDictionary(e => long.Parse(e.Key), e => long.Parse(e.Value));
             }
-            response(result.r, DicTable);
+            response(result.r, scoreTable);
         }
         else
         {

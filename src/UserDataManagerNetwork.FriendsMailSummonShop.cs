@@ -599,7 +599,7 @@ public partial class UserDataManagerNetwork : UserDataManager
         mailInfos = null;
 
         string path = PlatformScript.GetPersistentDataPath() + "/mail.json";
-        List<string> List = new List<string>();
+        List<string> cachedIds = new List<string>();
 
         if (System.IO.File.Exists(path))
         {
@@ -617,14 +617,14 @@ public partial class UserDataManagerNetwork : UserDataManager
                         if (mail.ExpiredTS > Instance().Now)
                         {
                             mailInfos.Add(mail.id, mail);
-                            List.Add(mail.id.ToString());
+                            cachedIds.Add(mail.id.ToString());
                         }
                     }
                 }
             }
             fp.Close();
 
-            Debug.Log("Mail Cached : " + string.Join(",", List.ToArray()));
+            Debug.Log("Mail Cached : " + string.Join(",", cachedIds.ToArray()));
         }
         // mailInfos is always non-null after loading, whether the file was missing or parsed to
         // null.
