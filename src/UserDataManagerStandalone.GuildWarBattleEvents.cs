@@ -175,14 +175,14 @@ public partial class UserDataManagerStandalone : UserDataManager
                 name = "임시"
             }
         });
-        bool result2 = true;
+        bool answer = true;
         yield return MessageBox.ShowYesNo("reset used char?", delegate (bool b)
         {
-            result2 = b;
+            answer = b;
         }, null, null, false, string.Empty, string.Empty, false, 10000);
         // The used-hero records are cleared only when the dialog returns false. Any other answer
         // keeps them for later battles.
-        if (!result2)
+        if (!answer)
         {
             guildWarBattleUsedCharShortVnumsForCheck.Clear();
             guildWarBattleUsedCharVnums.Clear();
@@ -279,7 +279,7 @@ public partial class UserDataManagerStandalone : UserDataManager
                 warPlayerInfos.Add(playerInfo2);
             }
         }
-        else if (camp == 2)
+        else if (camp == GUILD_WAR_TYPES.GUILD_WAR_TYPES_CURRENT)
         {
             // Camp 2 builds both sides in one pass and is the only camp that fills join_members.
             // Ids below 30 go to this guild and the rest go to guild 1826.

@@ -23,7 +23,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 		int totalCount = 3 * limit - 1;
 		// This is ceiling division. With limit 10: 29 / 10 = 2, and the remainder 9 adds one more
 		// page, so totalPage = 3.
-		int totalPage = (int)((totalCount) / limit) + ((totalCount) % limit == 0 ? 0 : 1);
+		int totalPage = ((totalCount) / limit) + ((totalCount) % limit == 0 ? 0 : 1);
 
 
 		Party party = null;
@@ -374,7 +374,7 @@ public partial class UserDataManagerStandalone : UserDataManager
 	void AddItemLevel(NewItemInformation itemInfo)
 	{
 		// Level 10 is the cap. Calls at the cap change nothing and throw nothing.
-		if(itemInfo.level == 10) return;
+		if(itemInfo.level == itemInfo.MAX_LEVEL) return;
 		
 		ITEM_GRADE grade = itemInfo.grade;
 		int level = itemInfo.level + 1;
