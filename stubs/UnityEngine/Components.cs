@@ -351,7 +351,7 @@ namespace UnityEngine
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
 			Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
-			float n = nearClipPlane, f = farClipPlane, depth = v.z;
+			float depth = v.z;
 			// clip-space z for the requested eye depth
 			Vector4 eye = new Vector4(0, 0, -depth, 1);
 			Vector4 clip = projectionMatrix * eye;

@@ -497,8 +497,6 @@ namespace UnityEngine
 		{
 			get
 			{
-				float[] a = new float[16], inv = new float[16];
-				for (int i = 0; i < 16; i++) a[i] = this[i % 4, i / 4];
 				// Gauss-Jordan on a row-major copy
 				float[,] m = new float[4, 8];
 				for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) m[i, j] = this[i, j]; m[i, 4 + i] = 1f; }

@@ -2,20 +2,20 @@
 // (using lines) without using a type from them; scene loads go through Application.LoadLevel*.
 namespace UnityEngine.SceneManagement
 {
-	internal static class NamespaceAnchor { }
+	internal static class NamespaceMarker { }
 }
 
 namespace UnityEngine.Events
 {
-	internal static class NamespaceAnchor { }
+	internal static class NamespaceMarker { }
 }
 
 namespace UnityEngine.EventSystems
 {
-	internal static class NamespaceAnchor { }
+	internal static class NamespaceMarker { }
 }
 
 namespace UnityEngine.UI
 {
-	internal static class NamespaceAnchor { }
+	internal static class NamespaceMarker { }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
 		sealed class InvokeEntry { public MonoBehaviour owner; public string method; public float time; public float rate; public bool cancelled; }
 		static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 
-		/// <summary>Number of live behaviours (for diagnostics).</summary>
-
 		static bool s_BehavioursDirty;
 		internal static void Register(MonoBehaviour mb) { if (!mb.m_Registered) { mb.m_Registered = true; s_Behaviours.Add(mb); } }
 		internal static void Unregister(MonoBehaviour mb) { if (mb.m_Registered) { mb.m_Registered = false; s_BehavioursDirty = true; } }

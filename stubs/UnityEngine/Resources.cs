@@ -168,7 +168,7 @@ namespace UnityEngine
 			foreach (string e in new[] { ".prefab.json", ".prefab" }) if (n.EndsWith(e, StringComparison.OrdinalIgnoreCase)) return n.Substring(0, n.Length - e.Length);
 			int dot = n.LastIndexOf('.');
 			int slash = n.LastIndexOf('/');
-			return dot > slash + 0 && dot > 0 ? n.Substring(0, dot) : n;
+			return dot > slash && dot > 0 ? n.Substring(0, dot) : n;
 		}
 		/// <summary>The file for a resource path: "path.ext" (any extension; exact case first), else the path itself.</summary>
 		internal static string FindFile(string root, string path)

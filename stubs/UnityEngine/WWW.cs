@@ -80,7 +80,7 @@ namespace UnityEngine
 				content = new ByteArrayContent(postData);
 				if (headers != null)
 					foreach (KeyValuePair<string, string> h in headers)
-						if (!content.Headers.TryAddWithoutValidation(h.Key, h.Value)) { }
+						content.Headers.TryAddWithoutValidation(h.Key, h.Value);
 			}
 			Start(content, headers);
 		}
