@@ -12,9 +12,8 @@ public class UserDataManagerStartTests
         Assert.True(string.IsNullOrEmpty(AssetBundleManager.Instance().serverUrl));
         Assert.IsType<UserDataManagerStandalone>(UserDataManager.Instance());
 
-        List<string> errors = null;
         bool logged = false;
-        errors = GameStart.CaptureErrors(delegate { logged = GameStart.Login(); });
+        List<string> errors = GameStart.CaptureErrors(delegate { logged = GameStart.Login(); });
 
         Assert.Empty(errors);
         Assert.True(logged);
