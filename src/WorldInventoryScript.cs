@@ -237,8 +237,8 @@ public class WorldInventoryScript : MonoBehaviour
 		}
 		// Auto-selecting a hero happens only in modes where clicking a hero means "show it", and
 		// only if none is selected yet.
-		bool flag = !SelectSellMode && !FavoriteEditMode && !bheroTranscendenceMode && !bHeroFusionMode;
-		if (flag && SelectedCharacterID == 0L)
+		bool canAutoSelect = !SelectSellMode && !FavoriteEditMode && !bheroTranscendenceMode && !bHeroFusionMode;
+		if (canAutoSelect && SelectedCharacterID == 0L)
 		{
 			StartCoroutine(OnHeroUID(firstHeroId));
 		}
@@ -275,10 +275,10 @@ public class WorldInventoryScript : MonoBehaviour
 	{
 		FavoriteMenuLabel.text = Localization.Get("Text_FavoriteMenu");
 		RefreshAllHeroes();
-		WorldMapScript component = UtilFunctions.GetWorldMapScript();
-		if (component != null)
+		WorldMapScript worldMap = UtilFunctions.GetWorldMapScript();
+		if (worldMap != null)
 		{
-			component.SetInvPreviewMode(true);
+			worldMap.SetInvPreviewMode(true);
 			CharacterInformation charInfo = null;
 			if (UserDataManager.Instance().charInfo.ContainsKey(SelectedCharacterID))
 			{
@@ -684,8 +684,7 @@ public class WorldInventoryScript : MonoBehaviour
 	{
 		// A null or empty array falls back to every owned hero. An empty material list therefore
 		// shows the whole inventory, not an empty one; use ZeroHeroInventory for that.
-		bool flag = data == null || data.Length == 0;
-		if (flag)
+		if (data == null || data.Length == 0)
 		{
 			data = UserDataManager.Instance().charInfo.Values.ToArray();
 		}
@@ -717,40 +716,39 @@ public class WorldInventoryScript : MonoBehaviour
 			}
 		}
 		myHeroAmount = data.Length;
-		bool flag2 = false;
+		bool rebuildGrid = false;
 		// The grid is rebuilt only when the count changes, an id is missing, or bForce is set.
 		// Otherwise existing slots are kept, so their scroll position and slot state survive.
 		if (heroInventory.COUNT != data.Length || bForce)
 		{
-			flag2 = true;
+			rebuildGrid = true;
 		}
 		else
 		{
-			CharacterInformation[] array = data;
-			foreach (CharacterInformation characterInformation in array)
+			foreach (CharacterInformation characterInformation in data)
 			{
 				if (heroInventory.FindIndex(characterInformation.id) == -1)
 				{
-					flag2 = true;
+					rebuildGrid = true;
 					break;
 				}
 			}
 		}
-		if (flag2)
+		if (rebuildGrid)
 		{
 			heroInventory.Initialize(data, true, bFixedScrollView);
 		}
 		if (bHeroFusionMode)
 		{
 			List<long> list = new List<long>();
-			foreach (CharacterInformation characterInformation2 in data)
+			foreach (CharacterInformation hero in data)
 			{
 				// In enhance mode, locked heroes other than the current target are greyed out.
 				// Nothing is greyed out until a target is chosen (SelectedCharacterID is
 				// non-zero).
-				if (SelectedCharacterID != 0L && SelectedCharacterID != characterInformation2.id && characterInformation2.is_lock)
+				if (SelectedCharacterID != 0L && SelectedCharacterID != hero.id && hero.is_lock)
 				{
-					list.Add(characterInformation2.id);
+					list.Add(hero.id);
 				}
 			}
 			// SequenceEqual is order-sensitive. The same locked set in a different order still
@@ -784,15 +782,14 @@ public class WorldInventoryScript : MonoBehaviour
 		heroInventory.ClearSelectedInfo();
 		if (data.Length > 0)
 		{
-			CharacterInformation[] array = data;
-			foreach (CharacterInformation characterInformation3 in array)
+			foreach (CharacterInformation hero in data)
 			{
 				// Re-selects the current hero after a rebuild. This is skipped in party,
 				// select-sell and favourite-edit modes, where a click means something other than
 				// "show this hero".
-				if (characterInformation3.id == SelectedCharacterID && !bHeroPartyMode && !SelectSellMode && !FavoriteEditMode)
+				if (hero.id == SelectedCharacterID && !bHeroPartyMode && !SelectSellMode && !FavoriteEditMode)
 				{
-					StartCoroutine(OnHeroUID(characterInformation3.id, true));
+					StartCoroutine(OnHeroUID(hero.id, true));
 				}
 			}
 		}
@@ -925,10 +922,10 @@ public class WorldInventoryScript : MonoBehaviour
 		// A hero counts as worth a warning before selling when any one of these holds: star rate 4
 		// or more (3 < star_rate), an awakened prototype, or any of its three skills at level 2 or
 		// higher. For example, a 3-star hero with skill levels 1/1/2 is still flagged.
-		bool flag = 3 < character.star_rate;
+		bool isHighStar = 3 < character.star_rate;
 		bool isAwake = character.proto.IS_AWAKE;
-		bool flag2 = 2 <= character.skill_level_0 || 2 <= character.skill_level_1 || 2 <= character.skill_level_2;
-		return flag || isAwake || flag2;
+		bool hasRaisedSkill = 2 <= character.skill_level_0 || 2 <= character.skill_level_1 || 2 <= character.skill_level_2;
+		return isHighStar || isAwake || hasRaisedSkill;
 	}
 
 	public static bool IsParty(long heroUID)
@@ -1575,7 +1572,7 @@ public class WorldInventoryScript : MonoBehaviour
 		for (int i = 0; i < heroInventory.COUNT; i++)
 		{
 			CharacterInformation heroInfo = heroInventory.GetHeroInfo(i);
-			bool flag = false;
+			bool inParty = false;
 			// Party membership is checked over six positions, so the party indexer must accept
 			// indices 0–5.
 			for (int j = 0; j < 6; j++)
@@ -1583,10 +1580,10 @@ public class WorldInventoryScript : MonoBehaviour
 				long memberId = currentParty[j];
 				if (heroInfo.id == memberId)
 				{
-					flag = true;
+					inParty = true;
 				}
 			}
-			heroInventory.SetSelectHeroStatus(heroInfo.id, flag);
+			heroInventory.SetSelectHeroStatus(heroInfo.id, inParty);
 		}
 	}
 
@@ -1741,8 +1738,7 @@ public class WorldInventoryScript : MonoBehaviour
 		CharacterInformation selectedInfo = SELECTED_CHARINFO;
 		CharacterInformation[] data = UserDataManager.Instance().charInfo.Values.ToArray();
 		List<CharacterInformation> list = new List<CharacterInformation>();
-		CharacterInformation[] array = data;
-		foreach (CharacterInformation characterInformation in array)
+		foreach (CharacterInformation characterInformation in data)
 		{
 			if (selectedInfo.star_rate == characterInformation.star_rate && characterInformation.LEVEL == characterInformation.MAX_LEVEL && !characterInformation.is_lock && !Constants.CANNOT_BE_PROMOTE_MATERIAL.Contains(characterInformation.vnum))
 			{
@@ -1787,10 +1783,9 @@ public class WorldInventoryScript : MonoBehaviour
 	public CharacterInformation[] GetLimitBreakMaterial()
 	{
 		CharacterInformation selectedInfo = SELECTED_CHARINFO;
-		CharacterInformation[] array = UserDataManager.Instance().charInfo.Values.ToArray();
+		CharacterInformation[] allHeroes = UserDataManager.Instance().charInfo.Values.ToArray();
 		List<CharacterInformation> list = new List<CharacterInformation>();
-		CharacterInformation[] array2 = array;
-		foreach (CharacterInformation characterInformation in array2)
+		foreach (CharacterInformation characterInformation in allHeroes)
 		{
 			// Integer division by 10 drops the last digit of vnum, so heroes whose vnums differ
 			// only in the last digit are treated as one family. For example, 10231 and 10235 both
@@ -1805,10 +1800,9 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public CharacterInformation[] GetLimitBreakTarget()
 	{
-		CharacterInformation[] array = UserDataManager.Instance().charInfo.Values.ToArray();
+		CharacterInformation[] allHeroes = UserDataManager.Instance().charInfo.Values.ToArray();
 		List<CharacterInformation> list = new List<CharacterInformation>();
-		CharacterInformation[] array2 = array;
-		foreach (CharacterInformation characterInformation in array2)
+		foreach (CharacterInformation characterInformation in allHeroes)
 		{
 			if (characterInformation.CAN_LIMITBREAK && !characterInformation.is_lock)
 			{
@@ -1830,10 +1824,9 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public CharacterInformation[] GetFusionMaterial()
 	{
-		CharacterInformation[] array = UserDataManager.Instance().charInfo.Values.ToArray();
+		CharacterInformation[] allHeroes = UserDataManager.Instance().charInfo.Values.ToArray();
 		List<CharacterInformation> list = new List<CharacterInformation>();
-		CharacterInformation[] array2 = array;
-		foreach (CharacterInformation item in array2)
+		foreach (CharacterInformation item in allHeroes)
 		{
 			list.Add(item);
 		}
@@ -1892,10 +1885,10 @@ public class WorldInventoryScript : MonoBehaviour
 			UnityEngine.Object.Destroy(previewModelInst);
 			previewModelInst = null;
 		}
-		SkillLevelUpScript componentInChildren = GetComponentInChildren<SkillLevelUpScript>();
-		if ((bool)componentInChildren)
+		SkillLevelUpScript skillLevelUp = GetComponentInChildren<SkillLevelUpScript>();
+		if ((bool)skillLevelUp)
 		{
-			componentInChildren.gameObject.SetActive(false);
+			skillLevelUp.gameObject.SetActive(false);
 		}
 		heroDetailstatInfoScript.gameObject.SetActive(false);
 		if (SlotExpendPopup.activeSelf)
@@ -1951,11 +1944,11 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public void ToCatalogue()
 	{
-		WorldMapScript component = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
-		if ((bool)component)
+		WorldMapScript worldMap = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		if ((bool)worldMap)
 		{
 			UISoundManager.Instance().PlaySound(UISoundManager.UISOUNDKEY.UI_BtTouch, Vector3.zero, 1f);
-			component.OnGoCatalogue();
+			worldMap.OnGoCatalogue();
 		}
 	}
 
@@ -1968,10 +1961,10 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public void ToUserForum()
 	{
-		WorldMapScript component = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
-		if ((bool)component)
+		WorldMapScript worldMap = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		if ((bool)worldMap)
 		{
-			component.OpenUserForum(SELECTED_CHARINFO.vnum);
+			worldMap.OpenUserForum(SELECTED_CHARINFO.vnum);
 		}
 	}
 
@@ -2019,47 +2012,47 @@ public class WorldInventoryScript : MonoBehaviour
 
 	private Bounds GetPreviewBounds()
 	{
-		WorldMapScript component = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		WorldMapScript worldMap = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
 		Camera uiCamera = NGUITools.FindInParents<Camera>(base.gameObject);
 		if (uiCamera == null)
 		{
 			return default(Bounds);
 		}
-		Camera component2 = component.GetPreviewCamForInv().GetComponent<Camera>();
+		Camera previewCam = worldMap.GetPreviewCamForInv().GetComponent<Camera>();
 		// The boundary markers are projected at the model's distance from the preview camera, or 1
 		// unit when there is no model.
-		float z = previewModelInst != null ? Vector3.Distance(component2.transform.position, previewModelInst.transform.position) : 1f;
-		Vector3 vector = component2.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(bound_top.transform.position) + new Vector3(0f, 0f, z));
-		Vector3 vector2 = component2.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(bound_bottom.transform.position) + new Vector3(0f, 0f, z));
+		float z = previewModelInst != null ? Vector3.Distance(previewCam.transform.position, previewModelInst.transform.position) : 1f;
+		Vector3 topPoint = previewCam.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(bound_top.transform.position) + new Vector3(0f, 0f, z));
+		Vector3 bottomPoint = previewCam.ScreenToWorldPoint(uiCamera.WorldToScreenPoint(bound_bottom.transform.position) + new Vector3(0f, 0f, z));
 		// The bounds are centred midway between the projected top and bottom markers, with their
 		// difference as size.
-		return new Bounds(vector + (vector2 - vector) / 2f, vector2 - vector);
+		return new Bounds(topPoint + (bottomPoint - topPoint) / 2f, bottomPoint - topPoint);
 	}
 
 	private void Start()
 	{
-		WorldMapScript component = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
-		if (component != null)
+		WorldMapScript worldMap = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		if (worldMap != null)
 		{
-			Camera component2 = component.GetPreviewCamForInv().GetComponent<Camera>();
-			if ((bool)component2)
+			Camera previewCam = worldMap.GetPreviewCamForInv().GetComponent<Camera>();
+			if ((bool)previewCam)
 			{
-				targetFov = component2.fieldOfView;
+				targetFov = previewCam.fieldOfView;
 			}
 		}
 	}
 
 	private void Update()
 	{
-		WorldMapScript component = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
-		if (component != null)
+		WorldMapScript worldMap = UtilFunctions.GetUIRoot().GetComponent<WorldMapScript>();
+		if (worldMap != null)
 		{
-			Camera component2 = component.GetPreviewCamForInv().GetComponent<Camera>();
+			Camera previewCam = worldMap.GetPreviewCamForInv().GetComponent<Camera>();
 			if (previewModelInst != null && previewModelInst.activeSelf)
 			{
-				PlayerController component3 = previewModelInst.GetComponent<PlayerController>();
+				PlayerController previewPc = previewModelInst.GetComponent<PlayerController>();
 				// The preview model's HP is kept at maximum every frame.
-				component3.characterInfo.HP = component3.characterInfo.HPMaximum;
+				previewPc.characterInfo.HP = previewPc.characterInfo.HPMaximum;
 				Bounds bounds = previewModelInst.GetComponentInChildren<SkinnedMeshRenderer>().bounds;
 				SkinnedMeshRenderer[] componentsInChildren = previewModelInst.GetComponentsInChildren<SkinnedMeshRenderer>();
 				foreach (SkinnedMeshRenderer skinnedMeshRenderer in componentsInChildren)
@@ -2067,19 +2060,19 @@ public class WorldInventoryScript : MonoBehaviour
 					bounds.Encapsulate(skinnedMeshRenderer.bounds);
 				}
 				Bounds previewBounds = GetPreviewBounds();
-				Vector3 vector = bounds.center - previewBounds.center;
-				float num = Vector3.Distance(component2.transform.position, previewBounds.center);
-				Vector3 vector2 = component2.transform.forward * num + vector;
-				component2.transform.rotation = Quaternion.Slerp(component2.transform.rotation, Quaternion.LookRotation(vector2.normalized), Time.deltaTime);
+				Vector3 offset = bounds.center - previewBounds.center;
+				float distance = Vector3.Distance(previewCam.transform.position, previewBounds.center);
+				Vector3 lookDir = previewCam.transform.forward * distance + offset;
+				previewCam.transform.rotation = Quaternion.Slerp(previewCam.transform.rotation, Quaternion.LookRotation(lookDir.normalized), Time.deltaTime);
 				// The FOV target grows when the model's bounds are larger than the screen area
 				// between bound_top and bound_bottom, and shrinks when they are smaller. The step
 				// scales with tan(FOV/2); the result is clamped to 10–25 degrees.
-				targetFov += (bounds.size.magnitude - previewBounds.size.magnitude) * Mathf.Tan(component2.fieldOfView / 2f * ((float)Math.PI / 180f));
+				targetFov += (bounds.size.magnitude - previewBounds.size.magnitude) * Mathf.Tan(previewCam.fieldOfView / 2f * ((float)Math.PI / 180f));
 				targetFov = Mathf.Clamp(targetFov, 10f, 25f);
 			}
 			// The FOV eases toward the target every frame even without a model, so it settles
 			// after the model is removed.
-			component2.fieldOfView = Mathf.Lerp(component2.fieldOfView, targetFov, Time.deltaTime);
+			previewCam.fieldOfView = Mathf.Lerp(previewCam.fieldOfView, targetFov, Time.deltaTime);
 		}
 	}
 
@@ -2132,9 +2125,9 @@ public class WorldInventoryScript : MonoBehaviour
 			// The sort button's name carries the sort: the second underscore part must be a
 			// HeroInventoryDoc.SortType name, and the third is "ASC" for ascending. Anything else
 			// there means descending.
-			string[] array = button.name.Split('_');
-			string type = array[1];
-			bool bSortAsc = ((array[2] == "ASC") ? true : false);
+			string[] nameParts = button.name.Split('_');
+			string type = nameParts[1];
+			bool bSortAsc = ((nameParts[2] == "ASC") ? true : false);
 			heroInventory.sortType = (HeroInventoryDoc.SortType)Enum.Parse(typeof(HeroInventoryDoc.SortType), type);
 			heroInventory.bSortAsc = bSortAsc;
 			RefreshAllHeroes(true);
@@ -2192,20 +2185,19 @@ public class WorldInventoryScript : MonoBehaviour
 
 	private IEnumerator HeroLockProcess()
 	{
-		bool flag = true;
 		UserDataManager _dataManager = UserDataManager.Instance();
 		CharacterInformation heroInfo = _dataManager.charInfo[SelectedCharacterID];
 		// The action toggles: bLock is the opposite of the current lock state. Only unlocking asks
 		// for confirmation; locking goes straight to the server.
-		bool bLock = heroInfo.is_lock != flag;
-		bool bCancel2 = false;
+		bool bLock = !heroInfo.is_lock;
+		bool bCancel = false;
 		if (!bLock)
 		{
 			yield return MessageBox.ShowYesNo("Text_Inventory_HeroLock", delegate(bool r)
 			{
-				bCancel2 = r;
+				bCancel = r;
 			}, "Text_OK", "Text_Cancel", false, string.Empty, string.Empty, false, 10000);
-			if (bCancel2)
+			if (bCancel)
 			{
 				yield break;
 			}
@@ -2486,8 +2478,7 @@ public class WorldInventoryScript : MonoBehaviour
 			}
 			if (mtlSlots != null)
 			{
-				HeroSlot[] array = mtlSlots;
-				foreach (HeroSlot heroSlot in array)
+				foreach (HeroSlot heroSlot in mtlSlots)
 				{
 					if (heroSlot != null)
 					{
@@ -2502,14 +2493,13 @@ public class WorldInventoryScript : MonoBehaviour
 			CharacterInformation characterInformation = targetSlot.GetCharacterInformation();
 			if (characterInformation != null)
 			{
-				CharacterInformation[] array2 = UserDataManager.Instance().charInfo.Values.ToArray();
+				CharacterInformation[] allHeroes = UserDataManager.Instance().charInfo.Values.ToArray();
 				List<CharacterInformation> list = new List<CharacterInformation>();
-				CharacterInformation[] array = array2;
-				foreach (CharacterInformation characterInformation2 in array)
+				foreach (CharacterInformation material in allHeroes)
 				{
-					if (characterInformation.star_rate == characterInformation2.star_rate && characterInformation2.LEVEL == characterInformation2.MAX_LEVEL && !characterInformation2.is_lock && !Constants.CANNOT_BE_PROMOTE_MATERIAL.Contains(characterInformation2.vnum))
+					if (characterInformation.star_rate == material.star_rate && material.LEVEL == material.MAX_LEVEL && !material.is_lock && !Constants.CANNOT_BE_PROMOTE_MATERIAL.Contains(material.vnum))
 					{
-						list.Add(characterInformation2);
+						list.Add(material);
 					}
 				}
 				RefreshHeroInventory(list.ToArray(), true);
@@ -2546,12 +2536,11 @@ public class WorldInventoryScript : MonoBehaviour
 			HeroSlot[] currentSlots = heroPartyScript.GetCurrentSlots();
 			if (currentSlots != null)
 			{
-				HeroSlot[] array3 = currentSlots;
-				foreach (HeroSlot heroSlot2 in array3)
+				foreach (HeroSlot partySlot in currentSlots)
 				{
-					if (heroSlot2 != null)
+					if (partySlot != null)
 					{
-						heroInventory.SetSelectHeroStatus(heroSlot2.UID, true);
+						heroInventory.SetSelectHeroStatus(partySlot.UID, true);
 					}
 				}
 			}
@@ -2573,13 +2562,13 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public void OnHelp(GameObject obj)
 	{
-		string[] array = obj.name.Split('_');
+		string[] nameParts = obj.name.Split('_');
 		int togglenumber = 0;
 		// The help tab number comes from the first underscore part of the object name. A
 		// non-numeric part makes int.Parse throw.
-		if (array[0] != null)
+		if (nameParts[0] != null)
 		{
-			togglenumber = int.Parse(array[0]);
+			togglenumber = int.Parse(nameParts[0]);
 		}
 		WorldMapScript uiroot_worldmapScript = UtilFunctions.GetWorldMapScript();
 		HelpScript.HelpInfo inf = new HelpScript.HelpInfo();
@@ -2707,13 +2696,13 @@ public class WorldInventoryScript : MonoBehaviour
 
 	public void OnFavoriteSelect(UIButton button)
 	{
-		string[] array = button.name.Split('_');
+		string[] nameParts = button.name.Split('_');
 		// The third underscore part of the button name is a 1-based slot number. It is stored
 		// 0-based, so "…_…_3" is saved as index 2 and shown as "3".
-		int num = int.Parse(array[2]) - 1;
-		PlayerPrefsScript.SetInt("SelectedFavoriteIndex", num);
+		int favoriteIndex = int.Parse(nameParts[2]) - 1;
+		PlayerPrefsScript.SetInt("SelectedFavoriteIndex", favoriteIndex);
 		RefreshAllHeroes(true);
-		FavoriteMenuLabel.text = (num + 1).ToString();
+		FavoriteMenuLabel.text = (favoriteIndex + 1).ToString();
 		FavoritePopup.SetActive(false);
 	}
 
@@ -2724,12 +2713,12 @@ public class WorldInventoryScript : MonoBehaviour
 
 	private IEnumerator UnlockFavoriteSlotProcess()
 	{
-		bool bCancel2 = true;
+		bool bCancel = true;
 		yield return MessageBox.ShowYesNo("Text_HeroFavorite_UnlockSlotWarn", delegate(bool b)
 		{
-			bCancel2 = b;
+			bCancel = b;
 		});
-		if (bCancel2)
+		if (bCancel)
 		{
 			yield break;
 		}
