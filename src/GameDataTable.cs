@@ -734,19 +734,19 @@ public partial class GameDataTable : MonoBehaviour	{
     public int GetArenaPartyLength()
     {
         CArenaTwoHeroData[] data = GetAllArenaHeroDatas();
-        int temp = 0;
+        int maxGroup = 0;
 
         foreach (CArenaTwoHeroData tempData in data)
         {
             // Groups are assumed to be numbered 1 up to the maximum, so the highest group number
             // serves as the count of parties. Gaps in the numbering are not detected, and an empty
             // table gives 0.
-            if (temp < tempData.group)
+            if (maxGroup < tempData.group)
             {
-                temp = tempData.group;
+                maxGroup = tempData.group;
             }
         }
 
-        return temp;
+        return maxGroup;
     }
 }

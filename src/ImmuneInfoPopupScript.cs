@@ -49,14 +49,14 @@ public class ImmuneInfoPopupScript : MonoBehaviour
 				// immune.
 				if(binary.Length > i)
 				{
-					bool flag = false;
+					bool isImmune = false;
 					
 					if(binary[i] == '1')
-						flag = true;
+						isImmune = true;
 					else if(binary[i] == '0')
-						flag = false;
+						isImmune = false;
 					
-					ImmunyFlagList.Add(flag);
+					ImmunyFlagList.Add(isImmune);
 				}
 				else
 				{

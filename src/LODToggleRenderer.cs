@@ -32,16 +32,16 @@ using UnityEngine;
 
 		private void UpdateRenderer()
 		{
-			bool flag = MinimumLOD <= Shader.globalMaximumLOD;
+			bool visible = MinimumLOD <= Shader.globalMaximumLOD;
 
 			if (gameObject.renderer != null)
 			{
-				gameObject.renderer.enabled = flag;
+				gameObject.renderer.enabled = visible;
 			}
 
 			if (gameObject.particleSystem != null)
 			{
-				gameObject.particleSystem.enableEmission = flag;
+				gameObject.particleSystem.enableEmission = visible;
 			}
 		}
 	}

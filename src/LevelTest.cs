@@ -342,9 +342,9 @@ public class LevelTest : MonoBehaviour {
 			PlayerController pc = newbie.GetComponent<PlayerController>();
 			// The arena STAT replaces the table stats but has no place, so PLACE_INDEX is saved
 			// first and put back.
-			int temp = pc.characterInfo.PLACE_INDEX;
+			int placeIndex = pc.characterInfo.PLACE_INDEX;
 			pc.characterInfo = hero.STAT;
-			pc.characterInfo.PLACE_INDEX = temp;
+			pc.characterInfo.PLACE_INDEX = placeIndex;
 			Skill[] sk = newbie.GetComponents<Skill>();
 			foreach (Skill skill in sk)
 			{

@@ -651,7 +651,7 @@ public partial class PlayerController : MonoBehaviour
 					continue;
 				}
 				{
-					bool flag = false;
+					bool ignored = false;
 					if (obstacle.GetComponent<PlayerController>().characterInfo.HP <= 0 || obstacle.GetComponent<PlayerController>().ignore_obstacle)
 					{
 					    continue;
@@ -660,11 +660,11 @@ public partial class PlayerController : MonoBehaviour
 					{
 					    if (obj == obstacle)
 					    {
-					        flag = true;
+					        ignored = true;
 					        break;
 					    }
 					}
-					if (!flag)
+					if (!ignored)
 					{
 						obstacles.Add(obstacle);
 					}

@@ -99,23 +99,23 @@ public partial class PlayerController : MonoBehaviour {
             return;
         
         // calc animation
-        string[] temp = new string[] { 
+        string[] rootMotionStates = new string[] { 
             "Attack" , "Hit" , "Stone" , "Frozen"
         };
-        bool flag = false;
-        foreach (string o in temp)
+        bool applyMotion = false;
+        foreach (string o in rootMotionStates)
         {
             if (o == StateName)
             {
-                flag = true;
+                applyMotion = true;
                 break;
             }
         }
         if (IsPlayingSkill)
         {
-            flag = true;
+            applyMotion = true;
         }
-        if (flag)
+        if (applyMotion)
         {
             // position control
             bool Freezing = FreezeTime > Time.time;
