@@ -104,9 +104,9 @@ public class HeroAdventScript : MonoBehaviour {
 			{
 				// Each act gets one toggle, from its stage 1; this assumes stage 1 comes before
 				// the act's other stages in the table.
-				OpenMenuList.Add(dungeon.act);
 				if (!hasAct.Contains(dungeon.act))
 				{
+					OpenMenuList.Add(dungeon.act);
 					hasAct.Add(dungeon.act);
 				}
 			}
