@@ -33,9 +33,9 @@ public class HeroScript : MonoBehaviour
 	#region Show Panels
 	public void ShowInformation(UIToggle toggle)
 	{
+		InfoPanel.SetActive(toggle.value);
 		if(toggle.value)
 		{
-			InfoPanel.SetActive(toggle.value);
 			InfoPanel.GetComponent<HeroInformationScript>().ShowInformation(HeroSlot.UID);
 		}
 	}
