@@ -28,9 +28,9 @@ public class GuildWarDefenceDeckInfo : MonoBehaviour
 	{
 		UILoadManager.Instance().Open(gameObject);
 
-		// Only the user id is stored here. The guild id stays at whatever an earlier opponent call
-		// left, or 0.
+		// A guild member's deck is asked for with the player's own guild id.
 		storedTargetUserId = targetUserId;
+		storedTargetGuildId = UserDataManager.Instance().userinfo.guildId;
 
 		// Switching the toggle on relies on its change handler calling OnSelectParty. If it is
 		// already on, no change fires, so the call is made directly.
