@@ -100,9 +100,6 @@ public class GuildWarScript : MonoBehaviour {
             opponentGuildWarMemberInfos.Clear();
             myGuildWarPlayerInfos.Clear();
             opponentGuildWarPlayerInfos.Clear();
-            // slotList is cleared here only, so on a side change the slots are added to it again
-            // below.
-            slotList.Clear();
 
             GuildWarSituation warSituation = null;
             yield return StartCoroutine(UserDataManager.Instance().GetGuildWarBattleInfo(GUILD_WAR_TYPES.GUILD_WAR_TYPES_CURRENT, warInfo => {
@@ -181,6 +178,8 @@ public class GuildWarScript : MonoBehaviour {
         else
         { currentCampCount = opponentGuildWarMemberInfos.Count; }
 
+        // slotList holds only the slots shown for this camp, so navigation stays on them.
+        slotList.Clear();
         for (int i = 0; i < memberSlot.Length; i++) {
             if(i >= currentCampCount)
             {
