@@ -86,11 +86,11 @@ public class AutoRepeatInfo : MonoBehaviour {
 	/// entry and changes the total.
 	/// </summary>
 	public static void AddGuildPoint(int Count) {
-		if (!TotalRewardInfo.ContainsKey(REWARD_TYPE.ARENA_POINT)) {
+		if (!TotalRewardInfo.ContainsKey(REWARD_TYPE.GUILD_POINT)) {
 			++ItemIdx;
-			TotalRewardInfo.Add(REWARD_TYPE.ARENA_POINT, new KeyValuePair<int, int>(ItemIdx, 0));
+			TotalRewardInfo.Add(REWARD_TYPE.GUILD_POINT, new KeyValuePair<int, int>(ItemIdx, 0));
 		}
-		TotalRewardInfo[REWARD_TYPE.ARENA_POINT] = new KeyValuePair<int, int>(TotalRewardInfo[REWARD_TYPE.ARENA_POINT].Key, TotalRewardInfo[REWARD_TYPE.ARENA_POINT].Value + Count);
+		TotalRewardInfo[REWARD_TYPE.GUILD_POINT] = new KeyValuePair<int, int>(TotalRewardInfo[REWARD_TYPE.GUILD_POINT].Key, TotalRewardInfo[REWARD_TYPE.GUILD_POINT].Value + Count);
 	}
 
 	/// <summary>
