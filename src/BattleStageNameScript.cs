@@ -24,9 +24,9 @@ public class BattleStageNameScript : MonoBehaviour {
 			{
 				if( mainscript )
 				{
-					// Only PVP writes the main act text; in every other world, the main renderer
-					// is turned off and only the sub label shows the stage name.
-					if( einfo.world == WORLD_TYPE.PVP )
+					// Every world but PVP writes the main act text; in PVP, which has no act, the main
+					// renderer is turned off and only the sub label shows the stage name.
+					if( einfo.world != WORLD_TYPE.PVP )
                     {
 						mainscript.text = Localization.Get( string.Format( "Text_StageName_Act_{0}", einfo.Act ) );
                     }
