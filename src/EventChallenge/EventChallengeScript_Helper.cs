@@ -269,8 +269,8 @@ namespace EventChallenge
 
         public static EventChallengeScript.E_StepLevel NextStepLevel(EventChallengeScript.E_StepLevel level)
         {
-            // HARD is returned unchanged, so this never advances to HELL.
-            if(level == EventChallengeScript.E_StepLevel.HARD)
+            // HELL, the last tier, is returned unchanged.
+            if(level == EventChallengeScript.E_StepLevel.HELL)
             {
                 return level;
             }
