@@ -185,6 +185,7 @@ namespace EventChallenge
 
                 string key = $"STEP_{nextIndex.ToString()}";
                 var eventTriggerData = GameDataTable.Instance().GetEventTriggerData(openEventID, key);
+                if(eventTriggerData == null) { return false; }
 
                 // none
                 if(eventTriggerData.StartType == EVENT_START_TYPE.NONE)
