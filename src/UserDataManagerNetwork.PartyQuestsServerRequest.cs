@@ -462,8 +462,8 @@ public partial class UserDataManagerNetwork : UserDataManager
 		userinfo.goldenticket += rewardInfo.GOLDEN_TICKET;
 		userinfo.gold += rewardInfo.GOLD;
 		userinfo.exp_bonus_expire = rewardInfo.EXP2X;
-		userinfo.guildPoint = rewardInfo.GUILD_POINT;
-		userinfo.adventCost = rewardInfo.ADVENT_COST;
+		userinfo.guildPoint += rewardInfo.GUILD_POINT;
+		userinfo.adventCost += rewardInfo.ADVENT_COST;
 		
 		if (rewardInfo.ITEM != null)
 		{
