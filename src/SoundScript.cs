@@ -6,6 +6,7 @@ public class SoundScript : MonoBehaviour
 	public AudioClip Clip;
 	public bool Looping;
 	bool bStarted = false;
+	int handle = -1;
 	
 	/// <summary>
 	/// bStarted keeps OnEnable from playing a second time on the first enable, before Start has
@@ -25,6 +26,15 @@ public class SoundScript : MonoBehaviour
 		}
 	}
 
+	void OnDisable()
+	{
+		if (handle != -1)
+		{
+			SoundManager.Instance().StopSound(gameObject, handle);
+			handle = -1;
+		}
+	}
+
 	void Play()
 	{
 		if (Clip)
@@ -33,7 +43,7 @@ public class SoundScript : MonoBehaviour
 			// current position.
 			if (Looping)
 			{
-				SoundManager.Instance().PlaySound( Clip, this.gameObject, Volume, Looping);
+				handle = SoundManager.Instance().PlaySound( Clip, this.gameObject, Volume, Looping);
 			}
 			else
 				SoundManager.Instance().PlaySound( Clip, transform.position, Volume );
