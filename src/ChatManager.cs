@@ -772,7 +772,7 @@ public class ChatManager : MonoBehaviour
 
     private void Update()
     {
-        if(Input.GetKeyDown(KeyCode.Q))
+        if(Input.GetKeyDown(KeyCode.Q) && AssetBundleManager.Instance().devMode)
         {
             Disconnect();
         }
