@@ -184,11 +184,12 @@ public class EffectObjectEmitter : MonoBehaviour
 						objActiveTime[i] = Time.time;
 
 						// Pose is taken from the effectObject's rotation times the emitter
-						// rotation, and from the effectObject's position plus the random offset.
+						// rotation, and from the emitter's position plus the random offset turned
+						// by the emitter's rotation.
 						objs[i].transform.rotation
 							= effectObject.transform.rotation * gameObject.transform.rotation;
 
-						objs[i].transform.position = effectObject.transform.position + pos;
+						objs[i].transform.position = transform.position + transform.rotation * pos;
 
 						objs[i].SetActive(true);
 
