@@ -121,7 +121,7 @@ namespace CSDataLibrary
 			data = data.Trim();
 
 			float v;
-			bool bParse = float.TryParse(data, out v);
+			bool bParse = float.TryParse(data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out v);
 			if (!bParse)
 				return 0.0f;
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using CSDataLibrary;
 using Xunit;
 
@@ -11,6 +12,10 @@ public class TableReaderTests
         Assert.Equal("Sword, Shield", reader[0, "name"]);
         Assert.Equal(7, reader.GetDataInt(0, "id"));
         Assert.Equal(1.5f, reader.GetDataFloat(0, "rate"));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Equal(1.5f, reader.GetDataFloat(0, "rate")); }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(JOB_TYPE.Healer, reader.GetDataEnum<JOB_TYPE>(0, "job"));
         Assert.Equal(0f, reader.GetDataFloat(2, "rate"));
         Assert.Equal(default(JOB_TYPE), reader.GetDataEnum<JOB_TYPE>(2, "job"));
