@@ -351,17 +351,14 @@ namespace CSDataLibrary
 			string csv_string = textAsset.ToString();
 
 			// Parse errors
-			if (!bNormalized)
-			{
-				// r -> \n
-				bool hasR = csv_string.IndexOf("\r") != -1;
-				bool hasN = csv_string.IndexOf("\n") != -1;
+			// r -> \n
+			bool hasR = csv_string.IndexOf("\r") != -1;
+			bool hasN = csv_string.IndexOf("\n") != -1;
 
-				if (hasR && hasN)
-					csv_string = csv_string.Replace("\r", string.Empty);
-				else if (hasR)
-					csv_string = csv_string.Replace("\r", "\n");
-			}
+			if (hasR && hasN)
+				csv_string = csv_string.Replace("\r", string.Empty);
+			else if (hasR)
+				csv_string = csv_string.Replace("\r", "\n");
 
 			string[] strs = csv_string.Split('\n');
 

@@ -19,6 +19,7 @@ public class TableReaderTests
         Assert.Equal(JOB_TYPE.Healer, reader.GetDataEnum<JOB_TYPE>(0, "job"));
         Assert.Equal(0f, reader.GetDataFloat(2, "rate"));
         Assert.Equal(default(JOB_TYPE), reader.GetDataEnum<JOB_TYPE>(2, "job"));
+        Assert.Equal("Healer", CSVReader.LoadCSV("id,job\r\n7,Healer\r\n")[0, "job"]);
     }
 
     [Fact]
