@@ -514,14 +514,17 @@ namespace CSDataLibrary
 				string val_string = string.Empty;
 
 				bFirst = true;
-				// Values are written raw with no quoting or "@@" escaping, so a comma inside a
-				// value shifts the columns after it.
+				// A value holding a comma, quote or line break is written quoted with its quotes
+				// doubled, the form the quote-aware parse (LoadCSV with bNormalized false) reads.
 				foreach (var v in one)
 				{
 					if (!bFirst)
 						val_string += ",";
 
-					val_string += v;
+					if (v != null && v.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) != -1)
+						val_string += "\"" + v.Replace("\"", "\"\"") + "\"";
+					else
+						val_string += v;
 					bFirst = false;
 				}
 				outs.Add(val_string);

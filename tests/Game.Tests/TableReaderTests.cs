@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using CSDataLibrary;
 using Xunit;
 
@@ -30,5 +31,15 @@ public class TableReaderTests
         Assert.Equal("Hello, \"hero\"", reader[0, "text"]);
         Assert.Equal("plain", reader[1, "text"]);
         Assert.Equal("2,3", reader[1, "n"]);
+
+        CSVWriter writer = CSVWriter.CreateCSVWriter(new[] { "key", "text", "n" });
+        writer[writer.MakeOneRow(), "text"] = "Hello, \"hero\"";
+        writer[0, "n"] = "1";
+        string path = Path.GetTempFileName();
+        writer.Save(path);
+        CSVReader saved = CSVReader.LoadCSV(File.ReadAllText(path), false);
+        File.Delete(path);
+        Assert.Equal("Hello, \"hero\"", saved[0, "text"]);
+        Assert.Equal("1", saved[0, "n"]);
     }
 }
