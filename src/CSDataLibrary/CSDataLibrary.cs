@@ -763,9 +763,13 @@ public class SerializableDict<Key, Value>
         }
         set
         {
+            // A key not yet present is added to both the dictionary and the serialized lists.
+            if (!ContainsKey(key))
+            {
+                Add(key, value);
+                return;
+            }
             _realDict[key] = value;
-            // Assigning a key that does not exist yet throws here after _realDict has already
-            // changed, so new keys must go through Add.
             values[keyToIdx[key]] = value;
         }
     }
