@@ -514,15 +514,15 @@ namespace CSDataLibrary
 				string val_string = string.Empty;
 
 				bFirst = true;
-				// A value holding a comma, quote or line break is written quoted with its quotes
-				// doubled, the form the quote-aware parse (LoadCSV with bNormalized false) reads.
+				// A comma inside a value is written as "@@", which the normalized reader reads back
+				// as a comma.
 				foreach (var v in one)
 				{
 					if (!bFirst)
 						val_string += ",";
 
-					if (v != null && v.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) != -1)
-						val_string += "\"" + v.Replace("\"", "\"\"") + "\"";
+					if (v != null && v.IndexOf(',') != -1)
+						val_string += v.Replace(",", "@@");
 					else
 						val_string += v;
 					bFirst = false;

@@ -21,6 +21,16 @@ public class TableReaderTests
         Assert.Equal(0f, reader.GetDataFloat(2, "rate"));
         Assert.Equal(default(JOB_TYPE), reader.GetDataEnum<JOB_TYPE>(2, "job"));
         Assert.Equal("Healer", CSVReader.LoadCSV("id,job\r\n7,Healer\r\n")[0, "job"]);
+
+        CSVWriter writer = CSVWriter.CreateCSVWriter(new[] { "key", "text", "n" });
+        writer[writer.MakeOneRow(), "text"] = "Hello, \"hero\"";
+        writer[0, "n"] = "1";
+        string path = Path.GetTempFileName();
+        writer.Save(path);
+        CSVReader saved = CSVReader.LoadCSV(File.ReadAllText(path), true);
+        File.Delete(path);
+        Assert.Equal("Hello, \"hero\"", saved[0, "text"]);
+        Assert.Equal("1", saved[0, "n"]);
     }
 
     [Fact]
@@ -31,15 +41,5 @@ public class TableReaderTests
         Assert.Equal("Hello, \"hero\"", reader[0, "text"]);
         Assert.Equal("plain", reader[1, "text"]);
         Assert.Equal("2,3", reader[1, "n"]);
-
-        CSVWriter writer = CSVWriter.CreateCSVWriter(new[] { "key", "text", "n" });
-        writer[writer.MakeOneRow(), "text"] = "Hello, \"hero\"";
-        writer[0, "n"] = "1";
-        string path = Path.GetTempFileName();
-        writer.Save(path);
-        CSVReader saved = CSVReader.LoadCSV(File.ReadAllText(path), false);
-        File.Delete(path);
-        Assert.Equal("Hello, \"hero\"", saved[0, "text"]);
-        Assert.Equal("1", saved[0, "n"]);
     }
 }
