@@ -184,12 +184,11 @@ public class EffectObjectEmitter : MonoBehaviour
 						objActiveTime[i] = Time.time;
 
 						// Pose is taken from the effectObject's rotation times the emitter
-						// rotation, and from the emitter's position plus the random offset turned
-						// by the emitter's rotation.
+						// rotation, and from the emitter's position plus the random offset.
 						objs[i].transform.rotation
 							= effectObject.transform.rotation * gameObject.transform.rotation;
 
-						objs[i].transform.position = transform.position + transform.rotation * pos;
+						objs[i].transform.position = transform.position + pos;
 
 						objs[i].SetActive(true);
 
