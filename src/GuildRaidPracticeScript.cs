@@ -145,8 +145,8 @@ public class GuildRaidPracticeScript : MonoBehaviour {
             GameObject newInst = UtilFunctions.MakeClone(baseSlot.gameObject);
             GuildRaidPracticeSlot script = newInst.GetComponent<GuildRaidPracticeSlot>();
                         
-            // The current zone shows live HP, cleared zones (below current) show full damage, and
-            // zones not reached show none.
+            // The current zone shows the HP left after the damage dealt, cleared zones (below
+            // current) show none left, and zones not reached show full HP.
             if(currentZone == selectedZone) {
                 script.Initialize(mob, mob.statInfo.HPMaximum, mobInfos[mob]);
                 mobsHPMaximum += mob.statInfo.HPMaximum;
@@ -164,8 +164,8 @@ public class GuildRaidPracticeScript : MonoBehaviour {
         elementViewScript.scrollView.ResetPosition();
 
         if(currentZone == selectedZone) {
-            // Zone progress is the share of total HP already removed. For example, a maximum of
-            // 1000 with ZONE_HP 250 gives 75%.
+            // Zone progress is the share of total HP left, ZONE_HP being the damage dealt. For
+            // example, a maximum of 1000 with ZONE_HP 250 gives 75%.
             float rate = Mathf.Clamp01((float)(mobsHPMaximum - raidInfo.ZONE_HP) / mobsHPMaximum);
             percent = Mathf.RoundToInt(rate * 100.0f);
         }
