@@ -21,7 +21,7 @@ public class InventoryItemSplitContainer : MonoBehaviour
     protected List<GrinderInformation> GrinderInfos = new List<GrinderInformation>();
     protected Dictionary<long, GrinderSlot> grinderSlots = new Dictionary<long, GrinderSlot>();
 	/// <summary>
-	/// Every comparer below ranks the "better" item first, so DESCENDING reverses that order after
+	/// Every comparer below ranks the "better" item first, so ASCENDING reverses that order after
 	/// sorting.
 	/// </summary>
 	public InventoryHeroSplitContanier_Fix.OrderType orderType = InventoryHeroSplitContanier_Fix.OrderType.DESCENDING;
@@ -358,9 +358,9 @@ public class InventoryItemSplitContainer : MonoBehaviour
         }
         );
 
-		// Example: with GRADE and ascending comparers yielding grades 5,4,3, DESCENDING turns this
+		// Example: with GRADE and comparers yielding grades 5,4,3, ASCENDING turns this
 		// into 3,4,5.
-		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.DESCENDING)
+		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.ASCENDING)
 			itemInfos.Reverse();
 	}
 	
@@ -428,7 +428,7 @@ public class InventoryItemSplitContainer : MonoBehaviour
 		}
 		                  );
 		
-		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.DESCENDING)
+		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.ASCENDING)
 			GrinderInfos.Reverse();
     }
 

@@ -7,9 +7,10 @@ using Xunit;
 using static Printed;
 
 // Equipment, gems, runes and grinder jobs, each played by typed lines from the lobby: the equipment screen
-// (`OpenItemInventory`) lists the items no hero wears, the first five being the new account's level-1 speed-set swords
-// (`click ItemSlot(Clone) #1`..`#5`), then its element-set sword, plate, robe and ring (`#6`..`#9`) and speed-set
-// plate (`#10`); a new account has 10,000,000 gold and crystals and 10,000 soul coins.
+// (`OpenItemInventory`) lists the items no hero wears, higher levels first, newest first among equals: the maxed items
+// (`#1`..`#35`, the oldest being the element-set sword, plate, robe and ring, `click ItemSlot(Clone) #35`..`#32`, and
+// the speed-set plate, `#31`), then the new account's five level-1 speed-set swords (`#36`..`#40`); a new account has
+// 10,000,000 gold and crystals and 10,000 soul coins.
 [Collection("Game")]
 public class EquipmentJobTests
 {
@@ -30,7 +31,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void EquipAndUnequipItem()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnEquip\nshow\nclick Slot0\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #35\nOnEquip\nshow\nclick Slot0\nshow", output =>
 		{
 			// Worn: the sword shows in the hero's first slot and leaves the list.
 			string worn = Lobby.Screen(output, 2);
@@ -52,12 +53,15 @@ public class EquipmentJobTests
 	[Fact]
 	public void LockItem()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnLock\nshow\nOnLock\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #35\nOnLock\nshow\nOnLock\nshow", output =>
 		{
 			string locked = Lobby.Screen(output, 2);
 			Assert.Contains("itemLock  [UISprite", Block(locked, "SelectedItem"));
-			Assert.Contains("itemLock  [UISprite", Block(locked, "ItemSlot(Clone)", 6));
-			Assert.DoesNotContain("itemLock", Block(locked, "ItemSlot(Clone)", 5));
+			Assert.Contains("itemLock  [UISprite", Block(locked, "ItemSlot(Clone)", 35));
+			Assert.DoesNotContain("itemLock", Block(locked, "ItemSlot(Clone)", 36));
+			// The list goes from the highest level down.
+			Assert.Contains("level  [UILabel: \"MAX\"]", Block(locked, "ItemSlot(Clone)", 1));
+			Assert.Contains("level  [UILabel: \"1\"]", Block(locked, "ItemSlot(Clone)", 40));
 			Assert.DoesNotContain("itemLock", Block(Lobby.LastScreen(output), "SelectedItem"));
 			Assert.DoesNotContain("itemLock", Block(Lobby.LastScreen(output), "ItemInventory"));
 			Assert.All(Items.Values, i => Assert.False(i.is_lock));
@@ -70,8 +74,8 @@ public class EquipmentJobTests
 	[Fact]
 	public void SellOneItemThenTwo()
 	{
-		Lobby.Play("OpenItemInventory\nOnSellMode\nclick ItemSlot(Clone) #1\nSellConfirm\nPressCancel\nshow\nSellConfirm\nPressOK\nshow\n" +
-			"OnSellMode\nclick ItemSlot(Clone) #1\nclick ItemSlot(Clone) #2\nshow\nSellConfirm\nPressOK\nshow", output =>
+		Lobby.Play("OpenItemInventory\nOnSellMode\nclick ItemSlot(Clone) #40\nSellConfirm\nPressCancel\nshow\nSellConfirm\nPressOK\nshow\n" +
+			"OnSellMode\nclick ItemSlot(Clone) #39\nclick ItemSlot(Clone) #38\nshow\nSellConfirm\nPressOK\nshow", output =>
 		{
 			string cancelled = Lobby.Screen(output, 4);
 			Assert.Equal(StartGold, Gold(cancelled));
@@ -97,7 +101,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void BatchSell_LeavesLockedAndEquippedItems()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nOnLock\nclick ItemSlot(Clone) #2\nOnEquip\nOnBatchSell\nclick Star6\nclick Grade5\nshow\nOnSell\nPressOK\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #40\nOnLock\nclick ItemSlot(Clone) #39\nOnEquip\nOnBatchSell\nclick Star6\nclick Grade5\nshow\nOnSell\nPressOK\nshow", output =>
 		{
 			List<NewItemInformation> swords = Items.Values.Where(i => i.level == 1 && i.star_rate == 6 && i.grade == ITEM_GRADE.LEGEND).ToList();
 			Assert.Equal(2, swords.Count);
@@ -118,7 +122,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void EnhanceItemWithTwoMaterials()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nclick ItemSlot(Clone) #2\nclick ItemSlot(Clone) #3\nshow\nOnFusion\nOnQuit\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #40\nclick Fusion\nclick ItemSlot(Clone) #38\nclick ItemSlot(Clone) #37\nshow\nOnFusion\nOnQuit\nshow", output =>
 		{
 			string chosen = Block(Lobby.Screen(output, 2), "ItemFusion");
 			Assert.Contains("Material1", chosen);
@@ -137,7 +141,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void Enhance_RefusedWithoutMaterialOrAtMaxLevel()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #1\nclick Fusion\nOnFusion\nshow\nOnQuit\nclick Item\nclick ItemSlot(Clone) #6\nclick Fusion\nclick ItemSlot(Clone) #1\nOnFusion\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #40\nclick Fusion\nOnFusion\nshow\nOnQuit\nclick Item\nclick ItemSlot(Clone) #35\nclick Fusion\nclick ItemSlot(Clone) #39\nOnFusion\nshow", output =>
 		{
 			Assert.Equal("Please select the materials.", LabelText(Lobby.Screen(output, 2), "Message"));
 			string screen = Lobby.LastScreen(output);
@@ -154,7 +158,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void OptionChangeKeepsTheLockedOption()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnOptionChange\nshow\nclick Lock1\nOnChangeOption\nOnQuit\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #35\nOnOptionChange\nshow\nclick Lock1\nOnChangeOption\nOnQuit\nshow", output =>
 		{
 			string before = Block(Block(Lobby.Screen(output, 2), "OptionChange"), "Item");
 			string after = Block(Block(Lobby.LastScreen(output), "OptionResult"), "Item");
@@ -172,7 +176,7 @@ public class EquipmentJobTests
 	[Fact]
 	public void SetBonus_LightsWhenTheHeroWearsTwoPiecesOfOneSet()
 	{
-		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #6\nOnEquip\nshow\nclick ItemSlot(Clone) #6\nOnEquip\nshow", output =>
+		Lobby.Play("OpenItemInventory\nclick ItemSlot(Clone) #35\nOnEquip\nshow\nclick ItemSlot(Clone) #34\nOnEquip\nshow", output =>
 		{
 			string one = Block(Lobby.Screen(output, 2), "Slot0");
 			Assert.Contains("setLabel  [UILabel: \"Element set\"]", one);
@@ -351,8 +355,8 @@ public class EquipmentJobTests
 	[Fact]
 	public void GrindResetAndSellGrinder()
 	{
-		Lobby.Play("OpenItemGrinderInventory\nclick ItemSlot(Clone) #10\nclick GrinderSlot(Clone) #1\nshow\nOnGrinder\nOnQuit\nshow\nOnReset\nOnReset\nOnQuit\n" +
-			"OnGrinderSellMode\nclick GrinderSlot(Clone) #1\nshow\nSellGrinderConfirm\nshow", output =>
+		Lobby.Play("OpenItemGrinderInventory\nclick ItemSlot(Clone) #31\nclick GrinderSlot(Clone) #1\nshow\nOnGrinder\nOnQuit\nshow\nOnReset\nOnReset\nOnQuit\n" +
+			"OnGrinderSellMode\nclick GrinderSlot(Clone) #5\nshow\nSellGrinderConfirm\nshow", output =>
 		{
 			long grind = Number(LabelText(Block(Lobby.Screen(output, 4), "Grinder", 2), "Price"));
 			string ground = Lobby.Screen(output, 3);
@@ -365,6 +369,9 @@ public class EquipmentJobTests
 			});
 			Assert.Equal(StartGold - 500, Data.userinfo.cash);
 			long sale = Number(LabelText(Block(Lobby.Screen(output, 2), "ItemSell"), "price"));
+			// The stones go from the highest grade down.
+			Assert.Contains("Element set Grindstone(Legend)", Block(Lobby.Screen(output, 2), "GrinderSlot(Clone)", 1));
+			Assert.Contains("Attack set Grindstone(Rare)", Block(Lobby.Screen(output, 2), "GrinderSlot(Clone)", 5));
 			Assert.Equal(StartGold - grind + sale, Data.userinfo.gold);
 			Assert.Equal(4, Block(Lobby.LastScreen(output), "ItemInventory").Split("GrinderSlot(Clone)").Length - 1);
 			Assert.Equal(4, Data.GRINDERS.Count);
