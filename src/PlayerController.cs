@@ -210,9 +210,9 @@ public partial class PlayerController : MonoBehaviour
 					continue;
 				}
 
-				// Any carried-over hero marks this one as a duplicate, even if it is a different
-				// character. The place and number match only adds the repositioning.
-				if (pController.bDontDestroyOnLoad)
+				// A carried-over hero of the same character marks this one as a duplicate. The place
+				// and number match only adds the repositioning.
+				if (pController.bDontDestroyOnLoad && characterInfo.No == pController.characterInfo.No)
 				{
 					ExistSameCharater = true;
 				}
