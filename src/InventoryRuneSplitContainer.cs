@@ -137,8 +137,8 @@ public class InventoryRuneSplitContainer : MonoBehaviour
 		}
 		);
 		
-		// The comparers rank larger values first, so DESCENDING reverses that result.
-		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.DESCENDING)
+		// The comparers rank larger values first, so ASCENDING reverses that result.
+		if(orderType == InventoryHeroSplitContanier_Fix.OrderType.ASCENDING)
 			runeList.Reverse();
 	}
 	

@@ -289,7 +289,7 @@ public class EquipmentJobTests
 	{
 		Lobby.Play("OpenRuneInventory\nclick Rune2\nclick RuneSlot(Clone) #1\nOnPromoteForSelected\nclick RuneSlot(Clone) #12\nshow\nOnRandomPromote\nOnQuit\nclick PromoteClose\n" +
 			"click RuneSlot(Clone) #2\nOnPromoteForSelected\nclick RuneSlot(Clone) #12\nshow\nOnFixedPromote\nOnQuit\nclick PromoteClose\nshow\n" +
-			"click RuneSlot(Clone) #1\nOnEnhanceForSelected\nclick RuneSlot(Clone) #3\nclick RuneSlot(Clone) #4\nshow\nOnFusion\nOnQuit\nshow", output =>
+			"click RuneSlot(Clone) #8\nOnEnhanceForSelected\nclick RuneSlot(Clone) #6\nclick RuneSlot(Clone) #5\nshow\nOnFusion\nOnQuit\nshow", output =>
 		{
 			long random = Number(LabelText(Lobby.Screen(output, 5), "RandomCost"));
 			long soul = Number(LabelText(Lobby.Screen(output, 4), "FixedCost"));
@@ -298,6 +298,9 @@ public class EquipmentJobTests
 			string promoted = Lobby.Screen(output, 3);
 			Assert.Equal("108/150", LabelText(promoted, "RuneInventorySize"));
 			Assert.Equal(2, Block(promoted, "RunePage").Split("level  [UILabel: \"1\"]").Length - 1);
+			// The list goes from the highest level down, so the two new runes come last.
+			Assert.Contains("level  [UILabel: \"MAX\"]", Block(promoted, "RuneSlot(Clone)", 1));
+			Assert.Contains("level  [UILabel: \"1\"]", Block(promoted, "RuneSlot(Clone)", 8));
 			string enhance = Block(Lobby.Screen(output, 2), "RuneFusion");
 			Assert.Contains("Material2", enhance);
 			long price = Number(LabelText(enhance, "Price"));
