@@ -275,7 +275,7 @@ public class GuildJobTests
 	[Fact]
 	public void GuildWareHouse_MemberRequestsAnItem_OnceOnly()
 	{
-		Lobby.Play("OpenGuild\nclick Request #1\nOnQuit\nOnQuit\nOpenGuildWareHouse\nshow\nclick Item(Clone) #2\nOnRequest\nshow\nOnQuit\nclick Item(Clone) #2\nOnRequest\nshow\nOnQuit", output =>
+		Lobby.Play(output =>
 		{
 			Assert.NotEqual(0L, User.userinfo.guildId);
 			Assert.Equal(5, Count(Part(Lobby.Screen(output, 3), "Items"), "Item(Clone)"));
@@ -285,7 +285,9 @@ public class GuildJobTests
 			GuildWareHouseRequestedItemInfo item = Requests()[1];
 			Assert.Single(item.memberInfo, m => m.nfguid == User.userinfo.nfguid);
 			Assert.DoesNotContain(Requests(), r => r != item && r.memberInfo.Any(m => m.nfguid == User.userinfo.nfguid));
-		});
+		},
+		"OpenGuild", "show", RequestTo(true), "OnQuit", "OnQuit", "OpenGuildWareHouse", "show",
+		"click Item(Clone) #2", "OnRequest", "show", "OnQuit", "click Item(Clone) #2", "OnRequest", "show", "OnQuit");
 	}
 
 	// The local manager's forum posts (the guild forum shares the user forum's list).

@@ -137,13 +137,13 @@ public class SummonJobTests
 		"show");
 	}
 
-	// A draw from the shop menu as README plays it with the seed 3: the price question's OK pays 300 crystals, the reel turns
+	// A draw from the shop menu, the generator started anew at the shop: the price question's OK pays 300 crystals, the reel turns
 	// (a second show waits for it to stop) and the prize drawn (10000 gold, 50 soul coins or a hero, by the stock) is given
 	// and taken from the stock; the user is its winner and the next draw costs twice as much.
 	[Fact]
 	public void WorldGacha_Draw_PaysTheCrystalsTakesThePrizeFromTheStockAndGivesIt()
 	{
-		Lobby.Play("OpenShopSubMenu\nOnWorldGacha\nshow\nOnDraw\nOnQuit\nshow\nshow\nOnCloseRewardPopup\nshow", output =>
+		Lobby.Play(output =>
 		{
 			Dictionary<string, int> before = Stock(Lobby.Screen(output, 4)), after = Stock(Lobby.LastScreen(output));
 			string[] drawn = before.Keys.Where(icon => after[icon] == before[icon] - 1).ToArray();
@@ -159,7 +159,11 @@ public class SummonJobTests
 			Assert.Contains("crystalLabel  [UILabel: \"9,999,700\"]", screen);
 			Assert.Contains("Price  [UILabel: \"600\"]", screen);
 			Assert.Contains("Name  [UILabel: \"" + Data.userinfo.username + "\"]", screen);
-		}, 3);
+		},
+		"OpenShopSubMenu",
+		// The lobby's draws before (the element dungeons open that day) vary by weekday, so the generator starts anew here.
+		(Action)(() => UnityEngine.Random.seed = 1),
+		"OnWorldGacha", "show", "OnDraw", "OnQuit", "show", "show", "OnCloseRewardPopup", "show");
 	}
 
 	// The world gacha's stock on screen: each product's icon and the count left.
